@@ -1,0 +1,264 @@
+using System;
+
+namespace MelveRel.AppFrame.Interface
+{
+
+    /// <summary>
+    /// 元数据类型（标记）
+    /// </summary>
+    public enum MetaDataType
+    {
+        /// <summary>
+        /// None, the first member, is the default value 0.
+        /// </summary>
+        None,
+        Boolean,
+        Integer,
+        Real,
+        String,
+        UnlimitedNatural,
+        Complex,
+        Enumeration,
+        Specification,
+        PrimitiveType,
+        DataType,
+        ValueType,
+    }
+
+    /// <summary>
+    /// 数据项投影模型
+    /// </summary>
+    [Serializable]
+    public enum DataItemState
+    {
+        /// <summary>
+        /// 正常
+        /// </summary>
+        Normal = 0,
+        /// <summary>
+        /// 仅限内部使用的数据项
+        /// </summary>
+        Internal = 0x0001,
+        /// <summary>
+        /// 被其它元模型环境共用
+        /// </summary>
+        Share = 0x0002,
+        /// <summary>
+        /// 数据模型投影已经载入。
+        /// 主要用于数据模型裁剪，标记需要直接载入的第一批数据项
+        /// 同时用于被其他模型载入标记，防止重复载入
+        /// </summary>
+        Imported = 0x0004,
+        /// <summary>
+        /// 被引用次数
+        /// </summary>
+        Referenced = 0x0008,
+        /// <summary>
+        /// 不可见（模型元素的约束元素不可见）
+        /// </summary>
+        Invisible = 0x0010,
+        /// <summary>
+        /// 该数据项允许进行任何操作
+        /// </summary>
+        Unlocked = 0x0020,
+
+        /// <summary>
+        /// 该数据项已使用
+        /// 
+        /// </summary>
+        Used = 0x0040,
+        /// <summary>
+        /// 该数据项未载入
+        /// </summary>
+        UnLoad = 0x0080,
+
+        /// <summary>
+        /// 
+        /// 被冻结的结果数据，不被导出
+        /// 
+        /// </summary>
+        Encapsulated = 0x0100,
+    }
+
+
+
+    /// <summary>
+    /// 元数据-标记使用目的
+    /// </summary>
+    public enum PurposeType
+    {
+        /// <summary>
+        /// 常规
+        /// </summary>
+        None,
+        /// <summary>
+        /// 控制选择项，用于输入向导的控制选则
+        /// </summary>
+        ControlFilling,
+        /// <summary>
+        /// 数据获取，用于输入向导的数据获取
+        /// </summary>
+        DataAcquisition,
+        /// <summary>
+        /// 建议值
+        /// </summary>
+        SuggestedValue,
+    }
+
+    /// <summary>
+    /// 数据类型：
+    /// </summary>
+    public enum DataCategory
+    {
+        None,
+        /// <summary>
+        /// 元模型元素
+        /// </summary>
+        Element,
+        /// <summary>
+        /// 元模型关系
+        /// </summary>
+        Relation,
+        /// <summary>
+        /// 元模型的可视化容器-图
+        /// </summary>
+        Diagram,
+        /// <summary>
+        /// 元模型的可视化容器-表
+        /// </summary>
+        Table,
+        /// <summary>
+        /// 元模型的可视化容器-矩阵
+        /// </summary>
+        Matrix,
+        /// <summary>
+        /// Has no summary; it sits between Matrix and Report, so inserting a member before it would
+        /// renumber Report and Gantt.
+        /// </summary>
+        RelationMap,
+        /// <summary>
+        /// 元模型的可视化容器-格式化报表
+        /// </summary>
+        Report,
+        /// <summary>
+        /// 
+        /// 元模型的可视化容器-甘特图
+        /// </summary>
+        Gantt,
+    }
+
+    /// <summary>
+    /// 定义数据项的操作类型
+    /// </summary>
+    [Serializable]
+
+    public enum DataOpertationTypes
+    {
+
+        /// <summary>
+        /// 添加数据项
+        ///</summary>
+        AddDataItem = 0x0001,
+        /// <summary>
+        /// 更新数据项
+        /// </summary>
+        UpdateDataItem = 0x0002,
+        /// <summary>
+        /// 删除数据项
+        /// </summary>
+        DeleteDataItem = 0x0004,
+
+        /// <summary>
+        /// 添加关系
+        /// </summary>
+        AddDataRelation = 0x0008,
+        /// <summary>
+        /// 更新关系
+        /// </summary>
+        UpdateDataRelation = 0x0010,
+        /// <summary>
+        /// 删除关系
+        /// </summary>
+        DeleteDataRelation = 0x0020,
+        /// <summary>
+        /// 添加UI节点
+        /// </summary>
+        AddElementItem = 0x0040,
+        /// <summary>
+        /// 更新UI节点
+        /// </summary>
+        UpdateElementItem = 0x0080,
+        /// <summary>
+        /// 删除UI节点
+        /// </summary>
+        DeleteElementItem = 0x0100,
+        /// <summary>
+        /// 选择指定节点
+        /// </summary>
+        SelectNode = 0x0200,
+
+        /// <summary>
+        /// 选择指定元模型关系图上的元素
+        /// </summary>
+        SelectMapElement = 0x0400,
+        /// <summary>
+        /// 打开元模型关系图
+        /// </summary>
+        OpenMap = 0x0800,
+        /// <summary>
+        /// 关闭元模型关系图
+        /// </summary>
+        CloseMap = 0x1000,
+    }
+
+
+    /// <summary>
+    /// 控制可视性模式
+    /// </summary>
+    [Serializable]
+    public enum ControlVisibility
+    {
+        /// <summary>
+        /// 不可见
+        /// </summary>
+        NotVisible,
+        /// <summary>
+        /// 标准
+        /// </summary>
+        Standard,
+        /// <summary>
+        /// 专家
+        /// </summary>
+        Expert,
+        /// <summary>
+        /// 隐藏
+        /// </summary>
+        Hide = 0x0004
+    }
+
+    /// <summary>
+    /// 特性类别
+    /// </summary>
+    public enum FeatureType
+    {
+        /// <summary>
+        /// None is 0 and ReadOnly is 1, so Derived (2) and Ordered (4) can be OR-ed together as
+        /// flags.
+        /// </summary>
+        None,
+        /// <summary>
+        /// 只读
+        /// </summary>
+        ReadOnly,
+        /// <summary>
+        /// 衍生
+        /// </summary>
+        Derived = 0x0002,
+        /// <summary>
+        /// 有序
+        /// </summary>
+        Ordered = 0x0004,
+
+    }
+
+}

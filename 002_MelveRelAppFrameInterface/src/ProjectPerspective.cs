@@ -1,0 +1,20 @@
+namespace MelveRel.AppFrame.Interface
+{
+    /// <summary>
+    /// 项目建模类型
+    /// </summary>
+    public enum ProjectPerspective
+    {
+        /// <summary>
+        /// Members have no explicit values, so reordering them changes the stored numbers.
+        /// </summary>
+        UML,
+        SysML,
+        DoDAF,
+        UAF,
+        UAF_Lite,
+        SRA,
+        NAF,
+        MODAF,
+    }
+}

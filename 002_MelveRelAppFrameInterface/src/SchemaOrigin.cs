@@ -1,0 +1,20 @@
+namespace MelveRel.AppFrame.Interface
+{
+    /// <summary>
+    /// （来源）约束子
+    /// </summary>
+    public enum SchemaOrigin
+    {
+        /// <summary>
+        /// Members have no explicit values, so the declaration order fixes their numbers.
+        /// </summary>
+        UML,
+        MelveRel,
+        SysML,
+        UPDM,
+        SoaML,
+        UAF,
+        Enum,
+        Extra
+    }
+}

@@ -1,0 +1,26 @@
+namespace MelveRel.AppFrame.Interface
+{
+    /// <summary>
+    /// 消息种类
+    /// </summary>
+    public enum MsgType
+    {
+        /// <summary>
+        /// The ordering differs from SeverityKind, where Debug is 0 and Error is 3, so converting
+        /// by number mixes the levels up.
+        /// </summary>
+        Information = 0,
+        Warning = 1,
+        Error = 2,
+        Debug = 3
+    }
+
+    public enum SeverityKind
+    {
+        Debug = 0,
+        Info = 1,
+        Warning = 2,
+        Error = 3,
+        Fatal = 4
+    }
+}

@@ -1,0 +1,23 @@
+using MelveRel.Collaboration.Impl.BranchViewModels;
+using ReactiveUI;
+using ReactiveUI.Avalonia;
+
+namespace MelveRel.Collaboration.Impl;
+
+public partial class SelectBranchView : ReactiveWindow<SelectBranchViewModel>
+{
+    public SelectBranchView()
+    {
+        InitializeComponent();
+
+        this.WhenActivated(disposables =>
+        {
+            // ViewModel comes from the DataContext declared in XAML.
+            ViewModel!.RequestClose += (obj) =>
+            {
+                // The value becomes the ShowDialog result.
+                Close(obj);
+            };
+        });
+    }
+}

@@ -1,0 +1,24 @@
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+using ReactiveUI.Avalonia;
+using MelveRel.Collaboration.Impl.ViewModels;
+using MelveRel.AppFrame.Interface.Models.Authentication.ViewModels;
+using ReactiveUI;
+using Avalonia;
+using MelveRel.AppFrame.Core.DataProvider;
+
+namespace MelveRel.Collaboration.Impl;
+
+public partial class TeamAuthority : ReactiveWindow<TeamAuthorityModel>
+{
+    public TeamAuthority()
+    {
+        InitializeComponent();
+        // Subscribe on activation, once ViewModel comes from the markup's DataContext.
+        this.WhenActivated(disposables =>
+        {
+            // The argument becomes the result returned to ShowDialog's caller.
+            ViewModel.RequestClose += obj => { Close(obj); };
+        });
+    }
+}

@@ -1,0 +1,9 @@
+namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Message
+{
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    class StraightLineMessage
+    {
+    }
+}

@@ -1,0 +1,380 @@
+using MelveRel.DiagramMap.Core.Dom;
+using Avalonia;
+using System;
+
+namespace MelveRel.DiagramMap.Core.Common
+{
+    /// <summary>
+    /// 鼠标操作
+    /// </summary>
+    public enum MouseOper
+    {
+        /// <summary>
+        /// Zero is the idle value, so a default-initialised field means no mouse operation is in
+        /// progress.
+        /// </summary>
+        None = 0,
+        /// <summary>
+        /// 拖拽画布
+        /// </summary>
+        DragCanvas = 1,
+        /// <summary>
+        /// 增加空间
+        /// </summary>
+        IncreaseSpace = 2,
+        /// <summary>
+        /// 减少空间
+        /// </summary>
+        DecreaseSpace = 3,
+    }
+
+    /// <summary>
+    /// 鼠标状态
+    /// </summary>
+    public enum MouseState
+    {
+        /// <summary>
+        /// Zero means no mouse state. The values are separate states, not bit flags: MouseDownMove
+        /// (3) is its own state and is not MouseDown (1) OR MouseMove (2) tested bitwise.
+        /// </summary>
+        None = 0,
+        MouseDown = 1,
+        MouseMove = 2,
+        MouseDownMove = 3,
+        MouseUp = 4,
+        MouseDoubleClick = 5,
+    }
+
+    /// <summary>
+    /// 移动方向
+    /// </summary>
+    public enum MoveDirectionType
+    {
+        /// <summary>
+        /// Values are paired by axis. The low bit marks vertical (Up 1, Down 17) versus horizontal
+        /// (Left 0, Right 16), and bit 16 marks the positive direction (Down, Right). Changing one
+        /// value breaks that pairing for any code that tests these bits.
+        /// </summary>
+        Up = 1,
+        Down = 17,
+        Left = 0,
+        Right = 16,
+    }
+
+    /// <summary>
+    /// 操作类型
+    /// </summary>
+    public enum OperType
+    {
+        /// <summary>
+        /// Values are distinct, not flags, so one operation cannot be both an add and an update.
+        /// </summary>
+        Add = 0,
+        Update = 1,
+        Delete = 2,
+    }
+
+    /// <summary>
+    /// 最佳尺寸类型
+    /// </summary>
+    public enum OptimalSizeType
+    {
+        /// <summary>
+        /// Zero means no optimal-size request. The other values are mutually exclusive modes.
+        /// </summary>
+        None = 0,
+        DragPoint = 1,
+        DragUp = 2,
+        Nature = 3,
+    }
+
+    /// <summary>
+    /// 权限类型
+    /// </summary>
+    [Flags]
+    public enum PermissionType
+    {
+        /// <summary>
+        /// Flags enum, so one value can hold several permissions. For example, Read | Update = 5
+        /// and Read | Create | Update | Delete = 15. Test each permission with HasFlag or a bit
+        /// mask, not ==. None (0) grants nothing and HasFlag(None) is always true.
+        /// </summary>
+        None = 0,
+        Read = 1,
+        Create = 2,
+        Update = 4,
+        Delete = 8,
+    }
+
+    /// <summary>
+    /// 点类型
+    /// </summary>
+    public enum PointType
+    {
+        ScenPs = 0,
+        ElemPs = 1,
+    }
+
+    /// <summary>
+    /// 端口连接类型
+    /// </summary>
+    public enum PortAttachType
+    {
+        /// <summary>
+        /// Values are distinct modes, not flags.
+        /// </summary>
+        Out = 0,
+        Inner = 1,
+        Half = 2,
+    }
+
+    /// <summary>
+    /// 端口引脚类型
+    /// </summary>
+    public enum PortPinType
+    {
+        /// <summary>
+        /// Zero means the port has no pin.
+        /// </summary>
+        None = 0,
+        Long = 1,
+        Short = 2,
+    }
+
+    /// <summary>
+    /// 端口类型
+    /// </summary>
+    public enum PortType
+    {
+        /// <summary>
+        /// 矩形
+        /// </summary>
+        Rectangle = 0,
+        /// <summary>
+        /// 圆形
+        /// </summary>
+        Circle,
+    }
+
+    /// <summary>
+    /// 方位
+    /// </summary>
+    public enum PositionAllType
+    {
+        /// <summary>
+        /// Center is 0. The eight outer positions run clockwise from Left (1) to LeftBottom (8), so
+        /// the opposite side is ((v - 1 + 4) % 8) + 1; for example, Left 1 gives Right 5 and
+        /// LeftTop 2 gives RightBottom 6. Reordering the members breaks that arithmetic.
+        /// </summary>
+        Center = 0,
+        Left = 1,
+        LeftTop = 2,
+        Top = 3,
+        RightTop = 4,
+        Right = 5,
+        RightBottom = 6,
+        Bottom = 7,
+        LeftBottom = 8,
+    }
+
+    /// <summary>
+    /// 线段类型
+    /// </summary>
+    public enum SegmentType
+    {
+        /// <summary>
+        /// Values are distinct segment shapes, not flags.
+        /// </summary>
+        Line = 0,
+        HalfCircle = 1,
+        Angle = 2,
+    }
+
+    /// <summary>
+    /// 设置尺寸类型
+    /// </summary>
+    public enum SetSizeType
+    {
+        /// <summary>
+        /// Zero means no size change is pending.
+        /// </summary>
+        None = 0,
+        DragUp = 1,
+        Do = 2,
+    }
+
+    /// <summary>
+    /// 标准点类型
+    /// </summary>
+    public enum StandardPointType
+    {
+        /// <summary>
+        /// Zero means no standard point applies.
+        /// </summary>
+        None = 0,
+        Center = 1,
+        Start = 2,
+        End = 3,
+    }
+
+    /// <summary>
+    /// 构件位置类型
+    /// </summary>
+    public enum StereotypeLocType
+    {
+        /// <summary>
+        /// Element (0) is the default, so an unset value refers to the element rather than to a
+        /// line end.
+        /// </summary>
+        Element = 0,
+        Start = 1,
+        End = 2,
+    }
+
+    /// <summary>
+    /// 构件显示样式
+    /// </summary>
+    public enum StereotypeVisibleStyle
+    {
+        /// <summary>
+        /// Numeric values may be stored or compared, so append new styles after OnlyShapeImage (6)
+        /// rather than inserting them.
+        /// </summary>
+        IconAndText = 0,
+        Icon = 1,
+        TextOnly = 2,
+        ShapeImageAndText = 3,
+        ShapeImage = 4,
+        DoNotDisplay = 5,
+        OnlyShapeImage = 6,
+    }
+
+    /// <summary>
+    /// 文本对齐方式
+    /// </summary>
+    public enum StringAlignment
+    {
+        /// <summary>
+        /// Near is 0, so a default-initialised alignment is Near.
+        /// </summary>
+        Near = 0,
+        Center = 1,
+        Far = 2,
+    }
+
+    /// <summary>
+    /// 文本扩展方向
+    /// </summary>
+    public enum TextExtensionType
+    {
+        /// <summary>
+        /// Zero means the text does not extend in either direction.
+        /// </summary>
+        None = 0,
+        Hor = 1,
+        Ver = 2,
+    }
+
+    /// <summary>
+    /// 文本元素类型
+    /// </summary>
+    [Flags]
+    public enum TextMetaType
+    {
+        /// <summary>
+        /// Although this enum is marked Flags, its values share bits rather than using one bit
+        /// each. OR-ing two members can give another member, for example Stereotype 257 | Sec 258 =
+        /// 259 = Third. Compare these values with ==, not with HasFlag or a mask.
+        /// </summary>
+        Main = 256,
+        Stereotype = 257,
+        Sec = 258,
+        Third = 259,
+        Condition = 260,
+        Constraint = 261,
+        Multiplicity = 262,
+        ExtendLocation = 263,
+        TagValue = 264,
+        Exception = 265,
+        Characteristic = 272,
+        GenSetName = 273,
+        Metaclas = 274,
+    }
+
+    /// <summary>
+    /// 消息框架类型
+    /// </summary>
+    public enum TipsFrameType
+    {
+        /// <summary>
+        /// Without explicit values, None is 0 and Debug through Error are 1 to 4 in declaration
+        /// order. Reordering the members changes those numbers.
+        /// </summary>
+        None,
+        /// <summary>
+        /// 调试
+        /// </summary>
+        Debug,
+        /// <summary>
+        /// 提示
+        /// </summary>
+        Infor,
+        /// <summary>
+        /// 警告
+        /// </summary>
+        Warning,
+        /// <summary>
+        /// 错误
+        /// </summary>
+        Error,
+    }
+
+    /// <summary>
+    /// 业务操作触发类型
+    /// </summary>
+    public enum TriggerBusinessOperType
+    {
+        /// <summary>
+        /// Zero means no business trigger. The other values name a single operation each.
+        /// </summary>
+        None = 0,
+        Create = 1,
+        Delete = 2,
+        UdateEndPont = 3,
+        InsertShape = 4,
+        Moving = 5,
+        NameChanged = 6,
+        TextChanged = 7,
+        Paste = 8,
+    }
+
+    /// <summary>
+    /// 缩放比例
+    /// </summary>
+    public enum ZoomType
+    {
+        /// <summary>
+        /// Each attribute pairs a display label with the scale factor. Per_100 (index 3) has factor
+        /// 1, and indexes rise with the factor, so stepping to index + 1 zooms in one level. Keep
+        /// the list sorted when adding levels.
+        /// </summary>
+        [ZoomDesc("30%", 0.3f)]
+        Per_30 = 0,
+        [ZoomDesc("50%", 0.5f)]
+        Per_50 = 1,
+        [ZoomDesc("85%", 0.85f)]
+        Per_85 = 2,
+        [ZoomDesc("100%", 1f)]
+        Per_100 = 3,
+        [ZoomDesc("125%", 1.25f)]
+        Per_125 = 4,
+        [ZoomDesc("150%", 1.5f)]
+        Per_150 = 5,
+        [ZoomDesc("175%", 1.75f)]
+        Per_175 = 6,
+        [ZoomDesc("200%", 2f)]
+        Per_200 = 7,
+        [ZoomDesc("300%", 3f)]
+        Per_300 = 8,
+    }
+}

@@ -1,0 +1,19 @@
+using Avalonia;
+using MelveRel.DiagramMap.Core.Common;
+using MelveRel.DiagramMap.Core.Interface;
+using MelveRel.DiagramMap.Core.Model.Line.LineOper;
+
+namespace MelveRel.DiagramMap.Core.Model.Line.LineElement
+{
+    /// <summary>
+    /// A line whose line type is fixed to right-angled.
+    /// </summary>
+    public class RectangularLine : LineMeta
+    {
+        public RectangularLine()
+        {
+            m_lineStyle = LineType.Rectangular;
+        }
+    }
+
+}

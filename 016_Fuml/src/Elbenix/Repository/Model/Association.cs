@@ -1,0 +1,25 @@
+using Fuml.Syntax.StructuredClassifiers;
+using Fuml.Repository.Bpmn;
+using Fuml.Query;
+using Fuml.Semantics.Structures;
+
+namespace  Fuml.Elbenix.Repository.Model {
+
+    /// <summary>
+    /// Wraps a model association so repository queries see it as an IAssociation.
+    /// </summary>
+    public class Association: Classifier, IAssociation {
+
+        private Fuml.Syntax.StructuredClassifiers.Association association;
+
+        public Association(Fuml.Syntax.StructuredClassifiers.Association association, IRepositoryArtifact artifact)
+            : base(association, artifact) {
+            this.association = association;
+        }
+
+        public Fuml.Syntax.StructuredClassifiers.Association getDelegate() {
+            return association;
+        }
+	
+    }
+}

@@ -1,0 +1,9 @@
+namespace MelveRel.Engine.SequenceEngine.Semantics
+{
+    /// <summary>
+    /// Marker subtype of MessageEnd.
+    /// </summary>
+    public class Gate : MessageEnd
+    {
+    }
+}

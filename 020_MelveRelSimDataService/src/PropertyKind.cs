@@ -1,0 +1,18 @@
+using MelveRel.Sim.Interfaces;
+using System.Runtime.CompilerServices;
+namespace MelveRel.Sim.DataService
+{
+    // 定义一个枚举表示属性类型
+    public enum PropertyKind
+    {
+        /// <summary>
+        /// Being first, this is the default value, not None.
+        /// </summary>
+        ValueProperty,//表示普通类型，包括基本类型，强类型的结构体，
+        PartOrRefProperty,//指向对象/值，用于指向生成的对象
+        /// <summary>
+        /// For properties that are neither values nor parts/references.
+        /// </summary>
+        None
+    }
+}

@@ -1,0 +1,11 @@
+namespace MelveRel.Sim.Interfaces
+{
+    public interface ISequenceGenerator
+    {
+        string InstanceId { get; set; }
+
+        void GenerateSequence();
+
+        void Close();
+    }
+}

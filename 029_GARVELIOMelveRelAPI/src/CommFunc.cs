@@ -1,0 +1,23 @@
+using MelveRel.AppFrame.Interface;
+using MelveRel.DiagramMap.Core.Views;
+using Avalonia.Threading;
+using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.DataService;
+
+namespace GARVELIO.MelveRel.API
+{
+    public class CommFunc
+    {
+        public static Diagram GetCurrentDiagram(DataItem dataItem)
+        {
+            Dispatcher.UIThread.Invoke(() => { GlobalInterfaceController.Instance().MainViewOperate.OpenForm(dataItem, true); });
+            return GlobalInterfaceController.Instance().DiagramOperate.GetCurrentDiagram();
+        }
+
+        public static MapSetModel GetMapSet(DataItem dataItem)
+        {
+            Dispatcher.UIThread.Invoke(() => { GlobalInterfaceController.Instance().MainViewOperate.OpenForm(dataItem, true); });
+            return GlobalInterfaceController.Instance().DiagramOperate.GetCurrentMapSet();
+        }
+    }
+}

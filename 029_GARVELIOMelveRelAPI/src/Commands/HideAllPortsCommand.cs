@@ -1,0 +1,23 @@
+namespace GARVELIO.MelveRel.API.Commands;
+
+/// <summary>
+/// 隐藏元素的所有端口
+/// </summary>
+/// <param name="projectId">项目ID</param>
+/// <param name="diagramId">图表ID</param>
+/// <param name="shapeId">形状ID</param>
+public record HideAllPortsCommand(
+    string projectId, 
+    string diagramId, 
+    string shapeId
+) : MediatR.IRequest<ApiResponse<bool>> 
+{
+    /// <summary>项目ID</summary>
+    public string projectId { get; init; } = projectId;
+    
+    /// <summary>图表ID</summary>
+    public string diagramId { get; init; } = diagramId;
+    
+    /// <summary>形状ID</summary>
+    public string shapeId { get; init; } = shapeId;
+}

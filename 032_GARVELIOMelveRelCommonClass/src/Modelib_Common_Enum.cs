@@ -1,0 +1,207 @@
+using System;
+
+namespace GARVELIO.MelveRel.CommonClass
+{
+    /// <summary>
+    ///AttachIDChangedNoticeState
+    /// </summary>   
+    public enum AttachIDChangedNoticeState
+    {
+        NoNotice = 0,  //无备份，无通知
+        OnlyCompositeStructure = 1,  //仅复合结构一级，有备份，无通知
+        Notice = 2  //有通知，有备份
+    }
+
+    /// <summary>
+    ///ChangeSelectionState
+    /// </summary>
+    public enum ChangeSelectionState
+    {
+        Normal = 0,  //正常
+        Accepted = 1, //通过
+        Rejected = 2 //不通过
+    }
+
+    /// <summary>
+    /// Both is its own bit (4), not Source | Target, which gives 3, so Both must be tested
+    /// separately.
+    /// </summary>
+    [Flags]
+    public enum CompareSource
+    {
+        /// <summary>
+        /// 普通
+        /// </summary>
+        Normal = 0,
+        /// <summary>
+        /// 原版
+        /// </summary>
+        Source = 1,
+        /// <summary>
+        /// 比较
+        /// </summary>
+        Target = 2,
+        /// <summary>
+        /// 原版和比较
+        /// </summary>
+        Both = 4
+    }
+
+    /// <summary>
+    /// CriteriaItemType
+    /// </summary>   
+    public enum CriteriaItemType
+    {
+        Undefined = 0,  
+        Relation = 1, 
+        Property = 2, 
+        MetaChain = 3, 
+        Multiple = 4,
+        /// <summary>
+        /// 关系 and 属性 are separate values (5, 6), not aliases of Relation (1) and Property (2).
+        /// </summary>
+        关系 = 5,
+        属性 = 6
+    }
+
+    /// <summary>
+    /// DataOperate
+    /// </summary>
+    public enum DataOperate
+    {
+        Add = 0,
+        Update = 1,
+        Delete = 2
+    }
+
+    /// <summary>
+    ///DifferentType
+    /// </summary>
+    public enum DifferentType
+    {
+        Normal = 0,  //正常
+        Add = 1, //增加
+        Delete = 2, //删除
+        Modify = 3 //变化
+    }
+
+    /// <summary>
+    /// 方向类型
+    /// </summary>
+    [Serializable]
+    public enum DirectionType
+    {
+        /// <summary>
+        /// Serializable with explicit numbers; keep them fixed so stored directions read back the
+        /// same.
+        /// </summary>
+        DIRECT = 0, // 直
+
+        OPPOSITE = 1, // 反
+
+        BOTH = 2 // 双向
+    }
+
+    /// <summary>
+    /// Members follow DragPosition in the same order, so both share the numbers None = 0 through
+    /// After = 3.
+    /// </summary>
+    public enum DragInsertPosition
+    {
+        None,     // 不允许插入
+        AsChild,  // 作为子节点插入
+        Before,   // 在目标节点之前插入
+        After     // 在目标节点之后插入
+    }
+
+    /// <summary>
+    /// DragNodeType
+    /// </summary>
+    public enum DragNodeType
+    {
+        None,//无
+        SingleNode,//单节点
+        MultiNode,//多节点
+        ModelibNode//3d模型节点
+    }
+
+    public enum DragPosition
+    {
+        None,     // 无放置目标
+        AsChild,  // 作为子节点
+        Before,   // 放置在目标节点之前
+        After     // 放置在目标节点之后
+    }
+
+    /// <summary>
+    /// 元素分类类型
+    /// </summary>
+    public enum ElementClassType
+    {
+        PropertyManager = 0, //属性属性管理
+        ElementListProperty, //节点列表属性类型
+        StringProperty, //字符串属性
+        NumberProperty, // 数值属性
+        BooleanProperty, // 布尔属性
+        ChoiceProperty,//选项属性
+        ElementProperty //节点属性
+    }
+
+    public enum ElementConditionType
+    {
+        ElementType = 0, // 元素类型
+        Property // 属性
+    }
+
+    /// <summary>
+    /// 枚举数据类型
+    /// </summary>
+    public enum EnumDataType
+    {
+        /// <summary>
+        /// Later members take implicit values by position, so Element is 1 and BHGuider is 13;
+        /// inserting a member shifts every later value.
+        /// </summary>
+        None = 0, // 什么也不是
+        Element, // 元素
+        Diagram, // 图表
+        Relation, // 依赖关系
+        Package, // 目录
+        Virtual, // 虚拟目录
+        Hyperlink, // 超级链接
+        Matrix, // 矩阵
+        Table, // 数据表
+        Project,// 项目
+        RelationMap,//关联图
+        Gantt,//甘特图
+        UAFGrid,//UAFGrid
+        BHGuider,//不可逆转图
+    }
+
+    /// <summary>
+    /// 语义形式类型
+    /// </summary>
+    [Serializable]
+    public enum ExpressionType
+    {
+        /// <summary>
+        /// Explicit numbers for a serializable enum; a new kind should take the next free number,
+        /// 8.
+        /// </summary>
+        relationExpressionSpecification = 0,// 关系表达式规范
+
+        dslRelationExpressionSpecification = 1,
+
+        interpretElementExpressionSpecification = 2,// 解释元素表达式规范
+
+        propertyExpressionSpecification = 3,// 属性表达式规范
+
+        makeInlineExpressionSpecification = 4,// 制作内联表达式规范
+
+        metaChainExpressionSpecification = 5,
+
+        tagExpressionSpecification = 6,
+
+        associationExpressionSpecification = 7,// 关联表达式规范
+    } // 枚举结束
+}

@@ -1,0 +1,335 @@
+using System;
+
+namespace GARVELIO.MelveRel.CommonClass;
+
+public enum ImExportFileType
+{
+	Matlab,
+	Modelica,
+	FMU,
+	IDE,
+	ICD,
+	ReqIF,
+	Simulink
+}
+
+public enum LinesDashStyle
+{
+	Solid,
+	Dash,
+	Dot,
+	DashDot,
+	DashDotDot,
+	Custom
+}
+
+public enum MapUpdateType
+{
+	None,
+	Caption
+}
+
+public enum MatrixRelationType
+{
+	/// <summary>
+	/// Numbering starts at 1, so 0 has no name yet is the default value. Each relation takes an odd
+	/// RowToCol and the next even ColToRow, e.g. Satisfy is 13 and 14.
+	/// </summary>
+	RelatedRowToCol = 1,
+	RelatedColToRow,
+	GeneralRowToCol,
+	GeneralColToRow,
+	RealizeRowToCol,
+	RealizeColToRow,
+	ExposeRowToCol,
+	ExposeColToRow,
+	ImportRowToCol,
+	ImportColToRow,
+	AssignRowToCol,
+	AssignColToRow,
+	SatisfyRowToCol,
+	SatisfyColToRow,
+	DeriveRowToCol,
+	DeriveColToRow,
+	SpecifyRowToCol,
+	SpecifyColToRow,
+	VerifyRowToCol,
+	VerifyColToRow,
+	DependentRowToCol,
+	DependentColToRow,
+	TrackRowToCol,
+	TrackColToRow,
+	CopyRowToCol,
+	CopyColToRow,
+	FitRowToCol,
+	FitColToRow,
+	BindingConnectorRowToCol,
+	BindingConnectorColToRow,
+	ConnectorRowToCol,
+	ConnectorColToRow,
+	ItemFlowRowToCol,
+	ItemFlowColToRow,
+	DirectedAssociationRowToCol,
+	DirectedAssociationColToRow,
+	PartAssociationRowToCol,
+	PartAssociationColToRow,
+	DirectedPartAssociationRowToCol,
+	DirectedPartAssociationColToRow,
+	SharedAssociationRowToCol,
+	SharedAssociationColToRow,
+	DerectionSharedAssociationRowToCol,
+	DerectionSharedAssociationColToRow,
+	InstanceLinkRowToCol,
+	InstanceLinkColToRow,
+	TransitionRowToCol,
+	TransitionColToRow,
+	ControlFlowRowToCol,
+	ControlFlowColToRow,
+	ObjectFlowRowToCol,
+	ObjectFlowColToRow,
+	IncludeRowToCol,
+	IncludeColToRow,
+	ExtendedRowToCol,
+	ExtendedColToRow
+}
+
+/// <summary>
+/// Flags: DataModify | MapModify = 3 means both kinds changed; Normal = 0 means neither.
+/// </summary>
+[Flags]
+public enum ModifyType
+{
+	Normal = 0,
+	DataModify = 1,
+	MapModify = 2
+}
+
+public enum NodeLevel
+{
+	Parent,
+	Peer,
+	Child
+}
+
+public enum NumberingScheme
+{
+	Consecutive,
+	MultiLevel
+}
+
+public enum OperateAreaType
+{
+	ModelValidation,
+	Simulation,
+	All
+}
+
+public enum PluginDownloadKind
+{
+	URL,
+	Import,
+	Server
+}
+
+public enum ProjectMode
+{
+	Person,
+	Team,
+	View
+}
+
+public enum PropertyTabType
+{
+	Specification,
+	HyperLink
+}
+
+[Serializable]
+public enum PropertyType
+{
+	umlProperty = 0,
+	stereotypeProperty = 1
+}
+
+public enum RelationDirection
+{
+	OnlyIn,
+	OnlyOut,
+	InAndOut
+}
+
+public enum RepositoryRefreshType
+{
+	Name,
+	Owner,
+	HyperLink,
+	MapElement,
+	AddElement,
+	DeleteElement,
+	PropertyForm,
+	PropertyArea,
+	MatrixForm,
+	PropertyFriend,
+	Creating,
+	Selected,
+	NoneProperties,
+	Default,
+	Tag,
+	Stereotype
+}
+
+public enum ResourceType
+{
+	Plugin,
+	Profile,
+	Sample,
+	Template
+}
+
+[Serializable]
+public enum SharedDataItemTypes
+{
+	None = 0,
+	Copy = 1,
+	Cut = 2
+}
+
+public enum ShortcutArea
+{
+	Menu,
+	Tree,
+	Canvas
+}
+
+/// <summary>
+/// Values come from position, starting at 0 with CreatNewProject; reordering changes every later
+/// number.
+/// </summary>
+public enum ShortcutType
+{
+	CreatNewProject,
+	OpenProject,
+	SaveProject,
+	CloseProject,
+	Refresh,
+	Undo,
+	Redo,
+	TreeRename,
+	TreeCopy,
+	TreePaste,
+	TreeDeleteModel,
+	TreeProperty,
+	MapCopy,
+	MapPaste,
+	MapDeleteModel,
+	MapRemoveElement,
+	MapZoomIn,
+	MapZoomOut,
+	MapZoomAjust,
+	MapGraphicNomal,
+	MapFixedToProjectTree,
+	MapSelectAll,
+	MapPlacedTurningPoint,
+	MapTextWrap,
+	MapLineOptimize,
+	MatrixDeleteModel,
+	MatrixRemoveModel,
+	MatrixUp,
+	MatrixDown,
+	MatrixLeft,
+	MatrixRight,
+	MatrixFixedToProjectTree
+}
+
+/// <summary>
+/// Flags and serializable: states combine by OR, e.g. CompositeState | OrthogonalState = 6.
+/// </summary>
+[Serializable]
+[Flags]
+public enum StateType
+{
+	Normal = 0,
+	SimpleState = 1,
+	CompositeState = 2,
+	OrthogonalState = 4,
+	SubmachineState = 8
+}
+
+public enum TableDisplayMode
+{
+	CompleteTree,
+	CompactTree,
+	List
+}
+
+public enum TaggedValueStyle
+{
+	DoNotDisplay,
+	InHeader,
+	InCompartment
+}
+
+public enum TreeNodeStatus
+{
+	NewCreatedFromTree,
+	NewCreatedFromView
+}
+
+/// <summary>
+/// Values are powers of two for combining by OR, e.g. Bold | Error = 0x12; without [Flags],
+/// ToString of such a combination gives the number.
+/// </summary>
+public enum TreeNodeStyle
+{
+	Normal = 0,
+	Gray = 1,
+	Bold = 2,
+	Italic = 4,
+	Share = 8,
+	Error = 0x10,
+	Warning = 0x20,
+	Info = 0x40,
+	Debug = 0x80,
+	Used = 0x100,
+	Unload = 0x200,
+	Accepted = 0x400,
+	Rejected = 0x800,
+	Contains = 0x1000
+}
+
+public enum TreeOperate
+{
+	Normal,
+	Copy,
+	OnlyMount,
+	SpecialMount,
+	NotTriggerMap,
+	Hide,
+	DeleteAlone
+}
+
+/// <summary>
+/// None is 0, the default; the other members are numbered by position.
+/// </summary>
+public enum ValueCategory
+{
+	None,
+	LiteralNull,
+	LiteralString,
+	LiteralInteger,
+	LiteralBoolean,
+	LiteralReal,
+	LiteralUnlimitedNatural,
+	LiteralSpecification,
+	IntanceValue,
+	Expressions,
+	OpaqueExpressions,
+	TimeExpression,
+	StringExpression,
+	Interval,
+	TimeInterval,
+	Duration,
+	DurationInterval,
+	Complex,
+	ElementValue
+}

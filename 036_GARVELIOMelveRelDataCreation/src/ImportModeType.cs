@@ -1,0 +1,10 @@
+namespace GARVELIO.MelveRel.DataCreation;
+/// <summary>
+/// Kinds of element an import can produce.
+/// </summary>
+public enum ImportModeType
+{
+    Requirement,
+    Block,
+    Instance
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
+{
+    [Serializable]
+    public class UnionExpressionSpecification
+    {
+        [XmlAttribute("xsitype")]
+        public string xsitype { get; set; }
+
+        [XmlElement("taggedValues")]
+        public TaggedValues taggedValues { get; set; }
+
+        /// <summary>
+        /// Each item is a repeated &lt;value&gt; element directly under this one, with no wrapper.
+        /// </summary>
+        [XmlElement("value")]
+        public List<callExpressionSpecification> value { get; set; }
+
+    }
+}

@@ -1,0 +1,20 @@
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+using ReactiveUI;
+using ReactiveUI.Avalonia;
+using GARVELIO.MelveRel.Modelib.ViewModels;
+
+namespace GARVELIO.MelveRel.Modelib.Views;
+
+public partial class ModelibAdminLoginView : ReactiveWindow<ModelibAdminLoginViewModel>
+{
+    public ModelibAdminLoginView()
+    {
+        InitializeComponent();
+        this.WhenActivated((disposables) =>
+        {
+            ViewModel!.RequestClose += obj => this.Close(obj);
+        });
+       
+    }
+}

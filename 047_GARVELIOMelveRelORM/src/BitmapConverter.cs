@@ -1,0 +1,9 @@
+using Avalonia.Data.Converters;
+using Avalonia.Media;
+
+namespace GARVELIO.MelveRel.ORM
+{
+    class BitmapConverter
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.Media;
+using MelveRel.Collaboration.Model.CommonApi.ToolsApi;
+using GARVELIO.MelveRel.Language;
+using GARVELIO.MelveRel.PubControl.ExtendControl;
+using Avalonia.Controls.Primitives;
+using GARVELIO.MelveRel.CommonClass.Globals;
+namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViews
+{
+    public partial class UcUsageInDiagramsView :UserControl
+    {
+
+
+
+        /// <summary>
+        /// DataContext comes from the host and must expose BaseTable and OpenCommand, which are
+        /// bound by reflection at runtime.
+        /// </summary>
+        public UcUsageInDiagramsView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

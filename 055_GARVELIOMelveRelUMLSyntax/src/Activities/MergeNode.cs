@@ -1,0 +1,8 @@
+namespace GARVELIO.MelveRel.UMLSyntax.Activities {
+
+    public class MergeNode : ControlNode {
+
+        public MergeNode() {
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Interface;
+using GARVELIO.MelveRel.Extend;
+
+namespace GARVELIO.MelveRel.ValidationRuleImpl;
+
+/// <summary>
+/// Fails when the NoBuffer and Overwrite stereotypes are both applied to the element.
+/// </summary>
+public class NoOverwritewithnoBuffer : AbstractValidationRuleImpl
+{
+    public override bool Validate(DataItem dataItem)
+    {
+        var ids = new[] { "NoBuffer".ToStereotypeId(), "Overwrite".ToStereotypeId() };
+        // Returns false, a failure, when the stereotype lookup reports the pair as applied.
+        return !DataExtends.IsApplyStereotypes(SingleApp.Instance().CurrentWork, dataItem, ids);
+    }
+}

@@ -1,0 +1,14 @@
+using MelveRel.AppFrame.Interface;
+
+namespace GARVELIO.MelveRel.ValidationRuleImpl;
+
+/// <summary>
+/// Always passes; no condition is evaluated.
+/// </summary>
+public class OperationalMessageconnectsIncorrectParts : AbstractValidationRuleImpl
+{
+    public override bool Validate(DataItem dataItem)
+    {
+        return true;
+    }
+}
