@@ -1,5 +1,5 @@
 using MelveRel.AppFrame.UI.ViewModels;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 
 namespace MelveRel.AppFrame.UI;
 

@@ -1,7 +1,7 @@
 using MelveRel.Collaboration.Impl.BranchViewModels;
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 
 namespace MelveRel.Collaboration.Impl
 {

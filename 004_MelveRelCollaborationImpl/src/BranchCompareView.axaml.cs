@@ -1,6 +1,6 @@
 using MelveRel.Collaboration.Impl.BranchViewModels;
 using MelveRel.AppFrame.UI.ViewModels;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
 using Avalonia.Interactivity;

@@ -1,7 +1,7 @@
 using MelveRel.Collaboration.Impl.BranchViewModels;
 using Avalonia.Controls;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 
 namespace MelveRel.Collaboration.Impl;
 

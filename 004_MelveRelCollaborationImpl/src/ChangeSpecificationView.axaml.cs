@@ -2,7 +2,7 @@ using MelveRel.Collaboration.Impl.ViewModels;
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 
 namespace MelveRel.Collaboration.Impl;
 

@@ -1,6 +1,6 @@
 #pragma warning disable CS0105
 using Avalonia.Controls;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

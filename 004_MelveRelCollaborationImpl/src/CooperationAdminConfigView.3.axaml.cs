@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Input;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Sydevik.Qualera.Collaboration.Client.ViewModels;
 using GARVELIO.MelveRel.ConfigurationCache;
 using Sydevik.Qualera.Collaboration.Model;

@@ -4,7 +4,7 @@ using Avalonia.Input;
 using Avalonia;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Sydevik.Qualera.Collaboration.Client.ViewModels;
 using System.Reactive.Linq;
 using GARVELIO.MelveRel.CommonClass;

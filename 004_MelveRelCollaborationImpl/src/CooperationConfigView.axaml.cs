@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using MelveRel.Collaboration.Impl.ViewModels;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 
 namespace MelveRel.Collaboration.Impl;
 

@@ -1,6 +1,6 @@
 using MelveRel.Collaboration.Impl.ViewModels;
 using Avalonia.Interactivity;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using ReactiveUI;
 
 namespace MelveRel.Collaboration.Impl;

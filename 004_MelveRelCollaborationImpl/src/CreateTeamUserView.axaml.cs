@@ -1,5 +1,5 @@
 using MelveRel.Collaboration.Impl.ViewModels;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using ReactiveUI;
 namespace MelveRel.Collaboration.Impl;
 

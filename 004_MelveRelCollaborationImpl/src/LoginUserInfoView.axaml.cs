@@ -3,7 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using MelveRel.Collaboration.Impl.ViewModels;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 
 namespace MelveRel.Collaboration.Impl;
 

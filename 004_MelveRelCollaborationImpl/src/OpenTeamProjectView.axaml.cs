@@ -1,7 +1,7 @@
 namespace MelveRel.Collaboration.Impl;
 
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;

@@ -1,7 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using MelveRel.Collaboration.Impl.BranchViewModels;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using ReactiveUI;

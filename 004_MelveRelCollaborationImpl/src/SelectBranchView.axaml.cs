@@ -1,6 +1,6 @@
 using MelveRel.Collaboration.Impl.BranchViewModels;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 
 namespace MelveRel.Collaboration.Impl;
 

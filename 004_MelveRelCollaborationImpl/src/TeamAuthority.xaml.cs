@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using MelveRel.Collaboration.Impl.ViewModels;
 using MelveRel.AppFrame.Interface.Models.Authentication.ViewModels;
 using ReactiveUI;

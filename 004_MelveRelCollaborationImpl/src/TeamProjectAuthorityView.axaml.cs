@@ -3,7 +3,7 @@ using Avalonia.Input;
 using Avalonia.VisualTree;
 using MelveRel.Collaboration.Impl.ViewModels;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using System.Linq;
 
 namespace MelveRel.Collaboration.Impl

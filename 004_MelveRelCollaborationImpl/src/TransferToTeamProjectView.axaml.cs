@@ -1,6 +1,6 @@
 using Avalonia.Markup.Xaml;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using MelveRel.Collaboration.Impl.ViewModels;
 
 namespace MelveRel.Collaboration.Impl;

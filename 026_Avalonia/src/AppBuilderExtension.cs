@@ -9,7 +9,7 @@ namespace Avalonia
         {
             // The avares URI names this assembly's Assets/Fonts folder, and the part after '#'
             // picks the family; renaming the assembly or folder breaks lookup.
-            var fontUri = "avares://Quick.AvaloniaFonts.SourceHanSansCN/Assets/Fonts#Source Han Sans CN";
+            var fontUri = "avares://Quick.AvaloniaFonts.SourceHanSansCN/Assets/Fonts#Noto Sans CJK SC";
             // The same family serves as default and sole fallback, so glyphs missing from other
             // fonts also render with it.
             return appBuilder.With(new FontManagerOptions()

@@ -1,7 +1,7 @@
 using System.Reactive.Disposables;
 using Avalonia.Interactivity;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 
 namespace GARVELIO.MelveRel.Matlab;
 

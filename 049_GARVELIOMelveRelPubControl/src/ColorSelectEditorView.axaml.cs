@@ -4,7 +4,7 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using DynamicData.Binding;
 using ReactiveUI;
 using Ursa.Controls;

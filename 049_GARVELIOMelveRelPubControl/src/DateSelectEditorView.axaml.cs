@@ -1,6 +1,6 @@
 namespace GARVELIO.MelveRel.PubControl;
 
-public partial class DateSelectEditorView : ReactiveUI.Avalonia.ReactiveWindow<DateSelectEditorViewModel>
+public partial class DateSelectEditorView : Avalonia.ReactiveUI.ReactiveWindow<DateSelectEditorViewModel>
 {
     public DateSelectEditorView()
     {

@@ -14,7 +14,7 @@ using Avalonia.Platform;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.UniversalCommand;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Ursa.Controls;
 using GARVELIO.MelveRel.AppFrame.Controls.WPFCustomControl.ColorSelectControl;
 using GARVELIO.MelveRel.CommonClass;
@@ -23,7 +23,7 @@ using GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel;
 
 namespace GARVELIO.MelveRel.PubControl;
 
-public partial class LineStyleEditView : ReactiveUI.Avalonia.ReactiveWindow<LineStyleEditViewModel>
+public partial class LineStyleEditView : Avalonia.ReactiveUI.ReactiveWindow<LineStyleEditViewModel>
 {
     private PixelPoint MousePosition;
 

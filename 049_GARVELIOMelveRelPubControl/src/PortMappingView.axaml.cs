@@ -1,4 +1,4 @@
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Avalonia.Markup.Xaml;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using MelveRel.Controls.TreeMap.Controls;

@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Ursa.Controls;
 using GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel;
 using GARVELIO.MelveRel.PubControl.CreateWizard.CreateViews;

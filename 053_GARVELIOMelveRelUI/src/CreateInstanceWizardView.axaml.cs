@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Avalonia.Markup.Xaml;
 using GARVELIO.MelveRel.UI.CreateInstance.ViewModels;
 

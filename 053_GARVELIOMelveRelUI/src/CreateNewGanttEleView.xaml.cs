@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using System.Reactive.Linq;
 using Ursa.Controls;
 using GARVELIO.MelveRel.UI.GanttChart.ViewModels;

@@ -11,7 +11,7 @@ using GARVELIO.MelveRel.UI.Presentation.ViewModels;
 
 namespace GARVELIO.MelveRel.UI
 {
-    public partial class PresentationView : ReactiveUI.Avalonia.ReactiveWindow<PresentationViewModel>
+    public partial class PresentationView : Avalonia.ReactiveUI.ReactiveWindow<PresentationViewModel>
     {
         public PresentationView()
         {

@@ -2,7 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
 using GARVELIO.MelveRel.CommonClass;

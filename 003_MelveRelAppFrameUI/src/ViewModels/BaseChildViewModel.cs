@@ -4,7 +4,7 @@ using MelveRel.AppFrame.UI.Interface;
 using MelveRel.AppFrame.UI.UniDock;
 using MelveRel.AppFrame.UI.ViewModels;
 using Avalonia.Media.Imaging;
-using Dock.Model.ReactiveUI.Controls;
+using Dock.Model.Avalonia.Controls;
 using ReactiveUI;
 using System.Reactive;
 

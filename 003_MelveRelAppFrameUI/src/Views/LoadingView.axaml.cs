@@ -4,7 +4,7 @@ using Avalonia.Input;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.UI.ViewModels;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 
 namespace MelveRel.AppFrame.UI.Views;
 

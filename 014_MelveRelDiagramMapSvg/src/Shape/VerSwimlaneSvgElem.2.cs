@@ -7,7 +7,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
     /// A vertical swimlane: a fill with no border, then an outline open at the bottom and a divider
     /// below the header.
     /// </summary>
-    public class VerSwimlaneSvgElem : BaseShapeSvgElem
+    public partial class VerSwimlaneSvgElem : BaseShapeSvgElem
     {
         protected int m_headHeight = 0;
 

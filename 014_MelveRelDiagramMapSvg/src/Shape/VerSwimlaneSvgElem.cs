@@ -4,7 +4,7 @@ using Avalonia;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
-    public class VerSwimlaneSvgElem : BaseShapeSvgElem
+    public partial class VerSwimlaneSvgElem : BaseShapeSvgElem
     {
         /// <summary>
         /// Vertical swimlane labels are laid out horizontally.
@@ -39,15 +39,6 @@ namespace MelveRel.DiagramMap.Svg.Shape
             }
 
             return base.GetAllTextSvgString();
-        }
-        protected override string FormOtherNode(out string defs)
-        {
-            defs = string.Empty;
-            // A line across the lane divides the header of height m_headHeight from the body.
-            Point pt1 = new Point(Location.X, Location.Y + m_headHeight);
-            Point pt2 = new Point(pt1.X + Width, pt1.Y);
-            string str = GetLineSvgFormat(pt1, pt2) + GetBorderStyle() + GetBelongIDString(ID) + "/>\n";
-            return str;
         }
     }
 }

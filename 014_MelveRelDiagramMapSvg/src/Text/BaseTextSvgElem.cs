@@ -121,7 +121,7 @@ namespace MelveRel.DiagramMap.Svg.Text
             // "(A)".
             if ((!string.IsNullOrEmpty(prefix)) || (!string.IsNullOrEmpty(suffix)) || (!string.IsNullOrEmpty(text)))
             {
-                Text = XmlEscape(prefix + text + suffix);
+                Text = prefix + text + suffix;
             }
         }
 
@@ -399,7 +399,7 @@ namespace MelveRel.DiagramMap.Svg.Text
                 }
                 // Guillemet text with more than one «…» segment is split on CRLF, and empty lines
                 // are dropped. For example, "«a»\r\n«b»" gives two tspans.
-                string[] strs = Text.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] strs = text.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                 return FormTspanTextString(strs);
             }
             else

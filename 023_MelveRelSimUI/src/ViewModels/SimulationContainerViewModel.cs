@@ -27,7 +27,7 @@ using MelveRel.Sim.UI.Services;
 using MelveRel.Sim.UI.Views;
 using MelveRel.Sim.UserControls.Views;
 using MelveRel.Sim.UserControls.ViewModels;
-using Dock.Model.ReactiveUI.Core;
+using Dock.Model.Avalonia.Core;
 using Fuml.Elbenix.Repository.Model;
 using MelveRel.Engine.SchedulingEngine;
 using MelveRel.Engine.SchedulingEngine.DC;

@@ -13,7 +13,7 @@ using MelveRel.Sim.DataService;
 using MelveRel.Sim.Interfaces;
 using MelveRel.Sim.Interfaces.Models;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using System.Reactive.Linq;
 using MelveRel.AppFrame.Core.Extends;
 

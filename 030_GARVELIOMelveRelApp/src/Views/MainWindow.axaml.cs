@@ -11,7 +11,7 @@ using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Matlab;
 using GARVELIO.MelveRel.ShortcutService;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using System;
 using System.IO;
 using System.Threading.Tasks;

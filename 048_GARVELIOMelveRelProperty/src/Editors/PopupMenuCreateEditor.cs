@@ -8,7 +8,7 @@ using Avalonia;
 using Avalonia.Interactivity;
 using Avalonia.Media.Imaging;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using System.Collections.Generic;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Command.WholeCommand;

@@ -9,7 +9,7 @@ using Avalonia.LogicalTree;
 using Avalonia.Platform;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Property.ViewModels;
 

@@ -10,7 +10,7 @@ using Avalonia.Threading;
 using AvRichTextBox;
 using MelveRel.Collaboration.Model;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Ursa.Controls;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Property.ViewModels;

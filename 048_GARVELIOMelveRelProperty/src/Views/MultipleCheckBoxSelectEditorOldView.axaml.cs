@@ -3,7 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using System;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Property.ViewModels;

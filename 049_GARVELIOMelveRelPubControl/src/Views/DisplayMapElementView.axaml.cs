@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 

@@ -3,7 +3,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,7 @@ using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.UI.Extends;
 using MelveRel.AppFrame.Core;
 using Avalonia.Threading;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Ursa.Controls;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.DataService.Converters;

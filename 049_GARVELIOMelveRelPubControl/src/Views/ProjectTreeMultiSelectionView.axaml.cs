@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using System.Reactive.Linq;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.PubControl.ViewModels;

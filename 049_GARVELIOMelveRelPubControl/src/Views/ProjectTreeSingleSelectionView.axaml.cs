@@ -3,7 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Notifications;
 using Avalonia.Interactivity;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using System.Reactive.Linq;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;

@@ -1,4 +1,4 @@
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using GARVELIO.MelveRel.PubControl.ViewModels;

@@ -1,5 +1,5 @@
 using Avalonia.Interactivity;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 
 namespace GARVELIO.MelveRel.PubControl.Views;

@@ -8,7 +8,7 @@ using Avalonia.Platform.Storage;
 using Avalonia;
 using System;
 using GARVELIO.MelveRel.Reqif.ViewModels;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 
 namespace GARVELIO.MelveRel.Reqif.Views;
 

@@ -47,7 +47,7 @@ using GARVELIO.MelveRel.Language;
 using GARVELIO.MelveRel.Property.Dialogs;
 using GARVELIO.MelveRel.Property.ShowContent;
 using GARVELIO.MelveRel.Window;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 
 namespace GARVELIO.MelveRel.UI.ViewModels;
 //仿文档、仿报表的表格控件中无属性复用，所以在这边也放到一起

@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Platform;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using System.Reactive.Disposables;
 using GARVELIO.MelveRel.UI.ViewModels;
 

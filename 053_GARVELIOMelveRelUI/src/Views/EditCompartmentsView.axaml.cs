@@ -4,7 +4,7 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Interface;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using System;
 using System.Collections.Generic;
 using System.Linq;

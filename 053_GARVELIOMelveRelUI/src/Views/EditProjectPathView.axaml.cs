@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using System.Linq;
 using GARVELIO.MelveRel.PubControl;
 using GARVELIO.MelveRel.UI.ViewModels;

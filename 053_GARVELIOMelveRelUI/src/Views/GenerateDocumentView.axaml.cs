@@ -2,7 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using GARVELIO.MelveRel.UI.ViewModels;
 using GARVELIO.MelveRel.CommonClass;
 using MelveRel.AppFrame.UI.ViewModels;

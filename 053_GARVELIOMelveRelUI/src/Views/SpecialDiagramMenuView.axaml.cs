@@ -6,7 +6,7 @@ using Avalonia;
 using Avalonia.Layout;
 using Avalonia.VisualTree;
 using GARVELIO.MelveRel.UI.ViewModels;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Avalonia.Threading;
 using System.Linq;
 

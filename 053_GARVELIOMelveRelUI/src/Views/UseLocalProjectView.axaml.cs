@@ -3,7 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Ursa.Controls;
 using GARVELIO.MelveRel.DataService.Services;
 using GARVELIO.MelveRel.UI.ViewModels;

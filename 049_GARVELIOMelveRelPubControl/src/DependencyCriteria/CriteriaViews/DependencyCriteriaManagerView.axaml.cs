@@ -11,7 +11,7 @@ using GARVELIO.MelveRel.DataService.Converters;
 using GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel;
 using GARVELIO.MelveRel.Extend.ExtendInterface;
 using Avalonia.VisualTree;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 
 namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViews
 {

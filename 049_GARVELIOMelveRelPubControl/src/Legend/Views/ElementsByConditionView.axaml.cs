@@ -1,10 +1,10 @@
 using System;
 using Avalonia.Controls;
 
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.PubControl.Legend.ViewModels;
-using static ReactiveUI.Avalonia.ReactiveWindow<GARVELIO.MelveRel.PubControl.Legend.ViewModels.ElementsByConditionViewModel>;
+using static Avalonia.ReactiveUI.ReactiveWindow<GARVELIO.MelveRel.PubControl.Legend.ViewModels.ElementsByConditionViewModel>;
 
 namespace GARVELIO.MelveRel.PubControl.Legend.Views;
 public partial class ElementsByConditionView : ReactiveWindow<ElementsByConditionViewModel>

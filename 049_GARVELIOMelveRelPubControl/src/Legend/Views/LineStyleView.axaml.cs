@@ -3,7 +3,7 @@ using Avalonia.Collections;
 using Avalonia.Controls;
 using Avalonia.Media;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using GARVELIO.MelveRel.PubControl.Legend.ViewModels;
 
 namespace GARVELIO.MelveRel.PubControl.Legend.Views;

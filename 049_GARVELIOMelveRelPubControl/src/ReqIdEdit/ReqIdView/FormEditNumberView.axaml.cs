@@ -2,7 +2,7 @@ using MelveRel.AppFrame.UI.ViewModels;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Ursa.Controls;
 using GARVELIO.MelveRel.PubControl.ReqIdEdit.ReqIdViewModel;
 

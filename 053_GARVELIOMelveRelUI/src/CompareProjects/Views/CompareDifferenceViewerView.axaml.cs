@@ -2,7 +2,7 @@ using MelveRel.AppFrame.UI;
 using MelveRel.AppFrame.UI.UniDock;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using GARVELIO.MelveRel.UI.CompareProjects.ViewModels;
 
 namespace GARVELIO.MelveRel.UI.CompareProjects.Views

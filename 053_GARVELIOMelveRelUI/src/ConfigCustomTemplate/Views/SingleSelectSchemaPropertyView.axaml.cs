@@ -3,7 +3,7 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using MelveRel.AppFrame.UI.Avalonia;
 using MelveRel.AppFrame.UI.ViewModels;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using GARVELIO.MelveRel.UI.ConfigCustomTemplate.ViewModels;
 
 namespace GARVELIO.MelveRel.UI.ConfigCustomTemplate.Views

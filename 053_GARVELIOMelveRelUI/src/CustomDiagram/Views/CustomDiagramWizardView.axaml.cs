@@ -1,5 +1,5 @@
 using Avalonia.Controls;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using Ursa.Controls;
 using GARVELIO.MelveRel.UI.CustomDiagram.ViewModels;
 

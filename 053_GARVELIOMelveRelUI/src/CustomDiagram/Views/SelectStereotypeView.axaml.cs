@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using GARVELIO.MelveRel.UI.CustomDiagram.ViewModels;
 
 namespace GARVELIO.MelveRel.UI.CustomDiagram.Views;

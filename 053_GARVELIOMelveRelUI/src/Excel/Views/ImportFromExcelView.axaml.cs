@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 using ReactiveUI;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using GARVELIO.MelveRel.UI.Excel.ViewModels;
 
 namespace GARVELIO.MelveRel.UI.Excel.Views;

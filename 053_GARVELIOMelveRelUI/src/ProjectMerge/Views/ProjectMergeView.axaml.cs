@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using ReactiveUI.Avalonia;
+using Avalonia.ReactiveUI;
 using MelveRel.AppFrame.UI.ViewModels;
 using GARVELIO.MelveRel.Interface;
 using Ursa.Controls;

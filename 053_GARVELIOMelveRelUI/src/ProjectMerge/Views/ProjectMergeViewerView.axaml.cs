@@ -5,7 +5,7 @@ using Avalonia.Controls;
 
 namespace GARVELIO.MelveRel.UI.ProjectMerge.Views
 {
-    public partial class ProjectMergeViewerView : ReactiveUI.Avalonia.ReactiveWindow<GARVELIO.MelveRel.UI.ProjectMerge.ViewModels.ProjectMergeViewerViewModel>
+    public partial class ProjectMergeViewerView : Avalonia.ReactiveUI.ReactiveWindow<GARVELIO.MelveRel.UI.ProjectMerge.ViewModels.ProjectMergeViewerViewModel>
     {
         /// <summary>
         /// Set only by OK or by a confirmed prompt; Window_Closing lets the close through only when
