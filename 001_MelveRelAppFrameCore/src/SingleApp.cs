@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.Interface.IO;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core.ServiceLocator;
 using MelveRel.AppFrame.Core.ResourceService;
@@ -461,7 +460,7 @@ namespace MelveRel.AppFrame.Core
             /// The handler added in Instance() starts its loads on Initalized, so it depends on the
             /// resources already being loaded.
             /// </summary>
-            public void InitalizeService()
+            public override void InitalizeService()
             {
                 Initalizing?.Invoke(this, EventArgs.Empty);
                 (ResourceManager as IService)?.InitalizeService();
@@ -472,7 +471,7 @@ namespace MelveRel.AppFrame.Core
             /// Mirrors the initialization order. Releasing fires before resources are freed, and
             /// Released fires after.
             /// </summary>
-            public void ReleaseService()
+            public override void ReleaseService()
             {
                 Releasing?.Invoke(this, EventArgs.Empty);
                 (ResourceManager as IService)?.ReleaseService();

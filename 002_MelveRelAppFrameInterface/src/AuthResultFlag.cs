@@ -11,6 +11,7 @@ namespace MelveRel.AppFrame.Interface
     {
         False = -1,
         Error = 0,
-        True = 1
+        True = 1,
+        Success = True
     }
 }

@@ -23,6 +23,17 @@ namespace MelveRel.AppFrame.Interface
         PrimitiveType,
         DataType,
         ValueType,
+        Metaclass,
+        Stereotype,
+        Type,
+        // Other names of the kinds above.
+        Bool = Boolean,
+        Int = Integer,
+        Float = Real,
+        Enum = Enumeration,
+        SignalDataType = ValueType,
+        DataItem = Metaclass,
+        Default = None,
     }
 
     /// <summary>
@@ -145,6 +156,16 @@ namespace MelveRel.AppFrame.Interface
         /// 元模型的可视化容器-甘特图
         /// </summary>
         Gantt,
+        // Other names of the categories above.
+        COMMON_Property = Element,
+        COMMON_Relation = Relation,
+        COMMON_Diagram = Diagram,
+        COMMON_Table = Table,
+        COMMON_Matrix = Matrix,
+        COMMON_RelationMap = RelationMap,
+        COMMON_Report = Report,
+        COMMON_Gantt = Gantt,
+        UNION_Primitive = None,
     }
 
     /// <summary>
@@ -209,6 +230,10 @@ namespace MelveRel.AppFrame.Interface
         /// 关闭元模型关系图
         /// </summary>
         CloseMap = 0x1000,
+        // Other names of the operations above.
+        ModifyDataItem = UpdateDataItem,
+        AddRelation = AddDataRelation,
+        ModifyElementItem = UpdateElementItem,
     }
 
 

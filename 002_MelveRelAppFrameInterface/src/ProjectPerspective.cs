@@ -16,5 +16,9 @@ namespace MelveRel.AppFrame.Interface
         SRA,
         NAF,
         MODAF,
+        /// <summary>
+        /// Extension (profile) projects.
+        /// </summary>
+        Extension,
     }
 }

@@ -60,7 +60,7 @@ namespace MelveRel.AppFrame.Interface
         [Key(9)]
         public string SchemaVersion { get; set; }
         [Key(10)]
-        public int Status { get; set; }
+        public ProjectStatus Status { get; set; }
         [Key(11)]
         public string WorkDir { get; set; }
         [Key(12)]

@@ -25,5 +25,10 @@ namespace MelveRel.AppFrame.Interface
         /// </summary>
         ReadOnly = 4,
 
+        /// <summary>
+        /// Another name of Changed.
+        /// </summary>
+        Edited = Changed,
+
     }
 }

@@ -1,4 +1,3 @@
-using SydevikModel;
 using System.Collections.Generic;
 
 namespace MelveRel.AppFrame.Interface

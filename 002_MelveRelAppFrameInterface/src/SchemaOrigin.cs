@@ -15,6 +15,14 @@ namespace MelveRel.AppFrame.Interface
         SoaML,
         UAF,
         Enum,
-        Extra
+        Extra,
+        // Other names of the origins above: the standard UML metaclasses, the profile
+        // stereotypes and the stereotypes that extension projects add.
+        Standard = UML,
+        Std = UML,
+        UMLRoot = UML,
+        Metaclass = UML,
+        Stereotype = SysML,
+        ExtendStereotype = Extra
     }
 }

@@ -26,7 +26,7 @@ namespace MelveRel.AppFrame.Interface
     /// Writable counterpart of IResourceManagerService; it has the same nine members, all with
     /// setters.
     /// </summary>
-    public interface _IResourceManagerService : IService
+    public interface _IResourceManagerService : IResourceManagerService
     {
         IYamlStringFileResourceService YamlStringService { get; set; }
         IImageFileResourceService ImageService { get; set; }

@@ -25,9 +25,10 @@ namespace MelveRel.AppFrame.Interface
     }
 
     /// <summary>
-    /// Declares the same members as IAuxiliaryResourcesService, with no setters added.
+    /// Declares the same members as IAuxiliaryResourcesService, which it extends, with no setters
+    /// added.
     /// </summary>
-    public interface _IAuxiliaryResourcesService : IResourceService
+    public interface _IAuxiliaryResourcesService : IAuxiliaryResourcesService
     {
         List<string> SearchPatterns { get; }
 
@@ -52,17 +53,17 @@ namespace MelveRel.AppFrame.Interface
         void WriteTo(object mode, string fileName);
     }
 
-    public interface _INodeOrderFileResourceService : _IFileResourceService
+    public interface _INodeOrderFileResourceService : _IFileResourceService, INodeOrderFileResourceService
     {
         void WriteTo(OrderMode mode, string fileName);
     }
 
-    public interface _IPerspectiveResourceService : _IFileResourceService
+    public interface _IPerspectiveResourceService : IPerspectiveResourceService
     {
         void WriteTo(PerspectiveItem mode, string fileName);
     }
 
-    public interface _ISchemaFileResourceService : _IFileResourceService
+    public interface _ISchemaFileResourceService : _IFileResourceService, ISchemaFileResourceService
     {
         /// <summary>
         /// Setters here allow the search patterns and cached schemas to be replaced.
@@ -74,7 +75,7 @@ namespace MelveRel.AppFrame.Interface
         void WriteTo(SchemaModelItem mode, string fileName);
     }
 
-    public interface _IValidationResourceService : _IFileResourceService
+    public interface _IValidationResourceService : _IFileResourceService, IValidationResourceService
     {
         void WriteTo(ValidationSuite mode, string fileName);
     }

@@ -2,6 +2,7 @@ using MelveRel.AppFrame.UI.Interface;
 using MelveRel.AppFrame.UI.UniDock;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.AppFrame.UI.Views;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Diagnostics;
@@ -76,16 +77,23 @@ public class AvaDockContainerViewModel : RootDock, IDockContainer
     /// </summary>
     public IList<IDockable>? Tabs => _documentDock?.VisibleDockables;
 
+    // RootDock of Dock.Model.Avalonia is an AvaloniaObject, so these two notify as direct properties.
+    public static readonly DirectProperty<AvaDockContainerViewModel, IRootDock?> LayoutProperty =
+        AvaloniaProperty.RegisterDirect<AvaDockContainerViewModel, IRootDock?>(nameof(Layout), o => o.Layout, (o, v) => o.Layout = v);
+
+    public static readonly DirectProperty<AvaDockContainerViewModel, IDocumentDock?> DocumentDockProperty =
+        AvaloniaProperty.RegisterDirect<AvaDockContainerViewModel, IDocumentDock?>(nameof(DocumentDock), o => o.DocumentDock, (o, v) => o.DocumentDock = v);
+
     public IRootDock? Layout
     {
         get => _rootDock;
-        set => this.RaiseAndSetIfChanged(ref _rootDock, value);
+        set => SetAndRaise(LayoutProperty, ref _rootDock, value);
     }
 
     public IDocumentDock? DocumentDock
     {
         get => _documentDock;
-        set => this.RaiseAndSetIfChanged(ref _documentDock, value);
+        set => SetAndRaise(DocumentDockProperty, ref _documentDock, value);
     }
     public ICommand NewLayout { get; }
     public ICommand AddNewCommand { get; }

@@ -1124,7 +1124,7 @@ public partial class GanttTable : UserControl
         AddRow(rows);
     }
 
-    public void AddColumn(GanttColumn[] columns)
+    public void AddColumn(params GanttColumn[] columns)
     {
         // Replaces all existing columns.
         Table.Columns.Clear();

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using MelveRel.Engine.Scxml2.Model;
 using MelveRel.Engine.SchedulingEngine.Interfaces;
-using MelveRel.Engine.ScriptExcute.Common;
+using BelreVan.ScriptExcute;
 using MelveRel.Engine.SchedulingEngine.MQ;
 
 namespace MelveRel.Engine.Scxml2

@@ -81,6 +81,25 @@ namespace BelreVan.ScriptExcute
         }
 
         /// <summary>
+        /// 时间表达式转换为可求解的脚本：去掉末尾的时间单位（ms、s、min、h），
+        /// 例如"x*2s"得到"x*2"；单位换算由调用方按同样的后缀完成。
+        /// </summary>
+        /// <param name="timeExpression">时间表达式</param>
+        /// <returns>不含时间单位的表达式</returns>
+        public static string GteTimeScript(string timeExpression)
+        {
+            if (string.IsNullOrWhiteSpace(timeExpression))
+                return string.Empty;
+            string text = timeExpression.Trim();
+            foreach (var unit in new[] { "ms", "s", "min", "h" })
+            {
+                if (text.EndsWith(unit))
+                    return text.Substring(0, text.Length - unit.Length).Trim();
+            }
+            return text;
+        }
+
+        /// <summary>
         /// 输出字符串
         /// </summary>
         /// <returns>规范字符串</returns>

@@ -1,4 +1,3 @@
-using MelveRel.AppFrame.Core.DataModels;
 using MelveRel.AppFrame.Interface;
 using Serilog;
 using System;

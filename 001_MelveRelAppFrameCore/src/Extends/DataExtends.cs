@@ -42,7 +42,7 @@ public static class DataExtends {
                     OwnerId = ownerId,
                     Value = "",
                     SortIndex = sortIndex,
-                    State = DataState.Normal,
+                    State = (int)DataItemState.Normal,
                     DataProperties = new(),
                 };
                 // newId replaces the generated Guid before the builders run, so any properties
@@ -457,9 +457,9 @@ public static class DataExtends {
                 if (SchemaExtends.TryGetSchemaDataBy(SingleApp.Instance().CurrentWork, sters[i], out var sd)) {
                     if (sd != null) {
                         SchemaDataItem stereotype = sd; 
-                        if (stereotype.Origin == SchemaOrigin.Metaclass) {
+                        if (stereotype.Origin == (int)SchemaOrigin.Metaclass) {
                             lstBlocked.Add(sters[i]);
-                        } else if (stereotype.Origin == SchemaOrigin.Stereotype || stereotype.Origin == SchemaOrigin.ExtendStereotype) {
+                        } else if (stereotype.Origin == (int)SchemaOrigin.Stereotype || stereotype.Origin == (int)SchemaOrigin.ExtendStereotype) {
                             hasNormal = true;
                         }
                     }
@@ -3153,7 +3153,7 @@ public static class DataExtends {
                                     Id = Guid.NewGuid().ToString(),
                                     SchemaId = schemaPro.Id,
                                     OwnerId = dataItem.Id,
-                                    State = DataState.Normal,
+                                    State = (int)DataItemState.Normal,
                                     Value = null,
                                 };
                                 dataItem.DataProperties.Add(dataProperty);

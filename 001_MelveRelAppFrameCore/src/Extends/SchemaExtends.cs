@@ -497,10 +497,10 @@ namespace MelveRel.AppFrame.Core.Extends
             }
             else
             {
-                string sdi = SchemaExtends.GetExtendMetaClassBy(service, schemaId);
-                if (!string.IsNullOrEmpty(sdi))
+                string metaClassId = SchemaExtends.GetExtendMetaClassBy(service, schemaId);
+                if (!string.IsNullOrEmpty(metaClassId))
                 {
-                    MetaclassBuilder.Instance().AssembleSchemaProperty(sdi, ref spis);
+                    MetaclassBuilder.Instance().AssembleSchemaProperty(metaClassId, ref spis);
                     StereotypeBuilder.Instance().AssembleSchemaProperty(schemaId, ref spis);
                 }
             }

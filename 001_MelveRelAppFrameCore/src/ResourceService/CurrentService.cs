@@ -1,8 +1,6 @@
-using MelveRel.AppFrame.Core.DevTools;
 using MelveRel.AppFrame.Core.DevTools.Utils;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.Interface.Common;
 using Serilog;
 using System.Security;
 using CustomizationMode = MelveRel.AppFrame.Interface.CustomizationMode;
@@ -1068,7 +1066,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
                     case "isReadOnly":
                         if (bool.TryParse(vals, out var read))
                         {
-                            result.IsOrdered = read;
+                            result.IsReadOnly = read;
                         }
 
                         break;

@@ -7,11 +7,50 @@ using Avalonia.Media.Imaging;
 using Dock.Model.Avalonia.Controls;
 using ReactiveUI;
 using System.Reactive;
+using System.ComponentModel;
+using Avalonia;
 
 namespace MelveRel.AppFrame.UI.ViewModels;
 
-public abstract class BaseChildViewModel : Document, IBaseChildItem
+public abstract class BaseChildViewModel : Document, IBaseChildItem, IReactiveObject
 {
+    // Document (Dock.Model.Avalonia) is an AvaloniaObject, not a ReactiveObject: these members give
+    // the documents the ReactiveUI change notification (RaiseAndSetIfChanged, WhenAnyValue) they use.
+    private PropertyChangedEventHandler? propertyChanged;
+
+    private PropertyChangingEventHandler? propertyChanging;
+
+    event PropertyChangedEventHandler? INotifyPropertyChanged.PropertyChanged
+    {
+        add
+        {
+            this.SubscribePropertyChangedEvents();
+            propertyChanged += value;
+        }
+        remove => propertyChanged -= value;
+    }
+
+    public event PropertyChangingEventHandler? PropertyChanging
+    {
+        add
+        {
+            this.SubscribePropertyChangingEvents();
+            propertyChanging += value;
+        }
+        remove => propertyChanging -= value;
+    }
+
+    void IReactiveObject.RaisePropertyChanging(PropertyChangingEventArgs args) => propertyChanging?.Invoke(this, args);
+
+    void IReactiveObject.RaisePropertyChanged(PropertyChangedEventArgs args) => propertyChanged?.Invoke(this, args);
+
+    protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)
+    {
+        base.OnPropertyChanged(change);
+        // Dock's own properties (Title, IsActive ...) are reported to the same listeners.
+        propertyChanged?.Invoke(this, new PropertyChangedEventArgs(change.Property.Name));
+    }
+
     protected AvaDockContainerViewModel tabControl = null;
     private string id = string.Empty;
 

@@ -23,6 +23,12 @@ namespace MelveRel.AppFrame.UI.ViewModels
         Continue = 15,
         YesToAll = 16,
         NoToAll = 17,
+        SaveAll = 18,
+        GiveUpAll = 19,
+        AboveChildNode = 20,
+        BelowChildNode = 21,
+        AtChildNode = 22,
+        确定 = OK,
     }
 
     public enum SysMessageBoxButtons
@@ -41,6 +47,11 @@ namespace MelveRel.AppFrame.UI.ViewModels
         BeforAfterNot = 8,
         ContinueCancel = 9,
         YesYestoallNoNotoallCancel=10,
+        YesNoCancelAllGiveUp = 11,
+        AtChildNode = 12,
+        Ok = OK,
+        Confirm = OK,
+        OKCancel = OkCancel,
 
     }
 
@@ -51,6 +62,7 @@ namespace MelveRel.AppFrame.UI.ViewModels
         Error = 2,
         Warning = 3,
         Information = 4,
+        Query = Question,
     }
  
 

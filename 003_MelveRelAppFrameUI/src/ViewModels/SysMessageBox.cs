@@ -148,6 +148,10 @@ namespace MelveRel.AppFrame.UI.ViewModels
                     return new[] { SysDialogResult.Continue, SysDialogResult.Cancel };
                 case SysMessageBoxButtons.YesYestoallNoNotoallCancel:
                     return new[] { SysDialogResult.Yes, SysDialogResult.YesToAll, SysDialogResult.No, SysDialogResult.NoToAll, SysDialogResult.Cancel };
+                case SysMessageBoxButtons.YesNoCancelAllGiveUp:
+                    return new[] { SysDialogResult.Yes, SysDialogResult.SaveAll, SysDialogResult.No, SysDialogResult.GiveUpAll, SysDialogResult.Cancel };
+                case SysMessageBoxButtons.AtChildNode:
+                    return new[] { SysDialogResult.AboveChildNode, SysDialogResult.BelowChildNode, SysDialogResult.AtChildNode };
                 default: 
                     throw new ArgumentException(nameof(buttons));
             }
@@ -271,6 +275,16 @@ namespace MelveRel.AppFrame.UI.ViewModels
                     return "全部是";
                 case SysDialogResult.NoToAll:
                     return "全部否";
+                case SysDialogResult.SaveAll:
+                    return "全部保存";
+                case SysDialogResult.GiveUpAll:
+                    return "全部放弃";
+                case SysDialogResult.AboveChildNode:
+                    return "上方";
+                case SysDialogResult.BelowChildNode:
+                    return "下方";
+                case SysDialogResult.AtChildNode:
+                    return "子节点";
                 default:
                     // A result with no label case here gets an empty button caption.
                     return "";

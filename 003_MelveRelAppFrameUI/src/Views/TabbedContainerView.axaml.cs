@@ -10,7 +10,7 @@ using MelveRel.AppFrame.UI.ViewModels;
 
 namespace MelveRel.AppFrame.UI.Views;
 
-public class TabbedContainerView : UserControl
+public partial class TabbedContainerView : UserControl
 {
     ContextMenu? contextMenu;
     public TabbedContainerView()

@@ -125,7 +125,7 @@ namespace MelveRel.Controls.GanttChart.Common
         /// 赋值
         /// </summary>
         /// <param name="objs"></param>
-        public void AddValue(object[] objs)
+        public void AddValue(params object[] objs)
         {
             // Extra values beyond the column count are dropped, and missing ones leave the old
             // values unchanged.

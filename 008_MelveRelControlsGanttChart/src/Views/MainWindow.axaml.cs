@@ -2,9 +2,6 @@ using Avalonia.Collections;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using MelveRel.Controls.GanttChart.Common;
-using MelveRel.Controls.GanttChart.Converts;
-using MelveRel.Controls.GanttChart.Gantt.Helpers;
-using MelveRel.Controls.GanttChart.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,12 +29,12 @@ public partial class MainWindow : Window
     {
         // The order here matches the argument order of row.AddValue: name, start, end, completion,
         // other.
-        var c = this.ganttPliot1.Table.Table.CreateColumn("Name", typeof(string), false);
-        var c1 = this.ganttPliot1.Table.Table.CreateColumn("Start Time", typeof(DateTime), false);
-        var c2 = this.ganttPliot1.Table.Table.CreateColumn("End Time", typeof(DateTime), false);
-        var c3 = this.ganttPliot1.Table.Table.CreateColumn("Completed", typeof(string), false);
-        var c4 = this.ganttPliot1.Table.Table.CreateColumn("other", typeof(string), false);
-        this.ganttPliot1.Table.AddColumn(c, c1, c2, c3, c4);
+        var c = this.ganttPliot1.TableGrid.Table.CreateColumn("Name", typeof(string), false);
+        var c1 = this.ganttPliot1.TableGrid.Table.CreateColumn("Start Time", typeof(DateTime), false);
+        var c2 = this.ganttPliot1.TableGrid.Table.CreateColumn("End Time", typeof(DateTime), false);
+        var c3 = this.ganttPliot1.TableGrid.Table.CreateColumn("Completed", typeof(string), false);
+        var c4 = this.ganttPliot1.TableGrid.Table.CreateColumn("other", typeof(string), false);
+        this.ganttPliot1.TableGrid.AddColumn(c, c1, c2, c3, c4);
     }
     private void AddRow()
     {

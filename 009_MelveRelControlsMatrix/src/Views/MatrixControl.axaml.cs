@@ -539,7 +539,7 @@ namespace MelveRel.Controls.Matrix.Views
             return new RenderTargetBitmap(piSize);
         }
 
-        internal void ExportControlToImage(bool isCurrScreen)
+        internal void ExportControlToImage(bool isCurrScreen = true)
         {
             var _mainImage = GetImage(isCurrScreen) as RenderTargetBitmap;
             if (_mainImage != null)

@@ -1,3 +1,5 @@
+using MelveRel.DiagramMap.Core.Interface;
+
 namespace MelveRel.DiagramMap.GarleRen.Element;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Interface.Data;
-using MelveRel.DiagramMap.Core.Model.Draw;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using DynamicData;
 using System;

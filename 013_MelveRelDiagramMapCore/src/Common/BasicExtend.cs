@@ -1,7 +1,6 @@
 using System;
 using Avalonia;
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Display;
 namespace MelveRel.DiagramMap.Core.Common {
 
     /// <summary>

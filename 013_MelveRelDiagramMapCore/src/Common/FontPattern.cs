@@ -14,9 +14,6 @@ using SVG = Svg.Skia;
 using Svg.Model;
 using Svg.Model.Drawables;
 using Svg.Model.Drawables.Elements;
-using Svg.Model.RenderNodes;
-using Svg.Model.Picture;
-using Svg.Model.Primitives;
 
 using Svg.Skia;
 

@@ -1,4 +1,3 @@
-using MelveRel.DiagramMap.Core.Dom;
 using Avalonia;
 using System;
 

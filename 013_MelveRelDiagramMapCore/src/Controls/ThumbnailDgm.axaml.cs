@@ -6,7 +6,6 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Views;
-using MelveRel.DiagramMap.Core.Models;
 using Avalonia.Markup.Xaml;
 
 namespace MelveRel.DiagramMap.Core.Controls;

@@ -1,10 +1,7 @@
-using MelveRel.DiagramMap.Algorithm.Shape;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Model.Action;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using MelveRel.DiagramMap.Core.Views;
-using MelveRel.DiagramMap.Core.Tools;
 using Avalonia;
 using System;
 using System.Collections.Generic;

@@ -2,12 +2,8 @@ namespace MelveRel.DiagramMap.Core.Core
 {
     using Newtonsoft.Json;
     using MelveRel.DiagramMap.Core.Common;
-    using MelveRel.DiagramMap.Core.Dao;
-    using MelveRel.DiagramMap.Core.Enums;
-    using MelveRel.DiagramMap.Core.Extended;
     using MelveRel.DiagramMap.Core.Interface;
     using MelveRel.DiagramMap.Core.Model;
-    using MelveRel.DiagramMap.Core.Style;
     using MelveRel.DiagramMap.Core.Views;
     using System;
     using System.Collections.Generic;

@@ -5,7 +5,6 @@ namespace MelveRel.DiagramMap.Core.Core
     using MelveRel.DiagramMap.Core.Model;
     using System.Collections.Generic;
     using System.Linq;
-    using MelveRel.DiagramMap.Core.Enums;
     using Newtonsoft.Json;
 
     /// <summary>

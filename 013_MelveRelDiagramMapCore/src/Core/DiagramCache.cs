@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model.Line;
-using MelveRel.DiagramMap.Core.Model.Navigation;
 
 namespace MelveRel.DiagramMap.Core.Core;
 

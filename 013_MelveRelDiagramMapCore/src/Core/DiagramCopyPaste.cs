@@ -10,9 +10,7 @@ using MelveRel.DiagramMap.Core.Model.Line;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using MelveRel.DiagramMap.Core.Model.Text;
 using MelveRel.DiagramMap.Core.Views;
-using MelveRel.DiagramMap.Core.ViewModels;
 using MelveRel.DiagramMap.Core.Model;
-using MelveRel.DiagramMap.Core.ShapeLib;
 using Avalonia.Controls;
 namespace MelveRel.DiagramMap.Core.Core
 {

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model.Line;
-using MelveRel.DiagramMap.Core.Model.Navigation;
 using Avalonia.Controls;
 
 namespace MelveRel.DiagramMap.Core.Core

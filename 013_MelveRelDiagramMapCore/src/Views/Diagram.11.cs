@@ -2,7 +2,6 @@ using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model.Line;
 using MelveRel.DiagramMap.Core.Model.Shape;
-using MelveRel.DiagramMap.Core.View;
 using Avalonia;
 using Avalonia.Automation;
 using Avalonia.Controls;

@@ -10,8 +10,6 @@ using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model.Text;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using MelveRel.DiagramMap.Core.Model.Line;
-using MelveRel.DiagramMap.Core.Converter.Diagram;
-using MelveRel.DiagramMap.Core.Model.Diagram.Svg;
 
 namespace MelveRel.DiagramMap.Core.Views
 {

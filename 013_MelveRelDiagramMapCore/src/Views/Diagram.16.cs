@@ -5,17 +5,11 @@ using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Rendering;
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Common.Enum;
-using MelveRel.DiagramMap.Core.Common.Extention;
 using MelveRel.DiagramMap.Core.Core;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model;
 using MelveRel.DiagramMap.Core.Model.Line;
-using MelveRel.DiagramMap.Core.Tool.Theme;
-using MelveRel.DiagramMap.Core.UtilityFun;
-using MelveRel.DiagramMap.Core.View;
 using System;
-using static MelveRel.DiagramMap.Core.Common.Enum.AlignStyle;
 
 namespace MelveRel.DiagramMap.Core.Views
 {

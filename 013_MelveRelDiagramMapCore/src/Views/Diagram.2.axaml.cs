@@ -16,8 +16,6 @@ using System;
 using MelveRel.DiagramMap.Core.Model;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.UI;
-using MelveRel.DiagramMap.Core.Script;
 using Avalonia.Collections;
 
 namespace MelveRel.DiagramMap.Core.Views

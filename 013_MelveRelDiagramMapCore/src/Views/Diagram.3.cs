@@ -27,9 +27,6 @@ using Avalonia.Media.Imaging;
 using Avalonia.Media.Immutable;
 using Avalonia.Input.Raw;
 using System.Runtime.CompilerServices;
-using MelveRel.DiagramMap.Core.Model.Table;
-using MelveRel.DiagramMap.Core.Model.JsonData;
-using MelveRel.DiagramMap.Core.Model.OPCUA;
 using System.Security.Cryptography;
 using MelveRel.DiagramMap.Core.Views;
 

@@ -12,8 +12,6 @@ using MelveRel.DiagramMap.Core.Core;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using MelveRel.DiagramMap.Core.Model.Line;
-using MelveRel.DiagramMap.Core.Tools;
-using MelveRel.DiagramMap.Core.Model.Linker;
 using MelveRel.DiagramMap.Core.Model.Text;
 using Legend = MelveRel.DiagramMap.Core.Model.Shape.Legend;
 using SkiaSharp;

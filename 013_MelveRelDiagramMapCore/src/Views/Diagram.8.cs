@@ -6,7 +6,6 @@ namespace MelveRel.DiagramMap.Core.Views
     using MelveRel.DiagramMap.Core.Controls;
     using MelveRel.DiagramMap.Core.Interface;
     using MelveRel.DiagramMap.Core.Model.Shape;
-    using MelveRel.DiagramMap.Core.Model.Table;
     using MelveRel.DiagramMap.Core.Model.Text;
     using Avalonia;
     using Avalonia.Collections;
@@ -161,9 +160,9 @@ namespace MelveRel.DiagramMap.Core.Views
             var lines = new List<ILine>();
             foreach (var elem in allElems)
             {
-                // Only Core and AloneText shapes are passed in here. Shapes attached to another
+                // Only Shape and AloneText shapes are passed in here. Shapes attached to another
                 // shape are drawn recursively by DrawShape under their parent.
-                if (elem is IShape shape && (shape.MapType == MapType.Core || shape.MapType == MapType.AloneText)) shapes.Add(shape);
+                if (elem is IShape shape && (shape.MapType == MapType.Shape || shape.MapType == MapType.AloneText)) shapes.Add(shape);
                 else if (elem is ILine line) lines.Add(line);
             }
             //canvas

@@ -5,7 +5,6 @@ using Avalonia.Media;
 using Avalonia.Styling;
 using Avalonia.Threading;
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Develop;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model.Line;
 using System;

@@ -1,9 +1,6 @@
 using Avalonia;
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Common.EndPointType;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Shape;
-using MelveRel.DiagramMap.Core.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

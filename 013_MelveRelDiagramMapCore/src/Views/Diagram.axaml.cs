@@ -5,7 +5,6 @@ using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Core;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model.Shape;
-using MelveRel.DiagramMap.Core.Utility;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
@@ -15,7 +14,6 @@ using System.Linq.Expressions;
 using System.Xml;
 using MelveRel.DiagramMap.Core.Model.Line;
 using MelveRel.DiagramMap.Core.Model.Text;
-using MelveRel.DiagramMap.Core.Widgets;
 
 namespace MelveRel.DiagramMap.Core.Views;
 

@@ -21,16 +21,13 @@ using Avalonia.Controls.Presenters;
 using Avalonia.Controls.ApplicationLifetimes;
 using Svg.Model;
 
-using MelveRel.DiagramMap.Core.Enums;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Model.Text;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Algorithm.Graphs;
 using MelveRel.DiagramMap.Core.Core;
 using MelveRel.DiagramMap.Core.Model;
 using MelveRel.DiagramMap.Core.Controls;
 using MelveRel.DiagramMap.Core.Model.Shape;
-using MelveRel.DiagramMap.Core.Model.Logical;
 using MelveRel.DiagramMap.Core.Model.Line;
 using MelveRel.DiagramMap.Core.Model.Line.Infer.Moving;
 using Newtonsoft.Json;

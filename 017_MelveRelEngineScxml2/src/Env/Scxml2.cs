@@ -2,7 +2,7 @@ using MelveRel.Engine.SchedulingEngine.MQ;
 using MelveRel.Engine.Scxml2.Env;
 using MelveRel.Engine.Scxml2.Invoke;
 using MelveRel.Engine.Scxml2.Model;
-using MelveRel.Engine.ScriptExcute.Common;
+using BelreVan.ScriptExcute;
 using System;
 using System.Collections;
 using System.Collections.Generic;

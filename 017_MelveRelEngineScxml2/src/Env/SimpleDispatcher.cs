@@ -1,7 +1,7 @@
 namespace MelveRel.Engine.Scxml2.Env;
 
 using MelveRel.Engine.Scxml2.Model;
-using MelveRel.Engine.ScriptExcute.Common;
+using BelreVan.ScriptExcute;
 using MelveRel.Engine.SchedulingEngine;
 using MelveRel.Engine.SchedulingEngine.MQ;
 using System.Collections.Concurrent;
@@ -179,7 +179,7 @@ public class SimpleDispatcher : IEventDispatcher
 							CallBack = delegate
 							{
 								es?.Resume();
-								(ctx.SCInstance.InternalIOProcessor as SCXMLExecutionContext)?.SCXMLExecutor.TriggerStep(chained: false);
+								(ctx.SCInstance.InternalIOProcessor as SCXMLExecutionContext)?.SCXMLExecutor.TriggerStep(false);
 							},
 							PreData = atguments
 						},
@@ -213,7 +213,7 @@ public class SimpleDispatcher : IEventDispatcher
 							CallBack = delegate
 							{
 								es?.Resume();
-								(ctx.SCInstance.InternalIOProcessor as SCXMLExecutionContext)?.SCXMLExecutor.TriggerStep(chained: false);
+								(ctx.SCInstance.InternalIOProcessor as SCXMLExecutionContext)?.SCXMLExecutor.TriggerStep(false);
 							},
 							Interruptible = true
 						},
@@ -319,7 +319,7 @@ public class SimpleDispatcher : IEventDispatcher
 					CallBack = delegate
 					{
 						es?.Resume();
-						(ctx.SCInstance.InternalIOProcessor as SCXMLExecutionContext)?.SCXMLExecutor.TriggerStep(chained: false);
+						(ctx.SCInstance.InternalIOProcessor as SCXMLExecutionContext)?.SCXMLExecutor.TriggerStep(false);
 					}
 				}
 			};
@@ -414,7 +414,7 @@ public class SimpleDispatcher : IEventDispatcher
 							CallBack = delegate
 							{
 								es?.Resume();
-								(ctx.SCInstance.InternalIOProcessor as SCXMLExecutionContext)?.SCXMLExecutor.TriggerStep(chained: false);
+								(ctx.SCInstance.InternalIOProcessor as SCXMLExecutionContext)?.SCXMLExecutor.TriggerStep(false);
 							},
 							PreData = atguments
 						},

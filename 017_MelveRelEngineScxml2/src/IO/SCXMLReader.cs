@@ -1,5 +1,6 @@
 using MelveRel.Engine.Scxml2.Env;
 using MelveRel.Engine.Scxml2.Model;
+using Parallel = MelveRel.Engine.Scxml2.Model.Parallel;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +9,7 @@ using System.Xml;
 
 namespace MelveRel.Engine.Scxml2.IO
 {
+    using Invoke = MelveRel.Engine.Scxml2.Model.Invoke;
 
     [Serializable()]
     public class SCXMLReader
@@ -2131,7 +2133,11 @@ namespace MelveRel.Engine.Scxml2.IO
             }
             else if (reader != null)
             {
-                xmlReader = XmlReader.Create(reader);
+                xmlReader = XmlReader.Create(reader, new XmlReaderSettings
+                {
+                    IgnoreComments = true,
+                    IgnoreWhitespace = true
+                });
             }
 
             return xmlReader;
@@ -2174,7 +2180,7 @@ namespace MelveRel.Engine.Scxml2.IO
             {
                 id = scxml.GenerateTransitionTargetId;
             }
-            else if (id.StartsWith(SCXML.GENERATED_TT_ID))
+            else if (id.StartsWith(SCXML.GENERATED_TT_ID_PREFIX))
             {
                 throw new ModelException("");
             }

@@ -1,4 +1,4 @@
-using MelveRel.Engine.ScriptExcute.Common;
+using BelreVan.ScriptExcute;
 using System;
 using System.Collections.Generic;
 
@@ -204,7 +204,7 @@ namespace MelveRel.Engine.Scxml2.Model
                         // empty string is sent instead.
                         exctx.GetInternalIOProcessor().AddEvent(
                                 new EventBuilder("error.execution",
-                                        (int)TriggerEvent.Type.ERROR).Build());
+                                        TriggerEvent.ERROR_EVENT).Build());
                         exctx.GetErrorReporter().OnError("EXPRESSION_ERROR",
                                 "Failed to evaluate <send> <content> expression due to error: "
                                         + e.Message + ", Using empty value instead.", Parent);

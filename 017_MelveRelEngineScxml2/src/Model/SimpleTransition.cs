@@ -129,7 +129,7 @@ namespace MelveRel.Engine.Scxml2.Model
             // A transition is internal only if declared INTERNAL, its parent is a compound State,
             // and every target lies inside the parent. Otherwise it is treated as external. With
             // no targets, only the first two conditions decide.
-            bool result = (Type == TransitionType.INTERNAL)
+            bool result = (Type == TransitionType.Internal)
                           && IsCompoundStateParent(Parent as TransitionalState);
             if (result && Targets.Count > 0)
             {

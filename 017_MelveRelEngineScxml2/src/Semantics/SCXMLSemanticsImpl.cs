@@ -1,13 +1,13 @@
 using MelveRel.Engine.Scxml2.Env;
-using MelveRel.Engine.Scxml2.Env.LogUtils;
+using static MelveRel.Engine.Scxml2.Env.LogUtils;
 using MelveRel.Engine.Scxml2.Invoke;
 using MelveRel.Engine.Scxml2.Model;
-using MelveRel.Engine.Scxml2.System;
+using Parallel = MelveRel.Engine.Scxml2.Model.Parallel;
+using MelveRel.Engine.Scxml2.SystemVariables;
 using MelveRel.Engine.SchedulingEngine;
 using MelveRel.Engine.SchedulingEngine.Interfaces;
 using MelveRel.Engine.SchedulingEngine.MQ;
-using MelveRel.Engine.ScriptExcute;
-using MelveRel.Engine.ScriptExcute.Common;
+using BelreVan.ScriptExcute;
 using System;
 using System.Collections.Generic;
 using System.Linq;

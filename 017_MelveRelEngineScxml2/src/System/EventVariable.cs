@@ -1,6 +1,6 @@
 using System.Text;
 
-namespace MelveRel.Engine.Scxml2.System
+namespace MelveRel.Engine.Scxml2.SystemVariables
 {
     /// <summary>
     /// String-typed view of an event for the _event system variable. Type takes one of the TYPE_

@@ -5,7 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using BelreVan.ScriptExcute.Fmu.Service;
-using Sydevik.SchedulingEngine;
+using MelveRel.Engine.SchedulingEngine;
 
 namespace BelreVan.ScriptExcute.Fmu
 {

@@ -1,5 +1,7 @@
 using BelreVan.ScriptExcute.Component;
-using Sydevik.SchedulingEngine;
+using MelveRel.Engine.SchedulingEngine.DC;
+using MelveRel.Engine.SchedulingEngine.LibAPI.Script.Service;
+using MelveRel.Engine.SchedulingEngine.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;

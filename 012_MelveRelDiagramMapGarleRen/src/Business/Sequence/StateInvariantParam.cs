@@ -1,4 +1,3 @@
-using MelveRel.DiagramMap.GarleRen.Bound;
 using MelveRel.DiagramMap.GarleRen.Business.Import;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.OtherMap;

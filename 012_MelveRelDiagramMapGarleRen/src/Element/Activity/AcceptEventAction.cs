@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Common.UMLDefinition;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using MelveRel.DiagramMap.Core.Model.Line;
 using MelveRel.DiagramMap.Core.Model.Text;

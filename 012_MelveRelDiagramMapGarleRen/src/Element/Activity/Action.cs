@@ -1,13 +1,11 @@
 using System;
-using MelveRel.DiagramMap.Core.Common.EntityDefinition;
+using static MelveRel.DiagramMap.Core.Common.EntityDefinition;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using Avalonia;
-using MelveRel.DiagramMap.Core.Common.UMLDefinition;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using Avalonia.Media;
 using MelveRel.DiagramMap.GarleRen.Element.Common;
-using MelveRel.DiagramMap.GarleRen.Element.Common.ModuleElement;
 using MelveRel.DiagramMap.GarleRen.Element.Activity;
 
 namespace MelveRel.DiagramMap.GarleRen.Element.Activity

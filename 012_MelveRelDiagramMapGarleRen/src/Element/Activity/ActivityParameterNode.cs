@@ -4,12 +4,10 @@ using System.Linq;
 using Avalonia;
 using Avalonia.Media;
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Common.UMLDefinition;
 using MelveRel.DiagramMap.Core.Model.Shape;
-using MelveRel.DiagramMap.Core.Model.Hyperlink;
 using MelveRel.DiagramMap.Core.Model.Text;
 using MelveRel.DiagramMap.Core.Model.Line;
-using MelveRel.DiagramMap.Core.Common.EntityDefinition;
+using static MelveRel.DiagramMap.Core.Common.EntityDefinition;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.GarleRen.Element.Common;
 

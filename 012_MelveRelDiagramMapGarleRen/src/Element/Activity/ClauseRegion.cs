@@ -1,10 +1,8 @@
 using MelveRel.DiagramMap.GarleRen.Element.Common;
-using MelveRel.DiagramMap.GarleRen.Model.ContentPublication;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model;
 using MelveRel.DiagramMap.Core.Model.Shape;
-using MelveRel.DiagramMap.Core.Surface;
 using MelveRel.DiagramMap.Core.Views;
 using Avalonia;
 using Avalonia.Controls.Documents;

@@ -1,11 +1,6 @@
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Model.ActionPara.CommandModel;
-using MelveRel.DiagramMap.Core.Model.ActionPara.ShapeEvents;
-using MelveRel.DiagramMap.Core.Model.ContentTemplate.StaticMetaData;
-using MelveRel.DiagramMap.Core.Model.Feature.Shape.Diagram;
 using MelveRel.DiagramMap.Core.Model.Shape;
-using MelveRel.DiagramMap.Core.Surface;
 using Avalonia;
 using System.Collections.Generic;
 

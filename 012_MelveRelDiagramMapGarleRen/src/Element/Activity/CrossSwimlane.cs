@@ -1,21 +1,11 @@
 using Avalonia;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Model.ActionPara.CommandModel;
-using MelveRel.DiagramMap.Core.Model.ActionPara.ShapeEvents;
-using MelveRel.DiagramMap.Core.Model.ContentTemplate.StaticMetaData;
-using MelveRel.DiagramMap.Core.Model.Feature.Shape.Diagram;
 using MelveRel.DiagramMap.Core.Model.Shape;
-using MelveRel.DiagramMap.Core.Surface;
 using MelveRel.DiagramMap.Core.Common;
 using System;
 using System.Linq;
 using MelveRel.DiagramMap.Core.Model;
 using MelveRel.DiagramMap.Core;
-using MelveRel.DiagramMap.Core.Surface.Contexts;
-using MelveRel.DiagramMap.Core.Model.ActionPara.Others;
-using MelveRel.DiagramMap.Common.External;
-using MelveRel.DiagramMap.Core.Model.Link;
-using MelveRel.DiagramMap.Core.Model.Shape.Drag;
 using MelveRel.DiagramMap.Core.Views;
 
 namespace MelveRel.DiagramMap.GarleRen.Element.Activity

@@ -19,6 +19,10 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
 		protected const int MIN_WIDTH = 30;
 		protected const int DEFAULT_WIDTH = 150;
 		protected const int OPTIMAL_WIDTH = 60;
+		/// <summary>
+		/// 构造型图标的边长（与基类的构造型图标一致）
+		/// </summary>
+		protected const int ICON_WIDTH = 16;
 
 		/// <summary>
 		/// Inside a vertical swimlane, attaching a bar must not widen the lane.

@@ -361,7 +361,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             // FirstSublaneId is updated through the diagram.
             if (newHeader.HasPrev == false && newHeader.ParentLane != null)
             {
-                Diagram.UpdateValue(newHeader.ParentLane, nameof(SwimlaneWithTailAndHeadExtend.FirstSublaneId), newHeader.ID);
+                Diagram.UpdateValue(newHeader.ParentLane, nameof(VerticalSwimlane.FirstSublaneId), newHeader.ID);
             }
             
             return newHeader;
@@ -925,7 +925,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             if (ParentLane is not null
                 && ParentLane.FirstSublane == this)
             {
-                this.Diagram.UpdateValue(ParentLane, nameof(SwimlaneWithTailAndHeadExtend.FirstSublaneId), (Next == null) ? null : Next.ID);
+                this.Diagram.UpdateValue(ParentLane, nameof(VerticalSwimlane.FirstSublaneId), (Next == null) ? null : Next.ID);
             }
 
             VerticalSwimlane? result = null;

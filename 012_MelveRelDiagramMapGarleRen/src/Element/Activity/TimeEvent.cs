@@ -7,6 +7,7 @@ using MelveRel.DiagramMap.Core.Model.Shape;
 using static MelveRel.DiagramMap.Core.Common.ExtendClass;
 using MelveRel.DiagramMap.Core.Common;
 
+using TextType = MelveRel.DiagramMap.Core.Common.TextMetaType;
 namespace MelveRel.DiagramMap.GarleRen.Element.Activity
 {
     /// <summary>

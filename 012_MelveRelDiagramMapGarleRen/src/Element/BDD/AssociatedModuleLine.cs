@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Common.UMLDefinition;
-using MelveRel.DiagramMap.GarleRen.Element.Common.ModuleElement;
-using MelveRel.DiagramMap.Core.Model.Diagram;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.GarleRen.Element.Common.DictionaryGenerator;
 using MelveRel.DiagramMap.GarleRen.Element.Common;
-using MelveRel.DiagramMap.Core.Common.EntityDefinition;
-using MelveRel.DiagramMap.Common;
+using static MelveRel.DiagramMap.Core.Common.EntityDefinition;
 using MelveRel.DiagramMap.Core.Model.Line;
 using Avalonia;
 using MelveRel.DiagramMap.Core.Model.Shape;

@@ -1,11 +1,9 @@
 using Avalonia;
 using Avalonia.Media;
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Common.UMLDefinition;
 using MelveRel.DiagramMap.Core.Model.Text;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using MelveRel.DiagramMap.Core.Model.Line;
-using MelveRel.DiagramMap.Core.Model.Geometry;
 using MelveRel.DiagramMap.GarleRen.Element.BDD;
 
 namespace MelveRel.DiagramMap.GarleRen.Element.BDD

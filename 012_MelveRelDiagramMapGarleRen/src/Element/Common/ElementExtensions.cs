@@ -3,7 +3,6 @@ using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using System.Collections.Generic;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Message;
-using MelveRel.DiagramMap.Core.Element;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence;
 
 namespace MelveRel.DiagramMap.GarleRen.Element.Common

@@ -1,5 +1,4 @@
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Extensions;
 using MelveRel.DiagramMap.Core.Interface;
 using Avalonia;
 using Avalonia.Media;

@@ -9,6 +9,7 @@ using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Views;
 using MelveRel.DiagramMap.GarleRen.Element.Common;
 
+using TextType = MelveRel.DiagramMap.Core.Common.TextMetaType;
 namespace MelveRel.DiagramMap.GarleRen.Element.StateMachine
 {
     /// <summary>

@@ -1,3 +1,6 @@
+using Avalonia.Media;
+using MelveRel.DiagramMap.Core.Model.Shape;
+
 namespace MelveRel.DiagramMap.GarleRen.Element.UI;
 
 public class BaseUI : Rectangle

@@ -1,3 +1,9 @@
+using Avalonia;
+using Avalonia.Input;
+using Avalonia.Media;
+using MelveRel.DiagramMap.Core.Common;
+using MelveRel.DiagramMap.Core.Interface;
+
 namespace MelveRel.DiagramMap.GarleRen.Element.UI;
 
 public class SimButton : BaseUI

@@ -1,8 +1,7 @@
 #pragma warning disable SA1200 // Using directives should be placed correctlya
 
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Common.FillPattern;
-using MelveRel.DiagramMap.Core.Model.UI;
+using static MelveRel.DiagramMap.Core.Common.FillPattern;
 using Avalonia;
 using Avalonia.Input;
 using Avalonia.Media;

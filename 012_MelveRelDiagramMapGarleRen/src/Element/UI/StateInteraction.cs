@@ -5,7 +5,6 @@ using Avalonia;
 using Avalonia.Media;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Model.UI;
 using LineDashStyle = MelveRel.DiagramMap.Core.Common.LineDashStyle;
 
 namespace MelveRel.DiagramMap.GarleRen.Element.UI

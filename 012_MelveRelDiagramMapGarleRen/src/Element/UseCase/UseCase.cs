@@ -1,3 +1,11 @@
+using System.Globalization;
+using Avalonia;
+using Avalonia.Media;
+using MelveRel.DiagramMap.Core.Common;
+using MelveRel.DiagramMap.Core.Interface;
+using MelveRel.DiagramMap.Core.Model.Shape;
+using MelveRel.DiagramMap.Core.Model.Text;
+
 namespace MelveRel.DiagramMap.GarleRen.Element.UseCase;
 
 public partial class UseCase : Ellipse

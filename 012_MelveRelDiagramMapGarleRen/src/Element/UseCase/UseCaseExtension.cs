@@ -1,3 +1,6 @@
+using MelveRel.DiagramMap.Core.Common;
+using MelveRel.DiagramMap.Core.Interface;
+
 namespace MelveRel.DiagramMap.GarleRen.Element.UseCase;
 
 public partial class UseCase

@@ -7,7 +7,7 @@ public class LayoutTreeNode
 {
     private LayoutTreeNode.Collection m_nodes;
 
-    public Core.Interface.IShape Shape { get; private set; }
+    public Interface.IShape Shape { get; private set; }
 
     public int Level { get; set; }
 
@@ -40,7 +40,7 @@ public class LayoutTreeNode
 
     private LayoutTreeNode m_neighbor = (LayoutTreeNode) null;
 
-    public LayoutTreeNode(Core.Interface.IShape shape, int shapeIndex)
+    public LayoutTreeNode(Interface.IShape shape, int shapeIndex)
     {
       Shape = shape;
       ShapeIndex = shapeIndex;

@@ -6,12 +6,9 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
 
-using MelveRel.DiagramMap.Algorithm.Common;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Model.Shape.Map;
 using MelveRel.DiagramMap.Core.Model.Text;
-using MelveRel.DiagramMap.Core.Resources;
 using System.Linq.Expressions;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;

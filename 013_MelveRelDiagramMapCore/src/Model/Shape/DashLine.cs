@@ -1,6 +1,4 @@
 using MelveRel.DiagramMap.Core.Model;
-using MelveRel.DiagramMap.Core.Model.Info;
-using MelveRel.DiagramMap.Core.Model.State;
 using Avalonia;
 using System.Xml.Linq;
 using Avalonia.Media;
@@ -9,7 +7,6 @@ using System;
 using Avalonia.Media.Imaging;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Action;
 
 namespace MelveRel.DiagramMap.Core.Model.Shape
 {

@@ -4,12 +4,10 @@ using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Interface.EndPointPositionInfer;
 using MelveRel.DiagramMap.Core.Model.Line;
-using MelveRel.DiagramMap.Core.Model.Line.Infer.BorderPosition;
 using Avalonia;
 using Avalonia.Media;
 using System.Linq;
 using MelveRel.DiagramMap.Core.Model.Line.Infer.Creating.Implement;
-using MelveRel.DiagramMap.Core.Business.Template;
 
 namespace MelveRel.DiagramMap.Core.Model.Shape
 {

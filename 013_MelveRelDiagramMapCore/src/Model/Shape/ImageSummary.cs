@@ -1,7 +1,6 @@
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model.Line;
-using MelveRel.DiagramMap.Core.PropertyEditor;
 using MelveRel.DiagramMap.Core.Views;
 using Avalonia;
 using Avalonia.Media;

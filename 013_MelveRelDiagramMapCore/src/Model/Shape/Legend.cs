@@ -1,8 +1,6 @@
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Data;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model;
-using MelveRel.DiagramMap.Core.Model.File;
 using MelveRel.DiagramMap.Core.Views;
 using Avalonia;
 using Avalonia.Data;

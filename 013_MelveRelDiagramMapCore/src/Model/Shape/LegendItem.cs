@@ -1,7 +1,6 @@
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model;
-using MelveRel.DiagramMap.Core.Model.File;
 using Avalonia;
 using Avalonia.Media;
 using Newtonsoft.Json;

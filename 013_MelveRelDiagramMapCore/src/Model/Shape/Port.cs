@@ -8,14 +8,11 @@ using Avalonia.Media;
 using MelveRel.DiagramMap.Core.Common;
 using System.Dynamic;
 using Avalonia.Media.TextFormatting;
-using MelveRel.DiagramMap.Core.Model.Paint;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Interface.EndPointPositionInfer;
 using static MelveRel.DiagramMap.Core.Common.EntityDefinition;
 using MelveRel.DiagramMap.Core.Model.Text;
 using MelveRel.DiagramMap.Core.Model.Line.Infer.Creating.Implement;
-using MelveRel.DiagramMap.Core.Model.Template;
-using MelveRel.DiagramMap.Core.Model.Port;
 using MelveRel.DiagramMap.Core.Model.Line.Infer.Moving.Implement;
 
 namespace MelveRel.DiagramMap.Core.Model.Shape

@@ -5,15 +5,10 @@ using Avalonia.Media;
 using MelveRel.DiagramMap.Algorithm;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Model.Shape;
-using MelveRel.DiagramMap.Core.Model.Theme;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Model.Select.Implement;
-using MelveRel.DiagramMap.Core.ViewModel;
-using MelveRel.DiagramMap.Core.Interface.BusiFactory;
 using Newtonsoft.Json;
 using MelveRel.DiagramMap.Core.Model.Line.Infer.Creating.Implement;
 using MelveRel.DiagramMap.Core.Interface.EndPointPositionInfer;
-using MelveRel.DiagramMap.Core.TextPlugin;
 
 namespace MelveRel.DiagramMap.Core.Model.Shape
 {

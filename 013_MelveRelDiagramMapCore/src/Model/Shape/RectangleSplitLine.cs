@@ -1,6 +1,5 @@
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Model.Select.Implement;
 using Avalonia;
 using Avalonia.Media;
 

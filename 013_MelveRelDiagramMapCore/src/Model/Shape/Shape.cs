@@ -2607,7 +2607,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
                 return;
             PropertyItem item = content.Items[0];
             // "0" means solid; any other text means dashed.
-            LineDashStyle style = item.Text=="0"? LineDashStyle.Solid : LineDashStyle.Dash1;
+            LineDashStyle style = item.Text=="0"? LineDashStyle.Solid : LineDashStyle.Dash;
             if (dgm != null)
                 dgm.UpdateValue(this, BorderPattern, "DashStyle", style, false);
             else

@@ -1,7 +1,5 @@
-using MelveRel.DiagramMap.Algorithm.DiagonAlgo.AdjustLine;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Model.State;
 using MelveRel.DiagramMap.Core.Model.Text;
 using Avalonia;
 using Avalonia.Input;

@@ -10,13 +10,8 @@ using System.Threading.Tasks;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Core;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Model.CreateCommand;
-using MelveRel.DiagramMap.Core.Model.CreateElementFactory;
 using MelveRel.DiagramMap.Core.Model.Shape;
-using MelveRel.DiagramMap.Core.ViewModels.Control;
-using MelveRel.DiagramMap.Core.ViewModels.Forms;
 using MelveRel.DiagramMap.Core.Views;
-using MelveRel.DiagramMap.Core.Config;
 using System.Globalization;
 using Avalonia.Layout;
 

@@ -633,7 +633,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Fragment
                     break;
             }
             // Back-color and name-visibility updates are not passed to the base.
-            if (content.UpdateType != (long)PropertyUpateType.BackColor && content.UpdateType != (long)PropertyUpateType.Name_Vis)
+            if (content.UpdateType != (long)PropertyUpdateType.BackColor && content.UpdateType != (long)PropertyUpdateType.Name_Vis)
             {
                 base.UpdatePropertyValue(dgm, textMetas, content);
             }

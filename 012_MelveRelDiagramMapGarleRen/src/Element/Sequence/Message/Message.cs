@@ -15,11 +15,9 @@ using MelveRel.DiagramMap.Core.Model.Shape;
 using MelveRel.DiagramMap.Core.Model.Line;
 using MelveRel.DiagramMap.Core;
 using MelveRel.DiagramMap.Core.Core;
-using MelveRel.DiagramMap.Core.Interface.TextMetaHost;
 
 using MelveRel.DiagramMap.GarleRen.Common;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation;
-using MelveRel.DiagramMap.GarleRen.Element.Sequence.Common;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Infer;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Polyline;

@@ -1,7 +1,6 @@
 using Avalonia;
 using Avalonia.Media;
 
-using MelveRel.Common;
 using MelveRel.DiagramMap.GarleRen.Element.Common;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Infer;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Message;
@@ -117,7 +116,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.OtherMap
                 if (MiddleY != attachPt.Y)
                 {
                     double deltaY = attachPt.Y - MiddleY;
-                    MoveVertically(deltaY);
+                    this.MoveVertically(deltaY);
                     message.MoveVertically(-deltaY, this);
                 }
             }
@@ -128,7 +127,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.OtherMap
                 if (MiddleY != attachPt.Y)
                 {
                     double deltaY = attachPt.Y - MiddleY;
-                    MoveVertically(deltaY);
+                    this.MoveVertically(deltaY);
                     message.MoveVertically(-deltaY, this);
                 }
             }
@@ -251,7 +250,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.OtherMap
 
             if (ShouldBeMoved)
             {
-                MoveVertically(deltaY);
+                this.MoveVertically(deltaY);
                 // If this is not the source element, the End is assumed to be the attached one.
                 IEndPoint end = ReferenceEquals(message.GetSourceElement(), this) ? message.Start : message.End;
 

@@ -3,7 +3,6 @@ using Avalonia;
 using Avalonia.Media;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.RuleAndMap;
 
 namespace MelveRel.DiagramMap.Core.Model.Line.LineOper
 {

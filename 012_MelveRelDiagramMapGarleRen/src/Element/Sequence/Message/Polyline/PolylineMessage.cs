@@ -1,6 +1,5 @@
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation;
 using MelveRel.DiagramMap.Core.Model.Shape;
-using MelveRel.DiagramMap.Core.Render;
 using Avalonia;
 
 namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Polyline

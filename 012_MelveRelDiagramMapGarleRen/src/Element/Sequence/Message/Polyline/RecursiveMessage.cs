@@ -1,8 +1,6 @@
 using Avalonia;
-using MelveRel.DiagramMap.GarleRen.Command;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Resource;
 
 namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Polyline
 {

@@ -5,7 +5,6 @@ using MelveRel.DiagramMap.GarleRen.Element.Common;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.MsgEndPoint;
-using MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.SyncMsg;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model;
 using MelveRel.DiagramMap.Core.Model.Shape;

@@ -5,7 +5,7 @@ using MelveRel.DiagramMap.GarleRen.Element.Sequence.MsgEndPoint;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.OtherMap;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Model.BorderPoint;
+using MelveRel.DiagramMap.Core.Model;
 using MelveRel.DiagramMap.Core.Model.Line;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using Avalonia;

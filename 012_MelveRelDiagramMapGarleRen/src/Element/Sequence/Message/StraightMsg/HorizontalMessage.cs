@@ -5,7 +5,6 @@ using MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Interface.Inner;
 
 namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.StraightMsg
 {

@@ -1,5 +1,4 @@
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation;
-using MelveRel.DiagramMap.GarleRen.Element.Sequence.Direction;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;

@@ -2,13 +2,8 @@ using Avalonia;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Interface.EndPointPositionInfer;
-using MelveRel.DiagramMap.Core.Model.Line.Connector;
-using MelveRel.DiagramMap.Core.Model.Line.Gadget;
-using MelveRel.DiagramMap.Core.Model.Shape.Geometry.Circle;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using System;
-using MelveRel.DiagramMap.Core.Model.Line.Link;
-using MelveRel.DiagramMap.Core.Model.Shape.SwimLane;
 using Avalonia.LogicalTree;
 
 namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating

@@ -1,7 +1,6 @@
 using Avalonia;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Model.DiagramNode;
 using MelveRel.DiagramMap.Core.Model.Shape;
 
 namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating

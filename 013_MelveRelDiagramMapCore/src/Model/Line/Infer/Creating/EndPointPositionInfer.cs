@@ -2,15 +2,9 @@ using Avalonia;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Interface.EndPointPositionInfer;
-using MelveRel.DiagramMap.Core.Interface.LinePositionInfer;
 using MelveRel.DiagramMap.Core.Model.Line;
-using MelveRel.DiagramMap.Core.Model.Line.Connector;
-using MelveRel.DiagramMap.Core.Model.Line.PolyLine;
-using MelveRel.DiagramMap.Core.Model.Shape.Geometry.Circle;
 using static System.Net.Mime.MediaTypeNames;
-using MelveRel.DiagramMap.Core.Model.Line.Infer.Link;
 using MelveRel.DiagramMap.Core.Model.Shape;
-using MelveRel.DiagramMap.Core.Model.Shape.SwimLane;
 using Avalonia.LogicalTree;
 
 namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating

@@ -1,4 +1,3 @@
-using MelveRel.DiagramMap.Core.Model.Line.Infer.Implement;
 using MelveRel.DiagramMap.Core.Interface;
 
 

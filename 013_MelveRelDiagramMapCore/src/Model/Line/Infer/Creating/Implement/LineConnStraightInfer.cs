@@ -2,7 +2,6 @@ using Avalonia;
 using Avalonia.Media;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Model.Base;
 
 namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating.Implement
 {

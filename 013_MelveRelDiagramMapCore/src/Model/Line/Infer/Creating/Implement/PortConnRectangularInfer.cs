@@ -1,13 +1,9 @@
 using Avalonia;
 using System;
 using System.Collections.Generic;
-using MelveRel.DiagramMap.Core.Manager;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model.Shape;
-using MelveRel.DiagramMap.Core.Model.Link;
-using static MelveRel.DiagramMap.Algorithm.AlgorithmManager;
-using MelveRel.DiagramMap.Core.Common.Event;
 using Path = Avalonia.Controls.Shapes.Path;
 
 namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating.Implement

@@ -2,7 +2,6 @@ using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using Avalonia;
 using Avalonia.Media;
-using MelveRel.DiagramMap.Core.Model.Base;
 using MelveRel.DiagramMap.Core.Model.Shape;
 
 namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating.Implement

@@ -1,6 +1,5 @@
 using Avalonia;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Model.Base;
 
 namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating.Implement
 {

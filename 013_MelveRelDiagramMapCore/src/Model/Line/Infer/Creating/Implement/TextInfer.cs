@@ -1,7 +1,6 @@
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model.Line.Infer.Creating;
-using MelveRel.DiagramMap.Core.Renderer.Visual;
 using Avalonia;
 
 namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating.Implement;

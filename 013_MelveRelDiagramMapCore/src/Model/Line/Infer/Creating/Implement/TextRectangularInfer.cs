@@ -1,6 +1,5 @@
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Renderer.Visual;
 using Avalonia;
 
 namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating.Implement;

@@ -1,0 +1,19 @@
+namespace MelveRel.AppFrame.Interface
+{
+    /// <summary>
+    /// Values of SchemaControl.SpecPurpose, the use of SchemaControl.Specification; they are the
+    /// numbers of PurposeType.
+    /// </summary>
+    public static class SpecPurpose
+    {
+        /// <summary>
+        /// 常规：the specification is an ordinary one.
+        /// </summary>
+        public const int CommonSpec = (int)PurposeType.None;
+
+        /// <summary>
+        /// 建议值：the specification lists values the editor suggests.
+        /// </summary>
+        public const int EditorSpec = (int)PurposeType.SuggestedValue;
+    }
+}

@@ -1,0 +1,262 @@
+using System;
+
+namespace MelveRel.DiagramMap.Core.Common
+{
+    /// <summary>
+    /// 对齐方式
+    /// </summary>
+    public enum Alignment
+    {
+        Left = 0,
+        Right = 1,
+        Top = 2,
+        Bottom = 3,
+        CenterLeft = 4,
+        CenterRight = 5,
+        CenterTop = 6,
+        CenterBottom = 7,
+        /// <summary>
+        /// 垂直方向居中对齐
+        /// </summary>
+        VerticalAlign = 8,
+        /// <summary>
+        /// 水平方向居中对齐
+        /// </summary>
+        HorizontalAlign = 9,
+    }
+
+    /// <summary>
+    /// 端口方向
+    /// </summary>
+    public enum ArrowType
+    {
+        None = 0,
+        Input = 1,
+        Output = 2,
+        Both = 3,
+    }
+
+    /// <summary>
+    /// 图形拖放到另一图形上时的附着方式
+    /// </summary>
+    public enum AttachType
+    {
+        /// <summary>
+        /// 不允许放置
+        /// </summary>
+        None = 0,
+        /// <summary>
+        /// 只移动，不附着
+        /// </summary>
+        Move = 1,
+        /// <summary>
+        /// 附着到目标图形
+        /// </summary>
+        Attach = 2,
+        /// <summary>
+        /// 附着到目标图形，随后交还给业务处理
+        /// </summary>
+        AttachReturn = 3,
+    }
+
+    /// <summary>
+    /// 字体样式标志
+    /// </summary>
+    [Flags]
+    public enum AvaloniaFontStyle
+    {
+        None = 0,
+        Bold = 1,
+        Italic = 2,
+        Underline = 4,
+    }
+
+    /// <summary>
+    /// 矩形的边，数值与 BorderNo 一致（顺时针，从上边开始）
+    /// </summary>
+    public enum BorderType
+    {
+        Up = 0,
+        Right = 1,
+        Down = 2,
+        Left = 3,
+    }
+
+    /// <summary>
+    /// 获取级联元素时的操作类型
+    /// </summary>
+    public enum CascadeElemOperType
+    {
+        Created = 0,
+        Delete = 1,
+        Move = 2,
+        Copy = 3,
+    }
+
+    /// <summary>
+    /// 复制点时复制的坐标分量
+    /// </summary>
+    public enum CopyPointType
+    {
+        Xp = 0,
+        Yp = 1,
+        XYp = 2,
+    }
+
+    /// <summary>
+    /// 图表的绘制方式
+    /// </summary>
+    public enum DrawType
+    {
+        None = 0,
+        Simple = 1,
+        Advanced = 2,
+        Image = 3,
+        Thumbnail = 4,
+    }
+
+    /// <summary>
+    /// 元素所处状态
+    /// </summary>
+    public enum ElementState
+    {
+        None = 0,
+        Creating = 1,
+        Loading = 2,
+        Deleting = 3,
+        Deleted = 4,
+    }
+
+    /// <summary>
+    /// 图表填满显示区域的方式
+    /// </summary>
+    public enum FillFullType
+    {
+        None = 0,
+        Width = 1,
+        Height = 2,
+    }
+
+    /// <summary>
+    /// 命中测试结果
+    /// </summary>
+    public enum HitTestCode
+    {
+        None = 0,
+        Element = 1,
+        Point = 2,
+        Segment = 3,
+        ShapeEdge = 4,
+        RoundMark = 5,
+        OptimalSize = 6,
+        HyperLink = 7,
+        GotoLink = 8,
+        Other = 9,
+    }
+
+    /// <summary>
+    /// 插入图形时的位置
+    /// </summary>
+    public enum InsertType
+    {
+        Default = 0,
+        Up = 1,
+        Down = 2,
+        Child = 3,
+    }
+
+    /// <summary>
+    /// 方向键
+    /// </summary>
+    public enum KeyType
+    {
+        Up = 0,
+        Down = 1,
+        Left = 2,
+        Right = 3,
+    }
+
+    /// <summary>
+    /// 布局方向
+    /// </summary>
+    public enum LayoutDirectionType
+    {
+        TopToBottom = 0,
+        BottomToTop = 1,
+        LeftToRight = 2,
+        RightToLeft = 3,
+    }
+
+    /// <summary>
+    /// 连线的访问方向
+    /// </summary>
+    public enum LineAcessType
+    {
+        Forward = 0,
+        Reverse = 1,
+    }
+
+    /// <summary>
+    /// 线端样式（数值与图文件中 capType 的取值一致）。同一样式的不同叫法取同一值
+    /// </summary>
+    public enum LineCapType
+    {
+        None = 0,
+        Nono = None,
+        OpenArrow = 1,
+        Arrow = OpenArrow,
+        ClosedArrow = 2,
+        Triangle = ClosedArrow,
+        Diamond = 3,
+        Rhombus = Diamond,
+        Circle = 4,
+        CirclePlus = 5,
+    }
+
+    /// <summary>
+    /// 线型（数值与图文件中 dashStyle 的取值一致）
+    /// </summary>
+    public enum LineDashStyle
+    {
+        Solid = 0,
+        Dash = 1,
+        Dot = 2,
+        DashDot = 3,
+        DashDotDot = 4,
+        Custom = 5,
+    }
+
+    /// <summary>
+    /// 连线类型
+    /// </summary>
+    public enum LineType
+    {
+        None = 0,
+        Straight = 1,
+        Rectangular = 2,
+        Polyline = 3,
+        Bezier = 4,
+        Curve = 5,
+    }
+
+    /// <summary>
+    /// 元素映射类型
+    /// </summary>
+    public enum MapType
+    {
+        None = 0,
+        Shape = 1,
+        Line = 2,
+        ShapeText = 3,
+        LineText = 4,
+        AloneText = 5,
+        NoteText = 6,
+    }
+
+    /// <summary>
+    /// 通知业务的鼠标操作
+    /// </summary>
+    public enum MouseNotifyType
+    {
+    }
+}
