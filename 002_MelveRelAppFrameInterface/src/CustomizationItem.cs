@@ -79,6 +79,11 @@ namespace MelveRel.AppFrame.Interface
         public List<PropertyGroup> PropertyGroups { get; set; }
         [Key(30)]
         public List<DerivedPropertySpecification> DerivedPropertySpecifications { get; set; }
+        /// <summary>
+        /// Package path of the customization, names joined by '-'.
+        /// </summary>
+        [Key(31)]
+        public string MarkId { get; set; }
     }
 
     /// <summary>

@@ -1,15 +1,10 @@
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.IO;
 using Newtonsoft.Json;
 using Serilog;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
-using GARVELIO.MelveRel.CommonClass.Nmspc;
-using GARVELIO.MelveRel.CommonClass.Nmspc.Configuracion.CustomControls;
-using GARVELIO.MelveRel.CommonClass.Nmspc.Configuracion.DataProperty;
-using GARVELIO.MelveRel.DataAccess.Convertor;
 using GARVELIO.MelveRel.Interface.DataAccess;
 
 namespace GARVELIO.MelveRel.DataAccess

@@ -1,9 +1,9 @@
-namespace GARVELIO.MelveRel.DataAccess;
-
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
 using GARVELIO.MelveRel.Interface.DataAccess;
+
+namespace GARVELIO.MelveRel.DataAccess;
 
 /// <summary>
 /// Read-only queries over the current work's model data. Every method returns an empty list or null
@@ -329,9 +329,9 @@ public class DataItemAccess : IDataItemAccess
             {
                 if (SingleApp.Instance().CurrentWork.GetDataItemCategory(item.SchemaId) == DataCategory.Diagram && SingleApp.Instance().CurrentWork.TryGetCustomDiagram(item.SchemaId, out var diagram))
                 {
-                    if (diagram.BaseType == UMLDiagramType.UMLUseCaseDiagram
-                    || diagram.BaseType == UMLDiagramType.UMLStateDiagram
-                    || diagram.BaseType == UMLDiagramType.UMLActivityDiagram)
+                    if (diagram.BaseType == UMLDiagramType.UseCaseDiagram
+                    || diagram.BaseType == UMLDiagramType.StateMachineDiagram
+                    || diagram.BaseType == UMLDiagramType.ActivityDiagram)
                     {
                         return item;
                     }

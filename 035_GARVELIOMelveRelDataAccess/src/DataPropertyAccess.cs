@@ -507,11 +507,11 @@ namespace GARVELIO.MelveRel.DataAccess
             SchemaPropertyItem ownerPropertyItem = default;
             // If nothing is in Created state and the item's domain is not UML2, properties whose
             // owning schema has SysML or SysDev origin are used as candidates instead.
-            if (dataPropertyproperties.Count == 0 && dataItem.SchemaId.GetDomainCategoryBy(SingleApp.Instance().CurrentWork) != SchemaOrigin.UML2)
+            if (dataPropertyproperties.Count == 0 && SchemaExtends.GetDomainCategoryBy(SingleApp.Instance().CurrentWork, dataItem.SchemaId) != SchemaOrigin.UML2)
             {
                 foreach (var property in dataItem.DataProperties)
                 {
-                    if (SchemaExtends.TryGetSchemaPropertyBy(SingleApp.Instance().CurrentWork, property.SchemaId, ref ownerPropertyItem))
+                    if (SchemaExtends.TryGetSchemaPropertyBy(SingleApp.Instance().CurrentWork, property.SchemaId, out ownerPropertyItem))
                     {
                         if (SingleApp.Instance().CurrentWork.TryGetSchemaDataBy(ownerPropertyItem.OwnerId, out SchemaDataItem schemaDataItem) && schemaDataItem != null && (schemaDataItem.Origin == (int)SchemaOrigin.SysML || schemaDataItem.Origin == (int)SchemaOrigin.SysDev))
                         {
@@ -524,7 +524,7 @@ namespace GARVELIO.MelveRel.DataAccess
             SchemaPropertyItem schemaPropertyItem = default;
             foreach (var dataproperty in dataPropertyproperties)
             {
-                if (SchemaExtends.TryGetSchemaPropertyBy(SingleApp.Instance().CurrentWork, dataproperty.SchemaId, ref schemaPropertyItem))
+                if (SchemaExtends.TryGetSchemaPropertyBy(SingleApp.Instance().CurrentWork, dataproperty.SchemaId, out schemaPropertyItem))
                 {
                     // A property is kept when it is not the excluded id or customNumberingData,
                     // has a default or a value, and differs from its default. Enumeration-literal

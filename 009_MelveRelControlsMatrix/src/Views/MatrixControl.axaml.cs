@@ -388,6 +388,9 @@ namespace MelveRel.Controls.Matrix.Views
             // layout reads the other tree's state only through this control's rectangles.
             ResetTreeNodeParam(VerTree);
             ResetTreeNodeParam(HorTree);
+            // The grid takes the swapped trees' sizes, as in AddMatrixTreeNode.
+            mainMatrix.Width = horTree.Width;
+            mainMatrix.Height = verTree.Height;
             //强制重绘
             VerTree.InvalidateVisual();
             HorTree.InvalidateVisual();
@@ -421,21 +424,22 @@ namespace MelveRel.Controls.Matrix.Views
         /// <param name="tree"></param>
         private void ResetTreeNodeParam(MatrixTree tree)
         {
+            // The node rects are laid out before the tree size is read from them (ChangeAxes has
+            // emptied them).
+            tree.Rect = tree is MatrixVerTree ? GetVerRectangle() : GetHorRectangle();
+            tree.VisibleNodes.Clear();
+            tree.ScreenNodes.Clear();
+            tree.CalcuNodeRect();
             if (tree is MatrixVerTree)
             {
-                tree.Rect = GetVerRectangle();
                 tree.Height = tree.AllNodes.Count * Param.RowHeight;
                 if (tree.AllNodes.Count > 0) tree.Width = tree.AllNodes.Max(s => s.Rect.Right);
             }
             else
             {
-                tree.Rect = GetHorRectangle();
                 tree.Width = tree.AllNodes.Count * Param.RowHeight;
                 if (tree.AllNodes.Count > 0) tree.Height = tree.AllNodes.Max(s => s.Rect.Bottom);
             }
-            tree.VisibleNodes.Clear();
-            tree.ScreenNodes.Clear();
-            tree.CalcuNodeRect();
         }
 
         public void AddVerMatrixTreeNode(MatrixTreeNode node)

@@ -4,7 +4,6 @@ using MelveRel.DiagramMap.Core.Common;
 
 using Avalonia;
 
-using TransformInfer = MelveRel.DiagramMap.Core.Common.CoordinateTransfromCaculator;
 
 namespace MelveRel.DiagramMap.Core.Interface
 {

@@ -13,7 +13,6 @@ using System.Linq;
 using static System.Net.Mime.MediaTypeNames;
 using Avalonia.Platform;
 using Avalonia.Media.Imaging;
-using DiagramMap.Common.ExcalidrawElement;
 using Avalonia.Input;
 using Avalonia.Media.TextFormatting;
 using MelveRel.DiagramMap.Core.Model.Line;

@@ -45,7 +45,7 @@ namespace BelreVan.ScriptExcute.CSharpScript
         {
             Id = System.Guid.NewGuid().ToString();
             ScriptCode = code;
-            CSharpCodeProvider provider = new CSharpCodeProvider();
+            CodeDomProvider provider = new RoslynCodeProvider();
 
             //植入的类库
             List<string> usingList = new List<string>();
@@ -140,10 +140,10 @@ namespace BelreVan.ScriptExcute.CSharpScript
             //执行脚本需要的库
             List<string> libras = new List<string>()
             {
-                "BelreVan.Scxml2.dll",
+                "MelveRel.Engine.Scxml2.dll",
                 "BelreVan.ScriptExcute.dll",
-                "Sydevik.Simox.ScriptSolver.dll",
-                "Sydevik.SchedulingEngine.dll",
+                "MelveRel.Sim.ScriptSolver.dll",
+                "MelveRel.Engine.SchedulingEngine.dll",
                 "SydevikDDS.dll",
                 "Newtonsoft.Json.dll"
             };

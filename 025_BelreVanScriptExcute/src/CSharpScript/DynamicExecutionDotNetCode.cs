@@ -49,7 +49,7 @@ namespace BelreVan.ScriptExcute.CSharpScript
         public object Compilering(string code, StringBuilder error, string retType = "void")
         {
             //创建C#编译器对象
-            ICodeCompiler compiler = new CSharpCodeProvider().CreateCompiler();
+            ICodeCompiler compiler = new RoslynCodeProvider().CreateCompiler();
 
             //设置编译参数
             CompilerParameters paramenters = new CompilerParameters();
@@ -64,7 +64,7 @@ namespace BelreVan.ScriptExcute.CSharpScript
             paramenters.ReferencedAssemblies.Add("System.Windows.Forms.dll");
 
             string[] aPathNames = {
-                "BelreVan.Scxml2.dll",
+                "MelveRel.Engine.Scxml2.dll",
                 "BelreVan.ScriptExcute.dll",
             };
 
@@ -121,7 +121,6 @@ namespace BelreVan.ScriptExcute.CSharpScript
             sb.AppendLine("using System.Net;");
             sb.AppendLine("using System.Xml;");
             sb.AppendLine("using System.Net.Sockets;");
-            sb.AppendLine("using System.Windows.Forms;");
             sb.AppendLine("using System.Collections.Generic;");
             sb.AppendLine("using BelreVan.ScriptExcute.CSharpScript;");
             sb.AppendLine("using BelreVan.ScriptExcute.SESL;");

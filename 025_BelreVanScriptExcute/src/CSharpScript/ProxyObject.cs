@@ -776,7 +776,7 @@ namespace BelreVan.ScriptExcute.CSharpScript
                 AssemblyName myAssemblyName = new AssemblyName(dllGeneratorName);
                 // Every call reuses the name "InnerInvoke"; each one still gets its own assembly,
                 // so the names do not clash.
-                AssemblyBuilder myAssemble = AppDomain.CurrentDomain.DefineDynamicAssembly(myAssemblyName, AssemblyBuilderAccess.Run);
+                AssemblyBuilder myAssemble = AssemblyBuilder.DefineDynamicAssembly(myAssemblyName, AssemblyBuilderAccess.Run);
                 ModuleBuilder myModule = myAssemble.DefineDynamicModule(dllGeneratorName);
                 // The entry point name doubles as the managed method name, so GetMethod below
                 // finds it by the same string.

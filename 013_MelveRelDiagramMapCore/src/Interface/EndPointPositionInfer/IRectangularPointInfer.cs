@@ -2,7 +2,6 @@ using MelveRel.DiagramMap.Core.Common;
 
 using Avalonia;
 
-using TransformInfer = MelveRel.DiagramMap.Core.Common.CoordinateTransfromCaculator;
 
 namespace MelveRel.DiagramMap.Core.Interface.EndPointPositionInfer
 {

@@ -6,7 +6,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating;
 /// <summary>
 /// Joins the straight and right-angle endpoint position helpers for a single element.
 /// </summary>
-public class BaseEndPointPositionInfer:IElementEndPointPositionInfer
+public partial class BaseEndPointPositionInfer:IElementEndPointPositionInfer
 {
     public IEndPointPositionInfer StraightInfer { get; protected set; }
     public IRectangularPointInfer RectangularInfer { get; protected set; }

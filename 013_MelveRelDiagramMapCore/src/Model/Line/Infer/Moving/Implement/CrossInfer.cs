@@ -1,6 +1,5 @@
 using Avalonia;
 using MelveRel.DiagramMap.Core.Common;
-using static MelveRel.DiagramMap.Core.Common.ModelConst;
 using System.Collections.Generic;
 using MelveRel.DiagramMap.Core.Interface;
 using System.Linq;

@@ -1,0 +1,63 @@
+using BelreVan.ScriptExcute;
+using BelreVan.ScriptExcute.SESL;
+using Xunit;
+
+namespace MelveRel.Engine.Tests
+{
+    public class ScriptExcuteTests
+    {
+        [Fact]
+        public void A_script_runs_compiled_and_reports_the_variables_it_changed()
+        {
+            var vars = new Dictionary<string, object> { { "count", 2 }, { "speed", 1.5 }, { "name", "a" } };
+            var engine = new SLEngine(new DefaultSLTranslate("count = count + 3;\nspeed = speed * 2; // doubled"));
+
+            Assert.True(engine.TryRun(vars, out var changed));
+
+            Assert.Equal(5, vars["count"]);
+            Assert.Equal(3.0, vars["speed"]);
+            Assert.Equal(new[] { "count", "speed" }, changed.Keys.OrderBy(k => k));
+        }
+
+        [Fact]
+        public void Conditions_are_evaluated_directly_or_compiled_when_they_are_no_plain_expression()
+        {
+            var vars = new Dictionary<string, object> { { "x", 3 }, { "y", -2.5 }, { "mode", "auto" } };
+
+            Assert.True(new SLEngine(new DefaultSLTranslate("{language:SESL}{x > 1 && mode == 'auto'}")).EvalCond(vars));
+            Assert.False(new SLEngine(new DefaultSLTranslate("x * 2 <= 5")).EvalCond(vars));
+            // Math.Abs is no function of the expression evaluator: the condition is compiled.
+            Assert.True(new SLEngine(new DefaultSLTranslate("x > 1 && Math.Abs(y) < 3")).EvalCond(vars));
+        }
+
+        [Fact]
+        public void A_script_with_an_error_does_not_compile_and_says_why()
+        {
+            var engine = new SLEngine(new DefaultSLTranslate("count = (count + 1;"));
+
+            Assert.False(engine.TryComplied(new Dictionary<string, object> { { "count", 1 } }, out var errors));
+            Assert.Contains("count = (count + 1;", errors.ToString());
+        }
+
+        [Fact]
+        public void Parameters_and_their_directions_are_read_from_an_expression()
+        {
+            Assert.Equal(new[] { "a.b", "c", "@d" }, CollaborationParameters.GetVariableParameters("a.b + max(c, 2) * @d"));
+            Assert.Equal(new Dictionary<string, int> { { "y", 3 }, { "x", 1 } }, CollaborationParameters.GetParametersDirection("y = x + y"));
+            Assert.Equal(0, CollaborationParameters.GetExpressType("y = x >= 1"));
+            Assert.Equal(1, CollaborationParameters.GetExpressType("x >= 1"));
+        }
+
+        [Fact]
+        public void A_time_expression_loses_its_unit_and_keeps_its_language()
+        {
+            Assert.Equal("x*2", CollaborationScriptContent.GteTimeScript(" x*2s "));
+            Assert.Equal("500", CollaborationScriptContent.GteTimeScript("500ms"));
+            Assert.Equal("t + 1", CollaborationScriptContent.GteTimeScript("t + 1min"));
+
+            var content = CollaborationScriptContent.Parsing("{language:SESL}{a > 1}");
+            Assert.Equal(("SESL", "a > 1"), (content.Language, content.Body));
+            Assert.Equal("{language:SESL}{a > 1}", content.ToString());
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System.Text;
+using MelveRel.Engine.SchedulingEngine.Interfaces;
+using MelveRel.Engine.Scxml2;
+using Xunit;
+
+namespace MelveRel.Engine.Tests
+{
+    public class Scxml2Tests
+    {
+        private const string Machine = @"<?xml version=""1.0"" encoding=""utf-8""?>
+<scxml xmlns=""http://www.w3.org/2005/07/scxml"" version=""1.0"" initial=""Idle"">
+  <state id=""Idle"">
+    <transition event=""start"" target=""Running"" />
+  </state>
+  <state id=""Running"">
+    <transition event=""stop"" target=""Done"" />
+  </state>
+  <final id=""Done"" />
+</scxml>";
+
+        private static string[] Active(SCXMLExecutor executor) =>
+            executor.GetStatus().GetStates().Select(s => s.Id).ToArray();
+
+        [Fact]
+        public void Events_move_the_machine_through_its_states_to_the_final_state()
+        {
+            var executor = new SCXMLExecutor("sm1", "Lamp", new MemoryStream(Encoding.UTF8.GetBytes(Machine)),
+                new JobContext { InstanceId = "scxml-test", ContextId = "ctx" });
+            var run = Task.Run(() => executor.Go());
+            SpinWait.SpinUntil(() => { try { return Active(executor).Contains("Idle"); } catch { return false; } }, 5000);
+            Assert.Equal(new[] { "Idle" }, Active(executor));
+
+            executor.TriggerEvents(new TriggerEvent("start", TriggerEvent.SIGNAL_EVENT, null));
+            Assert.Equal(new[] { "Running" }, Active(executor));
+
+            executor.TriggerEvents(new TriggerEvent("stop", TriggerEvent.SIGNAL_EVENT, null));
+            Assert.True(run.Wait(5000));
+            Assert.True(executor.GetStatus().IsFinal);
+        }
+    }
+}
