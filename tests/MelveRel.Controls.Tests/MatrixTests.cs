@@ -143,7 +143,7 @@ public class MatrixTests
 
         matrix.ChangeAxes();
 
-        Assert.Equal(new[] { "Columns", "c0", "c1" }, matrix.GetVerNodes().Select(n => n.ID));
+        Assert.Equal(new[] { "C", "c0", "c1" }, matrix.GetVerNodes().Select(n => n.ID));
         var r1a = Assert.Single(matrix.GetHorNodes(), n => n.ID == "r1a");
         Assert.Same(matrix.HorTree, r1a.Tree);
         // Columns are one row height wide and run down to the header bottom.

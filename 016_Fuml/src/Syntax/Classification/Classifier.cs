@@ -219,7 +219,14 @@ namespace Fuml.Syntax.Classification
         in_,
         inout,
         out_,
-        return_
+        return_,
+        @in = in_,
+        @out = out_,
+        @return = return_,
+        IN_ = in_,
+        INOUT_ = inout,
+        OUT_ = out_,
+        RETURN_ = return_
     }
 
     /// <summary>A parameter of a behavioral feature or behavior.</summary>

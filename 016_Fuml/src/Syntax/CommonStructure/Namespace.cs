@@ -39,7 +39,11 @@ namespace Fuml.Syntax.CommonStructure
         public_,
         private_,
         protected_,
-        package_
+        package_,
+        package = package_,
+        PUBLIC_ = public_,
+        PRIVATE_ = private_,
+        PROTECTED_ = protected_
     }
 
     /// <summary>

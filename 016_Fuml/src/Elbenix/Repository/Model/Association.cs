@@ -1,7 +1,4 @@
 using Fuml.Syntax.StructuredClassifiers;
-using Fuml.Repository.Bpmn;
-using Fuml.Query;
-using Fuml.Semantics.Structures;
 
 namespace  Fuml.Elbenix.Repository.Model {
 

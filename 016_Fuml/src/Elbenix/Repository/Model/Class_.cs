@@ -4,8 +4,6 @@ using Fuml.Syntax.CommonStructure;
 using Fuml.Syntax.CommonBehavior;
 using Fuml.Syntax.Classification;
 using Fuml.Syntax.StructuredClassifiers;
-using Fuml.Repository.Bpmn;
-using Fuml.Query;
 
 namespace Fuml.Elbenix.Repository.Model {
 

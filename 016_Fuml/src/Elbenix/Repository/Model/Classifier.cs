@@ -1,8 +1,6 @@
 using Fuml.Syntax.CommonStructure;
 using Fuml.Syntax.Classification;
 using Fuml.Syntax.CommonBehavior;
-using Fuml.Repository.Bpmn;
-using Fuml.Query;
 
 namespace Fuml.Elbenix.Repository.Model {
 

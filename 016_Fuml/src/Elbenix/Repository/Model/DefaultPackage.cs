@@ -1,4 +1,3 @@
-using Fuml.ElbeNix.Syntax.Common;
 using Fuml.Syntax.Packages;
 
 namespace Fuml.Elbenix.Repository.Model

@@ -2,8 +2,9 @@ namespace GARVELIO.MelveRel.CommonClass
 {
     /// <summary>
     /// One style property that the style panel offers for an element: ID and ControlType choose
-    /// its editor, MarkId is the group it is shown in and the key that routes its changes to a
-    /// style trigger, and Visibility is the lowest level that shows it (1 standard, 2 expert).
+    /// its editor, Name is the style key the style triggers act on, MarkId is the group it is shown
+    /// in and the key that routes its changes to a style trigger, and Visibility is the lowest
+    /// level that shows it (1 standard, 2 expert).
     /// </summary>
     public class ElementStyleDefinition
     {
