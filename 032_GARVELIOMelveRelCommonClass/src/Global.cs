@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
 
 namespace GARVELIO.MelveRel.CommonClass
@@ -11,16 +12,22 @@ namespace GARVELIO.MelveRel.CommonClass
     public static class Global
     {
         /// <summary>
-        /// The user's local configuration folder: Documents\GARVELIO MelveRel for the default
-        /// edition, Documents\MelveRel for the others (the folder the loading step reads
-        /// LocalConfiger.xml from). Created on access when missing.
+        /// The user's local configuration folder: GARVELIO MelveRel for the default edition,
+        /// MelveRel for the others, in the folder set as localConfiguratorPath or else in
+        /// Documents. Created on access when missing.
         /// </summary>
         public static string LocalConfigPath
         {
             get
             {
                 string workspaceName = SydevikEnvironment.VersionKind == default(VersionKind) ? "GARVELIO MelveRel" : "MelveRel";
-                var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), workspaceName);
+                string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify);
+                string configuredPath = Configuration.AppSettings["localConfiguratorPath"];
+                if (!string.IsNullOrEmpty(configuredPath))
+                {
+                    folderPath = configuredPath;
+                }
+                var path = Path.Combine(folderPath, workspaceName);
                 if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
@@ -64,9 +71,9 @@ namespace GARVELIO.MelveRel.CommonClass
         public static int? MelveRelApiPort { get; set; }
 
         /// <summary>
-        /// Address of the web model browser that users can copy.
+        /// Address of the web model browser that users can copy (the WebURL setting).
         /// </summary>
-        public static string MelveRelWebUrl { get; set; } = string.Empty;
+        public static string MelveRelWebUrl => Configuration.AppSettings["WebURL"] ?? string.Empty;
 
         /// <summary>
         /// Set while a profile, not a project, is being edited.
@@ -74,9 +81,10 @@ namespace GARVELIO.MelveRel.CommonClass
         public static bool IsProfileMode { get; set; }
 
         /// <summary>
-        /// Whether behaviors are created together with call behavior actions.
+        /// Whether behaviors are created together with call behavior actions (the
+        /// BehaviorCreateMode setting, which the modeling toolbar writes).
         /// </summary>
-        public static bool BehaviorCreateMode { get; set; }
+        public static bool BehaviorCreateMode => bool.TryParse(Configuration.AppSettings["BehaviorCreateMode"], out bool value) && value;
 
         /// <summary>
         /// When moving a shape into another container asks first: 0 never, 1 only on package

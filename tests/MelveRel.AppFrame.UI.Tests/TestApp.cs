@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Headless;
+using Avalonia.ReactiveUI;
 using Avalonia.Themes.Fluent;
 using MelveRel.AppFrame.UI.Tests;
 
@@ -12,5 +13,5 @@ public class TestApp : Application
     public override void Initialize() => Styles.Add(new FluentTheme());
 
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<TestApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        AppBuilder.Configure<TestApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions()).UseReactiveUI();
 }

@@ -36,7 +36,7 @@ namespace MelveRel.Engine.Tests
             speed.setName("speed");
             var secret = new Property();
             secret.setName("secret");
-            secret.setVisibility(Fuml.Syntax.CommonStructure.VisibilityKind.private_);
+            secret.setVisibility(global::Fuml.Syntax.CommonStructure.VisibilityKind.private_);
             vehicle.addOwnedAttribute(speed);
             vehicle.addOwnedAttribute(secret);
             var car = new Class_();

@@ -127,6 +127,19 @@ namespace MelveRel.DiagramMap.Core.Common
         }
 
         /// <summary>
+        /// 把图表上的顶层图形（不含端口和文字）都设为其最佳大小，供布局前使用
+        /// </summary>
+        public static void SetShapeOptimalSize(IDiagram dgm)
+        {
+            if (dgm == null) return;
+            foreach (var shape in dgm.GetAllElement<IShape>(false))
+            {
+                if (shape is IPort || shape is ITextMeta || !string.IsNullOrEmpty(shape.AttachID)) continue;
+                shape.SetOptimalSize(SetSizeType.Do);
+            }
+        }
+
+        /// <summary>
         /// 矩形点集绕中心转90度（宽高互换）
         /// </summary>
         public static Point[] GetRotate(Point[] ps)

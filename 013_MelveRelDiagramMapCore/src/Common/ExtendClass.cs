@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Avalonia;
+using Avalonia.Input;
 using Avalonia.Media;
 using MelveRel.DiagramMap.Core.Interface;
 
@@ -28,7 +29,7 @@ namespace MelveRel.DiagramMap.Core.Common
         /// <summary>
         /// 与参数同类型的空尺寸
         /// </summary>
-        public static Size Empty(Size size)
+        public static Size Empty(this Size size)
         {
             return EmptySize;
         }
@@ -144,6 +145,29 @@ namespace MelveRel.DiagramMap.Core.Common
 
         #region 元素集合
         /// <summary>
+        /// 集合中属于T类型的元素
+        /// </summary>
+        public static List<T> GetElements<T>(this IEnumerable<IElement> items) where T : class
+        {
+            var result = new List<T>();
+            if (items == null) return result;
+            foreach (var item in items)
+            {
+                if (item is T t) result.Add(t);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// 元素的场景外接矩形：图形取其自身矩形，其他元素取场景坐标点的外接矩形
+        /// </summary>
+        public static Rect GetSceneRectangle(this IElement element)
+        {
+            if (element is IShape shape) return shape.GetSceneRectangle();
+            return GeoToolkit.GetRect(element?.GetScenePos(false));
+        }
+
+        /// <summary>
         /// 把集合中属于TResult类型的元素取出
         /// </summary>
         public static List<TResult> Get<TResult, TSource>(this List<TSource> items) where TResult : class
@@ -168,6 +192,16 @@ namespace MelveRel.DiagramMap.Core.Common
         public static Rect GetRectangle(this IShape[] shapes)
         {
             return GeoToolkit.GetRect(shapes.Cast<IElement>().ToArray());
+        }
+        #endregion
+
+        #region 输入
+        /// <summary>
+        /// 指针事件对应的鼠标键
+        /// </summary>
+        public static MouseButton GetMouseButton(this PointerEventArgs e, Visual relativeTo)
+        {
+            return e.GetCurrentPoint(relativeTo).Properties.PointerUpdateKind.GetMouseButton();
         }
         #endregion
 

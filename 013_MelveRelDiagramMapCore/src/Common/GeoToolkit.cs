@@ -172,6 +172,17 @@ namespace MelveRel.DiagramMap.Core.Common
             }
             crossPoint = GetFootPointOnSegment(pt, ps[borderNo], ps[(borderNo + 1) % ps.Length]);
         }
+        /// <summary>
+        /// 点到直线 p1-p2 的垂足（直线两端无限延长）；p1、p2重合时为p1
+        /// </summary>
+        public static Point GetVerticalCrossPoint(Point pt, Point p1, Point p2)
+        {
+            double dx = p2.X - p1.X, dy = p2.Y - p1.Y;
+            double len2 = dx * dx + dy * dy;
+            if (len2 < Eps) return p1;
+            double t = ((pt.X - p1.X) * dx + (pt.Y - p1.Y) * dy) / len2;
+            return new Point(p1.X + t * dx, p1.Y + t * dy);
+        }
         #endregion
 
         #region 角度与旋转
@@ -495,6 +506,14 @@ namespace MelveRel.DiagramMap.Core.Common
             const double tol = 1e-7;
             if (t < -tol || t > 1 + tol || u < -tol || u > 1 + tol) return ExtendClass.EmptyPoint;
             return new Point(p1.X + t * rX, p1.Y + t * rY);
+        }
+
+        /// <summary>
+        /// 两条线段 (x1,y1)-(x2,y2) 与 (x3,y3)-(x4,y4) 的交点
+        /// </summary>
+        public static Point IntersectLineSegments(double x1, double y1, double x2, double y2, double x3, double y3, double x4, double y4)
+        {
+            return IntersectLineSegments(new Point(x1, y1), new Point(x2, y2), new Point(x3, y3), new Point(x4, y4));
         }
 
         /// <summary>

@@ -125,6 +125,10 @@ namespace MelveRel.DiagramMap.Core.Common
         Out = 0,
         Inner = 1,
         Half = 2,
+        /// <summary>
+        /// 可附着在父图形任意一边
+        /// </summary>
+        AnySide = 3,
     }
 
     /// <summary>
@@ -214,6 +218,14 @@ namespace MelveRel.DiagramMap.Core.Common
         Center = 1,
         Start = 2,
         End = 3,
+        /// <summary>
+        /// 连线起点端（即 Start）
+        /// </summary>
+        LineInputEndPoint = Start,
+        /// <summary>
+        /// 连线终点端（即 End）
+        /// </summary>
+        LineOutputEndPoint = End,
     }
 
     /// <summary>
@@ -228,6 +240,14 @@ namespace MelveRel.DiagramMap.Core.Common
         Element = 0,
         Start = 1,
         End = 2,
+        /// <summary>
+        /// 连线起点端下方（即 Start）
+        /// </summary>
+        LineInputEndPointBottom = Start,
+        /// <summary>
+        /// 连线终点端下方（即 End）
+        /// </summary>
+        LineOutputEndPointBottom = End,
     }
 
     /// <summary>
@@ -246,6 +266,10 @@ namespace MelveRel.DiagramMap.Core.Common
         ShapeImage = 4,
         DoNotDisplay = 5,
         OnlyShapeImage = 6,
+        /// <summary>
+        /// 图标和文字都显示（即 IconAndText）
+        /// </summary>
+        Both = IconAndText,
     }
 
     /// <summary>

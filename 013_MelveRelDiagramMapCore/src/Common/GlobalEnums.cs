@@ -259,4 +259,115 @@ namespace MelveRel.DiagramMap.Core.Common
     public enum MouseNotifyType
     {
     }
+
+    /// <summary>
+    /// 类图形（BaseMetaClass）的业务更新编码，与业务侧刷新指令的数值一致
+    /// </summary>
+    public enum GUID
+    {
+        /// <summary>
+        /// 条目值域操作（0x40000）；次级类型 0 为重建值域，MapClasspart_Operproper 为条目排序，
+        /// 其他为值域类型ID
+        /// </summary>
+        MapClass_OperComparts = 262144,
+        /// <summary>
+        /// 结构值域中创建图形
+        /// </summary>
+        MapClass_CreateMapElement = 262145,
+        /// <summary>
+        /// 显示状态
+        /// </summary>
+        MapClass_Visible = 262146,
+        /// <summary>
+        /// 主动（Active）状态
+        /// </summary>
+        MapClass_ActionType = 262147,
+        /// <summary>
+        /// 模板参数
+        /// </summary>
+        MapClass_UpdateTempParams = 262151,
+        /// <summary>
+        /// 条目文字移到其他值域
+        /// </summary>
+        MapClass_UpdateTextMetaCompart = 262152,
+        /// <summary>
+        /// 条目排序（次级类型）
+        /// </summary>
+        MapClasspart_Operproper = 262153,
+        /// <summary>
+        /// 元类标识文字
+        /// </summary>
+        MapClass_RequireCompart = 16393,
+    }
+
+    /// <summary>
+    /// 图例的业务更新编码
+    /// </summary>
+    public enum PropType
+    {
+        /// <summary>
+        /// 添加图例项
+        /// </summary>
+        AddNewLegendItem = 41,
+        /// <summary>
+        /// 图例项的表示形状
+        /// </summary>
+        RepresentAs = 43,
+    }
+
+    /// <summary>
+    /// 图元属性的业务更新编码
+    /// </summary>
+    public enum PropertyUpdateType
+    {
+        /// <summary>
+        /// 端口方向
+        /// </summary>
+        PortDirection = 12,
+        /// <summary>
+        /// 背景色
+        /// </summary>
+        BackColor = 51,
+        /// <summary>
+        /// 时间事件与接收事件之间的转换
+        /// </summary>
+        TimeEventIsAcceptEvent = 524310,
+    }
+
+    /// <summary>
+    /// 构造型相关的业务更新编码
+    /// </summary>
+    public static class StereotypeUpdateType
+    {
+        /// <summary>
+        /// 构造型约束
+        /// </summary>
+        public const int Constraint = 6;
+        /// <summary>
+        /// 超链接图片
+        /// </summary>
+        public const int HyperlinkImage = 28;
+    }
+
+    /// <summary>
+    /// 图形自身的业务更新编码
+    /// </summary>
+    public static class BusinessUpdateType
+    {
+        /// <summary>
+        /// 用例的链接标记（0x10002）
+        /// </summary>
+        public const int EllipseExistSign = 65538;
+    }
+
+    /// <summary>
+    /// 射线所在的边：上(T)、右(R)、下(S)、左(L)，数值与边号一致
+    /// </summary>
+    public static class ResizeType
+    {
+        public const int T = 0;
+        public const int R = 1;
+        public const int S = 2;
+        public const int L = 3;
+    }
 }

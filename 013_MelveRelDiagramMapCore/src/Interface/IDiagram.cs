@@ -177,7 +177,7 @@ namespace MelveRel.DiagramMap.Core.Interface
         /// </summary>
         /// <param name="ele"></param>
         /// <param name="points"></param>
-        void UpdateBorderPoints(IElement ele, Point[] points);
+        void UpdateBorderPoints(IElement ele, params Point[] points);
         /// <summary>
         /// 更改转折点
         /// </summary>

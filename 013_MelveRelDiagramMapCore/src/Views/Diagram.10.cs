@@ -427,10 +427,11 @@ public partial class Diagram : UserControl, IDiagram, IDiagramProperty, IDiagram
         {
             if (this.Canvas.Size.Width != value)
             {
+                int overWidth;
                 int width = Convert.ToInt32(Canvas?.Size.Width);
                 if (width != value)
                 {
-                    int overWidth = value;
+                    overWidth = value;
                     if (this.Canvas != null)
                     {
                         //检查传来的值和最小值大小
@@ -474,10 +475,11 @@ public partial class Diagram : UserControl, IDiagram, IDiagramProperty, IDiagram
         {
             if (this.Canvas.Size.Height != value)
             {
+                int overHeight;
                 int height = Convert.ToInt32(Canvas?.Size.Height);
                 if (height != value)
                 {
-                    int overHeight = value;
+                    overHeight = value;
                     if (this.Canvas != null)
                     {
                         //检查传来的值和最小值大小

@@ -689,7 +689,7 @@ namespace MelveRel.DiagramMap.Core.Views
             if (lst.IsNotEmpty() && lst[0] is ILine line)
             {
                 InferPointAndEndPointInfo(line);
-                if (m_startEndExchanged) line.StartEndExchange();
+                if (m_startEndExchanged) line.StartEndExchange(false);
                 if (!ContinueCreating) SetLineStartEndExchange(false);
                 if (!string.IsNullOrEmpty(line.Text))
                 {

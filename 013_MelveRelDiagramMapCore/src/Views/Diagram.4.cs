@@ -392,8 +392,8 @@ namespace MelveRel.DiagramMap.Core.Views
         /// <param name="srcID">如果有，则从该线开始</param>
         public void CreateTempLine(String typeID, String? srcID)
         {
-            CreatingParam = new CreateingParam(typeID);
-            m_creatingElem = this.CreateElement(typeID);
+            CreatingParam = new CreateingParam(typeID, null);
+            m_creatingElem = this.CreateElement(typeID, null);
             if (m_creatingElem is ILine line)
             {
                 // The template style is applied before the line is attached to its source element.

@@ -235,7 +235,7 @@ namespace MelveRel.DiagramMap.Core.Views
             Point rt = new Point(rp2.X, rp.Y);
             Point rb = rp2;
             Point lb = new Point(rp.X, rp2.Y);
-            Point[] pts = shape.GetRevisePoint(lt, rt, rb, lb);
+            Point[] pts = shape.GetRevisePoint(new Point[] { lt, rt, rb, lb });
             shape.AddBorderPoint(pts);
         }
 
@@ -602,7 +602,7 @@ namespace MelveRel.DiagramMap.Core.Views
                 {
                     line.Start.AttachElem.EndPoints.Add(line.Start);
                 }
-                bool allow = OnAllowConnLine(line.Start.AttachElem, trgElem, line, scenePt);
+                bool allow = OnAllowConnLine(line.Start.AttachElem, trgElem, line, scenePt, false);
                 if (allow)
                 {
                     string? trgID = trgElem == null ? null : trgElem.ID;

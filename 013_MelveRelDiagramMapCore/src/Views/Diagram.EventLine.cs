@@ -1,6 +1,7 @@
 using Avalonia;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
+using MelveRel.DiagramMap.Core.Model.Line;
 using System;
 using System.Collections.Generic;
 using System.Linq;

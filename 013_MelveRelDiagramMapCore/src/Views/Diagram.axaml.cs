@@ -64,7 +64,7 @@ public partial class Diagram : IDisposable
     {
         // Unregisters this diagram and drops its cached data by DiagramID.
         DiagramManager.UnRegister(this);
-        DiagramCache.Clear(DiagramID);
+        DiagramCache.Clear(DiagramID, true);
     }
 
     public void NotifyDrawImageSummary()
@@ -262,7 +262,7 @@ public partial class Diagram : IDisposable
     /// </summary>
     private void ReviseAllShapeByGrid()
     {
-        foreach (var shape in GetAllMainElement())
+        foreach (var shape in GetAllMainElement().OfType<IShape>())
         {
             ReviseShapeByGrid(shape);
         }
@@ -769,7 +769,7 @@ public partial class Diagram : IDisposable
     {
         // The existing elements are cleared first, so the import replaces the diagram's contents
         // rather than merging into them.
-        this.ClearElement();
+        this.ClearElement(false);
         CommonFun.ReadValueFrom(entities, "elements", (ed) =>
         {
             foreach (EntityDefinition e in ed.Entities)

@@ -401,7 +401,7 @@ public partial class Diagram : UserControl, IDiagram, IDiagramProperty, IDiagram
         // More than two elements means the line created extra elements, and listeners are told the
         // creating parameter changed.
         if(s_lst.Count > 2) {
-            OnCreatingParamChanged(null);
+            OnCreatingParamChanged(m_creatingParam, null);
         }
         Invalidate();
         return comm.NewElems;
@@ -519,7 +519,7 @@ public partial class Diagram : UserControl, IDiagram, IDiagramProperty, IDiagram
     /// </summary>
     /// <param name="ele">Ele.</param>
     /// <param name="newScenePs">新的场景坐标</param>
-    public void UpdateBorderPoints(IElement ele, Point[] newScenePs) {
+    public void UpdateBorderPoints(IElement ele, params Point[] newScenePs) {
         Point[] oldScenePs;
         // Lines use their key points as the old positions rather than the border points, so bends
         // are compared, not just the bounding rectangle.
@@ -564,7 +564,7 @@ public partial class Diagram : UserControl, IDiagram, IDiagramProperty, IDiagram
             }
         }
 
-        ILine[] lines = ele.GetLines();
+        ILine[] lines = ele.GetLines().ToArray();
         {
             // Clearing each connected line's endpoint (start if this element is the source,
             // otherwise end) makes the line re-resolve that end against the moved element. A line

@@ -48,7 +48,7 @@ public class LayoutTreeNode
 
     public override string ToString()
     {
-      return !(Shape is Core.Interface.ITextOper shape) ? (string) null : shape.TextMeta.Text;
+      return !(Shape is Interface.ITextOper shape) ? (string) null : shape.TextMeta.Text;
     }
 
     internal LayoutTreeNode LeftNode

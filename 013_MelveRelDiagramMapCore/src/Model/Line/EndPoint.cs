@@ -103,7 +103,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
 
                     // When the line asks for it, the cached point is cleared so the next
                     // GetCrossPoint recomputes it from the new border.
-                    if ((Line as Common.Line).ClearTempClickEndPoint)
+                    if ((Line as Model.Line.Line).ClearTempClickEndPoint)
                         m_point = ExtendClass.EmptyPoint;
                     BorderNoChanged();
                 }
@@ -121,7 +121,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
                 {
                     m_distance = value;
 
-                    if ((Line as Common.Line).ClearTempClickEndPoint)
+                    if ((Line as Model.Line.Line).ClearTempClickEndPoint)
                         m_point = ExtendClass.EmptyPoint;
 
                     BorderNoChanged();
@@ -273,7 +273,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
         {
             // The parameterless form gets a placeholder line but still reports IsEmpty. Clone
             // relies on this and then replaces m_line.
-            m_line = new Common.Line();
+            m_line = new Model.Line.Line();
             m_isEmpty = true;
         }
 
@@ -387,13 +387,13 @@ namespace MelveRel.DiagramMap.Core.Model.Line
 
         public void ReadValueFrom(EntityDefinition.Collection entities, bool isTemplate = false)
         {
-            CommonFun.ReadValueFrom(entities, "attachID", ed => m_attachID = ed.Value, throwError: true);
+            CommonFun.ReadValueFrom(entities, "attachID", ed => m_attachID = ed.Value, true);
             // TryParse leaves the out value at its default on failure, so bad text reads as 0 or
             // false whatever the initial value.
-            CommonFun.ReadValueFrom(entities, "borderNo", ed => { int borderNo = 0; int.TryParse(ed.Value, out borderNo); m_borderNo = borderNo; }, throwError: true);
-            CommonFun.ReadValueFrom(entities, "distance", ed => { int distance = 0; int.TryParse(ed.Value, out distance); m_distance = distance; }, throwError: true);
-            CommonFun.ReadValueFrom(entities, "isInput", ed => { bool isInput = true; bool.TryParse(ed.Value, out isInput); IsInput = isInput; }, throwError: true);
-            CommonFun.ReadValueFrom(entities, "allowMove", ed => { bool _val = true; bool.TryParse(ed.Value, out _val); AllowMove = _val; }, throwError: true);
+            CommonFun.ReadValueFrom(entities, "borderNo", ed => { int borderNo = 0; int.TryParse(ed.Value, out borderNo); m_borderNo = borderNo; }, true);
+            CommonFun.ReadValueFrom(entities, "distance", ed => { int distance = 0; int.TryParse(ed.Value, out distance); m_distance = distance; }, true);
+            CommonFun.ReadValueFrom(entities, "isInput", ed => { bool isInput = true; bool.TryParse(ed.Value, out isInput); IsInput = isInput; }, true);
+            CommonFun.ReadValueFrom(entities, "allowMove", ed => { bool _val = true; bool.TryParse(ed.Value, out _val); AllowMove = _val; }, true);
             CommonFun.ReadValueFrom(entities, "point", ed =>
             {
                 var pts = ed.Value.Split(',');
@@ -407,7 +407,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
                     int.TryParse(pts[1], out y);
                     m_point = new Point(x, y);
                 }
-            }, throwError: true);
+            }, true);
         }
 
         #endregion Interface IReadWriteEntity
@@ -556,7 +556,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
 
             string fixText = null;
 
-            Common.Line line = Line as Common.Line;
+            Model.Line.Line line = Line as Model.Line.Line;
             if (IsInput)
             {
                 fixText = line.StartFixText;
@@ -785,7 +785,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
         /// <returns></returns>
         Size GetTextSize(IDiagram dgm)
         {
-            var lineMeta = Line as Common.LineMeta;
+            var lineMeta = Line as LineMeta;
             var type = IsInput ? StandardPointType.LineInputEndPoint : StandardPointType.LineOutputEndPoint;
             var txtElem = lineMeta.GetAllTextMeta().FirstOrDefault(s => (s as Model.Text.LineAttachText).StandardPointType == type && s.TextType == TextMetaType.Main);
             if (txtElem != null)
@@ -803,7 +803,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
         /// <returns></returns>
         Size GetStereotypeSize(IDiagram dgm)
         {
-            var lineMeta = Line as Common.LineMeta;
+            var lineMeta = Line as LineMeta;
             var type = IsInput ? StandardPointType.LineInputEndPoint : StandardPointType.LineOutputEndPoint;
             var txtElem = lineMeta.GetAllTextMeta().FirstOrDefault(s => (s as Model.Text.LineAttachText).StandardPointType == type && s.TextType == TextMetaType.Stereotype);
             if (txtElem != null)
@@ -824,7 +824,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
             double width = 0.0;
             double height = 0.0;
 
-            var lineMeta = Line as Common.LineMeta;
+            var lineMeta = Line as LineMeta;
             var type = IsInput ? StandardPointType.LineInputEndPoint : StandardPointType.LineOutputEndPoint;
             var txtElems = lineMeta.GetAllTextMeta().Where(s => (s as Model.Text.LineAttachText).StandardPointType == type && s.TextType != TextMetaType.Main && 
                             s.TextType != TextMetaType.Stereotype).ToArray();
@@ -854,7 +854,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
             double width = 0.0;
             double height = 0.0;
 
-            var lineMeta = Line as Common.LineMeta;
+            var lineMeta = Line as LineMeta;
             var type = IsInput ? StandardPointType.LineInputEndPoint : StandardPointType.LineOutputEndPoint;
             var txtElems = lineMeta.GetAllTextMeta().Where(s => (s as Model.Text.LineAttachText).StandardPointType == type &&    s.TextType != TextMetaType.Main &&
                                                                s.TextType != TextMetaType.Stereotype).ToArray();

@@ -642,7 +642,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
                 // Adding a text changes how its group is laid out, so every text at the same
                 // standard point has its border points reset, not only the new one.
                 foreach (var t in GetAllTextMeta().Where(s => s.StandardPointType == pointType))
-                    t.ResetFormBorderPoints();
+                    t.ResetFormBorderPoints(true);
             }
             return txt;
         }
@@ -843,7 +843,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
                         ((BaseElement)meta).UpdateImage(dgm, item);
                     }
 
-                    if (!string.IsNullOrEmpty(text)) meta.ResetFormBorderPoints();
+                    if (!string.IsNullOrEmpty(text)) meta.ResetFormBorderPoints(true);
                 }
             }
             else

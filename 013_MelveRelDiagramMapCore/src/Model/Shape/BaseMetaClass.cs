@@ -1436,7 +1436,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
                 }
                 else
                 {
-                    ITextMeta newMeta = CreateTextElement(item.BusinessID, item.Name, item.Text, TextMetaType.Sec, item.IsFormatDescrible);
+                    ITextMeta newMeta = CreateTextElement(item.BusinessID, item.Name, item.Text, TextMetaType.Sec, item.IsFormatDescrible, true);
                     if (newMeta != null)
                     {
                         index++;

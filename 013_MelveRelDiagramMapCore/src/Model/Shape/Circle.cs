@@ -209,7 +209,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
 				Point[] scenePos = ((IElement)this).GetScenePos(false);
                 // The segment from the centre towards the crossing point is intersected with the
                 // ellipse, and the first hit is used; with no hit the crossing point is kept.
-                var source = GeoToolkit.IntersectEllipseLine(GetCenterPoint(), scenePos[1].X - scenePos[0].X, scenePos[2].Y - scenePos[1].Y, point, crossPt);
+                var source = GeoToolkit.IntersectEllipseLine(GetCenterPoint(), scenePos[1].X - scenePos[0].X, scenePos[2].Y - scenePos[1].Y, point, crossPt, true);
 				if (source.Count() > 0)
 				{
 					return source.ElementAt(0);

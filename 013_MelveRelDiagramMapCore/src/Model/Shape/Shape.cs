@@ -1565,7 +1565,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
             if (ps.Length == 0)
                 return;
             bool reExpand = type == SetSizeType.Do;
-            var optimType = type == SetSizeType.DragUp ? OptimalSizeType.DragAutoSize : OptimalSizeType.DragSize;
+            var optimType = type == SetSizeType.DragUp ? OptimalSizeType.DragUp : OptimalSizeType.DragPoint;
             Size minSz = GetOptimalSize(optimType);
             bool changed = false;
             // Example without Do: left 100, right 150 and optimal width 80 gives 100 + 80 > 150,

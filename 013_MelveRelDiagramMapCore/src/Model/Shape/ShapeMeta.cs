@@ -1504,7 +1504,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
             // The business ID is only added when it is non-empty. Calling this twice with the same
             // dictionary and an ID would throw on the duplicate key.
             if (!string.IsNullOrEmpty(businessID))
-                dics.Add(nameof(IBusiness.BusinessID), businessID);
+                dics.Add(nameof(ITextMeta.BusinessID), businessID);
             ITextMeta meta = Diagram.CreateAttachText(this, null, name, text, type, StandardPointType.Center, isFormatDesc, callCreatedEvent, dics);
             return meta;
         }
@@ -1569,7 +1569,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
                     Dictionary<string, object> dics = new();
                     dics.Add(nameof(constraintMeta.HorAlign), StringAlignment.Far);
                     dics.Add(nameof(constraintMeta.EditAlign), HorizontalAlignment.Right);
-                    dics.Add(nameof(IBusiness.AllowDrawFocusBorder), false);
+                    dics.Add(nameof(ITextMeta.AllowDrawFocusBorder), false);
                     constraintMeta = CreateTextElement(null, item.Name, item.Text, TextMetaType.Constraint, false, true, dics);
                 }
                 else

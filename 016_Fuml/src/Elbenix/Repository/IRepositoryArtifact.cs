@@ -71,3 +71,12 @@ namespace Fuml.Elbenix.Repository
         string findPropertyDefault();
     }
 }
+
+namespace Fuml.Elbenix.Repository
+{
+    /// <summary>A model element of the repository, over its syntax element.</summary>
+    public interface IElement
+    {
+        Fuml.Syntax.CommonStructure.Element getDelegate();
+    }
+}

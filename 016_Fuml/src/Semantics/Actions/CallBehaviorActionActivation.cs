@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Threading;
 using MelveRel.Engine.SchedulingEngine.DC;
 using MelveRel.Engine.SchedulingEngine.MQ;
-using MelveRel.Engine.ScriptExcute.Common;
+using BelreVan.ScriptExcute;
 using Fuml.Elbenix.Environment;
 using Fuml.Elbenix.Repository;
 using Fuml.Elbenix.Repository.Model;

@@ -17,6 +17,23 @@ namespace Fuml.Syntax.Activities
 
         public JobContext ExecuteContext { get; set; }
 
+        /// <summary>Structured nodes of the activity (StructuredActivityNode and its kinds).</summary>
+        public List<Fuml.Syntax.Actions.StructuredActivityNode> structuredNode = new List<Fuml.Syntax.Actions.StructuredActivityNode>();
+
+        /// <summary>The output parameter values of the activity's last completed execution.</summary>
+        public List<Fuml.Semantics.CommonBehavior.ParameterValue> OutputParameterValues { get; set; }
+
+        public List<Fuml.Semantics.CommonBehavior.ParameterValue> getOutputParameterValues()
+        {
+            return OutputParameterValues;
+        }
+
+        public void addStructuredNode(Fuml.Syntax.Actions.StructuredActivityNode structuredNode)
+        {
+            addNode(structuredNode);
+            this.structuredNode.Add(structuredNode);
+        }
+
         public void setIsReadOnly(bool isReadOnly)
         {
             this.isReadOnly = isReadOnly;

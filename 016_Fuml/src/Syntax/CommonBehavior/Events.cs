@@ -93,3 +93,12 @@ namespace Fuml.Syntax.CommonBehavior
         public void addValue(Trigger v) => Add(v);
     }
 }
+
+namespace Fuml.Syntax.CommonBehavior
+{
+    /// <summary>The list access of the fUML lists (getValue) for plain lists, such as the bodies of opaque behaviors.</summary>
+    public static class ListExtensions
+    {
+        public static T GetValue<T>(this List<T> list, int index) => list[index];
+    }
+}

@@ -104,7 +104,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line.LineOper
             Point newPt = ExtendClass.EmptyPoint;
             if (ep.AttachElem is IShape attachShape)
             {
-                Point center = ep.AttachElem.GetCenterPoint();
+                Point center = ep.AttachElem.GetCenterPoint(ep);
                 if (linePs.Length > 1)
                 {
                     // Input ends use the second line point and output ends the second-to-last,

@@ -68,7 +68,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line.LineOper
             Point newPt = ExtendClass.EmptyPoint;
             if (ep.AttachElem is IShape attachShape)
             {
-                Point center = ep.AttachElem.GetCenterPoint();
+                Point center = ep.AttachElem.GetCenterPoint(ep);
                 var otherEp = ep.GetOtherEndPoint();
                 if (otherEp == null)
                     return;

@@ -1,9 +1,8 @@
 using Fuml.Semantics.Actions;
 using Fuml.Semantics.Activities;
 using Fuml.Syntax.CommonBehavior;
-using Fuml.Syntax.Structures;
 using Fuml.Syntax.Values;
-using MelveRel.Engine.ScriptExcute;
+using BelreVan.ScriptExcute;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -16,11 +15,9 @@ using Fuml.Syntax.SimpleClassifiers;
 using Fuml.Semantics.CommonBehavior;
 using Fuml.Semantics.Loci.LociL1;
 using Fuml.Elbenix.Environment;
-using MelveRel.Engine.ScriptExcute.Common;
 using Fuml.Semantics.Loci.LociL3;
 using Fuml.Semantics.Values;
 using System.Text.Json;
-using static Fuml.Elbenix.Repository.Bpmn.BpmnDiagramActivityExcutionContext;
 using MelveRel.Engine.SchedulingEngine;
 using System.Runtime.CompilerServices;
 
@@ -623,7 +620,7 @@ namespace Fuml.Elbenix.Repository.Model
             ActivityQueue = new ConcurrentQueue<TriggerEventTask>();
             ActivityQueueVIP = new ConcurrentQueue<TriggerEventTask>();
             InterruptedActions.Clear();
-            InMemoryRepositoryManage.GetInMemoryRepository(ActivityContext).Activities.TryRemove(ActivityId, out _);
+            InMemoryRepositoryManage.GetInMemoryRepository(ActivityContext).Activities.TryRemove(ActivityContext.ContextId + "_" + ActivityId, out _);
             EnvironmentManager.Clear();
         }
         public bool IsRunning()

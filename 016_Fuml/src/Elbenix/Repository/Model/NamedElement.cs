@@ -106,8 +106,14 @@ namespace Fuml.Elbenix.Repository.Model
             }
         }
     }
+}
 
-    /// <summary>Wraps a model opaque behavior.</summary>
+namespace Fuml.Elbenix
+{
+    using Fuml.Elbenix.Repository;
+    using Fuml.Elbenix.Repository.Model;
+
+    /// <summary>Wraps a model opaque behavior (kept out of the repository model namespace, where its name would clash with the syntax class for code that imports both).</summary>
     public class OpaqueBehavior : Classifier, IOpaqueBehavior
     {
         private readonly Fuml.Syntax.CommonBehavior.OpaqueBehavior behavior;

@@ -2,9 +2,7 @@ using System;
 using MelveRel.Engine.SchedulingEngine;
 using MelveRel.Engine.SchedulingEngine.Interfaces;
 using MelveRel.Engine.SchedulingEngine.MQ;
-using MelveRel.Engine.ScriptExcute;
-using MelveRel.Engine.ScriptExcute.Common;
-using Fuml.ElbeNix.Syntax.Common;
+using BelreVan.ScriptExcute;
 using Fuml.Semantics.Actions;
 using Fuml.Semantics.Activities;
 using Fuml.Syntax.Actions;
@@ -95,7 +93,7 @@ namespace Fuml.Elbenix.Repository.Model
                     {
                         BreakPoint bps = default;
                         // An id already held in EntryBreakPoints does not stop again.
-                        if (BreakPointController.TryGetBreakPoint(id, ref bps) && bps.Enabled && !BreakPointController.EntryBreakPoints.ContainsKey(id))
+                        if (BreakPointController.TryGetBreakPoint(id, out bps) && bps.Enabled && !BreakPointController.EntryBreakPoints.ContainsKey(id))
                         {
                             if ((bps.Kind & _BreakKinds.BeforeOnEntry) == _BreakKinds.BeforeOnEntry)
                             {
@@ -112,7 +110,7 @@ namespace Fuml.Elbenix.Repository.Model
                     string id = ActivityEdgeInstance.edge.source.getXmiId();
 
                     BreakPoint bps = default;
-                    if (BreakPointController.TryGetBreakPoint(id, ref bps) && bps.Enabled && !BreakPointController.ExitBreakPoints.ContainsKey(id))
+                    if (BreakPointController.TryGetBreakPoint(id, out bps) && bps.Enabled && !BreakPointController.ExitBreakPoints.ContainsKey(id))
                     {
                         if ((bps.Kind & _BreakKinds.AfterOnExit) == _BreakKinds.AfterOnExit)
                         {
@@ -186,7 +184,7 @@ namespace Fuml.Elbenix.Repository.Model
                 string id = next.target.node.getXmiId();
 
                 BreakPoint bps = default;
-                if (BreakPointController.TryGetBreakPoint(id, ref bps) && bps.Enabled && !BreakPointController.EntryBreakPoints.ContainsKey(id))
+                if (BreakPointController.TryGetBreakPoint(id, out bps) && bps.Enabled && !BreakPointController.EntryBreakPoints.ContainsKey(id))
                 {
                     if ((bps.Kind & _BreakKinds.BeforeOnEntry) == _BreakKinds.BeforeOnEntry)
                     {

@@ -36,7 +36,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating.Implement
                 // % 4 swaps 0↔2 and 1↔3.
                 if (parent.GetSceneRectangle().Contains(srcShape.GetSceneRectangle()))
                     borderNo = (port.BorderNo + 2) % 4;
-                else if (srcShape is Port && srcShape.Parent == port.Parent && port.PortAttachType != PortAttachTypes.AnySide)
+                else if (srcShape is Port && srcShape.Parent == port.Parent && port.PortAttachType != PortAttachType.AnySide)
                 {
                     borderNo = (port.BorderNo + 2) % 4;
                 }
@@ -217,7 +217,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating.Implement
             var shape = port.Parent as IShape;
             if (shape != null)
             {
-                if (shape.GetSceneRectangle().Contains(scenePt) || otherShape is Port && otherShape.Parent == port.Parent && port.PortAttachType != PortAttachTypes.AnySide)
+                if (shape.GetSceneRectangle().Contains(scenePt) || otherShape is Port && otherShape.Parent == port.Parent && port.PortAttachType != PortAttachType.AnySide)
                 {
                     return GetRayLinesWhenScenePtInAttachRange();
                 }

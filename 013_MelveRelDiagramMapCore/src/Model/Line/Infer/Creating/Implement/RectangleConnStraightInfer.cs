@@ -25,7 +25,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating.Implement
                 // 当前图形坐标
                 Point[] currPoints = currShape.GetScenePos(false);
 
-                if (Element is Core.Model.Shape.Rectangle rect && (rect.Stereotype.VisibleStyle == StereotypeVisibleStyle.ShapeImage || rect.Stereotype.VisibleStyle == StereotypeVisibleStyle.ShapeImageAndText))
+                if (Element is Model.Shape.Rectangle rect && (rect.Stereotype.VisibleStyle == StereotypeVisibleStyle.ShapeImage || rect.Stereotype.VisibleStyle == StereotypeVisibleStyle.ShapeImageAndText))
                 {
                     return GetCrossPointWhenShowImage(dgm, rect, point);
                 }

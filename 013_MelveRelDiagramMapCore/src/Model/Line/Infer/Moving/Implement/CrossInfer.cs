@@ -42,8 +42,8 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Moving.Implement
         {
             // An endpoint with no attached element yields RayLine.Empty rather than throwing.
             if (ep.AttachElem == null) return RayLine.Empty;
-            var shapesize = ep.AttachElem.GetScenePos(isCache: false);
-            var crpt = ep.GetCrossPoint(false, isCache: false);
+            var shapesize = ep.AttachElem.GetScenePos(false);
+            var crpt = ep.GetCrossPoint(false, false);
             // Opposite rays start on the far side at the cross point's X or Y and point away from
             // that far side; ±10000 serves as the ray's far end.
             switch (ep.BorderNo)
@@ -70,8 +70,8 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Moving.Implement
         public virtual RayLine GetRayLine(IShape otherShape, IEndPoint ep, int borderNo, bool oppsite = false)
         {
             if (ep.AttachElem == null) return RayLine.Empty;
-            var shapesize = ep.AttachElem.GetScenePos(isCache: false);
-            var crpt = ep.GetCrossPoint(false, isCache: false);
+            var shapesize = ep.AttachElem.GetScenePos(false);
+            var crpt = ep.GetCrossPoint(false, false);
             switch (ep.BorderNo)
             {
                 case 0://上
@@ -168,7 +168,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Moving.Implement
         public virtual RayLine GetParallelLine(IShape otherShape, RayLine outLine)
         {
             if (Shape.AttachElem == null) return RayLine.Empty;
-            var shapesize = Shape.AttachElem.GetScenePos(isCache: false);
+            var shapesize = Shape.AttachElem.GetScenePos(false);
             if (shapesize == null || shapesize.Length == 0) return RayLine.Empty;
             // The out line's end sign picks which side to detour around. Example: a top out line
             // heading to X -10000 makes a left detour at left X minus 20, flagged 3.
@@ -214,7 +214,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Moving.Implement
         public virtual RayLine GetOppsiteLine(RayLine paraLine)
         {
             if (Shape.AttachElem == null) return RayLine.Empty;
-            var shapesize = Shape.AttachElem.GetScenePos(isCache: false);
+            var shapesize = Shape.AttachElem.GetScenePos(false);
             Point pt1, pt2;
             switch (paraLine.BorderNo)
             {

@@ -1,0 +1,69 @@
+using System;
+using Avalonia;
+using MelveRel.DiagramMap.Core.Interface;
+
+namespace MelveRel.DiagramMap.Core.Common
+{
+    /// <summary>
+    /// 元素与拖动记录的辅助判断
+    /// </summary>
+    public static class ElementExtend
+    {
+        /// <summary>
+        /// 拖动的是元素上的点或线段（改变形状），而不是整体移动
+        /// </summary>
+        public static bool IsMovePoint(this MovedElement movElem)
+        {
+            return movElem != null && movElem.MovedPoints.Count > 0;
+        }
+
+        /// <summary>
+        /// 拖动的是图形的一条边
+        /// </summary>
+        public static bool IsMoveShapeEdge(MovedElement movElem)
+        {
+            return movElem?.HitTest != null && movElem.HitTest.Code == HitTestCode.ShapeEdge;
+        }
+
+        /// <summary>
+        /// 拖动的是图形的右边（命中信息中的边号为1）
+        /// </summary>
+        public static bool IsMoveRightEdge(MovedElement movElem)
+        {
+            return IsMoveShapeEdge(movElem) && Convert.ToString(movElem.HitTest.Tag) == "1";
+        }
+
+        /// <summary>
+        /// 拖动的是图形的下边（命中信息中的边号为2）
+        /// </summary>
+        public static bool IsMoveBottomEdge(MovedElement movElem)
+        {
+            return IsMoveShapeEdge(movElem) && Convert.ToString(movElem.HitTest.Tag) == "2";
+        }
+
+        /// <summary>
+        /// 整体移动元素（没有拖动点、线段或边）
+        /// </summary>
+        public static bool IsMoveShape(MovedElement movElem)
+        {
+            return movElem != null && !IsMovePoint(movElem) && !IsMoveShapeEdge(movElem);
+        }
+
+        /// <summary>
+        /// 元素集合的场景外接矩形
+        /// </summary>
+        public static Rect GetRectangle(IElement[] elements)
+        {
+            return GeoToolkit.GetRect(elements);
+        }
+
+        /// <summary>
+        /// 文字在其所在图表上不限宽度时的大小
+        /// </summary>
+        public static Size GetTextMetaSize(this ITextMeta textMeta, bool allowWrap)
+        {
+            if (textMeta == null) return ExtendClass.EmptySize;
+            return textMeta.GetTextMetaSize(textMeta.Diagram, double.PositiveInfinity, allowWrap);
+        }
+    }
+}

@@ -1,0 +1,1 @@
+global using _BreakKinds = MelveRel.Engine.SchedulingEngine.BreakKinds;
