@@ -18,6 +18,7 @@ public class LoadingViewTests
         var home = Path.Combine(Path.GetTempPath(), "AppFrame.UI.Tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(home, "Documents"));
         Environment.SetEnvironmentVariable("HOME", home);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
         Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", null);
         return Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
     }

@@ -8,6 +8,8 @@ using Fuml.Syntax.Values;
 using MelveRel.Engine.SchedulingEngine;
 using MelveRel.Engine.SchedulingEngine.Interfaces;
 using MelveRel.Engine.SchedulingEngine.MQ;
+using System.Text;
+using Fuml;
 using Xunit;
 
 namespace MelveRel.Engine.Tests
@@ -85,6 +87,54 @@ namespace MelveRel.Engine.Tests
             Assert.Equal(21, call.Message.InputParameters["x"]);
             var outputs = activity.getOutputParameterValues();
             Assert.Equal(42, ((IntegerValue)Assert.Single(Assert.Single(outputs).values)).value);
+            Assert.Contains("act:Completed", ends);
+        }
+
+        private const string Xmi = @"<?xml version=""1.0"" encoding=""utf-8""?>
+<xmi:XMI xmlns:xmi=""http://www.omg.org/spec/XMI/20131001"" xmlns:uml=""http://www.omg.org/spec/UML/20131001"">
+  <uml:Model xmi:id=""model"" name=""Model"">
+    <packagedElement xmi:type=""uml:Activity"" xmi:id=""act"" name=""act_Double"" visibility=""public"">
+      <ownedParameter xmi:type=""uml:Parameter"" xmi:id=""p"" name=""result"" direction=""out"" type=""Integer"" />
+      <node xmi:type=""uml:InitialNode"" xmi:id=""initial"" name=""initial"" />
+      <node xmi:type=""uml:ValueSpecificationAction"" xmi:id=""value"" name=""value"">
+        <value xmi:type=""uml:LiteralInteger"" xmi:id=""lit"" value=""21"" />
+        <result xmi:type=""uml:OutputPin"" xmi:id=""v"" name=""v"" />
+      </node>
+      <node xmi:type=""uml:OpaqueAction"" xmi:id=""script"" name=""script"">
+        <body>y = x * 2</body>
+        <inputValue xmi:type=""uml:InputPin"" xmi:id=""x"" name=""x"" />
+        <outputValue xmi:type=""uml:OutputPin"" xmi:id=""y"" name=""y"" />
+      </node>
+      <node xmi:type=""uml:ActivityParameterNode"" xmi:id=""out"" name=""out"" parameter=""p"" />
+      <node xmi:type=""uml:ActivityFinalNode"" xmi:id=""final"" name=""final"" />
+      <edge xmi:type=""uml:ControlFlow"" xmi:id=""e1"" source=""initial"" target=""value"" />
+      <edge xmi:type=""uml:ObjectFlow"" xmi:id=""e2"" source=""v"" target=""x"" />
+      <edge xmi:type=""uml:ObjectFlow"" xmi:id=""e3"" source=""y"" target=""out"" />
+      <edge xmi:type=""uml:ControlFlow"" xmi:id=""e4"" source=""script"" target=""final"">
+        <guard xmi:type=""uml:LiteralString"" xmi:id=""g"" value=""x &gt; 1"" />
+      </edge>
+    </packagedElement>
+  </uml:Model>
+</xmi:XMI>";
+
+        [Fact]
+        public void The_executor_reads_an_activity_from_xmi_and_runs_it_through_the_scheduler()
+        {
+            var context = new JobContext { InstanceId = "fuml-xmi", ContextId = "ctx" };
+            var calculation = new RecordingCalculation { Answer = key => new Dictionary<string, object> { { "y", 42 }, { key, true } } };
+            JobManager.Initialize(calculation);
+            var ends = new List<string>();
+            NotificationEventHub.ExecuteStop += (instance, e) => ends.Add(e.Sender + ":" + e.State);
+
+            var executor = new FUMLExecutor("act", "Double", new MemoryStream(Encoding.UTF8.GetBytes(Xmi)), context);
+            executor.Start();
+
+            var activity = (Activity)EnvironmentManager.GetEnvironment(context).findBehavior("act_Double");
+            Assert.Equal("Model.act_Double", activity.qualifiedName);
+            Assert.Equal(ParameterDirectionKind.out_, activity.ownedParameter[0].direction);
+            Assert.Equal(new[] { "act_{language:SESL}{y = x * 2}", "act_{language:SESL}{x > 1}" }, calculation.Calls.Select(c => c.Key));
+            Assert.Equal(21, calculation.Calls[0].Message.InputParameters["x"]);
+            Assert.Equal(42, ((IntegerValue)activity.getOutputParameterValues()[0].values[0]).value);
             Assert.Contains("act:Completed", ends);
         }
     }

@@ -1,4 +1,3 @@
-using System;
 using Avalonia;
 using MelveRel.DiagramMap.Core.Interface;
 
@@ -26,19 +25,19 @@ namespace MelveRel.DiagramMap.Core.Common
         }
 
         /// <summary>
-        /// 拖动的是图形的右边（命中信息中的边号为1）
+        /// 拖动的是图形的右边（拖动点的边号为1）
         /// </summary>
         public static bool IsMoveRightEdge(MovedElement movElem)
         {
-            return IsMoveShapeEdge(movElem) && Convert.ToString(movElem.HitTest.Tag) == "1";
+            return IsMoveShapeEdge(movElem) && movElem.MovedPoints.Count > 0 && movElem.MovedPoints[0].Index == 1;
         }
 
         /// <summary>
-        /// 拖动的是图形的下边（命中信息中的边号为2）
+        /// 拖动的是图形的下边（拖动点的边号为2）
         /// </summary>
         public static bool IsMoveBottomEdge(MovedElement movElem)
         {
-            return IsMoveShapeEdge(movElem) && Convert.ToString(movElem.HitTest.Tag) == "2";
+            return IsMoveShapeEdge(movElem) && movElem.MovedPoints.Count > 0 && movElem.MovedPoints[0].Index == 2;
         }
 
         /// <summary>

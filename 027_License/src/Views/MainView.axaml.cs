@@ -1,5 +1,4 @@
 using MelveRel.AppFrame.Core;
-using MelveRel.AppFrame.Core.Base;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Avalonia.Controls;

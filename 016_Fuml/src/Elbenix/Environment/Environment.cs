@@ -20,6 +20,7 @@ namespace Fuml.Elbenix.Environment
         public static bool DebugModel { get; set; }
 
         private readonly ConcurrentDictionary<string, Behavior> behaviors = new ConcurrentDictionary<string, Behavior>();
+        private readonly ConcurrentDictionary<string, FumlObject> elements = new ConcurrentDictionary<string, FumlObject>();
         private readonly PrimitiveType integerType = Primitive("Integer");
         private readonly PrimitiveType stringType = Primitive("String");
         private readonly PrimitiveType booleanType = Primitive("Boolean");
@@ -45,6 +46,8 @@ namespace Fuml.Elbenix.Environment
         /// <summary>Makes a loaded element known; behaviors can then be found.</summary>
         public void addElement(Element element)
         {
+            if (element?.getXmiId() != null)
+                elements[element.getXmiId()] = element;
             if (element is Behavior behavior)
             {
                 behaviors[behavior.getXmiId() + "_" + behavior.name] = behavior;
@@ -56,6 +59,16 @@ namespace Fuml.Elbenix.Environment
         public Behavior findBehavior(string key)
         {
             return key != null && behaviors.TryGetValue(key, out var behavior) ? behavior : null;
+        }
+
+        /// <summary>The loaded element, or primitive type, of this XMI id; null when there is none.</summary>
+        public FumlObject findElementById(string id)
+        {
+            if (id == null)
+                return null;
+            if (elements.TryGetValue(id, out var element))
+                return element;
+            return new[] { integerType, stringType, booleanType, realType, unlimitedNaturalType }.FirstOrDefault(t => t.getXmiId() == id);
         }
 
         public PrimitiveType getInteger() => integerType;

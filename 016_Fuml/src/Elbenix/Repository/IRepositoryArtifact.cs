@@ -80,3 +80,16 @@ namespace Fuml.Elbenix.Repository
         Fuml.Syntax.CommonStructure.Element getDelegate();
     }
 }
+
+namespace Fuml.Elbenix.Repository
+{
+    /// <summary>The metamodel and model elements XMI is read against.</summary>
+    public interface IRepository
+    {
+        /// <summary>The namespace of the syntax class (or enumeration) of this classifier.</summary>
+        string GetJavaPackageNameForClass(IClassifier classifier);
+
+        /// <summary>The metaclass of this qualified (or simple) name.</summary>
+        IClass_ GetClassifierByQualifiedName(string qualifiedName);
+    }
+}

@@ -8,7 +8,7 @@ namespace Fuml.Elbenix.Repository.Model
     /// "&lt;context id&gt;_&lt;activity id&gt;"), the parameter values of activities and how they
     /// run: in parallel (every step queued and paced by StepMilliseconds) or straight through.
     /// </summary>
-    public class InMemoryRepository
+    public class InMemoryRepository : IRepository
     {
         private readonly ConcurrentDictionary<string, IElement> elements = new ConcurrentDictionary<string, IElement>();
         private readonly ConcurrentDictionary<string, Dictionary<string, object>> activityParameters = new ConcurrentDictionary<string, Dictionary<string, object>>();
@@ -33,6 +33,21 @@ namespace Fuml.Elbenix.Repository.Model
         {
             if (element?.getXmiId() != null)
                 elements[element.getXmiId()] = new Element(element);
+        }
+
+        public IElement FindElementByQualifiedName(string qualifiedName)
+        {
+            return qualifiedName == null ? null : elements.Values.FirstOrDefault(e => (e.getDelegate() as Fuml.Syntax.CommonStructure.NamedElement)?.qualifiedName == qualifiedName);
+        }
+
+        public string GetJavaPackageNameForClass(IClassifier classifier)
+        {
+            return MetaModel.FindType(classifier?.getName())?.Namespace;
+        }
+
+        public IClass_ GetClassifierByQualifiedName(string qualifiedName)
+        {
+            return MetaModel.GetClass(qualifiedName?.Split('.', ':').Last());
         }
 
         public IElement GetElementById(string id)

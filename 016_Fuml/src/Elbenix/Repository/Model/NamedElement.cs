@@ -61,6 +61,9 @@ namespace Fuml.Elbenix.Repository.Model
             this.property = property;
         }
 
+        /// <summary>The job the model holding this property is read for.</summary>
+        public MelveRel.Engine.SchedulingEngine.Interfaces.JobContext JobContext { get; set; }
+
         public Fuml.Syntax.Classification.Property getDelegate()
         {
             return property;
