@@ -137,5 +137,39 @@ namespace MelveRel.Engine.Tests
             Assert.Equal(42, ((IntegerValue)activity.getOutputParameterValues()[0].values[0]).value);
             Assert.Contains("act:Completed", ends);
         }
+
+        [Fact]
+        public void An_accept_event_action_waits_for_its_signal_and_the_final_node_ends_the_activity()
+        {
+            var context = new JobContext { InstanceId = "fuml-signal", ContextId = "ctx" };
+            var ends = new List<string>();
+            NotificationEventHub.ExecuteStop += (instance, e) => ends.Add(e.Sender + ":" + e.State);
+            var signal = new global::Fuml.Syntax.SimpleClassifiers.Signal();
+            signal.setXmiId("S");
+            var signalEvent = new global::Fuml.Syntax.CommonBehavior.SignalEvent();
+            signalEvent.setSignal(signal);
+            var trigger = new global::Fuml.Syntax.CommonBehavior.Trigger();
+            trigger.setEvent(signalEvent);
+
+            var activity = new Activity();
+            activity.setXmiId("wait");
+            activity.ExecuteContext = context;
+            var accept = Node<AcceptEventAction>(activity, "accept");
+            accept.addTrigger(trigger);
+            var final = Node<ActivityFinalNode>(activity, "final");
+            Flow<ControlFlow>(activity, accept, final);
+            var repository = new ActivityMemoryRepository("wait", context);
+            InMemoryRepositoryManage.GetInMemoryRepository(context).AddActivityMemoryRepository("ctx_wait", repository);
+            repository.Start();
+
+            var run = Task.Run(() => new ExecutionEnvironment(EnvironmentManager.GetEnvironment(context)).execute(activity));
+            Assert.True(Wait.Until(() => !repository.IsStopChecked()));
+            repository.FireSignalEvent("other", null, null);
+            Assert.False(run.Wait(200));
+
+            repository.FireSignalEvent(new SignalMessage { Id = "S" });
+            Assert.True(run.Wait(3000));
+            Assert.Contains("wait:Completed", ends);
+        }
     }
 }

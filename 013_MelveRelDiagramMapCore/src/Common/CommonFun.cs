@@ -217,6 +217,21 @@ namespace MelveRel.DiagramMap.Core.Common
         }
 
         /// <summary>
+        /// 画笔虚线样式对应的线型（GetDashStyle 的反向）；null 或没有虚线段为实线，
+        /// 无法对应的虚线样式为自定义
+        /// </summary>
+        public static LineDashStyle GetLineDashStyle(IDashStyle dashStyle)
+        {
+            if (dashStyle?.Dashes == null || dashStyle.Dashes.Count == 0) return LineDashStyle.Solid;
+            foreach (LineDashStyle style in new[] { LineDashStyle.Dash, LineDashStyle.Dot, LineDashStyle.DashDot, LineDashStyle.DashDotDot, LineDashStyle.Custom })
+            {
+                var ds = GetDashStyle(style);
+                if (ds.Dashes.SequenceEqual(dashStyle.Dashes) && ds.Offset == dashStyle.Offset) return style;
+            }
+            return LineDashStyle.Custom;
+        }
+
+        /// <summary>
         /// 两色渐变画刷，方向由 mode 决定；两色相同时为纯色画刷
         /// </summary>
         public static IBrush GetFillBrush(Color color1, Color color2, FillPattern.RegionFillMode mode)

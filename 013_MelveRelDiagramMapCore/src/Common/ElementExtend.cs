@@ -19,7 +19,7 @@ namespace MelveRel.DiagramMap.Core.Common
         /// <summary>
         /// 拖动的是图形的一条边
         /// </summary>
-        public static bool IsMoveShapeEdge(MovedElement movElem)
+        public static bool IsMoveShapeEdge(this MovedElement movElem)
         {
             return movElem?.HitTest != null && movElem.HitTest.Code == HitTestCode.ShapeEdge;
         }
@@ -27,7 +27,7 @@ namespace MelveRel.DiagramMap.Core.Common
         /// <summary>
         /// 拖动的是图形的右边（拖动点的边号为1）
         /// </summary>
-        public static bool IsMoveRightEdge(MovedElement movElem)
+        public static bool IsMoveRightEdge(this MovedElement movElem)
         {
             return IsMoveShapeEdge(movElem) && movElem.MovedPoints.Count > 0 && movElem.MovedPoints[0].Index == 1;
         }
@@ -35,17 +35,49 @@ namespace MelveRel.DiagramMap.Core.Common
         /// <summary>
         /// 拖动的是图形的下边（拖动点的边号为2）
         /// </summary>
-        public static bool IsMoveBottomEdge(MovedElement movElem)
+        public static bool IsMoveBottomEdge(this MovedElement movElem)
         {
             return IsMoveShapeEdge(movElem) && movElem.MovedPoints.Count > 0 && movElem.MovedPoints[0].Index == 2;
         }
 
         /// <summary>
+        /// 拖动的是图形的上边（拖动点的边号为0）
+        /// </summary>
+        public static bool IsMoveTopEdge(this MovedElement movElem)
+        {
+            return IsMoveShapeEdge(movElem) && movElem.MovedPoints.Count > 0 && movElem.MovedPoints[0].Index == 0;
+        }
+
+        /// <summary>
+        /// 拖动的是图形的左边（拖动点的边号为3）
+        /// </summary>
+        public static bool IsMoveLeftEdge(this MovedElement movElem)
+        {
+            return IsMoveShapeEdge(movElem) && movElem.MovedPoints.Count > 0 && movElem.MovedPoints[0].Index == 3;
+        }
+
+        /// <summary>
+        /// 拖动的是连线的一段
+        /// </summary>
+        public static bool IsMoveLine(this MovedElement movElem)
+        {
+            return movElem?.HitTest != null && movElem.HitTest.Code == HitTestCode.Segment;
+        }
+
+        /// <summary>
         /// 整体移动元素（没有拖动点、线段或边）
         /// </summary>
-        public static bool IsMoveShape(MovedElement movElem)
+        public static bool IsMoveShape(this MovedElement movElem)
         {
             return movElem != null && !IsMovePoint(movElem) && !IsMoveShapeEdge(movElem);
+        }
+
+        /// <summary>
+        /// 告诉元素（图形时）其附着的子图形位置变了
+        /// </summary>
+        public static void OnAttachElementPositionChanged(this IElement element, IShape childShape)
+        {
+            if (element is Model.Shape.Shape shape) shape.OnAttachElementPositionChanged(childShape);
         }
 
         /// <summary>

@@ -220,6 +220,10 @@ namespace MelveRel.DiagramMap.Core.Interface
         /// an operation command when a caller asks for it.
         /// </summary>
         void MoveTo(Point scenePt, bool operCmd = false);
+        /// <summary>
+        /// 移动图形，使其左上角位于指定的场景坐标
+        /// </summary>
+        void SetLocation(Point sceneLocation);
 
         /// <summary>
         /// 是否允许创建该元素  2011-07-04

@@ -29,6 +29,48 @@ public partial class Diagram
     /// </summary>
     public bool CtrlDown { get; private set; }
 
+    /// <summary>
+    /// The pointer captured by the last press, released on pointer release.
+    /// </summary>
+    private IPointer m_capturedPointer;
+
+    /// <summary>
+    /// The diagram's default context menu (the control's ContextMenu).
+    /// </summary>
+    public ContextMenu DefContextMenu
+    {
+        get => ContextMenu;
+        set => ContextMenu = value;
+    }
+
+    /// <summary>
+    /// The selection list itself; clearing it empties the selection without touching the
+    /// elements' Selected flags.
+    /// </summary>
+    public List<IElement> SelectedElements => m_selections;
+
+    /// <summary>
+    /// Ends a pointer capture started by a press on the diagram.
+    /// </summary>
+    public void ReleaseMouseCapture()
+    {
+        m_capturedPointer?.Capture(null);
+        m_capturedPointer = null;
+    }
+
+    /// <summary>
+    /// Adds element templates (type ID to template markup); a type ID that already has a template
+    /// keeps it.
+    /// </summary>
+    public void SetElementTemplate(Dictionary<string, string> templates)
+    {
+        if (templates == null) return;
+        foreach (var template in templates.Values)
+        {
+            if (!string.IsNullOrEmpty(template)) Core.CustomizationCache.AddTemplate(template);
+        }
+    }
+
     #region pointer
     protected override void OnPointerPressed(PointerPressedEventArgs e)
     {
@@ -54,7 +96,7 @@ public partial class Diagram
         if (CreatingParam != null || m_creatingElem != null)
         {
             // Creation happens on release; the press only records where the drag starts.
-            e.Pointer.Capture(this);
+            CapturePointer(e.Pointer);
             return;
         }
 
@@ -62,7 +104,7 @@ public partial class Diagram
         {
             m_dragingOffset = View == null ? Vector.Zero : View.Offset;
             m_dragLineMovType = DragLineType.None;
-            e.Pointer.Capture(this);
+            CapturePointer(e.Pointer);
             return;
         }
 
@@ -99,7 +141,7 @@ public partial class Diagram
             }
             ElementMouseDown(e);
         }
-        e.Pointer.Capture(this);
+        CapturePointer(e.Pointer);
         Invalidate();
     }
 
@@ -161,7 +203,7 @@ public partial class Diagram
         if (IsFromTextEditor(e.Source)) return;
         CtrlDown = (e.KeyModifiers & KeyModifiers.Control) != 0;
         m_movePoint = GetMousePos(e);
-        e.Pointer.Capture(null);
+        ReleaseMouseCapture();
         try
         {
             if (CreatingParam != null || m_creatingElem != null)
@@ -194,6 +236,12 @@ public partial class Diagram
             m_firstMove = false;
             Invalidate();
         }
+    }
+
+    private void CapturePointer(IPointer pointer)
+    {
+        pointer.Capture(this);
+        m_capturedPointer = pointer;
     }
 
     protected override void OnPointerWheelChanged(PointerWheelEventArgs e)

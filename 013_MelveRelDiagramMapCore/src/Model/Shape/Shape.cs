@@ -915,6 +915,21 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
                 }
             }
         }
+        /// <summary>
+        /// Moves the shape so its top-left corner lands on the scene point; on a diagram the move
+        /// goes through UpdateBorderPoints, so it can be undone.
+        /// </summary>
+        public void SetLocation(Avalonia.Point sceneLocation)
+        {
+            Avalonia.Point[] ps = GetScenePos(false);
+            if (ps.Length == 0) return;
+            var delta = new Avalonia.Point(sceneLocation.X - ps[0].X, sceneLocation.Y - ps[0].Y);
+            if (delta.X == 0 && delta.Y == 0) return;
+            if (Diagram != null)
+                Diagram.UpdateBorderPoints(this, GeoToolkit.GetOffsetPoint(ps, delta));
+            else
+                Points = GeoToolkit.GetOffsetPoint(Points, delta);
+        }
         public virtual bool AllowCreatElement(IElement trgElem)
         {
             return true;

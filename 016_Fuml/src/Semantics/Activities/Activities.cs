@@ -223,6 +223,7 @@ namespace Fuml.Semantics.Activities
         {
             notify(ExecuteState.Enter);
             group?.terminate();
+            activityRepository?.ClearWaiting();
         }
     }
 

@@ -627,6 +627,18 @@ namespace Fuml.Elbenix.Repository.Model
         {
             return isRunning;
         }
+
+        /// <summary>
+        /// The activity has ended (an activity final node was reached): actions still waiting for
+        /// signals, changes or times wait no longer.
+        /// </summary>
+        internal void ClearWaiting()
+        {
+            signalDics.Clear();
+            _dicChangeEvents.Clear();
+            foreach (var timerDic in timerDics.Values)
+                timerDic.Clear();
+        }
         public void TriggerStep(bool isStep = false)
         {
             // A step request only runs while paused, and a normal trigger only while not paused;
