@@ -18,7 +18,7 @@ namespace MelveRel.DiagramMap.Core.Algorithm
 
             // When an AGraphNode with the same F is already queued, the new item goes in ahead of
             // it, so among equal F the latest added comes out first.
-            T old = items.FirstOrDefault(s => s as AGraphNode != null && item as AGraphNode != null && (s as AGraphNode).F == (item as AGraphNode).F);
+            T old = items.FirstOrDefault(s => !ReferenceEquals(s, item) && s as AGraphNode != null && item as AGraphNode != null && (s as AGraphNode).F == (item as AGraphNode).F);
             if (old != null)
             {
                 int index = items.IndexOf(old);

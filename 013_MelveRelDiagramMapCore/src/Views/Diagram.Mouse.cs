@@ -300,19 +300,13 @@ public partial class Diagram
 
     /// <summary>
     /// Creation ends on release: a left release creates the element at the pointer (a line needs
-    /// one release for its start and one for its end), a right release cancels. After an element
-    /// is created the preview is dropped; creation mode ends unless ContinueCreating is set.
+    /// one release for its start and one for its end), a right release cancels. Creating resets
+    /// the creation mode itself (ClearCreateParam).
     /// </summary>
     private void ReleaseWhenCreating(PointerReleasedEventArgs e)
     {
         m_moveHitTest = OnHitTest(GetScenePtByDiagramPt(m_movePoint), MouseState.MouseUp);
-        m_downHitTest = null;
         CreatingElementWhenMouseUp(e);
-        if (m_downHitTest != null)
-        {
-            if (ContinueCreating) m_creatingElem = null;
-            else CreatingParam = null;
-        }
     }
 
     /// <summary>

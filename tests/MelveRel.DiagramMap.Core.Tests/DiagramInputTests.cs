@@ -1,0 +1,77 @@
+using System.Linq;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Threading;
+using MelveRel.DiagramMap.Core.Common;
+using MelveRel.DiagramMap.Core.Interface;
+using MelveRel.DiagramMap.Core.Views;
+using Xunit;
+
+namespace MelveRel.DiagramMap.Core.Tests
+{
+    public class DiagramInputTests
+    {
+        static (Window window, Diagram dgm, IShape rect) Open()
+        {
+            var dgm = new Diagram { PermissionType = PermissionType.Read | PermissionType.Create | PermissionType.Update | PermissionType.Delete };
+            dgm.DisMargin = new Margin(0, 0, 0, 0);
+            var window = new Window { Width = 800, Height = 600, Content = dgm };
+            window.Show();
+            dgm.DisplayWidth = 700;
+            dgm.DisplayHeight = 500;
+            var created = dgm.CreateShapeElement(new ShapeCreatingParam(null, "r", "r", typeof(Model.Shape.Rectangle), new Point(200, 150)));
+            Dispatcher.UIThread.RunJobs();
+            return (window, dgm, (IShape)created[0]);
+        }
+
+        [AvaloniaFact]
+        public void DragOverEmptySpaceFrameSelectsTheShapeInside()
+        {
+            var (window, dgm, rect) = Open();
+            Rect rc = dgm.GetDiagramRectangle(rect.GetSceneRectangle());
+
+            window.MouseDown(rc.TopLeft - new Vector(20, 20), MouseButton.Left);
+            window.MouseMove(rc.BottomRight + new Vector(20, 20));
+            window.MouseUp(rc.BottomRight + new Vector(20, 20), MouseButton.Left);
+
+            Assert.Contains(rect, dgm.Selections);
+        }
+
+        [AvaloniaFact]
+        public void PressingOnAShapeAndDraggingMovesIt()
+        {
+            var (window, dgm, rect) = Open();
+            Rect before = rect.GetSceneRectangle();
+            Point start = dgm.GetDiagramRectangle(before).Center;
+
+            window.MouseDown(start, MouseButton.Left);
+            window.MouseMove(start + new Vector(10, 0));
+            window.MouseMove(start + new Vector(40, 30));
+            window.MouseUp(start + new Vector(40, 30), MouseButton.Left);
+
+            Rect after = rect.GetSceneRectangle();
+            Assert.Equal(before.Size, after.Size);
+            Assert.NotEqual(before.TopLeft, after.TopLeft);
+            Assert.Contains(rect, dgm.Selections);
+        }
+
+        [AvaloniaFact]
+        public void ArrowKeyMovesTheSelectionOneUnitAndEscapeLeavesCreationMode()
+        {
+            var (window, dgm, rect) = Open();
+            dgm.SetElementSelected(rect);
+            Rect before = rect.GetSceneRectangle();
+
+            dgm.Focus();
+            window.KeyPress(Key.Right, RawInputModifiers.None, PhysicalKey.ArrowRight, null);
+            Assert.Equal(before.X + 1, rect.GetSceneRectangle().X);
+
+            dgm.CreatingParam = new CreateingParam("x", null);
+            window.KeyPress(Key.Escape, RawInputModifiers.None, PhysicalKey.Escape, null);
+            Assert.Null(dgm.CreatingParam);
+        }
+    }
+}
