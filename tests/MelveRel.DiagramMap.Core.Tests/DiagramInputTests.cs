@@ -18,6 +18,8 @@ namespace MelveRel.DiagramMap.Core.Tests
         {
             var dgm = new Diagram { PermissionType = PermissionType.Read | PermissionType.Create | PermissionType.Update | PermissionType.Delete };
             dgm.DisMargin = new Margin(0, 0, 0, 0);
+            dgm.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left;
+            dgm.VerticalAlignment = Avalonia.Layout.VerticalAlignment.Top;
             var window = new Window { Width = 800, Height = 600, Content = dgm };
             window.Show();
             dgm.DisplayWidth = 700;
@@ -72,6 +74,22 @@ namespace MelveRel.DiagramMap.Core.Tests
             dgm.CreatingParam = new CreateingParam("x", null);
             window.KeyPress(Key.Escape, RawInputModifiers.None, PhysicalKey.Escape, null);
             Assert.Null(dgm.CreatingParam);
+        }
+
+        [AvaloniaFact]
+        public void DoubleClickOnAShapeWithoutEditPermissionIsReportedToTheHost()
+        {
+            var (window, dgm, rect) = Open();
+            IElement reported = null;
+            dgm.DoubleClickedElement += e => reported = e;
+            Point p = dgm.GetDiagramRectangle(rect.GetSceneRectangle()).Center;
+
+            window.MouseDown(p, MouseButton.Left);
+            window.MouseUp(p, MouseButton.Left);
+            window.MouseDown(p, MouseButton.Left);
+            window.MouseUp(p, MouseButton.Left);
+
+            Assert.Same(rect, reported);
         }
     }
 }

@@ -1,3 +1,4 @@
+using ReactiveUI;
 using System.Collections.ObjectModel;
 
 namespace MelveRel.Sim.Interfaces.Models

@@ -19,7 +19,7 @@ namespace MelveRel.Sim.Interfaces.Models
         {
             // Lazy load on first comparison.
             if (dic == null)
-                DataExtends.TryGetSchemaSortValues(SingleApp.Instance().CurrentWork, ref dic);
+                DataExtends.TryGetSchemaSortValues(SingleApp.Instance().CurrentWork, out dic);
 
             // x and y are dereferenced directly, so null entries must not be sorted.
             return DataExtends.CompareDataItemAB(SingleApp.Instance().CurrentWork, x.SchemaId, y.SchemaId, x.SortIndex, y.SortIndex, x.DisplayName, y.DisplayName, dic);

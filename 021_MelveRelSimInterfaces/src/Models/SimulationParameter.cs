@@ -1,5 +1,6 @@
 using MelveRel.AppFrame.Interface;
 using System;
+using ReactiveUI;
 using System.Collections.ObjectModel;
 
 namespace MelveRel.Sim.Interfaces.Models

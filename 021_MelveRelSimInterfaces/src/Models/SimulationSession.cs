@@ -1,3 +1,5 @@
+using ReactiveUI;
+
 namespace MelveRel.Sim.Interfaces.Models
 {
     /// <summary>
