@@ -23,6 +23,10 @@ namespace MelveRel.AppFrame.Interface
         UMLRoot = UML,
         Metaclass = UML,
         Stereotype = SysML,
-        ExtendStereotype = Extra
+        ExtendStereotype = Extra,
+        // UML30: the origin that the model import resolves "Service" with; None: no origin, so no
+        // schema item matches it and the lookup takes its no-preference path.
+        UML30 = UML,
+        None = -1
     }
 }

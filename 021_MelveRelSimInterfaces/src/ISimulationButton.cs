@@ -25,7 +25,18 @@ namespace MelveRel.Sim.Interfaces
         Variable,
         BreakPoint,
         Trigger,
-        Watch
+        Watch,
+
+        // Names the tool bar and the panels use for the areas above.
+        会话 = Session,
+        控制台 = Console,
+        变量 = Variable,
+        属性页 = Variable,
+        断点 = BreakPoint,
+        BreakpointSetting = BreakPoint,
+        触发器 = Trigger,
+        监视 = Watch,
+        WatchPanel = Watch
     }
 
     public interface ISimulationButton

@@ -153,7 +153,7 @@ namespace GARVELIO.MelveRel.DataAccess
                     // Only user-origin schemas get package treatment and subtype expansion; for
                     // other origins both flags stay false and only the suggested diagrams are
                     // listed.
-                    if (model.Origin == SchemaOrigin.User)
+                    if (model.Origin == (int)SchemaOrigin.User)
                     {
                         //用户建模场景
                         isNewVersion = true;

@@ -15,15 +15,15 @@ using System.Xml;
 using System.Xml.Serialization;
 using GARVELIO.MelveRel.UMLParser;
 using GARVELIO.MelveRel.UMLParser.MDElement;
-using GARVELIO.MelveRel.UMLParser.XmiElement;
 using GARVELIO.MelveRel.UMLSyntax.Additional;
 using GARVELIO.MelveRel.UMLSyntax.BaseObject;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
 using GARVELIO.MelveRel.UMLSyntax.Values;
+using Type = System.Type;
 
 namespace GARVELIO.MelveRel.UMLParser
 {
-	public class ParseService
+	public partial class ParseService
 	{
 		/// <summary>
 		/// Turns one XML node into a model object and links it to pModel. A typed node returns the

@@ -1,6 +1,5 @@
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using GARVELIO.MelveRel.Utils;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -8,12 +7,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
-using GARVELIO.MelveRel.UAF.Metamodel.ma;
 using GARVELIO.MelveRel.UMLParser.MDElement;
 using GARVELIO.MelveRel.UMLSyntax.BaseObject;
-using GARVELIO.MelveRel.UMLSyntax.Model;
-using GARVELIO.MelveRel.UMLSyntax.Relationship;
-using GARVELIO.MelveRel.UMLSyntax.Service;
 
 namespace GARVELIO.MelveRel.UMLParser
 {

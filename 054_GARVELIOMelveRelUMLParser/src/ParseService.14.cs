@@ -7,39 +7,26 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Xml;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
-using GARVELIO.MelveRel.UMLSyntax.Components;
 using GARVELIO.MelveRel.UMLSyntax.InformationFlows;
-using GARVELIO.MelveRel.UMLSyntax.Invocations;
 using GARVELIO.MelveRel.UMLSyntax.SimpleClassifiers;
 using GARVELIO.MelveRel.UMLSyntax.Values;
 
 
 
-using GARVELIO.MelveRel.UMLSyntax.BehaviorStateMachines;
 using GARVELIO.MelveRel.UMLSyntax.Classification;
-using GARVELIO.MelveRel.UMLSyntax.CompositeStructures;
-using GARVELIO.MelveRel.UMLSyntax.DeploymentsAndArtifacts;
-using GARVELIO.MelveRel.UMLSyntax.InstanceSpecifications;
 using GARVELIO.MelveRel.UMLSyntax.Interactions;
 
 
-using GARVELIO.MelveRel.UMLSyntax.BasicBehaviors;
 
 
-using GARVELIO.MelveRel.UMLSyntax.ComponentAssemblies;
-using GARVELIO.MelveRel.UMLSyntax.Environments;
 using GARVELIO.MelveRel.UMLSyntax.StructuredClassifiers;
 
 
-using GARVELIO.MelveRel.UMLSyntax.Extensions;
-using GARVELIO.MelveRel.UMLSyntax.Interfaces;
 
 
-using GARVELIO.MelveRel.UMLSyntax.LightweightExtension;
 
 
 using GARVELIO.MelveRel.UMLSyntax.Packages;
-using GARVELIO.MelveRel.UMLSyntax.Profiles;
 
 
 using GARVELIO.MelveRel.UMLSyntax.UseCases;

@@ -4,11 +4,9 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Newtonsoft.Json;
-using GARVELIO.MelveRel.UMLParser.Extension;
 using GARVELIO.MelveRel.UMLParser.MDElement;
 using GARVELIO.MelveRel.UMLSyntax.Additional;
 using GARVELIO.MelveRel.UMLSyntax.BaseObject;
-using GARVELIO.MelveRel.UMLSyntax.Literal;
 using GARVELIO.MelveRel.UMLSyntax.Packages;
 using  AppFrame = MelveRel.AppFrame;
 

@@ -5,19 +5,13 @@ using System.Xml;
 
 using GARVELIO.MelveRel.UMLParser.MDElement;
 using GARVELIO.MelveRel.UMLSyntax.Packages;
-using GARVELIO.MelveRel.UMLSyntax.Projects;
-using GARVELIO.MelveRel.UMLSyntax.Requirements;
-using GARVELIO.MelveRel.UMLSyntax.Standards;
 using GARVELIO.MelveRel.UMLSyntax;
-using GARVELIO.MelveRel.UMLSyntax.Simulations;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
-using GARVELIO.MelveRel.UMLSyntax.Types;
 using GARVELIO.MelveRel.UMLSyntax.Additional;
 using System.Dynamic;
 
 #endregion Using;
 
-using Project = GARVELIO.MelveRel.UMLSyntax.Projects.Project;
 
 namespace GARVELIO.MelveRel.UMLParser
 {
@@ -430,7 +424,10 @@ namespace GARVELIO.MelveRel.UMLParser
 		UML,
 		SysML,
 		UAF,
-        DoDAF
+        DoDAF,
+        // Other names callers use for the views that export with the UML/SysML template.
+        DeveloperView = UML,
+        ProjectManagementView = SysML
 	}
 
 	/// <summary>
@@ -443,7 +440,13 @@ namespace GARVELIO.MelveRel.UMLParser
         Qualera,
         Rhapsody,
         SimConductor,
-        UMLStandard
+        UMLStandard,
+        // Other names callers use: UML is the MagicDraw (nomagic) flavour; Selected is the
+        // context-menu export sent to SimConductor; PartialModel is the export of a selection in
+        // the standard UML form.
+        UML = MagicDraw,
+        Selected = SimConductor,
+        PartialModel = UMLStandard
     }
 
 	public enum XMIFileType

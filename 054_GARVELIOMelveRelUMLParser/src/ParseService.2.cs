@@ -76,7 +76,7 @@ public partial class ParseService
 			this.WriteStructuredActivityNodeAttribute(xmlEle, obj, true);
 			// Iterative counts as the default and is omitted, so a reader must treat a missing
 			// mode as Iterative. Any other mode is written as its enum member name.
-			if (obj.mode != ExpansionKind.Iterative)
+			if (obj.mode != ExpansionKind.iterative)
 			{
 				var attr = this.xmlDoc.CreateAttribute(this.GetPropertyName<ExpansionRegion>(a => a.mode));
 				attr.Value = obj.mode.ToString();

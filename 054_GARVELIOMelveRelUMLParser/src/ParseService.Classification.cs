@@ -21,7 +21,7 @@ namespace GARVELIO.MelveRel.UMLParser
                 xmlEle.Attributes.Append(attrisAbstract);
             }
             //concurrency
-            if (obj.concurrency != ConcurrencyKind.sequential)
+            if (obj.concurrency != CallConcurrencyKind.sequential)
             {
                 XmlAttribute attrconcurrency = xmlDoc.CreateAttribute(GetPropertyName<BehavioralFeature>(a => a.concurrency));
                 attrconcurrency.Value = obj.concurrency.ToString();

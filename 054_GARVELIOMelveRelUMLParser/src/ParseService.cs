@@ -23,12 +23,6 @@ namespace GARVELIO.MelveRel.UMLParser
         [DllImport("kernel32.dll", ExactSpelling = true, SetLastError = true)]
         static extern int SetProcessWorkingSetSize(IntPtr process, int minimumWorkingSetSize, int maximumWorkingSetSize);
         #region Actions
-        /// <summary>
-        /// Every element and attribute in this region is created from this document. The target
-        /// element passed in must belong to the same document, or AppendChild throws
-        /// ArgumentException for a node from another document context.
-        /// </summary>
-        XmlDocument xmlDoc;
 
         #region AcceptCallAction
         /// <summary>

@@ -8,13 +8,9 @@ using System.Security.Cryptography;
 using System.Xml;
 using GARVELIO.MelveRel.UMLSyntax;
 using GARVELIO.MelveRel.UMLSyntax.BaseObject;
-using GARVELIO.MelveRel.UMLSyntax.BasicActions;
 using GARVELIO.MelveRel.UMLSyntax.Classification;
 using GARVELIO.MelveRel.UMLSyntax.CommonBehavior;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
-using GARVELIO.MelveRel.UMLSyntax.ExtraModules;
-using GARVELIO.MelveRel.UMLSyntax.Useds;
-using GARVELIO.MelveRel.UMLSyntax.Useds.Tag_TemplateModule;
 using GARVELIO.MelveRel.UMLSyntax.Values;
 using static MelveRel.AppFrame.Core.Extends.DataExtends;
 

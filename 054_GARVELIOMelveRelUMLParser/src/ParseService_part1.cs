@@ -6,24 +6,16 @@ using MelveRel.AppFrame.Interface;
 using System.Xml;
 using GARVELIO.MelveRel.UMLSyntax.Actions;
 using GARVELIO.MelveRel.UMLSyntax.Activities;
-using GARVELIO.MelveRel.UMLSyntax.AuxiliaryConstructs;
 using GARVELIO.MelveRel.UMLSyntax.BaseObject;
 using GARVELIO.MelveRel.UMLSyntax.Classification;
-using GARVELIO.MelveRel.UMLSyntax.CommonBehaviors.BasicBehavior;
-using GARVELIO.MelveRel.UMLSyntax.CommonBehaviors.Communications;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
-using GARVELIO.MelveRel.UMLSyntax.Components;
 using GARVELIO.MelveRel.UMLSyntax.Deployments;
 using GARVELIO.MelveRel.UMLSyntax.Interactions;
-using GARVELIO.MelveRel.UMLSyntax.Interfaces;
-using GARVELIO.MelveRel.UMLSyntax.InternalStructures;
 using GARVELIO.MelveRel.UMLSyntax.Packages;
-using GARVELIO.MelveRel.UMLSyntax.Projects;
 using GARVELIO.MelveRel.UMLSyntax.StateMachines;
 using GARVELIO.MelveRel.UMLSyntax.StructuredClassifiers;
 using GARVELIO.MelveRel.UMLSyntax.UseCases;
 using GARVELIO.MelveRel.UMLSyntax;
-using MelveRel.AppFrame.Interface.Utility;
 
 namespace GARVELIO.MelveRel.UMLParser;
 

@@ -36,6 +36,8 @@ namespace MelveRel.DiagramMap.GarleRen.Business
         internal RelationNode Node { get; set; }
         internal int Level { get; set; }
 
+        public RelationItem(string businessID, string name, string caption)
+            : this(businessID, name, caption, null) { }
         public RelationItem(string businessID, string name, string caption, string imageID)
             : this(businessID, name, caption, imageID, null) { }
         public RelationItem(string businessID, string name, string caption, string imageID, LineDescribe lineDescribe)

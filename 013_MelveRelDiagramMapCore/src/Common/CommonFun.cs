@@ -27,11 +27,11 @@ namespace MelveRel.DiagramMap.Core.Common
 
         #region 实体表
         /// <summary>
-        /// 取实体表中第一个名为name的实体交给action处理。read为false（读模板时）不读取
+        /// 取实体表中第一个名为name的实体交给action处理。isUpdateTextMeta为false（读模板时）不读取
         /// </summary>
-        public static void ReadValueFrom(EntityDefinition.Collection entities, string name, Action<EntityDefinition> action, bool read = true)
+        public static void ReadValueFrom(EntityDefinition.Collection entities, string name, Action<EntityDefinition> action, bool isUpdateTextMeta = true)
         {
-            if (!read || entities == null || action == null) return;
+            if (!isUpdateTextMeta || entities == null || action == null) return;
             var ed = entities.FirstOrDefault(s => s.Name == name);
             if (ed != null) action(ed);
         }
@@ -234,7 +234,7 @@ namespace MelveRel.DiagramMap.Core.Common
         /// <summary>
         /// 两色渐变画刷，方向由 mode 决定；两色相同时为纯色画刷
         /// </summary>
-        public static IBrush GetFillBrush(Color color1, Color color2, FillPattern.RegionFillMode mode)
+        public static Brush GetFillBrush(Color color1, Color color2, FillPattern.RegionFillMode mode)
         {
             if (color1 == color2) return new SolidColorBrush(color1);
             RelativePoint start, end;

@@ -83,9 +83,17 @@ namespace MelveRel.DiagramMap.Core.Common
         /// <summary>
         /// 元素集合的场景外接矩形
         /// </summary>
-        public static Rect GetRectangle(IElement[] elements)
+        public static Rect GetRectangle(this IElement[] elements)
         {
             return GeoToolkit.GetRect(elements);
+        }
+
+        /// <summary>
+        /// 重算文字的边框点，并作为命令记录（同 ResetFormBorderPoints(true)）
+        /// </summary>
+        public static void ResetFormBorderPoints(this ITextMeta textMeta)
+        {
+            textMeta.ResetFormBorderPoints(true);
         }
 
         /// <summary>

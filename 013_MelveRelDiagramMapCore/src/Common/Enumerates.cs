@@ -484,6 +484,22 @@ namespace MelveRel.DiagramMap.Core.Common
             this.HoverCursor = csHover;
             this.DragCursor = csDrag;
         }
+
+        /// <summary>
+        /// 构造（不指定光标：HoverCursor、DragCursor 为 null）
+        /// </summary>
+        public HitTest(Point point, IElement elem, HitTestCode code, Object tag)
+            : this(point, elem, code, tag, null, null)
+        {
+        }
+
+        /// <summary>
+        /// 构造（无高级信息，不指定光标）
+        /// </summary>
+        public HitTest(Point point, IElement elem, HitTestCode code)
+            : this(point, elem, code, null, null, null)
+        {
+        }
     }
 
     public class Pens

@@ -555,7 +555,16 @@ namespace MelveRel.DiagramMap.Core.Common
             Horizontal,
             Vertical,
             ForwardDiagonal,
-            BackwardDiagonal
+            BackwardDiagonal,
+            /// <summary>
+            /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+            /// </summary>
+            Gradation = 4,
+            LinearGradient = 5,
+            None = 6,
+            OutSide = 7,
+            Gradient0_90 = 8,
+            TwoColor = 9,
         }
         #endregion
     }

@@ -213,7 +213,7 @@ namespace MelveRel.DiagramMap.Core.Common
         /// <summary>
         /// 矩形绕中心转90度：宽高互换，中心不变，返回左上、右上、右下、左下
         /// </summary>
-        public static Point[] GetRotate(Point[] ps)
+        public static Point[] GetRotate(this Point[] ps)
         {
             Rect rc = GetRect(ps);
             Point c = rc.Center;

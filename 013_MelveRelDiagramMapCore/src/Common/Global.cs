@@ -25,6 +25,10 @@ namespace MelveRel.DiagramMap.Core.Common
         /// 减少空间
         /// </summary>
         DecreaseSpace = 3,
+        /// <summary>
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        MoveLeftTop = 4,
     }
 
     /// <summary>
@@ -42,6 +46,11 @@ namespace MelveRel.DiagramMap.Core.Common
         MouseDownMove = 3,
         MouseUp = 4,
         MouseDoubleClick = 5,
+        /// <summary>
+        /// Down is another name for MouseDown; Click is a press and release without a drag. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        Down = MouseDown,
+        Click = 6,
     }
 
     /// <summary>
@@ -58,6 +67,15 @@ namespace MelveRel.DiagramMap.Core.Common
         Down = 17,
         Left = 0,
         Right = 16,
+        /// <summary>
+        /// Space moves across a container. They keep the bit scheme above (low bit vertical, bit 16 positive) in their own range from bit 32 up. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        UpForHor = 33,
+        DownForHor = 49,
+        UpForVer = 65,
+        DownForVer = 81,
+        Right_To_Left = 96,
+        Left_To_Right = 112,
     }
 
     /// <summary>
@@ -71,6 +89,15 @@ namespace MelveRel.DiagramMap.Core.Common
         Add = 0,
         Update = 1,
         Delete = 2,
+        /// <summary>
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        Edit = 3,
+        Insert = 4,
+        Remove = 5,
+        Create = 6,
+        New = 7,
+        Set = 8,
     }
 
     /// <summary>
@@ -85,6 +112,20 @@ namespace MelveRel.DiagramMap.Core.Common
         DragPoint = 1,
         DragUp = 2,
         Nature = 3,
+        /// <summary>
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        Default = 4,
+        Width = 5,
+        OnlyText = 6,
+        HeadPart = 7,
+        Normal = 8,
+        OnlyDisplayElement = 9,
+        ShowAll = 10,
+        All = 11,
+        Property = 12,
+        SameWidthAndHeight = 13,
+        TextOptimal = 14,
     }
 
     /// <summary>
@@ -103,6 +144,14 @@ namespace MelveRel.DiagramMap.Core.Common
         Create = 2,
         Update = 4,
         Delete = 8,
+        /// <summary>
+        /// Every permission. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        Full = Read | Create | Update | Delete,
+        /// <summary>
+        /// Read-only, as the diagram comparer shows both diagrams: the same grant as Read.
+        /// </summary>
+        Readonly = Read,
     }
 
     /// <summary>
@@ -129,6 +178,10 @@ namespace MelveRel.DiagramMap.Core.Common
         /// 可附着在父图形任意一边
         /// </summary>
         AnySide = 3,
+        /// <summary>
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        Reference = 4,
     }
 
     /// <summary>
@@ -204,6 +257,15 @@ namespace MelveRel.DiagramMap.Core.Common
         None = 0,
         DragUp = 1,
         Do = 2,
+        /// <summary>
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        Default = 3,
+        Both = 4,
+        Set = 5,
+        Height = 6,
+        Max = 7,
+        SetAll = 8,
     }
 
     /// <summary>
@@ -226,6 +288,10 @@ namespace MelveRel.DiagramMap.Core.Common
         /// 连线终点端（即 End）
         /// </summary>
         LineOutputEndPoint = End,
+        /// <summary>
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        Default = 4,
     }
 
     /// <summary>
@@ -270,6 +336,27 @@ namespace MelveRel.DiagramMap.Core.Common
         /// 图标和文字都显示（即 IconAndText）
         /// </summary>
         Both = IconAndText,
+        /// <summary>
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        IconOnly = 7,
+        Default = 8,
+        Outside_ElementName = 9,
+        IconAndTexts = 10,
+        None = 11,
+        OnlyDisplayNameWithIDIcon = 12,
+        Any = 13,
+        DisplayStereotypeNameWithIDIcon = 14,
+        DisplayStereotypeNameWithoutIDIcon = 15,
+        InnerLeftTop = 16,
+        InnerRightTop = 17,
+        NamePanel = 18,
+        NoneVisible = 19,
+        OnlyDisplayNameWithoutIDIcon = 20,
+        OnlyName = 21,
+        Removed = 22,
+        StandardOnly = 23,
+        Text = 24,
     }
 
     /// <summary>
@@ -296,6 +383,11 @@ namespace MelveRel.DiagramMap.Core.Common
         None = 0,
         Hor = 1,
         Ver = 2,
+        /// <summary>
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        Dg_SelfDef = 3,
+        Free = 4,
     }
 
     /// <summary>
@@ -322,6 +414,19 @@ namespace MelveRel.DiagramMap.Core.Common
         Characteristic = 272,
         GenSetName = 273,
         Metaclas = 274,
+        /// <summary>
+        /// One bit each from 512 up, so a combination such as DefinationProperties | Name is a value of its own. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        Name = 512,
+        Merge = 1024,
+        Mtt_SelfDef = 2048,
+        Ptt_StateName = 4096,
+        Ptt_StateText = 8192,
+        CenterBottom = 16384,
+        Custom = 32768,
+        DefinationProperties = 65536,
+        Extend = 131072,
+        IsLabelDetail = 262144,
     }
 
     /// <summary>
@@ -369,6 +474,10 @@ namespace MelveRel.DiagramMap.Core.Common
         NameChanged = 6,
         TextChanged = 7,
         Paste = 8,
+        /// <summary>
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        AttachTrigger = 9,
     }
 
     /// <summary>

@@ -34,6 +34,10 @@ namespace MelveRel.DiagramMap.Core.Common
         Input = 1,
         Output = 2,
         Both = 3,
+        /// <summary>
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        empty = 4,
     }
 
     /// <summary>
@@ -91,6 +95,11 @@ namespace MelveRel.DiagramMap.Core.Common
         Delete = 1,
         Move = 2,
         Copy = 3,
+        /// <summary>
+        /// Other names for Delete and Move, the operations GetCascadeElements is asked about. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        ElemsDelete = Delete,
+        ElemsMove = Move,
     }
 
     /// <summary>
@@ -101,6 +110,12 @@ namespace MelveRel.DiagramMap.Core.Common
         Xp = 0,
         Yp = 1,
         XYp = 2,
+        /// <summary>
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        LocatingPoint = 3,
+        Relative = 4,
+        Right = 5,
     }
 
     /// <summary>
@@ -125,6 +140,10 @@ namespace MelveRel.DiagramMap.Core.Common
         Loading = 2,
         Deleting = 3,
         Deleted = 4,
+        /// <summary>
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        Undo = 5,
     }
 
     /// <summary>
@@ -152,6 +171,23 @@ namespace MelveRel.DiagramMap.Core.Common
         HyperLink = 7,
         GotoLink = 8,
         Other = 9,
+        /// <summary>
+        /// Area and MoveShape are other names for Element, the code of a hit on an element's body. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        Area = Element,
+        MoveShape = Element,
+        Body = 10,
+        BorderPoint = 11,
+        BorderResize = 12,
+        BorderInside = 13,
+        BorderPointOrEdgeOrSelectOutter = 14,
+        Inner = 15,
+        BORDER = 16,
+        BottomRight = 17,
+        Interior = 18,
+        MOVE_BORDER = 19,
+        MOVE_LINE = 20,
+        VertexResize = 21,
     }
 
     /// <summary>
@@ -211,6 +247,10 @@ namespace MelveRel.DiagramMap.Core.Common
         Rhombus = Diamond,
         Circle = 4,
         CirclePlus = 5,
+        /// <summary>
+        /// Another name for ClosedArrow. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        CloseArrow = ClosedArrow,
     }
 
     /// <summary>
@@ -224,6 +264,11 @@ namespace MelveRel.DiagramMap.Core.Common
         DashDot = 3,
         DashDotDot = 4,
         Custom = 5,
+        /// <summary>
+        /// Other names for Dash and Custom (10 on, 5 off). Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        DashLine = Dash,
+        CustomDash2 = Custom,
     }
 
     /// <summary>
@@ -237,6 +282,21 @@ namespace MelveRel.DiagramMap.Core.Common
         Polyline = 3,
         Bezier = 4,
         Curve = 5,
+        /// <summary>
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        empty = 6,
+        straight = 7,
+        verhor = 8,
+        curve = 9,
+        Line = 10,
+        PolyLine = 11,
+        Connection = 12,
+        Excalibur = 13,
+        Link = 14,
+        Orthogonal = 15,
+        RECTANGULAR = 16,
+        StraightLineGroup = 17,
     }
 
     /// <summary>
@@ -332,6 +392,10 @@ namespace MelveRel.DiagramMap.Core.Common
         /// 时间事件与接收事件之间的转换
         /// </summary>
         TimeEventIsAcceptEvent = 524310,
+        /// <summary>
+        /// Name visibility. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// </summary>
+        Name_Vis = 52,
     }
 
     /// <summary>

@@ -70,6 +70,22 @@ namespace MelveRel.DiagramMap.Core.Common
         }
 
         /// <summary>
+        /// 构造函数（没有中间折点）
+        /// </summary>
+        public LineCreatingParam(string id, string name, string text, string typeID, string sourceID, string targetID) :
+            this(id, name, text, typeID, sourceID, targetID, Array.Empty<Point>())
+        {
+        }
+
+        /// <summary>
+        /// 构造函数（没有中间折点）
+        /// </summary>
+        public LineCreatingParam(string id, string name, string text, Type type, string sourceID, string targetID) :
+            this(id, name, text, type, sourceID, targetID, Array.Empty<Point>())
+        {
+        }
+
+        /// <summary>
         /// 构造函数
         /// </summary>
         /// <param name="id">图形ID </param>

@@ -14,7 +14,33 @@ namespace MelveRel.Sim.Interfaces.Models
         IBD,
         UI,
         Tab,
-        SimConfig
+        SimConfig,
+        Virtual,
+        VirtualConstraint,
+        SubInstance,
+        SubTarget,
+        InterfaceRealize,
+
+        // The names the run code uses for the kinds above: the instance service sets one name
+        // and the container and the session tree read another, so each pair is the same value.
+        BlockSimulation = None,
+        Activity = Actvity,
+        ActivitySimulation = Actvity,
+        StateMachine = Statemachine,
+        StateMachineSimulation = Statemachine,
+        InteractionSimulation = Interaction,
+        ParametricSolveMaster = Parameter,
+        ParameterSimulation = Parameter,
+        CompositeStructure = IBD,
+        ComponentSimulation = IBD,
+        SimulationUi = UI,
+        InstanceSpecificationTable = Tab,
+        AggregationSimulation = Tab,
+        VirtualParent = Tab,
+        SimulationConfig = SimConfig,
+        SimulationConfigSimulation = SimConfig,
+        ExecutionTarget = SimConfig,
+        ConstraintSimulation = VirtualConstraint
     }
 
     public enum ParametricKind
@@ -23,6 +49,11 @@ namespace MelveRel.Sim.Interfaces.Models
         Calculation,
         FMU,
         Modelica,
-        Simulink
+        Simulink,
+
+        // Names the instance service uses for the kinds above.
+        Constraint = Calculation,
+        Strong = Modelica,
+        SimulinkBlock = Simulink
     }
 }

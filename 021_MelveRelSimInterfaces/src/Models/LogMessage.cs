@@ -62,13 +62,14 @@ namespace MelveRel.Sim.Interfaces.Models
         public string CustomeMsg { get; set; }
 
         /// <summary>
-        /// Whether the checked item is a property or a variable; the enum names are shown as they
-        /// stand.
+        /// Whether the checked item is a property or a variable, or (nullable) a model element whose
+        /// setting is missing or of the wrong kind; the enum names are shown as they stand.
         /// </summary>
         public enum ConstraintType
         {
             属性,
-            变量
+            变量,
+            nullable
         }
     }
 }

@@ -63,6 +63,7 @@ namespace GARVELIO.MelveRel.UMLParser.MDElement
         Line,
         Text,
         /* Include rectangular shapes and special shapes that are classified as rectangular, such as diamond. */
+        MDShape = Shape
     }
     /// <summary>
     /// The nested view collections and extProperties are null unless a subclass constructor creates

@@ -30,7 +30,8 @@ namespace MelveRel.Engine.SchedulingEngine.Models
 
         public string Language { get; set; }
 
-        public string Multiplicity { get; set; }
+        /// <summary>Number of instances the model stands for (the ids in its slot); above 1 each gets its own copy.</summary>
+        public int Multiplicity { get; set; }
 
         public List<SolutionParameter> Parameters { get; set; } = new List<SolutionParameter>();
 

@@ -187,7 +187,7 @@ namespace MelveRel.DiagramMap.GarleRen.Business.Sequence
                 {
                     lst.AddRange(msg.GetScenePos(false));
                 }
-                Rect msgRect = GeoToolkit.GetRect([.. lst]);
+                Rect msgRect = GeoToolkit.GetRect(lst.ToArray());
                 // 扩展矩形区域
                 return msgRect.Inflate(10);
             }

@@ -252,7 +252,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             // X shifts line points by the sub-lane's header width; Y is how much the lane grew,
             // and it applies only to points below the new sub-lane's bottom.
             ReviseLine(subLane, new Point(subLane.HeadHeight, newDistance - distance), subLane.Bottom);
-            ExpandContainAndSwimlane();
+            ExpandContainAndSwimlane(true);
             Diagram.EndCommandSet();
             Diagram.ExpandDiagram();
             return subLane;

@@ -269,7 +269,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             // The height left for the image is the node height minus the visible main text and its
             // 1-unit gap. The stereotype line and the constraint texts are subtracted below.
             double height = scenePs[2].Y - scenePs[1].Y - (visible ? 1 + rcMainText.Height : 0);
-            if (!IsEmpty(Stereotype.Names) && Stereotype.VisibleStyle == StereotypeVisibleStyle.OnlyName)
+            if (!ExtendClass.IsEmpty(Stereotype.Names) && Stereotype.VisibleStyle == StereotypeVisibleStyle.OnlyName)
                 height -= 1 + rcStereotype.Height;
             else if (Diagram.GetElement(ID) == null && Stereotype.VisibleStyle == StereotypeVisibleStyle.Any)
             {
@@ -283,16 +283,16 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
 
             if (ExistImage()) //绘制图片
             {
-                return GetImageSizeWhenIsImage(dgm, scenePs, rcStereotype, height);
+                return GetImageSizeWhenIsImage(dgm, scenePs, fullWidth, height);
             }
             else if (ExistSvgImage())
             {
-                return GetImageSizeWhenIsSvgImage(dgm, rcStereotype, height);
+                return GetImageSizeWhenIsSvgImage(dgm, fullWidth, height);
             }
             else //绘制Icon
             {
                 // Icons use the same sizing path as bitmap images.
-                return GetImageSizeWhenIsImage(dgm, scenePs, rcStereotype, height);
+                return GetImageSizeWhenIsImage(dgm, scenePs, fullWidth, height);
             }
         }
 
@@ -342,7 +342,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
         protected override Rect GetStereotypeTextRectWhenImageText(IDiagram dgm, Point[] ps)
         {
             Size size = Stereotype.GetSize();
-            Size szMain = Empty(this.Size);
+            Size szMain = ExtendClass.Empty(this.Size);
             szMain = TextMeta.GetTextMetaSize(dgm, Double.PositiveInfinity, true);
             {
                 double width = 0;
@@ -422,7 +422,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             // Empty text is also replaced by the sample string, so the image layout always
             // reserves one text line.
             if (string.IsNullOrEmpty(text)) text = "杉石";
-            Size size = Empty(Size);
+            Size size = ExtendClass.Empty(Size);
             if (text != null) size = dgm.MeasureString(text, TextMeta.FontPattern);
             double ch = GetConstraintAndTagValueSize(dgm).Height;
             // The main text is placed on the bottom edge, above the constraint texts.

@@ -35,6 +35,25 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Common
             return 0;
         }
         /// <summary>
+        /// The X shift of the whole element: every point moves alike, so the first point's shift.
+        /// 0 when there are no points.
+        /// </summary>
+        public static double GetDeltaX(this MovedElement movedElem)
+        {
+            if(0 < movedElem.NewPoints.Count && 0 < movedElem.OrignalPoints.Length)
+                return movedElem.NewPoints[0].X - movedElem.OrignalPoints[0].X;
+            return 0;
+        }
+        /// <summary>
+        /// The Y shift of the whole element, taken from the first point as in GetDeltaX().
+        /// </summary>
+        public static double GetDeltaY(this MovedElement movedElem)
+        {
+            if(0 < movedElem.NewPoints.Count && 0 < movedElem.OrignalPoints.Length)
+                return movedElem.NewPoints[0].Y - movedElem.OrignalPoints[0].Y;
+            return 0;
+        }
+        /// <summary>
         /// Unlike GetDeltaX this needs exactly four points, so shapes with more points always give
         /// a Y delta of 0.
         /// </summary>

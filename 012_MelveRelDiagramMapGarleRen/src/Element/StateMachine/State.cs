@@ -152,6 +152,14 @@ namespace MelveRel.DiagramMap.GarleRen.Element.StateMachine
         }
 
         /// <summary>
+        /// Moves one border of the state by distance, through the diagram.
+        /// </summary>
+        private void MoveBorder(PtLocation location, double distance)
+        {
+            this.MoveBorder((int)location, distance);
+        }
+
+        /// <summary>
         /// 获取图标的位置
         /// </summary>
         protected virtual Rect GetIconRect(bool limitReadonlyTextWidth, double readonlyTextWidth = 0)

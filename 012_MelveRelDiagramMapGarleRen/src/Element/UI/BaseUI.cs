@@ -1,3 +1,4 @@
+using MelveRel.DiagramMap.Core.Interface;
 using Avalonia.Media;
 using MelveRel.DiagramMap.Core.Model.Shape;
 

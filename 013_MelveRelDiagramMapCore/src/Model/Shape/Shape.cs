@@ -943,6 +943,13 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
             return true;
         }
         /// <summary>
+        /// Same as SetAttachID(attachID, borderPoints, true): recorded through the diagram.
+        /// </summary>
+        public void SetAttachID(string attachID, Avalonia.Point[] borderPoints)
+        {
+            SetAttachID(attachID, borderPoints, true);
+        }
+        /// <summary>
         /// With triggerBusiness the attach ID and border are recorded through the diagram.
         /// Otherwise the field and points are set silently, without clearing the cached AttachElem.
         /// </summary>

@@ -510,7 +510,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation
             }
         }
 
-        public virtual bool MergeMessage(Activation bar, MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Message message, double deltaY)
+        public virtual bool MergeMessage(Activation bar, MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Message message, double deltaY = 0.0)
         {
             // A self message has both ends on the same bar, so both must transfer. Other messages
             // need only one end.
@@ -782,7 +782,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation
             return null;
         }
 
-        public virtual void MergeMessages(Activation activation, IEnumerable<MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Message> messages, double deltaY)
+        public virtual void MergeMessages(Activation activation, IEnumerable<MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Message> messages, double deltaY = 0.0)
         {
             if (activation != this)
             {
@@ -1981,7 +1981,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation
             return new List<Activation>();
         }
 
-        public virtual List<MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Message> GetLowerMessages(double minY, bool includeMinY, params MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Message[] excluded)
+        public virtual List<MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Message> GetLowerMessages(double minY, bool includeMinY = false, params MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Message[] excluded)
         {
             List<MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Message> list = Messages.Exclude(excluded);
             if (list.IsNotEmpty())
@@ -1992,7 +1992,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation
             return new List<MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Message>();
         }
 
-        public virtual List<Activation> GetLowerNestedActivations(double minY, bool includeMinY, params Activation[] excluded)
+        public virtual List<Activation> GetLowerNestedActivations(double minY, bool includeMinY = false, params Activation[] excluded)
         {
             List<Activation> activations = GetNestedActivations().Exclude(excluded);
             if (activations.IsNotEmpty())

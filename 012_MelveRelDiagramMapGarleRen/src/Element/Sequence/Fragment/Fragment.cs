@@ -617,7 +617,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Fragment
 
         protected override void UpdatePropertyValue(IDiagram dgm, ITextMeta[] textMetas, BusinessUpdateContent content)
         {
-            var type = content.UpdateType;
+            long type = content.UpdateType;
             switch (type)
             {
                 case (long)SeqUpateType.Seq_FragmentName:

@@ -776,7 +776,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline
             }
         }
 
-        public List<Message.Message> GetAllMessage(bool sort)
+        public List<Message.Message> GetAllMessage(bool sort = true)
         {
             var attachs = new List<Message.Message>();
             var shapes = GetAttachAllElement();

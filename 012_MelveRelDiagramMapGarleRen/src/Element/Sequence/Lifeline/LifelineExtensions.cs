@@ -186,7 +186,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline
         /// Maps the bar type to its element type id; an unmapped type creates nothing and returns
         /// null.
         /// </summary>
-        public static Activation.Activation CreateActivation(this IShape parent, ActivationType activationType, Rect rect, bool notifyCreation, bool? isStart)
+        public static Activation.Activation CreateActivation(this IShape parent, ActivationType activationType, Rect rect, bool notifyCreation, bool? isStart = null)
         {
             string activationTypeId = null;
             switch (activationType)

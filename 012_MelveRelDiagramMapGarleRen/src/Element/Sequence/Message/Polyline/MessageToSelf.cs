@@ -41,7 +41,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Polyline
                 // The end is placed by its offset from the target bar's top. For example, a target
                 // at Y 180 on a bar with top 150 gives 30.
                 double height = creationParam.TargetPoint.Y - trgBar.Top;
-                ChangedEndPoint(trgBar, 1, height);
+                ChangedEndPoint(trgBar, 1, height, false);
             }
             else
             {
@@ -51,7 +51,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Polyline
                     double minus = creationParam.TargetPoint.Y - shape.Top;
                     // With no target bar, the end is attached to the source shape on the start's
                     // border, offset from that shape's top.
-                    ChangedEndPoint(shape, Start.BorderNo, minus);
+                    ChangedEndPoint(shape, Start.BorderNo, minus, false);
                 }
             }
         }

@@ -373,6 +373,15 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.StraightMsg
         }
 
         /// <summary>
+        /// Clears the cached end positions, so the route is worked out again from where the ends
+        /// are now attached.
+        /// </summary>
+        private void BeforeUpdatingRoutePoints()
+        {
+            ClearEndPointPosition();
+        }
+
+        /// <summary>
         /// 更新源端点的位置
         /// </summary>
         /// <param name="deltaY"></param>

@@ -51,7 +51,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.StraightMsg
             // The bar is expanded only after the source endpoint is set, so the cascade runs
             // against the finished message. A null bar means none was created, and the expansion
             // is skipped.
-            targetBar?.ExpandBottomCascadinglly(fromBottom: true, callByCreation: true);
+            targetBar?.ExpandBottomCascadinglly(true, true);
             //重置消息书签位置
             ResetAllTextMetasBorderPoints(Diagram, true);
         }
@@ -90,7 +90,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.StraightMsg
             if (CreateCircleEndpoint(srcBorderPointOfTargetBar) is { } csEndpoint) //创建小圆
                 creationParam.SourceElement = csEndpoint;
             SetSourceEndpoint(creationParam);
-            targetBar?.ExpandBottomCascadinglly(fromBottom: true, callByCreation: true);
+            targetBar?.ExpandBottomCascadinglly(true, true);
         }
         #endregion
 

@@ -1,6 +1,4 @@
-using MelveRel.DiagramMap.Core.Common;
-
-namespace MelveRel.DiagramMap.GarleRen.Element.Common
+namespace MelveRel.DiagramMap.Core.Common
 {
     /// <summary>
     /// Reads typed values from a saved entity collection the same way ReadDouble does: the value is

@@ -1,0 +1,39 @@
+using System.Linq;
+using Avalonia;
+using Avalonia.Headless.XUnit;
+using MelveRel.DiagramMap.Core.Common;
+using MelveRel.DiagramMap.Core.Core;
+using MelveRel.DiagramMap.GarleRen.Element.StateMachine;
+using Xunit;
+
+namespace MelveRel.DiagramMap.GarleRen.Tests
+{
+    public class StateMachineTests
+    {
+        [AvaloniaFact]
+        public void EntryBehaviourUpdateAddsTextToTheStateAndDeleteRemovesIt()
+        {
+            var dgm = SequenceTests.OpenDiagram();
+            DiagramManager.Register(dgm);
+            var state = (State)dgm.CreateShapeElement(new ShapeCreatingParam(null, "S1", "S1", typeof(State), new Point(300, 200)))[0];
+            int textsBefore = state.GetAllTextMeta().Count;
+
+            state.UpdataElementByBusiness(new BusinessUpdateContent((int)StateUpdateType.ST_EntryBehavior,
+                new PropertyItem("b1", "entry", "entry / open", OperType.Add)));
+
+            var entry = Assert.Single(state.GetAllTextMeta(), t => t.BusinessID == "b1");
+            Assert.Equal((int)StateUpdateType.ST_EntryBehavior, entry.UpdateTypeID);
+            Assert.Equal(textsBefore + 1, state.GetAllTextMeta().Count);
+
+            // Add on an entry that already exists changes its text instead of adding another one.
+            state.UpdataElementByBusiness(new BusinessUpdateContent((int)StateUpdateType.ST_EntryBehavior,
+                new PropertyItem("b1", "entry", "entry / close", OperType.Add)));
+            Assert.Equal(textsBefore + 1, state.GetAllTextMeta().Count);
+            Assert.Contains("close", state.GetAllTextMeta().Single(t => t.BusinessID == "b1").Text);
+
+            state.UpdataElementByBusiness(new BusinessUpdateContent((int)StateUpdateType.ST_EntryBehavior,
+                new PropertyItem("b1", OperType.Delete)));
+            Assert.DoesNotContain(state.GetAllTextMeta(), t => t.BusinessID == "b1");
+        }
+    }
+}
