@@ -557,7 +557,8 @@ namespace MelveRel.DiagramMap.Core.Common
             ForwardDiagonal,
             BackwardDiagonal,
             /// <summary>
-            /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+            /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+            /// above keep their numbers.
             /// </summary>
             Gradation = 4,
             LinearGradient = 5,

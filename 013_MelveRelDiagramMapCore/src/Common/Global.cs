@@ -26,7 +26,8 @@ namespace MelveRel.DiagramMap.Core.Common
         /// </summary>
         DecreaseSpace = 3,
         /// <summary>
-        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+        /// above keep their numbers.
         /// </summary>
         MoveLeftTop = 4,
     }
@@ -47,7 +48,9 @@ namespace MelveRel.DiagramMap.Core.Common
         MouseUp = 4,
         MouseDoubleClick = 5,
         /// <summary>
-        /// Down is another name for MouseDown; Click is a press and release without a drag. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Down is another name for MouseDown; Click is a press and release without a drag. Used by
+        /// the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep
+        /// their numbers.
         /// </summary>
         Down = MouseDown,
         Click = 6,
@@ -68,7 +71,9 @@ namespace MelveRel.DiagramMap.Core.Common
         Left = 0,
         Right = 16,
         /// <summary>
-        /// Space moves across a container. They keep the bit scheme above (low bit vertical, bit 16 positive) in their own range from bit 32 up. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Space moves across a container. They keep the bit scheme above (low bit vertical, bit 16
+        /// positive) in their own range from 32 up. Used by the diagram elements of
+        /// MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
         /// </summary>
         UpForHor = 33,
         DownForHor = 49,
@@ -90,7 +95,8 @@ namespace MelveRel.DiagramMap.Core.Common
         Update = 1,
         Delete = 2,
         /// <summary>
-        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+        /// above keep their numbers.
         /// </summary>
         Edit = 3,
         Insert = 4,
@@ -113,7 +119,8 @@ namespace MelveRel.DiagramMap.Core.Common
         DragUp = 2,
         Nature = 3,
         /// <summary>
-        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+        /// above keep their numbers.
         /// </summary>
         Default = 4,
         Width = 5,
@@ -145,7 +152,8 @@ namespace MelveRel.DiagramMap.Core.Common
         Update = 4,
         Delete = 8,
         /// <summary>
-        /// Every permission. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Every permission. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended
+        /// so the values above keep their numbers.
         /// </summary>
         Full = Read | Create | Update | Delete,
         /// <summary>
@@ -179,7 +187,8 @@ namespace MelveRel.DiagramMap.Core.Common
         /// </summary>
         AnySide = 3,
         /// <summary>
-        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+        /// above keep their numbers.
         /// </summary>
         Reference = 4,
     }
@@ -258,7 +267,8 @@ namespace MelveRel.DiagramMap.Core.Common
         DragUp = 1,
         Do = 2,
         /// <summary>
-        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+        /// above keep their numbers.
         /// </summary>
         Default = 3,
         Both = 4,
@@ -289,7 +299,8 @@ namespace MelveRel.DiagramMap.Core.Common
         /// </summary>
         LineOutputEndPoint = End,
         /// <summary>
-        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+        /// above keep their numbers.
         /// </summary>
         Default = 4,
     }
@@ -337,7 +348,8 @@ namespace MelveRel.DiagramMap.Core.Common
         /// </summary>
         Both = IconAndText,
         /// <summary>
-        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+        /// above keep their numbers.
         /// </summary>
         IconOnly = 7,
         Default = 8,
@@ -384,7 +396,8 @@ namespace MelveRel.DiagramMap.Core.Common
         Hor = 1,
         Ver = 2,
         /// <summary>
-        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+        /// above keep their numbers.
         /// </summary>
         Dg_SelfDef = 3,
         Free = 4,
@@ -415,7 +428,9 @@ namespace MelveRel.DiagramMap.Core.Common
         GenSetName = 273,
         Metaclas = 274,
         /// <summary>
-        /// One bit each from 512 up, so a combination such as DefinationProperties | Name is a value of its own. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// One bit each from 512 up, so a combination such as DefinationProperties | Name is a
+        /// value of its own. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended
+        /// so the values above keep their numbers.
         /// </summary>
         Name = 512,
         Merge = 1024,
@@ -475,7 +490,8 @@ namespace MelveRel.DiagramMap.Core.Common
         TextChanged = 7,
         Paste = 8,
         /// <summary>
-        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+        /// above keep their numbers.
         /// </summary>
         AttachTrigger = 9,
     }

@@ -35,7 +35,8 @@ namespace MelveRel.DiagramMap.Core.Common
         Output = 2,
         Both = 3,
         /// <summary>
-        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+        /// above keep their numbers.
         /// </summary>
         empty = 4,
     }
@@ -96,7 +97,9 @@ namespace MelveRel.DiagramMap.Core.Common
         Move = 2,
         Copy = 3,
         /// <summary>
-        /// Other names for Delete and Move, the operations GetCascadeElements is asked about. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Other names for Delete and Move, the operations GetCascadeElements is asked about. Used
+        /// by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above
+        /// keep their numbers.
         /// </summary>
         ElemsDelete = Delete,
         ElemsMove = Move,
@@ -111,7 +114,8 @@ namespace MelveRel.DiagramMap.Core.Common
         Yp = 1,
         XYp = 2,
         /// <summary>
-        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+        /// above keep their numbers.
         /// </summary>
         LocatingPoint = 3,
         Relative = 4,
@@ -141,7 +145,8 @@ namespace MelveRel.DiagramMap.Core.Common
         Deleting = 3,
         Deleted = 4,
         /// <summary>
-        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+        /// above keep their numbers.
         /// </summary>
         Undo = 5,
     }
@@ -172,7 +177,9 @@ namespace MelveRel.DiagramMap.Core.Common
         GotoLink = 8,
         Other = 9,
         /// <summary>
-        /// Area and MoveShape are other names for Element, the code of a hit on an element's body. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Area and MoveShape are other names for Element, the code of a hit on an element's body.
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+        /// above keep their numbers.
         /// </summary>
         Area = Element,
         MoveShape = Element,
@@ -248,7 +255,8 @@ namespace MelveRel.DiagramMap.Core.Common
         Circle = 4,
         CirclePlus = 5,
         /// <summary>
-        /// Another name for ClosedArrow. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Another name for ClosedArrow. Used by the diagram elements of
+        /// MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
         /// </summary>
         CloseArrow = ClosedArrow,
     }
@@ -265,7 +273,8 @@ namespace MelveRel.DiagramMap.Core.Common
         DashDotDot = 4,
         Custom = 5,
         /// <summary>
-        /// Other names for Dash and Custom (10 on, 5 off). Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Other names for Dash and Custom (10 on, 5 off). Used by the diagram elements of
+        /// MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
         /// </summary>
         DashLine = Dash,
         CustomDash2 = Custom,
@@ -283,7 +292,8 @@ namespace MelveRel.DiagramMap.Core.Common
         Bezier = 4,
         Curve = 5,
         /// <summary>
-        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values
+        /// above keep their numbers.
         /// </summary>
         empty = 6,
         straight = 7,
@@ -393,7 +403,8 @@ namespace MelveRel.DiagramMap.Core.Common
         /// </summary>
         TimeEventIsAcceptEvent = 524310,
         /// <summary>
-        /// Name visibility. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep their numbers.
+        /// Name visibility. Used by the diagram elements of MelveRel.DiagramMap.GarleRen; appended
+        /// so the values above keep their numbers.
         /// </summary>
         Name_Vis = 52,
     }
