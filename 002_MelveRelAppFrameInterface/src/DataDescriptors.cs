@@ -166,6 +166,8 @@ namespace MelveRel.AppFrame.Interface
         COMMON_Report = Report,
         COMMON_Gantt = Gantt,
         UNION_Primitive = None,
+        // A map set (MapSetModel) is a diagram.
+        MapSet = Diagram,
     }
 
     /// <summary>

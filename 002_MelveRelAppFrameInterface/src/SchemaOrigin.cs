@@ -27,6 +27,12 @@ namespace MelveRel.AppFrame.Interface
         // UML30: the origin that the model import resolves "Service" with; None: no origin, so no
         // schema item matches it and the lookup takes its no-preference path.
         UML30 = UML,
-        None = -1
+        None = -1,
+        // UML2: the UML metaclasses (FindMetaClass offers them as metaclasses). SysDev: the product's
+        // own profile, read beside SysML for tag properties. User: the user-defined elements that
+        // CurrentService builds from a project's own data with origin 7 (Extra).
+        UML2 = UML,
+        SysDev = MelveRel,
+        User = Extra
     }
 }

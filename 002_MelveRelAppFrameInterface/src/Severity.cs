@@ -12,7 +12,14 @@ namespace MelveRel.AppFrame.Interface
         Information = 0,
         Warning = 1,
         Error = 2,
-        Debug = 3
+        Debug = 3,
+        Info = Information,
+        MSG = Information,
+        Warn = Warning,
+        ERROR = Error,
+        error = Error,
+        错误 = Error,
+        user = 4
     }
 
     public enum SeverityKind

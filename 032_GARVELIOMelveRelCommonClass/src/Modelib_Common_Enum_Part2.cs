@@ -305,7 +305,9 @@ public enum TreeOperate
 	SpecialMount,
 	NotTriggerMap,
 	Hide,
-	DeleteAlone
+	DeleteAlone,
+	// The tree service's default: no special handling, the same as Normal.
+	None = Normal
 }
 
 /// <summary>

@@ -4,14 +4,10 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model.Shape;
-using MelveRel.DiagramMap.Core.Model.Shape.Base;
-using MelveRel.DiagramMap.Core.Model.Shape.Relation;
 using System.Collections.Generic;
 using System.Linq;
 using static MelveRel.AppFrame.Core.Extends.DataExtends;
-using static MelveRel.AppFrame.Core.Extends.ElementExtends;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.Extend.ExportService;
 namespace GARVELIO.MelveRel.Extend
 {
     public static partial class ExtendMethodService
@@ -34,7 +30,7 @@ namespace GARVELIO.MelveRel.Extend
                     List<IElement> nodes = [];
                     // The same list is passed by ref on every pass, so its contents are whatever
                     // this call filled in for the current element.
-                    if (TryGetChildElementItems(currentService, element, ref childElements))
+                    if (DataExtends.TryGetChildElementItems(currentService, element, out childElements))
                     {
                         foreach (var child in childElements)
                         {
@@ -44,7 +40,7 @@ namespace GARVELIO.MelveRel.Extend
                         }
                     }
                     var map = Transform(element);
-                    if (map != null && map is IUpdataElementByBusiness updata)
+                    if (map != null && map is IElement updata)
                     {
                         if (firstType == MapRefreshFirstType.Compartment)
                         {
@@ -80,13 +76,13 @@ namespace GARVELIO.MelveRel.Extend
                             // The shape is written back to the store only when the update reports
                             // a change; a false result leaves the store as it was, children
                             // included.
-                            TryModifyElementItem(currentService, Transform(map, element.OwnerId));
+                            DataExtends.TryModifyElementItem(currentService, Transform(map, element.OwnerId));
                             // Child text shapes are written back after their parent, each under
                             // the parent element's owner id, because the update can move or resize
                             // them along with the shape.
                             foreach (var node in nodes)
                             {
-                                TryModifyElementItem(currentService, Transform(node, element.OwnerId));
+                                DataExtends.TryModifyElementItem(currentService, Transform(node, element.OwnerId));
                             }
                         }
                     }
@@ -110,7 +106,7 @@ namespace GARVELIO.MelveRel.Extend
                 // and is never written back by this overload.
                 nodes.AddRange(dataText.GetAllTextMeta());
             }
-            if (map is IUpdataElementByBusiness updata)
+            if (map is IElement updata)
             {
                 bool isContainsComp = false;
                 // The flag is true only for a BaseMetaClass whose display type ids already hold
@@ -156,7 +152,7 @@ namespace GARVELIO.MelveRel.Extend
                 foreach (var element in allElements)
                 {
                     List<IElement> nodes = [];
-                    if (TryGetChildElementItems(currentService, element, ref childElements))
+                    if (DataExtends.TryGetChildElementItems(currentService, element, out childElements))
                     {
                         foreach (var child in childElements)
                         {
@@ -164,7 +160,7 @@ namespace GARVELIO.MelveRel.Extend
                         }
                     }
                     var map = Transform(element);
-                    if (map != null && map is IUpdataElementByBusiness updata)
+                    if (map != null && map is IElement updata)
                     {
                         nodes.RemoveAll(o => o == null);
                         var updateItems = new List<PropertyItem>();
@@ -186,10 +182,10 @@ namespace GARVELIO.MelveRel.Extend
                         //更新完成后映射到原内容
                         if (updata.UpdataElementByBusiness(content))
                         {
-                            TryModifyElementItem(currentService, Transform(map, element.OwnerId));
+                            DataExtends.TryModifyElementItem(currentService, Transform(map, element.OwnerId));
                             foreach (var node in nodes)
                             {
-                                TryModifyElementItem(currentService, Transform(node, element.OwnerId));
+                                DataExtends.TryModifyElementItem(currentService, Transform(node, element.OwnerId));
                             }
                         }
                     }
@@ -238,7 +234,7 @@ namespace GARVELIO.MelveRel.Extend
                 foreach (var element in allElements)
                 {
                     List<IElement> nodes = [];
-                    if (TryGetChildElementItems(currentService, element, ref childElements))
+                    if (DataExtends.TryGetChildElementItems(currentService, element, out childElements))
                     {
                         foreach (var child in childElements)
                         {
@@ -251,7 +247,7 @@ namespace GARVELIO.MelveRel.Extend
                         var constraints = new List<DataItem>();
                         // temp and name are shared across elements and passed by ref, so each
                         // shape overwrites the values read for the previous one.
-                        map.GetConstraintInfo(ref temp, ref name);
+                        map.GetConstraintInfo(out temp, out name);
                         if (!string.IsNullOrEmpty(temp))
                         {
                             // The constraint info is a semicolon-separated list of ids; ids that
@@ -289,10 +285,10 @@ namespace GARVELIO.MelveRel.Extend
                         //更新完成后映射到原内容
                         if (map.UpdataElementByBusiness(content))
                         {
-                            TryModifyElementItem(currentService, Transform(map, element.OwnerId));
+                            DataExtends.TryModifyElementItem(currentService, Transform(map, element.OwnerId));
                             foreach (var node in nodes)
                             {
-                                TryModifyElementItem(currentService, Transform(node, element.OwnerId));
+                                DataExtends.TryModifyElementItem(currentService, Transform(node, element.OwnerId));
                             }
                         }
                     }
@@ -313,7 +309,7 @@ namespace GARVELIO.MelveRel.Extend
                 foreach (var element in allElements)
                 {
                     List<IElement> nodes = [];
-                    if (TryGetChildElementItems(currentService, element, ref childElements))
+                    if (DataExtends.TryGetChildElementItems(currentService, element, out childElements))
                     {
                         foreach (var child in childElements)
                         {
@@ -331,10 +327,10 @@ namespace GARVELIO.MelveRel.Extend
                         //更新完成后映射到原内容
                         if (map.UpdataElementByBusiness(content))
                         {
-                            TryModifyElementItem(currentService, Transform(map, element.OwnerId));
+                            DataExtends.TryModifyElementItem(currentService, Transform(map, element.OwnerId));
                             foreach (var node in nodes)
                             {
-                                TryModifyElementItem(currentService, Transform(node, element.OwnerId));
+                                DataExtends.TryModifyElementItem(currentService, Transform(node, element.OwnerId));
                             }
                         }
                     }
@@ -387,7 +383,7 @@ namespace GARVELIO.MelveRel.Extend
                 foreach (var element in allElements)
                 {
                     List<IElement> nodes = [];
-                    if (TryGetChildElementItems(currentService, element, ref childElements))
+                    if (DataExtends.TryGetChildElementItems(currentService, element, out childElements))
                     {
                         foreach (var child in childElements)
                         {
@@ -398,7 +394,7 @@ namespace GARVELIO.MelveRel.Extend
                     if (map != null)
                     {
                         var tagValues = new List<DataProperty>();
-                        map.GetTagValueInfo(ref temp, ref name);
+                        map.GetTagValueInfo(out temp, out name);
                         if (!string.IsNullOrEmpty(temp))
                         {
                             // Tag ids from the shape are matched by SchemaId against the element's
@@ -439,10 +435,10 @@ namespace GARVELIO.MelveRel.Extend
                         //更新完成后映射到原内容
                         if (map.UpdataElementByBusiness(content))
                         {
-                            TryModifyElementItem(currentService, Transform(map, element.OwnerId));
+                            DataExtends.TryModifyElementItem(currentService, Transform(map, element.OwnerId));
                             foreach (var node in nodes)
                             {
-                                TryModifyElementItem(currentService, Transform(node, element.OwnerId));
+                                DataExtends.TryModifyElementItem(currentService, Transform(node, element.OwnerId));
                             }
                         }
                     }

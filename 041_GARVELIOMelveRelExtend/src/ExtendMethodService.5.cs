@@ -79,7 +79,7 @@ namespace GARVELIO.MelveRel.Extend
         {
             // Unlike the string form, this combines every true flag, so an orthogonal state
             // carries both Composite and Orthogonal.
-            StateType stateType = global::GARVELIO.MelveRel.CommonClass.StateType.None;
+            StateType stateType = global::GARVELIO.MelveRel.CommonClass.StateType.Normal;
             bool isSimple = false;
             bool isComposite = false;
             bool isOrthogonal = false;
@@ -103,19 +103,19 @@ namespace GARVELIO.MelveRel.Extend
             }
             if (isSimple)
             {
-                stateType |= global::GARVELIO.MelveRel.CommonClass.StateType.Simple;
+                stateType |= global::GARVELIO.MelveRel.CommonClass.StateType.SimpleState;
             }
             if (isComposite)
             {
-                stateType |= global::GARVELIO.MelveRel.CommonClass.StateType.Composite;
+                stateType |= global::GARVELIO.MelveRel.CommonClass.StateType.CompositeState;
             }
             if (isOrthogonal)
             {
-                stateType |= global::GARVELIO.MelveRel.CommonClass.StateType.Orthogonal;
+                stateType |= global::GARVELIO.MelveRel.CommonClass.StateType.OrthogonalState;
             }
             if (isSubmachineState)
             {
-                stateType |= global::GARVELIO.MelveRel.CommonClass.StateType.SubMachinestate;
+                stateType |= global::GARVELIO.MelveRel.CommonClass.StateType.SubmachineState;
             }
             return stateType;
         }
@@ -169,7 +169,7 @@ namespace GARVELIO.MelveRel.Extend
         /// <summary>
         /// 类型是否相同
         /// </summary>
-        public static bool EqualType(this DataItem dataItem, string specialModelConst = "", StateType stateType = StateType.None)
+        public static bool EqualType(this DataItem dataItem, string specialModelConst = "", StateType stateType = StateType.Normal)
         {
             // Only a FinalState with no requested kind counts as a match; a FinalState with any
             // non-empty kind falls through to the final false, not to the Pseudostate or State

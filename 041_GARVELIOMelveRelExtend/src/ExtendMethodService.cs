@@ -16,11 +16,6 @@ namespace GARVELIO.MelveRel.Extend
     public static partial class ExtendMethodService
     {    
         /// <summary>
-        /// 画装模型服务
-        /// </summary>
-        internal static ICurrentService currentService = null;
-
-        /// <summary>
         /// 初始化项目服务
         /// </summary>
         /// <param name="service"></param>
@@ -321,8 +316,8 @@ namespace GARVELIO.MelveRel.Extend
             }
             else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("InteractionOperand"), false, false))
             {
-                // This branch looks the owner up through currentService, which stays null until
-                // InitProjectService is called. The later branches use the current work instead.
+                // This branch looks the owner up through currentService (the current work unless
+                // InitProjectService set another). The later branches use the current work directly.
                 if (DataExtends.TryGetDataItem(currentService, dataItem.OwnerId, out DataItem owner))
                 {
                     string nextSeqId = string.Empty;

@@ -38,7 +38,7 @@ namespace MelveRel.DiagramMap.GarleRen.Business.Import
                         if (attachLine is not null)
                         {
                             Point pt1 = default;
-                            var idx = attachLine.GetNearestEdgeIndex(pt, ref pt1);
+                            var idx = attachLine.GetNearestEdgeIndex(pt, out pt1);
                             // Percent is the position along the attached line nearest the
                             // midpoint.
                             msgline.Percent = attachLine.GetPercent(pt1);

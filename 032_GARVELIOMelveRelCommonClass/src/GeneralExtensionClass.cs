@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using MelveRel.AppFrame.Core.DevTools.Utils;
+
+namespace GARVELIO.MelveRel.CommonClass
+{
+    /// <summary>
+    /// String helpers for the id lists that data properties store as one string, e.g. "id1;id2".
+    /// </summary>
+    public static class GeneralExtensionClass
+    {
+        /// <summary>
+        /// Whether the text is one GUID. Null or empty text is not.
+        /// </summary>
+        public static bool IsGuid(this string value)
+        {
+            return Guid.TryParse(value, out _);
+        }
+
+        /// <summary>
+        /// Whether the text is a ';'-separated list of GUIDs (empty parts dropped), with at least one.
+        /// The list holds the ids when it is, and is empty otherwise.
+        /// </summary>
+        public static bool IsGuids(this string value, out List<string> guids)
+        {
+            guids = new List<string>();
+            foreach (var item in value.ToListBySplit(SplitCharConst.SEMICOLON))
+            {
+                var part = item.Trim();
+                if (!part.IsGuid())
+                {
+                    guids.Clear();
+                    return false;
+                }
+
+                guids.Add(part);
+            }
+
+            return guids.Count > 0;
+        }
+
+        /// <summary>
+        /// Splits the text on the separator, ';' unless given, dropping empty parts. Null or empty
+        /// text gives no parts. Example: "a;;b;" gives ["a", "b"].
+        /// </summary>
+        public static string[] ToListBySplit(this string value, char separator = SplitCharConst.SEMICOLON)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return Array.Empty<string>();
+            }
+
+            return value.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        /// <summary>
+        /// Splits the text on a separator string (e.g. "..", "\r\n"), as the char overload does.
+        /// </summary>
+        public static string[] ToListBySplit(this string value, string separator)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return Array.Empty<string>();
+            }
+
+            return value.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+        }
+    }
+}
