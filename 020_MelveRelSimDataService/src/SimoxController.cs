@@ -6,7 +6,7 @@ using IoPath = System.IO.Path;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
 using MelveRel.Engine.SequenceEngine;
-using MelveRel.Engine.Fuml;
+using Fuml;
 
 
 namespace MelveRel.Sim.DataService

@@ -521,7 +521,7 @@ namespace GARVELIO.MelveRel.Extend
                             // Enumerator tags and tags without a schema property get their value
                             // in quotes. Other tags are written without quotes, for example
                             // name=x.
-                            if (currentService.GetMetaDataType(schemaPropertyItem.Control.DataSourceType) == MetaDataType.Enumerator)
+                            if (currentService.GetMetaDataType(schemaPropertyItem.Control.DataSourceType) == MetaDataType.Enumeration)
                             {
                                 value += $"{content}=\"{compositeValue.TrimEnd('、')}\"{endsWith}";
                             }

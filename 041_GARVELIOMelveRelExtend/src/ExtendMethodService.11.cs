@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.ConfigurationCache.Args;
 using MelveRel.AppFrame.Interface;
@@ -20,7 +21,7 @@ namespace GARVELIO.MelveRel.Extend
 {
     public static partial class ExtendMethodService
     {
-        private static string GetStereotypeOfText(DataItem data)
+        private static string GetStereotypeOfText(this DataItem data)
         {
             string result = string.Empty;
             if (TryGetDataProperty(data, "Applied Stereotype", out DataProperty dataProperty))
@@ -46,7 +47,7 @@ namespace GARVELIO.MelveRel.Extend
                         }
                         else if (DataExtends.TryGetDataItem(currentService, str, out DataItem dataItem))
                         {
-                            if (dataItem.TryGetKeyword(currentService, out string keyword))
+                            if (currentService.TryGetKeyword(dataItem, out string keyword))
                                 result += $"«{keyword}»";
                             else
                                 result += $"«{dataItem.Value}»";
@@ -58,7 +59,7 @@ namespace GARVELIO.MelveRel.Extend
         }
 
 
-        private static string GetNameOfPropertyValue(string value)
+        private static string GetNameOfPropertyValue(this string value)
         {
             string text = string.Empty;
             List<string> strs = new List<string>();
@@ -175,7 +176,7 @@ namespace GARVELIO.MelveRel.Extend
                 string textOfTaggedValue = name + "=" + dataProperty.Value;
                 // String-typed tagged values are shown quoted; every other type is resolved from
                 // its ';'-separated ids to display names.
-                if (schemaPropertyItem.Control.DataSourceType == DataType.String.ToString())
+                if (schemaPropertyItem.Control.DataSourceType == MetaDataType.String.ToString())
                 {
                     textOfTaggedValue = $"{name}=\"" + dataProperty.Value + "\"";
                 }
@@ -713,7 +714,7 @@ namespace GARVELIO.MelveRel.Extend
                 case ProjectPerspective.SysML:
                 case ProjectPerspective.ObjectModel:
                     return "SysML 1.6";
-                case ProjectPerspective.DODAF:
+                case ProjectPerspective.DoDAF:
                     return "DoDAF 2.0";
                 default:
                     return "UML";

@@ -26,7 +26,7 @@ namespace GARVELIO.MelveRel.Extend
             // 业务过程/事件/任务/活动任务/外部任务/内部任务/响应任务/子业务过程更新
             if (TryGetAttachMapDataByUML(dataItem, out DataItem RefMapElement))
             {
-                RefreshCompartmentElement(RefMapElement, dataItem.SchemaId.ToMapRefreshSecondType(), OperType.modify, new DataItem[] { dataItem });
+                RefreshCompartmentElement(RefMapElement, dataItem.SchemaId.ToMapRefreshSecondType(), OperType.Update, new DataItem[] { dataItem });
 
                 // A CallOperationAction also attached to a diagram takes this branch rather than
                 // the CallOperationAction branch below, so its operation text is refreshed here as
@@ -39,7 +39,7 @@ namespace GARVELIO.MelveRel.Extend
                     {
                         DataItem act = dataItem;
                         RefreshMapElement(act, MapRefreshFirstType.ACT_Text, MapRefreshSecondType.None,
-                            new PropertyItem("", "", GetCaptionOfMapElement(operation), OperType.add));
+                            new PropertyItem("", "", GetCaptionOfMapElement(operation), OperType.Add));
                     }
                 }
             }
@@ -105,7 +105,7 @@ namespace GARVELIO.MelveRel.Extend
                         else
                         {
                             RefreshMapElement(relation, MapRefreshFirstType.FlowFromSrcToTrg, MapRefreshSecondType.None,
-                                new PropertyItem("", "", flowSrcContent, OperType.delete));
+                                new PropertyItem("", "", flowSrcContent, OperType.Delete));
                         }
                         // Messages whose ends do not match the relation's source and target are
                         // collected as the reverse direction, so a single relation can show labels
@@ -118,7 +118,7 @@ namespace GARVELIO.MelveRel.Extend
                         else
                         {
                             RefreshMapElement(relation, MapRefreshFirstType.FlowFromTrgToSrc, MapRefreshSecondType.None,
-                                new PropertyItem("", "", flowTargetContent, OperType.delete));
+                                new PropertyItem("", "", flowTargetContent, OperType.Delete));
                         }
                     }
                 }
@@ -217,7 +217,7 @@ namespace GARVELIO.MelveRel.Extend
                                 string serviceSign = string.IsNullOrEmpty(associationStart.Value) ? string.Empty : GetVisibilitySign(associationStart);
                                 // The visibility sign is shown only for UML elements and only when
                                 // the end has a name.
-                                if (associationStart.SchemaId.GetDomainCategoryBy(SingleApp.Instance().CurrentWork) != SchemaOrigin.UML) { serviceSign = string.Empty; }
+                                if (SingleApp.Instance().CurrentWork.GetDomainCategoryBy(associationStart.SchemaId) != SchemaOrigin.UML) { serviceSign = string.Empty; }
 
                                 // A derived end is prefixed with "/", giving for example "+/items"
                                 // for a public derived end named items.
@@ -302,7 +302,7 @@ namespace GARVELIO.MelveRel.Extend
                                 // Here an empty property list deletes the end fixed text instead
                                 // of keeping it.
                                 RefreshMapElement(dataItem, MapRefreshFirstType.Line_EndFixText, MapRefreshSecondType.None,
-                                    new PropertyItem("", "", "", OperType.delete));
+                                    new PropertyItem("", "", "", OperType.Delete));
                             }
                         }
                     }
@@ -316,7 +316,7 @@ namespace GARVELIO.MelveRel.Extend
                         {
                             string textName = string.Empty;
                             string serviceSign = string.IsNullOrEmpty(associationEnd.Value) ? string.Empty : GetVisibilitySign(associationEnd);
-                            if (associationEnd.SchemaId.GetDomainCategoryBy(SingleApp.Instance().CurrentWork) != SchemaOrigin.UML) { serviceSign = string.Empty; }
+                            if (SingleApp.Instance().CurrentWork.GetDomainCategoryBy(associationEnd.SchemaId) != SchemaOrigin.UML) { serviceSign = string.Empty; }
                             if (associationEnd.TryGetDataProperty("isDerived", out DataProperty isDerivedRef) && bool.TryParse(isDerivedRef.Value, out bool isDerived) && isDerived)
                             {
                                 textName = "/";
@@ -366,7 +366,7 @@ namespace GARVELIO.MelveRel.Extend
                 {
                     // The constrained element is refreshed first, then every element that refers
                     // to it, so lines depending on the constraint show the new text.
-                    RefreshConstraint(constrainItem, OperType.modify);
+                    RefreshConstraint(constrainItem, OperType.Update);
 
                     //修改连线依赖该约束的对象显示
                     if (currentService.TryGetDataRelationByTarget(constrainItem.Id, out List<DataRelation> relList))
@@ -378,7 +378,7 @@ namespace GARVELIO.MelveRel.Extend
                             // appearing in several relations is refreshed once per relation.
                             if (!refList.Exists(o => o.Id == rel.SourceId) && SingleApp.Instance().CurrentWork.TryGetDataItem(rel.SourceId, out DataItem srcItem))
                             {
-                                RefreshConstraint(srcItem, OperType.modify);
+                                RefreshConstraint(srcItem, OperType.Update);
                             }
                         }
                     }
@@ -431,7 +431,7 @@ namespace GARVELIO.MelveRel.Extend
                     // The use case's extension point entry is updated by the point's id, so only
                     // that entry changes.
                     RefreshMapElement(ownerItem, MapRefreshFirstType.Uc_ExtendPoint, MapRefreshSecondType.None,
-                        new PropertyItem(dataItem.Id, dataItem.Value, dataItem.Value, OperType.modify));
+                        new PropertyItem(dataItem.Id, dataItem.Value, dataItem.Value, OperType.Update));
                 }
             }
             // 调用操作动作
@@ -441,7 +441,7 @@ namespace GARVELIO.MelveRel.Extend
                 {
                     DataItem act = dataItem;
                     RefreshMapElement(act, MapRefreshFirstType.ACT_Text, MapRefreshSecondType.None,
-                        new PropertyItem("", "", GetCaptionOfMapElement(operationItem), OperType.add));
+                        new PropertyItem("", "", GetCaptionOfMapElement(operationItem), OperType.Add));
                 }
             }
             // 模板绑定
@@ -490,7 +490,7 @@ namespace GARVELIO.MelveRel.Extend
                     else
                     {
                         RefreshMapElement(ownerofOwner, MapRefreshFirstType.TempParams, MapRefreshSecondType.None,
-                                new PropertyItem("", "", "", OperType.delete));
+                                new PropertyItem("", "", "", OperType.Delete));
                     }
                 }
             }
@@ -585,7 +585,7 @@ namespace GARVELIO.MelveRel.Extend
                 {
                     // Legend items, frames and allocations are left out of the comment-style
                     // tagged value header refresh.
-                    RefreshTaggedValueInHeader(dataItem, (DataProperty)null, OperType.modify);
+                    RefreshTaggedValueInHeader(dataItem, (DataProperty)null, OperType.Update);
                 }
             }
         }

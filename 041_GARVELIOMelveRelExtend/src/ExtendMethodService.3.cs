@@ -92,7 +92,7 @@ namespace GARVELIO.MelveRel.Extend
             }
             else if (valueSpe.SchemaId.IsGeneralizationFrom("InstanceValue".ToSchemaId(default(SchemaOrigin)), true, false))
             {
-                category = ValueCategory.InstanceValue;
+                category = ValueCategory.IntanceValue;
                 // The display text is the referenced element's Value, while realValue keeps its Id
                 // so the reference can be stored back.
                 if (valueSpe.TryGetDataProperty("instance", out DataProperty _value) && DataExtends.TryGetDataItem(currentService, _value.Value, out DataItem data))
@@ -146,7 +146,7 @@ namespace GARVELIO.MelveRel.Extend
             }
             else if (valueSpe.SchemaId.IsGeneralizationFrom("Expression".ToSchemaId(default(SchemaOrigin)), true, false))
             {
-                category = ValueCategory.Expression;
+                category = ValueCategory.Expressions;
                 if (valueSpe.TryGetDataProperty("symbol", out DataProperty _value))
                 {
                     displayValue = _value.Value;
@@ -155,7 +155,7 @@ namespace GARVELIO.MelveRel.Extend
             }
             else if (valueSpe.SchemaId.IsGeneralizationFrom("OpaqueExpression".ToSchemaId(default(SchemaOrigin)), true, false))
             {
-                category = ValueCategory.OpaqueExpression;
+                category = ValueCategory.OpaqueExpressions;
                 if (valueSpe.TryGetDataProperty("body", out DataProperty _value))
                 {
                     displayValue = _value.Value;
@@ -217,7 +217,7 @@ namespace GARVELIO.MelveRel.Extend
             {
                 // A Constraint is reported as an opaque expression, using the body of its
                 // specification item.
-                category = ValueCategory.OpaqueExpression;
+                category = ValueCategory.OpaqueExpressions;
                 if (valueSpe.TryGetDataProperty("specification", out DataProperty _value) && DataExtends.TryGetDataItem(currentService, _value.Value, out DataItem data) && data.TryGetDataProperty("body", out DataProperty _bodyOfConstraintValue))
                 {
                     displayValue = _bodyOfConstraintValue.Value;
@@ -228,7 +228,7 @@ namespace GARVELIO.MelveRel.Extend
             {
                 // An ElementValue is reported in the instance category, but realValue is the
                 // element's display text, not its Id.
-                category = ValueCategory.InstanceValue;
+                category = ValueCategory.IntanceValue;
                 if (valueSpe.TryGetDataProperty("element", out DataProperty _value) && DataExtends.TryGetDataItem(currentService, _value.Value, out DataItem data))
                 {
                     displayValue = data.Value;

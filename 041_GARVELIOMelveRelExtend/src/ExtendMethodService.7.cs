@@ -178,7 +178,7 @@ public static partial class ExtendMethodService
 
             // Only the text part of the returned pair is used here. It is computed even when empty
             // and then added only if non-empty.
-            constraint = dataItem.GetDisplayCaptionOfAssociatedConstraint(elementItem).Item2;
+            constraint = dataItem.GetDisplayCaptionOfAssociatedConstraint(elementItem, false).Item2;
 
             TextParser textExpression = new TextParser();
 
@@ -577,7 +577,7 @@ public static partial class ExtendMethodService
                 }
             }
 
-            constraint = dataItem.GetDisplayCaptionOfAssociatedConstraint(elementItem).Item2;
+            constraint = dataItem.GetDisplayCaptionOfAssociatedConstraint(elementItem, false).Item2;
 
             TextParser textExpression = new TextParser();
 

@@ -92,7 +92,7 @@ public static partial class ExtendMethodService
                     }
                 }
             }
-            var constraintText = dataItem.GetDisplayCaptionOfAssociatedConstraint(elementItem).constraintText;
+            var constraintText = dataItem.GetDisplayCaptionOfAssociatedConstraint(elementItem, false).Item2;
             var textParser = new TextParser();
             // A leading "^" marks an operation whose owner differs from the classifier shown on
             // this element, found through the inheritance check.

@@ -77,7 +77,7 @@ public static partial class ExtendMethodService
                 if (TryGetDataProperty(dataItem, "concurrency", out property) && property.Value != "sequential")
                     concurrencyText += property.Value;
             }
-            var constraintText = dataItem.GetDisplayCaptionOfAssociatedConstraint(elementItem).constraintText;
+            var constraintText = dataItem.GetDisplayCaptionOfAssociatedConstraint(elementItem, false).Item2;
             var textParser = new TextParser();
             // "^" prefix when the reception's owner differs from the classifier shown by this
             // element per the inheritance check.

@@ -198,7 +198,7 @@ namespace GARVELIO.MelveRel.Extend
                 {
                     // Plain assignment is safe here because 1, 4 and 8 never meet the later state
                     // checks; the other branches use |= to keep any style already set.
-                    node.Style = TreeNodeStyle.Blod;
+                    node.Style = TreeNodeStyle.Bold;
                 }
                 if (model.State == 2)
                 {
@@ -206,7 +206,7 @@ namespace GARVELIO.MelveRel.Extend
                 }
                 if (model.State == 64)
                 {
-                    node.Style |= TreeNodeStyle.Blod;
+                    node.Style |= TreeNodeStyle.Bold;
                     // Only the presence of the property counts; its value is ignored, so an empty
                     // path still gets the local-source style.
                     if (TryGetDataProperty(model, "proxyLocalPath", out _))
@@ -216,7 +216,7 @@ namespace GARVELIO.MelveRel.Extend
                 }
                 if (model.State == 128)
                 {
-                    node.Style |= TreeNodeStyle.Blod;
+                    node.Style |= TreeNodeStyle.Bold;
                     node.Style |= TreeNodeStyle.Redefine;
                 }
                 // The abstract flag is added only when the property exists and parses as a

@@ -62,7 +62,7 @@ namespace GARVELIO.MelveRel.Extend
 				// ending in "=".
 				caption = caption.TrimEnd(',', ' ');
 			}
-			else if (SchemaExtends.GetMetaDataType(SingleApp.Instance().CurrentWork, schemaProperty.Control.DataSourceType) == MetaDataType.StringType)
+			else if (SchemaExtends.GetMetaDataType(SingleApp.Instance().CurrentWork, schemaProperty.Control.DataSourceType) == MetaDataType.String)
 				caption += "\"" + newValue.ToString() + "\"";
 			else
 				caption += newValue.ToString();
@@ -249,7 +249,7 @@ namespace GARVELIO.MelveRel.Extend
 						}
 					}
 				}
-				else if (entity.KindID.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("State"), isCheckSelf: true))
+				else if (entity.KindID.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("State")))
 				{
 					if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, entity.DataId, out var dataItem))
 						return dataItem.GetStateTypeString();
