@@ -15,7 +15,7 @@ using Fuml.Syntax.SimpleClassifiers;
 using Fuml.Syntax.StateMachines;
 using Fuml.Syntax.StructuredClassifiers;
 using Fuml.Syntax.Values;
-using MelveRel.Engine.ScriptExcute.Common;
+using BelreVan.ScriptExcute;
 using System.Xml;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataAccess;

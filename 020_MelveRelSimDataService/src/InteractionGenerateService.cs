@@ -273,11 +273,11 @@ namespace MelveRel.Sim.DataService
                 // other value leaves the direction at its default.
                 if (directionProperty.Value == "in")
                 {
-                    parameter.direction = ParameterDirectionKind.@in;
+                    parameter.direction = ParameterDirectionKind.in_;
                 }
                 else if (directionProperty.Value == "out")
                 {
-                    parameter.direction = ParameterDirectionKind.@out;
+                    parameter.direction = ParameterDirectionKind.out_;
                 }
                 else if (directionProperty.Value == "inout")
                 {
@@ -285,7 +285,7 @@ namespace MelveRel.Sim.DataService
                 }
                 else if (directionProperty.Value == "return")
                 {
-                    parameter.direction = ParameterDirectionKind.@return;
+                    parameter.direction = ParameterDirectionKind.return_;
                 }
             }
             if (data.TryGetDataProperty("defaultValue", out var defaultValueProperty))

@@ -13,6 +13,10 @@ namespace MelveRel.Sim.DataService
         /// <summary>
         /// For properties that are neither values nor parts/references.
         /// </summary>
-        None
+        None,
+        // The export's names: a model's Detail rows are its value properties, its Child models
+        // come from its part/reference properties.
+        Detail = ValueProperty,
+        Child = PartOrRefProperty
     }
 }

@@ -4,7 +4,7 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.Engine.SchedulingEngine.DC;
 using MelveRel.Engine.SchedulingEngine.Interfaces;
 using MelveRel.Engine.SchedulingEngine.Models;
-using MelveRel.Engine.ScriptExcute.Fmu;
+using BelreVan.ScriptExcute.Fmu;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,7 +1,7 @@
-using MelveRel.Engine.ScriptExcute.Ececutor;
+using BelreVan.ScriptExcute.CSharpScript;
 using System;
 using System.Linq;
-using MelveRel.Engine.ScriptExcute.Common;
+using BelreVan.ScriptExcute;
 using MelveRel.Engine.SchedulingEngine.Models;
 using MelveRel.Engine.SchedulingEngine.DC;
 using MelveRel.Engine.SchedulingEngine.Interfaces;

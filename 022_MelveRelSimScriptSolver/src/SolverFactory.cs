@@ -5,7 +5,7 @@ using MelveRel.Engine.SchedulingEngine;
 using MelveRel.Engine.SchedulingEngine.Interfaces;
 using MelveRel.Engine.SchedulingEngine.Models;
 using MelveRel.Engine.SchedulingEngine.MQ;
-using MelveRel.Engine.ScriptExcute.Common;
+using BelreVan.ScriptExcute;
 
 namespace MelveRel.Sim.ScriptSolver
 {

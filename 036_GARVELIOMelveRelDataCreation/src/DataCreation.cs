@@ -1,7 +1,6 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using MelveRel.DiagramMap.Core.Datas;
 using System;
 using System.Reactive;
 using GARVELIO.MelveRel.CommonClass;

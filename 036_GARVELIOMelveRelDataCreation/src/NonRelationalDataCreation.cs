@@ -1,9 +1,7 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Core.Service;
 using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core;
-using MelveRel.DiagramMap.Core.Collaboration;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using Newtonsoft.Json;

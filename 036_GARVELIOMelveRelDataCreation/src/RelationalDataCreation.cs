@@ -2,8 +2,6 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI;
-using MelveRel.AppFrame.UI.Service;
-using MelveRel.Common.TangibleService;
 using MelveRel.DiagramMap.GarleRen;
 using MelveRel.DiagramMap.Core;
 using MelveRel.DiagramMap.Core.Interface;
@@ -16,9 +14,6 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface.DataCreation;
-using GARVELIO.MelveRel.Interface.StartupGui;
-using GARVELIO.MelveRel.PubControl.Extend;
-using GARVELIO.MelveRel.PubControl.Framework.Event;
 
 namespace GARVELIO.MelveRel.DataCreation
 {

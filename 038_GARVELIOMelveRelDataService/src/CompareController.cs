@@ -1,10 +1,5 @@
 using GARVELIO.MelveRel.Interface.Compare;
-using GARVELIO.MelveRel.CommonClass.SharedModels.Compare;
-using GARVELIO.MelveRel.CommonClass.Helper;
-using GARVELIO.MelveRel.DataService.ProjectMerge;
 using GARVELIO.MelveRel.Interface.ProjectMerge;
-using GARVELIO.MelveRel.DataService.Project;
-using GARVELIO.MelveRel.CommonClass.ServiceModel.User;
 
 namespace GARVELIO.MelveRel.DataService
 {

@@ -580,7 +580,7 @@ namespace GARVELIO.MelveRel.Extend
         /// <summary>
         /// 获取一些属性的值
         /// </summary>
-        private static string GetAttributesOfText(DataItem dataItem, params string[] propertyIds)
+        private static string GetAttributesOfText(this DataItem dataItem, params string[] propertyIds)
         {
             StringBuilder content = new StringBuilder();
             // Each flag is shown only when its value parses as true. A missing or unparsable value

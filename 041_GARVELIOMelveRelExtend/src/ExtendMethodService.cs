@@ -329,7 +329,7 @@ namespace GARVELIO.MelveRel.Extend
                     }
                     RefreshMapElement(owner, MapRefreshFirstType.Seq_Region,
                         MapRefreshSecondType.None,
-                        new PropertyItem(dataItem.Id, nextSeqId));
+                        new PropertyItem(dataItem.Id, nextSeqId, nextSeqId, OperType.Insert));
                 }
             }
             else if (TryGetAttachMapDataByBusinessRelation(dataItem, out DataItem sourceData))

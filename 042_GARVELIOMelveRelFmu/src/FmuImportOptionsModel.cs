@@ -11,6 +11,7 @@ using System.Runtime.InteropServices;
 using GARVELIO.MelveRel.Extend.Fmu;
 using GARVELIO.MelveRel.PubControl.Converters;
 using GARVELIO.MelveRel.PubControl.ViewModels;
+using Unit = System.Reactive.Unit;
 
 namespace GARVELIO.MelveRel.Fmu
 {

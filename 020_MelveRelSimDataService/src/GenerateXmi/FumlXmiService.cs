@@ -5,7 +5,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.Common.Sim.Global;
-using MelveRel.Engine.ScriptExcute.Common;
+using BelreVan.ScriptExcute;
 using MelveRel.Sim.Interfaces.Enums;
 using MelveRel.Sim.Interfaces.Models;
 using Fuml.Elbenix;

@@ -1,7 +1,4 @@
 using MelveRel.AppFrame.Interface;
-using MelveRel.DiagramMap.ArtControls;
-using MelveRel.DiagramMap.Forms.MainView;
-using MelveRel.ExcelBoardControls;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 

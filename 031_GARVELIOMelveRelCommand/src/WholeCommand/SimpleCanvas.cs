@@ -15,11 +15,8 @@ using Diagram = MelveRel.DiagramMap.Core.Views.Diagram;
 using Serilog;
 using GARVELIO.MelveRel.CommonClass;
 using ICommand = MelveRel.DiagramMap.Core.Interface.ICommand;
-using Customization = MelveRel.AppFrame.Core.Extends.Customization;
 using LegendService = GARVELIO.MelveRel.DataService.LegendService;
-using MapSetCanvas = GARVELIO.MelveRel.DataService.MapSetCanvas;
 using MelveRel.DiagramMap.Core;
-using GARVELIO.MelveRel.Interface.BusinessExtend.CanvasExtend;
 using System.Text.Json.Nodes;
 using System.Text.Json;
 
@@ -97,6 +94,32 @@ namespace GARVELIO.MelveRel.Command.WholeCommand
         private void Canvas_CreatedElement(ElementArgs obj)
         {
           
+        }
+
+        /// <summary>
+        /// Ignored while a whole command runs. Otherwise each changed element's stored item takes
+        /// the element's name, text, attachment and marks, as on an open diagram.
+        /// </summary>
+        private void Canvas_ModifiedElement(ElementArgs obj)
+        {
+            if (WholeCommandService.Instance().IsDoing)
+            {
+                return;
+            }
+            foreach (IElement element in obj.Elements)
+            {
+                if (SingleApp.Instance().CurrentWork.TryGetElementItem(element.ID, out ElementItem elementItem))
+                {
+                    var clone = elementItem.Clone();
+                    elementItem.Name = element.Name;
+                    elementItem.Caption = element.Text;
+                    elementItem.AttachId = (element as IShape)?.AttachID;
+                    elementItem.ElementInfo = element.GetMark(false);
+                    SingleApp.RefreshModifyElementAction?.Invoke(CurrentMapsetModel, elementItem, clone);
+                }
+            }
+            CurrentCanvas.SetTableFieldValue("ModifyDate", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"));
+            this.CurrentMapsetModel.TrySetDataPropertyValue("Modification date", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"));
         }
 
         private void Canvas_DeletedElement(ElementArgs obj)

@@ -16,7 +16,6 @@ using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls;
 using Avalonia.Threading;
-using GARVELIO.MelveRel.PubControl.ICustomControls;
 using GARVELIO.MelveRel.CommonClass;
 
 

@@ -1,5 +1,4 @@
 using ADK =MelveRel.AppFrame.Core.Extends;
-using ASADKExt;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;

@@ -1,15 +1,12 @@
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core;
-using MelveRel.AppFrame.UI.Config;
 using System.Collections.Generic;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.DataService;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Interface.Diagram;
-using MelveRel.DiagramMap.GarleRen.Diagram;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.DataAccess;
 using MelveRel.DiagramMap.Core.Common;

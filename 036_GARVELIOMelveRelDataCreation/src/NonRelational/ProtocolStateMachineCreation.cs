@@ -5,12 +5,8 @@ using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface.DataCreation;
-using MelveRel.DiagramMap.Core.Interface.Diagram;
-using MelveRel.DiagramMap.GarleRen.Diagram;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.DataAccess;
-using GARVELIO.MelveRel.DataCreation.Interface.EventArg;
-using GARVELIO.MelveRel.PubControl.ProductTreeView.Interface;
 using Serilog;
 using GARVELIO.MelveRel.DataCreation;
 

@@ -1,12 +1,10 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Core.UiBase.ViewModels;
 using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Interface;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
-using GARVELIO.MelveRel.Extend.Diagram;
 using GARVELIO.MelveRel.Interface.DataCreation;
 
 

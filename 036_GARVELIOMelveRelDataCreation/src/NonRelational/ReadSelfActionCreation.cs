@@ -5,7 +5,6 @@ using MelveRel.DiagramMap.Core.Interface;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
-using GARVELIO.MelveRel.Extend.Diagram;
 using GARVELIO.MelveRel.Interface.DataCreation;
 
 namespace GARVELIO.MelveRel.DataCreation.NonRelational;

@@ -1,6 +1,5 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Core.UiBase.ViewModels;
 using MelveRel.AppFrame.Interface;
 using Avalonia;
 using Avalonia.Controls;
@@ -12,7 +11,6 @@ using GARVELIO.MelveRel.PubControl.Views;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.Extend;
-using GARVELIO.MelveRel.Extend.Diagram;
 
 namespace GARVELIO.MelveRel.DataCreation.NonRelational;
 

@@ -4,7 +4,6 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Interface;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
-using GARVELIO.MelveRel.Extend.Diagram;
 using GARVELIO.MelveRel.Interface.DataCreation;
 
 namespace GARVELIO.MelveRel.DataCreation.NonRelational;

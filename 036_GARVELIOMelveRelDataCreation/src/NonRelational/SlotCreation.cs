@@ -1,6 +1,5 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Core.UiBase.ViewModels;
 using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Interface;
 using Avalonia;

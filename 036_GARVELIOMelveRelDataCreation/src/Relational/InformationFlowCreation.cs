@@ -14,7 +14,6 @@ using System.Threading;
 using Ursa.Controls;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataAccess;
-using GARVELIO.MelveRel.DataAccess.Extends;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.PubControl;

@@ -21,17 +21,6 @@ namespace GARVELIO.MelveRel.ShortcutService.Events
             }
         }
 
-        public void Unsubscribe<TEvent>(Action<TEvent> handler)
-        {
-            lock (_lock)
-            {
-                if (_handlers.TryGetValue(typeof(TEvent), out var list))
-                {
-                    list.Remove(handler);
-                }
-            }
-        }
-
         public void Publish<TEvent>(TEvent e)
         {
             Delegate[] handlers;
