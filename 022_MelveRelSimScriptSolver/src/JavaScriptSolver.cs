@@ -1,4 +1,4 @@
-using BelreVan.ScriptExcute.CSharpScript;
+using BelreVan.ScriptExcute.JavaScript;
 using System;
 using System.Linq;
 using BelreVan.ScriptExcute;

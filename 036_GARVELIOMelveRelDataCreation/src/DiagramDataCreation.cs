@@ -4,6 +4,7 @@ using MelveRel.AppFrame.Interface;
 using System;
 using System.IO;
 using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;

@@ -26,6 +26,11 @@ namespace GARVELIO.MelveRel.DataCreation
     public abstract class NonRelationalDataCreation : DataCreation, INonRelationalDataCreation
     {
         /// <summary>
+        /// The open project's data, read from SingleApp each time.
+        /// </summary>
+        protected ICurrentService CurrentWork => SingleApp.Instance().CurrentWork;
+
+        /// <summary>
         /// Creates an instance of this creator's SchemaId under ownerId with a numbered name
         /// derived from name, fills defaults, stores it and adds its tree node.
         /// </summary>

@@ -139,17 +139,17 @@ namespace GARVELIO.MelveRel.DataCreation
         /// <returns></returns>
         public string GetMountedOwnerId(DataItem data)
         {
-            if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.ComponentRealization), false))
+            if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.ComponentRealization), false))
             {
                 return data.TargetId;
             }
-            if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.InterfaceRealization), false) ||
-               data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.Deployment), false) ||
-               data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.Substitution), false))
+            if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.InterfaceRealization), false) ||
+               data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.Deployment), false) ||
+               data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.Substitution), false))
             {
                 return data.SourceId;
             }
-            if(data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.InformationFlow), false))
+            if(data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.InformationFlow), false))
             {
                 // For an InformationFlow, the package owning the source of the first "internalRef"
                 // element that targets this flow takes precedence. If there is none, the package
@@ -177,8 +177,8 @@ namespace GARVELIO.MelveRel.DataCreation
                 return data.SourceId;
 
             }
-            if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.Dependency), false)||
-                data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.InstanceSpecification), false))
+            if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.Dependency), false)||
+                data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.InstanceSpecification), false))
             {
                 BusinessModel dm;
                 if (SingleApp.Instance().CurrentWork.TryGetPackageOwner(data.SourceId, out dm))
@@ -188,8 +188,8 @@ namespace GARVELIO.MelveRel.DataCreation
                 return data.OwnerId;
 
             }
-            if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.AssociationClass), false)||
-                data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.Association), false))
+            if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.AssociationClass), false)||
+                data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.Association), false))
             {
                 DataItem sourceData;
                 if (SingleApp.Instance().CurrentWork.TryGetDataItem(data.SourceId, out sourceData))
@@ -199,7 +199,7 @@ namespace GARVELIO.MelveRel.DataCreation
                 return data.OwnerId;
 
             }
-            if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.Connector), false))
+            if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.Connector), false))
             {
                 DataItem sourceData;
                 DataItem targetData;
@@ -218,8 +218,8 @@ namespace GARVELIO.MelveRel.DataCreation
                 return data.OwnerId;
 
             }
-            if(data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.ControlFlow), false)||
-                data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.ObjectFlow), false))
+            if(data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.ControlFlow), false)||
+                data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.ObjectFlow), false))
             {
                 DataItem realdata = data;
                 DataItem sourceData;
@@ -232,8 +232,8 @@ namespace GARVELIO.MelveRel.DataCreation
                 // be resolved, the last element reached is returned, even when it is neither of
                 // those kinds.
                 DataItem ownerData;
-                while (!realdata.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.Activity), false) &&
-                    !realdata.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.ActivityGroup), false) &&
+                while (!realdata.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.Activity), false) &&
+                    !realdata.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.ActivityGroup), false) &&
                     SingleApp.Instance().CurrentWork.TryGetDataItem(realdata.OwnerId, out ownerData))
                 {
                     realdata = ownerData;
@@ -241,20 +241,20 @@ namespace GARVELIO.MelveRel.DataCreation
                 return realdata.Id;
 
             }
-            if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.ExceptionHandler), false))
+            if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.ExceptionHandler), false))
             {
                 DataItem sourceData;
                 // When an exception handler starts at a Pin, it belongs to the pin's owner rather
                 // than to the pin itself.
                 if (SingleApp.Instance().CurrentWork.TryGetDataItem(data.SourceId, out sourceData)
-                    && sourceData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.Pin), false))
+                    && sourceData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.Pin), false))
                 {
                     return sourceData.OwnerId;
                 }
                 return data.SourceId;
 
             }
-            if(data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.Transition), false))
+            if(data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.Transition), false))
             {
                 DataItem sourceData;
                 DataItem sourceOrientationData;
@@ -264,7 +264,7 @@ namespace GARVELIO.MelveRel.DataCreation
                 if(SingleApp.Instance().CurrentWork.TryGetDataItem(data.SourceId,out sourceData)
                     && SingleApp.Instance().CurrentWork.TryGetDataItem(sourceData.OwnerId,out sourceOrientationData))
                 {
-                    if(sourceOrientationData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.Region), false))
+                    if(sourceOrientationData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.Region), false))
                     {
                         return sourceOrientationData.Id;
                     }
@@ -273,7 +273,7 @@ namespace GARVELIO.MelveRel.DataCreation
                 DataItem targetOrientationData;
                 if(SingleApp.Instance().CurrentWork.TryGetDataItem(data.TargetId,out targetData)
                     && SingleApp.Instance().CurrentWork.TryGetDataItem(targetData.OwnerId,out targetOrientationData)
-                    && targetOrientationData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(CustomizationTypeEnum.Region), false))
+                    && targetOrientationData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(MetaClassConst.Region), false))
                 {
                     return targetOrientationData.Id;
                 }
@@ -341,7 +341,7 @@ namespace GARVELIO.MelveRel.DataCreation
                 DataItem lowerDataItem = null;
                 DataItem upperDataItem = null;
 
-                string lowerSchemaId = CustomizationExtend.ToSchemaId(CustomizationTypeEnum.LiteralString);
+                string lowerSchemaId = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralString);
                 string lowerValue = lower;
 
                 // A "*" lower bound is stored as a LiteralUnlimitedNatural whose value is "0".
@@ -349,7 +349,7 @@ namespace GARVELIO.MelveRel.DataCreation
                 // holding the text as typed.
                 if (lower == "*")
                 {
-                    lowerSchemaId = CustomizationExtend.ToSchemaId(CustomizationTypeEnum.LiteralUnlimitedNatural);
+                    lowerSchemaId = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralUnlimitedNatural);
                     lowerValue = "0";
                 }
                 else
@@ -357,7 +357,7 @@ namespace GARVELIO.MelveRel.DataCreation
                     int i;
                     if(Int32.TryParse(lower,out i))
                     {
-                          lowerSchemaId = CustomizationExtend.ToSchemaId(CustomizationTypeEnum.LiteralInteger);
+                          lowerSchemaId = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralInteger);
                     }
                 }
 
@@ -409,14 +409,14 @@ namespace GARVELIO.MelveRel.DataCreation
                 }
                 dataItem.TrySetDataPropertyValue("lower", lValue.ToString());
 
-                string upperSchemaId = CustomizationExtend.ToSchemaId(CustomizationTypeEnum.LiteralString);
+                string upperSchemaId = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralString);
                 string upperValue = upper;
                 // A "*" upper bound is stored as a LiteralUnlimitedNatural with value "-1", so
                 // "-1" is the unlimited marker. A whole number also uses LiteralUnlimitedNatural,
                 // unlike the lower bound, which uses LiteralInteger.
                 if (upper == "*")
                 {
-                    upperSchemaId = CustomizationExtend.ToSchemaId(CustomizationTypeEnum.LiteralUnlimitedNatural);
+                    upperSchemaId = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralUnlimitedNatural);
                     upperValue = "-1";
                 }
                 else
@@ -424,7 +424,7 @@ namespace GARVELIO.MelveRel.DataCreation
                     int i;
                     if(Int32.TryParse(upper,out i))
                     {
-                        upperSchemaId= CustomizationExtend.ToSchemaId(CustomizationTypeEnum.LiteralUnlimitedNatural);
+                        upperSchemaId= CustomizationExtend.ToSchemaId(MetaClassConst.LiteralUnlimitedNatural);
                     }
                 }
 

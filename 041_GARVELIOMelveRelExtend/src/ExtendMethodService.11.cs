@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.ConfigurationCache.Args;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;

@@ -7,11 +7,8 @@ using Avalonia;
 using System.Collections.Generic;
 using System.Linq;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.CommonClass.Extends;
 using GARVELIO.MelveRel.DataAccess;
-using GARVELIO.MelveRel.Extend.DiaMap;
 using GARVELIO.MelveRel.Interface.DataAccess;
-using GARVELIO.MelveRel.Language.Lang;
 
 namespace GARVELIO.MelveRel.Extend
 {

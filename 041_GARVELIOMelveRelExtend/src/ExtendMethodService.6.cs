@@ -9,9 +9,7 @@ using System.Linq;
 using Serilog;
 using GARVELIO.MelveRel.CommonClass;
 using MelveRel.AppFrame.Core;
-using GARVELIO.MelveRel.Interface.Configuration.Product;
 using System.Collections.Immutable;
-using static MelveRel.DiagramMap.Core.Shape.ShapeConsts;
 
 namespace GARVELIO.MelveRel.Extend
 {

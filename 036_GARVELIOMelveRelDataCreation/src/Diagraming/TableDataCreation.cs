@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Core.DevTools.Utils;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
 using Serilog;
@@ -25,7 +26,7 @@ namespace GARVELIO.MelveRel.DataCreation.Diagraming
     /// Creates table and matrix diagram items for the current schema, choosing a wizard, a metric
     /// check or default table settings by schema id.
     /// </summary>
-    public class TableDataCreation : DataCreation.DataCreation, IDiagramingDataCreation
+    public class TableDataCreation : DataCreation, IDiagramingDataCreation
     {
         #region DiagramTable
 
@@ -130,14 +131,14 @@ namespace GARVELIO.MelveRel.DataCreation.Diagraming
                 return;
             if (diagram is not DiagramTable table) return;
             if (table.RowElementType is not null)
-                dataItem.TrySetDataPropertyValue("rowElementType", string.Join(Common.SEMICOLON, table.RowElementType));
+                dataItem.TrySetDataPropertyValue("rowElementType", string.Join(SplitCharConst.SEMICOLON, table.RowElementType));
             if (table.Columns is not null)
-                dataItem.TrySetDataPropertyValue("columnIds", string.Join(Common.SEMICOLON, table.Columns));
+                dataItem.TrySetDataPropertyValue("columnIds", string.Join(SplitCharConst.SEMICOLON, table.Columns));
             dataItem.TrySetDataPropertyValue("showScope", table.ShowScope.ToString());
             dataItem.TrySetDataPropertyValue("showElementType", table.ShowElementType.ToString());
             dataItem.TrySetDataPropertyValue("showFilter", table.ShowFilter.ToString());
             // HideColumns is joined without a null check, unlike the other lists.
-            dataItem.TrySetDataPropertyValue("hideColumn", string.Join(Common.SEMICOLON, table.HideColumns));
+            dataItem.TrySetDataPropertyValue("hideColumn", string.Join(SplitCharConst.SEMICOLON, table.HideColumns));
             dataItem.TrySetDataPropertyValue("showFullPath", table.ShowFullPath.ToString());
             // These keys come from nameof, so they are spelled with a capital first letter, unlike
             // the camel-case literal keys.
@@ -150,10 +151,10 @@ namespace GARVELIO.MelveRel.DataCreation.Diagraming
             dataItem.TrySetDataPropertyValue("typeIncludeSubtypes", table.TypesIncludeSubtypes.ToString());
             dataItem.TrySetDataPropertyValue("WrapText", table.WrapText.ToString());
             if (table.ColumnWidth != null)
-                dataItem.TrySetDataPropertyValue("columnWidth", string.Join(Common.SEMICOLON, table.ColumnWidth));
+                dataItem.TrySetDataPropertyValue("columnWidth", string.Join(SplitCharConst.SEMICOLON, table.ColumnWidth));
             if (table.RowFilter is not null)
                 dataItem.TrySetDataPropertyValue("RowFilter",
-                    string.Join(Common.SEMICOLON, table.RowFilter));
+                    string.Join(SplitCharConst.SEMICOLON, table.RowFilter));
         }
 
         #endregion
@@ -211,7 +212,7 @@ namespace GARVELIO.MelveRel.DataCreation.Diagraming
             AddNewData(data, ownerId);
             data.TrySetDataPropertyValue("scope",ownerDataId);
             if (viewModel.SelectDataIds?.Count > 0)
-                data.TrySetDataPropertyValue("classifier", string.Join(Common.SEMICOLON, viewModel.SelectDataIds));
+                data.TrySetDataPropertyValue("classifier", string.Join(SplitCharConst.SEMICOLON, viewModel.SelectDataIds));
             FillDiagramInfo(data);
             ProductTreeServiceProxyer.Instance().AddTreeNode(data);
             // Also creates a package with the same name as the table under the same owner.

@@ -1,5 +1,6 @@
 using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Interface;
+using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;

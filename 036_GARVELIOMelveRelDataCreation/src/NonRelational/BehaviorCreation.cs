@@ -4,8 +4,10 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using GARVELIO.MelveRel.DataAccess;
+using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Interface.DataAccess;
 
 namespace GARVELIO.MelveRel.DataCreation.NonRelational;

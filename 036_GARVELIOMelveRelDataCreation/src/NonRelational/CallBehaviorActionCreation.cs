@@ -88,7 +88,7 @@ namespace GARVELIO.MelveRel.DataCreation.NonRelational;
                         }
                     }
                     {
-                        var behavior = DataCreationService.GetService<INonRelationalDataCreation>(SchemaConstant.Activity.ToSchemaId()).CreateNew(namespaceID);
+                        var behavior = DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.Activity.ToSchemaId()).CreateNew(namespaceID);
                         data.TrySetDataPropertyValue("behavior", behavior.Id);
                         element.RefreshCaptionOfMapElement();
                         ProductTreeServiceProxyer.Instance().RefreshTreeNodeName(new DataItem[] { data });

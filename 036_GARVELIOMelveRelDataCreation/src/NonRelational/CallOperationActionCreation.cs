@@ -28,7 +28,7 @@ namespace GARVELIO.MelveRel.DataCreation.NonRelational;
         {
             // The target pin is created before the dialog, so it exists even when the user cancels
             // the operation selection.
-            var pinData = DataCreationService.GetService<INonRelationalDataCreation>(SchemaConstant.InputPin.ToSchemaId())
+            var pinData = DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.InputPin.ToSchemaId())
                 .CreateNew(data.Id);
             pinData.Value = "target";
             pinData.RefreshCaptionOfMapElement();
@@ -77,7 +77,7 @@ namespace GARVELIO.MelveRel.DataCreation.NonRelational;
         /// </summary>
         public override void SpecialProcessingAfterGeneralCreation(DataItem data)
         {
-            var pinData = DataCreationService.GetService<INonRelationalDataCreation>(SchemaConstant.InputPin.ToSchemaId())
+            var pinData = DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.InputPin.ToSchemaId())
                 .CreateNew(data.Id);
             pinData.Value = "target";
             ProductTreeServiceProxyer.Instance().RefreshTreeNodeName(new DataItem[] { pinData });

@@ -31,7 +31,7 @@ namespace GARVELIO.MelveRel.DataCreation.NonRelational
             {
                 // When created under a Class, the new use also becomes that class's
                 // "representation", replacing any earlier value.
-                if (ownerdata.SchemaId.IsGeneralizationFrom(SchemaConstant.Class.ToSchemaId()))
+                if (ownerdata.SchemaId.IsGeneralizationFrom(MetaClassConst.Class.ToSchemaId()))
                 {
                     ownerdata.TrySetDataPropertyValue("representation", data.Id);
                 }

@@ -18,15 +18,15 @@ namespace GARVELIO.MelveRel.DataCreation.NonRelational
             {
                 // Alternatives gets two operands, one per branch; other non-empty types get one.
                 case "Alternatives":
-                    DataCreationService.GetService<INonRelationalDataCreation>(SchemaConstant.InteractionOperand.ToSchemaId()).CreateNew(data.Id);
-                    DataCreationService.GetService<INonRelationalDataCreation>(SchemaConstant.InteractionOperand.ToSchemaId()).CreateNew(data.Id);
+                    DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.InteractionOperand.ToSchemaId()).CreateNew(data.Id);
+                    DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.InteractionOperand.ToSchemaId()).CreateNew(data.Id);
 
                     break;
                 // An empty type gets no operand.
                 case "":
                     break;
                 default:
-                    DataCreationService.GetService<INonRelationalDataCreation>(SchemaConstant.InteractionOperand.ToSchemaId()).CreateNew(data.Id);
+                    DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.InteractionOperand.ToSchemaId()).CreateNew(data.Id);
 
                     break;
             }

@@ -17,7 +17,7 @@ namespace GARVELIO.MelveRel.DataCreation.NonRelational
     {
         public override void SpecialProcessingAfterToolbuttonCreation(DataItem data, IElement element)
         {
-            var subData = DataCreationService.GetService<INonRelationalDataCreation>(SchemaConstant.Clause.ToSchemaId())
+            var subData = DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.Clause.ToSchemaId())
                 .CreateNew(data.Id);
 
             data.RefreshMapElement(MapRefreshFirstType.换行 |

@@ -38,7 +38,7 @@ namespace GARVELIO.MelveRel.DataCreation.NonRelational
                 var midlist = new List<DataItem>();
                 if (DataAccessService.GetProxy().GetService<IDataItemAccess>(out var service))
                 {
-                    midlist = service.GetChildDataItemsByGeneralSchemaId(dataProperty.Value, SchemaConstant.Pseudostate.ToSchemaId());
+                    midlist = service.GetChildDataItemsByGeneralSchemaId(dataProperty.Value, MetaClassConst.Pseudostate.ToSchemaId());
                 }
                 // The picker opens only if the submachine has pseudostates; otherwise only the
                 // tree status is updated.

@@ -20,7 +20,7 @@ namespace GARVELIO.MelveRel.DataCreation.NonRelational
         {
             var res = base.CreateNew(ownerId, name);
             var subData =
-                DataCreationService.GetService<INonRelationalDataCreation>(SchemaConstant.Constraint.ToSchemaId()).CreateNew(res.Id);
+                DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.Constraint.ToSchemaId()).CreateNew(res.Id);
             subData.TrySetDataPropertyValue("constrainedElement", res.Id);
             return res;
         }
@@ -31,7 +31,7 @@ namespace GARVELIO.MelveRel.DataCreation.NonRelational
         /// </summary>
         public override void SpecialProcessingAfterToolbuttonCreation(DataItem data, IElement element)
         {
-            var subData = DataCreationService.GetService<INonRelationalDataCreation>(SchemaConstant.Constraint.ToSchemaId()).CreateNew(data.Id);
+            var subData = DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.Constraint.ToSchemaId()).CreateNew(data.Id);
             subData.TrySetDataPropertyValue("constrainedElement", data.Id);
             element.RefreshConstraint(OperType.New, subData);
 

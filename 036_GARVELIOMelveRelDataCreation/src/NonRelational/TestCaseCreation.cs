@@ -4,6 +4,7 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Interface;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.DataService;
 
 namespace GARVELIO.MelveRel.DataCreation.NonRelational
