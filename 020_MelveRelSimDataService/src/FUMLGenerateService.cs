@@ -379,7 +379,7 @@ namespace MelveRel.Sim.DataService
             }
             else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ActivityFinalNode")))
             {
-                activityNode = new Fuml.Syntax.Activities.ActivityFinalNode();
+                activityNode = new global::Fuml.Syntax.Activities.ActivityFinalNode();
                 SetBaseData(activityNode, dataItem);
             }
             else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("FlowFinalNode")))
@@ -986,7 +986,7 @@ namespace MelveRel.Sim.DataService
                 {
                     // The type is written as a new DataType whose name is the type item's value.
                     // No link to the type item's id is kept.
-                    par.type = new Fuml.Syntax.SimpleClassifiers.DataType()
+                    par.type = new global::Fuml.Syntax.SimpleClassifiers.DataType()
                     {
                         name = typeItem.Value
                     };

@@ -128,7 +128,7 @@ namespace GARVELIO.MelveRel.DataCreation
         /// <summary>
         /// 把系统默认值输入为模型默认属性
         /// </summary>
-        protected void FillDefaultPropertyBy(DataItem data, ToolBarButton toolBarButton)
+        protected void FillDefaultPropertyBy(DataItem data, ToolBarButton toolBarButton = null)
         {
             // A null tool button means project initialization, so the defaults come from the
             // schema's inherent metaclass and stereotype.

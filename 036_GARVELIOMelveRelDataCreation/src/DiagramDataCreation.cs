@@ -19,7 +19,7 @@ namespace GARVELIO.MelveRel.DataCreation
     /// </summary>
     public abstract class DiagramDataCreation : DataCreation, IDiagramingDataCreation
     {
-        public override DataItem CreateNew(string ownerId, string name = "")
+        public virtual DataItem CreateNew(string ownerId, string name = "")
         {
             JudgeAndLoadRequiredResources();
             
@@ -60,7 +60,7 @@ namespace GARVELIO.MelveRel.DataCreation
         /// The import path skips tree registration, back/forward tracking and the owner hyperlink,
         /// and passes dataId so the imported identifier can be kept.
         /// </summary>
-        public override DataItem CreateXmiNew(string ownerId, string name = "", string dataId = "")
+        public virtual DataItem CreateXmiNew(string ownerId, string name = "", string dataId = "")
         {
             JudgeAndLoadRequiredResourcesXmi();
 

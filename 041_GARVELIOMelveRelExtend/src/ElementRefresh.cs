@@ -168,7 +168,12 @@ namespace GARVELIO.MelveRel.Extend
         /// <summary>
         /// 196629 is 0x30000 plus 21.
         /// </summary>
-        Package_HeaderPosition = 196629
+        Package_HeaderPosition = 196629,
+
+        // Other names of the sequence commands above, used by the simulation and property parts.
+        CreateMessage = Seq_CreateMessage,
+        DeleteMessage = Seq_DeleteMessage,
+        ReplyMessage = Seq_Reply
     }
 
     /// <summary>
@@ -207,5 +212,11 @@ namespace GARVELIO.MelveRel.Extend
         Multiplicity = 7,
         Attributes = 32,
         Stereotype = 2,
+
+        // Other names used by the higher parts: no second-level type, and the attribute
+        // (property) compartment.
+        NONE = None,
+        Default = None,
+        Attribute = Property,
     }
 }

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using GARVELIO.MelveRel.CommonClass;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
@@ -115,6 +117,54 @@ namespace GARVELIO.MelveRel.Extend
         {
             return TryGetMainElementItems(dataItem, out ElementItem[] elements)
                 && elements.Any(o => o.Caption != GetCaptionOfMapElement(dataItem, o));
+        }
+
+        /// <summary>
+        /// Takes an item that is about to be deleted out of the shapes that show it as a part of
+        /// another item: its compartment entry, its text in the owner's shape (extension point,
+        /// deferred trigger) or, for a constraint, its text at the constrained element.
+        /// </summary>
+        public static void DeleteElementItem(this DataItem dataItem)
+        {
+            if (TryGetAttachMapDataByUML(dataItem, out DataItem mapData))
+            {
+                RefreshCompartmentElement(mapData, dataItem.SchemaId.ToMapRefreshSecondType(), OperType.Delete, dataItem);
+            }
+            else if (TryGetAttachMapDataByBusinessRelation(dataItem, out DataItem sourceData) && TryGetMapRefreshFirstType(dataItem, out var type))
+            {
+                RefreshMapElement(sourceData, type, MapRefreshSecondType.None,
+                    new PropertyItem(dataItem.Id, dataItem.Value, string.Empty, OperType.Delete));
+            }
+            else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Constraint"), false, false)
+                && TryGetDataProperty(dataItem, "constrainedElement", out DataProperty constrained))
+            {
+                // The constrained elements show their remaining constraints without this one.
+                foreach (var id in constrained.Value.ToListBySplit(';'))
+                {
+                    if (DataExtends.TryGetDataItem(currentService, id, out DataItem constrainedItem))
+                    {
+                        RefreshConstraint(constrainedItem, OperType.Update, dataItem.Id);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Clears the active hyperlink of an item whose linked item is deleted: its "Active
+        /// Hyperlink" property, the target of its HyperlinkRef relation and the link mark on its
+        /// shapes.
+        /// </summary>
+        public static void ResetHyperlink(this DataItem dataItem)
+        {
+            TrySetDataPropertyValue(dataItem, "Active Hyperlink", string.Empty);
+            if (DataExtends.TryGetDataRelationBySource(currentService, dataItem.Id, out List<DataRelation> relations))
+            {
+                foreach (var relation in relations.Where(o => o.RelationType == "HyperlinkRef"))
+                {
+                    relation.TargetId = string.Empty;
+                }
+            }
+            RefreshMapElement(dataItem, MapRefreshFirstType.HyperlinkImage, MapRefreshSecondType.None, new PropertyItem("", "", ""));
         }
 
         #endregion

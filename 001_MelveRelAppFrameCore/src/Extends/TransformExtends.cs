@@ -6,49 +6,12 @@ using System.Collections.Generic;
 namespace MelveRel.AppFrame.Core.Extends
 {
     /// <summary>
-    /// Detached snapshots of data items and relations, e.g. the old and new states recorded for
-    /// undo. A snapshot keeps the Id and every field, has its own property objects, and is built
-    /// without raising change events, since it is not part of the model.
+    /// Detached snapshots of relations, e.g. the old and new states recorded for undo (data items:
+    /// ProjectExtends.Transform). A snapshot keeps the Id and every field and is built without
+    /// raising change events, since it is not part of the model.
     /// </summary>
     internal static class TransformExtends
     {
-        internal static DataItem Transform(this DataItem dataItem)
-        {
-            return Silently(() =>
-            {
-                DataItem snapshot = new DataItem()
-                {
-                    Id = dataItem.Id,
-                    OwnerId = dataItem.OwnerId,
-                    SchemaId = dataItem.SchemaId,
-                    Version = dataItem.Version,
-                    Value = dataItem.Value,
-                    SortIndex = dataItem.SortIndex,
-                    State = dataItem.State,
-                    SourceId = dataItem.SourceId,
-                    TargetId = dataItem.TargetId,
-                    DataProperties = new List<DataProperty>()
-                };
-                if (dataItem.DataProperties != null)
-                {
-                    foreach (var p in dataItem.DataProperties)
-                    {
-                        snapshot.DataProperties.Add(new DataProperty()
-                        {
-                            Id = p.Id,
-                            OwnerId = p.OwnerId,
-                            SchemaId = p.SchemaId,
-                            Version = p.Version,
-                            Value = p.Value,
-                            SortIndex = p.SortIndex,
-                            State = p.State
-                        });
-                    }
-                }
-                return snapshot;
-            });
-        }
-
         internal static DataRelation Transform(this DataRelation relation)
         {
             return Silently(() => new DataRelation()

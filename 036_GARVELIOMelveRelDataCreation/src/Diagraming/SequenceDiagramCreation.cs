@@ -109,7 +109,7 @@ namespace GARVELIO.MelveRel.DataCreation.Diagraming
                         var windowService =
                             CommonServiceProvider.GetService<IWindowService>();
                         var viewModel = new DisplayMapElementViewModel();
-                        viewModel.InitData(owner, ownerHaveDisplayed: false);
+                        viewModel.InitData(owner, isShape: false);
                         var result = new List<NestedStructureEntity>();
                         using (var source = new CancellationTokenSource())
                         {

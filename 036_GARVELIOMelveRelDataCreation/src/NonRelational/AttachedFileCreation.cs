@@ -27,7 +27,7 @@ public class AttachedFileCreation:NonRelationalDataCreation
 	/// </summary>
 	public override async void SpecialProcessingAfterToolbuttonCreation(DataItem data, IElement element)
 	{
-		var filePath = await CommonServiceProvider.GetService<IFileOperateService>().OpenFileAsync("请选择文件");
+		var filePath = await CommonServiceProvider.GetService<IFileOperateService>().OpenFileAsync("请选择文件", "");
 		// When the dialog is cancelled, the item keeps its default name and no file is copied.
 		if (!string.IsNullOrEmpty(filePath))
 		{
@@ -52,7 +52,7 @@ public class AttachedFileCreation:NonRelationalDataCreation
 
 	private async void SetSpecialProperty(DataItem data)
 	{
-		var filePath = await CommonServiceProvider.GetService<IFileOperateService>().OpenFileAsync("请选择文件");
+		var filePath = await CommonServiceProvider.GetService<IFileOperateService>().OpenFileAsync("请选择文件", "");
 		if (!string.IsNullOrEmpty(filePath))
 		{
 			var file = new FileInfo(filePath);

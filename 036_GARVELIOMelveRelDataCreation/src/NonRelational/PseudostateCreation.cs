@@ -34,7 +34,7 @@ public class PseudostateCreation : NonRelationalDataCreation
                 var d = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("Region")).CreateNew(data.OwnerId);
                 if (d.TryGetAllElementItems(out var items))
                 {
-                    ((IShape)element)?.SetAttachID(items[0].Id, element.GetScenePos());
+                    ((IShape)element)?.SetAttachID(items[0].Id, element.GetScenePos(), true);
 
                     // A state that owns a region is no longer simple, so its flags and tree icon
                     // are updated to composite.

@@ -33,7 +33,7 @@ namespace GARVELIO.MelveRel.DataCreation.NonRelational
                 var region = DataCreationService.GetService<INonRelationalDataCreation>(SchemaOrigin.Original.ToSchemaId("Region")).CreateNew(data.OwnerId);
                 if (region.TryGetAllElementItems(out var items))
                 {
-                    ((IShape)element)?.SetAttachID(items[0].Id, element.GetScenePos());
+                    ((IShape)element)?.SetAttachID(items[0].Id, element.GetScenePos(), true);
                     if (SingleApp.Instance().CurrentWork.TryGetDataItem(region.OwnerId, out var state))
                     {
                         state.TrySetDataPropertyValue("isSimple", false.ToString());

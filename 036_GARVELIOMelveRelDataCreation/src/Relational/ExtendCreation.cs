@@ -47,7 +47,7 @@ namespace GARVELIO.MelveRel.DataCreation.Relational
                     {
                         Avalonia.Threading.Dispatcher.UIThread.Post(() =>
                         {
-                            SysMessageBox.Show(msg: "用例没有扩展点。您想添加新的吗?？", caption: "询问", buttons: SysMessageBoxButtons.YesNo).ContinueWith((t) =>
+                            SysMessageBox.Show(text: "用例没有扩展点。您想添加新的吗?？", caption: "询问", buttons: SysMessageBoxButtons.YesNo).ContinueWith((t) =>
                             {
                                 if (t.Result == SysDialogResult.Yes)
                                 {

@@ -20,5 +20,13 @@ namespace GARVELIO.MelveRel.Language
             var term = service.TermView.Terms.Find(o => o.Chinese == text);
             return string.IsNullOrEmpty(term?.English) ? text : term.English;
         }
+
+        /// <summary>
+        /// A compartment name (e.g. "属性") as shown in the current language, like any fixed word.
+        /// </summary>
+        public static string ToCompartmentString(string compartName)
+        {
+            return compartName.ToLanguageString();
+        }
     }
 }
