@@ -176,6 +176,43 @@ namespace GARVELIO.MelveRel.CommonClass
         Gantt,//甘特图
         UAFGrid,//UAFGrid
         BHGuider,//不可逆转图
+        // Kinds named by the callers, appended so the numbers above stay.
+        MapSet,//图集
+        MapUnit,//图中单元
+        BusinessModel,//业务模型
+        SubProject,//子项目
+        SubTable,//子表
+        TableMatrix,//表格矩阵
+        Work,//工作
+        MSGraph,//MS图表
+        Attachment,//附件
+        CombinedFragment,//片段块
+        Binding,//标记值
+        Classifier,//分类器
+        Attribute,//属性
+        Port,//端口
+        Method,//操作
+        Repository,//模型库
+        // Other names of the kinds above.
+        Unkown = None,
+        暂无 = None,
+        Node = Element,
+        Relationship = Relation,
+        RelationShip = Relation,
+        Link = Relation,
+        WireLine = Relation,
+        DIAGRAMLINE = Relation,
+        关系 = Relation,
+        Folder = Package,
+        Map = Diagram,
+        DiagramMap = Diagram,
+        图表 = Diagram,
+        图集 = MapSet,
+        DT_Matrix = Matrix,
+        DataTable = Table,
+        CustomTable = Table,
+        RelationalMap = RelationMap,
+        GanttChart = Gantt,
     }
 
     /// <summary>
