@@ -34,6 +34,10 @@ namespace MelveRel.AppFrame.Interface
         SignalDataType = ValueType,
         DataItem = Metaclass,
         Default = None,
+        // Kinds named by the callers, each a value of its own after Type (14).
+        Artifact = 15,
+        Blueprint = 16,
+        MethodParameter = 17,
     }
 
     /// <summary>
@@ -89,6 +93,40 @@ namespace MelveRel.AppFrame.Interface
         /// 
         /// </summary>
         Encapsulated = 0x0100,
+        /// <summary>
+        /// 已打开（非默认）的数据项/属性
+        /// </summary>
+        Opened = 0x0200,
+        // States named by the callers, each on its own bit.
+        /// <summary>
+        /// 已评审通过（ORM）
+        /// </summary>
+        Agreed = 0x0400,
+        /// <summary>
+        /// 随项目存储的数据
+        /// </summary>
+        ProjectStored = 0x0800,
+        /// <summary>
+        /// 团队模式下未解包下载的数据
+        /// </summary>
+        UnPackDownload = 0x1000,
+        /// <summary>
+        /// 树节点状态：新建、编辑、删除、修改、继承
+        /// </summary>
+        New = 0x2000,
+        Edit = 0x4000,
+        Delete = 0x8000,
+        Modify = 0x10000,
+        Inherit = 0x20000,
+        // Other names of the states above.
+        None = Normal,
+        NORMAL = Normal,
+        Default = Normal,
+        DataState_Normal = Normal,
+        Unmodified = Normal,
+        Unaltered = Normal,
+        KNEW = New,
+        Modified = Modify,
     }
 
 
@@ -168,6 +206,20 @@ namespace MelveRel.AppFrame.Interface
         UNION_Primitive = None,
         // A map set (MapSetModel) is a diagram.
         MapSet = Diagram,
+        // Categories named by the callers, each a value of its own after Gantt (8).
+        Classifier = 9,
+        Property = 10,
+        Port = 11,
+        Operation = 12,
+        Repository = 13,
+        DSM_NodeRef = 14,
+        DSM_TagdValue = 15,
+        DSM_CanvasObject = 16,
+        DSM_Viewport = 17,
+        // DSM_ names of the element, relation and diagram categories above.
+        DSM_DataItem = Element,
+        DSM_Relation = Relation,
+        DSM_Diagram = Diagram,
     }
 
     /// <summary>

@@ -20,5 +20,8 @@ namespace MelveRel.AppFrame.Interface
         /// Extension (profile) projects.
         /// </summary>
         Extension,
+        // Perspectives named by the callers, appended so the numbers above stay.
+        ViewModel,
+        ObjectModel,
     }
 }

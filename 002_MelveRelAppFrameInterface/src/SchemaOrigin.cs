@@ -33,6 +33,61 @@ namespace MelveRel.AppFrame.Interface
         // CurrentService builds from a project's own data with origin 7 (Extra).
         UML2 = UML,
         SysDev = MelveRel,
-        User = Extra
+        User = Extra,
+        // StudioMvp, Rose, BaseSchema: further names of the UML base schema, used for UML metaclasses
+        // (Package, Parameter, State...) and compared with GetDomainCategoryBy's result.
+        StudioMvp = UML,
+        Rose = UML,
+        BaseSchema = UML,
+        // Further names that callers pass to ToSchemaId/ToStereotypeId or compare with
+        // GetDomainCategoryBy: the UML metaclasses (State, Port, Package, Pin, Slot...) ...
+        System = UML,
+        General = UML,
+        Uml = UML,
+        OMG = UML,
+        Original = UML,
+        Origin = UML,
+        ORIGIN = UML,
+        FML = UML,
+        Native = UML,
+        Self = UML,
+        FrameSelf = UML,
+        BasedOn = UML,
+        BuiltIn = UML,
+        BuildIn = UML,
+        SCHEMA_BUILTIN = UML,
+        SystemDefined = UML,
+        rosetta = UML,
+        UMLPackage = UML,
+        Custom = UML,
+        Customize = UML,
+        AF = UML,
+        Inherent = UML,
+        Universal = UML,
+        Architecture = UML,
+        ArtSmart = UML,
+        Artifact = UML,
+        SpecificWork = UML,
+        Default = UML,
+        Model = UML,
+        DCom = UML,
+        IN_APP = UML,
+        Studio = UML,
+        Intrinsic = UML,
+        Metadata = UML,
+        // ... the SysML stereotypes (Block, Requirement, ItemFlow, ConstraintProperty, PartProperty)...
+        Map = SysML,
+        SYSTEM = SysML,
+        MainSys = SysML,
+        CreationToolset = SysML,
+        OMG_SysML = SysML,
+        使用命名空间 = SysML,
+        UPDM_1 = UPDM,
+        // ... the product's own profile, and the stereotypes of the extension profiles (ReqIF,
+        // tagged-value and customization stereotypes).
+        melverel = MelveRel,
+        Customization = Extra,
+        ReqIF = Extra,
+        TaggerValue = Extra
     }
 }

@@ -65,5 +65,19 @@ namespace GARVELIO.MelveRel.CommonClass
 
             return value.Split(separator, StringSplitOptions.RemoveEmptyEntries);
         }
+
+        /// <summary>
+        /// Removes the suffix once from the end of the text, e.g. "A,\r\nB,\r\n" with ",\r\n" gives
+        /// "A,\r\nB". Text that doesn't end with it (or a null/empty suffix) comes back unchanged.
+        /// </summary>
+        public static string TrimEndString(this string value, string suffix)
+        {
+            if (string.IsNullOrEmpty(value) || string.IsNullOrEmpty(suffix) || !value.EndsWith(suffix, StringComparison.Ordinal))
+            {
+                return value;
+            }
+
+            return value.Substring(0, value.Length - suffix.Length);
+        }
     }
 }

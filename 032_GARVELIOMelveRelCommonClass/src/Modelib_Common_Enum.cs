@@ -82,7 +82,16 @@ namespace GARVELIO.MelveRel.CommonClass
         Normal = 0,  //正常
         Add = 1, //增加
         Delete = 2, //删除
-        Modify = 3 //变化
+        Modify = 3, //变化
+        // Other names of the kinds above.
+        Default = Normal,
+        Same = Normal,
+        Remove = Delete,
+        Subtraction = Delete,
+        PropertyValue = Modify,
+        新增 = Add,
+        删除 = Delete,
+        修改 = Modify
     }
 
     /// <summary>
@@ -193,6 +202,10 @@ namespace GARVELIO.MelveRel.CommonClass
         Port,//端口
         Method,//操作
         Repository,//模型库
+        IdValueTag,//id值标记
+        图元,//图中节点引用
+        画布对象,//画布对象
+        视口,//视口
         // Other names of the kinds above.
         Unkown = None,
         暂无 = None,
@@ -213,6 +226,11 @@ namespace GARVELIO.MelveRel.CommonClass
         CustomTable = Table,
         RelationalMap = RelationMap,
         GanttChart = Gantt,
+        数据 = Element,
+        模型 = Package,
+        连接 = Relation,
+        图形 = Diagram,
+        标记值 = Binding,
     }
 
     /// <summary>

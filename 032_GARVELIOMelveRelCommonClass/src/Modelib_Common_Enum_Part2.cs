@@ -266,7 +266,12 @@ public enum TaggedValueStyle
 {
 	DoNotDisplay,
 	InHeader,
-	InCompartment
+	InCompartment,
+	// Styles named by the callers, appended so the numbers above stay.
+	Comment,
+	InTagSty,
+	HasBody,
+	InLine
 }
 
 public enum TreeNodeStatus
@@ -294,7 +299,30 @@ public enum TreeNodeStyle
 	Unload = 0x200,
 	Accepted = 0x400,
 	Rejected = 0x800,
-	Contains = 0x1000
+	Contains = 0x1000,
+	// Flags named by the callers, each on its own bit.
+	StrikeThrough = 0x2000,
+	LocalSource = 0x4000,
+	Redefine = 0x8000,
+	Abstract = 0x10000,
+	Filtered = 0x20000,
+	ValidaFatal = 0x40000,
+	ReadOnly = 0x80000,
+	Delete = 0x100000,
+	New = 0x200000,
+	Inherit = 0x400000,
+	Modify = 0x800000,
+	Deepvolume = 0x1000000,
+	MarkNewAdd = 0x2000000,
+	IsUnLocked = 0x4000000,
+	DataLockIconOpacity = 0x8000000,
+	// Other names of the flags above.
+	None = Normal,
+	Shared = Share,
+	Unloaded = Unload,
+	ValidaError = Error,
+	ValidaWarning = Warning,
+	ValidaInfo = Info
 }
 
 public enum TreeOperate
@@ -307,7 +335,19 @@ public enum TreeOperate
 	Hide,
 	DeleteAlone,
 	// The tree service's default: no special handling, the same as Normal.
-	None = Normal
+	None = Normal,
+	// Operations named by the callers, appended so the numbers above stay.
+	Insert = DeleteAlone + 1,
+	Modify,
+	ReWorkDelete,
+	Add,
+	Delete,
+	Remove,
+	Refresh,
+	LoadProfile,
+	LoadLayout,
+	DeleteMap,
+	DeleteSubNode
 }
 
 /// <summary>
