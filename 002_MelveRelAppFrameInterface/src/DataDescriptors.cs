@@ -38,6 +38,29 @@ namespace MelveRel.AppFrame.Interface
         Artifact = 15,
         Blueprint = 16,
         MethodParameter = 17,
+        Time = 18,
+        Value = 19,
+        UserRef = 20,
+        Hex = 21,
+        // Further names of the kinds above: upper-case spellings of the primitive kinds, and the
+        // kinds a typed element (class, block, instance) counts as, which GetMetaDataType gives as
+        // Type.
+        BOOLEAN = Boolean,
+        BOOL = Boolean,
+        INT = Integer,
+        INTERGER = Integer,
+        FLOAT = Real,
+        REAL = Real,
+        STRING = String,
+        ENUM = Enumeration,
+        ENUMERATION = Enumeration,
+        Primitive = PrimitiveType,
+        Element = Type,
+        ElementReference = Type,
+        Object = Type,
+        Instance = Type,
+        Part = Type,
+        Ref = Type,
     }
 
     /// <summary>
@@ -118,6 +141,10 @@ namespace MelveRel.AppFrame.Interface
         Delete = 0x8000,
         Modify = 0x10000,
         Inherit = 0x20000,
+        /// <summary>
+        /// 偏离（树节点状态）
+        /// </summary>
+        Deviated = 0x40000,
         // Other names of the states above.
         None = Normal,
         NORMAL = Normal,

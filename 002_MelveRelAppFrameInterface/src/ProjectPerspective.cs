@@ -23,5 +23,10 @@ namespace MelveRel.AppFrame.Interface
         // Perspectives named by the callers, appended so the numbers above stay.
         ViewModel,
         ObjectModel,
+        BusinessPerspective,
+        /// <summary>
+        /// A perspective name that could not be read.
+        /// </summary>
+        Unknown,
     }
 }

@@ -30,5 +30,19 @@ namespace MelveRel.AppFrame.Interface
         /// </summary>
         Edited = Changed,
 
+        /// <summary>
+        /// 已部署（团队工程另存为本地工作副本）
+        /// </summary>
+        Deployed = 8,
+
+        // Other names of the states above.
+        NOTSAVE = Changed,
+        Project_Modify = Changed,
+        SAVED = Saved,
+        AllSaved = Saved,
+        Project_Check_In = None,
+        // Ready to be written (backup, Save As): holds changes and is neither read-only nor saved.
+        Ready = Changed,
+
     }
 }

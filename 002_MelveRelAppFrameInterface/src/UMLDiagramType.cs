@@ -82,7 +82,29 @@ namespace MelveRel.AppFrame.Interface
         // Summary:
         //     A profile diagram shows the dependences between profiles, profiling of packages,
         //     and stereotypes for profiling these packages.
-        ProfileDiagram = 13
+        ProfileDiagram = 13,
+        //
+        // Summary:
+        //     A sequence diagram owned by a use case; handled like a sequence diagram.
+        UMLUseCaseSequenceDiagram = 14,
+        // Other names of the diagram types above.
+        UMLActivityDiagram = ActivityDiagram,
+        UMLSequenceDiagram = SequenceDiagram,
+        UMLStateMachineDiagram = StateMachineDiagram,
+        UMLCompositeStructure = CompositeStructureDiagram,
+        UMLCommunicationDiagram = CommunicationDiagram,
+        UMLClass = ClassDiagram,
+        UMLClassDiagram = ClassDiagram,
+        UMLDeploymentDiagram = DeploymentDiagram,
+        DEPLOYMENT_DIAGRAM = DeploymentDiagram,
+        OBJECT_DIAGRAM = ObjectDiagram,
+        PACKAGE_VIEW = PackageDiagram,
+        Activity = ActivityDiagram,
+        Sequence = SequenceDiagram,
+        Interaction = SequenceDiagram,
+        StateMachine = StateMachineDiagram,
+        STATE_MACHINE = StateMachineDiagram,
+        BEHAVIOR_STATE_MACHINE = StateMachineDiagram
     }
 
 }

@@ -19,7 +19,11 @@ namespace GARVELIO.MelveRel.CommonClass
     {
         Normal = 0,  //正常
         Accepted = 1, //通过
-        Rejected = 2 //不通过
+        Rejected = 2, //不通过
+        // Other names of the states above.
+        UnChange = Normal,
+        Selected = Accepted,
+        NotSelected = Rejected
     }
 
     /// <summary>
@@ -61,7 +65,11 @@ namespace GARVELIO.MelveRel.CommonClass
         /// 关系 and 属性 are separate values (5, 6), not aliases of Relation (1) and Property (2).
         /// </summary>
         关系 = 5,
-        属性 = 6
+        属性 = 6,
+        // Other names of Relation, Property and MetaChain (元链接至目标).
+        relationship = Relation,
+        property = Property,
+        propertyToOwner = MetaChain
     }
 
     /// <summary>
@@ -71,7 +79,12 @@ namespace GARVELIO.MelveRel.CommonClass
     {
         Add = 0,
         Update = 1,
-        Delete = 2
+        Delete = 2,
+        Copy = 3,
+        // Other names of the operations above.
+        Modify = Update,
+        Deleted = Delete,
+        Remove = Delete
     }
 
     /// <summary>
@@ -108,7 +121,18 @@ namespace GARVELIO.MelveRel.CommonClass
 
         OPPOSITE = 1, // 反
 
-        BOTH = 2 // 双向
+        BOTH = 2, // 双向
+
+        // Other names of the directions above: source to target (源到目标), target to source
+        // (目标到源) and both ways (双向).
+        source = DIRECT,
+        Forward = DIRECT,
+        row_to_col = DIRECT,
+        target = OPPOSITE,
+        Backward = OPPOSITE,
+        col_to_row = OPPOSITE,
+        both = BOTH,
+        BiDirect = BOTH
     }
 
     /// <summary>
@@ -120,7 +144,11 @@ namespace GARVELIO.MelveRel.CommonClass
         None,     // 不允许插入
         AsChild,  // 作为子节点插入
         Before,   // 在目标节点之前插入
-        After     // 在目标节点之后插入
+        After,    // 在目标节点之后插入
+        // Other names of the positions above.
+        In = AsChild,
+        Above = Before,
+        Below = After
     }
 
     /// <summary>
@@ -231,6 +259,8 @@ namespace GARVELIO.MelveRel.CommonClass
         连接 = Relation,
         图形 = Diagram,
         标记值 = Binding,
+        Model = BusinessModel,//业务模型（以BusinessModel形式保存）
+        Customization = MapSet,//定制（以MapSetModel形式保存）
     }
 
     /// <summary>

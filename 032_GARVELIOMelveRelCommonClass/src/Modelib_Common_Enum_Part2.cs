@@ -101,7 +101,8 @@ public enum ModifyType
 {
 	Normal = 0,
 	DataModify = 1,
-	MapModify = 2
+	MapModify = 2,
+	None = Normal
 }
 
 public enum NodeLevel
@@ -114,14 +115,30 @@ public enum NodeLevel
 public enum NumberingScheme
 {
 	Consecutive,
-	MultiLevel
+	MultiLevel,
+	// Other names of the schemes above: consecutive (连续性) numbers a prefix plus an increasing
+	// number; multi-level (多层级) numbers by the owner's path with a separator.
+	NonHierarchy = Consecutive,
+	Increase = Consecutive,
+	Prefix = Consecutive,
+	Hierarchy = MultiLevel,
+	OwnerPath = MultiLevel,
+	PrefixSeparator = MultiLevel
 }
 
 public enum OperateAreaType
 {
 	ModelValidation,
 	Simulation,
-	All
+	All,
+	// Areas named by the callers, appended so the numbers above stay.
+	AppResult,
+	PropertyWindow,
+	// Other names of the areas above; the bottom-left tab control holds all of them.
+	Validation = ModelValidation,
+	SimulationArea = Simulation,
+	ActivitySimulation = Simulation,
+	TabControlLeftBottom = All
 }
 
 public enum PluginDownloadKind
@@ -135,13 +152,41 @@ public enum ProjectMode
 {
 	Person,
 	Team,
-	View
+	View,
+	// Other names of the modes above: the local (personal) project, the team (cooperative)
+	// project and the read-only view.
+	Local = Person,
+	LOCAL = Person,
+	Normal = Person,
+	ModelingMode = Person,
+	WorkingMode = Person,
+	TeamProductMode = Team,
+	TeamCooperation = Team,
+	COOPERATED = Team,
+	Collaborative = Team,
+	Coop = Team,
+	Cooperate = Team,
+	CooperateMode = Team,
+	ServerCooperate = Team,
+	FullProjectCooperate = Team,
+	ReadOnly = View
 }
 
 public enum PropertyTabType
 {
 	Specification,
-	HyperLink
+	HyperLink,
+	// Other names of the tabs above: the general (specification) tab and the hyperlink tab.
+	General = Specification,
+	Genral = Specification,
+	Base = Specification,
+	BasicProperty = Specification,
+	CommonProperty = Specification,
+	UmlProperties = Specification,
+	Information = Specification,
+	DetailedInformation = Specification,
+	Hyperlink = HyperLink,
+	Link = HyperLink
 }
 
 [Serializable]
@@ -252,14 +297,25 @@ public enum StateType
 	SimpleState = 1,
 	CompositeState = 2,
 	OrthogonalState = 4,
-	SubmachineState = 8
+	SubmachineState = 8,
+	// Other names of the states above. AbstractState, Basic and General name no particular kind
+	// (EqualType's stateType argument, whose default is Normal).
+	Simple = SimpleState,
+	Compostite = CompositeState,
+	Orthogonal = OrthogonalState,
+	Submachine = SubmachineState,
+	AbstractState = Normal,
+	Basic = Normal,
+	General = Normal
 }
 
 public enum TableDisplayMode
 {
 	CompleteTree,
 	CompactTree,
-	List
+	List,
+	Complete = CompleteTree,
+	Compact = CompactTree
 }
 
 public enum TaggedValueStyle
@@ -271,13 +327,28 @@ public enum TaggedValueStyle
 	Comment,
 	InTagSty,
 	HasBody,
-	InLine
+	InLine,
+	// Other names of the styles above.
+	OnHead = InHeader,
+	OnCompartment = InCompartment
 }
 
 public enum TreeNodeStatus
 {
 	NewCreatedFromTree,
-	NewCreatedFromView
+	NewCreatedFromView,
+	// Statuses named by the callers of ResetTreeNodeStatus, appended so the numbers above stay:
+	// the tree enters name editing on Edit and leaves it on Normal; the others only move the focus.
+	Normal,
+	Edit,
+	Modify,
+	Added,
+	Connected,
+	// Other names of the statuses above.
+	Same = Normal,
+	Edited = Modify,
+	Modified = Modify,
+	New = Added
 }
 
 /// <summary>
@@ -347,7 +418,31 @@ public enum TreeOperate
 	LoadProfile,
 	LoadLayout,
 	DeleteMap,
-	DeleteSubNode
+	DeleteSubNode,
+	UpdateAll,
+	RecoveryAttachPosition,
+	LOCATION_ORIGINAL,
+	AssociateOwner,
+	// Other names of the operations above.
+	add = Add,
+	AddNew = Add,
+	AddNode = Add,
+	AddChild = Add,
+	ADD_CHILD = Add,
+	NewNode = Add,
+	CreateNew = Add,
+	增加 = Add,
+	TreeDelete = Delete,
+	DeleteNode = Delete,
+	DeleteItem = Delete,
+	DeleteDataItem = Delete,
+	DELETE_DATA = Delete,
+	ONLY_REMOVE_NODE = Remove,
+	REFRESH_TREE_DATA = Refresh,
+	ThisNodeLevel = Add,
+	IncrementNew = Add,
+	AppendData = Add,
+	AddAndEdit = Add
 }
 
 /// <summary>

@@ -173,7 +173,38 @@ namespace GARVELIO.MelveRel.Extend
         // Other names of the sequence commands above, used by the simulation and property parts.
         CreateMessage = Seq_CreateMessage,
         DeleteMessage = Seq_DeleteMessage,
-        ReplyMessage = Seq_Reply
+        ReplyMessage = Seq_Reply,
+        Name = Caption,
+
+        // Commands named by the data-creation part, in a range of their own from 0x100000.
+        ChangePropertyValue = 0x100000,
+        EvenEqual = 0x100001,
+        LINE_TEXT = 0x100002,
+        PROXY_PORT = 0x100003,
+        THREE_LINE_COLOR = 0x100004,
+        创建连线结束端文本 = 0x100005,
+        创建连线起始端文本 = 0x100006,
+        强刷子元素文本信息 = 0x100007,
+        换行 = 0x100008,
+        ActiveHyperlink = 0x100009,
+        Color = 0x10000A,
+        LINE = 0x10000B,
+        LINE_END_NAME = 0x10000C,
+        LINE_ICON = 0x10000D,
+        LINE_START_NAME = 0x10000E,
+        Multiplicity = 0x10000F,
+        NODE_ICON_TEXT = 0x100010,
+        NoPropertyRefrsh = 0x100011,
+        Property = 0x100012,
+        RefreshAggregationElementConnectors = 0x100013,
+        RefreshDBProperyOfElement = 0x100014,
+        RefreshVisual = 0x100015,
+        SetElementItemProperty = 0x100016,
+        SINGGLE_CLASS_COMPARTMENT = 0x100017,
+        SpecialProperty = 0x100018,
+        StereotypeCaption = 0x100019,
+        刷新连接点文本 = 0x10001A,
+        连接点图形 = 0x10001B
     }
 
     /// <summary>
@@ -218,5 +249,19 @@ namespace GARVELIO.MelveRel.Extend
         NONE = None,
         Default = None,
         Attribute = Property,
+        Normal = None,
+        多重性 = Multiplicity,
+
+        // Second-level types named by the data-creation part, from 2001.
+        ChangeStereotypeRequirementId = 2001,
+        DIRECTION = 2002,
+        LINE_STYLE = 2003,
+        REFRESH_NAME = 2004,
+        ReloadSemanticProperty = 2005,
+        参与者文本 = 2006,
+        强制刷新 = 2007,
+        LayOutRelGeneProp = 2008,
+        REFRESH_COMPARTMENT = 2009,
+        TEXT = 2010
     }
 }

@@ -104,6 +104,9 @@ namespace MelveRel.DiagramMap.Core.Common
         Create = 6,
         New = 7,
         Set = 8,
+        // No operation: the element is only refreshed.
+        None = 9,
+        NONE = None,
     }
 
     /// <summary>

@@ -215,14 +215,14 @@ namespace GARVELIO.MelveRel.Command.WholeCommand
                             if (target.OwnerId == data1.Id)
                             {
                                 ElementItem eleItem1 = null;
-                                ExtendMethodService.TryGetElementItem(ele1, ref eleItem1);
+                                ExtendMethodService.TryGetElementItem(ele1, out eleItem1);
                                 ExtendMethodService.RefreshMapElement(ele1, MapRefreshFirstType.OwnerRelation, ExtendMethodService.ToMapRefreshSecondType(target.SchemaId),
                                                               new PropertyItem(target.Id, target.Value, ExtendMethodService.GetCaptionOfAttachText(target, "", eleItem1)));
                             }
                             else if (target.OwnerId == data2.Id)
                             {
                                 ElementItem eleItem2 = null;
-                                ExtendMethodService.TryGetElementItem(ele2, ref eleItem2);
+                                ExtendMethodService.TryGetElementItem(ele2, out eleItem2);
                                 ExtendMethodService.RefreshMapElement(ele2, MapRefreshFirstType.OwnerRelation, ExtendMethodService.ToMapRefreshSecondType(target.SchemaId),
                                                           new PropertyItem(target.Id, target.Value, ExtendMethodService.GetCaptionOfAttachText(target, "", eleItem2)));
                             }
@@ -313,14 +313,14 @@ namespace GARVELIO.MelveRel.Command.WholeCommand
                         if (element1 != null)
                         {
                             ElementItem eleItem1 = null;
-                            ExtendMethodService.TryGetElementItem(element1, ref eleItem1);
+                            ExtendMethodService.TryGetElementItem(element1, out eleItem1);
                             ExtendMethodService.RefreshMapElement(element1, MapRefreshFirstType.AttachText, ExtendMethodService.ToMapRefreshSecondType(data.SchemaId), new PropertyItem(data.Id, data.Value, ExtendMethodService.GetCaptionOfAttachText(data, "", eleItem1)));
                         }
                     }
                     else
                     {
                         ElementItem eleItem = null;
-                        ExtendMethodService.TryGetElementItem(element, ref eleItem);
+                        ExtendMethodService.TryGetElementItem(element, out eleItem);
                         // OpaqueAction refreshes its action caption and its name together.
                         if (element is OpaqueAction)
                         {

@@ -406,7 +406,7 @@ namespace GARVELIO.MelveRel.DataCreation.Relational
             ProductTreeServiceProxyer.Instance().AddTreeNode(slotDataItem);
             // Each slot gets a child InstanceValue. ChangerLinkSlotValue later reads it as the
             // first ValueSpecification child.
-            DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("InstanceValue", SchemaOrigin.SystemDefined)).CreateNew(slotDataItem.Id, LogicalMark: LogicalMark.Notification);
+            DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("InstanceValue", SchemaOrigin.SystemDefined)).CreateNew(slotDataItem.Id, logicMark: LogicalMark.Notification);
             return slotDataItem;
         }
         /// <summary>

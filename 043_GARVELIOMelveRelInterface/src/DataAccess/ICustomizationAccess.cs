@@ -82,7 +82,7 @@ namespace GARVELIO.MelveRel.Interface.DataAccess
         /// <param name="sourceSchemaId">源端schemaId</param>
         /// <param name="targetSchemaId">目标端schemaId</param>
         /// <param name="isComposite">是否为级联关系</param>
-        string GetCreateEndElementByAssociation(string sourceSchemaId, string targetSchemaId, bool isComposite);
+        string GetCreateEndElementByAssociation(string sourceSchemaId, string targetSchemaId, bool isComposite = false);
 
         /// <summary>
         /// 获取关键词

@@ -53,6 +53,33 @@ namespace GARVELIO.MelveRel.Interface.DataCreation
         /// Value 1; inserting members above it or reordering would change the stored number for
         /// Interrupt.
         /// </summary>
-        Interrupt
+        Interrupt,
+        // Creation contexts named by the callers (CreateNew's logicType), appended so the numbers above stay.
+        Independent,
+        Normal,
+        NullValue,
+        Positive,
+        自动,
+        UserSet,
+        FromPanel,
+        NonRelation,
+        Notification,
+        ParameterChanged,
+        Clone,
+        NotPlaces,
+        All,
+        Non,
+        NonBOM,
+        criterion基准基线标记,
+        OWNEDELEMENT,
+        Null,
+        Project,
+        NonidentificationOr,
+        Original,
+        LogicDelete,
+        Add,
+        HasNoMark,
+        New,
+        NewMark
     }
 }

@@ -104,7 +104,7 @@ namespace GARVELIO.MelveRel.Modelib.ViewModels
                 }
                 else
                 {
-                    MelveRel.AppFrame.UI.ViewModels.SysMessageBox.Show(cooperationResult.MsgValue);
+                    global::MelveRel.AppFrame.UI.ViewModels.SysMessageBox.Show(cooperationResult.MsgValue);
 
                     // A rejected login closes the dialog with false rather than letting the user
                     // retry.
@@ -113,7 +113,7 @@ namespace GARVELIO.MelveRel.Modelib.ViewModels
             }
             catch (Exception ex)
             {
-                MelveRel.AppFrame.UI.ViewModels.SysMessageBox.Show($"连接服务器失败。\r\n服务器地址：{LocalConfiger.Instance().ModelibServerConfig.IPAddress}\r\n{ex.Message}");
+                global::MelveRel.AppFrame.UI.ViewModels.SysMessageBox.Show($"连接服务器失败。\r\n服务器地址：{LocalConfiger.Instance().ModelibServerConfig.IPAddress}\r\n{ex.Message}");
             }
         }
     }

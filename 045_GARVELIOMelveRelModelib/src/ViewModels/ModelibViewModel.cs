@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
+using ViewModelBase = MelveRel.AppFrame.UI.ViewModels.ViewModelBase;
 
 namespace GARVELIO.MelveRel.Modelib.ViewModels
 {

@@ -1,0 +1,261 @@
+using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.Extend;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Interface;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace GARVELIO.MelveRel.DataService;
+
+/// <summary>
+/// 树数据源缓存：由工程的数据项生成模型树、图表树、结构树的节点，并缓存当前工程的扁平节点列表
+/// 和各引用资源（定型化包等）的节点列表。
+/// </summary>
+public class TreeListDataCacheService
+{
+    static TreeListDataCacheService _instance;
+
+    /// <summary>
+    /// 结构树显示的元素类型
+    /// </summary>
+    private static readonly List<string> structureSchemaIds = new List<string>()
+    {
+        "Package".ToSchemaId(),
+        "Class".ToSchemaId(),
+        "Property".ToSchemaId(),
+        "Port".ToSchemaId(),
+        "Behavior".ToSchemaId(),
+    };
+
+    /// <summary>
+    /// 引用资源的扁平节点列表，按引用文件的Key存放
+    /// </summary>
+    private readonly Dictionary<string, List<MTreeNodeEntity>> resourceTrees = new Dictionary<string, List<MTreeNodeEntity>>();
+
+    TreeListDataCacheService()
+    {
+    }
+
+    public static TreeListDataCacheService Instance()
+    {
+        if (_instance == null)
+        {
+            _instance = new TreeListDataCacheService();
+        }
+
+        return _instance;
+    }
+
+    /// <summary>
+    /// 当前工程模型树的全部节点（扁平列表），由 GenerateFullTreeDataSource 刷新
+    /// </summary>
+    public List<MTreeNodeEntity> TreeListAllDataSource { get; private set; } = new List<MTreeNodeEntity>();
+
+    /// <summary>
+    /// 最近一次导入的新节点及其挂载的父节点Id
+    /// </summary>
+    public List<MTreeNodeEntity> ImportNewNodes { get; set; } = new List<MTreeNodeEntity>();
+    public string ImportId { get; set; } = "";
+
+    /// <summary>
+    /// 为工程引用的每个资源文件生成节点列表；资源在辅助资源工程中按工程Key查找，找不到的跳过
+    /// </summary>
+    public void AddRefer(List<ReferenceFile> referFiles)
+    {
+        resourceTrees.Clear();
+        if (referFiles == null)
+        {
+            return;
+        }
+        var auxiliaryProjects = (SingleApp.Instance().ResourceManager as _IResourceManagerService)?.AuxiliaryResourcesService?.AuxiliaryProjects;
+        foreach (var refer in referFiles)
+        {
+            var project = auxiliaryProjects?.Find(o => o.ProjectService?.Key == refer.Key);
+            if (project == null)
+            {
+                continue;
+            }
+            BuildTree(project, IsTreeItem, DataItemState.Referenced, out var allNodes);
+            resourceTrees[refer.Key] = allNodes;
+        }
+    }
+
+    /// <summary>
+    /// 引用资源的节点列表；未载入的资源返回空列表
+    /// </summary>
+    public List<MTreeNodeEntity> GetResourceTreeBy(string key)
+    {
+        return resourceTrees.TryGetValue(key, out var nodes) ? nodes : new List<MTreeNodeEntity>();
+    }
+
+    /// <summary>
+    /// 生成指定工程的模型树：返回根节点（子节点已挂好）。state 不为 Normal 时，节点都标为该状态。
+    /// </summary>
+    public List<MTreeNodeEntity> GenerateTreeDataSourceBy(ProjectInstance project, DataItemState state = DataItemState.Normal)
+    {
+        if (project?.ProjectService == null)
+        {
+            return new List<MTreeNodeEntity>();
+        }
+        return new List<MTreeNodeEntity> { BuildTree(project, IsTreeItem, state, out _) };
+    }
+
+    /// <summary>
+    /// 生成当前工程的模型树，并刷新 TreeListAllDataSource
+    /// </summary>
+    public List<MTreeNodeEntity> GenerateFullTreeDataSource(out List<MTreeNodeEntity> allDataList)
+    {
+        allDataList = new List<MTreeNodeEntity>();
+        var project = SingleApp.Instance().CurrentWork?.ProjectMode;
+        if (project?.ProjectService == null)
+        {
+            TreeListAllDataSource = allDataList;
+            return new List<MTreeNodeEntity>();
+        }
+        var root = BuildTree(project, IsTreeItem, DataItemState.Normal, out allDataList);
+        TreeListAllDataSource = allDataList;
+        return new List<MTreeNodeEntity> { root };
+    }
+
+    /// <summary>
+    /// 生成当前工程的结构树：只含结构元素（包、类、属性、端口、行为）
+    /// </summary>
+    public List<MTreeNodeEntity> GenerateStructureTreeDataSource(out List<MTreeNodeEntity> allDataList)
+    {
+        allDataList = new List<MTreeNodeEntity>();
+        var project = SingleApp.Instance().CurrentWork?.ProjectMode;
+        if (project?.ProjectService == null)
+        {
+            return new List<MTreeNodeEntity>();
+        }
+        var root = BuildTree(project, o => IsTreeItem(o) && structureSchemaIds.Contains(o.SchemaId), DataItemState.Normal, out allDataList);
+        return new List<MTreeNodeEntity> { root };
+    }
+
+    /// <summary>
+    /// 生成当前工程的图表树：根节点下按图表类型分组（虚拟包节点），组下是该类型的图表
+    /// </summary>
+    public List<MTreeNodeEntity> GenerateDiagramTreeDataSource()
+    {
+        var work = SingleApp.Instance().CurrentWork;
+        var project = work?.ProjectMode;
+        if (project?.ProjectService == null)
+        {
+            return new List<MTreeNodeEntity>();
+        }
+        var root = project.ProjectService.ParseToNode();
+        root.Tag = "Root";
+        root.IsExpanded = true;
+        foreach (var item in GetDataItems(project).Where(IsDiagramItem).OrderBy(o => o.SortIndex))
+        {
+            if (!MetaDiagramExtend.TryGetCustomDiagram(work, item.SchemaId, out var diagram))
+            {
+                continue;
+            }
+            var category = root.SubNodes.FirstOrDefault(o => o.Name == diagram.Caption && o.VirtualNode);
+            if (category == null)
+            {
+                category = new MTreeNodeEntity()
+                {
+                    Id = Guid.NewGuid().ToString(),
+                    Pid = root.Id,
+                    Name = diagram.Caption,
+                    VirtualNode = true,
+                    KindID = "Package".ToSchemaId(),
+                    Tag = "Package"
+                };
+                root.SubNodes.Add(category);
+            }
+            var node = item.ParseToNode();
+            if (node != null)
+            {
+                node.Pid = category.Id;
+                category.SubNodes.Add(node);
+            }
+        }
+        return new List<MTreeNodeEntity> { root };
+    }
+
+    /// <summary>
+    /// 按归属关系（OwnerId）把工程的数据项组织成以工程节点为根的树；allNodes 为全部数据节点（不含根）
+    /// </summary>
+    private static MTreeNodeEntity BuildTree(ProjectInstance project, Func<DataItem, bool> filter, DataItemState state, out List<MTreeNodeEntity> allNodes)
+    {
+        allNodes = new List<MTreeNodeEntity>();
+        var root = project.ProjectService.ParseToNode();
+        root.Tag = "Root";
+        root.IsExpanded = true;
+
+        var byOwner = GetDataItems(project).Where(o => o.Id != project.ProjectService.Key && filter(o))
+            .GroupBy(o => o.OwnerId ?? "")
+            .ToDictionary(g => g.Key, g => g.OrderBy(o => o.SortIndex).ToList());
+
+        var stack = new Stack<(MTreeNodeEntity node, string dataId)>();
+        stack.Push((root, project.ProjectService.Key));
+        var visited = new HashSet<string>();
+        while (stack.Count > 0)
+        {
+            var (parent, dataId) = stack.Pop();
+            if (!visited.Add(dataId) || !byOwner.TryGetValue(dataId, out var children))
+            {
+                continue;
+            }
+            foreach (var child in children)
+            {
+                var node = child.ParseToNode(parent.Id);
+                if (node == null)
+                {
+                    continue;
+                }
+                if (state != DataItemState.Normal)
+                {
+                    node.State = (int)state;
+                    node.Style |= TreeNodeStyle.Bold;
+                    node.TempStyle = node.Style;
+                }
+                parent.SubNodes.Add(node);
+                allNodes.Add(node);
+                stack.Push((node, child.Id));
+            }
+        }
+        return root;
+    }
+
+    private static IEnumerable<DataItem> GetDataItems(ProjectInstance project)
+    {
+        if (project.ProjectBusiness == null)
+        {
+            yield break;
+        }
+        foreach (var business in project.ProjectBusiness.Values)
+        {
+            if (business?.DataModels == null)
+            {
+                continue;
+            }
+            foreach (var item in business.DataModels.Values)
+            {
+                yield return item;
+            }
+        }
+    }
+
+    /// <summary>
+    /// 不可见的数据项（如模型元素的约束元素）不进树
+    /// </summary>
+    private static bool IsTreeItem(DataItem item)
+    {
+        return item != null && (item.State & (int)DataItemState.Invisible) == 0;
+    }
+
+    private static bool IsDiagramItem(DataItem item)
+    {
+        if (!IsTreeItem(item))
+        {
+            return false;
+        }
+        return item.GetDataType() == EnumDataType.Diagram;
+    }
+}
