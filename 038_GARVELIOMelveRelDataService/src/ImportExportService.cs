@@ -19,7 +19,6 @@ using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface.Proxyer;
-using Property = MelveRel.AppFrame.Interface.Property;
 
 namespace GARVELIO.MelveRel.DataService
 {

@@ -18,16 +18,9 @@ public class TreeListDataCacheService
     static TreeListDataCacheService _instance;
 
     /// <summary>
-    /// 结构树显示的元素类型
+    /// 结构树显示的元素类型（按元类名，取用时换算成SchemaId，因为换算要用已载入的元模型）
     /// </summary>
-    private static readonly List<string> structureSchemaIds = new List<string>()
-    {
-        "Package".ToSchemaId(),
-        "Class".ToSchemaId(),
-        "Property".ToSchemaId(),
-        "Port".ToSchemaId(),
-        "Behavior".ToSchemaId(),
-    };
+    private static readonly string[] structureMetaClasses = { "Package", "Class", "Property", "Port", "Behavior" };
 
     /// <summary>
     /// 引用资源的扁平节点列表，按引用文件的Key存放
@@ -130,6 +123,7 @@ public class TreeListDataCacheService
         {
             return new List<MTreeNodeEntity>();
         }
+        var structureSchemaIds = structureMetaClasses.Select(o => o.ToSchemaId()).ToHashSet();
         var root = BuildTree(project, o => IsTreeItem(o) && structureSchemaIds.Contains(o.SchemaId), DataItemState.Normal, out allDataList);
         return new List<MTreeNodeEntity> { root };
     }

@@ -7,13 +7,12 @@ namespace GARVELIO.MelveRel.OpenModelica
 {
     /// <summary>
     /// How the Modelica export writes properties that carry no Modelica stereotype: not at all,
-    /// as plain variables, or as parameters. The export receives it as an int.
+    /// as plain variables, or (any other value) as parameters. The export receives it as an int.
     /// </summary>
     public enum PropertyExportEnum
     {
         DoNotExport = 0,
         VariableParameterExport = 1,
-        ParameterExport = 2,
     }
 
     /// <summary>

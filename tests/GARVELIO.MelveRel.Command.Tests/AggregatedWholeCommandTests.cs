@@ -7,15 +7,6 @@ namespace GARVELIO.MelveRel.Command.Tests;
 
 public class AggregatedWholeCommandTests
 {
-    /// <summary>A step that writes what it did into a shared log.</summary>
-    private sealed class Step : LogicCommand
-    {
-        private readonly List<string> _log;
-        public Step(string text, List<string> log) : base(text) { description = text; _log = log; }
-        public override void Execute() => _log.Add("do " + Name);
-        public override void Revert() => _log.Add("undo " + Name);
-    }
-
     [Fact]
     public void Execute_runs_in_order_and_Revert_in_reverse()
     {

@@ -68,7 +68,7 @@ namespace GARVELIO.MelveRel.DataCreation.Diagraming
                     List<DataItem> dataItems = new List<DataItem>();
                     // Aborts before any dialog opens if the workspace holds no data of the metric
                     // suite schema.
-                    if (!DataExtends.TryGetDataItemsBySchemas(SingleApp.Instance().CurrentWork, new string[] { CustomizationExtend.ToSchemaId("MetricSuite", SchemaOrigin.Metadata) }, ref dataItems))
+                    if (!DataExtends.TryGetDataItemsBySchemas(SingleApp.Instance().CurrentWork, new string[] { CustomizationExtend.ToSchemaId("MetricSuite", SchemaOrigin.Metadata) }, out dataItems))
                     {
                         SysMessageBox.Show("工程中不存在度量套件数据，请导入！", "提示");
                         return newData;

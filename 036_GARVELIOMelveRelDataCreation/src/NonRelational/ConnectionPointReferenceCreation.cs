@@ -103,7 +103,7 @@ namespace GARVELIO.MelveRel.DataCreation.NonRelational
                             data.TrySetDataPropertyValue("exit", string.Join(";", exits.Select(o => o.Id)));
                             // The connection point shape is redrawn only when exits were set.
                             data.RefreshMapElement(MapRefreshFirstType.连接点图形 |
-                                   MapRefreshFirstType.刷新连接点文本, new PropertyItem("", "", "1"));
+                                   MapRefreshFirstType.刷新连接点文本, MapRefreshSecondType.None, new PropertyItem("", "", "1"));
                         }
                     }
                 }
