@@ -1,4 +1,6 @@
 using GARVELIO.MelveRel.DataService;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
 using Xunit;
 
@@ -10,6 +12,11 @@ public class TreeListDataCacheTests
     [Fact]
     public void A_referenced_project_becomes_one_root_with_items_nested_by_owner_and_invisible_items_left_out()
     {
+        // Node kinds are looked up in the metamodel, which is empty here.
+        var work = (CurrentService)SingleApp.Instance().CurrentWork;
+        work.ChangeSchema(new SchemaModelItem());
+        work.ChangeCustomization(new CustomizationMode());
+        work.ChangeDiagram(new DiagramMode());
         var project = new ProjectInstance { Key = "p1", ProjectService = new ProjectServiceNode { Key = "p1", ProjectName = "ref" } };
         var business = new BusinessModel { Id = "b1", OwnerId = "p1" };
         business.DataModels["pkg"] = new DataItem { Id = "pkg", OwnerId = "p1", SchemaId = "s", Value = "Pkg", SortIndex = 2 };
