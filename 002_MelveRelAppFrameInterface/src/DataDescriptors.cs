@@ -38,29 +38,17 @@ namespace MelveRel.AppFrame.Interface
         Artifact = 15,
         Blueprint = 16,
         MethodParameter = 17,
-        Time = 18,
-        Value = 19,
-        UserRef = 20,
-        Hex = 21,
-        // Further names of the kinds above: upper-case spellings of the primitive kinds, and the
-        // kinds a typed element (class, block, instance) counts as, which GetMetaDataType gives as
-        // Type.
-        BOOLEAN = Boolean,
-        BOOL = Boolean,
-        INT = Integer,
-        INTERGER = Integer,
-        FLOAT = Real,
-        REAL = Real,
-        STRING = String,
-        ENUM = Enumeration,
-        ENUMERATION = Enumeration,
-        Primitive = PrimitiveType,
-        Element = Type,
-        ElementReference = Type,
-        Object = Type,
-        Instance = Type,
+        // The property kinds that the simulation data service tells apart (a value typed by a
+        // part, a reference or a value), and the kinds a typed element (class, block, instance)
+        // counts as, which GetMetaDataType gives as Type. Boolean, Integer, Real, String,
+        // Enumeration and Specification get no further names here: their ToString() is the editor
+        // control type (TableSlotValueEditor), and every added member can change which of a
+        // value's names ToString() returns (see EnumNameTests).
+        Value = 18,
+        UserRef = 19,
         Part = Type,
         Ref = Type,
+        Instance = Type,
     }
 
     /// <summary>
@@ -145,6 +133,10 @@ namespace MelveRel.AppFrame.Interface
         /// 偏离（树节点状态）
         /// </summary>
         Deviated = 0x40000,
+        /// <summary>
+        /// 虚拟节点（树节点状态）
+        /// </summary>
+        Virtual = 0x80000,
         // Other names of the states above.
         None = Normal,
         NORMAL = Normal,

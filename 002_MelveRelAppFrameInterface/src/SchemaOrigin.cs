@@ -39,6 +39,7 @@ namespace MelveRel.AppFrame.Interface
         StudioMvp = UML,
         Rose = UML,
         BaseSchema = UML,
+        Base = UML,
         // Further names that callers pass to ToSchemaId/ToStereotypeId or compare with
         // GetDomainCategoryBy: the UML metaclasses (State, Port, Package, Pin, Slot...) ...
         System = UML,

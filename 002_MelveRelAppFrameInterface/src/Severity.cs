@@ -28,6 +28,9 @@ namespace MelveRel.AppFrame.Interface
         Info = 1,
         Warning = 2,
         Error = 3,
-        Fatal = 4
+        Fatal = 4,
+        // Kinds the model tree marks with a line style, appended so the numbers above stay.
+        Close = 5,
+        Run = 6
     }
 }

@@ -92,19 +92,7 @@ namespace MelveRel.AppFrame.Interface
         UMLSequenceDiagram = SequenceDiagram,
         UMLStateMachineDiagram = StateMachineDiagram,
         UMLCompositeStructure = CompositeStructureDiagram,
-        UMLCommunicationDiagram = CommunicationDiagram,
-        UMLClass = ClassDiagram,
-        UMLClassDiagram = ClassDiagram,
-        UMLDeploymentDiagram = DeploymentDiagram,
-        DEPLOYMENT_DIAGRAM = DeploymentDiagram,
-        OBJECT_DIAGRAM = ObjectDiagram,
-        PACKAGE_VIEW = PackageDiagram,
-        Activity = ActivityDiagram,
-        Sequence = SequenceDiagram,
-        Interaction = SequenceDiagram,
-        StateMachine = StateMachineDiagram,
-        STATE_MACHINE = StateMachineDiagram,
-        BEHAVIOR_STATE_MACHINE = StateMachineDiagram
+        UMLCommunicationDiagram = CommunicationDiagram
     }
 
 }

@@ -234,6 +234,28 @@ namespace GARVELIO.MelveRel.CommonClass
         图元,//图中节点引用
         画布对象,//画布对象
         视口,//视口
+        // Kinds the model tree names, appended so the numbers above stay.
+        UMLClass,//UML类
+        UMLPackage,//UML包
+        UCBehavior,//用例行为
+        EventBehavior,//事件行为
+        Instance,//实例
+        MessageType,//消息类型
+        Chart,//图
+        Stage,//阶段
+        Family,//族
+        Form,//表单
+        Flow,//流程
+        Situation,//情景
+        Grid,//表格
+        Usecase,//用例
+        Match,//匹配
+        呈现,//呈现
+        接口,//接口
+        IndependentRelation,//独立关系
+        PSM,//PSM
+        RSM,//RSM
+        VSM,//VSM
         // Other names of the kinds above.
         Unkown = None,
         暂无 = None,

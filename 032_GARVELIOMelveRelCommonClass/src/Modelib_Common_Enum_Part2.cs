@@ -153,6 +153,10 @@ public enum ProjectMode
 	Person,
 	Team,
 	View,
+	// Modes named by the model tree, appended so the numbers above stay.
+	Closing,
+	ModelHistory,
+	Hardware,
 	// Other names of the modes above: the local (personal) project, the team (cooperative)
 	// project and the read-only view.
 	Local = Person,
@@ -344,6 +348,9 @@ public enum TreeNodeStatus
 	Modify,
 	Added,
 	Connected,
+	// Tested as a bit by the model tree ((State & Deleted) == Deleted), so it takes a bit above
+	// the positional values.
+	Deleted = 8,
 	// Other names of the statuses above.
 	Same = Normal,
 	Edited = Modify,
@@ -355,7 +362,7 @@ public enum TreeNodeStatus
 /// Values are powers of two for combining by OR, e.g. Bold | Error = 0x12; without [Flags],
 /// ToString of such a combination gives the number.
 /// </summary>
-public enum TreeNodeStyle
+public enum TreeNodeStyle : long
 {
 	Normal = 0,
 	Gray = 1,
@@ -387,6 +394,14 @@ public enum TreeNodeStyle
 	MarkNewAdd = 0x2000000,
 	IsUnLocked = 0x4000000,
 	DataLockIconOpacity = 0x8000000,
+	// Flags named by the model tree; the 32 bits of int ran out, so the enum is stored in a long.
+	RootNode = 0x10000000,
+	Base = 0x20000000,
+	Virt_2 = 0x40000000,
+	Style_1 = 0x80000000,
+	LineBlue = 0x100000000,
+	LineRed = 0x200000000,
+	LineGreen = 0x400000000,
 	// Other names of the flags above.
 	None = Normal,
 	Shared = Share,
@@ -423,6 +438,10 @@ public enum TreeOperate
 	RecoveryAttachPosition,
 	LOCATION_ORIGINAL,
 	AssociateOwner,
+	CreateMode,
+	Manual,
+	OperateSelf,
+	RemoveDelete,
 	// Other names of the operations above.
 	add = Add,
 	AddNew = Add,

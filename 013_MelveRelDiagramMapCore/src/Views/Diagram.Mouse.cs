@@ -472,7 +472,7 @@ public partial class Diagram
     /// Esc cancels what the pointer is doing: creation mode (the host is told through
     /// CreatingElementTypeChanged), a drag in progress and frame selection.
     /// </summary>
-    private void HitESCKey()
+    public void HitESCKey()
     {
         if (CreatingParam != null) CreatingParam = null;
         m_creatingElem = null;

@@ -594,6 +594,14 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
         }
 
         /// <summary>
+        /// 获取绑定到指定数据的所有树节点（含副本）
+        /// </summary>
+        protected List<MTreeNodeEntity> GetTreeNodeEntitiesByDataId(string dataId)
+        {
+            return AllDataSource.FindAll(o => o.DataId == dataId);
+        }
+
+        /// <summary>
         /// Top-level nodes have no parent, so a hit there returns null, the same as not found.
         /// </summary>
         protected MTreeNodeEntity FindParentNodeBy(string nodeId)

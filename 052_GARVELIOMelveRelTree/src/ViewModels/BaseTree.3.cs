@@ -188,7 +188,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                                 // eles is passed by ref and never cleared, so shapes collected for
                                 // earlier relations are visited again. Data docked on those shapes
                                 // is removed, except nested ActivityPartitions.
-                                GetTableNodeStructure(diagram, tableNode, ref eles);
+                                GetMapInnerEles(diagram, tableNode, ref eles);
                                 foreach (var itemNode in eles)
                                 {
                                     if (DataExtends.TryGetDataRelationByTarget(SingleApp.Instance().CurrentWork, itemNode.Id, out var allRelationList))

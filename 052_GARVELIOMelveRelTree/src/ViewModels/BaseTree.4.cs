@@ -531,5 +531,17 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                 CollapseNode(FocusedNodeEntity);
             }
         }
+
+        /// <summary>
+        /// 获取图中某元素内部的所有元素（按 AttachId 逐层向下），追加到 eles 中
+        /// </summary>
+        protected void GetMapInnerEles(MapSetModel map, ElementItem ele, ref List<ElementItem> eles)
+        {
+            foreach (ElementItem inner in map.ElementModels.Values.Where(o => o.AttachId == ele.Id).ToList())
+            {
+                eles.Add(inner);
+                GetMapInnerEles(map, inner, ref eles);
+            }
+        }
     }
 }

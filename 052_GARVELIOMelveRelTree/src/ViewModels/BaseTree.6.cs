@@ -1,3 +1,4 @@
+using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
@@ -231,7 +232,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
                 // the menu was built.
                 if (IsAllowPaste(data))
                 {
-                    Paste();
+                    await PasteTreeNode(data);
                 }
                 return false;
             }, Observable.Return(IsAllowPaste(data))),

@@ -529,7 +529,7 @@ namespace GARVELIO.MelveRel.Tree.Views
 
 
             //从中心数和属性窗体拖动时，table的Owner身份
-            if (TryGetPossibleOwners(SingleApp.Instance().CurrentWork, source.KindID, out List<string> strings))
+            if (CustomizationExtend.TryGetPossibleOwners(SingleApp.Instance().CurrentWork, source.KindID, out List<string> strings))
             {
                 owners.AddRange(strings);
                 if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, source.OwnerId, out DataItem tableItem))
@@ -538,10 +538,10 @@ namespace GARVELIO.MelveRel.Tree.Views
                 }
             }
             //从图形窗体拖动时，同时具有图元独有的Owner身份和图形Owner身份
-            else if (source.KindID.IsGeneralizationFrom(ToSchemaId("Diagram")))
+            else if (source.KindID.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Diagram")))
             {
                 // Diagrams are accepted only under Package- or Class-derived targets.
-                owners = new List<string> { ToSchemaId("Package"), ToSchemaId("Class") };
+                owners = new List<string> { CustomizationExtend.ToSchemaId("Package"), CustomizationExtend.ToSchemaId("Class") };
             }
             //正常情况下
             else
@@ -860,7 +860,7 @@ namespace GARVELIO.MelveRel.Tree.Views
                 if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, node.DataId, out DataItem nodeItem))
                 {
                     //注释的名称保存在属性"body"中
-                    if (nodeItem.SchemaId.IsGeneralizationFrom(ToSchemaId("Comment")))
+                    if (nodeItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Comment")))
                     {
                         nodeItem.TrySetDataPropertyValue("body", node.Name);
                     }
@@ -972,7 +972,7 @@ namespace GARVELIO.MelveRel.Tree.Views
                         _ = HyperlinkService.TryOpenHyperlinkBy(dataItem.Value);
                         return;
                     }
-                    if (dataItem.SchemaId.IsGeneralizationFrom(ToSchemaId("AttachedFile")))
+                    if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("AttachedFile")))
                     {
                         _ = AttachedFileService.TryOpenFile(dataItem);
                         return;
@@ -1010,7 +1010,7 @@ namespace GARVELIO.MelveRel.Tree.Views
                             break;
 
                         default:
-                            if (dataItem.SchemaId.IsGeneralizationFrom(ToSchemaId("Behavior")))
+                            if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Behavior")))
                             {
                                 // Behaviors open their first Grid child when one exists, and
                                 // otherwise fall through to the property form.
@@ -1024,7 +1024,7 @@ namespace GARVELIO.MelveRel.Tree.Views
                                     }
                                 }
                             }
-                            else if (dataItem.SchemaId.IsGeneralizationFrom(ToSchemaId("BehavioredClassifier")))
+                            else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("BehavioredClassifier")))
                             {
                                 // Classifiers open the first Grid under their classifierBehavior,
                                 // and otherwise fall through to the property form.
