@@ -348,9 +348,6 @@ public enum TreeNodeStatus
 	Modify,
 	Added,
 	Connected,
-	// Tested as a bit by the model tree ((State & Deleted) == Deleted), so it takes a bit above
-	// the positional values.
-	Deleted = 8,
 	// Other names of the statuses above.
 	Same = Normal,
 	Edited = Modify,

@@ -42,7 +42,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                         {
                             // Read-only nodes are restricted only while not marked Deleted; a
                             // deleted read-only node falls through to the lock check instead.
-                            if ((entity.Style & TreeNodeStyle.ReadOnly) == TreeNodeStyle.ReadOnly && (entity.State & TreeNodeStatus.Deleted) != TreeNodeStatus.Deleted)
+                            if ((entity.Style & TreeNodeStyle.ReadOnly) == TreeNodeStyle.ReadOnly && (entity.State & ProductTreeNodeState.Deleted) != ProductTreeNodeState.Deleted)
                             {
                                 // Items not in this list are disabled. Collaboration and the three
                                 // create entries stay enabled only when the user holds edit
@@ -94,7 +94,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                     {
                         if (item is MenuItem menuItem)
                         {
-                            if ((entity.Style & TreeNodeStyle.ReadOnly) == TreeNodeStyle.ReadOnly && (entity.State & TreeNodeStatus.Deleted) != TreeNodeStatus.Deleted)
+                            if ((entity.Style & TreeNodeStyle.ReadOnly) == TreeNodeStyle.ReadOnly && (entity.State & ProductTreeNodeState.Deleted) != ProductTreeNodeState.Deleted)
                             {
                                 if (menuItem.Header != "属性" && menuItem.Header != "在工程模型中定位"
                                                           && menuItem.Header != "在图表模型中定位"
