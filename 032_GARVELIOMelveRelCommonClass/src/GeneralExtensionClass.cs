@@ -18,6 +18,31 @@ namespace GARVELIO.MelveRel.CommonClass
         }
 
         /// <summary>
+        /// The whole number in the text (e.g. a geometry part "120"); a decimal ("12.5") is cut to its
+        /// whole part. Null, empty or non-numeric text gives 0.
+        /// </summary>
+        public static int StringToInt(this string value)
+        {
+            if (string.IsNullOrWhiteSpace(value))
+            {
+                return 0;
+            }
+
+            var text = value.Trim();
+            if (int.TryParse(text, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out var number))
+            {
+                return number;
+            }
+
+            if (double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var real))
+            {
+                return (int)real;
+            }
+
+            return 0;
+        }
+
+        /// <summary>
         /// Whether the text is a ';'-separated list of GUIDs (empty parts dropped), with at least one.
         /// The list holds the ids when it is, and is empty otherwise.
         /// </summary>

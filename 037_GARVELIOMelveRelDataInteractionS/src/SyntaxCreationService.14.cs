@@ -1,9 +1,6 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.Interface.Extensible;
-using MelveRel.AppFrame.UI.MessageAlert.Avalonia.Extends;
-using GARVELIO.MelveRel.DataAccess.ExtendService;
 using GARVELIO.MelveRel.UMLSyntax.SimpleClassifiers;
 using GARVELIO.MelveRel.UMLSyntax.TempClass;
 

@@ -9,9 +9,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
     using GARVELIO.MelveRel.CommonClass;
     using GARVELIO.MelveRel.DataAccess;
     using GARVELIO.MelveRel.DataCreation;
-    using GARVELIO.MelveRel.DataInfrastructureClass;
     using GARVELIO.MelveRel.DataInteraction;
-    using GARVELIO.MelveRel.DataService.DataSpecificationDataCreator;
     using GARVELIO.MelveRel.Extend;
     using GARVELIO.MelveRel.Interface.DataAccess;
     using GARVELIO.MelveRel.Language;
@@ -21,22 +19,14 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
     using GARVELIO.MelveRel.UMLSyntax.StateMachines;
     using GARVELIO.MelveRel.UMLSyntax.Actions;
     using GARVELIO.MelveRel.UMLSyntax.Activities;
-    using GARVELIO.MelveRel.UMLSyntax.Communications;
-    using GARVELIO.MelveRel.UMLSyntax.CompositeStructures;
-    using GARVELIO.MelveRel.UMLSyntax.Constructs;
     using GARVELIO.MelveRel.UMLSyntax.Deployments;
-    using GARVELIO.MelveRel.UMLSyntax.FundamentalStructures;
     using GARVELIO.MelveRel.UMLSyntax.Interactions;
-    using GARVELIO.MelveRel.UMLSyntax.ModelFlows;
     using GARVELIO.MelveRel.UMLSyntax.Packages;
-    using GARVELIO.MelveRel.UMLSyntax.Profiles;
     using GARVELIO.MelveRel.UMLSyntax.SimpleClassifiers;
-    using GARVELIO.MelveRel.UMLSyntax.StructuredActivities;
     using GARVELIO.MelveRel.UMLSyntax.TempClass;
     using GARVELIO.MelveRel.UMLSyntax.UseCases;
     using GARVELIO.MelveRel.UMLSyntax.Classification;
     using GARVELIO.MelveRel.Interface;
-    using MelveRel.AppFrame.UI.FactoryType;
     using MelveRel.DiagramMap.GarleRen;
 
 

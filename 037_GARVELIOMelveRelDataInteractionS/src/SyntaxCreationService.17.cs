@@ -14,23 +14,14 @@ using GARVELIO.MelveRel.Language;
 using GARVELIO.MelveRel.UMLParser.MDElement;
 using GARVELIO.MelveRel.UMLSyntax;
 using GARVELIO.MelveRel.UMLSyntax.Additional;
-using GARVELIO.MelveRel.UMLSyntax.Behavior;
-using GARVELIO.MelveRel.UMLSyntax.BehaviorState;
-using GARVELIO.MelveRel.UMLSyntax.BehaviorStateService;
-using GARVELIO.MelveRel.UMLSyntax.Built_inDataTypes;
 using GARVELIO.MelveRel.UMLSyntax.Classification;
-using GARVELIO.MelveRel.UMLSyntax.CommonBehaviorService;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
-using GARVELIO.MelveRel.UMLSyntax.InvalidationCause;
-using GARVELIO.MelveRel.UMLSyntax.Profiles;
 using MelveRel.DiagramMap.GarleRen;
 using Avalonia.Controls;
 using System.Reflection;
 using MelveRel.AppFrame.Core;
 using MelveRel.DiagramMap.Core;
-using MelveRel.DiagramMap.GarleRen.Authoring.Runtime;
 using System.Xml.Serialization;
-using MelveRel.DiagramMap.Core.Json;
 
 namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
 {
@@ -194,21 +185,21 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             {
                 if (visibility.Value == "public")
                 {
-                    return VisibilityKind.Public;
+                    return VisibilityKind.public_;
                 }
                 else if (visibility.Value == "protected")
                 {
-                    return VisibilityKind.Protected;
+                    return VisibilityKind.protected_;
                 }
                 else if (visibility.Value == "package")
                 {
-                    return VisibilityKind.Package;
+                    return VisibilityKind.package_;
                 }
-                return VisibilityKind.Private;
+                return VisibilityKind.private_;
             }
             else
             {
-                return VisibilityKind.Private;
+                return VisibilityKind.private_;
             }
         }
         /// <summary>
@@ -222,11 +213,11 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             {
                 if (direction.Value == "in")
                 {
-                    return ParameterDirectionKind.In;
+                    return ParameterDirectionKind.in_;
                 }
                 else if (direction.Value == "out")
                 {
-                    return ParameterDirectionKind.Out;
+                    return ParameterDirectionKind.out_;
                 }
                 else if (direction.Value == "inout")
                 {
@@ -234,11 +225,11 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                 }
                 // A missing direction counts as In, but any value present other than in, out or
                 // inout counts as Return.
-                return ParameterDirectionKind.Return;
+                return ParameterDirectionKind.return_;
             }
             else
             {
-                return ParameterDirectionKind.In;
+                return ParameterDirectionKind.in_;
             }
         }
 

@@ -6,8 +6,6 @@ using GARVELIO.MelveRel.UMLSyntax.StateMachines;
 using System.Xml;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.UMLParser.MDElement;
-using GARVELIO.MelveRel.Interface.ElementFormatter;
-using GARVELIO.MelveRel.Interface.ElementFormatter.Common;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using GARVELIO.MelveRel.CommonClass;

@@ -1,7 +1,6 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using MelveRel.DiagramMap.GarleRen.SyntaxGenerateMap;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -12,14 +11,9 @@ using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataInteraction.ImportXmi;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.UMLParser.MDElement;
-using GARVELIO.MelveRel.UMLParser.MDElement.MDExtendAttributes;
 using GARVELIO.MelveRel.UMLSyntax.Additional;
 using GARVELIO.MelveRel.UMLSyntax.BaseObject;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
-using GARVELIO.MelveRel.UMLSyntax.Diagram;
-using GARVELIO.MelveRel.UMLSyntax.DiagramCommonStructure;
-using GARVELIO.MelveRel.UMLSyntax.DiagramCommonStructure.Fragment;
-using GARVELIO.MelveRel.UMLSyntax.DiagramCommonStructure.Interaction;
 
 namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
 {

@@ -1,7 +1,6 @@
 using MelveRel.AppFrame.Interface;
 using System.IO;
 using System.Xml;
-using MelveRel.AppFrame.Interface.Snap;
 using System.Linq;
 using MelveRel.AppFrame.Core;
 using System;
@@ -18,11 +17,7 @@ using GARVELIO.MelveRel.UMLParser;
 using MelveRel.AppFrame.Core.Extends;
 using GARVELIO.MelveRel.UMLSyntax.UseCases;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
-using GARVELIO.MelveRel.UMLSyntax.ActVertex;
 using GARVELIO.MelveRel.UMLSyntax.Interactions;
-using GARVELIO.MelveRel.UMLSyntax.CompStructures;
-using GARVELIO.MelveRel.UMLSyntax.SimpleTime.TimingDiagram;
-using GARVELIO.MelveRel.CommonClass.CreateOrUpdateFromArtModel;
 using GARVELIO.MelveRel.ConfigurationCache;
 
 

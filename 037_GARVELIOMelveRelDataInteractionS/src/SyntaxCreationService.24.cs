@@ -251,7 +251,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                 // "observation" holds ids separated by ';'. Each id that resolves adds one
                 // observation, in list order, and ids that do not resolve are skipped. For
                 // example, "a;b;x" with x unknown adds two.
-                List<string> strList = observationProperty.Value.ToListBySplit(';');
+                List<string> strList = observationProperty.Value.ToListBySplit(';').ToList();
                 foreach (var str in strList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, str, out DataItem observationItem))
@@ -835,7 +835,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             {
                 // "operand" holds ids separated by ';'. Operands are added in list order and ids
                 // that do not resolve are dropped, so there can be fewer operands than listed ids.
-                List<string> strList = dataProperty.Value.ToListBySplit(';');
+                List<string> strList = dataProperty.Value.ToListBySplit(';').ToList();
                 foreach (var str in strList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, str, out DataItem temDataItem))

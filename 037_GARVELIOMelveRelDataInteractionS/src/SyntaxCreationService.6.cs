@@ -5,7 +5,6 @@ using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.UMLSyntax.UseCases;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
 using GARVELIO.MelveRel.UMLSyntax;
-using GARVELIO.MelveRel.UMLSyntax.BehavioralFeatures.Operations;
 namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
 {
     public partial class SyntaxCreationService

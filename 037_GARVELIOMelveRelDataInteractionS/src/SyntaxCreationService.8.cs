@@ -1,24 +1,13 @@
 using System.Text.Json;
-using GARVELIO.MelveRel.DataInteraction.Common;
-using GARVELIO.MelveRel.Common;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.DataInteraction.SyntaxCreation;
-using GARVELIO.MelveRel.UMLParser.InformationExtractor;
 using GARVELIO.MelveRel.UMLSyntax;
-using GARVELIO.MelveRel.UMLSyntax.BaseData;
 using GARVELIO.MelveRel.UMLSyntax.BaseObject;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
-using GARVELIO.MelveRel.UMLSyntax.ComplementaryMechanism;
-using GARVELIO.MelveRel.UMLSyntax.CompositeStructures;
-using GARVELIO.MelveRel.UMLSyntax.Profiles;
-using GARVELIO.MelveRel.UMLSyntax.Simple_Classes;
 using GARVELIO.MelveRel.UMLSyntax.TempClass;
 using GARVELIO.MelveRel.UMLSyntax.UseCases;
 using MelveRel.AppFrame.Interface;
-using IDataService = MelveRel.AppFrame.Interface.IDataService;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.CommonClass.Const;
-using GARVELIO.MelveRel.Extension.Extensions;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 

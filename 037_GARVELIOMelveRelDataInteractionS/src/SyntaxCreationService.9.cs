@@ -5,12 +5,7 @@ using MelveRel.AppFrame.Interface;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.UMLSyntax.BaseObject;
 using GARVELIO.MelveRel.UMLSyntax.Classification;
-using GARVELIO.MelveRel.UMLSyntax.CommonBehaviors;
-using GARVELIO.MelveRel.UMLSyntax.CommonClass;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
-using GARVELIO.MelveRel.UMLSyntax.Components;
-using GARVELIO.MelveRel.UMLSyntax.InternalStructures;
-using GARVELIO.MelveRel.UMLSyntax.M2Class;
 using GARVELIO.MelveRel.UMLSyntax.StateMachines;
 using GARVELIO.MelveRel.UMLSyntax.TempClass;
 

@@ -4,8 +4,6 @@ using MelveRel.AppFrame.Interface;
 
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Extend;
-using GARVELIO.MelveRel.UMLSyntax.BehavioralFeatures;
-using GARVELIO.MelveRel.UMLSyntax.BehavioralFeatures.Operations;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
 using GARVELIO.MelveRel.UMLSyntax.Classification;
 using GARVELIO.MelveRel.UMLSyntax.StructuredClassifiers;
@@ -92,7 +90,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                 // An id that does not resolve in the current work is skipped without error, so the
                 // classifier can end up with fewer generals than ids listed. Duplicate ids are not
                 // filtered, and each one reaches addGeneral.
-                List<string> generalIdList = GeneralExtensionClass.ToListBySplit(valueText);
+                List<string> generalIdList = GeneralExtensionClass.ToListBySplit(valueText).ToList();
                 foreach (string generalId in generalIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, generalId, out DataItem generalDataItem))
@@ -109,7 +107,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // ids under both keys, and each list is processed on its own.
             if (TryGetPropertyDataByDataSpecification(dataItem, "generalization", out string valueText1))
             {
-                List<string> generalizationIdList = GeneralExtensionClass.ToListBySplit(valueText1);
+                List<string> generalizationIdList = GeneralExtensionClass.ToListBySplit(valueText1).ToList();
                 foreach (string generalizationId in generalizationIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, generalizationId, out DataItem generalizationDataItem))
@@ -126,7 +124,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // generals resolved above.
             if (TryGetPropertyDataByDataSpecification(dataItem, "inheritedMember", out string valueText2))
             {
-                List<string> inheritedMemberIdList = GeneralExtensionClass.ToListBySplit(valueText2);
+                List<string> inheritedMemberIdList = GeneralExtensionClass.ToListBySplit(valueText2).ToList();
                 foreach (string inheritedMemberId in inheritedMemberIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, inheritedMemberId, out DataItem inheritedMemberDataItem))
@@ -172,9 +170,8 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             }
             if (ExtendMethodService.TryGetDataProperty(dataItem, "redefinedClassifier", out DataProperty? redefinedClassifierProperty))
             {
-                // This list is split on ';' explicitly, while general, generalization, member and
-                // the other lists use ToListBySplit's default separator. A value written with
-                // another separator stays one id and then fails the lookup.
+                // This list names ';' explicitly; general, generalization, member and the other
+                // lists use ToListBySplit's default separator, which is also ';'.
                 foreach (string classifierId in GeneralExtensionClass.ToListBySplit(redefinedClassifierProperty.Value, ";").ToList())
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, classifierId, out DataItem classifierDataItem))
@@ -227,7 +224,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             }
             if (ExtendMethodService.TryGetDataProperty(dataItem, "useCase", out DataProperty? useCaseProperty))
             {
-                List<string> useCaseIdList = GeneralExtensionClass.ToListBySplit(useCaseProperty.Value);
+                List<string> useCaseIdList = GeneralExtensionClass.ToListBySplit(useCaseProperty.Value).ToList();
                 foreach (string useCaseId in useCaseIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, useCaseId, out DataItem useCaseDataItem))
@@ -242,7 +239,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             }
             if (TryGetPropertyDataByDataSpecification(dataItem, "templateBinding", out string valueText4))
             {
-                List<string> templateBindingIdList = GeneralExtensionClass.ToListBySplit(valueText4);
+                List<string> templateBindingIdList = GeneralExtensionClass.ToListBySplit(valueText4).ToList();
                 foreach (string templateBindingId in templateBindingIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, templateBindingId, out DataItem templateBindingDataItem))
@@ -261,7 +258,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // the owned children further down is added through both paths.
             if (TryGetPropertyDataByDataSpecification(dataItem, "member", out string valueText5))
             {
-                List<string> memberIdList = GeneralExtensionClass.ToListBySplit(valueText5);
+                List<string> memberIdList = GeneralExtensionClass.ToListBySplit(valueText5).ToList();
                 foreach (string memberId in memberIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, memberId, out DataItem memberDataItem))
@@ -306,7 +303,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // in the current work, and ids that do not resolve are dropped.
             if (TryGetPropertyDataByDataSpecification(dataItem, "elementImport", out string valueText6))
             {
-                List<string> elementImportIdList = GeneralExtensionClass.ToListBySplit(valueText6);
+                List<string> elementImportIdList = GeneralExtensionClass.ToListBySplit(valueText6).ToList();
                 foreach (string elementImportId in elementImportIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, elementImportId, out DataItem elementImportDataItem))
@@ -321,7 +318,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             }
             if (TryGetPropertyDataByDataSpecification(dataItem, "packageImport", out string valueText7))
             {
-                List<string> packageImportIdList = GeneralExtensionClass.ToListBySplit(valueText7);
+                List<string> packageImportIdList = GeneralExtensionClass.ToListBySplit(valueText7).ToList();
                 foreach (string packageImportId in packageImportIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, packageImportId, out DataItem packageImportDataItem))
@@ -560,9 +557,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             }
             if (ExtendMethodService.TryGetDataProperty(dataItem, "redefinedElement", out DataProperty? redefinedElementProperty))
             {
-                // These ids use ToListBySplit's default separator, not ';' as redefinedClassifier
-                // and redefinedProperty do.
-                List<string> redefinedElementIdList = GeneralExtensionClass.ToListBySplit(redefinedElementProperty.Value);
+                // These ids use ToListBySplit's default separator, ';', the same one that
+                // redefinedClassifier and redefinedProperty name explicitly.
+                List<string> redefinedElementIdList = GeneralExtensionClass.ToListBySplit(redefinedElementProperty.Value).ToList();
                 foreach (string redefinedElementId in redefinedElementIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, redefinedElementId, out DataItem redefinedElementDataItem))
@@ -579,7 +576,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // the referenced record has.
             if (ExtendMethodService.TryGetDataProperty(dataItem, "redefinitionContext", out DataProperty? redefinitionContextProperty))
             {
-                List<string> redefinitionContextIdList = GeneralExtensionClass.ToListBySplit(redefinitionContextProperty.Value);
+                List<string> redefinitionContextIdList = GeneralExtensionClass.ToListBySplit(redefinitionContextProperty.Value).ToList();
                 foreach (string redefinitionContextId in redefinitionContextIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, redefinitionContextId, out DataItem redefinitionContextDataItem))

@@ -5,7 +5,6 @@ using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.UMLSyntax.Classification;
-using GARVELIO.MelveRel.UMLSyntax.Types;
 using GARVELIO.MelveRel.UMLSyntax.Values;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
 using GARVELIO.MelveRel.UMLSyntax.StructuredClassifiers;

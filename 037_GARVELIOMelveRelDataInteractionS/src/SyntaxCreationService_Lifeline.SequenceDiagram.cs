@@ -11,14 +11,12 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.Core;
 using MelveRel.DiagramMap.Core;
 using MelveRel.DiagramMap.Core.Interface;
-using GARVELIO.MelveRel.UMLParser.UMLSyntaxClass;
 using static GARVELIO.MelveRel.UMLParser.MDElement.MDElement;
 using GARVELIO.MelveRel.UMLSyntax;
 using MelveRel.AppFrame.Core.Extends;
 using System.Linq;
 using MelveRel.AppFrame.UI;
 using Avalonia;
-using static GARVELIO.MelveRel.CommonClass.ModelConstants;
 
 #endregion
 

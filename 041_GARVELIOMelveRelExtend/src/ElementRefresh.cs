@@ -204,7 +204,12 @@ namespace GARVELIO.MelveRel.Extend
         SpecialProperty = 0x100018,
         StereotypeCaption = 0x100019,
         刷新连接点文本 = 0x10001A,
-        连接点图形 = 0x10001B
+        连接点图形 = 0x10001B,
+
+        // Commands named by the property part's style triggers.
+        Element = 0x10001C,
+        Value = 0x10001D,
+        Child = 0x10001E
     }
 
     /// <summary>
@@ -262,6 +267,8 @@ namespace GARVELIO.MelveRel.Extend
         强制刷新 = 2007,
         LayOutRelGeneProp = 2008,
         REFRESH_COMPARTMENT = 2009,
-        TEXT = 2010
+        TEXT = 2010,
+        // Named by the property part's line style trigger.
+        ShowContent = 2011
     }
 }

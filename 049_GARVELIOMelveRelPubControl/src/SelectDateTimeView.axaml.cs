@@ -1,4 +1,3 @@
-using MelveRel.AppFrame.Core.Attributes;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;

@@ -3,7 +3,6 @@ using Avalonia.Interactivity;
 using Avalonia.ReactiveUI;
 using Ursa.Controls;
 using GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel;
-using GARVELIO.MelveRel.PubControl.CreateWizard.CreateViews;
 
 namespace GARVELIO.MelveRel.PubControl;
 

@@ -372,6 +372,12 @@ namespace MelveRel.DiagramMap.Core.Common
         Removed = 22,
         StandardOnly = 23,
         Text = 24,
+        // Other names used by the property part's style triggers.
+        HideAll = DoNotDisplay,
+        ShowFree = TextOnly,
+        TextAndIcon = IconAndText,
+        NoteAndText = ShapeImageAndText,
+        NoteOnly = ShapeImage,
     }
 
     /// <summary>

@@ -307,6 +307,9 @@ namespace MelveRel.DiagramMap.Core.Common
         Orthogonal = 15,
         RECTANGULAR = 16,
         StraightLineGroup = 17,
+        // Other names used by the property part's line style trigger ("折线" and the default path style).
+        Broken = Polyline,
+        Polygon = Rectangular,
     }
 
     /// <summary>

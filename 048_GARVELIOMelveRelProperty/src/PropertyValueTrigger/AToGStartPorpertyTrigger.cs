@@ -1,5 +1,4 @@
 using MelveRel.AppFrame.Core;
-using MelveRel.AppFrame.Core.Common;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Common;
@@ -10,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using GARVELIO.MelveRel.Application.ICWBusinessModel.Aplications.LineOfResponsibilities.Extends;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.DataAccess;
@@ -1064,7 +1062,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
             ProductTreeServiceProxyer.Instance().RefreshTreeNodeName(dataItem);
         }
 
-        private MelveRel.DiagramMap.Core.Interface.IElement GetClssShapeByAssociationClass(DataItem dataItem)
+        private global::MelveRel.DiagramMap.Core.Interface.IElement GetClssShapeByAssociationClass(DataItem dataItem)
         {
             if (dataItem.TryGetAllElementItems(out var elements))
             {

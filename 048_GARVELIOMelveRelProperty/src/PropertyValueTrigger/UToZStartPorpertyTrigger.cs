@@ -7,7 +7,6 @@ using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;
-using GARVELIO.MelveRel.Property.PropertyValueTriggerInterface;
 
 namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
 {

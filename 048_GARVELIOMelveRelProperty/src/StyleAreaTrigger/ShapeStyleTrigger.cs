@@ -11,7 +11,6 @@ using GARVELIO.MelveRel.Extend;
 using System;
 using System.Collections.Generic;
 using Avalonia;
-using GARVELIO.MelveRel.Modelib.Common;
 
 namespace GARVELIO.MelveRel.Property.StyleAreaTrigger;
 public class ShapeStyleTrigger : BaseStyleTrigger {
@@ -214,7 +213,7 @@ public class ShapeStyleTrigger : BaseStyleTrigger {
                 // repeated changes do not duplicate entries. Failing children are sent a Remove
                 // whether or not they are currently shown.
                 case "ShowMember":
-                    if (ele is MelveRel.DiagramMap.Core.Model.Shape.ShapeMeta meta &&
+                    if (ele is global::MelveRel.DiagramMap.Core.Model.Shape.ShapeMeta meta &&
                         ele.TryGetDataItem(out var metaDataItem) &&
                         ele.TryGetElementItem(out var elementItem) &&
                         SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(metaDataItem.Id, out var childDataItems))

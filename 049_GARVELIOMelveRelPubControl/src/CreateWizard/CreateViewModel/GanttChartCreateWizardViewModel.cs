@@ -7,10 +7,8 @@ using System.Collections.Generic;
 using System.Linq;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Interface;
-using GARVELIO.MelveRel.Interface.SystemUIManage;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.PubControl.Views;
-using static MelveRel.AppFrame.Core.MelveRelValue;
 
 namespace GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel
 {

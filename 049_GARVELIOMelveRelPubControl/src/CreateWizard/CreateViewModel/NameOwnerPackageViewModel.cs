@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.PubControl.Views;
-using static MelveRel.AppFrame.Core.MelveRelValue;
 
 namespace GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel
 {

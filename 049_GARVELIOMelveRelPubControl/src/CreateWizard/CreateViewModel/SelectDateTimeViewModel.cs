@@ -10,7 +10,7 @@ using MelveRel.AppFrame.UI.ViewModels;
 using Avalonia.Controls;
 using ReactiveUI;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.CommonClass.Interface;
+using ViewModelBase = GARVELIO.MelveRel.Interface.ViewModelBase;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;

@@ -2,16 +2,13 @@ using System.ComponentModel.DataAnnotations;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.UI.AttachedProperties;
 using MelveRel.AppFrame.UI.ViewModels;
-using MelveRel.DiagramMap.Core.Enums;
 using Avalonia.Threading;
 using Newtonsoft.Json.Linq;
 using Serilog;
 using System.Net.Http;
 using System.Text.Encodings.Web;
 using System.Text.Json;
-using GARVELIO.MelveRel.Common.Extend;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataInteraction.SyntaxCreation;
@@ -30,12 +27,10 @@ using GARVELIO.MelveRel.UMLSyntax.Packages;
 using GARVELIO.MelveRel.UMLSyntax.SimpleClassifiers;
 using GARVELIO.MelveRel.UMLSyntax.StructuredClassifiers;
 using GARVELIO.MelveRel.UMLSyntax.Values;
-using StereotypeNode = GARVELIO.MelveRel.UMLParser.MDElement.StereotypeNode;
 using UMLAssociation = GARVELIO.MelveRel.UMLSyntax.StructuredClassifiers.Association;
 using UMLClass = GARVELIO.MelveRel.UMLSyntax.StructuredClassifiers.Class_;
 using UMLComment = GARVELIO.MelveRel.UMLSyntax.CommonStructure.Comment;
 using UMLDataType = GARVELIO.MelveRel.UMLSyntax.SimpleClassifiers.DataType;
-using UMLDependency = GARVELIO.MelveRel.UMLSyntax.Dependencies.Dependency;
 using UMLProperty = GARVELIO.MelveRel.UMLSyntax.Classification.Property;
 using UMLSignal = GARVELIO.MelveRel.UMLSyntax.SimpleClassifiers.Signal;
 
@@ -1325,16 +1320,16 @@ public class SelectedXmiExportService
         switch (visibilityValue)
         {
             case "public":
-                element.setVisibility(VisibilityKind.@public);
+                element.setVisibility(VisibilityKind.public_);
                 break;
             case "protected":
-                element.setVisibility(VisibilityKind.@protected);
+                element.setVisibility(VisibilityKind.protected_);
                 break;
             case "package":
                 element.setVisibility(VisibilityKind.package);
                 break;
             case "private":
-                element.setVisibility(VisibilityKind.@private);
+                element.setVisibility(VisibilityKind.private_);
                 break;
             default: return;
         }
@@ -1586,11 +1581,11 @@ public class SelectedXmiExportService
             // Any direction other than in, out or inout is written as return.
             if (direction.Value == "in")
             {
-                parameter.direction = ParameterDirectionKind.@in;
+                parameter.direction = ParameterDirectionKind.in_;
             }
             else if (direction.Value == "out")
             {
-                parameter.direction = ParameterDirectionKind.@out;
+                parameter.direction = ParameterDirectionKind.out_;
             }
             else if (direction.Value == "inout")
             {
@@ -1598,7 +1593,7 @@ public class SelectedXmiExportService
             }
             else
             {
-                parameter.direction = ParameterDirectionKind.@return;
+                parameter.direction = ParameterDirectionKind.return_;
             }
         }
 
