@@ -15,5 +15,10 @@ namespace MelveRel.AppFrame.Interface
         /// 建议值：the specification lists values the editor suggests.
         /// </summary>
         public const int EditorSpec = (int)PurposeType.SuggestedValue;
+
+        /// <summary>
+        /// 控制选择项：the specification only fills a control's choices and is not stored.
+        /// </summary>
+        public const int ShowControlSpecPurpose = (int)PurposeType.ControlFilling;
     }
 }

@@ -181,7 +181,16 @@ namespace GARVELIO.MelveRel.CommonClass
         NumberProperty, // 数值属性
         BooleanProperty, // 布尔属性
         ChoiceProperty,//选项属性
-        ElementProperty //节点属性
+        ElementProperty, //节点属性
+        // Value kinds of legend property tests, appended so the numbers above stay.
+        default_,
+        integer_real,
+        boolean,
+        combo_box,
+        single_choice_box,
+        multiple_choice_and_table,
+        Diagram,
+        ID
     }
 
     public enum ElementConditionType
@@ -256,6 +265,7 @@ namespace GARVELIO.MelveRel.CommonClass
         PSM,//PSM
         RSM,//RSM
         VSM,//VSM
+        ActiveDomainPropertyTreeNode,//活动域属性树节点
         // Other names of the kinds above.
         Unkown = None,
         暂无 = None,

@@ -334,7 +334,10 @@ public enum TaggedValueStyle
 	InLine,
 	// Other names of the styles above.
 	OnHead = InHeader,
-	OnCompartment = InCompartment
+	OnCompartment = InCompartment,
+	// Names used by the property grid editor: the comment style, and a style of its own.
+	ElementTaggedValue = Comment,
+	ProductTaggedValue = 7
 }
 
 public enum TreeNodeStatus
@@ -443,6 +446,7 @@ public enum TreeOperate
 	add = Add,
 	AddNew = Add,
 	AddNode = Add,
+	AddTree = Add,
 	AddChild = Add,
 	ADD_CHILD = Add,
 	NewNode = Add,

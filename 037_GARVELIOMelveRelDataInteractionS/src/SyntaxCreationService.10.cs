@@ -16,7 +16,7 @@ using System.Collections.Generic;
 using System.Text.Json;
 using Type = GARVELIO.MelveRel.UMLSyntax.CommonStructure.Type;
 using UMLSyntaxMissingType = GARVELIO.MelveRel.UMLSyntax.TempClass.TEMPTypedElement;
-using StructuralFeature = GARVELIO.MelveRel.UMLSyntax.CommonStructure.StructuralFeature;
+using StructuralFeature = GARVELIO.MelveRel.UMLSyntax.Classification.StructuralFeature;
 
 namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
 {

@@ -1,8 +1,8 @@
 namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
 {
-    using MelveRel.AppFrame.Core;
-    using MelveRel.AppFrame.Core.Extends;
-    using MelveRel.AppFrame.Interface;
+    using global::MelveRel.AppFrame.Core;
+    using global::MelveRel.AppFrame.Core.Extends;
+    using global::MelveRel.AppFrame.Interface;
     using System.ComponentModel;
     using System.Linq;
     using System.Xml.Serialization;
@@ -27,7 +27,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
     using GARVELIO.MelveRel.UMLSyntax.UseCases;
     using GARVELIO.MelveRel.UMLSyntax.Classification;
     using GARVELIO.MelveRel.Interface;
-    using MelveRel.DiagramMap.GarleRen;
+    using global::MelveRel.DiagramMap.GarleRen;
 
 
 

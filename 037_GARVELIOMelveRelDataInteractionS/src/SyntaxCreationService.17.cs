@@ -75,7 +75,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                                 var stereotype = SingleApp.Instance().CurrentWork.SchemaMode.SchemaDatas.Find(o => o.Id == sterId);
                                 if (stereotype is not null)
                                 {
-                                    switch (stereotype.Origin)
+                                    switch ((SchemaOrigin)stereotype.Origin)
                                     {
                                         case SchemaOrigin.OMG_SysML://sysml
                                             //SysML - additional stereotypes是指用于UAF模型的sysml图解类型，名称都需要加上UAF_additional前缀与原sysml构造型做区分
@@ -221,7 +221,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                 }
                 else if (direction.Value == "inout")
                 {
-                    return ParameterDirectionKind.Inout;
+                    return ParameterDirectionKind.inout;
                 }
                 // A missing direction counts as In, but any value present other than in, out or
                 // inout counts as Return.

@@ -562,7 +562,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             return diagram;
         }
 
-        private void AddMDElementToList(UMLParser.MDElement.MDElement element, string parentId)
+        private void AddMDElementToList(UMLParser.MDElement.MDElement element, string parentId = null)
         {
             // The first element with a given id wins. A later element with the same id is dropped,
             // and its parentId is never stored.

@@ -22,7 +22,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
         {
             // ConsiderIgnoreFragment is tested before any CombinedFragment work, so items of that
             // schema get the subtype and skip the covered-lifeline step below.
-            if (dataItem.IsGeneralizationFrom("ConsiderIgnoreFragment".ToSchemaId(), false))
+            if (dataItem.SchemaId.IsGeneralizationFrom("ConsiderIgnoreFragment".ToSchemaId(), false))
                 return CreateConsiderIgnoreFragment(dataItem, isSimple);
 
             CombinedFragment combinedFragment = new();
@@ -168,20 +168,20 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // more than one kind is built as the earliest one. Interaction is routed through the
             // temp wrapper. Anything that matches none of the checks falls through to
             // StateInvariant.
-            if (dataItem.IsGeneralizationFrom("Interaction".ToSchemaId(), false))
+            if (dataItem.SchemaId.IsGeneralizationFrom("Interaction".ToSchemaId(), false))
                 return CreateTempInteractionForInteractionFragment(dataItem, isSimple);
 
-            if (dataItem.IsGeneralizationFrom("CombinedFragment".ToSchemaId(), false))
+            if (dataItem.SchemaId.IsGeneralizationFrom("CombinedFragment".ToSchemaId(), false))
                 return CreateCombinedFragment(dataItem, isSimple);
-            if (dataItem.IsGeneralizationFrom("Continuation".ToSchemaId(), false))
+            if (dataItem.SchemaId.IsGeneralizationFrom("Continuation".ToSchemaId(), false))
                 return CreateContinuation(dataItem, isSimple);
-            if (dataItem.IsGeneralizationFrom("ExecutionSpecification".ToSchemaId(), false))
+            if (dataItem.SchemaId.IsGeneralizationFrom("ExecutionSpecification".ToSchemaId(), false))
                 return CreateExecutionSpecification(dataItem, isSimple);
-            if (dataItem.IsGeneralizationFrom("InteractionOperand".ToSchemaId(), false))
+            if (dataItem.SchemaId.IsGeneralizationFrom("InteractionOperand".ToSchemaId(), false))
                 return CreateInteractionOperand(dataItem, isSimple);
-            if (dataItem.IsGeneralizationFrom("InteractionUse".ToSchemaId(), false))
+            if (dataItem.SchemaId.IsGeneralizationFrom("InteractionUse".ToSchemaId(), false))
                 return CreateInteractionUse(dataItem, isSimple);
-            if (dataItem.IsGeneralizationFrom("OccurrenceSpecification".ToSchemaId(), false))
+            if (dataItem.SchemaId.IsGeneralizationFrom("OccurrenceSpecification".ToSchemaId(), false))
                 return CreateOccurrenceSpecification(dataItem, isSimple);
 
             return CreateStateInvariant(dataItem, isSimple);
@@ -239,7 +239,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
         {
             // ActionExecutionSpecification is the only subtype tested. Every other item becomes a
             // BehaviorExecutionSpecification.
-            if (dataItem.IsGeneralizationFrom("ActionExecutionSpecification".ToSchemaId(), false))
+            if (dataItem.SchemaId.IsGeneralizationFrom("ActionExecutionSpecification".ToSchemaId(), false))
                 return CreateActionExecutionSpecification(dataItem, isSimple);
 
             return CreateBehaviorExecutionSpecification(dataItem, isSimple);
@@ -346,7 +346,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             {
                 foreach (var item in list)
                 {
-                    if (item.IsGeneralizationFrom("Action".ToSchemaId(), false))
+                    if (item.SchemaId.IsGeneralizationFrom("Action".ToSchemaId(), false))
                     {
                         Action_ action = CreateAction(item, true);
                         if (IsNotNullNodeElement(action))
@@ -354,7 +354,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                             interaction.addAction(action);
                         }
                     }
-                    if (item.IsGeneralizationFrom("Gate".ToSchemaId(), false))
+                    if (item.SchemaId.IsGeneralizationFrom("Gate".ToSchemaId(), false))
                     {
                         Gate formalGate = CreateGate(item, true);
                         if (IsNotNullNodeElement(formalGate))
@@ -362,7 +362,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                             interaction.addFormalGate(formalGate);
                         }
                     }
-                    if (item.IsGeneralizationFrom("Lifeline".ToSchemaId(), false))
+                    if (item.SchemaId.IsGeneralizationFrom("Lifeline".ToSchemaId(), false))
                     {
                         Lifeline lifeline = CreateLifeline(item, false);
                         if (IsNotNullNodeElement(lifeline))
@@ -370,7 +370,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                             interaction.addLifeline(lifeline);
                         }
                     }
-                    if (item.IsGeneralizationFrom("Message".ToSchemaId(), false))
+                    if (item.SchemaId.IsGeneralizationFrom("Message".ToSchemaId(), false))
                     {
                         Message message = CreateMessage(item);
                         if (IsNotNullNodeElement(message))
@@ -488,7 +488,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             {
                 foreach (var item in list)
                 {
-                    if (item.IsGeneralizationFrom("InteractionFragment".ToSchemaId(), false))
+                    if (item.SchemaId.IsGeneralizationFrom("InteractionFragment".ToSchemaId(), false))
                     {
                         InteractionFragment ownedElement = CreateInteractionFragment(item);
                         if (IsNotNullNodeElement(ownedElement))
@@ -546,7 +546,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
         {
             // PartDecomposition is tested first so it gets its own type. Every other item becomes
             // a plain InteractionUse.
-            if (dataItem.IsGeneralizationFrom("PartDecomposition".ToSchemaId(), false))
+            if (dataItem.SchemaId.IsGeneralizationFrom("PartDecomposition".ToSchemaId(), false))
                 return CreatePartDecomposition(dataItem, isSimple);
 
             GARVELIO.MelveRel.UMLSyntax.Interactions.InteractionUse interactionUse = new();

@@ -17,7 +17,6 @@ using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
 using GARVELIO.MelveRel.UMLSyntax.Interactions;
 using GARVELIO.MelveRel.UMLSyntax.Packages;
 using GARVELIO.MelveRel.UMLSyntax.StructuredClassifiers;
-using static Org.BouncyCastle.Crypto.Engines.SM2Engine;
 using MelveRel.AppFrame.Core;
 
 namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation

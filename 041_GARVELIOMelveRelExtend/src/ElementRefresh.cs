@@ -209,7 +209,9 @@ namespace GARVELIO.MelveRel.Extend
         // Commands named by the property part's style triggers.
         Element = 0x10001C,
         Value = 0x10001D,
-        Child = 0x10001E
+        Child = 0x10001E,
+        // Named by the property grid editor.
+        ProductTaggedValue = 0x10001F
     }
 
     /// <summary>
@@ -269,6 +271,8 @@ namespace GARVELIO.MelveRel.Extend
         REFRESH_COMPARTMENT = 2009,
         TEXT = 2010,
         // Named by the property part's line style trigger.
-        ShowContent = 2011
+        ShowContent = 2011,
+        // Named by the property grid editor.
+        ChangeProductTaggedValue = 2012
     }
 }

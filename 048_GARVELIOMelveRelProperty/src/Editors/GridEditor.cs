@@ -1,8 +1,5 @@
 using Ursa.Controls;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.FormControl;
-using MelveRel.AppFrame.FormControl.Commom;
-using MelveRel.AppFrame.FormControl.Properties;
 using MelveRel.AppFrame.Interface;
 using ReactiveUI;
 using System;
@@ -24,7 +21,6 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Modelib;
-using GARVELIO.MelveRel.Property.DataUpdate;
 using GARVELIO.MelveRel.Property.PropertyValueTrigger;
 using GARVELIO.MelveRel.Property.ViewModels;
 

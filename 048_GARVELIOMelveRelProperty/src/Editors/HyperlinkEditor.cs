@@ -1,6 +1,3 @@
-using MelveRel.AppFrame.FormControl;
-using MelveRel.AppFrame.FormControl.Commom;
-using MelveRel.AppFrame.FormControl.Dialog;
 using MelveRel.AppFrame.Interface;
 using ReactiveUI;
 using System;

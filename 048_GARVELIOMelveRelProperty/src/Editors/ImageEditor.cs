@@ -9,7 +9,6 @@ using Avalonia.Media;
 using System.Collections.Generic;
 using System.IO;
 using System;
-using GARVELIO.MelveRel.DataService.Database.Service;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;

@@ -15,7 +15,6 @@ using GARVELIO.MelveRel.Extend;
 using System.Collections.Generic;
 using GARVELIO.MelveRel.Property.ViewModels;
 using GARVELIO.MelveRel.Property.Views;
-using GARVELIO.MelveRel.Property.CustomControl;
 
 namespace GARVELIO.MelveRel.Property.Editors
 {

@@ -14,7 +14,6 @@ using Avalonia.Threading;
 using DynamicData;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Command;
-using GARVELIO.MelveRel.Command.Common;
 using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataCreation;

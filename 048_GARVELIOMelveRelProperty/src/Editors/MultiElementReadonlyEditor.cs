@@ -3,7 +3,6 @@ using System.Linq;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.UI.Controls;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
@@ -15,7 +14,6 @@ using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;
-using GARVELIO.MelveRel.Interface.KIT.ListEditor;
 using GARVELIO.MelveRel.PubControl;
 using Image = Avalonia.Controls.Image;
 

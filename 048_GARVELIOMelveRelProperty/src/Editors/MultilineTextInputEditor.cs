@@ -1,7 +1,5 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Core.Interface;
-using MelveRel.AppFrame.Core.Models;
 using MelveRel.AppFrame.Interface;
 using Avalonia;
 using Avalonia.Controls;
@@ -14,7 +12,6 @@ using GARVELIO.MelveRel.DataService;
 using System;
 using System.Collections.Generic;
 using Ursa.Controls;
-using GARVELIO.MelveRel.CommonUtility;
 using GARVELIO.MelveRel.Property.ViewModels;
 using GARVELIO.MelveRel.Property.Views;
 

@@ -1,5 +1,4 @@
 using MelveRel.AppFrame.Core;
-using MelveRel.AppFrame.Core.Command;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media;

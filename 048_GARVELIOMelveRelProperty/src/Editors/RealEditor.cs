@@ -1,5 +1,4 @@
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.Presentation;
 using Avalonia.Controls;
 using Avalonia;
 using Avalonia.Input;

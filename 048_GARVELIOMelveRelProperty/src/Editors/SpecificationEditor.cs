@@ -25,8 +25,6 @@ using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface.DataCreation;
-using GARVELIO.MelveRel.Interface.PubControl;
-using GARVELIO.MelveRel.Interface.PubInterface;
 using GARVELIO.MelveRel.Language;
 using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.PropertyValueTrigger;

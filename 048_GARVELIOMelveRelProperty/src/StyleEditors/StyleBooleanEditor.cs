@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using System.Collections.Generic;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.Extend.Extensions;
 using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.PubControl;
 

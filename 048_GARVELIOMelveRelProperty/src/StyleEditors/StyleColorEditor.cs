@@ -7,7 +7,6 @@ using Avalonia.Interactivity;
 using Avalonia.Media;
 using Ursa.Controls;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.Extend.Extensions;
 using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.PubControl;
 

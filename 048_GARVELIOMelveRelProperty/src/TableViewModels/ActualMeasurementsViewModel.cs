@@ -1,7 +1,6 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.UI.Controls.TableEditorAbstractClass;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataCreation;

@@ -5,11 +5,8 @@ using System.Collections.Generic;
 using MelveRel.AppFrame.Interface;
 using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.ViewModels;
-using GARVELIO.MelveRel.DataCreation.Interfaces.DataAccess;
-using GARVELIO.MelveRel.Interface.DataAccess.Models;
 using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.Extend;
-using MelveRel.AppFrame.Core.Model;
 
 namespace GARVELIO.MelveRel.Property.TableViewModels
 {

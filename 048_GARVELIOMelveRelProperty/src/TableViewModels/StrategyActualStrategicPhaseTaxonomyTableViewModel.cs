@@ -1,6 +1,5 @@
 using MelveRel.AppFrame.Interface;
 using System.Collections.Generic;
-using MelveRel.AppFrame.Core.Models;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Command;
 using Avalonia.Controls;
@@ -8,13 +7,9 @@ using Avalonia.Data;
 using MelveRel.Collaboration.Model;
 using MelveRel.Collaboration;
 using Grpc.Core;
-using GARVELIO.MelveRel.CommonClass.Transactions;
 using GARVELIO.MelveRel.Property.ViewModels;
 using GARVELIO.MelveRel.CommonClass;
-using MelveRel.Auth;
 using Newtonsoft.Json.Linq;
-using MelveRel.DiagramMap.GarleRen.Models;
-using MelveRel.DiagramMap.GarleRen.Utils.WFRules;
 using GARVELIO.MelveRel.Modelib;
 using UseCaseEntity = MelveRel.AppFrame.Core.Models.UseCaseEntity;
 

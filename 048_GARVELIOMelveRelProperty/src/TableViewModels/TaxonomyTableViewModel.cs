@@ -4,7 +4,6 @@ using MelveRel.AppFrame.Interface;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GARVELIO.MelveRel.Command.Properties;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataCreation;

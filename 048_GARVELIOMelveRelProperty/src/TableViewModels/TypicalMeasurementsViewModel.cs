@@ -14,7 +14,6 @@ using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.Models;
 using GARVELIO.MelveRel.Property.PropertyValueTrigger;
-using GARVELIO.MelveRel.Property.PubForm;
 using GARVELIO.MelveRel.Property.ViewModels;
 using static GARVELIO.MelveRel.DataService.FunctionService_Enum;
 

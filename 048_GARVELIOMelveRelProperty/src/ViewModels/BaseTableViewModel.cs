@@ -20,8 +20,6 @@ using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface.DataCreation;
-using GARVELIO.MelveRel.ConfigurationCache.Extend;
-using GARVELIO.MelveRel.Modelib.Extend;
 using GARVELIO.MelveRel.PubControl;
 using GARVELIO.MelveRel.Language;
 using GARVELIO.MelveRel.Property.Editors;

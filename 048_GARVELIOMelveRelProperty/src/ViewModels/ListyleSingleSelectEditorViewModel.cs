@@ -12,7 +12,6 @@ using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataAccess;
-using GARVELIO.MelveRel.Interface.DataOperator;
 using GARVELIO.MelveRel.Language;
 
 namespace GARVELIO.MelveRel.Property.ViewModels

@@ -1,6 +1,5 @@
 using MelveRel.AppFrame.Interface;
 using Avalonia.Layout;
-using GARVELIO.MelveRel.CommonClass.Events;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.PubControl.ViewModels;

@@ -34,7 +34,6 @@ using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.Property.Views;
 using Ursa.Controls;
 using GARVELIO.MelveRel.PubControl;
-using GARVELIO.MelveRel.Property.Editors.InnerControl;
 
 namespace GARVELIO.MelveRel.Property.ViewModels
 {

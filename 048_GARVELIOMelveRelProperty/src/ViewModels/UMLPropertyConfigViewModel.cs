@@ -1,9 +1,6 @@
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
-using MelveRel.Core.Control;
-using MelveRel.Core;
-using MelveRel.Language;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;
@@ -11,7 +8,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive;
 using System.Collections.Concurrent;
-using GARVELIO.MelveRel.Interface.DataModel;
 using GARVELIOInterface = GARVELIO.MelveRel.Interface;
 using GARVELIOInterfaceModel = GARVELIO.MelveRel.Interface.DataModel;
 using GARVELIOInterfaceAccess = GARVELIO.MelveRel.Interface.DataAccess;

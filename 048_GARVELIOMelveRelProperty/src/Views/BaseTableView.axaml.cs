@@ -8,7 +8,6 @@ using Avalonia.Controls.Models.TreeDataGrid;
 using GARVELIO.MelveRel.Property.Models;
 using  GARVELIO.MelveRel.Property.ViewModels;
     
-using GARVELIO.MelveRel.Property.CustomCell;
 namespace GARVELIO.MelveRel.Property.Views
 {
     public partial class BaseTableView : UserControl

@@ -5,20 +5,12 @@ using System.Reactive;
 using DynamicData;
 using DynamicData.Kernel;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.DataAccess.QueryModelsImp;
 using GARVELIO.MelveRel.Interface;
-using GARVELIO.MelveRel.UI.Controls.Extends;
-using GARVELIO.MelveRel.UI.ClassExtend;
 using GARVELIO.MelveRel.DataService;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core;
-using GARVELIO.MelveRel.UI.Controls;
-using GARVELIO.MelveRel.UI.Controls.TreeMap;
-using GARVELIO.MelveRel.UI.FormControl.ViewModels;
-using GARVELIO.MelveRel.UI.Controls.TreeMap.ViewModels;
 using ReactiveUI;
-using GARVELIO.MelveRel.UI.Lang;
 
 namespace GARVELIO.MelveRel.PubControl.ViewModels
 {

@@ -11,13 +11,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Reactive;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.DataAccess.Enumerations;
-using GARVELIO.MelveRel.DataAccess.QueryModelsImp;
 using GARVELIO.MelveRel.Interface;
-using GARVELIO.MelveRel.UI.ClassExtend;
-using GARVELIO.MelveRel.UI.Controls;
-using GARVELIO.MelveRel.UI.Controls.Extends;
-using GARVELIO.MelveRel.UI.Lang;
 
 namespace GARVELIO.MelveRel.PubControl.ViewModels
 {

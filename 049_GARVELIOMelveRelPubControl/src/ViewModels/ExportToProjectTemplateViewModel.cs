@@ -9,11 +9,8 @@ using System.Linq;
 using System.Reactive;
 using Avalonia.Media.Imaging;
 using Ursa.Controls;
-using GARVELIO.MelveRel.Command.Commands;
-using GARVELIO.MelveRel.DataAccess.QueryModelsImp;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
-using GARVELIO.MelveRel.UI.Controls;
 
 namespace GARVELIO.MelveRel.PubControl.ViewModels
 {

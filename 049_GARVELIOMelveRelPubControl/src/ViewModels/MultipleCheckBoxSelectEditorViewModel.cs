@@ -1,5 +1,4 @@
 using MelveRel.AppFrame.Core;
-using MelveRel.AppFrame.Core.DataServices;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using DynamicData;
@@ -62,7 +61,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
         /// IsElementType, ElementTypeIds and SelectIds must be set before this call, because
         /// InitControlData reads them immediately.
         /// </summary>
-        public void InitData(string key, SchemaControl control, params List<DataItem> dataItems)
+        public void InitData(string key, SchemaControl control, List<DataItem> dataItems)
         {
             this.DataItems = dataItems;
             this.name = key;

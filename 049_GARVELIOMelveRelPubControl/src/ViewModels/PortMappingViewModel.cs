@@ -9,6 +9,7 @@ using MelveRel.Controls.TreeMap.Controls;
 using MelveRel.Controls.TreeMap.Models;
 using System.Collections.ObjectModel;
 using GARVELIO.MelveRel.Interface;
+using ViewModelBase = GARVELIO.MelveRel.Interface.ViewModelBase;
 
 namespace GARVELIO.MelveRel.PubControl.ViewModels
 {

@@ -1,9 +1,7 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Core.Model;
 using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.MapInterface.DataAccess;
 using Avalonia.Controls;
 using Avalonia.Threading;
 using ReactiveUI;

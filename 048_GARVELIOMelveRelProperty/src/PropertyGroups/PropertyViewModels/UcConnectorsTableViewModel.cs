@@ -1,7 +1,6 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using GARVELIO.MelveRel.CommonClass.Models;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.Models;

@@ -1,4 +1,3 @@
-using GARVELIO.MelveRel.CommonClass.Models;
 using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.Models;
 using MelveRel.AppFrame.Interface;

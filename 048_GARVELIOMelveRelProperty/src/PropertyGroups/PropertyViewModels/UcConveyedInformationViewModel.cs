@@ -22,7 +22,6 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface.DataCreation;
-using GARVELIO.MelveRel.Modelib.DataCreation;
 using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.Models;
 using GARVELIO.MelveRel.Property.ViewModels;

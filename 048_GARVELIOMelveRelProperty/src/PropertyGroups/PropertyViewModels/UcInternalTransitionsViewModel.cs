@@ -12,7 +12,6 @@ using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
-using GARVELIO.MelveRel.Editors;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface.DataCreation;

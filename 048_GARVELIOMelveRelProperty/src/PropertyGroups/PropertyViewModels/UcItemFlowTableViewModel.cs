@@ -13,17 +13,13 @@ using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
-using GARVELIO.MelveRel.Editors;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Language;
 using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.Models;
-using GARVELIO.MelveRel.Property.PropertyGroups.ViewModels;
 using GARVELIO.MelveRel.Property.ViewModels;
-using GARVELIO.MelveRel.Service;
-using GARVELIO.MelveRel.ViewModels;
 
 namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
 {

@@ -6,7 +6,6 @@ using ReactiveUI;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.CommonClass;
 using MelveRel.AppFrame.Core;
-using MelveRel.AppFrame.Core.SerializationObject;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using GARVELIO.MelveRel.Property.Models;

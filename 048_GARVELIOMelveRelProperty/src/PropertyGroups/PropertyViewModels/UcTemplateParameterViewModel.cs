@@ -22,14 +22,10 @@ using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.Models;
 using GARVELIO.MelveRel.Property.ViewModels;
-using GARVELIO.MelveRel.Property.Views.PropertyPages;
 using GARVELIO.MelveRel.PubControl.Views;
 using GARVELIO.MelveRel.Extend;
 using Avalonia.Media.Imaging;
-using MelveRel.AppFrame.Interface.Controls;
 using System.Linq;
-using MelveRel.Collaboration.CommonClasses.Extends;
-using GARVELIO.MelveRel.CommonClass.Controls.Grids;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 
 namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels

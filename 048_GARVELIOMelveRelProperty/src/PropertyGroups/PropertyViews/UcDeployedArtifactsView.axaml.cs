@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using GARVELIO.MelveRel.CommonClass;
 using MelveRel.AppFrame.UI;
-using GARVELIO.MelveRel.Property.PropertyGroups.ViewModels;
 
 namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViews;
 

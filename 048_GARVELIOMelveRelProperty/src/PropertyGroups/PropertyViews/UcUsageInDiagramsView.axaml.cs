@@ -2,11 +2,8 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Media;
-using MelveRel.Collaboration.Model.CommonApi.ToolsApi;
 using GARVELIO.MelveRel.Language;
-using GARVELIO.MelveRel.PubControl.ExtendControl;
 using Avalonia.Controls.Primitives;
-using GARVELIO.MelveRel.CommonClass.Globals;
 namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViews
 {
     public partial class UcUsageInDiagramsView :UserControl

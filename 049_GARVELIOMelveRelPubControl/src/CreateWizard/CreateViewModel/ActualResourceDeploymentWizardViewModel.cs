@@ -1,5 +1,4 @@
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Utils;
 using MelveRel.Controls.TreeMap;
 using Avalonia.Input;
 using ReactiveUI;
@@ -9,10 +8,8 @@ using System.ComponentModel;
 using System.Windows;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Interface;
-using GARVELIO.MelveRel.Interface.SystemUIManage;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.PubControl.Views;
-using static MelveRel.AppFrame.Core.MelveRelValue;
 
 namespace GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel
 {

@@ -9,10 +9,8 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 
-using MelveRel.AppFrame.Core.QueryCriteria;
 using GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel;
 using Avalonia.Controls.Primitives;
-using GARVELIO.MelveRel.DataAccess.SqlExecuteInf;
 using DynamicData;
 
 namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViews;

@@ -24,7 +24,7 @@ using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.PubControl.Views;
 using static MelveRel.AppFrame.Core.Extends.CustomizationExtend;
 using static MelveRel.AppFrame.Core.Extends.DataExtends;
-using static MelveRel.AppFrame.Core.Extends.DiagramExtend;
+using static MelveRel.DiagramMap.Core.Common.DiagramExtend;
 using static MelveRel.AppFrame.Core.Extends.MetaDiagramExtend;
 using static MelveRel.AppFrame.Core.Extends.SchemaExtends;
 using static MelveRel.AppFrame.Core.SingleApp;

@@ -1326,7 +1326,7 @@ public class SelectedXmiExportService
                 element.setVisibility(VisibilityKind.protected_);
                 break;
             case "package":
-                element.setVisibility(VisibilityKind.package);
+                element.setVisibility(VisibilityKind.package_);
                 break;
             case "private":
                 element.setVisibility(VisibilityKind.private_);
