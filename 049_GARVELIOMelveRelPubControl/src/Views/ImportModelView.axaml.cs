@@ -58,7 +58,7 @@ public partial class ImportModelView : ReactiveWindow<ImportModelViewModel>
             {
                 _ = Dispatcher.UIThread.InvokeAsync(async () =>
                 {
-                    await MelveRel.AppFrame.UI.ViewModels.SysMessageBox.Show("请选择需要导入的MagicDraw模型！", "提示");
+                    await global::MelveRel.AppFrame.UI.ViewModels.SysMessageBox.Show("请选择需要导入的MagicDraw模型！", "提示");
                 });
                 return;
             }
