@@ -393,7 +393,7 @@ public class TreeOperateService
                         // The map set is copied with its units. dicUnits comes back from the copy,
                         // mapping old unit ids to new ones, and Replace applies that mapping to
                         // the copy.
-                        var NewMapData = oMapData.CopyNew(owner.Id, out dicUnits, dic.GetValueOrEmpty(oMapData.Id)); 
+                        var NewMapData = oMapData.CopyNew(owner.Id, ref dicUnits, dic.GetValueOrEmpty(oMapData.Id)); 
                         NewMapData.Replace(dicUnits);
                         NewMapData.OwnerId = curEntityId;
                         NewMapData.Value = NewMapData.GetCopyName(); 
@@ -556,7 +556,7 @@ public class TreeOperateService
     static MTreeNodeEntity AddMapsetModelNode(MapSetModel mapSetModel, DataItem owner, string pkgId, Dictionary<string, string> dic, List<DataItem> copyDataItems, List<DataItem> newDataList, ObservableCollection<MTreeNodeEntity> DataSource)
     {
         Dictionary<string, string> dicUnits = new Dictionary<string, string>();
-        var NewMapData = mapSetModel.CopyNew( owner.Id, out dicUnits, dic.GetValueOrEmpty(mapSetModel.Id)); 
+        var NewMapData = mapSetModel.CopyNew( owner.Id, ref dicUnits, dic.GetValueOrEmpty(mapSetModel.Id)); 
         NewMapData.Replace(dicUnits);
         DataExtends.TryGetIncrementIndex(SingleApp.Instance().CurrentWork, out int index);
         NewMapData.SortIndex = index;
