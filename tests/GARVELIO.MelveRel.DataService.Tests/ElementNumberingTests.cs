@@ -1,6 +1,7 @@
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using MelveRel.AppFrame.Interface;
+using GARVELIO.MelveRel.Extend.Tests;
 using Xunit;
 
 namespace GARVELIO.MelveRel.DataService.Tests;
