@@ -137,6 +137,14 @@ namespace MelveRel.AppFrame.Interface
         /// 虚拟节点（树节点状态）
         /// </summary>
         Virtual = 0x80000,
+        /// <summary>
+        /// 资源数据项（树节点状态）
+        /// </summary>
+        RESOURCE = 0x100000,
+        /// <summary>
+        /// 作为关系边显示的属性（树节点状态）
+        /// </summary>
+        PROPERTY_AS_RELATION_EDGE = 0x200000,
         // Other names of the states above.
         None = Normal,
         NORMAL = Normal,

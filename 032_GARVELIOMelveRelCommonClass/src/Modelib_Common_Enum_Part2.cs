@@ -157,6 +157,8 @@ public enum ProjectMode
 	Closing,
 	ModelHistory,
 	Hardware,
+	// The resource (library) project mode.
+	RESOURCE,
 	// Other names of the modes above: the local (personal) project, the team (cooperative)
 	// project and the read-only view.
 	Local = Person,
@@ -402,6 +404,7 @@ public enum TreeNodeStyle : long
 	LineBlue = 0x100000000,
 	LineRed = 0x200000000,
 	LineGreen = 0x400000000,
+	Generalization = 0x800000000,
 	// Other names of the flags above.
 	None = Normal,
 	Shared = Share,

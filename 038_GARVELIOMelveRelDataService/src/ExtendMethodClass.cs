@@ -4,7 +4,7 @@ using GARVELIO.MelveRel.CommonClass;
 
 namespace GARVELIO.MelveRel.DataService
 {
-    public static class ExtendMethodClass
+    public static partial class ExtendMethodClass
     {
         public static void TryAdd(this List<MTreeNodeEntity> dataSource, MTreeNodeEntity node)
         {

@@ -267,7 +267,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
             {
                 // Placeholder row with an empty DataId. IsMatching accepts it through its
                 // "unspecified" kind, so it can always be selected.
-                lstDataSource.Add(new MTreeNodeEntity() { Name = "未指明", DataId = "", KindID = "unspecified", State = DataItemState.NORMAL });
+                lstDataSource.Add(new MTreeNodeEntity() { Name = "未指明", DataId = "", KindID = "unspecified", State = (int)DataItemState.NORMAL });
             }
 
             await AutoLoadMoreListData();
@@ -792,7 +792,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                 projectAllEntites.AddRange(nonFilterEntites);
                 // Non-resource entries are cloned, so the removals below do not touch the shared
                 // cache.
-                projectAllEntites.AddRange(allData.FindAll(o => o.State != DataItemState.RESOURCE).Clone());
+                projectAllEntites.AddRange(allData.FindAll(o => o.State != (int)DataItemState.RESOURCE).Clone());
                 if (clipDatas?.Count > 0)
                 {
                     foreach (var item in clipDatas)
@@ -831,7 +831,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                     return;
                 }
             }
-            var temp = IsApplyFilter ? lstDataSource.FindAll(item => item.Name.IndexOf(SearchText ?? "", StringComparison.OrdinalIgnoreCase) >= 0 && (item.State != DataItemState.RESOURCE || nonFilterEntites.Exists(o => o.DataId == item.DataId))) : lstDataSource.FindAll(item => item.Name.IndexOf(SearchText ?? "", StringComparison.OrdinalIgnoreCase) >= 0);
+            var temp = IsApplyFilter ? lstDataSource.FindAll(item => item.Name.IndexOf(SearchText ?? "", StringComparison.OrdinalIgnoreCase) >= 0 && (item.State != (int)DataItemState.RESOURCE || nonFilterEntites.Exists(o => o.DataId == item.DataId))) : lstDataSource.FindAll(item => item.Name.IndexOf(SearchText ?? "", StringComparison.OrdinalIgnoreCase) >= 0);
             ListDataSource.Clear();
             ListDataSource.AddRange(temp);
             // The placeholder has an empty name and is always listed when the text is empty, so it
@@ -997,7 +997,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                     {
                         if (temp.SubNodes.Where(o => o.DataId == item.DataId).Count() <= 0 && SingleApp.Instance().CurrentWork.TryGetDataItem(item.DataId, out var data))
                         {
-                            if (TreeOperateService.TryGetParentNode(temp, data, ref parent) || item.Tag == "Root")
+                            if (TreeOperateService.TryGetParentNode(temp, data, out parent) || item.Tag == "Root")
                             {
                                 if (parent != null)
                                 {
@@ -1009,7 +1009,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                                 }
                                 // Ancestors that were pulled in only for structure, or that are
                                 // not NORMAL, are marked None.
-                                if (!allEntities.Exists(o => o.DataId == item.DataId) || item.State != DataItemState.NORMAL)
+                                if (!allEntities.Exists(o => o.DataId == item.DataId) || item.State != (int)DataItemState.NORMAL)
                                 {
                                     item.Style = item.Style | TreeNodeStyle.None;
                                 }
@@ -1178,13 +1178,13 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                 MTreeNodeEntity parent = null;
                 foreach (var child in list)
                 {
-                    if (SingleApp.Instance().CurrentWork.TryGetDataItem(child.DataId, out var data) && TreeOperateService.TryGetParentNode(entity, data, ref parent))
+                    if (SingleApp.Instance().CurrentWork.TryGetDataItem(child.DataId, out var data) && TreeOperateService.TryGetParentNode(entity, data, out parent))
                     {
                         var p = child.Clone();
                         p.Pid = parent.Id;
                         // Resource entries skip filtering and only mark abstract schema types as
                         // Generalization.
-                        if (p.State == DataItemState.RESOURCE)
+                        if (p.State == (int)DataItemState.RESOURCE)
                         {
                             if (SchemaExtends.TryGetSchemaDataBy(SingleApp.Instance().CurrentWork, p.DataId, out var schemadata) && schemadata != null)
                             {
@@ -1195,7 +1195,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                                 }
                             }
                         }
-                        else if ((entity.State & DataItemState.PROPERTY_AS_RELATION_EDGE) == DataItemState.PROPERTY_AS_RELATION_EDGE)
+                        else if ((entity.State & (int)DataItemState.PROPERTY_AS_RELATION_EDGE) == (int)DataItemState.PROPERTY_AS_RELATION_EDGE)
                         {
                             p.Style |= TreeNodeStyle.None;
                         }
@@ -1344,7 +1344,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                     curNode.Pid = root.Id;
                     if (IsMatching(curNode))
                     {
-                        if (curNode.State != DataItemState.NORMAL)
+                        if (curNode.State != (int)DataItemState.NORMAL)
                         {
                             curNode.Style |= TreeNodeStyle.None;
                         }
@@ -1386,7 +1386,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
             {
                 if (SingleApp.Instance().CurrentWork.TryGetDataItem(child.DataId, out var data))
                 {
-                    if (TreeOperateService.TryGetParentNode(parentEntity, data, ref parent) || child.Tag == "Root")
+                    if (TreeOperateService.TryGetParentNode(parentEntity, data, out parent) || child.Tag == "Root")
                     {
                         var node = child.Copy("");
                         if (parent != null)
@@ -1510,10 +1510,10 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                         {
                             if (curNode.SubNodes.Where(o => o.DataId == item.DataId).Count() <= 0)
                             {
-                                if (SingleApp.Instance().CurrentWork.TryGetDataItem(item.DataId, out var data) && TreeOperateService.TryGetParentNode(curNode, data, ref parentNode))
+                                if (SingleApp.Instance().CurrentWork.TryGetDataItem(item.DataId, out var data) && TreeOperateService.TryGetParentNode(curNode, data, out parentNode))
                                 {
                                     item.Pid = parentNode.Id;
-                                    if (!allEntities.Exists(o => o.DataId == item.DataId) || item.State != DataItemState.NORMAL)
+                                    if (!allEntities.Exists(o => o.DataId == item.DataId) || item.State != (int)DataItemState.NORMAL)
                                     {
                                         item.Style = item.Style | TreeNodeStyle.None;
                                     }
