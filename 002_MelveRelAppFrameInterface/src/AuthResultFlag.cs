@@ -12,6 +12,9 @@ namespace MelveRel.AppFrame.Interface
         False = -1,
         Error = 0,
         True = 1,
-        Success = True
+        Success = True,
+
+        // Named by the parts that use them.
+        成功 = Success
     }
 }

@@ -49,6 +49,39 @@ namespace MelveRel.AppFrame.Interface
         Part = Type,
         Ref = Type,
         Instance = Type,
+
+        // Named by the parts that use them.
+        BOOLEAN = 43,
+        ENUMERATION = 44,
+        ExistingFile = 20,
+        Pin = 21,
+        Primitive = 22,
+        Box = 23,
+        Element = 24,
+        Object = 25,
+        Task = 26,
+        Time = 27,
+        ANYURI = 28,
+        BOOL = 45,
+        Character = 29,
+        ElementReference = 30,
+        ENUM = 46,
+        EnumerationLiteral = 31,
+        Expression = 32,
+        FLOAT = 47,
+        Hex = 33,
+        InstanceSpecification = 34,
+        INT = 48,
+        IntegerLiteral = 35,
+        INTERGER = 36,
+        Property = 37,
+        REAL = 49,
+        RealLiteral = 38,
+        STRING = 50,
+        StringLiteral = 39,
+        Unknown = 40,
+        ValueSpecification = 41,
+        Void = 42
     }
 
     /// <summary>
@@ -154,6 +187,13 @@ namespace MelveRel.AppFrame.Interface
         Unaltered = Normal,
         KNEW = New,
         Modified = Modify,
+
+        // Named by the parts that use them.
+        Add = 4194304,
+        Attached = 8388608,
+        Do = 16777216,
+        Locked = 33554432,
+        NotMatched = 67108864
     }
 
 
@@ -247,6 +287,12 @@ namespace MelveRel.AppFrame.Interface
         DSM_DataItem = Element,
         DSM_Relation = Relation,
         DSM_Diagram = Diagram,
+
+        // Named by the parts that use them.
+        Schema = 18,
+        SchemaData = 19,
+        AppliedStereotype = 20,
+        DataView = 21
     }
 
     /// <summary>

@@ -89,6 +89,20 @@ namespace MelveRel.AppFrame.Interface
         melverel = MelveRel,
         Customization = Extra,
         ReqIF = Extra,
-        TaggerValue = Extra
+        TaggerValue = Extra,
+
+        // Named by the parts that use them.
+        InformURL = 8,
+        Meta = 9,
+        GW = 10,
+        Common = 11,
+        Unknown = 12,
+        DataSchema = 13,
+        Global = 14,
+        Graphical = 15,
+        Local = 16,
+        Official = 17,
+        Project = 18,
+        Standard1 = 19
     }
 }

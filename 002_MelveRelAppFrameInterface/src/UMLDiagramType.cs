@@ -87,12 +87,33 @@ namespace MelveRel.AppFrame.Interface
         // Summary:
         //     A sequence diagram owned by a use case; handled like a sequence diagram.
         UMLUseCaseSequenceDiagram = 14,
-        // Other names of the diagram types above.
-        UMLActivityDiagram = ActivityDiagram,
-        UMLSequenceDiagram = SequenceDiagram,
-        UMLStateMachineDiagram = StateMachineDiagram,
-        UMLCompositeStructure = CompositeStructureDiagram,
-        UMLCommunicationDiagram = CommunicationDiagram
+        // Base types that a custom diagram names (its wizard parses the name).
+        UMLActivityDiagram = 34,
+        UMLSequenceDiagram = 35,
+        UMLStateMachineDiagram = 36,
+        UMLCompositeStructure = 37,
+        UMLCommunicationDiagram = 38,
+
+        // Named by the parts that use them.
+        Activity = 15,
+        StateMachine = 16,
+        BEHAVIOR_STATE_MACHINE = 17,
+        BusinessMatrix = 18,
+        ConstructionLogBookDiagram = 19,
+        DEPLOYMENT_DIAGRAM = 20,
+        Diagram = 21,
+        GARVELIODescriptionDiagram = 22,
+        Interaction = 23,
+        OBJECT_DIAGRAM = 24,
+        OrgChart = 25,
+        PACKAGE_VIEW = 26,
+        Sequence = 27,
+        STATE_MACHINE = 28,
+        Swimlane = 29,
+        Timing = 30,
+        UMLClass = 31,
+        UMLClassDiagram = 32,
+        UMLDeploymentDiagram = 33
     }
 
 }

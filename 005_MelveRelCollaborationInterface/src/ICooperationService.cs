@@ -19,7 +19,11 @@ namespace MelveRel.Collaboration.Interface
         /// <summary>
         /// 719产品数据
         /// </summary>
-        Item719
+        Item719,
+
+        // Named by the parts that use them.
+        File = 2,
+        Project = 3
     }
 
     /// <summary>

@@ -17,6 +17,10 @@ namespace MelveRel.Sim.DataService
         // The export's names: a model's Detail rows are its value properties, its Child models
         // come from its part/reference properties.
         Detail = ValueProperty,
-        Child = PartOrRefProperty
+        Child = PartOrRefProperty,
+
+        // Named by the parts that use them.
+        Group = 3,
+        Value = 4
     }
 }

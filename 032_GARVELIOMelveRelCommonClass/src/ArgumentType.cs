@@ -12,5 +12,18 @@ public enum ArgumentType
 	lambdaExpressionSpecification = 1,
 	booleanExpressionSpecification = 2,
 	stringExpressionSpecification = 3,
-	collectionExpressionSpecification = 4
+	collectionExpressionSpecification = 4,
+
+	// Named by the parts that use them.
+	Look = 5,
+	UsingExpression = 6,
+	booleanLiteral = 7,
+	usingExpression = UsingExpression,
+	Class_ = 8,
+	ValueBool = 9,
+	Variable_ = 10,
+	Bool_ = 11,
+	Lambda = 12,
+	Lookup_ = 13,
+	UML_Lookup = 14
 }

@@ -69,7 +69,18 @@ namespace GARVELIO.MelveRel.CommonClass
         // Other names of Relation, Property and MetaChain (元链接至目标).
         relationship = Relation,
         property = Property,
-        propertyToOwner = MetaChain
+        propertyToOwner = MetaChain,
+
+        // Named by the parts that use them.
+        Attribute = 7,
+        Class = 8,
+        Condition = 9,
+        CustomProperty = 10,
+        DataItem = 11,
+        DynamicConnection = 12,
+        ELEMT2ATTR = 13,
+        ELEMT2CLASSEREL = 14,
+        ELEMT2ELMT = 15
     }
 
     /// <summary>
@@ -159,7 +170,19 @@ namespace GARVELIO.MelveRel.CommonClass
         None,//无
         SingleNode,//单节点
         MultiNode,//多节点
-        ModelibNode//3d模型节点
+        ModelibNode,//3d模型节点
+
+        // Named by the parts that use them.
+        DirectoryStrucTree = 4,
+        DirectoryTree = 5,
+        ManyNode = 6,
+        ModelEntity = 7,
+        Modelib = 8,
+        ModelTreeMultipleNode = 9,
+        ModelTreeNode = 10,
+        OnlyOneNode = 11,
+        OtherNode = 12,
+        TemplateModelib = 13
     }
 
     public enum DragPosition
@@ -293,6 +316,49 @@ namespace GARVELIO.MelveRel.CommonClass
         标记值 = Binding,
         Model = BusinessModel,//业务模型（以BusinessModel形式保存）
         Customization = MapSet,//定制（以MapSetModel形式保存）
+
+        // Named by the parts that use them.
+        Construction = 56,
+        DTRelaiton = 57,
+        EnumerableCollection = 58,
+        _图 = 59,
+        ActionUsage = 60,
+        AssembleDiagram = 61,
+        AuditReport = 62,
+        Block = 63,
+        BOMMatrix = 64,
+        ComAtteDgm = 65,
+        Component = 66,
+        CONNECTION_POINT_REFERENCE = 67,
+        ConstraintUsage = 68,
+        datatype = 69,
+        DiagramComparer = 70,
+        FILE = 71,
+        InteractionUsage = 72,
+        MAP_DATA_SET = 73,
+        MetaAbstract = 74,
+        MetaClass = 75,
+        metadata_item = 76,
+        MetaDiagram = 77,
+        MetaOperation = 78,
+        MetaType = 79,
+        PhysicalMatrix = 80,
+        RelationElement = 81,
+        ReviewTable = 82,
+        SET_DATA = 83,
+        StaticDgm = 84,
+        StructDgm = 85,
+        TABLE_MATRIX = 86,
+        TableAndTree = 87,
+        TechnologyMatrix = 88,
+        TextDgm = 89,
+        TraceabilityMatrix = 90,
+        Transmission = 91,
+        UILayout = 92,
+        VariantMatrix = 93,
+        二维图 = 94,
+        制品 = 95,
+        属性 = 96
     }
 
     /// <summary>
@@ -320,5 +386,18 @@ namespace GARVELIO.MelveRel.CommonClass
         tagExpressionSpecification = 6,
 
         associationExpressionSpecification = 7,// 关联表达式规范
+
+        // Named by the parts that use them.
+        ElementExpression = 8,
+        elementExpressionSpecification = 9,
+        featureExpressionSpecification = 10,
+        stereotypeExpressionSpecification = 11,
+        explicit_setting = 12,
+        focusExpressionSpecification = 13,
+        property = 14,
+        SequenceExpressionSpecification = 15,
+        binding = 16,
+        call = 17,
+        unspecifiedFeatureExpressionSpecification = 18
     } // 枚举结束
 }

@@ -175,7 +175,13 @@ public enum ProjectMode
 	CooperateMode = Team,
 	ServerCooperate = Team,
 	FullProjectCooperate = Team,
-	ReadOnly = View
+	ReadOnly = View,
+
+	// Named by the parts that use them.
+	Architecture = 7,
+	Lite = 8,
+	Online = 9,
+	WAD = 10
 }
 
 public enum PropertyTabType
@@ -192,14 +198,25 @@ public enum PropertyTabType
 	Information = Specification,
 	DetailedInformation = Specification,
 	Hyperlink = HyperLink,
-	Link = HyperLink
+	Link = HyperLink,
+
+	// Named by the parts that use them.
+	Map = 2,
+	PropertyTab = 3
 }
 
 [Serializable]
 public enum PropertyType
 {
 	umlProperty = 0,
-	stereotypeProperty = 1
+	stereotypeProperty = 1,
+
+	// Named by the parts that use them.
+	UML_Property = 2,
+	UML_PropertyAnyOwner = 3,
+	element = 4,
+	elementFeatureExpressionSpecification = 5,
+	stereotypeFeatureExpressionSpecification = 6
 }
 
 public enum RelationDirection
@@ -312,7 +329,10 @@ public enum StateType
 	Submachine = SubmachineState,
 	AbstractState = Normal,
 	Basic = Normal,
-	General = Normal
+	General = Normal,
+
+	// Named by the parts that use them.
+	Fork = 16
 }
 
 public enum TableDisplayMode
@@ -321,7 +341,14 @@ public enum TableDisplayMode
 	CompactTree,
 	List,
 	Complete = CompleteTree,
-	Compact = CompactTree
+	Compact = CompactTree,
+
+	// Named by the parts that use them.
+	MATRIX = 3,
+	Optimized = 4,
+	Order = 5,
+	RELATION_NAVIGATION = 6,
+	STRUCTURE = 7
 }
 
 public enum TaggedValueStyle
@@ -339,7 +366,14 @@ public enum TaggedValueStyle
 	OnCompartment = InCompartment,
 	// Names used by the property grid editor: the comment style, and a style of its own.
 	ElementTaggedValue = Comment,
-	ProductTaggedValue = 7
+	ProductTaggedValue = 7,
+
+	// Named by the parts that use them.
+	Key_Value_Pair = 8,
+	List = 9,
+	Multiple_categories = 10,
+	Property = 11,
+	ToggleWithDetail = 12
 }
 
 public enum TreeNodeStatus
@@ -411,7 +445,12 @@ public enum TreeNodeStyle : long
 	Unloaded = Unload,
 	ValidaError = Error,
 	ValidaWarning = Warning,
-	ValidaInfo = Info
+	ValidaInfo = Info,
+
+	// Named by the parts that use them.
+	Editable = 68719476736,
+	NodeNondeterminate = 137438953472,
+	Structure = 274877906944
 }
 
 public enum TreeOperate
@@ -465,7 +504,27 @@ public enum TreeOperate
 	ThisNodeLevel = Add,
 	IncrementNew = Add,
 	AppendData = Add,
-	AddAndEdit = Add
+	AddAndEdit = Add,
+
+	// Named by the parts that use them.
+	ModelTree = 26,
+	Control = 27,
+	Create = 28,
+	FromGraph = 29,
+	UiFresh = 30,
+	NoAskAndAuthor = 31,
+	SelfDataDelete = 32,
+	AllPath = 33,
+	Append = 34,
+	DeleteForWork = 35,
+	DeleteIn = 36,
+	EChildren = 37,
+	History = 38,
+	InsertTop = 39,
+	localDelete = 40,
+	Product = 41,
+	Skip = 42,
+	STANDARD_LOGOUT = 43
 }
 
 /// <summary>
@@ -491,5 +550,9 @@ public enum ValueCategory
 	Duration,
 	DurationInterval,
 	Complex,
-	ElementValue
+	ElementValue,
+
+	// Named by the parts that use them.
+	TextValue = 19,
+	ValueDesign = 20
 }

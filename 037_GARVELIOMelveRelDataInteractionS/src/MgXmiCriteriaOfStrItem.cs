@@ -1,5 +1,5 @@
 using System.Xml.Serialization;
-using static GARVELIO.MelveRel.DataInteraction.SyntaxCreation.UnionExpressionSpecification;
+using static GARVELIO.MelveRel.CommonClass.unionExpressionSpecification;
 
 namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
 {

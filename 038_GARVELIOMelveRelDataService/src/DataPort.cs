@@ -30,6 +30,9 @@ namespace GARVELIO.MelveRel.DataService
             /// 布尔
             /// </summary>
             Bool,
+
+            // Named by the parts that use them.
+            name = 4
         }
         /// <summary>
         /// 表达传输方向

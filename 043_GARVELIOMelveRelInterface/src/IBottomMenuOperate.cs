@@ -10,6 +10,14 @@ namespace GARVELIO.MelveRel.Interface
         Diagram,
         Presentation,
         Validation,
+
+        // Named by the parts that use them.
+        BtnPolymerization = 3,
+        Help = 4,
+        MainViewMenu = 5,
+        Print = 6,
+        All = 7,
+        CanvasButton = 8
     }
 
     public interface IBottomMenuOperate

@@ -17,5 +17,10 @@ namespace MelveRel.Controls.Matrix.Common
         /// 双向均可
         /// </summary>
         Both,
+
+        // Named by the parts that use them.
+        col_to_row = 3,
+        Double = 4,
+        row_to_col = 5
     }
 }

@@ -30,6 +30,13 @@ namespace MelveRel.DiagramMap.Core.Common
         /// above keep their numbers.
         /// </summary>
         MoveLeftTop = 4,
+
+        // Named by the parts that use them.
+        DragAll = 5,
+        Select = 6,
+        CompactSet = 7,
+        ExpandSet = 8,
+        Selected = 9
     }
 
     /// <summary>
@@ -107,6 +114,24 @@ namespace MelveRel.DiagramMap.Core.Common
         // No operation: the element is only refreshed.
         None = 9,
         NONE = None,
+
+        // Named by the parts that use them.
+        Modify = 10,
+        modify = Modify,
+        delete = Delete,
+        add = Add,
+        MapDelete = 11,
+        Void = 12,
+        ADD = Add,
+        Added = 13,
+        AttachPort = 14,
+        Clear = 15,
+        Del = 16,
+        Deleted = 17,
+        Refresh = 18,
+        Reload = 19,
+        REMOVE = Remove,
+        SetEveMapElement = 20
     }
 
     /// <summary>
@@ -163,6 +188,18 @@ namespace MelveRel.DiagramMap.Core.Common
         /// Read-only, as the diagram comparer shows both diagrams: the same grant as Read.
         /// </summary>
         Readonly = Read,
+
+        // Named by the parts that use them.
+        Reviewer = 16,
+        ReadOnly = Readonly,
+        BaseReadable = 32,
+        Null = 64,
+        ReadonlyShowAll = 128,
+        Commandable = 256,
+        Normal = 512,
+        OnlyRead = 1024,
+        ReadWrite = 2048,
+        SimulationUI = 4096
     }
 
     /// <summary>
@@ -279,6 +316,10 @@ namespace MelveRel.DiagramMap.Core.Common
         Height = 6,
         Max = 7,
         SetAll = 8,
+
+        // Named by the parts that use them.
+        AUTO = 9,
+        DEFAULT = Default
     }
 
     /// <summary>
@@ -306,6 +347,10 @@ namespace MelveRel.DiagramMap.Core.Common
         /// above keep their numbers.
         /// </summary>
         Default = 4,
+
+        // Named by the parts that use them.
+        SourceName = 5,
+        TargetName = 6
     }
 
     /// <summary>
@@ -378,6 +423,14 @@ namespace MelveRel.DiagramMap.Core.Common
         TextAndIcon = IconAndText,
         NoteAndText = ShapeImageAndText,
         NoteOnly = ShapeImage,
+
+        // Named by the parts that use them.
+        BLACKBOXDISPLAY = 25,
+        Caption = 26,
+        LargeIcon = 27,
+        PICTURE_AND_ELEMENT = 28,
+        SmallIcon = 29,
+        Stereotype_Icon = 30
     }
 
     /// <summary>
@@ -503,6 +556,21 @@ namespace MelveRel.DiagramMap.Core.Common
         /// above keep their numbers.
         /// </summary>
         AttachTrigger = 9,
+
+        // Named by the parts that use them.
+        Draw = 10,
+        ElementMove = 11,
+        ElementPaste = 12,
+        PointMove = 13,
+        TxtElementModify = 14,
+        删除图元 = 15,
+        名称修改 = 16,
+        图元移动 = 17,
+        插入图元 = 18,
+        改变线头 = 19,
+        文本修改 = 20,
+        新建图元 = 21,
+        移动复制 = 22
     }
 
     /// <summary>

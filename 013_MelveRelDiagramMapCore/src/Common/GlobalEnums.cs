@@ -23,6 +23,14 @@ namespace MelveRel.DiagramMap.Core.Common
         /// 水平方向居中对齐
         /// </summary>
         HorizontalAlign = 9,
+
+        // Named by the parts that use them.
+        BOTTOM = Bottom,
+        HORIZONTALCENTER = 10,
+        LEFT = Left,
+        RIGHT = Right,
+        TOP = Top,
+        VERTICALCENTER = 11
     }
 
     /// <summary>
@@ -62,6 +70,12 @@ namespace MelveRel.DiagramMap.Core.Common
         /// 附着到目标图形，随后交还给业务处理
         /// </summary>
         AttachReturn = 3,
+
+        // Named by the parts that use them.
+        OnlyAttach = 4,
+        NotAttach = 5,
+        ConnectionOnly = 6,
+        AttachAndConnection = 7
     }
 
     /// <summary>
@@ -159,6 +173,10 @@ namespace MelveRel.DiagramMap.Core.Common
         None = 0,
         Width = 1,
         Height = 2,
+
+        // Named by the parts that use them.
+        FullFill = 3,
+        Print = 4
     }
 
     /// <summary>
@@ -228,6 +246,12 @@ namespace MelveRel.DiagramMap.Core.Common
         BottomToTop = 1,
         LeftToRight = 2,
         RightToLeft = 3,
+
+        // Named by the parts that use them.
+        DownLeft = 4,
+        LeftTop = 5,
+        RightBottom = 6,
+        TREE = 7
     }
 
     /// <summary>
@@ -310,6 +334,13 @@ namespace MelveRel.DiagramMap.Core.Common
         // Other names used by the property part's line style trigger ("折线" and the default path style).
         Broken = Polyline,
         Polygon = Rectangular,
+
+        // Named by the parts that use them.
+        CURVE = curve,
+        ManyToMany = 18,
+        OneToOne = 19,
+        RIGHT = 20,
+        STRAIGHT = straight
     }
 
     /// <summary>
@@ -324,6 +355,9 @@ namespace MelveRel.DiagramMap.Core.Common
         LineText = 4,
         AloneText = 5,
         NoteText = 6,
+
+        // Named by the parts that use them.
+        UI = 7
     }
 
     /// <summary>

@@ -98,7 +98,11 @@ namespace GARVELIO.MelveRel.Word.DocTemplate
         /// <summary>
         /// 内容段落
         /// </summary>
-        ContentParagraph
+        ContentParagraph,
+
+        // Named by the parts that use them.
+        Content = 4,
+        Dc = 5
     }
 
     /// <summary>

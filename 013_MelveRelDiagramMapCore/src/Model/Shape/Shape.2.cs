@@ -35,7 +35,11 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
         /// <summary>
         /// 概览图
         /// </summary>
-        Overview
+        Overview,
+
+        // Named by the parts that use them.
+        Show = 2,
+        Hide = 3
     }
     /// <summary>
     /// Top-level representation style: none, map, or table/matrix.

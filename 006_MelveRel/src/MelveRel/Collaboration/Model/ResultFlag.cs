@@ -20,7 +20,15 @@ namespace MelveRel.Collaboration.Model
         /// <summary>
         /// 成功
         /// </summary>
-        True = 1
+        True = 1,
 
+
+        // Named by the parts that use them.
+        Success = True,
+        成功 = True,
+        Correct = True,
+        Ok = True,
+        NotAllowed = -2,
+        Successful = True
     }
 }

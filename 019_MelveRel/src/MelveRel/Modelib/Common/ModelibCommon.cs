@@ -13,7 +13,15 @@ namespace MelveRel.Modelib.Common
     {
         False = -1,
         Error = 0,
-        True = 1
+        True = 1,
+
+        // Named by the parts that use them.
+        Success = True,
+        成功 = True,
+        Correct = True,
+        Ok = True,
+        NotAllowed = -2,
+        Successful = True
     }
 
     [MessagePackObject]
@@ -76,7 +84,14 @@ namespace MelveRel.Modelib.Common
     {
         Folder,
         Model,
-        DB
+        DB,
+
+        // Named by the parts that use them.
+        测试 = 3,
+        库 = DB,
+        模型 = Model,
+        SoftTextured = 4,
+        Sys = 5
     }
 
     [MessagePackObject]

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
 
-namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
+namespace GARVELIO.MelveRel.CommonClass
 {
     #region Argument
     [Serializable]
@@ -33,7 +33,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
         public Parameter_ parameter { get; set; }
 
         [XmlElement("body")]
-        public UnionExpressionSpecification body { get; set; }
+        public unionExpressionSpecification body { get; set; }
     }
     #endregion
 

@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel;
 
-namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
+namespace GARVELIO.MelveRel.CommonClass
 {
    [Serializable]
    public  class callExpressionSpecification
@@ -35,5 +36,19 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
         [XmlElement("expression")]
         public Expression_ expression { get; set; }
 
+        /// <summary>
+        /// Line style of the derived relation that this expression yields; kept with the
+        /// criteria, not written to the XMI.
+        /// </summary>
+        [XmlIgnore]
+        public DataStyleEntity DataStyle { get; set; }
+
+        /// <summary>Id of the relation line item this expression was made from, if any.</summary>
+        [XmlIgnore]
+        public string RelationLineItemIdTag { get; set; }
+
+        /// <summary>Caption shown for the derived property, if any.</summary>
+        [XmlIgnore]
+        public string PropertyCaptionTag { get; set; }
     }
 }

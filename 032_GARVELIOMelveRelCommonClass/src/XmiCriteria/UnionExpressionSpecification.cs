@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
-namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
+namespace GARVELIO.MelveRel.CommonClass
 {
     [Serializable]
-    public class UnionExpressionSpecification
+    public class unionExpressionSpecification
     {
         [XmlAttribute("xsitype")]
         public string xsitype { get; set; }
