@@ -89,6 +89,7 @@ namespace MelveRel.AppFrame.Core
                 try
                 {
                     result = NetworkInterface.GetAllNetworkInterfaces()
+                        .Where(o => o.NetworkInterfaceType != NetworkInterfaceType.Loopback)
                         .Select(o => BitConverter.ToString(o.GetPhysicalAddress().GetAddressBytes()))
                         .FirstOrDefault(o => !string.IsNullOrEmpty(o)) ?? string.Empty;
                 }

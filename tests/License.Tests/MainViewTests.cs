@@ -94,7 +94,37 @@ public class MainViewTests
         Assert.Equal("拷  贝", w.Next.Content);
 
         w.Click(page.GetLogicalDescendants().OfType<Button>().Single());
-        Assert.Equal(MelveRel.AppFrame.Core.StringUtils.GetLocalMachineMac(), ((UCCopyMacModel)page.DataContext!).MacAddress);
+        var mac = ((UCCopyMacModel)page.DataContext!).MacAddress;
+        // The machine code is a real card's address, not the loopback's zeros.
+        var card = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
+            .Where(n => n.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
+            .Select(n => BitConverter.ToString(n.GetPhysicalAddress().GetAddressBytes()))
+            .FirstOrDefault(a => a.Length > 0) ?? string.Empty;
+        Assert.Equal(card, mac);
+
+        w.Click(w.Next);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(mac, TopLevel.GetTopLevel(w.View)!.Clipboard!.GetTextAsync().Result);
+    }
+
+    [AvaloniaFact]
+    public void The_server_address_typed_part_by_part_is_kept_and_set_when_whole()
+    {
+        var w = new Wizard();
+        w.Choose(OperateType.ConfigServer);
+        var page = w.Page<UCConfigServer>("ucConfigServer");
+        var parts = page.FindControl<Ursa.Controls.IPv4Box>("txtIP")!.GetLogicalDescendants().OfType<TextBox>().ToList();
+        var port = page.FindControl<TextBox>("txtPort")!;
+        string[] typed = { "127", "0", "0", "1" };
+        for (int i = 0; i < 4; i++)
+        {
+            parts[i].Focus();
+            parts[i].Text = typed[i];
+            port.Focus();
+            Dispatcher.UIThread.RunJobs();
+            Assert.Equal(typed[..(i + 1)], parts.Take(i + 1).Select(p => p.Text));
+        }
+        Assert.Equal(IPAddress.Loopback, ((UCConfigServerModel)page.DataContext!).IpAddress);
     }
 
     [AvaloniaFact]

@@ -80,6 +80,8 @@ public partial class MainView : UserControl
             var model = ucCopyMac.DataContext as UCCopyMacModel;
             if (model == null) return;
             if (string.IsNullOrEmpty(model.MacAddress)) return;
+            var clipboard = TopLevel.GetTopLevel(this)?.Clipboard;
+            if (clipboard != null) await clipboard.SetTextAsync(model.MacAddress);
         }
         #endregion
     }
