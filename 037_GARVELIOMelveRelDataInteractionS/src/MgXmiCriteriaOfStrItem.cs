@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using GARVELIO.MelveRel.CommonClass;
 using static GARVELIO.MelveRel.CommonClass.unionExpressionSpecification;
 
 namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation

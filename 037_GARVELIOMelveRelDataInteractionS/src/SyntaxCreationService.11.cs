@@ -49,13 +49,11 @@ public partial class SyntaxCreationService
       foreach (var data in dataItems)
       {
         // OwnedComment
-        if (((DataProperty)data).SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Comment"),
-              isAssertSubClass: false, hasEqual: false))
+        if (((DataProperty)data).SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Comment")))
         {
           element.addOwnedComment(CreateComment(data));
         }
-        else if (((DataProperty)data).SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Event"),
-                   isAssertSubClass: false, hasEqual: false))
+        else if (((DataProperty)data).SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Event")))
         {
           var evnetElement = CreateEvent(data);
           // The event is built before this check, but an event whose id is already in
@@ -323,8 +321,7 @@ public partial class SyntaxCreationService
       {
         // These two checks are independent, not else-if. An item matching both schemas is added as
         // an owned member and as an owned rule.
-        if (((DataProperty)data).SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("NamedElement"),
-              isAssertSubClass: false, hasEqual: false))
+        if (((DataProperty)data).SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("NamedElement")))
         {
           var item = CreateNamedElement(data, isSimple: true);
           if (IsNotNullNodeElement(item))
@@ -333,8 +330,7 @@ public partial class SyntaxCreationService
           }
         }
 
-        if (((DataProperty)data).SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Constraint"),
-              isAssertSubClass: false, hasEqual: false))
+        if (((DataProperty)data).SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Constraint")))
         {
           var item = CreateConstraint(data, isSimple: true);
           if (IsNotNullNodeElement(item))
@@ -553,8 +549,7 @@ public partial class SyntaxCreationService
     {
       foreach (var data in dataItems)
       {
-        if (((DataProperty)data).SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("TemplateBinding"),
-              isAssertSubClass: false, hasEqual: false))
+        if (((DataProperty)data).SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("TemplateBinding")))
         {
           var item = CreateTemplateBinding(data, isSimple: true);
           if (IsNotNullNodeElement(item))
@@ -575,8 +570,7 @@ public partial class SyntaxCreationService
     // Deployment specifications are routed to their own factory before an Artifact is constructed,
     // so the more specific syntax type is produced.
     if (((DataProperty)dataItem).SchemaId.IsGeneralizationFrom(
-          CustomizationExtend.ToSchemaId("DeploymentSpecification"), isAssertSubClass: false,
-          hasEqual: false))
+          CustomizationExtend.ToSchemaId("DeploymentSpecification")))
     {
       return CreateDeploymentSpecification(dataItem, isSimple);
     }
@@ -662,7 +656,7 @@ public partial class SyntaxCreationService
   {
     var result = new TEMPDeployedArtifact();
     if (((DataProperty)dataItem).SchemaId.IsGeneralizationFrom(
-          CustomizationExtend.ToSchemaId("InstanceSpecification"), isAssertSubClass: false, hasEqual: false))
+          CustomizationExtend.ToSchemaId("InstanceSpecification")))
     {
       result.Tag = CreateInstanceSpecification(dataItem, isSimple);
     }
@@ -721,8 +715,7 @@ public partial class SyntaxCreationService
       foreach (var data in dataItems)
       {
         if (((DataProperty)data).SchemaId.IsGeneralizationFrom(
-              CustomizationExtend.ToSchemaId("DeploymentSpecification"), isAssertSubClass: false,
-              hasEqual: false))
+              CustomizationExtend.ToSchemaId("DeploymentSpecification")))
         {
           // Configurations are built in full mode, unlike the other references in this method.
           var item = CreateDeploymentSpecification(data);

@@ -58,13 +58,13 @@ public partial class SyntaxCreationService
         {
             foreach (DataItem childDataItem in childDataItems)
             {
-                if (childDataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Parameter"), isCheckStereotype: false))
+                if (childDataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Parameter")))
                 {
                     var parameter = this.CreateParameter(childDataItem, false);
                     if(IsNotNullNodeElement(parameter))
                         node.addOwnedParameter(parameter!);
                 }
-                if (childDataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ParameterSet"), isCheckStereotype: false))
+                if (childDataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ParameterSet")))
                 {
                     var ret = this.CreateParameterSet(childDataItem, false);
                     if(IsNotNullNodeElement(ret))
@@ -186,19 +186,19 @@ public partial class SyntaxCreationService
     /// </summary>
     private CommonBehavior.Behavior? CreateBehavior(DataItem dataItem, bool isSimple = false)
     {
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Activity"), isCheckStereotype: false))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Activity")))
         {
             return this.CreateActivity(dataItem, isSimple);
         }
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("StateMachine"), isCheckStereotype: false))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("StateMachine")))
         {
             return this.CreateStateMachine(dataItem, isSimple);
         }
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Interaction"), isCheckStereotype: false))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Interaction")))
         {
             return this.CreateInteraction(dataItem, isSimple);
         }
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("TestCase"), isCheckStereotype: false))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("TestCase")))
         {
             // A TestCase is built from the stereotype of its actual metaclass. Activity and
             // StateMachine map directly, and any other stereotype becomes an Interaction. When the
@@ -293,24 +293,24 @@ public partial class SyntaxCreationService
     }
 
     /// <summary>
-    /// isIncludeNewEvent is passed on every check here, unlike the behavior checks. Any schema that
-    /// matches none of the four kinds becomes an AnyReceiveEvent, so this never returns null.
+    /// Any schema that matches none of the four kinds becomes an AnyReceiveEvent, so this never
+    /// returns null.
     /// </summary>
     private CommonBehavior.Event? CreateEvent(DataItem dataItem, bool isSimple = false)
     {
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("CallEvent"), isCheckStereotype: false, isIncludeNewEvent: true))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("CallEvent")))
         {
             return this.CreateCallEvent(dataItem, isSimple);
         }
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("SignalEvent"), isCheckStereotype: false, isIncludeNewEvent: true))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("SignalEvent")))
         {
             return this.CreateSignalEvent(dataItem, isSimple);
         }
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("TimeEvent"), isCheckStereotype: false, isIncludeNewEvent: true))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("TimeEvent")))
         {
             return this.CreateTimeEvent(dataItem, isSimple);
         }
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ChangeEvent"), isCheckStereotype: false, isIncludeNewEvent: true))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ChangeEvent")))
         {
             return this.CreateChangeEvent(dataItem, isSimple);
         }
@@ -437,7 +437,7 @@ public partial class SyntaxCreationService
     {
         // FunctionBehavior is checked before any node is made, so a function behavior is never
         // built as a plain OpaqueBehavior.
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("FunctionBehavior"), isCheckStereotype: false))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("FunctionBehavior")))
         {
             return this.CreateFunctionBehavior(dataItem, isSimple);
         }
@@ -516,7 +516,7 @@ public partial class SyntaxCreationService
         // The context comes from the owning item, and only when that owner is a
         // BehavioredClassifier. The owner is built simple, so it is not refilled.
         if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, ((DataProperty)dataItem).OwnerId, out dataItem2) &&
-            dataItem2.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("BehavioredClassifier"), isCheckStereotype: false))
+            dataItem2.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("BehavioredClassifier")))
         {
             var behavioredClassifier = this.CreateBehavioredClassifier(dataItem2, true);
             if (IsNotNullNodeElement(behavioredClassifier))
@@ -535,13 +535,13 @@ public partial class SyntaxCreationService
         {
             foreach (DataItem childDataItem in childDataItems)
             {
-                if (childDataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Parameter"), isCheckStereotype: false))
+                if (childDataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Parameter")))
                 {
                     var parameter = this.CreateParameter(childDataItem, false);
                     if(IsNotNullNodeElement(parameter))
                         node.addOwnedParameter(parameter!);
                 }
-                if (childDataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ParameterSet"), isCheckStereotype: false))
+                if (childDataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ParameterSet")))
                 {
                     var ret = this.CreateParameterSet(childDataItem, false);
                     if(IsNotNullNodeElement(ret))

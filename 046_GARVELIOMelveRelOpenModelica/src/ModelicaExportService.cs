@@ -245,7 +245,7 @@ public class ModelicaExportService
         {
             // The first constraint property with no type, or with an unresolved type, ends the
             // whole method. Connections and state machines are then not exported for this block.
-            if (!CurrentService.TryGetDataProperty(constraintBlock, "type", ref typeProperty)) return;
+            if (!CurrentService.TryGetDataProperty(constraintBlock, "type", out typeProperty)) return;
 
             if (!CurrentService.TryGetDataItem(typeProperty.Value, out var constrainBlock)) return;
             ConstraintProperty(dataItem, constrainBlock);
@@ -423,7 +423,7 @@ public class ModelicaExportService
         {
             // The same variable is reused. If a specification gives no value, the previous
             // constraint's text may be added again.
-            constraint.TryGetDisplayValueOfValueSpecification("specification", ref value, ref category);
+            constraint.TryGetDisplayValueOfValueSpecification("specification", out value, out category);
             constraintValues.Add(value);
         }
 
@@ -491,7 +491,7 @@ public class ModelicaExportService
                 foreach (var cptConstraint in cptChildDataItems.FindAll(cptChild =>
                              cptChild.SchemaId.IsGeneralizationFrom("Constraint".ToSchemaId())))
                 {
-                    cptConstraint.TryGetDisplayValueOfValueSpecification("specification", ref specification, ref specificationCategory);
+                    cptConstraint.TryGetDisplayValueOfValueSpecification("specification", out specification, out specificationCategory);
                     if (!string.IsNullOrWhiteSpace(specification))
                     {
                         constraintValues.Add(specification);
@@ -582,7 +582,7 @@ public class ModelicaExportService
                          StringSplitOptions.RemoveEmptyEntries))
             {
                 CurrentService.TryGetDataItem(value, out var propertyData);
-                CurrentService.TryGetDataProperty(propertyData, "type", ref sourceTypeProperty);
+                CurrentService.TryGetDataProperty(propertyData, "type", out sourceTypeProperty);
                 CurrentService.TryGetDataItem(sourceTypeProperty.Value, out var typeItemData);
                 CurrentService.TryGetDataItem(propertyData.OwnerId, out var sourceOwnerData);
                 foreach (var element in _dicModelElements[sourceOwnerData.Id].Elements.FindAll(c =>
@@ -631,7 +631,7 @@ public class ModelicaExportService
         string modelicaString = null;
         var isProperty = false;
         DataProperty property = default;
-        if (!CurrentService.TryGetDataProperty(dataItem, "type", ref property))
+        if (!CurrentService.TryGetDataProperty(dataItem, "type", out property))
         {
             return;
         }
@@ -650,9 +650,9 @@ public class ModelicaExportService
                 isProperty = true;
                 DataProperty continuousIdProperty = default;
                 DataProperty isConservedProperty = default;
-                if (!CurrentService.TryGetDataProperty(dataItem, "isContinuous", ref continuousIdProperty)) return;
+                if (!CurrentService.TryGetDataProperty(dataItem, "isContinuous", out continuousIdProperty)) return;
 
-                if (!CurrentService.TryGetDataProperty(dataItem, "isConserved", ref isConservedProperty)) return;
+                if (!CurrentService.TryGetDataProperty(dataItem, "isConserved", out isConservedProperty)) return;
             
                 bool.TryParse(continuousIdProperty.Value, out var isContinuous);
                 bool.TryParse(isConservedProperty.Value, out var isConserved);
@@ -1347,7 +1347,7 @@ public class ModelicaExportService
         {
             string value = default;
             ValueCategory category = default;
-            triggerEvent.TryGetDisplayValueOfValueSpecification("changeExpression", ref value, ref category);
+            triggerEvent.TryGetDisplayValueOfValueSpecification("changeExpression", out value, out category);
             if (value != null)
             {
                 if (string.IsNullOrWhiteSpace(value)) return content;

@@ -282,9 +282,9 @@ namespace GARVELIO.MelveRel.Reqif
                                 childEle.SetAttribute("LONG-NAME", "Requirement");
                                 CustomizationItem schema = default;
                                 SchemaDataItem schemaItem = default;
-                                if (CustomizationExtend.TryGetCustomizationItem(SingleApp.Instance().CurrentWork, dataItem.SchemaId, ref schema))
+                                if (CustomizationExtend.TryGetCustomizationItem(SingleApp.Instance().CurrentWork, dataItem.SchemaId, out schema))
                                 {
-                                    if (SchemaExtends.TryGetSchemaDataBy(SingleApp.Instance().CurrentWork, schema.CustomizationTarget[0], ref schemaItem, SchemaOrigin.UML))
+                                    if (SchemaExtends.TryGetSchemaDataBy(SingleApp.Instance().CurrentWork, schema.CustomizationTarget[0], out schemaItem, SchemaOrigin.UML))
                                     {
                                         // Inserts a space before the first 'R' and capitalises the
                                         // name, for example "businessRequirement" becomes

@@ -266,7 +266,7 @@ namespace GARVELIO.MelveRel.Reqif
                         //取出包下元素
                         if (!string.IsNullOrEmpty(k) && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, k, out DataItem toItem))
                         {
-                            if (DataExtends.TryGetAllDataItemsByOwner(SingleApp.Instance().CurrentWork, k, ref dataItems))
+                            if (DataExtends.TryGetAllDataItemsByOwner(SingleApp.Instance().CurrentWork, k, out dataItems))
                             {
                                 foreach (var t in dataItems)
                                 {
@@ -671,7 +671,7 @@ namespace GARVELIO.MelveRel.Reqif
                                             }
 
                                             //划分存储包
-                                            if (DataExtends.TryGetPackageOwner(SingleApp.Instance().CurrentWork, owner, ref packageDataItem))
+                                            if (DataExtends.TryGetPackageOwner(SingleApp.Instance().CurrentWork, owner, out packageDataItem))
                                             {
                                                 //需求和线关系都会有的操作
                                                 newData.Value = e.Name;

@@ -458,8 +458,7 @@ public class SelectedXmiExportService
                 _mapSets.Add(mapSet);
             }
             //属性
-            if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Property"), throwExcept: false,
-                    checkEquals: true))
+            if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Property")))
             {
                 var property = CreateProperty(data);
                 if (property != null)
@@ -468,20 +467,19 @@ public class SelectedXmiExportService
                 }
             }
             //操作
-            else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Operation"),
-                         throwExcept: false, checkEquals: true))
+            else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Operation")))
             {
                 var operation = CreateOperation(data);
                 cls.addOwnedOperation(operation);
             }
             //活动
-            else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Activity"), throwExcept: false))
+            else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Activity")))
             {
                 var activity = CreateActivityElement(data);
                 cls.setClassifierBehavior(activity);
             }
             //类
-            else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Class"), throwExcept: false) &&
+            else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Class")) &&
                      !data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Activity"), false, false))
             {
                 var childCls = new Class_();
@@ -490,8 +488,7 @@ public class SelectedXmiExportService
                 CreateClass(childCls, data);
             }
             //OpaqueBehavior
-            else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("OpaqueBehavior"),
-                         throwExcept: false))
+            else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("OpaqueBehavior")))
             {
                 // The opaque behavior is used both as the classifier behavior and as an owned
                 // behavior of the class.
@@ -500,7 +497,7 @@ public class SelectedXmiExportService
                 cls.addOwnedBehavior(opaqueBehavior);
             }
             //端口
-            else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Port"), throwExcept: false))
+            else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Port")))
             {
                 var port = CreatePort(data);
                 cls.addOwnedAttribute(port);
@@ -522,14 +519,13 @@ public class SelectedXmiExportService
                 }
 
                 //C_注释
-                if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Comment"), throwExcept: false))
+                if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Comment")))
                 {
                     var comment = CreateComment(data);
                     activity.ownedComment.Add(comment);
                 }
                 //C_内部操作
-                else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Operation"),
-                             throwExcept: false))
+                else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Operation")))
                 {
                     var op = CreateOperation(data);
                     // The xmiId check keeps one operation per id on the activity. An operation can
@@ -541,30 +537,25 @@ public class SelectedXmiExportService
                     }
                 }
                 //活动参数节点
-                else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Parameter"),
-                             throwExcept: false))
+                else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Parameter")))
                 {
                     var parameter = CreateParameter(data);
                     activity.addOwnedParameter(parameter);
                 }
                 // 不包含属性，属性单独处理
-                else if (!data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ActivityPartition"),
-                             throwExcept: false))
+                else if (!data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ActivityPartition")))
                 {
                     //子活动
                     if (data.SchemaId.IsGeneralizationFrom(
-                            CustomizationExtend.ToSchemaId("InterruptibleActivityRegion"), throwExcept: false)
-                        || data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("StructuredActivityNode"),
-                            throwExcept: false)
-                        || data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("SequenceNode"),
-                            throwExcept: false)
+                            CustomizationExtend.ToSchemaId("InterruptibleActivityRegion"))
+                        || data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("StructuredActivityNode"))
+                        || data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("SequenceNode"))
                        )
                     {
                         var structuredActivityNode = CreateStructuredActivityNode(data);
                         activity.addStructuredNode(structuredActivityNode);
                     }
-                    else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Property"),
-                                 throwExcept: false))
+                    else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Property")))
                     {
                         var property = CreateProperty(data);
                         activity.addOwnedAttribute(property);
@@ -610,8 +601,7 @@ public class SelectedXmiExportService
             foreach (DataItem data in allData)
             {
                 //ControlFlow
-                if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ControlFlow"),
-                        throwExcept: false))
+                if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ControlFlow")))
                 {
                     var controlFlow = CreateControlFlow(data, nodes);
                     // A flow is kept only when both ends resolve to nodes inside this activity.
@@ -623,8 +613,7 @@ public class SelectedXmiExportService
                     }
                 }
                 //ObjectFlow
-                else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ObjectFlow"),
-                             throwExcept: false))
+                else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ObjectFlow")))
                 {
                     var objectFlow = CreateObjectFlow(data, nodes);
                     if (objectFlow.target != null && objectFlow.source != null)
@@ -706,7 +695,7 @@ public class SelectedXmiExportService
             foreach (DataItem data in datas)
             {
                 //输入插脚
-                if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("InputPin"), throwExcept: false))
+                if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("InputPin")))
                 {
                     var inputPin = new InputPin();
                     SetBaseAttribute(inputPin, data);
@@ -714,8 +703,7 @@ public class SelectedXmiExportService
                     structuredActivityNode.addStructuredNodeInput(inputPin);
                 }
                 //输出插脚
-                else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("OutputPin"),
-                             throwExcept: false))
+                else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("OutputPin")))
                 {
                     var outputPin = new OutputPin();
                     SetBaseAttribute(outputPin, data);
@@ -764,8 +752,7 @@ public class SelectedXmiExportService
                 }
 
                 //对象流
-                if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ObjectFlow"),
-                        throwExcept: false))
+                if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ObjectFlow")))
                 {
                     var objectFlow = CreateObjectFlow(data, tempAllNodes);
                     if (objectFlow.target != null && objectFlow.source != null)
@@ -774,8 +761,7 @@ public class SelectedXmiExportService
                     }
                 }
                 //控制流
-                else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ControlFlow"),
-                             throwExcept: false))
+                else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ControlFlow")))
                 {
                     var controlFlow = CreateControlFlow(data, tempAllNodes);
                     if (controlFlow.target != null && controlFlow.source != null)
@@ -875,139 +861,121 @@ public class SelectedXmiExportService
     {
         ActivityNode? activityNode = null;
         //初始节点
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("InitialNode"),
-                throwExcept: false))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("InitialNode")))
         {
             activityNode = new InitialNode();
             SetBaseAttribute(activityNode, dataItem);
         }
         // 调用操作节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("CallOperationAction"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("CallOperationAction")))
         {
             activityNode = CreateCallOperationAction(dataItem);
         }
         // 发送信号节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("SendSignalAction"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("SendSignalAction")))
         {
             activityNode = CreateSendSignalAction(dataItem);
         }
         // 接受事件节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("AcceptEventAction"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("AcceptEventAction")))
         {
             activityNode = CreateAcceptEventAction(dataItem);
         }
         //  不透明动作节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("OpaqueAction"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("OpaqueAction")))
         {
             activityNode = CreateOpaqueAction(dataItem);
         }
         //  值规范节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ValueSpecificationAction"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ValueSpecificationAction")))
         {
             activityNode = CreateValueSpecificationAction(dataItem);
         }
         //  读取自身属性节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ReadSelfAction"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ReadSelfAction")))
         {
             activityNode = CreateReadSelfAction(dataItem);
         }
         //  读取结构特征节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ReadStructuralFeatureAction"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ReadStructuralFeatureAction")))
         {
             activityNode = CreateReadStructuralFeatureAction(dataItem);
         }
         //  创建对象活动节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("CreateObjectAction"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("CreateObjectAction")))
         {
             activityNode = CreateCreateObjectAction(dataItem);
         }
         //  启动对象节点
         else if (dataItem.SchemaId.IsGeneralizationFrom(
-                     CustomizationExtend.ToSchemaId("StartObjectBehaviorAction"), throwExcept: false))
+                     CustomizationExtend.ToSchemaId("StartObjectBehaviorAction")))
         {
             activityNode = CreateStartObjectBehaviorAction(dataItem);
         }
         //  添加 对象结构特征值Action节点
         else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId(
-                     "AddStructuralFeatureValueAction"), throwExcept: false))
+                     "AddStructuralFeatureValueAction")))
         {
             activityNode = CreateAddStructuralFeatureValueAction(dataItem);
         }
         //调用行为动作
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Action"),
-                     throwExcept: false) || dataItem.SchemaId.IsGeneralizationFrom(
-                     CustomizationExtend.ToSchemaId("CallBehaviorAction"), throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Action")) || dataItem.SchemaId.IsGeneralizationFrom(
+                     CustomizationExtend.ToSchemaId("CallBehaviorAction")))
         {
             activityNode = CreateCallBehaviorAction(dataItem);
         }
         // 中央缓存节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("DataStoreNode"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("DataStoreNode")))
         {
             activityNode = new DataStoreNode();
             SetBaseAttribute(activityNode, dataItem);
         }
         //判定节点
         else if (dataItem.SchemaId.IsGeneralizationFrom(
-                     CustomizationExtend.ToSchemaId("DecisionNode"), throwExcept: false))
+                     CustomizationExtend.ToSchemaId("DecisionNode")))
         {
             activityNode = new DecisionNode();
             SetBaseAttribute(activityNode, dataItem);
         }
         //合并节点
         else if (dataItem.SchemaId.IsGeneralizationFrom(
-                     CustomizationExtend.ToSchemaId("MergeNode"), throwExcept: false))
+                     CustomizationExtend.ToSchemaId("MergeNode")))
         {
             activityNode = new MergeNode();
             SetBaseAttribute(activityNode, dataItem);
         }
         //分叉节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ForkNode"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ForkNode")))
         {
             activityNode = new ForkNode();
             SetBaseAttribute(activityNode, dataItem);
         }
         //汇合节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("JoinNode"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("JoinNode")))
         {
             activityNode = new JoinNode();
             SetBaseAttribute(activityNode, dataItem);
         }
         //活动结束节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ActivityFinalNode"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ActivityFinalNode")))
         {
             activityNode = new ActivityFinalNode();
             SetBaseAttribute(activityNode, dataItem);
         }
         //流终止节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("FlowFinalNode"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("FlowFinalNode")))
         {
             activityNode = new FlowFinalNode();
             SetBaseAttribute(activityNode, dataItem);
         }
         //活动参数节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ActivityParameterNode"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ActivityParameterNode")))
         {
             activityNode = CreateActivityParameterNode(dataItem);
         }
         //中央缓存节点
-        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("CentralBufferNode"),
-                     throwExcept: false) ||
-                 dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ObjectNode"),
-                     throwExcept: false))
+        else if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("CentralBufferNode")) ||
+                 dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ObjectNode")))
         {
             activityNode = new CentralBufferNode();
             SetBaseAttribute(activityNode, dataItem);
@@ -1045,8 +1013,7 @@ public class SelectedXmiExportService
         if (DataExtends.TryGetChildDataItemsByOwner(SingleApp.Instance().CurrentWork, dataItem.Id, out var datas))
         {
             foreach (DataItem data in datas.Where(item =>
-                         item.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Parameter"),
-                             throwExcept: false)))
+                         item.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Parameter"))))
             {
                 operation.ownedParameter.Add(CreateParameter(data));
             }
@@ -1061,14 +1028,13 @@ public class SelectedXmiExportService
                 DataItem methodData;
                 if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, methodId, out methodData))
                 {
-                    if (methodData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Activity"),
-                            throwExcept: false))
+                    if (methodData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Activity")))
                     {
                         var behaviorActivity = CreateActivityElement(methodData);
                         operation.addMethod(behaviorActivity);
                     }
                     else if (methodData.SchemaId.IsGeneralizationFrom(
-                                 CustomizationExtend.ToSchemaId("OpaqueBehavior"), throwExcept: false))
+                                 CustomizationExtend.ToSchemaId("OpaqueBehavior")))
                     {
                         var opaqueBehavior = CreateOpaqueBehavior(methodData);
                         operation.addMethod(opaqueBehavior);
@@ -1157,8 +1123,7 @@ public class SelectedXmiExportService
         {
             // Only the first Trigger child is exported.
             var triggerData = datas.ToList()
-                .Find(o => o.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Trigger"),
-                    throwExcept: false));
+                .Find(o => o.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Trigger")));
             if (triggerData != null)
             {
                 acceptEventAction.addTrigger(CreateTrigger(triggerData));
@@ -1238,14 +1203,12 @@ public class SelectedXmiExportService
             DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, behaviorProperty.Value,
                 out var behaviorData))
         {
-            if (behaviorData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Activity"),
-                    throwExcept: false))
+            if (behaviorData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Activity")))
             {
                 var activity = CreateActivityElement(behaviorData);
                 callBehaviorAction.behavior = activity;
             }
-            else if (behaviorData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("OpaqueBehavior"),
-                         throwExcept: false))
+            else if (behaviorData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("OpaqueBehavior")))
             {
                 var opaqueBehavior = CreateOpaqueBehavior(behaviorData);
                 callBehaviorAction.behavior = opaqueBehavior;
@@ -1352,14 +1315,12 @@ public class SelectedXmiExportService
         if (ExtendMethodService.TryGetDataProperty(dataItem, "classifier", out var classifier) &&
             DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, classifier.Value, out var classifierData))
         {
-            if (classifierData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Activity"),
-                    throwExcept: false))
+            if (classifierData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Activity")))
             {
                 var activity = CreateActivityElement(classifierData);
                 createObjectAction.setClassifier(activity);
             }
-            else if (classifierData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Class"),
-                         throwExcept: false, checkEquals: true))
+            else if (classifierData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Class")))
             {
                 var cls = new Class_();
                 SetBaseAttribute(cls, classifierData);
@@ -1442,7 +1403,7 @@ public class SelectedXmiExportService
                 out var datas))
         {
             var outData = datas.FirstOrDefault(c =>
-                c.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("OutputPin"), throwExcept: false));
+                c.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("OutputPin")));
             if (outData != null)
             {
                 var outputPin = new OutputPin();
@@ -1466,8 +1427,7 @@ public class SelectedXmiExportService
             // Only the first associated item that is a Parameter is used.
             foreach (var mData in relationItems)
             {
-                if (mData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Parameter"),
-                        throwExcept: false))
+                if (mData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Parameter")))
                 {
                     activityParameterNode.setParameter(CreateParameter(mData));
                     break;
@@ -1493,8 +1453,7 @@ public class SelectedXmiExportService
             foreach (var data in datas)
             {
                 //InputPin
-                if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("InputPin"),
-                        throwExcept: false))
+                if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("InputPin")))
                 {
                     var inputPin = new InputPin();
                     SetBaseAttribute(inputPin, data);
@@ -1513,8 +1472,7 @@ public class SelectedXmiExportService
                     }
                 }
                 //OutputPin
-                else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("OutputPin"),
-                             throwExcept: false))
+                else if (data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("OutputPin")))
                 {
                     var outputPin = new OutputPin();
                     SetBaseAttribute(outputPin, data);
@@ -1708,8 +1666,7 @@ public class SelectedXmiExportService
         while (DataExtends.TryGetDataItem(_currentService, dataItem.OwnerId, out var parentItem))
         {
             //类：UML2.DataTypes、UML2.Core、UML2.SoftwareDevelopment、UML2.StandardProfile
-            if (parentItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Class"),
-                    throwExcept: false, checkEquals: true))
+            if (parentItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Class")))
             {
                 //数据项是UML类
                 return parentItem;
@@ -1789,8 +1746,7 @@ public class SelectedXmiExportService
         {
             //获取别的数据对当前数据的子级属性信息
             var relationItems = da.GetChildDataItemsByGeneralSchemaId(dataItem.Id,
-                CustomizationExtend.ToSchemaId("Property"),
-                throwExcept: false, checkEquals: false);
+                CustomizationExtend.ToSchemaId("Property"));
             if (relationItems != null)
             {
                 foreach (var mData in relationItems)
@@ -1861,8 +1817,7 @@ public class SelectedXmiExportService
         SetPropertyMultiplicity(dataItem, property);
         // For a part property, the class that types it is also exported, together with its
         // contents.
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("PartProperty"),
-                throwExcept: false))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("PartProperty")))
         {
             if (DataExtends.TryGetDataItem(_currentService, type.Value, out var typeData))
             {
@@ -2047,22 +2002,22 @@ public class SelectedXmiExportService
     /// <returns></returns>
     private GARVELIO.MelveRel.UMLSyntax.CommonBehavior.Event CreateEvent(DataItem dataItem)
     {
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("CallEvent"), throwExcept: false))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("CallEvent")))
         {
             return CreateCallEvent(dataItem);
         }
 
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("SignalEvent"), throwExcept: false))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("SignalEvent")))
         {
             return CreateSignalEvent(dataItem);
         }
 
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("TimeEvent"), throwExcept: false))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("TimeEvent")))
         {
             return CreateTimeEvent(dataItem);
         }
 
-        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ChangeEvent"), throwExcept: false))
+        if (dataItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ChangeEvent")))
         {
             return CreateChangeEvent(dataItem);
         }

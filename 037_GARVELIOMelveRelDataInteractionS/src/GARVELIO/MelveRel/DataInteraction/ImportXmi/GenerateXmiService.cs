@@ -1,0 +1,282 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Interface;
+using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.UMLParser;
+using GARVELIO.MelveRel.UMLSyntax.Classification;
+using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
+using GARVELIO.MelveRel.UMLSyntax.Packages;
+using GARVELIO.MelveRel.UMLSyntax.StructuredClassifiers;
+
+namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
+{
+    /// <summary>
+    /// MagicDraw XMI 导入：由 ParseService 解析为语法模型后，新建工程并按模型树建立数据项。
+    /// 同时提供表格、矩阵、关系地图的属性名在本系统（look）与 MagicDraw（draw）之间的对照。
+    /// Imported are the owned elements (packaged elements, attributes, operations, nested
+    /// classifiers and comments, each under its owner, keeping its XMI id and name), then the
+    /// dependencies (client → supplier) and generalizations (specific → general) whose two ends
+    /// were imported. An element whose metaclass has no schema is skipped with its contents.
+    /// </summary>
+    public class GenerateXmiService
+    {
+        private static GenerateXmiService instance;
+
+        private GenerateXmiService()
+        {
+        }
+
+        public static GenerateXmiService Instance()
+        {
+            return instance ??= new GenerateXmiService();
+        }
+
+        /// <summary>
+        /// 关系地图属性：本系统名称 → MagicDraw 名称。A name without an entry is written as it is.
+        /// </summary>
+        public Dictionary<string, string> RelationMapPropertyNameLookDrawDic { get; } = new();
+
+        /// <summary>
+        /// 矩阵属性：本系统名称 → MagicDraw 名称。A name without an entry is written as it is.
+        /// </summary>
+        public Dictionary<string, string> MatrixPropertyNameLookDrawDic { get; } = new();
+
+        /// <summary>
+        /// 表格属性：本系统名称 → MagicDraw 名称。A name without an entry is written as it is.
+        /// </summary>
+        public Dictionary<string, string> TablePropertyNameLookDrawDic { get; } = new();
+
+        /// <summary>
+        /// The schema property (by id or name) of the first element type, in list order, that has
+        /// it among its own and inherited properties; null when none has.
+        /// </summary>
+        public SchemaPropertyItem? GetSchemaProperty(List<string> elementTypeIds, string propertyIdOrName)
+        {
+            if (elementTypeIds == null || string.IsNullOrEmpty(propertyIdOrName))
+            {
+                return null;
+            }
+            foreach (string typeId in elementTypeIds)
+            {
+                if (SchemaExtends.TryGetSchemaPropertyBy(SingleApp.Instance().CurrentWork, typeId, propertyIdOrName, out SchemaPropertyItem property))
+                {
+                    return property;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// 导入 MagicDraw XMI 文件。With xmlString the text is parsed instead of the file, and
+        /// filePath only names the project and its folder. False when nothing could be parsed or
+        /// the project could not be created.
+        /// </summary>
+        public async Task<bool> ImportMagicDrawXmiFile(string filePath, string xmlString = "")
+        {
+            XmiDataView view = await Task.Run(() => string.IsNullOrEmpty(xmlString)
+                ? new ParseService().GetStructure(filePath, XMICategory.MagicDraw, XMIFileType.XmiFile)
+                : new ParseService().GetStructureByxmiString(xmlString, XMICategory.MagicDraw, XMIFileType.XmiFile));
+            return ImportXmiDataView(view, filePath);
+        }
+
+        /// <summary>
+        /// 导入已解压的 MagicDraw 工程（mdzip）。localPath is the unpacked folder; the project is
+        /// named after the mdzip file and created beside it.
+        /// </summary>
+        public async Task<bool> ImportMagicDrawMdzip(string localPath, string mdzipFilePath)
+        {
+            XmiDataView view = await Task.Run(() => new ParseService().GetStructure(localPath, XMICategory.MagicDraw, XMIFileType.Mdzip));
+            return ImportXmiDataView(view, mdzipFilePath);
+        }
+
+        private bool ImportXmiDataView(XmiDataView view, string sourcePath)
+        {
+            if (view?.ModelView == null)
+            {
+                return false;
+            }
+            try
+            {
+                string name = Path.GetFileNameWithoutExtension(sourcePath);
+                string folder = Path.GetDirectoryName(Path.GetFullPath(sourcePath));
+                if (!DataStorageService.Instance().CreateNewProject(name, folder, ToPerspective(view.ProjectType)))
+                {
+                    return false;
+                }
+
+                string rootId = SingleApp.Instance().CurrentWork.ProjectMode.Key;
+                if (!CreateRootModel(view.ModelView, rootId))
+                {
+                    return false;
+                }
+                var importedIds = new HashSet<string>();
+                var relations = new List<(Element Relation, string OwnerId)>();
+                ImportOwnedElements(view.ModelView, rootId, importedIds, relations);
+                ImportRelations(relations, importedIds);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("导入XMI异常:" + ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// 工程根模型：XMI 的 Model 成为 id 为工程键的根包（所有者为 AppConsts.ProjectKind），
+        /// 导入的顶层元素都挂在它下面。A project that already has its root package keeps it.
+        /// False when the Model metaclass has no schema in the project.
+        /// </summary>
+        private static bool CreateRootModel(Model model, string rootId)
+        {
+            var work = SingleApp.Instance().CurrentWork;
+            if (DataExtends.TryGetPackageOwner(work, rootId, out _))
+            {
+                return true;
+            }
+            DataItem root = work.CreateInstance(MetaClassName(model).ToSchemaId(), AppConsts.ProjectKind, rootId);
+            if (root == null)
+            {
+                return false;
+            }
+            root.Value = model.name;
+            DataExtends.AddNew(work, root.TransformBusinessModel());
+            return true;
+        }
+
+        private static ProjectPerspective ToPerspective(ProjectType projectType)
+        {
+            switch (projectType)
+            {
+                case ProjectType.SysML:
+                    return ProjectPerspective.SysML;
+                case ProjectType.UAF:
+                    return ProjectPerspective.UAF;
+                case ProjectType.DoDAF:
+                    return ProjectPerspective.DoDAF;
+                default:
+                    return ProjectPerspective.UML;
+            }
+        }
+
+        /// <summary>
+        /// The elements that the given element owns, in the order the model lists them.
+        /// Relationships are collected with their owner and created once all elements exist.
+        /// </summary>
+        private void ImportOwnedElements(Element owner, string ownerId, HashSet<string> importedIds, List<(Element, string)> relations)
+        {
+            var children = new List<Element>();
+            children.AddRange(owner.ownedComment);
+            if (owner is Package package)
+            {
+                children.AddRange(package.packagedElement);
+            }
+            if (owner is Class_ cls)
+            {
+                children.AddRange(cls.ownedAttribute);
+                children.AddRange(cls.ownedOperation);
+                children.AddRange(cls.nestedClassifier);
+            }
+            if (owner is Classifier classifier)
+            {
+                relations.AddRange(classifier.generalization.Select(o => ((Element)o, ownerId)));
+            }
+
+            foreach (Element child in children)
+            {
+                if (child is Dependency)
+                {
+                    relations.Add((child, ownerId));
+                    continue;
+                }
+                DataItem data = CreateData(child, ownerId);
+                if (data != null)
+                {
+                    importedIds.Add(data.Id);
+                    ImportOwnedElements(child, data.Id, importedIds, relations);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A comment takes its body lines as its value; any other element its name.
+        /// </summary>
+        private static DataItem CreateData(Element element, string ownerId)
+        {
+            string schemaId = MetaClassName(element).ToSchemaId();
+            if (string.IsNullOrEmpty(schemaId))
+            {
+                return null;
+            }
+            string value = element is Comment comment ? string.Join(Environment.NewLine, comment.body) : (element as NamedElement)?.name ?? string.Empty;
+            return AddData(schemaId, ownerId, element.getXmiId(), value, null, null);
+        }
+
+        /// <summary>
+        /// 建立数据项（保留XMI中的id与名称）并存入其所有者所在的包；schema 无法实例化或
+        /// 所有者不在工程中时返回 null。
+        /// </summary>
+        private static DataItem AddData(string schemaId, string ownerId, string dataId, string value, string sourceId, string targetId)
+        {
+            var work = SingleApp.Instance().CurrentWork;
+            DataItem data = work.CreateInstance(schemaId, ownerId, dataId);
+            if (data == null || !DataExtends.TryGetPackageOwner(work, ownerId, out var package))
+            {
+                return null;
+            }
+            data.Value = value;
+            if (sourceId != null)
+            {
+                data.SourceId = sourceId;
+                data.TargetId = targetId;
+            }
+            DataStorageService.Instance().AddNewData(data, package.Id);
+            return data;
+        }
+
+        private static void ImportRelations(List<(Element Relation, string OwnerId)> relations, HashSet<string> importedIds)
+        {
+            foreach (var (relation, ownerId) in relations)
+            {
+                string sourceId = null;
+                string targetId = null;
+                string name = string.Empty;
+                if (relation is Dependency dependency)
+                {
+                    sourceId = dependency.client?.getXmiId();
+                    targetId = dependency.supplier?.getXmiId();
+                    name = dependency.name;
+                }
+                else if (relation is Generalization generalization)
+                {
+                    sourceId = generalization.specific?.getXmiId() ?? ownerId;
+                    targetId = generalization.general?.getXmiId();
+                }
+                if (sourceId == null || targetId == null || !importedIds.Contains(sourceId) || !importedIds.Contains(targetId))
+                {
+                    continue;
+                }
+                string schemaId = MetaClassName(relation).ToSchemaId();
+                if (string.IsNullOrEmpty(schemaId))
+                {
+                    continue;
+                }
+                AddData(schemaId, ownerId, relation.getXmiId(), name, sourceId, targetId);
+            }
+        }
+
+        /// <summary>
+        /// The UML metaclass name of a syntax element; a trailing '_' that keeps a C# keyword
+        /// free is dropped, so Class_ gives "Class".
+        /// </summary>
+        private static string MetaClassName(Element element)
+        {
+            return element.GetType().Name.TrimEnd('_');
+        }
+    }
+}
