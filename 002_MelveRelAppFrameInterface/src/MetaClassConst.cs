@@ -294,5 +294,6 @@ namespace MelveRel.AppFrame.Interface
 		public const string MetaProperty = "MetaProperty";
 		public const string DerivedPropertySpecification = "DerivedPropertySpecification";
 		public const string PropertyGroup = "PropertyGroup";
+		public const string LegendItem = "LegendItem";
 	}
 }

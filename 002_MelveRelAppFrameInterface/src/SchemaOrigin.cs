@@ -103,6 +103,7 @@ namespace MelveRel.AppFrame.Interface
         Local = 16,
         Official = 17,
         Project = 18,
-        Standard1 = 19
+        Standard1 = 19,
+        Gw = GW
     }
 }

@@ -31,6 +31,9 @@ namespace MelveRel.AppFrame.Interface
         Fatal = 4,
         // Kinds the model tree marks with a line style, appended so the numbers above stay.
         Close = 5,
-        Run = 6
+        Run = 6,
+
+        // Named by the parts that use them.
+        Information = Info
     }
 }

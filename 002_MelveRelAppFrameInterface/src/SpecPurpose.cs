@@ -20,5 +20,11 @@ namespace MelveRel.AppFrame.Interface
         /// 控制选择项：the specification only fills a control's choices and is not stored.
         /// </summary>
         public const int ShowControlSpecPurpose = (int)PurposeType.ControlFilling;
+
+        /// <summary>
+        /// Another name of ShowControlSpecPurpose, used by the merge grid: values of such a
+        /// specification are not written back.
+        /// </summary>
+        public const int APP = ShowControlSpecPurpose;
     }
 }

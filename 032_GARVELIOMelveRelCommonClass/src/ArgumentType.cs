@@ -18,7 +18,8 @@ public enum ArgumentType
 	Look = 5,
 	UsingExpression = 6,
 	booleanLiteral = 7,
-	usingExpression = UsingExpression,
+	// lambda argument (with parameter and body); distinct from the "THIS" UsingExpression
+	usingExpression = 15,
 	Class_ = 8,
 	ValueBool = 9,
 	Variable_ = 10,

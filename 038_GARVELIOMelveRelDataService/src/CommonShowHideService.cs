@@ -226,7 +226,7 @@ namespace GARVELIO.MelveRel.DataService
                                             ToolBarDefaultValue defaultValue = button.ToolBarDefaultValues.Find(o => o.PropertyId == "acbfe9c9-7f0d-4ec9-c306-4e58a7c52ceb");
                                             DataProperty datapropety = null;
                                             if (defaultValue != null
-                                                && SingleApp.Instance().CurrentWork.TryGetDataProperty(dataItem, defaultValue.PropertyId, ref datapropety))
+                                                && SingleApp.Instance().CurrentWork.TryGetDataProperty(dataItem, defaultValue.PropertyId, out datapropety))
                                             {
                                                 if (defaultValue.DefaultValue == datapropety?.Value)
                                                 {
@@ -489,7 +489,7 @@ namespace GARVELIO.MelveRel.DataService
                                     // The severity is shifted by one when sent to the line, so a
                                     // severity stored as 0 shows as 1. It is sent only to the
                                     // first created element.
-                                    if (GlobalInterfaceController.Instance().ValidationResultOperate.IsExistValidationResult(data.Id, ref level))
+                                    if (GlobalInterfaceController.Instance().ValidationResultOperate.IsExistValidationResult(data.Id, out level))
                                     {
                                         lineEles[0].RefreshMapElement(MapRefreshFirstType.validationResult, MapRefreshSecondType.Visible,
                                             new PropertyItem("", "", ((int)level+1).ToString()));
@@ -502,7 +502,7 @@ namespace GARVELIO.MelveRel.DataService
                 }
                 ///指向当前数据
                 List<DataItem> targetDataitems = null;
-                if (SingleApp.Instance().CurrentWork.TryGetDataItemByTarget(dataitem.Id, ref targetDataitems))
+                if (SingleApp.Instance().CurrentWork.TryGetDataItemByTarget(dataitem.Id, out targetDataitems))
                 {
                     foreach (DataItem data in targetDataitems)
                     {
@@ -657,7 +657,7 @@ namespace GARVELIO.MelveRel.DataService
                                     ((DataItem)data).ModifyElementItem();
                                     ///需要刷新连接线上的错误
                                     SeverityKind level = default;
-                                    if (GlobalInterfaceController.Instance().ValidationResultOperate.IsExistValidationResult(data.Id, ref level))
+                                    if (GlobalInterfaceController.Instance().ValidationResultOperate.IsExistValidationResult(data.Id, out level))
                                     {
                                         lineEles[0].RefreshMapElement(MapRefreshFirstType.validationResult, MapRefreshSecondType.Visible,
                                             new PropertyItem("", "", ((int)level + 1).ToString()));

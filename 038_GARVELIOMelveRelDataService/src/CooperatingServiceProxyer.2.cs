@@ -2,14 +2,9 @@ using System.Collections.Generic;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.Interface.Extend;
 using MelveRel.AppFrame.UI;
 using MelveRel.Collaboration.Interface;
-using MelveRel.Collaboration.Interface.service;
 using MelveRel.Collaboration.Model;
-using MelveRel.Collaboration.Model.Interface;
-using MelveRel.Collaboration.Model.service;
-using MelveRel.Collaboration.Model.Service;
 using Avalonia.Controls;
 using ReactiveUI;
 using GARVELIO.MelveRel.CommonClass;
@@ -22,7 +17,6 @@ using Avalonia.Threading;
 using System.Collections.Concurrent;
 using Newtonsoft.Json;
 using MelveRel.DiagramMap.Core;
-using MelveRel.Engine.ScriptExcute;
 
 namespace GARVELIO.MelveRel.DataService
 {

@@ -2,8 +2,6 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.Collaboration.Model;
-using MelveRel.Diagram.Business.Interface;
-using MelveRel.ScriptExcute.Core;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -13,19 +11,10 @@ using System.Linq;
 using System.Security.AccessControl;
 using System.Threading;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.CommonMethod;
-using GARVELIO.MelveRel.CommonMethod.CommonServices;
 using GARVELIO.MelveRel.CommonService;
-using GARVELIO.MelveRel.CommonService.Dtos;
 using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.Extend;
-using GARVELIO.MelveRel.Extend.ExtendMethods;
-using GARVELIO.MelveRel.WRPAPS.Dtos;
-using GARVELIO.MelveRel.WRPAPS.Dtos.Annotations;
-using GARVELIO.MelveRel.WRPAPS.Dtos.Log;
-using GARVELIO.MelveRel.WRPAPS.Dtos.ModelExchange;
-using GARVELIO.MelveRel.WRPAPS.Dtos.Tree;
 
 namespace GARVELIO.MelveRel.DataService
 {

@@ -3,17 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.DataAccess.Bll;
-using GARVELIO.MelveRel.DataAccess.Dal;
-using GARVELIO.MelveRel.DataAccess.Models;
 using GARVELIO.MelveRel.Interface;
 using MelveRel.AppFrame.Core;
-using MelveRel.Collaboration.Model.Enums;
 using MelveRel.Collaboration.Interface;
 using MelveRel.AppFrame.Interface;
 using Newtonsoft.Json;
 using Avalonia.Controls;
-using GARVELIO.MelveRel.CommonService.EventArgs;
 using GARVELIO.MelveRel.ConfigurationCache;
 using MelveRel.AppFrame.Core.Extends;
 using Avalonia.Input;
@@ -357,7 +352,7 @@ public partial class CooperatingServiceProxyer
         }
     }
 
-    private bool mv(string typeId)
+    public bool IsAddData(string typeId)
     {
         foreach (var item in dataView.AddDataItems.Values)
         {
@@ -375,10 +370,10 @@ public partial class CooperatingServiceProxyer
 
     /// <summary>
     /// Walks up the owners in the current work until one is found in the transformed instance. If A
-    /// is owned by B, B is missing there, and B is owned by C, which exists there, mw("A") returns
+    /// is owned by B, B is missing there, and B is owned by C, which exists there, GetCurrentOwner("A") returns
     /// "C". An Id not found in the current work comes back unchanged.
     /// </summary>
-    internal static string mw(string oldOwnerId, ref ProjectInstance instance1)
+    internal static string GetCurrentOwner(string oldOwnerId, ref ProjectInstance instance1)
     {
         if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, oldOwnerId, out var item))
         {
@@ -388,7 +383,7 @@ public partial class CooperatingServiceProxyer
             }
             else
             {
-                return mw(item.OwnerId, ref instance1);
+                return GetCurrentOwner(item.OwnerId, ref instance1);
             }
         }
         else

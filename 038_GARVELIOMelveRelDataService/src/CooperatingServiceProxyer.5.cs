@@ -1,6 +1,5 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.UI.Message;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.Collaboration.Interface;
 using MelveRel.Collaboration.Model;
@@ -11,7 +10,6 @@ using System.Data.Common;
 using System.Threading.Tasks;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.ConfigurationCache;
-using GARVELIO.MelveRel.DataAccess.Control;
 
 namespace GARVELIO.MelveRel.DataService
 {

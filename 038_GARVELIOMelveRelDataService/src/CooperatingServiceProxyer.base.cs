@@ -2,7 +2,6 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI;
-using MelveRel.AppFrame.UI.RightMenu;
 using MelveRel.Collaboration.Interface;
 using MelveRel.Collaboration.Model;
 using GARVELIO.MelveRel.CommonClass;

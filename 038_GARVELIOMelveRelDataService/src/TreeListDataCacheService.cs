@@ -13,7 +13,7 @@ namespace GARVELIO.MelveRel.DataService;
 /// 树数据源缓存：由工程的数据项生成模型树、图表树、结构树的节点，并缓存当前工程的扁平节点列表
 /// 和各引用资源（定型化包等）的节点列表。
 /// </summary>
-public class TreeListDataCacheService
+public partial class TreeListDataCacheService
 {
     static TreeListDataCacheService _instance;
 

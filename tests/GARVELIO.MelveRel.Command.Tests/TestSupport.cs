@@ -30,6 +30,9 @@ public class Recorder<T> : DispatchProxy where T : class
 {
     public List<string> Calls { get; } = new();
 
+    /// <summary>Returned by every call whose return type it fits.</summary>
+    public object Result { get; set; }
+
     public static (T proxy, Recorder<T> recorder) Create()
     {
         var proxy = DispatchProxy.Create<T, Recorder<T>>();
@@ -39,6 +42,7 @@ public class Recorder<T> : DispatchProxy where T : class
     protected override object Invoke(MethodInfo targetMethod, object[] args)
     {
         Calls.Add($"{targetMethod.Name}({string.Join(",", args ?? Array.Empty<object>())})");
+        if (Result != null && targetMethod.ReturnType.IsInstanceOfType(Result)) return Result;
         return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void)
             ? Activator.CreateInstance(targetMethod.ReturnType) : null;
     }

@@ -17,7 +17,7 @@ namespace MelveRel.AppFrame.Core.Extends
         /// <summary>
         /// A new empty project; its key is newPrjId, or a new Guid when none is given.
         /// </summary>
-        public static ProjectInstance CreateProject(ICurrentService currentWork, string name, ProjectPerspective perspective, string newPrjId = "")
+        public static ProjectInstance CreateProject(this ICurrentService currentWork, string name, ProjectPerspective perspective, string newPrjId = "")
         {
             var key = string.IsNullOrEmpty(newPrjId) ? Guid.NewGuid().ToString() : newPrjId;
             var instance = new ProjectInstance { Key = key };

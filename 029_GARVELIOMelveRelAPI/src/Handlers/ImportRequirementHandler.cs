@@ -48,7 +48,7 @@ namespace GARVELIO.MelveRel.API.Handlers
 
 
                 DataSet dataSet = null;
-                if (ExcelHelpService.Instance().TryGetDataTableFromExcel(request.filePath, ref dataSet))
+                if (ExcelHelpService.Instance().TryGetDataTableFromExcel(request.filePath, out dataSet))
                 {
                     var dataTable = dataSet.Tables[0];
                     if (dataTable != null)

@@ -10,6 +10,15 @@ namespace GARVELIO.MelveRel.CommonClass
         [XmlAttribute("xsitype")]
         public string xsitype { get; set; }
 
+        [XmlAttribute("xmlnames")]
+        public string xmlnames { get; set; }
+
+        [XmlAttribute("ordered")]
+        public bool ordered { get; set; }
+
+        [XmlAttribute("unique")]
+        public bool unique { get; set; }
+
         [XmlElement("taggedValues")]
         public TaggedValues taggedValues { get; set; }
 

@@ -34,6 +34,25 @@ namespace GARVELIO.MelveRel.CommonClass
 
         [XmlElement("body")]
         public unionExpressionSpecification body { get; set; }
+
+        [XmlElement("taggedValues")]
+        public TaggedValues taggedValues { get; set; }
+
+        /// <summary>Value of a boolean argument (booleanLiteral, ValueBool); written only for those kinds.</summary>
+        [XmlAttribute("value")]
+        public bool value { get; set; }
+        public bool ShouldSerializevalue() => xsitype == ArgumentType.booleanLiteral || xsitype == ArgumentType.ValueBool;
+
+        /// <summary>
+        /// Values of a legend rule test (a List&lt;Element_&gt; while edited, its JSON text once
+        /// stored); kept with the criteria, not written to the XMI.
+        /// </summary>
+        [XmlIgnore]
+        public object Values { get; set; }
+
+        /// <summary>Style of the tree node made from this argument; not written to the XMI.</summary>
+        [XmlIgnore]
+        public GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel.DataStyleEntity DataStyle { get; set; }
     }
     #endregion
 
@@ -110,6 +129,12 @@ namespace GARVELIO.MelveRel.CommonClass
 
         [XmlAttribute("includeCustomTypes")]
         public bool includeCustomTypes { get; set; }
+
+        [XmlAttribute("ordered")]
+        public bool ordered { get; set; }
+
+        [XmlAttribute("unique")]
+        public bool unique { get; set; }
 
         [XmlAttribute("stereotype")]
         public string stereotype { get; set; }

@@ -18,6 +18,9 @@ namespace GARVELIO.MelveRel.CommonClass
         [XmlAttribute("xmlnames")]
         public string xmlnames { get; set; }
 
+        [XmlAttribute("xmlnsxsi")]
+        public string xmlnsxsi { get; set; }
+
         [XmlAttribute("includeCustomTypes")]
         public bool includeCustomTypes { get; set; }
 

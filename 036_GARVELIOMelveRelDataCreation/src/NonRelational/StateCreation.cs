@@ -120,7 +120,7 @@ namespace GARVELIO.MelveRel.DataCreation.NonRelational
                     if (machine != null)
                     {
                         data.TrySetDataPropertyValue("Active Hyperlink",machine.Id);
-                        machine.SetHyperlinkImage(data);
+                        HyperlinkService.SetHyperlinkImage(machine, data);
                     }
 
                 }
