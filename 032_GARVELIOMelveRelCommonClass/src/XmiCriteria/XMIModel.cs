@@ -38,10 +38,10 @@ namespace GARVELIO.MelveRel.CommonClass
         [XmlElement("taggedValues")]
         public TaggedValues taggedValues { get; set; }
 
-        /// <summary>Value of a boolean argument (booleanLiteral, ValueBool); written only for those kinds.</summary>
+        /// <summary>Value of a boolean argument (booleanLiteral, ValueBool, Bool_); written only for those kinds.</summary>
         [XmlAttribute("value")]
         public bool value { get; set; }
-        public bool ShouldSerializevalue() => xsitype == ArgumentType.booleanLiteral || xsitype == ArgumentType.ValueBool;
+        public bool ShouldSerializevalue() => xsitype == ArgumentType.booleanLiteral || xsitype == ArgumentType.ValueBool || xsitype == ArgumentType.Bool_;
 
         /// <summary>
         /// Values of a legend rule test (a List&lt;Element_&gt; while edited, its JSON text once

@@ -12,7 +12,6 @@ using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Core.Partitions;
 using Avalonia.Threading;
 using Avalonia.Controls.ApplicationLifetimes;
 using GARVELIO.MelveRel.PubControl.Views;
@@ -258,7 +257,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                 SchemaPropertyItem schemaPropertyItem = default;
                 // The selectable types come from the customization's "conveyed" property; if the
                 // lookup fails, FilterSchemaIds is left at its default.
-                if (SchemaExtends.TryGetSchemaPropertyBy(SingleApp.Instance().CurrentWork, this.Customization.Id, "conveyed", ref schemaPropertyItem))
+                if (SchemaExtends.TryGetSchemaPropertyBy(SingleApp.Instance().CurrentWork, this.Customization.Id, "conveyed", out schemaPropertyItem))
                 {
                     viewModel.FilterSchemaIds = new List<string>() { schemaPropertyItem.Control.DataSourceType };
                 }

@@ -212,14 +212,14 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                     // lookup fails, Name stays empty and the row matches only an empty search.
                     if (schemaControl!.DataSourceType.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Stereotype")))
                     {
-                        if (SingleApp.Instance().CurrentWork.TryGetStereotypeFullName(item.Id, ref path))
+                        if (SingleApp.Instance().CurrentWork.TryGetStereotypeFullName(item.Id, out path))
                         {
                             name = path!;
                         }
                     }
                     else
                     {
-                        name = item.Id.GetNodeCaptionAndPath();
+                        name = CommonMethodClass.GetNodeCaptionAndPath(item.Id);
                     }
                     datas.Add(new NodeItemData()
                     {
@@ -277,14 +277,14 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                     string name = string.Empty;
                     if (schemaControl!.DataSourceType.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Stereotype")))
                     {
-                        if (SingleApp.Instance().CurrentWork.TryGetStereotypeFullName(item.Id, ref path))
+                        if (SingleApp.Instance().CurrentWork.TryGetStereotypeFullName(item.Id, out path))
                         {
                             name = path!;
                         }
                     }
                     else
                     {
-                        name = item.Id.GetNodeCaptionAndPath();
+                        name = CommonMethodClass.GetNodeCaptionAndPath(item.Id);
                     }
                     datas.Add(new NodeItemData()
                     {
@@ -358,14 +358,14 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                     string name = string.Empty;
                     if (schemaControl!.DataSourceType.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Stereotype")))
                     {
-                        if (SingleApp.Instance().CurrentWork.TryGetStereotypeFullName(item.Id, ref path))
+                        if (SingleApp.Instance().CurrentWork.TryGetStereotypeFullName(item.Id, out path))
                         {
                             name = path!;
                         }
                     }
                     else
                     {
-                        name = item.Id.GetNodeCaptionAndPath();
+                        name = CommonMethodClass.GetNodeCaptionAndPath(item.Id);
                     }
                     datas.Add(new NodeItemData()
                     {

@@ -17,7 +17,6 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface;
-using MelveRel.AppFrame.Core.Workspace;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core;
 using System.Collections.ObjectModel;
@@ -1289,7 +1288,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                         if (root.SubNodes.Where(o => o.DataId == entity.DataId).Count() <= 0
                             && SingleApp.Instance().CurrentWork.TryGetDataItem(entity.DataId, out var item))
                         {
-                            if (TreeOperateService.TryGetParentNode(root, item, ref pNode)
+                            if (TreeOperateService.TryGetParentNode(root, item, out pNode)
                                 || entity.Tag == "Root")
                             {
                                 if (pNode != null)
@@ -1377,7 +1376,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                 foreach (var item in temp)
                 {
                     if (SingleApp.Instance().CurrentWork.TryGetDataItem(item.DataId, out var di)
-                        && TreeOperateService.TryGetParentNode(entity, di, ref node))
+                        && TreeOperateService.TryGetParentNode(entity, di, out node))
                     {
                         var curNode = item.Clone();
                         curNode.Pid = node.Id;
@@ -1588,7 +1587,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
             {
                 if (SingleApp.Instance().CurrentWork.TryGetDataItem(entity.DataId, out var item))
                 {
-                    if (TreeOperateService.TryGetParentNode(parentEntity, item, ref subEntity)
+                    if (TreeOperateService.TryGetParentNode(parentEntity, item, out subEntity)
                         || entity.Tag == "Root")
                     {
                         var curNode = entity.Copy();
@@ -1727,7 +1726,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                         {
                             if (curNode.SubNodes.Where(o => o.DataId == item.DataId).Count() <= 0)
                             {
-                                if (SingleApp.Instance().CurrentWork.TryGetDataItem(item.DataId, out var item2) && TreeOperateService.TryGetParentNode(curNode, item2, ref subParent))
+                                if (SingleApp.Instance().CurrentWork.TryGetDataItem(item.DataId, out var item2) && TreeOperateService.TryGetParentNode(curNode, item2, out subParent))
                                 {
                                     item.Pid = subParent.Id;
                                     // Nodes absent from the source set or not in normal state are

@@ -10,7 +10,6 @@ using Avalonia.ReactiveUI;
 using System;
 using System.Collections.Generic; 
 using System.Linq;
-using GARVELIO.MelveRel.Command.Commands;
 using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;

@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.UI.Extends;
 using MelveRel.AppFrame.Core;
 using Avalonia.Threading;
 using Avalonia.ReactiveUI;

@@ -738,9 +738,9 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
                 {
                     name = "arg",
                     type = "java.lang.Object",
-                    ordered = false,
-                    unique = false,
-                    multiple = false
+                    ordered = "false",
+                    unique = "false",
+                    multiple = "false"
                 },
                 body = new unionExpressionSpecification
                 {

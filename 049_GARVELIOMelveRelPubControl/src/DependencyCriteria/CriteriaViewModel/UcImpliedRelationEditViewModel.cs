@@ -711,9 +711,9 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
             {
                 name = parmName,//arg
                 type = "java.lang.Object",
-                ordered = false,
-                unique = false,
-                multiple = false,
+                ordered = "false",
+                unique = "false",
+                multiple = "false",
             };
         }
         /// <summary>

@@ -477,7 +477,7 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
                     {
                         // Metamodel-origin schemas become UML_Property with metaclass. All other
                         // origins become stereotype entries carrying the schema id.
-                        bool IsMetaClass = (schemaData?.Origin == SchemaDataOriginType.Metamodel);
+                        bool IsMetaClass = (schemaData?.Origin == (int)SchemaOrigin.Metaclass);
                         GARVELIO.MelveRel.CommonClass.Property_ Chain = new GARVELIO.MelveRel.CommonClass.Property_();
                         Chain.xsitype = (IsMetaClass ? PropertyType.UML_Property : PropertyType.UML_PropertyAnyOwner);
                         if (Chain.xsitype == PropertyType.UML_Property)//元类     

@@ -11,17 +11,13 @@ using System.Linq;
 using System.Reactive;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
-using MelveRel.Framework.Commons;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.DiagramMap.Core;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.Interface.Core;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.DataAccess;
-using MelveRel.DiagramMap.Core.DataModel.References;
-using MelveRel.AppFrame.Core.DataBase.DM;
 using System.Text.RegularExpressions;
 using System.IO;
 
@@ -257,7 +253,7 @@ public class UcSimpleNavigationEditViewModel : ViewModelBase
 
                         schemaPropertyList.AddRange(vDataList);
                     }
-                    else if (SchemaExtends.TryGetSchemaPropertyByStereotype(SingleApp.Instance().CurrentWork, propertyId, ref pData))
+                    else if (SchemaExtends.TryGetSchemaPropertyByStereotype(SingleApp.Instance().CurrentWork, propertyId, out pData))
                     {
                         var vDataList = pData.Where(c => !schemaPropertyList.Exists(o => o.Id == c.Id)).ToList();
                         schemaPropertyList.AddRange(vDataList);

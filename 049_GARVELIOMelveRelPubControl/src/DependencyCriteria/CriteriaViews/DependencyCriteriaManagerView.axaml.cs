@@ -9,7 +9,6 @@ using Avalonia.Data.Converters;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService.Converters;
 using GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel;
-using GARVELIO.MelveRel.Extend.ExtendInterface;
 using Avalonia.VisualTree;
 using Avalonia.ReactiveUI;
 

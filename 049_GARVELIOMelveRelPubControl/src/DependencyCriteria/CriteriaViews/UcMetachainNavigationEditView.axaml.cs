@@ -3,7 +3,6 @@ using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using ReactiveUI;
-using GARVELIO.MelveRel.PubControl.CommonExpressView;
 using GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel;
 
 namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViews

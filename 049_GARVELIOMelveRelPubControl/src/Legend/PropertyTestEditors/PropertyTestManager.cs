@@ -205,7 +205,7 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
                 if (propertyString == "Algorithm" || propertyString == "Result Type" || propertyString == "Algorithm Arguments" ||
                     propertyString == "Results Arguments" || propertyString == "Elements" || propertyString == "Before one For each element")
                 {
-                    editor = new PropertyTestDependencyDramingEditor();
+                    editor = new PropertyTestMultiElementSelectEditor();
                     editor.InstantiatedEditor();
                     return editor;
                 }
@@ -222,7 +222,7 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
             }
             else if (controlType.Contains("MultiSelectEdit"))
             {
-                editor = new PropertyTestMultiSelectEditor();
+                editor = new PropertyTestMultiElementSelectEditor();
                 editor.InstantiatedEditor();
             }
             else
@@ -255,40 +255,40 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
                     case "TreestylePropertySingleSelectEdit":
                     case "TreestyleElementTypeSingleSelectEdit":
                     case "TreestyleSingleSelectEdit":
-                        editor = new PropertyTestSingleSelectEditor();
+                        editor = new PropertyTestTreestyleSingleSelectEditor();
                         editor.InstantiatedEditor();
                         break;
                     case "DragdropSpeicificationEdit":
                     case "MultiElementByAddDelete":
                     case "MultiElementDisplay":
-                        editor = new PropertyTestMultiElementEditor();
+                        editor = new PropertyTestMultiElementSelectEditor();
                         editor.InstantiatedEditor();
                         break;
                     case "TablestylePorpertyVisibilityEdit":
-                        editor = new PropertyTestDataGridVisibilityEditor();
+                        editor = new PropertyTestMultiElementSelectEditor();
                         editor.InstantiatedEditor();
                         break;
                     case "MultiRowEditByAddDelete":
-                        editor = new PropertyTestMultiRowEditor();
+                        editor = new PropertyTestMultiElementSelectEditor();
                         editor.InstantiatedEditor();
                         break;
                     case "CheckBoxMultiSelectEdit":
-                        editor = new PropertyTestGroupCheckBoxEdit();
+                        editor = new PropertyTestMultiElementSelectEditor();
                         editor.InstantiatedEditor();
                         break;
                     case "TablestylePropertyUsabilityEdit":
-                        editor = new PropertyTestUsabilityEditor();
+                        editor = new PropertyTestMultiElementSelectEditor();
                         editor.InstantiatedEditor();
                         break;
                     case "TreestylePropertyMultiSelectEdit":
-                        editor = new PropertyTestPropertyMultiSelectEditor();
+                        editor = new PropertyTestMultiElementSelectEditor();
                         editor.InstantiatedEditor();
                         break;
                     case "TreestyleMultiSelectEdit":
                     case "TreestyleElementTypeMultiSelectEdit":
                     case "TreestyleDiagramingTypeMultiSelectEdit":
                     case "TablestyleDependencyCriteriaMultiSelectEdit":
-                        editor = new PropertyTestMultiSelectEditor();
+                        editor = new PropertyTestMultiElementSelectEditor();
                         editor.InstantiatedEditor();
                         break;
                     default:

@@ -105,7 +105,7 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
                     {
                         foreach (var id in ids)
                         {
-                            if (TryGetSchemaDataBy(SingleApp.Instance().CurrentWork, id, out SchemaDataItem schemaItem))
+                            if (SchemaExtends.TryGetSchemaDataBy(SingleApp.Instance().CurrentWork, id, out SchemaDataItem schemaItem))
                             {
                                 var icon = "";
                                 var text = schemaItem.NameAs;
@@ -118,7 +118,7 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
                                 }
                                 result.Add(new AdornmentDisplayModel() { Icon = icon, Text = text });
                             }
-                            else if (TryGetSchemaPropertyBy(SingleApp.Instance().CurrentWork, id, out SchemaPropertyItem spIt))
+                            else if (SchemaExtends.TryGetSchemaPropertyBy(SingleApp.Instance().CurrentWork, id, out SchemaPropertyItem spIt))
                             {
                                 result.Add(new AdornmentDisplayModel() { Icon = spIt.Id, Text = spIt.NameAs });
                             }
@@ -171,7 +171,7 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
                                 foreach (var ch in chs)
                                 {
                                     // Every call expression gets the same "Class" schema icon.
-                                    result.Add(new AdornmentDisplayModel() { Icon = ToSchemaId("Class"), Text = ch });
+                                    result.Add(new AdornmentDisplayModel() { Icon = "Class".ToSchemaId(), Text = ch });
                                 }
                             }
                         }
@@ -194,7 +194,7 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
                         // Ids of 16 characters or fewer are skipped without a lookup.
                         if (dataId.Length > 16)
                         {
-                            if (TryGetDataItem(SingleApp.Instance().CurrentWork, dataId, out DataItem dataItem))
+                            if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, dataId, out DataItem dataItem))
                             {
                                 string text = ExtendMethodService.GetCaptionOfNode(dataItem);
                                 result.Add(new AdornmentDisplayModel() { Icon = dataItem.SchemaId, Text = text, DataId = dataId });
@@ -203,7 +203,7 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
                             {
                                 // Falls back to a custom diagram when no data item matches; the
                                 // DataId check keeps one entry per diagram id.
-                                if (TryGetCustomDiagram(SingleApp.Instance().CurrentWork, dataId, out MetaDiagram metaDiagram))
+                                if (MetaDiagramExtend.TryGetCustomDiagram(SingleApp.Instance().CurrentWork, dataId, out MetaDiagram metaDiagram))
                                 {
                                     if (result.Find(a => a.DataId == dataId) == null)
                                     {

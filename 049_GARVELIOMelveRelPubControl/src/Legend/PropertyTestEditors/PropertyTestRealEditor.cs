@@ -58,7 +58,7 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
         {
             var text = (sender as TextBox);
             // 检查 Enter 键
-            if (text != null && e.Key ==  Key.Enter && e.PhysicalKey == PhysicalKey.Enter)
+            if (text != null && e.Key ==  Avalonia.Input.Key.Enter && e.PhysicalKey == PhysicalKey.Enter)
             {
                 Value = text.Text;
             }

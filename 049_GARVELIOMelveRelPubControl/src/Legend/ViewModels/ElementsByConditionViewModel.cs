@@ -14,9 +14,7 @@ using MelveRel.AppFrame.Core;
 using System.Text;
 using GARVELIO.MelveRel.Command;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.UI.Controls;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.UI.Dialogs;
 using GARVELIO.MelveRel.Extend;
 using System.Reactive;
 using Avalonia.Media.Imaging;
@@ -29,7 +27,6 @@ using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.PubControl.Legend.Views;
 using GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViews;
 using static GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel.CommonStructureDataViewModel;
-using static GARVELIO.MelveRel.PubControl.ViewModels.CustomChooseViewModel;
 using Newtonsoft.Json;
 
 namespace GARVELIO.MelveRel.PubControl.Legend.ViewModels

@@ -2,6 +2,7 @@ using System;
 using Avalonia.Controls;
 
 using Avalonia.ReactiveUI;
+using ReactiveUI;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.PubControl.Legend.ViewModels;
 using static Avalonia.ReactiveUI.ReactiveWindow<GARVELIO.MelveRel.PubControl.Legend.ViewModels.ElementsByConditionViewModel>;

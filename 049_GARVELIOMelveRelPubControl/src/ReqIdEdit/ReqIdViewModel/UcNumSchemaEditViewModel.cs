@@ -2,7 +2,6 @@ using Avalonia.Collections;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
-using Diagram;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;
