@@ -5,7 +5,7 @@ using Avalonia.ReactiveUI;
 
 namespace MelveRel.Collaboration.Impl
 {
-    public partial class BaseView : ReactiveUserControl<BaseViewModel>
+    public partial class BaseView : ReactiveUserControl<EditBranchesViewModel>
     {
     }
 }

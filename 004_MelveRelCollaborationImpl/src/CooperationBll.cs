@@ -1,7 +1,5 @@
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.UI.Extend;
-using MelveRel.AppFrame.UI.Extends;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.Collaboration.Impl.BranchViewModels;
 using MelveRel.Collaboration.Impl.ViewModels;
@@ -16,7 +14,6 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.UI;
-using MelveRel.AppFrame.UI.Extend;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.Collaboration.Impl.ViewModels;
 using MelveRel.Collaboration.Interface;
@@ -534,7 +531,7 @@ namespace MelveRel.Collaboration.Impl
             return true;
         }
 
-        public async Task<(bool flag, LockingInfo info)> TryLock(string prjKey, string dataId, bool isLockChild = false)
+        public async Task<(bool, LockingInfo)> TryLock(string prjKey, string dataId, bool isLockChild = false)
         {
             var info = new LockingInfo();
             try
@@ -892,9 +889,10 @@ namespace MelveRel.Collaboration.Impl
         public bool TryTransformAuthority(string prjKey, string pkgKey)
         {
             this.ErrInfo = string.Empty;
-            CooperationResult<List<CooperationPermissionModel>>? result = null;
-            // result is never assigned, so this dereference always throws NullReferenceException
-            // before any check runs.
+            var service = CooperationProxy.GetClientService(CooperationProxy.GetInstance().ServerAddress);
+            if (service == null)
+                return false;
+            CooperationResult<List<CooperationPermissionModel>>? result = service.TryGetPermissions(this.CurrentUser.Id, this.CollaborativeSpace?.SpaceId, prjKey).GetAwaiter().GetResult();
             if (result.Flag != ResultFlag.Success)
             {
                 this.ErrInfo = result.MsgValue;
@@ -905,7 +903,7 @@ namespace MelveRel.Collaboration.Impl
                 this.ErrInfo = $"您对该包没有编辑权限，不能进行权限转移操作";
                 return false;
             }
-            CooperationResult<List<CooperationDataLockModel>>? lockResult = null;
+            CooperationResult<List<CooperationDataLockModel>>? lockResult = service.TryGetAllLockDatas(this.CurrentUser.Id, prjKey).GetAwaiter().GetResult();
             if (lockResult.Flag != ResultFlag.Success)
             {
                 this.ErrInfo = lockResult.MsgValue;
@@ -916,7 +914,7 @@ namespace MelveRel.Collaboration.Impl
                 this.ErrInfo = $"您已经锁定了该包，不能进行权限转移操作";
                 return false;
             }
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -1003,7 +1001,7 @@ namespace MelveRel.Collaboration.Impl
             DataItem pkgNode = null;
             // The package must exist in the current work's loaded data; if it cannot be found,
             // permission is refused.
-            if (!AppFrame.Core.Extends.DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, pkgKey, ref pkgNode))
+            if (!AppFrame.Core.Extends.DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, pkgKey, out pkgNode))
                 return false;
             var curNode = pkgNode;
 
@@ -1033,14 +1031,12 @@ namespace MelveRel.Collaboration.Impl
                             flag = false;
                             break;
                         }
-                        // If the owner cannot be found, curNode is left as it depends on
-                        // TryGetDataItem's handling of the ref; when the node stays unchanged, the
-                        // loop repeats on the same node.
-                        AppFrame.Core.Extends.DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, curNode.OwnerId, ref curNode);
+                        // If the owner cannot be found, curNode becomes null and the walk ends.
+                        AppFrame.Core.Extends.DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, curNode.OwnerId, out curNode);
                     }
                     else
                     {
-                        AppFrame.Core.Extends.DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, curNode.OwnerId, ref curNode);
+                        AppFrame.Core.Extends.DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, curNode.OwnerId, out curNode);
                     }
                 }
                 else
@@ -1104,6 +1100,17 @@ namespace MelveRel.Collaboration.Impl
             {
                 this.ErrInfo = string.Empty;
                 var user = this.CurrentUser;
+                if (user == null)
+                    return false;
+                // 当前账号须在服务端的在线用户列表中
+                var service = CooperationProxy.GetClientService(CooperationProxy.GetInstance().ServerAddress);
+                var online = service.TryGetAllOnlineUsers(user.Id).GetAwaiter().GetResult();
+                if (online.Flag != ResultFlag.Success)
+                {
+                    this.ErrInfo = online.MsgValue;
+                    return false;
+                }
+                return online.Target.Exists(o => o.Account == user.Account);
             }
             catch (Exception ex)
             {

@@ -9,7 +9,7 @@ using Avalonia.ReactiveUI;
 
 namespace MelveRel.Collaboration.Impl;
 
-public class HistoricalTracingView : ReactiveWindow<HistoricalTracingViewModel>
+public partial class HistoricalTracingView : ReactiveWindow<HistoricalTracingViewModel>
 {
     public HistoricalTracingView()
     {
@@ -23,11 +23,4 @@ public class HistoricalTracingView : ReactiveWindow<HistoricalTracingViewModel>
         });
     }
 
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.7.0")]
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent([global::Avalonia.Controls.Primitives.ParameterlessConstructorAttribute]bool loadXaml = true)
-    {
-        if (loadXaml)
-            global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-    }
 }

@@ -2,10 +2,8 @@ using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using Avalonia.ReactiveUI;
 using MelveRel.Collaboration.Impl.ViewModels;
-using MelveRel.AppFrame.Interface.Models.Authentication.ViewModels;
 using ReactiveUI;
 using Avalonia;
-using MelveRel.AppFrame.Core.DataProvider;
 
 namespace MelveRel.Collaboration.Impl;
 

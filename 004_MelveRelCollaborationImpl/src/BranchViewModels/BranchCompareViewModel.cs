@@ -87,10 +87,10 @@ namespace MelveRel.Collaboration.Impl.BranchViewModels
         private async Task SelectBathPathAsync()
         {
             // 创建选择分支视图
-            var dialog = new BranchEditor.Views.SelectBranchView();
+            var dialog = new SelectBranchView();
 
             // 创建选择分支ViewModel
-            var viewModel = new BranchEditor.ViewModels.SelectBranchViewModel();
+            var viewModel = new SelectBranchViewModel();
             viewModel.ProjectId = ProjectId;
             viewModel.ProjectName = ProjectName;
             viewModel.Type = 0;

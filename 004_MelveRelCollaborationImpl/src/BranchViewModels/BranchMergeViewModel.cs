@@ -6,7 +6,7 @@ using System;
 using System.Reactive;
 using System.Threading.Tasks;
 using GARVELIO.MelveRel.DataService;
-using static MelveRel.Collaboration.Impl.BranchEditor.Views.SelectBranchView;
+using static MelveRel.Collaboration.Impl.SelectBranchView;
 
 namespace MelveRel.Collaboration.Impl.BranchViewModels
 {
@@ -86,10 +86,10 @@ namespace MelveRel.Collaboration.Impl.BranchViewModels
         private async Task SelectSourcePathAsync()
         {
             // 创建选择分支视图
-            var dialog = new BranchEditor.Views.SelectBranchView();
+            var dialog = new SelectBranchView();
 
             // 创建选择分支ViewModel
-            var viewModel = new BranchEditor.ViewModels.SelectBranchViewModel();
+            var viewModel = new SelectBranchViewModel();
             viewModel.ProjectId = ProjectId;
             viewModel.ProjectName = ProjectName;
             // Passes a different Type value than the compare dialog's 0.

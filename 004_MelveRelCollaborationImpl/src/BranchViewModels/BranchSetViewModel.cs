@@ -1,4 +1,3 @@
-using MelveRel.AppFrame.UI.Services;
 using MelveRel.Collaboration.Impl.ViewModels;
 using MelveRel.Collaboration.Model;
 using ReactiveUI;

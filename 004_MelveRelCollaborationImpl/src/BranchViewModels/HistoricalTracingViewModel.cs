@@ -1,4 +1,3 @@
-using MelveRel.AppFrame.UI.Services;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.Collaboration.Impl.ViewModels;
 using MelveRel.Collaboration.Model;

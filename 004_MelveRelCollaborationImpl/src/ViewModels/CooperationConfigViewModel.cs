@@ -1,3 +1,4 @@
+using System.Reactive.Linq;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.Collaboration.Model;
 using ReactiveUI;
@@ -50,7 +51,7 @@ namespace MelveRel.Collaboration.Impl.ViewModels
         public CooperationConfigViewModel()
         {
             this.ConnectCommand = ReactiveCommand.Create(DoConnect);
-            this.RemoveServerCommand = ReactiveCommand.Create(RemoveServer, this.WhenAnyValue(a => a.SelectServer, (sel) => { return sel != null; }));
+            this.RemoveServerCommand = ReactiveCommand.Create(RemoveServer, this.WhenAnyValue(a => a.SelectServer).Select(sel => sel != null));
         }
 
         private async void DoConnect()

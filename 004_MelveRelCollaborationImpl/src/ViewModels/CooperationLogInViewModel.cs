@@ -279,7 +279,7 @@ namespace MelveRel.Collaboration.Impl.ViewModels
             try
             {
                 CooperationResult<List<CooperationUserOnlineModel>>? userOnline = null;
-                userOnline = await CooperationProxy.GetClientService(selectedAddress).TryGetAllOnlineUsers();
+                userOnline = await CooperationProxy.GetClientService(selectedAddress).TryGetAllOnlineUsers(string.Empty);
                 if (userOnline != null && userOnline.Flag == ResultFlag.Ok)
                 {
                     var user = userOnline.Target.Find(a => { return a.Account == account.Trim(); });

@@ -13,7 +13,6 @@ using System.Linq;
 using System.Reactive;
 using System.Threading.Tasks;
 using Ursa.Controls;
-using GARVELIO.MelveRel.DataService.Models;
 namespace MelveRel.Collaboration.Impl.ViewModels
 {
     /// <summary>

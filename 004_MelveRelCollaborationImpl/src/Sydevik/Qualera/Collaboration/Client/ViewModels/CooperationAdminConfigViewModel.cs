@@ -1,7 +1,7 @@
+using System.Reactive.Linq;
 using System.Collections.ObjectModel;
 using System.Reactive;
 using MelveRel.AppFrame.Core;
-using MelveRel.AppFrame.UI.Models;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.Collaboration.Impl;
 using MelveRel.Collaboration.Impl.ViewModels;
@@ -33,20 +33,20 @@ public partial class CooperationAdminConfigViewModel:SysWindow
     {
         RefreshCommand = ReactiveCommand.Create(RefreshOnline);
         RemoveCommand = ReactiveCommand.Create(RemoveOnline,
-            this.WhenAnyValue(o => o.SelectedUserOnLine, a => a != null));
+            this.WhenAnyValue(o => o.SelectedUserOnLine).Select(a => a != null));
         ResetPwdCommand = ReactiveCommand.Create(ResetPwd,
-            this.WhenAnyValue(o => o.SelectedUser, a => a != null));
+            this.WhenAnyValue(o => o.SelectedUser).Select(a => a != null));
         CreateNewUserCommand = ReactiveCommand.Create(CreateNewUser);
         DeleteUserCommand = ReactiveCommand.Create(DeleteUser,
-            this.WhenAnyValue(o => o.SelectedUser, a => a != null));
+            this.WhenAnyValue(o => o.SelectedUser).Select(a => a != null));
         RefreshUserCommand = ReactiveCommand.Create(RefreshUser);
         CreateNewDepartmentCommand = ReactiveCommand.Create(CreateNewDepartment);
         DeleteDepartmentCommand = ReactiveCommand.Create(DeleteDepartment,
-            this.WhenAnyValue(o => o.SelectedDepartment, department => department != null));
+            this.WhenAnyValue(o => o.SelectedDepartment).Select(department => department != null));
         RefreshDepartmentCommand = ReactiveCommand.Create(RefreshDepartment);
         CreateNewRoleCommand = ReactiveCommand.Create(CreateNewRole);
         DeleteRoleCommand = ReactiveCommand.Create(DeleteRole,
-            this.WhenAnyValue(o => o.SelectedRole, role => role != null));
+            this.WhenAnyValue(o => o.SelectedRole).Select(role => role != null));
         RefreshRoleCommand = ReactiveCommand.Create(RefreshRole);
         // Moving a project to a team is allowed only from the unassigned space.
         SetSpaceCommand = ReactiveCommand.Create(SetSpace,
@@ -196,7 +196,7 @@ public partial class CooperationAdminConfigViewModel:SysWindow
             var ser = CooperationProxy.GetClientService(CooperationProxy.GetInstance().ServerAddress);
             if (ser != null)
             {
-                var rtn = await ser.TryGetAllOnlineUsers();
+                var rtn = await ser.TryGetAllOnlineUsers(CooperationProxy.GetInstance().CurrentUser.Id);
                 if (rtn.Flag != ResultFlag.Success)
                 {
                     SysMessageBox.Show(rtn.MsgValue, "提示");
@@ -434,7 +434,7 @@ public partial class CooperationAdminConfigViewModel:SysWindow
                 var userModel = allUsers.Find(o => o.AccName == SelectedUser.Account); 
                 if (null != userModel)
                 {
-                    userModel.Password = DefaultPassword.Encryting();
+                    userModel.Password = StringUtils.Encryting(DefaultPassword);
                     var ser = CooperationProxy.GetClientService(CooperationProxy.GetInstance().ServerAddress);
                     if (ser != null)
                     {
@@ -1682,6 +1682,45 @@ public partial class CooperationAdminConfigViewModel:SysWindow
     {
     }
 
+    /// <summary>
+    /// 新建角色：取一个不重名的默认名称（新建角色、新建角色1……），由服务端创建后加入列表并选中。
+    /// </summary>
+    private async void CreateNewRole()
+    {
+        try
+        {
+            var ser = CooperationProxy.GetClientService(CooperationProxy.GetInstance().ServerAddress);
+            if (ser != null)
+            {
+                var role = new CooperationRoleModel() { Name = GetNewName("新建角色", allRoles.ConvertAll(o => o.Name)) };
+                var rtn = await ser.TryCreateNewRole(CooperationProxy.GetInstance().CurrentUser.Id, role);
+                if (rtn.Flag != ResultFlag.Success)
+                {
+                    SysMessageBox.Show(rtn.MsgValue + " 新建角色失败", "提示");
+                    return;
+                }
+                allRoles.Add(rtn.Target);
+                InitRoleData();
+                SelectedRole = rtn.Target;
+            }
+        }
+        catch (Exception ex)
+        {
+            SysMessageBox.Show(ex.Message, "提示");
+        }
+    }
+
+    /// <summary>
+    /// 不与已有名称重复的默认名称：先用原名，重复时依次加 1、2……
+    /// </summary>
+    public static string GetNewName(string baseName, List<string> names)
+    {
+        string name = baseName;
+        for (int i = 1; names.Contains(name); i++)
+            name = baseName + i;
+        return name;
+    }
+
     #endregion
 
     #region 部门管理
@@ -1823,6 +1862,34 @@ public partial class CooperationAdminConfigViewModel:SysWindow
     {
     }
 
+    /// <summary>
+    /// 新建部门：取一个不重名的默认名称，由服务端创建后加入列表并选中。
+    /// </summary>
+    private async void CreateNewDepartment()
+    {
+        try
+        {
+            var ser = CooperationProxy.GetClientService(CooperationProxy.GetInstance().ServerAddress);
+            if (ser != null)
+            {
+                var department = new CooperationDepartmentModel() { Name = GetNewName("新建部门", allDepartments.ConvertAll(o => o.Name)) };
+                var rtn = await ser.TryCreateDepartment(CooperationProxy.GetInstance().CurrentUser.Id, department);
+                if (rtn.Flag != ResultFlag.Success)
+                {
+                    SysMessageBox.Show(rtn.MsgValue + " 新建部门失败", "提示");
+                    return;
+                }
+                allDepartments.Add(rtn.Target);
+                InitDepartmentData();
+                SelectedDepartment = rtn.Target;
+            }
+        }
+        catch (Exception ex)
+        {
+            SysMessageBox.Show(ex.Message, "提示");
+        }
+    }
+
     #endregion
 
     #region 工程管理
@@ -1881,7 +1948,7 @@ public partial class CooperationAdminConfigViewModel:SysWindow
                 }
 
                 allRelations = rtn5.Target;
-                var rtn6 = await ser.TryGetAllOnlineUsers();
+                var rtn6 = await ser.TryGetAllOnlineUsers(CooperationProxy.GetInstance().CurrentUser.Id);
                 if (rtn6.Flag != ResultFlag.Success)
                 {
                     SysMessageBox.Show(rtn6.MsgValue, "提示");
