@@ -267,7 +267,7 @@ namespace MelveRel.Sim.DataService
             ActivityNodeList nodeList = GetAllActivityNode(activity);
             // childItems is reused through ref. It now holds all items owned under the activity,
             // not only its direct children, so flows that sit further down are also found.
-            if (DataExtends.TryGetAllDataItemsByOwner(SingleApp.Instance().CurrentWork, dataItem.Id, ref childItems))
+            if (DataExtends.TryGetAllDataItemsByOwner(SingleApp.Instance().CurrentWork, dataItem.Id, out childItems))
             {
                 foreach (var childItem in childItems)
                 {
@@ -409,7 +409,7 @@ namespace MelveRel.Sim.DataService
             c.source = allNodes.Find(o => o.getXmiId() == dataItem.SourceId);
             c.target = allNodes.Find(o => o.getXmiId() == dataItem.TargetId);
             //2)根据规则将guard类型转换为OpaqueExpression类型
-            if(ExtendMethodService.TryGetDisplayValueOfValueSpecification(dataItem, "guard", out string statement))
+            if(ExtendMethodService.TryGetDisplayValueOfValueSpecification(dataItem, "guard", out string statement, out _))
             {
                 c.guard = CreateOpaqueExpression(statement);
             }
@@ -424,7 +424,7 @@ namespace MelveRel.Sim.DataService
             c.source = allNodes.Find(o => o.getXmiId() == dataItem.SourceId);
             c.target = allNodes.Find(o => o.getXmiId() == dataItem.TargetId);
             //2)根据规则将guard类型转换为OpaqueExpression类型
-            if (ExtendMethodService.TryGetDisplayValueOfValueSpecification(dataItem, "guard", out string statement))
+            if (ExtendMethodService.TryGetDisplayValueOfValueSpecification(dataItem, "guard", out string statement, out _))
             {
                 c.guard = CreateOpaqueExpression(statement);
             }
@@ -899,7 +899,7 @@ namespace MelveRel.Sim.DataService
                 }
             }
             List<DataItem> refItemls = null;
-            if (DataExtends.TryGetAllDataItemsByOwner(SingleApp.Instance().CurrentWork, dataItem.Id, ref refItemls))
+            if (DataExtends.TryGetAllDataItemsByOwner(SingleApp.Instance().CurrentWork, dataItem.Id, out refItemls))
             {
                 foreach (var childItem in refItemls)
                 {

@@ -832,10 +832,10 @@ public class ScXmlService
                     ValueCategory category = default;
                     GARVELIO.MelveRel.Extend.ExtendMethodService.TryGetDisplayValueOfValueSpecification(
                         valueSpecification, "max",
-                        ref maxDisplayValue, ref category);
+                        out maxDisplayValue, out category);
                     GARVELIO.MelveRel.Extend.ExtendMethodService.TryGetDisplayValueOfValueSpecification(
                         valueSpecification, "min",
-                        ref minDisplayValue, ref category);
+                        out minDisplayValue, out category);
 
                     XElement send = new XElement(_aw + "send",
                         new XAttribute("id", dataItem.Id),
@@ -967,7 +967,7 @@ public class ScXmlService
             // A value-specification display value takes precedence. Otherwise a raw "when" value
             // is used only if it is not a Guid reference. If neither applies, the delay stays
             // empty.
-            if (triggerEvent.TryGetDisplayValueOfValueSpecification("when", ref when, ref category))
+            if (triggerEvent.TryGetDisplayValueOfValueSpecification("when", out when, out category))
             {
                 duration = when;
             }
@@ -1027,7 +1027,7 @@ public class ScXmlService
         DataExtends.TryGetDataItem(CurrentService, dataProperty.Value, out DataItem valueSpecification);
         string value = null!;
         ValueCategory category = default;
-        valueSpecification.TryGetDisplayValueOfValueSpecification("specification", ref value, ref category);
+        valueSpecification.TryGetDisplayValueOfValueSpecification("specification", out value, out category);
         // A blank guard yields null, and XElement.Add ignores null, so the transition simply has
         // no cond attribute.
         return string.IsNullOrWhiteSpace(value) ? null : new XAttribute("cond", value);

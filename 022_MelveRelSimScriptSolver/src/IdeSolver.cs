@@ -1,5 +1,6 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Interface;
 using MelveRel.Engine.SchedulingEngine.DC;
 using MelveRel.Engine.SchedulingEngine.Interfaces;
 using MelveRel.Engine.SchedulingEngine.Models;

@@ -82,7 +82,7 @@ namespace MelveRel.Sim.ScriptSolver
             try
             {
                 var gerScript = BuildingScript();
-                return MatlabService.Service.Run(gerScript.Item1, UpdateDataCenter, gerScript.Item2, ref errStr);
+                return MatlabService.Service.Run(gerScript.Item1, UpdateDataCenter, gerScript.Item2, out errStr);
             }
             catch (Exception ex)
             {
@@ -238,7 +238,7 @@ namespace MelveRel.Sim.ScriptSolver
             {
                 var se = GenerateMatlabScript();
                 var parDic = _parameters.Where(c => c.Direction == 2).ToDictionary(c => c.Name, c => (object)null);
-                return MatlabService.Service.Run(se, this.UpdateDataCenter, parDic, ref errStr, path);
+                return MatlabService.Service.Run(se, this.UpdateDataCenter, parDic, out errStr, path);
             }
             catch (Exception ex)
             {

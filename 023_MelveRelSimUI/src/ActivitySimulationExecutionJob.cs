@@ -5,8 +5,7 @@ using MelveRel.Engine.SchedulingEngine;
 using MelveRel.Engine.SchedulingEngine.DC;
 using MelveRel.Engine.SchedulingEngine.Interfaces;
 using MelveRel.Engine.SchedulingEngine.MQ;
-using MelveRel.Engine.ScriptExcute;
-using MelveRel.Engine.ScriptExcute.Common;
+using BelreVan.ScriptExcute;
 using MelveRel.Sim.DataService;
 using MelveRel.Sim.DataService.GenerateXmi;
 using MelveRel.Sim.Interfaces;
@@ -28,7 +27,7 @@ namespace MelveRel.Sim.UI
     public class ActivitySimulationExecutionJob : IExecutionJob
     {
         MapSetModel _mapset = null;
-        Engine.Fuml.FUMLExecutor _fumlExecutor;
+        global::Fuml.FUMLExecutor _fumlExecutor;
         bool _successed = true;
         string _activityName = string.Empty;
         public bool IsSynchronized { get; } = true;
@@ -58,7 +57,7 @@ namespace MelveRel.Sim.UI
                 if(value is MapSetModel model)
                 {
                     _mapset = model;
-                    if(SingleApp.Instance().CurrentWork.TryGetDataItem(key:Key, out DataItem data ))
+                    if(SingleApp.Instance().CurrentWork.TryGetDataItem(id:Key, out DataItem data ))
                         _activityName = data.Value;
                 }
             }
@@ -71,13 +70,13 @@ namespace MelveRel.Sim.UI
         public bool Build()
         {
             DataItem data;
-            if (SingleApp.Instance().CurrentWork.TryGetDataItem(key: Key, out data))
+            if (SingleApp.Instance().CurrentWork.TryGetDataItem(id: Key, out data))
             {                
                 // The stream is closed right after the constructor returns, so the executor must
                 // have finished reading it by then. A null stream is tolerated by the
                 // null-conditional Close.
                 var stream = FumlXmiService.Instance.GetXmiStream();
-                _fumlExecutor = new Engine.Fuml.FUMLExecutor(data.Id, data.Value, stream, this.ExecuteContext);
+                _fumlExecutor = new global::Fuml.FUMLExecutor(data.Id, data.Value, stream, this.ExecuteContext);
                 stream?.Close();
                 // This must run after the executor is created, because it clears and refills that
                 // executor's parameters.
@@ -130,7 +129,7 @@ namespace MelveRel.Sim.UI
                     signalMessage = PreData as SignalMessage;
                     if(signalMessage!=null && signalMessage.Parameters?.Length>0 )
                     {
-                        if (SingleApp.Instance().CurrentWork.TryGetDataItem(key: Key, out DataItem data))
+                        if (SingleApp.Instance().CurrentWork.TryGetDataItem(id: Key, out DataItem data))
                         {
                             foreach (var sp in signalMessage.Parameters)
                                 _fumlExecutor.SetParameter(sp.Name, sp.RuntimeValue);
@@ -483,9 +482,9 @@ namespace MelveRel.Sim.UI
             CollaborationScriptContent content = CollaborationScriptContent.Parsing(str);
             // Text scripts drop every "@" before variables are extracted. Exec scripts yield an
             // empty variable list.
-            if (content.Language == ScriptLanguage.TEXT)
+            if (ScriptLanguageMap.Parse(content.Language) == ScriptLanguage.TEXT)
                 return CollaborationParameters.GetVariableParameters(content.Body.Trim().Replace("@", string.Empty));
-            else if(content.Language==ScriptLanguage.EXEC)
+            else if(ScriptLanguageMap.Parse(content.Language)==ScriptLanguage.EXEC)
                 return CollaborationParameters.GetVariableParameters("");
             else
                 return CollaborationParameters.GetVariableParameters(content.Body);

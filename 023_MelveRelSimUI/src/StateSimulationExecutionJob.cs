@@ -1,16 +1,12 @@
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core;
-using MelveRel.DiagramMap.Core.Models;
 using MelveRel.Engine.CalculateEngine;
-using MelveRel.Engine.CalculateEngine.Treat;
 using MelveRel.Engine.SchedulingEngine;
 using MelveRel.Engine.SchedulingEngine.DC;
 using MelveRel.Engine.SchedulingEngine.Interfaces;
 using MelveRel.Engine.SchedulingEngine.MQ;
-using MelveRel.Engine.ScriptExcute;
-using MelveRel.Engine.ScriptExcute.Common;
-using MelveRel.Engine.ScriptExcute.Common.CollaborationScript;
+using BelreVan.ScriptExcute;
 using MelveRel.Engine.Scxml2;
 using MelveRel.Engine.Scxml2.Common;
 using MelveRel.Engine.Scxml2.Model;
@@ -496,7 +492,7 @@ namespace MelveRel.Sim.UI
                                                     return false;
                                                 }
                                                 string defaultValue = string.Empty;
-                                                if (propertyChild.TryGetDisplayValueOfValueSpecification(out var name, out var valueCategory, "defaultValue"))
+                                                if (propertyChild.TryGetDisplayValueOfValueSpecification("defaultValue", out var name, out var valueCategory))
                                                 {
                                                     // Text values have their surrounding double quotes
                                                     // removed, e.g. "\"abc\"" becomes "abc".
@@ -713,7 +709,7 @@ namespace MelveRel.Sim.UI
         /// </summary>
         private void VarCheck(DataItem dataItem, string property)
         {
-            if (dataItem.TryGetDisplayValueOfValueSpecification(out var value1, out var valueCategory, property))
+            if (dataItem.TryGetDisplayValueOfValueSpecification(property, out var value1, out var valueCategory))
             {
                 if (!IsVarDefined(value1, out var para))
                     if (value1.ToLower().Trim() != "else") OutputVarUndefine(dataItem, property, para);//动态变量映射未定义
@@ -777,9 +773,9 @@ namespace MelveRel.Sim.UI
         private string[] GetParameters(string str)
         {
             var source = CollaborationScriptContent.Parsing(str);
-            if (source.Language == ScriptLanguage.WOLF)
+            if (ScriptLanguageMap.Parse(source.Language) == ScriptLanguage.WOLF)
                 return CollaborationParameters.GetVariableParameters(source.Body.Trim().Replace("@", string.Empty));
-            if (source.Language == ScriptLanguage.JAVASCRIPT)
+            if (ScriptLanguageMap.Parse(source.Language) == ScriptLanguage.JAVASCRIPT)
                 return CollaborationParameters.GetVariableParameters("");
             //参数规则：字母开头 数字字母下划线组成
             return CollaborationParameters.GetVariableParameters(source.Body);
@@ -852,7 +848,7 @@ namespace MelveRel.Sim.UI
                     {
                         // All changed names in one scene entry go into a single event, joined with
                         // ';', e.g. "speed;mode".
-                        var changeEvent = new EventBuilder(string.Join(";", changeVars), StepType.ChangeTrigger, _mapset.OwnerId)
+                        var changeEvent = new EventBuilder(string.Join(";", changeVars), StepType.ChangeTrigger, _mapset.OwnerId, null)
                         {
                             Data = null
                         }.Build();

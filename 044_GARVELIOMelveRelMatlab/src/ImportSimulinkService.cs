@@ -12,7 +12,7 @@ using MelveRel.AppFrame.Core.Singleton;
 using MelveRel.AppFrame.Interface;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
-using GARVELIO.MelveRel.DataService.Domain;
+using BelreVan.ScriptExcute.Fmu;
 using GARVELIO.MelveRel.Extend;
 
 namespace GARVELIO.MelveRel.Matlab

@@ -4,7 +4,7 @@ using Avalonia.Markup.Xaml;
 using ReactiveUI;
 using Avalonia.ReactiveUI;
 using System.Reactive.Disposables;
-using GARVELIO.MelveRel.ORM.Converters;
+using GARVELIO.MelveRel.DataService.Converters;
 
 namespace GARVELIO.MelveRel.ORM
 {

@@ -15,12 +15,22 @@ namespace GARVELIO.MelveRel.ORM
     }
 
     /// <summary>
-    /// The reply of the document list request; only its success flag and message are read.
+    /// The reply of the document list request: a success flag, a message and the documents.
     /// </summary>
     public class Root
     {
         public bool success { get; set; }
         public string message { get; set; }
+        public List<ORMDocument> data { get; set; } = new List<ORMDocument>();
+    }
+
+    /// <summary>
+    /// One requirement document of the server: its id (docId of the item requests) and name.
+    /// </summary>
+    public class ORMDocument
+    {
+        public string id { get; set; }
+        public string name { get; set; }
     }
 
     /// <summary>

@@ -12,7 +12,7 @@ using MelveRel.AppFrame.UI.ViewModels;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
-using Comment = GARVELIO.MelveRel.CommonClass.Comment;
+using Comment = GARVELIO.MelveRel.UMLSyntax.CommonStructure.Comment;
 using System.Net;
 using System.Net.Sockets;
 using System.Management;

@@ -446,7 +446,7 @@ namespace GARVELIO.MelveRel.Reqif
                                     newElement.OwnerId = DataStorageService.Instance().ProjectInstance.Key;
                                     DataExtends.TryAttachExtraStereotypes(SingleApp.Instance().CurrentWork, newElement, "Specification".ToStereotypeId());
 
-                                    DataStorageService.Instance().AddNewData(newElement);
+                                    DataStorageService.Instance().AddNewData(newElement, newElement.OwnerId);
 
                                     newPackage.Add(newElement);
                                 }
@@ -666,7 +666,7 @@ namespace GARVELIO.MelveRel.Reqif
                                             {
                                                 // ORM requirements are stored in the orm state and
                                                 // carry the ORMRequirement stereotype.
-                                                newData.State = (int)EnumState.orm;
+                                                newData.State = (int)DataItemState.Agreed;
                                                 DataExtends.TryAttachExtraStereotypes(SingleApp.Instance().CurrentWork, newData, "ORMRequirement".ToStereotypeId());
                                             }
 

@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.ReactiveUI;
-using GARVELIO.MelveRel.PubControl.Event;
 using GARVELIO.MelveRel.UI.CustomDiagram.ViewModels;
 
 namespace GARVELIO.MelveRel.UI;

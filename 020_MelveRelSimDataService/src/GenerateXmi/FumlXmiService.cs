@@ -4,9 +4,7 @@ using System.Xml.Linq;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using MelveRel.Common.Sim.Global;
 using BelreVan.ScriptExcute;
-using MelveRel.Sim.Interfaces.Enums;
 using MelveRel.Sim.Interfaces.Models;
 using Fuml.Elbenix;
 using Fuml.Syntax.Actions;
@@ -489,7 +487,7 @@ public class FumlXmiService
         var allNodes = GetAllActivityNode(activity);
 
         List<DataItem> edges = default;
-        if (SingleApp.Instance().CurrentWork.TryGetAllDataItemsByOwner(dataItem.Id, ref edges))
+        if (SingleApp.Instance().CurrentWork.TryGetAllDataItemsByOwner(dataItem.Id, out edges))
             foreach (var edge in edges)
                 if (edge.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ControlFlow")))
                 {
@@ -629,7 +627,7 @@ public class FumlXmiService
 
         string guard = default;
         ValueCategory category = default;
-        if (dataItem.TryGetDisplayValueOfValueSpecification("guard", ref guard, ref category))
+        if (dataItem.TryGetDisplayValueOfValueSpecification("guard", out guard, out category))
             controlFlow.guard = CreateOpaqueExpression(guard);
         return controlFlow;
     }
@@ -644,7 +642,7 @@ public class FumlXmiService
 
         string guard = default;
         ValueCategory category = default;
-        if (dataItem.TryGetDisplayValueOfValueSpecification("guard", ref guard, ref category))
+        if (dataItem.TryGetDisplayValueOfValueSpecification("guard", out guard, out category))
             objectFlow.guard = CreateOpaqueExpression(guard);
         return objectFlow;
     }
@@ -863,7 +861,7 @@ public class FumlXmiService
                 var type = childDataItem.GetDefaultValueType();
                 string value = default;
                 ValueCategory category = default;
-                if (dataItem.TryGetDisplayValueOfValueSpecification("value", ref value, ref category))
+                if (dataItem.TryGetDisplayValueOfValueSpecification("value", out value, out category))
                 {
                     var body = CreateLiteralType(type, value);
 
@@ -1107,7 +1105,7 @@ public class FumlXmiService
 
         List<DataItem> edgeDataItems = default;
         if (SingleApp.Instance().CurrentWork.TryGetAllDataItemsByOwner(
-                dataItem.Id, ref edgeDataItems))
+                dataItem.Id, out edgeDataItems))
             foreach (var edgeDataItem in edgeDataItems)
             {
                 if (edgeDataItem.OwnerId == dataItem.Id) continue;
@@ -1216,7 +1214,7 @@ public class FumlXmiService
         // The default text comes from the value specification's display form. Without one it is
         // empty, which CreateLiteralType turns into 0, false or an empty string depending on the
         // type.
-        if (dataItem.TryGetDisplayValueOfValueSpecification("defaultValue", ref defValue, ref category))
+        if (dataItem.TryGetDisplayValueOfValueSpecification("defaultValue", out defValue, out category))
         {
             defaultValue = defValue;
         }
@@ -1463,7 +1461,7 @@ public class FumlXmiService
         ValueCategory category = default;
         // The displayed value specification is preferred. A raw "when" value that is a GUID is not
         // used as the expression.
-        if (dataItem.TryGetDisplayValueOfValueSpecification("when", ref time, ref category))
+        if (dataItem.TryGetDisplayValueOfValueSpecification("when", out time, out category))
         {
             expr = time;
         }
@@ -1517,8 +1515,8 @@ public class FumlXmiService
                 string max = default;
                 string min = default;
                 ValueCategory category = default;
-                specItem.TryGetDisplayValueOfValueSpecification("max", ref max, ref category);
-                specItem.TryGetDisplayValueOfValueSpecification("min", ref min, ref category);
+                specItem.TryGetDisplayValueOfValueSpecification("max", out max, out category);
+                specItem.TryGetDisplayValueOfValueSpecification("min", out min, out category);
                 // Empty or missing bounds default to "0s". The strings are passed through without
                 // parsing.
                 durationInterval.max = !string.IsNullOrEmpty(max) ? max : "0s";
@@ -1822,7 +1820,7 @@ public class FumlXmiService
 
         string changeExpr = default;
         ValueCategory category = default;
-        if (dataItem.TryGetDisplayValueOfValueSpecification("changeExpression", ref changeExpr, ref category))
+        if (dataItem.TryGetDisplayValueOfValueSpecification("changeExpression", out changeExpr, out category))
             changeEvent.changeExpression = CreateOpaqueExpression(changeExpr);
         else
             SimoxController.Instance().ConsoleService?.WriteLine(new LogMessageEntity

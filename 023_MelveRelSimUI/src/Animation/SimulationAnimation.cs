@@ -27,7 +27,7 @@ using MelveRel.Sim.Interfaces.Models;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using MelveRel.Sim.DataService;
-using MelveRel.Engine.ScriptExcute.Common;
+using BelreVan.ScriptExcute;
 
 namespace MelveRel.Sim.UI.Animation;
 
@@ -705,7 +705,7 @@ public class SimulationAnimation
                                     // the parsed event text equal the edge's change expression. A
                                     // missing language property falls back to FQL.
                                     var changeContent = CollaborationScriptContent.Parsing(@event);
-                                    if (changeContent.Language == language && changeContent.Body == body)
+                                    if (ScriptLanguageMap.Parse(changeContent.Language) == language && changeContent.Body == body)
                                     {
                                         eventIsNull = true;
                                     }

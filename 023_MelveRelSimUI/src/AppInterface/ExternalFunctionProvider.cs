@@ -68,7 +68,7 @@ public class ExternalFunctionProvider
                 ValueCategory category = default;
                 foreach (var imp in itemList)
                 {
-                    if (imp.TryGetDisplayValueOfValueSpecification("defaultValue", ref value, ref category))
+                    if (imp.TryGetDisplayValueOfValueSpecification("defaultValue", out value, out category))
                     {
                         // Add throws if two value properties share a name.
                         dic.Add(imp.Value, imp.Id);

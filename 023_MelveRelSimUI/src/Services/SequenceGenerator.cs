@@ -5,7 +5,6 @@ using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.DiagramMap.GarleRen.Business.Import;
 using MelveRel.DiagramMap.GarleRen.Business.Sequence;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation;
-using MelveRel.DiagramMap.GarleRen.Element.Sequence.ExecutionSpecification;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Message;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.OtherMap;
@@ -14,7 +13,7 @@ using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Views;
 using MelveRel.Engine.SchedulingEngine;
 using MelveRel.Engine.SchedulingEngine.MQ;
-using MelveRel.Engine.SchedulingEngine.MQ.ListenMessage;
+using static MelveRel.Engine.SchedulingEngine.MQ.ListenMessage;
 using MelveRel.Sim.Interfaces;
 using Avalonia.Controls;
 using Avalonia.Threading;
@@ -177,7 +176,7 @@ internal class SequenceGenerator : ISequenceGenerator
 
         // Relationship kinds are created between the model items of the two attached ends; if an
         // end has no item, line1 or line2 stays null and reading Id throws.
-        if (customItem.CustomizationTarget[0].IsRelationShip())
+        if (SingleApp.Instance().CurrentWork.IsRelationShip(customItem.CustomizationTarget[0]))
         {
             if (ele is ILine line)
             {
@@ -214,7 +213,7 @@ internal class SequenceGenerator : ISequenceGenerator
             DataExtends.AddNew(SingleApp.Instance().CurrentWork, dataOwner.Id, dataRelation);
         }
 
-        GlobalInterfaceController.Instance().ValidationResultOperate.Refresh(item.Id);
+        GlobalInterfaceController.Instance().ValidationResultOperate.Refresh(item.Id, DataOperate.Add);
 
         // A lifeline represents a new Property whose type is taken from the element Tag, which
         // holds the owner id set when the lifeline was generated.
@@ -227,7 +226,7 @@ internal class SequenceGenerator : ISequenceGenerator
         }
 
         //生成生命线 还是先创建消息
-        switch (customItem.CustomizationTarget[0].IsRelationShip())
+        switch (SingleApp.Instance().CurrentWork.IsRelationShip(customItem.CustomizationTarget[0]))
         {
             case true when ele is ILine line:
                 DataCreationService.GetService<IRelationalDataCreation>(customItem.Id).SpecialProcessingAfterToolbuttonCreation(item,
@@ -251,7 +250,7 @@ internal class SequenceGenerator : ISequenceGenerator
             }
             // The state invariant's first child takes its specification from the item value before
             // the name is written back from the element.
-            childrenItems[0].TrySetValueSpecificationValue("specification", item.Value, out var oldvalue);
+            CommonMethodClass.TrySetValueSpecificationValue(childrenItems[0], "specification", item.Value, out var oldvalue);
             ProductTreeServiceProxyer.Instance().ModifyTreeNode(childrenItems[0]);
 
             item.Value = ele.Name;

@@ -1,13 +1,11 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Core.Queries;
 using MelveRel.AppFrame.Interface;
 using MelveRel.Engine.SchedulingEngine;
 using MelveRel.Engine.SchedulingEngine.DC;
 using MelveRel.Engine.SchedulingEngine.Interfaces;
-using MelveRel.Engine.SchedulingEngine.JobManager;
+using static MelveRel.Engine.SchedulingEngine.JobManager;
 using MelveRel.Engine.SchedulingEngine.Models;
-using MelveRel.Sim.Interfaces.Enums;
 using MelveRel.Sim.Interfaces.Models;
 using MelveRel.Sim.Interfaces.Services;
 using System;

@@ -4,7 +4,6 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.Engine.SchedulingEngine.Models;
 using MelveRel.Sim.Interfaces.Models;
 using MelveRel.Sim.Interfaces.Services;
-using MelveRel.Sim.Models;
 using Serilog;
 using System;
 using System.Collections.Generic;

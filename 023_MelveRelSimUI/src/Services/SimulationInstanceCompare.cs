@@ -20,7 +20,7 @@ namespace MelveRel.Sim.UI.Services
             // Loaded lazily on first compare; if the lookup leaves it null, the load is retried on
             // every compare.
             if (dic == null)
-                SingleApp.Instance().CurrentWork.TryGetSchemaSortValues(ref dic);
+                SingleApp.Instance().CurrentWork.TryGetSchemaSortValues(out dic);
             // Passes schema ids, sort indexes and values together with the cached sort table.
             return SingleApp.Instance().CurrentWork.CompareDataItemAB(
                 x.Context.SchemaId, y.Context.SchemaId,

@@ -1,10 +1,9 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using MelveRel.Engine.ScriptExcute;
-using MelveRel.Engine.ScriptExcute.Analyzer;
-using MelveRel.Engine.ScriptExcute.CodeAnalysis;
-using MelveRel.Engine.ScriptExcute.Common;
+using BelreVan.ScriptExcute;
+using BelreVan.ScriptExcute.Analyzer;
+using BelreVan.ScriptExcute.CodeAnalysis;
 using MelveRel.Engine.SchedulingEngine;
 using MelveRel.Engine.SchedulingEngine.DC;
 using MelveRel.Engine.SchedulingEngine.Models;
@@ -23,7 +22,6 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataAccess;
-using GARVELIO.MelveRel.Interface.DictionaryVariable;
 
 namespace MelveRel.Sim.UI.Services
 {
@@ -2326,7 +2324,7 @@ namespace MelveRel.Sim.UI.Services
                 else if (item.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("TimeEvent")))
                 {
                     item.TryGetDisplayValueOfValueSpecification("when", out string when, out ValueCategory valueCategory);
-                    string script = Engine.ScriptExcute.Common.CollaborationScriptContent.GteTimeScript(when);
+                    string script = CollaborationScriptContent.GteTimeScript(when);
                     SolutionModel model = CreateSolver(null, script, item, dataItem);
                     GetSolverParameters(script, item, model);
                     model.ExpressType = ScriptExpressType.Time;
@@ -2391,7 +2389,7 @@ namespace MelveRel.Sim.UI.Services
                             else if (triggerItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("TimeEvent")))
                             {
                                 triggerItem.TryGetDisplayValueOfValueSpecification("when", out string when, out ValueCategory valueCategory);
-                                string script = Engine.ScriptExcute.Common.CollaborationScriptContent.GteTimeScript(when);
+                                string script = CollaborationScriptContent.GteTimeScript(when);
                                 SolutionModel model = CreateSolver(null, script, t, stateMachineItem);
                                 GetSolverParameters(script, t, model);
                                 model.ExpressType = ScriptExpressType.Time;
@@ -2444,13 +2442,13 @@ namespace MelveRel.Sim.UI.Services
                                 expression.TryGetDisplayValueOfValueSpecification("min", out string minScript, out ValueCategory minValueCategory);
                                 // A duration constraint becomes two time models, one for max and
                                 // one for min.
-                                string maxConvert = Engine.ScriptExcute.Common.CollaborationScriptContent.GteTimeScript(maxScript);
+                                string maxConvert = CollaborationScriptContent.GteTimeScript(maxScript);
                                 SolutionModel maxModel = CreateSolver(null, maxConvert, t, stateMachineItem);
                                 GetSolverParameters(maxConvert, t, maxModel);
                                 maxModel.ExpressType = ScriptExpressType.Time;
                                 scriptSolvers.Add(maxModel);
 
-                                string minConvert = Engine.ScriptExcute.Common.CollaborationScriptContent.GteTimeScript(minScript);
+                                string minConvert = CollaborationScriptContent.GteTimeScript(minScript);
                                 SolutionModel minModel = CreateSolver(null, minConvert, t, stateMachineItem);
                                 GetSolverParameters(minConvert, t, minModel);
                                 minModel.ExpressType = ScriptExpressType.Time;
@@ -2530,7 +2528,7 @@ namespace MelveRel.Sim.UI.Services
             language = string.IsNullOrWhiteSpace(language) ? ScriptLanguageMap.ToString(ScriptLanguage.PSL) : language;
             // The key includes the parsed script content, so two scripts under one element get
             // distinct keys.
-            Engine.ScriptExcute.Common.CollaborationScriptContent scriptContent = Engine.ScriptExcute.Common.CollaborationScriptContent.Parsing($"{{language:{language}}}{{{body}}}");
+            CollaborationScriptContent scriptContent = CollaborationScriptContent.Parsing($"{{language:{language}}}{{{body}}}");
             SolutionModel solver = new SolutionModel() { Language = language, ScriptExpress = body, Id = Guid.NewGuid().ToString(), Key = $"{dataItem.Id}_{scriptContent}", DataId = dataItem.Id, Pid = exp?.OwnerId, Name = exp?.Value };
             return solver;
         }

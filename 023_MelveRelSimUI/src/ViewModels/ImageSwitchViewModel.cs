@@ -82,7 +82,7 @@ namespace MelveRel.Sim.UI.ViewModels
                                     // Img stays null when the image id has no bytes in the
                                     // project, and entering that element then clears the shown
                                     // picture.
-                                    item.Img = ImageExtend.ToImage(imageByte);
+                                    item.Img = ImageExtends.ToImage(imageByte);
                                 }
                             }
                         }
@@ -113,7 +113,7 @@ namespace MelveRel.Sim.UI.ViewModels
                     if (SingleApp.Instance().CurrentWork.ProjectMode.ProjectImages.TryGetValue(initialImage.Id,
                             out var imageBytes))
                     {
-                        _initialImage = ImageExtend.ToImage(imageBytes);
+                        _initialImage = ImageExtends.ToImage(imageBytes);
                     }
                 }
             }

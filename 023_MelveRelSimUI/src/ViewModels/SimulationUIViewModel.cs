@@ -22,6 +22,7 @@ using ReactiveUI;
 using Serilog;
 using SkiaSharp;
 using System.Data;
+using DataRelation = MelveRel.AppFrame.Interface.DataRelation;
 using System.Xml.Linq;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Extend;

@@ -1,5 +1,4 @@
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.Interface.Services;
 using MelveRel.Sim.DataService;
 using MelveRel.Sim.UI.ViewModels;
 using MelveRel.DiagramMap.Core.Views;
@@ -10,7 +9,6 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Rendering;
 using System;
 using System.Diagnostics.CodeAnalysis;
-using MelveRel.Sim.DataService.Services;
 
 namespace MelveRel.Sim.UI.Views;
 

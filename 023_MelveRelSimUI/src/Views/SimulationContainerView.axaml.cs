@@ -6,7 +6,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.Views;
-using MelveRel.Engine.ScriptExcute;
+using BelreVan.ScriptExcute;
 using MelveRel.Sim.DataService;
 using MelveRel.Sim.UI.ViewModels;
 using Ursa.Controls;

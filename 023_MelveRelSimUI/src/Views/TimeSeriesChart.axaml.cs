@@ -1,7 +1,6 @@
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI;
 using MelveRel.DiagramMap.Core;
-using MelveRel.Sim.UI.Framework;
 using MelveRel.Sim.UI.Services;
 using MelveRel.Sim.UI.ViewModels;
 using Avalonia.Controls;
@@ -14,7 +13,6 @@ using LiveChartsCore.Measure;
 using LiveChartsCore.Themes;
 using LiveChartsCore.VisualElements;
 using System.Collections.Concurrent;
-using GARVELIO.MelveRel.Interface.DataMap;
 
 
 namespace MelveRel.Sim.UI.Views

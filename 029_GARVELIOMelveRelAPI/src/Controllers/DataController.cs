@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Mvc;
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using GARVELIO.MelveRel.ORM;
 
 namespace GARVELIO.MelveRel.API.Controllers
 {
@@ -45,7 +46,7 @@ namespace GARVELIO.MelveRel.API.Controllers
             OrmReqResult reqResult = new OrmReqResult();
             reqResult.code = 200;
             reqResult.message = "OK";
-            reqResult.data = result;
+            reqResult.data = result.ToString();
             return Ok(reqResult);
         }
 

@@ -8,6 +8,7 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using GARVELIO.MelveRel.ORM;
 using GARVELIO.MelveRel.API.Controllers;
 
 namespace GARVELIO.MelveRel.API.Controllers

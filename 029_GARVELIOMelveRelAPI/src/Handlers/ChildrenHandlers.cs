@@ -8,15 +8,10 @@ using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Command;
 using GARVELIO.MelveRel.DataService;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.Interface.Persistence;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Core.AppFactory;
 using Microsoft.Extensions.Logging;
-using GARVELIO.MelveRel.DataInteraction;
 using GARVELIO.MelveRel.ORM;
-using GARVELIO.MelveRel.Extend.Runtime;
-using MelveRel.AppFrame.Interface.Runtime;
 using GARVELIO.MelveRel.Extend;
 using System.Collections.Generic;
 using MelveRel.DiagramMap.Core;
@@ -60,9 +55,9 @@ namespace GARVELIO.MelveRel.API.Handlers
                             ProjectId = SingleApp.Instance().CurrentWork.ProjectMode.Key,
 
                         };
-                        if (SingleApp.Instance().CurrentWork.TryGetCustomizationItem(childrenItem.SchemaId, ref customizationItem))
+                        if (SingleApp.Instance().CurrentWork.TryGetCustomizationItem(childrenItem.SchemaId, out customizationItem))
                         {
-                            if (SingleApp.Instance().CurrentWork.TryGetSchemaDataBy(customizationItem.CustomizationTarget[0], ref schemaDataItem) && schemaDataItem != null)
+                            if (SingleApp.Instance().CurrentWork.TryGetSchemaDataBy(customizationItem.CustomizationTarget[0], out schemaDataItem) && schemaDataItem != null)
                             {
                                 if (!string.IsNullOrEmpty(schemaDataItem.Icon))
                                 {
@@ -72,7 +67,7 @@ namespace GARVELIO.MelveRel.API.Handlers
                                 dataModel.IsDiagram = false;
                             }
                         }
-                        else if (SingleApp.Instance().CurrentWork.TryGetCustomDiagram(childrenItem.SchemaId, ref metaDiagram))
+                        else if (SingleApp.Instance().CurrentWork.TryGetCustomDiagram(childrenItem.SchemaId, out metaDiagram))
                         {
                             dataModel.IsDiagram = true;
                             dataModel.Type = metaDiagram.Caption;

@@ -12,9 +12,7 @@ using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface.DataCreation;
-using GARVELIO.MelveRel.Interface.DataOperation;
 using GARVELIO.MelveRel.ORM;
-using GARVELIO.MelveRel.ORM.Client;
 
 namespace GARVELIO.MelveRel.API.Handlers
 {

@@ -7,24 +7,15 @@ using Avalonia.Threading;
 using MediatR;
 using GARVELIO.MelveRel.API.Commands;
 using GARVELIO.MelveRel.API.Dto;
-using GARVELIO.MelveRel.API.Infrastructure;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.DataAccess.Service;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
-using GARVELIO.MelveRel.Interface.Service;
-using MelveRel.DiagramMap.Core.Exchange;
 using Avalonia;
-using GARVELIO.MelveRel.CommonClass.Service;
 using MelveRel.DiagramMap.Core.Views;
-using MelveRel.DiagramMap.Core.Service.Setting;
 using GARVELIO.MelveRel.Extend;
 using System.Windows.Input;
 using System;
-using MelveRel.DiagramMap.Core.Enums;
-using GARVELIO.MelveRel.ORM.Arch;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Service.AppearanceView;
 
 namespace GARVELIO.MelveRel.API.Handlers;
 public class ShowAllPortsHandlers : IRequestHandler<ShowAllPortsCommand, ApiResponse<bool>>

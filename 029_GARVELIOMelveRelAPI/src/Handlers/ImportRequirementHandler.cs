@@ -40,7 +40,7 @@ namespace GARVELIO.MelveRel.API.Handlers
             try
             {
                 //判断当前项目是否是选择的项目
-                DataItem projectOne = DataStorageService.Instance().ProjectInstance;
+                ProjectInstance projectOne = DataStorageService.Instance().ProjectInstance;
                 if (request.projectId != projectOne?.Key)
                 {
                     return await Task.FromResult(ApiResponse<bool>.Error("", (int)APIResponseCode.模型不在项目中));

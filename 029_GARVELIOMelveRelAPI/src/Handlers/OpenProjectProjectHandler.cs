@@ -9,9 +9,8 @@ using GARVELIO.MelveRel.API.Dto;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
-using GARVELIO.MelveRel.Extend.NewDataExtend;
 using GARVELIO.MelveRel.Interface;
-using GARVELIO.MelveRel.ModelLibrary;
+using GARVELIO.MelveRel.ORM;
 
 namespace GARVELIO.MelveRel.API.Handlers;
 

@@ -39,7 +39,7 @@ namespace GARVELIO.MelveRel.API.Handlers
 
                     DataProperty dataProperty = null;
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, project.Id, out DataItem projectDataItem)
-                        && ExtendMethodService.TryGetDataProperty(projectDataItem, "To Do", ref dataProperty))
+                        && ExtendMethodService.TryGetDataProperty(projectDataItem, "To Do", out dataProperty))
                     {
                         project.Description = dataProperty.Value;
                     }

@@ -5,16 +5,11 @@ using System.Threading.Tasks;
 using GARVELIO.MelveRel.API;
 using GARVELIO.MelveRel.API.Commands;
 using MelveRel.AppFrame.Core;
-using MelveRel.AppFrame.Core.AppApplication.ConstString;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.DataInteraction;
 using GARVELIO.MelveRel.ORM;
-using MelveRel.AppFrame.Interface.Runtime;
-using GARVELIO.MelveRel.Extend.Runtime;
 using MelveRel.AppFrame.Interface;
 using System.Collections.Generic;
-using MelveRel.AppFrame.Core.AppFactory;
 using MelveRel.AppFrame.Core.Extends;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.Interface.DataAccess;
@@ -57,9 +52,9 @@ namespace GARVELIO.MelveRel.API.Handlers
 
                     foreach (var modeProperty in model.DataProperties) 
                     { 
-                        if(SingleApp.Instance().CurrentWork.TryGetSchemaPropertyBy(modeProperty.SchemaId,ref schemaPropertyItem))
+                        if(SingleApp.Instance().CurrentWork.TryGetSchemaPropertyBy(modeProperty.SchemaId,out schemaPropertyItem))
                         {
-                            if (schemaPropertyItem.Control.Visblity != Visblity.Hidye)
+                            if (schemaPropertyItem.Control.Visblity != 0)
                             {
                                 if (DataAccessService.GetProxy().GetService<IDataPropertyAccess>(out IDataPropertyAccess propertyAccessService))
                                 {

@@ -8,7 +8,6 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using GARVELIO.MelveRel.DataService;
-using GARVELIO.MelveRel.DataService.Extend;
 
 namespace GARVELIO.MelveRel.API.Handlers
 {
@@ -24,7 +23,7 @@ namespace GARVELIO.MelveRel.API.Handlers
                 List<object> objects = new List<object>();
 
                 //检查項目是否存在
-                DataItem projectOne = DataStorageService.Instance().ProjectInstance;
+                ProjectInstance projectOne = DataStorageService.Instance().ProjectInstance;
                 if (request.projectId != projectOne?.Key)
                 {
                     return await Task.FromResult(ApiResponse<List<object>>.Error("", (int)APIResponseCode.模型不在项目中));
@@ -35,7 +34,7 @@ namespace GARVELIO.MelveRel.API.Handlers
                     return await Task.FromResult(ApiResponse<List<object>>.Error("", (int)APIResponseCode.模型不存在));
                 }
 
-                var mapSetModel = dataItem.GetMapSet();
+                var mapSetModel = CommFunc.GetMapSet(dataItem);
 
                 foreach (var item in mapSetModel.ElementModels.Values)
                 {

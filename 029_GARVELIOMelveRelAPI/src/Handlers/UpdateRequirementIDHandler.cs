@@ -21,7 +21,7 @@ namespace GARVELIO.MelveRel.API.Handlers
         public async Task<ApiResponse<bool>> Handle(UpdateRequirementIdCommand request, CancellationToken cancellationToken)
         {
             //判断当前项目是否是选择的项目
-            DataItem projectOne = DataStorageService.Instance().ProjectInstance;
+            ProjectInstance projectOne = DataStorageService.Instance().ProjectInstance;
             if (request.projectId != projectOne?.Key)
             {
                 return await Task.FromResult(ApiResponse<bool>.Error("", (int)APIResponseCode.模型不在项目中));
@@ -42,7 +42,7 @@ namespace GARVELIO.MelveRel.API.Handlers
             try
             {
                 DataProperty dataProperty = null;
-                if (dataItem.TryGetDataProperty("id", ref dataProperty))
+                if (dataItem.TryGetDataProperty("id", out dataProperty))
                 {
                     dataProperty.Value = request.newId;
                     Avalonia.Threading.Dispatcher.UIThread.Post(() =>

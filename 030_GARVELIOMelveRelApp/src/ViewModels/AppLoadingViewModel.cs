@@ -1,4 +1,5 @@
 using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.DiagramMap.Core.Core;
@@ -48,6 +49,8 @@ namespace GARVELIO.MelveRel.App.ViewModels
                 // The cache is filled before the language file, templates and triggers below read
                 // from it.
                 ConfigurationCacheService.InitCacheData();
+                //建立元模型查找表并注册验证规则
+                (SingleApp.Instance().CurrentWork as CurrentService).InitCache();
             });
 
             //初始化语言

@@ -229,7 +229,7 @@ namespace GARVELIO.MelveRel.Property.Editors
 
 		private void TextBox_KeyDown(object sender, KeyEventArgs e)
 		{
-			if (e.Key == Key.Enter)
+			if (e.Key == Avalonia.Input.Key.Enter)
 			{
 				// Enter commits the value here and raises this flag, so the LostFocus that follows
 				// does not commit the same text a second time.

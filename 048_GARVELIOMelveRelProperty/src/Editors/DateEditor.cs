@@ -124,7 +124,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                 List<string> filterSchemaIds = null;
                 // Possible owners come from customization; the current owner's schema is added so
                 // the existing owner still passes the filter.
-                if (global::MelveRel.AppFrame.Core.Extends.CustomizationExtend.TryGetPossibleOwners(global::MelveRel.AppFrame.Core.SingleApp.Instance().CurrentWork, MainData.SchemaId, ref filterSchemaIds))
+                if (global::MelveRel.AppFrame.Core.Extends.CustomizationExtend.TryGetPossibleOwners(global::MelveRel.AppFrame.Core.SingleApp.Instance().CurrentWork, MainData.SchemaId, out filterSchemaIds))
                 {
                     vm.FilterSchemaIds = filterSchemaIds;
                     if (global::MelveRel.AppFrame.Core.Extends.DataExtends.TryGetDataItem(global::MelveRel.AppFrame.Core.SingleApp.Instance().CurrentWork, MainData.OwnerId, out global::MelveRel.AppFrame.Interface.DataItem dataItem))

@@ -2,6 +2,8 @@ using Avalonia.Interactivity;
 using System;
 using System.Collections.Generic;
 
+using GARVELIO.MelveRel.Property.Views;
+
 namespace GARVELIO.MelveRel.Property.Editors
 {
     public class DateTimeEditor : GridEditor

@@ -95,14 +95,14 @@ namespace GARVELIO.MelveRel.Property.Editors
         {
             if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, dataProperty.Value, out DataItem data))
             {
-                if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.InstanceValue)))
+                if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.InstanceValue)))
                 {
                     if (ExtendMethodService.TryGetDataProperty(data, "instance", out DataProperty instanceProp) && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, instanceProp.Value, out DataItem instanceData))
                     {
                         bool isEnum = false;
                         if (ExtendMethodService.TryGetDataProperty(MainData, "type", out DataProperty typeProp) && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, typeProp.Value, out DataItem typeData))
                         {
-                            if (CustomizationExtend.IsGeneralizationFrom(typeData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.Enumeration)))
+                            if (CustomizationExtend.IsGeneralizationFrom(typeData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.Enumeration)))
                             {
                                 isEnum = true;
                             }
@@ -119,7 +119,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                     return new List<DisplayModel>() { new DisplayModel() { Text = "" } };
                 }
 
-                if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.ElementValue)))
+                if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.ElementValue)))
                 {
                     if (ExtendMethodService.TryGetDataProperty(data, "element", out DataProperty elementProp) && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, elementProp.Value, out DataItem instanceData))
                     {
@@ -128,11 +128,11 @@ namespace GARVELIO.MelveRel.Property.Editors
                     return new List<DisplayModel>() { new DisplayModel() { Text = "" } };
                 }
                 //后台做特殊处理，其他地方值为guid
-                if (_schemaProperty.Name == "specification" && CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.LegendItem)))
+                if (_schemaProperty.Name == "specification" && CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LegendItem)))
                 {
                     // Legend conditions are stored as JSON in body; GetConditionName turns them
                     // into a comma-separated list.
-                    if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.OpaqueExpression)))
+                    if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.OpaqueExpression)))
                     {
                         if (ExtendMethodService.TryGetDataProperty(data, "body", out DataProperty exprProp))
                         {
@@ -159,14 +159,14 @@ namespace GARVELIO.MelveRel.Property.Editors
             ResetDispalyStyle();
             if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, dataProperty.Value, out DataItem data))
             {
-                if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.InstanceValue)))
+                if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.InstanceValue)))
                 {
                     if (ExtendMethodService.TryGetDataProperty(data, "instance", out DataProperty instanceProp) && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, instanceProp.Value, out DataItem instanceData))
                     {
                         bool isEnum = false;
                         if (ExtendMethodService.TryGetDataProperty(MainData, "type", out DataProperty typeProp) && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, typeProp.Value, out DataItem typeData))
                         {
-                            if (CustomizationExtend.IsGeneralizationFrom(typeData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.Enumeration)))
+                            if (CustomizationExtend.IsGeneralizationFrom(typeData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.Enumeration)))
                             {
                                 isEnum = true;
                             }
@@ -207,7 +207,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                     return;
                 }
 
-                if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.ElementValue)))
+                if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.ElementValue)))
                 {
                     if (ExtendMethodService.TryGetDataProperty(data, "element", out DataProperty elementProp) && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, elementProp.Value, out DataItem elementData))
                     {
@@ -229,9 +229,9 @@ namespace GARVELIO.MelveRel.Property.Editors
                     return;
                 }
                 //后台做特殊处理，其他地方值为guid
-                if (_schemaProperty.Name == "specification" && CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.LegendItem)))
+                if (_schemaProperty.Name == "specification" && CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LegendItem)))
                 {
-                    if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.OpaqueExpression)))
+                    if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.OpaqueExpression)))
                     {
                         string condition = string.Empty;
                         if (ExtendMethodService.TryGetDataProperty(data, "body", out DataProperty exprProp))
@@ -297,7 +297,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                     CommonMethodClass.TrySetValueSpecificationValue(data, value);
                     ProductTreeServiceProxyer.Instance().ModifyTreeNode(data);
 
-                    if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.LegendItem)))
+                    if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LegendItem)))
                     {
                         // LegendService gets the new and the previous condition, plus the current
                         // and the previous constrainedElement. oldElement is set only by the
@@ -317,13 +317,13 @@ namespace GARVELIO.MelveRel.Property.Editors
                     {
                         // Interval owners take the value through TimeEvent and never get a value
                         // item created here.
-                        if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.Interval)))
+                        if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.Interval)))
                         {
                             CommonMethodClass.TimeEvent(MainData, _schemaProperty.Name, value);
                         }
                         else
                         {
-                            var dataType = CustomizationExtend.ToSchemaId(SchemaNames.LiteralString);
+                            var dataType = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralString);
 
                             // For defaultValue the owner's declared type decides the kind. This
                             // switch must map the same way as GetDefaultValueType, so that the
@@ -338,23 +338,23 @@ namespace GARVELIO.MelveRel.Property.Editors
                                     {
                                         case MetaDataType.Integer:
                                             hasFindType = true;
-                                            dataType = CustomizationExtend.ToSchemaId(SchemaNames.LiteralInteger);
+                                            dataType = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralInteger);
                                             break;
                                         case MetaDataType.Real:
                                             hasFindType = true;
-                                            dataType = CustomizationExtend.ToSchemaId(SchemaNames.LiteralReal);
+                                            dataType = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralReal);
                                             break;
                                         case MetaDataType.Bool:
                                             hasFindType = true;
-                                            dataType = CustomizationExtend.ToSchemaId(SchemaNames.LiteralBoolean);
+                                            dataType = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralBoolean);
                                             break;
                                         case MetaDataType.UnlimitedNatural:
                                             hasFindType = true;
-                                            dataType = CustomizationExtend.ToSchemaId(SchemaNames.LiteralUnlimitedNatural);
+                                            dataType = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralUnlimitedNatural);
                                             break;
                                         case MetaDataType.Object:
                                             hasFindType = true;
-                                            dataType = CustomizationExtend.ToSchemaId(SchemaNames.InstanceValue);
+                                            dataType = CustomizationExtend.ToSchemaId(MetaClassConst.InstanceValue);
                                             break;
                                     }
                                 }
@@ -369,41 +369,41 @@ namespace GARVELIO.MelveRel.Property.Editors
                                 {
                                     if (GeneralExtensionClass.IsGuid(value.ToString()))
                                     {
-                                        dataType = CustomizationExtend.ToSchemaId(SchemaNames.InstanceValue);
+                                        dataType = CustomizationExtend.ToSchemaId(MetaClassConst.InstanceValue);
                                     }
                                     else if (int.TryParse(value.ToString(), out int zhengshu))
                                     {
-                                        dataType = CustomizationExtend.ToSchemaId(SchemaNames.LiteralInteger);
+                                        dataType = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralInteger);
                                     }
                                     else if (double.TryParse(value.ToString(), out double shishu))
                                     {
-                                        dataType = CustomizationExtend.ToSchemaId(SchemaNames.LiteralReal);
+                                        dataType = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralReal);
                                     }
                                     else if (bool.TryParse(value, out bool boolean))
                                     {
-                                        dataType = CustomizationExtend.ToSchemaId(SchemaNames.LiteralBoolean);
+                                        dataType = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralBoolean);
                                     }
                                 }
                             }
                             else if (_schemaProperty.Name == "when")
                             {
-                                dataType = CustomizationExtend.ToSchemaId(SchemaNames.TimeExpression);
+                                dataType = CustomizationExtend.ToSchemaId(MetaClassConst.TimeExpression);
                             }
                             else if (_schemaProperty.Name == "expr")
                             {
-                                dataType = CustomizationExtend.ToSchemaId(SchemaNames.LiteralString);
+                                dataType = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralString);
                             }
                             else if (GeneralExtensionClass.IsGuid(value.ToString()))
                             {
-                                dataType = CustomizationExtend.ToSchemaId(SchemaNames.InstanceValue);
+                                dataType = CustomizationExtend.ToSchemaId(MetaClassConst.InstanceValue);
                             }
                             else if (bool.TryParse(value, out bool boolean))
                             {
-                                dataType = CustomizationExtend.ToSchemaId(SchemaNames.LiteralBoolean);
+                                dataType = CustomizationExtend.ToSchemaId(MetaClassConst.LiteralBoolean);
                             }
                             else
                             {
-                                dataType = CustomizationExtend.ToSchemaId(SchemaNames.OpaqueExpression);
+                                dataType = CustomizationExtend.ToSchemaId(MetaClassConst.OpaqueExpression);
                             }
 
                             //根据属性类型
@@ -417,15 +417,15 @@ namespace GARVELIO.MelveRel.Property.Editors
                             // Which slot is written depends on the created schema: body for
                             // expressions, instance for instance values, the time helper for
                             // TimeExpression, and value for every literal.
-                            if (CustomizationExtend.IsGeneralizationFrom(newProp.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.OpaqueExpression)))
+                            if (CustomizationExtend.IsGeneralizationFrom(newProp.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.OpaqueExpression)))
                             {
                                 newProp.TrySetDataPropertyValue("body", value);
                             }
-                            else if (CustomizationExtend.IsGeneralizationFrom(newProp.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.InstanceValue)))
+                            else if (CustomizationExtend.IsGeneralizationFrom(newProp.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.InstanceValue)))
                             {
                                 newProp.TrySetDataPropertyValue("instance", value);
                             }
-                            else if (CustomizationExtend.IsGeneralizationFrom(newProp.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.TimeExpression)))
+                            else if (CustomizationExtend.IsGeneralizationFrom(newProp.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.TimeExpression)))
                             {
                                 CommonMethodClass.TrySetValueSpecificationValue(newProp, value);
                             }
@@ -434,7 +434,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                                 newProp.TrySetDataPropertyValue("value", value);
                             }
                             //特殊类型的LegendItem
-                            if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.LegendItem)))
+                            if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LegendItem)))
                             {
                                 string constrainedElement = string.Empty;
                                 if (ExtendMethodService.TryGetDataProperty(MainData, "constrainedElement", out DataProperty constDataProp))
@@ -452,7 +452,7 @@ namespace GARVELIO.MelveRel.Property.Editors
 
                 // Multiplicity owners refresh their related rows after any non-null write, even
                 // when nothing was created.
-                if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.MultiplicityElement)))
+                if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.MultiplicityElement)))
                 {
                     RefreshPropertyRow();
                 }
@@ -465,16 +465,16 @@ namespace GARVELIO.MelveRel.Property.Editors
                 //清楚原有值
                 if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, datasp.Value, out DataItem data))
                 {
-                    if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.LiteralInteger))
-                        || CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.LiteralReal))
-                        || CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.LiteralUnlimitedNatural)))
+                    if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LiteralInteger))
+                        || CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LiteralReal))
+                        || CustomizationExtend.IsGeneralizationFrom(data.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LiteralUnlimitedNatural)))
                     {
                         ProductTreeServiceProxyer.Instance().DeleteTreeNode(data);
                     }
                     else
                     {
                         CommonMethodClass.TrySetValueSpecificationValue(data, value);
-                        if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.LegendItem)))
+                        if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LegendItem)))
                         {
                             string constrainedElement = string.Empty;
                             if (ExtendMethodService.TryGetDataProperty(MainData, "constrainedElement", out DataProperty constDataProp))
@@ -495,7 +495,7 @@ namespace GARVELIO.MelveRel.Property.Editors
         {
             // Enter commits immediately and raises textBoxEnter, so the LostFocus that usually
             // follows does not commit the same text a second time.
-            if (e.Key == Key.Enter)
+            if (e.Key == Avalonia.Input.Key.Enter)
             {
                 textBoxEnter = true;
                 Value = (sender as TextBox).Text;
@@ -567,7 +567,7 @@ namespace GARVELIO.MelveRel.Property.Editors
 
                     ProductTreeServiceProxyer.Instance().ModifyTreeNode(MainData);
 
-                    if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.MultiplicityElement)))
+                    if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.MultiplicityElement)))
                     {
                         RefreshPropertyRow();
                     }
@@ -575,7 +575,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                 });
                 // Interval owners get neither the delete entry nor the create entries; open and
                 // locate are still offered.
-                if (!CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.Interval)))
+                if (!CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.Interval)))
                 {
                     parentMenu.Items.Add(nullItem);
                     parentMenu.Items.Add(new Separator());
@@ -595,7 +595,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                         WholeCommandService.Instance().BeginTransactionCommandSet("添加默认值");
                         //处理LegendItem 特殊行为
 
-                        if (_schemaProperty.Name == "specification" && CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.LegendItem)))
+                        if (_schemaProperty.Name == "specification" && CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LegendItem)))
                         {
                             // Creating a specification for a LegendItem first drops any explicit
                             // specificElements, inside the same transaction, and tells
@@ -616,7 +616,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                         ResetDispalyStyle();
                         WholeCommandService.Instance().EndTransactionCommandSet("");
                     });
-                    if (!CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.Interval)))
+                    if (!CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.Interval)))
                     {
                         parentMenu.Items.Add(newItem);
                     }
@@ -639,7 +639,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                 viewModel.ClipDatas = new List<string>() { MainData.Id };
                 viewModel.IncludeUnspecified = false;
                 List<string> existOwners = null;
-                if (CustomizationExtend.TryGetPossibleOwners(SingleApp.Instance().CurrentWork, MainData.SchemaId, ref existOwners))
+                if (CustomizationExtend.TryGetPossibleOwners(SingleApp.Instance().CurrentWork, MainData.SchemaId, out existOwners))
                 {
                     viewModel.FilterSchemaIds = existOwners;
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, MainData.OwnerId, out DataItem owner))
@@ -647,9 +647,9 @@ namespace GARVELIO.MelveRel.Property.Editors
                         viewModel.FilterSchemaIds.Add(owner.SchemaId);
                     }
                 }
-                else if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.Diagram)))
+                else if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.Diagram)))
                 {
-                    viewModel.FilterSchemaIds = new List<string>() { CustomizationExtend.ToSchemaId(SchemaNames.Package), CustomizationExtend.ToSchemaId(SchemaNames.Class) };
+                    viewModel.FilterSchemaIds = new List<string>() { CustomizationExtend.ToSchemaId(MetaClassConst.Package), CustomizationExtend.ToSchemaId(MetaClassConst.Class) };
                 }
             }
             else
@@ -739,7 +739,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                 mainWindow = desktop.MainWindow;
             }
 
-            if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.LegendItem)))
+            if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LegendItem)))
             {
                 //特殊类型的LegendItem
                 if (ExtendMethodService.TryGetDataProperty(MainData, "specificElements", out DataProperty elementsProp))
@@ -762,7 +762,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, Value.ToString(), out DataItem opaqueDataItem))
                     {
-                        if (CustomizationExtend.IsGeneralizationFrom(opaqueDataItem.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.OpaqueExpression)))
+                        if (CustomizationExtend.IsGeneralizationFrom(opaqueDataItem.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.OpaqueExpression)))
                         {
                             if (ExtendMethodService.TryGetDataProperty(opaqueDataItem, "body", out DataProperty exprProp))
                             {
@@ -824,7 +824,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                 // language.
                 if (_schemaProperty.Name == "specification" && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, dataProperty.Value, out DataItem currentDataItem))
                 {
-                    if (CustomizationExtend.IsGeneralizationFrom(currentDataItem.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.OpaqueExpression)))
+                    if (CustomizationExtend.IsGeneralizationFrom(currentDataItem.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.OpaqueExpression)))
                     {
                         if (ExtendMethodService.TryGetDataProperty(currentDataItem, "body", out DataProperty bodyProp))
                         {
@@ -902,30 +902,30 @@ namespace GARVELIO.MelveRel.Property.Editors
             var defaultValueType = GetDefaultValueType();
             switch (defaultValueType)
             {
-                case SchemaNames.LiteralInteger:
-                case SchemaNames.LiteralUnlimitedNatural:
+                case MetaClassConst.LiteralInteger:
+                case MetaClassConst.LiteralUnlimitedNatural:
                     TextBox txt = new TextBox();
                     Grid.SetColumn(txt, 1);
                     grid.Children[1] = txt;
                     // Tunnel routing runs the filter before the TextBox inserts the character, so
                     // setting Handled drops it.
-                    txt.AddHandler(TextInputEvent, TextInputHandler, Avalonia.Interactivity.RoutingStrategies.Tunnel, false);
+                    txt.AddHandler(InputElement.TextInputEvent, TextInputHandler, Avalonia.Interactivity.RoutingStrategies.Tunnel, false);
                     txt.KeyDown += TextBox_KeyDown;
                     txt.LostFocus += TextBox_LostFocus;
 
                     break;
-                case SchemaNames.LiteralReal:
+                case MetaClassConst.LiteralReal:
                     TextBox txt2 = new TextBox();
                     Grid.SetColumn(txt2, 1);
                     grid.Children[1] = txt2;
                     // The same tunnel filter is used here, but IsReal already returns true for
                     // rejected input, so its result is taken without negation.
-                    txt2.AddHandler(TextInputEvent, TextInputHandlerReal, Avalonia.Interactivity.RoutingStrategies.Tunnel, false);
+                    txt2.AddHandler(InputElement.TextInputEvent, TextInputHandlerReal, Avalonia.Interactivity.RoutingStrategies.Tunnel, false);
                     txt2.KeyDown += TextBox_KeyDown;
                     txt2.LostFocus += TextBox_LostFocus;
 
                     break;
-                case SchemaNames.LiteralBoolean:
+                case MetaClassConst.LiteralBoolean:
 
                     ComboBox boolCombo = new ComboBox() { HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch };
                     boolCombo.Items.Add("True");
@@ -935,13 +935,13 @@ namespace GARVELIO.MelveRel.Property.Editors
                     boolCombo.SelectionChanged += ComboBox_SelectionChanged;
 
                     break;
-                case SchemaNames.LiteralNull:
+                case MetaClassConst.LiteralNull:
                     // A null literal has nothing to edit.
                     TextBox txt1 = new TextBox() { IsReadOnly = true };
                     Grid.SetColumn(txt1, 1);
                     grid.Children[1] = txt1;
                     break;
-                case SchemaNames.OpaqueExpression:
+                case MetaClassConst.OpaqueExpression:
                     if (_schemaProperty.Name == "specification")
                     {
                         TextBox txt3 = new TextBox() { VerticalAlignment = Avalonia.Layout.VerticalAlignment.Top, AcceptsReturn = true, AcceptsTab = true, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
@@ -962,11 +962,11 @@ namespace GARVELIO.MelveRel.Property.Editors
                         button.Command = ReactiveCommand.Create(Button_Click3);
                     }
                     break;
-                case SchemaNames.InstanceValue:
+                case MetaClassConst.InstanceValue:
                     bool isEnumerationObj = false;
-                    if (ExtendMethodService.TryGetDataProperty(MainData, "type", out DataProperty constrainedElementProp) && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, constrainedElementProp.Value, out DataItem defineDataItem) && CustomizationExtend.IsGeneralizationFrom(defineDataItem.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.Enumeration)) && DataAccessService.GetProxy().GetService(out IDataItemAccess dataItemAccess))
+                    if (ExtendMethodService.TryGetDataProperty(MainData, "type", out DataProperty constrainedElementProp) && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, constrainedElementProp.Value, out DataItem defineDataItem) && CustomizationExtend.IsGeneralizationFrom(defineDataItem.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.Enumeration)) && DataAccessService.GetProxy().GetService(out IDataItemAccess dataItemAccess))
                     {
-                        var dataAll1 = dataItemAccess.GetAllDataItemsByGeneralSchemaId(defineDataItem.Id, CustomizationExtend.ToSchemaId(SchemaNames.EnumerationLiteral));
+                        var dataAll1 = dataItemAccess.GetAllDataItemsByGeneralSchemaId(defineDataItem.Id, CustomizationExtend.ToSchemaId(MetaClassConst.EnumerationLiteral));
                         // An Enumeration without literals falls through to the instance picker
                         // below.
                         if (dataAll1.Count > 0)
@@ -1005,7 +1005,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                     grid.ColumnDefinitions[2].Width = new GridLength(26, GridUnitType.Pixel);
                     objButton.Click += Button_Click2;
                     break;
-                case SchemaNames.ElementValue:
+                case MetaClassConst.ElementValue:
                     {
                         grid.Children[0].IsVisible = true;
                         grid.ColumnDefinitions[0].Width = new GridLength(20, GridUnitType.Pixel);
@@ -1041,14 +1041,14 @@ namespace GARVELIO.MelveRel.Property.Editors
                     {
                         if (ExtendMethodService.TryGetDataProperty(MainData, "type", out DataProperty typeProp) && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, typeProp.Value, out DataItem typeData))
                         {
-                            if (CustomizationExtend.IsGeneralizationFrom(typeData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.Enumeration)))
+                            if (CustomizationExtend.IsGeneralizationFrom(typeData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.Enumeration)))
                             {
                                 List<CboItemEntity> list = new List<CboItemEntity>();
                                 // The first entry stands for no value and carries an empty id.
                                 list.Add(new CboItemEntity("未指明", ""));
                                 if (DataAccessService.GetProxy().GetService(out IDataItemAccess itemAccess))
                                 {
-                                    var dataAll1 = itemAccess.GetAllDataItemsByGeneralSchemaId(typeData.Id, CustomizationExtend.ToSchemaId(SchemaNames.EnumerationLiteral));
+                                    var dataAll1 = itemAccess.GetAllDataItemsByGeneralSchemaId(typeData.Id, CustomizationExtend.ToSchemaId(MetaClassConst.EnumerationLiteral));
 
                                     dataAll1.ForEach(o => { list.Add(new CboItemEntity((o as DataItem).Value, (o as DataItem).Id)); });
                                 }
@@ -1105,19 +1105,19 @@ namespace GARVELIO.MelveRel.Property.Editors
                     switch (SchemaExtends.GetMetaDataType(SingleApp.Instance().CurrentWork, typeData.Id))
                     {
                         case MetaDataType.Integer:
-                            type = SchemaNames.LiteralInteger;
+                            type = MetaClassConst.LiteralInteger;
                             break;
                         case MetaDataType.Real:
-                            type = SchemaNames.LiteralReal;
+                            type = MetaClassConst.LiteralReal;
                             break;
                         case MetaDataType.Bool:
-                            type = SchemaNames.LiteralBoolean;
+                            type = MetaClassConst.LiteralBoolean;
                             break;
                         case MetaDataType.UnlimitedNatural:
-                            type = SchemaNames.LiteralUnlimitedNatural;
+                            type = MetaClassConst.LiteralUnlimitedNatural;
                             break;
                         case MetaDataType.Object:
-                            type = SchemaNames.InstanceValue;
+                            type = MetaClassConst.InstanceValue;
                             break;
                     }
                 }
@@ -1139,7 +1139,7 @@ namespace GARVELIO.MelveRel.Property.Editors
             var newProp = DataCreationService.GetService<INonRelationalDataCreation>(schemaId).CreateNew(MainData.Id, "");
             DataCreationService.GetService<INonRelationalDataCreation>(schemaId).SpecialProcessingAfterGeneralCreation(newProp);
             MainData?.TrySetDataPropertyValue(Key, newProp?.Id);
-            if (CustomizationExtend.IsGeneralizationFrom(schemaId, CustomizationExtend.ToSchemaId(SchemaNames.LiteralNull)))
+            if (CustomizationExtend.IsGeneralizationFrom(schemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LiteralNull)))
             {
                 // A null literal has no content to edit, so the text "null" is pushed as the new
                 // value straight away.
@@ -1147,16 +1147,16 @@ namespace GARVELIO.MelveRel.Property.Editors
                 PropertyRefreshService.Instance().PropertyValueChanged(MainData, dataProperty, "null");
                 ProductTreeServiceProxyer.Instance().ModifyTreeNode(newProp);
             }
-            else if (CustomizationExtend.IsGeneralizationFrom(schemaId, CustomizationExtend.ToSchemaId(SchemaNames.InstanceValue))
-                || CustomizationExtend.IsGeneralizationFrom(schemaId, CustomizationExtend.ToSchemaId(SchemaNames.LiteralBoolean))
-                || CustomizationExtend.IsGeneralizationFrom(schemaId, CustomizationExtend.ToSchemaId(SchemaNames.LiteralReal))
-                || CustomizationExtend.IsGeneralizationFrom(schemaId, CustomizationExtend.ToSchemaId(SchemaNames.LiteralInteger))
-                || CustomizationExtend.IsGeneralizationFrom(schemaId, CustomizationExtend.ToSchemaId(SchemaNames.LiteralUnlimitedNatural)))
+            else if (CustomizationExtend.IsGeneralizationFrom(schemaId, CustomizationExtend.ToSchemaId(MetaClassConst.InstanceValue))
+                || CustomizationExtend.IsGeneralizationFrom(schemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LiteralBoolean))
+                || CustomizationExtend.IsGeneralizationFrom(schemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LiteralReal))
+                || CustomizationExtend.IsGeneralizationFrom(schemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LiteralInteger))
+                || CustomizationExtend.IsGeneralizationFrom(schemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LiteralUnlimitedNatural)))
             {
                 // Only these types get a tree update here; other new items are left as created.
                 ProductTreeServiceProxyer.Instance().ModifyTreeNode(newProp);
             }
-            if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(SchemaNames.MultiplicityElement)))
+            if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.MultiplicityElement)))
             {
                 RefreshPropertyRow();
             }
@@ -1174,14 +1174,14 @@ namespace GARVELIO.MelveRel.Property.Editors
                 //获取原始值
                 switch (ExtendMethodService.GetDefaultValueType(data))
                 {
-                    case SchemaNames.InstanceValue:
+                    case MetaClassConst.InstanceValue:
                         value = dataPropertyAccess.GetDataPropertyBy(data, "instance")?.Value;
                         break;
-                    case SchemaNames.OpaqueExpression:
+                    case MetaClassConst.OpaqueExpression:
                         value = dataPropertyAccess.GetDataPropertyBy(data, "body")?.Value;
                         break;
-                    case SchemaNames.TimeExpression:
-                    case SchemaNames.Duration:
+                    case MetaClassConst.TimeExpression:
+                    case MetaClassConst.Duration:
                         value = dataPropertyAccess.GetDataPropertyBy(data, "expr")?.Value;
                         // Time expressions may reference another value item by GUID. That item's
                         // text is used instead, and a reference that does not resolve gives an
@@ -1198,9 +1198,9 @@ namespace GARVELIO.MelveRel.Property.Editors
                             }
                         }
                         break;
-                    case SchemaNames.DurationInterval:
-                    case SchemaNames.Interval:
-                    case SchemaNames.TimeInterval:
+                    case MetaClassConst.DurationInterval:
+                    case MetaClassConst.Interval:
+                    case MetaClassConst.TimeInterval:
                         string minValue = dataPropertyAccess.GetDataPropertyBy(data, "min")?.Value;
                         string maxValue = dataPropertyAccess.GetDataPropertyBy(data, "max")?.Value;
                         if (GeneralExtensionClass.IsGuid(minValue))
@@ -1233,13 +1233,13 @@ namespace GARVELIO.MelveRel.Property.Editors
                         }
                         value = minValue + maxValue;
                         break;
-                    case SchemaNames.Expression:
+                    case MetaClassConst.Expression:
                         value = dataPropertyAccess.GetDataPropertyBy(data, "symbol")?.Value;
                         break;
-                    case SchemaNames.LiteralNull:
+                    case MetaClassConst.LiteralNull:
                         value = "null";
                         break;
-                    case SchemaNames.ElementValue:
+                    case MetaClassConst.ElementValue:
                         value = dataPropertyAccess.GetDataPropertyBy(data, "element")?.Value;
                         break;
                     default:

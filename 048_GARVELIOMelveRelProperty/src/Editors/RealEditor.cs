@@ -105,7 +105,7 @@ namespace GARVELIO.MelveRel.Property.Editors
         {
             TextBox currentTextBox = sender as TextBox;
             // Both the logical key and the physical key must be Enter to commit the value.
-            if (currentTextBox != null && e.Key == Key.Enter && e.PhysicalKey == PhysicalKey.Enter)
+            if (currentTextBox != null && e.Key == Avalonia.Input.Key.Enter && e.PhysicalKey == PhysicalKey.Enter)
             {
                 Value = currentTextBox.Text;
             }

@@ -11,6 +11,7 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.PubControl;
 using GARVELIO.MelveRel.Property.ViewModels;
+using GARVELIO.MelveRel.Property.Views;
 namespace GARVELIO.MelveRel.Property.Editors
 {
     /// <summary>

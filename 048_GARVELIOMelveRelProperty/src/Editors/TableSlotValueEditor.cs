@@ -143,15 +143,15 @@ namespace GARVELIO.MelveRel.Property.Editors
         {
             // Navigation, editing and modifier keys always pass, so caret movement and shortcuts
             // keep working. No minus key is listed, so negative numbers cannot be typed.
-            if (e.Key == Key.Back || e.Key == Key.Delete ||
-                e.Key == Key.Enter || e.Key == Key.Left || e.Key == Key.Right ||
-                e.Key == Key.Up || e.Key == Key.Down || e.Key == Key.LeftCtrl ||
-                e.Key == Key.LeftShift || e.Key == Key.LeftAlt || e.Key == Key.System ||
-                e.Key == Key.RightCtrl || e.Key == Key.RightShift || e.Key == Key.RightAlt)
+            if (e.Key == Avalonia.Input.Key.Back || e.Key == Avalonia.Input.Key.Delete ||
+                e.Key == Avalonia.Input.Key.Enter || e.Key == Avalonia.Input.Key.Left || e.Key == Avalonia.Input.Key.Right ||
+                e.Key == Avalonia.Input.Key.Up || e.Key == Avalonia.Input.Key.Down || e.Key == Avalonia.Input.Key.LeftCtrl ||
+                e.Key == Avalonia.Input.Key.LeftShift || e.Key == Avalonia.Input.Key.LeftAlt || e.Key == Avalonia.Input.Key.System ||
+                e.Key == Avalonia.Input.Key.RightCtrl || e.Key == Avalonia.Input.Key.RightShift || e.Key == Avalonia.Input.Key.RightAlt)
                 return true;
             // Both top-row and numeric keypad digits are accepted.
-            if ((e.Key >= Key.D0 && e.Key <= Key.D9) ||
-                (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9))
+            if ((e.Key >= Avalonia.Input.Key.D0 && e.Key <= Avalonia.Input.Key.D9) ||
+                (e.Key >= Avalonia.Input.Key.NumPad0 && e.Key <= Avalonia.Input.Key.NumPad9))
                 return true;
             return false;
 
@@ -159,21 +159,21 @@ namespace GARVELIO.MelveRel.Property.Editors
 
         private bool IsRealKey(KeyEventArgs e, string text)
         {
-            if (e.Key == Key.Back || e.Key == Key.Delete ||
-               e.Key == Key.Enter || e.Key == Key.Left || e.Key == Key.Right ||
-               e.Key == Key.Up || e.Key == Key.Down || e.Key == Key.LeftCtrl ||
-               e.Key == Key.LeftShift || e.Key == Key.LeftAlt || e.Key == Key.System ||
-               e.Key == Key.RightCtrl || e.Key == Key.RightShift || e.Key == Key.RightAlt)
+            if (e.Key == Avalonia.Input.Key.Back || e.Key == Avalonia.Input.Key.Delete ||
+               e.Key == Avalonia.Input.Key.Enter || e.Key == Avalonia.Input.Key.Left || e.Key == Avalonia.Input.Key.Right ||
+               e.Key == Avalonia.Input.Key.Up || e.Key == Avalonia.Input.Key.Down || e.Key == Avalonia.Input.Key.LeftCtrl ||
+               e.Key == Avalonia.Input.Key.LeftShift || e.Key == Avalonia.Input.Key.LeftAlt || e.Key == Avalonia.Input.Key.System ||
+               e.Key == Avalonia.Input.Key.RightCtrl || e.Key == Avalonia.Input.Key.RightShift || e.Key == Avalonia.Input.Key.RightAlt)
                 return true;
             // Digits and at most one decimal point are accepted. There is no minus sign and no
             // exponent.
-            if ((e.Key >= Key.D0 && e.Key <= Key.D9) ||
-                (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9) ||
-                (e.Key == Key.OemPeriod || e.Key == Key.Decimal))
+            if ((e.Key >= Avalonia.Input.Key.D0 && e.Key <= Avalonia.Input.Key.D9) ||
+                (e.Key >= Avalonia.Input.Key.NumPad0 && e.Key <= Avalonia.Input.Key.NumPad9) ||
+                (e.Key == Avalonia.Input.Key.OemPeriod || e.Key == Avalonia.Input.Key.Decimal))
             {
                 // The point is accepted as either the main keyboard period or the numeric keypad
                 // decimal key.
-                if (e.Key == Key.OemPeriod || e.Key == Key.Decimal)
+                if (e.Key == Avalonia.Input.Key.OemPeriod || e.Key == Avalonia.Input.Key.Decimal)
                 {
                     // Only one decimal point is allowed. The check uses the text before this key
                     // is applied, so typing a second '.' is rejected wherever the caret is.
@@ -720,25 +720,25 @@ namespace GARVELIO.MelveRel.Property.Editors
                     switch (metaDataType)
                     {
                         case MetaDataType.EnumerationLiteral:
-                            IDataCreation statementCreation = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("LiteralBoolean", SchemaOrigin.System));
+                            INonRelationalDataCreation statementCreation = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("LiteralBoolean", SchemaOrigin.System));
                             valueData = statementCreation.CreateNew(slotData.Id, "", LogicalMark.None);
                             if (valueData != null)
                                 valueData.TrySetDataPropertyValue("value", newValue?.ToString());
                             break;
                         case MetaDataType.IntegerLiteral:
-                            IDataCreation dataCreation = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("LiteralInteger", SchemaOrigin.System));
+                            INonRelationalDataCreation dataCreation = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("LiteralInteger", SchemaOrigin.System));
                             valueData = dataCreation.CreateNew(slotData.Id, "", LogicalMark.None);
                             if (valueData != null)
                                 valueData.TrySetDataPropertyValue("value", newValue?.ToString());
                             break;
                         case MetaDataType.RealLiteral:
-                            IDataCreation logicCreation = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("LiteralReal", SchemaOrigin.System));
+                            INonRelationalDataCreation logicCreation = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("LiteralReal", SchemaOrigin.System));
                             valueData = logicCreation.CreateNew(slotData.Id, "", LogicalMark.None);
                             if (valueData != null)
                                 valueData.TrySetDataPropertyValue("value", newValue?.ToString());
                             break;
                         case MetaDataType.StringLiteral:
-                            IDataCreation histroyCreation = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("LiteralString", SchemaOrigin.System));
+                            INonRelationalDataCreation histroyCreation = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("LiteralString", SchemaOrigin.System));
                             valueData = histroyCreation.CreateNew(slotData.Id, "", LogicalMark.None);
                             if (valueData != null)
                                 valueData.TrySetDataPropertyValue("value", newValue?.ToString());

@@ -47,7 +47,23 @@ public class SysCell
 
     public string ColumnCaption { get; set; }
 
-    public GridEditor Editor { get; set; }
+    private GridEditor editor;
+
+    /// <summary>
+    /// The editor learns its cell here, so a table editor can report the cell with its new value.
+    /// </summary>
+    public GridEditor Editor
+    {
+        get => editor;
+        set
+        {
+            editor = value;
+            if (editor != null)
+            {
+                editor.TableColumnCell = this;
+            }
+        }
+    }
 }
 
 /// <summary>

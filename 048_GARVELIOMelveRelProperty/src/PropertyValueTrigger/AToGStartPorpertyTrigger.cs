@@ -226,8 +226,8 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                             }
                     }
 
-                    dataItem.RefreshTaggedValueInHeader();
-                    dataItem.RefreshTreeNodeName();
+                    dataItem.RefreshTaggedValueInHeader(null, OperType.Update);
+                    ProductTreeServiceProxyer.Instance().RefreshTreeNodeName(dataItem);
                     break;
 
                 // Only ElementGroup elements mirror annotatedElement into member and

@@ -30,6 +30,8 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
     {
         public abstract string Key { get; }
 
+        protected ICurrentService CurrentWork => SingleApp.Instance().CurrentWork;
+
         /// <summary>
         /// 数据项属性值更改触发
         /// </summary>
@@ -674,7 +676,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                             {
                                 if (item.SourceId == ((DataProperty)oldDataItem).Id && item.RelationType == RelationalType.internalRef)
                                 {
-                                    DataExtends.TryRemoveDataRelationById(SingleApp.Instance().CurrentWork, ((DataProperty)item).Id, ref removedRelations);
+                                    DataExtends.TryRemoveDataRelationById(SingleApp.Instance().CurrentWork, ((DataProperty)item).Id, out removedRelations);
                                 }
                             }
                         }
@@ -834,7 +836,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
 
                     if (DataAccessService.GetProxy().GetService<IDataItemAccess>(out IDataItemAccess dataItemAccess))
                     {
-                        List<DataItem> datas = dataItemAccess.GetChildDataItemsByGeneralSchemaId(id, DefSchemaType.Parameter.ToSchemaId());
+                        List<DataItem> datas = dataItemAccess.GetChildDataItemsByGeneralSchemaId(id, MetaClassConst.Parameter.ToSchemaId());
 
                         if (datas != null && datas.Count > 0 && DataExtends.TryGetPackageOwner(SingleApp.Instance().CurrentWork, ((DataProperty)dataItem).OwnerId, out BusinessModel businessModel))
                         {
@@ -842,7 +844,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                             {
                                 // 创建参数信息后，建立属性连线
                                 DataItem paramter = DataCreationService.GetService<INonRelationalDataCreation>(
-                                    DefSchemaType.Parameter.ToSchemaId()).CreateNew(((DataProperty)dataItem).Id, string.Empty, LogicalMark.None);
+                                    MetaClassConst.Parameter.ToSchemaId()).CreateNew(((DataProperty)dataItem).Id, string.Empty, LogicalMark.None);
                                 paramter.Value = ((DataProperty)data).Value;
 
                                 foreach (var property in data.DataProperties)
@@ -979,12 +981,11 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
             if (DataAccessService.GetProxy().GetService<IDataItemAccess>(out IDataItemAccess dataItemAccess))
             {
                 // 获取动作所有引脚
-                List<DataItem> allPins = dataItemAccess.GetChildDataItemsByGeneralSchemaId(((DataProperty)action).Id, DefSchemaType.Pin.ToSchemaId());
+                List<DataItem> allPins = dataItemAccess.GetChildDataItemsByGeneralSchemaId(((DataProperty)action).Id, MetaClassConst.Pin.ToSchemaId());
 
                 // 获取动作目标
                 List<string> codes = new List<string>();
-                if (CustomizationExtend.TryGetDataPropertyByCode(((DataProperty)action).SchemaId, "target", action.DataProperties,
-                    out DataProperty targetProperty))
+                if (SingleApp.Instance().CurrentWork.TryGetDataProperty(action, "target", out DataProperty targetProperty))
                 {
                     codes.Add(targetProperty.Value);
                 }
@@ -1008,7 +1009,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                                 if (item.RelationType == RelationalType.equalRef || item.RelationType == RelationalType.createRef)
                                 {
                                     // 删除引脚绑定的参数关系
-                                    DataExtends.TryRemoveDataRelationById(SingleApp.Instance().CurrentWork, ((DataProperty)item).Id, ref removedRelations);
+                                    DataExtends.TryRemoveDataRelationById(SingleApp.Instance().CurrentWork, ((DataProperty)item).Id, out removedRelations);
                                 }
                             }
                         }
@@ -1030,13 +1031,13 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                         ProductTreeServiceProxyer.Instance().DeleteTreeNode(pin, TreeOperate.Delete);
                     }
 
-                    string pinSchemaId = DefSchemaType.Parameter.ToSchemaId();
+                    string pinSchemaId = MetaClassConst.Parameter.ToSchemaId();
 
                     // Send signal actions take their pins from the signal's properties. Other
                     // actions take them from parameters.
                     if (CustomizationExtend.IsGeneralizationFrom(((DataProperty)action).SchemaId, "SendSignalAction".ToSchemaId()))
                     {
-                        pinSchemaId = DefSchemaType.Property.ToSchemaId();
+                        pinSchemaId = MetaClassConst.Property.ToSchemaId();
                     }
 
                     List<DataItem> alternativeItems = dataItemAccess.GetChildDataItemsByGeneralSchemaId(propertyId, pinSchemaId);
@@ -1109,7 +1110,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                     if (direction == "inout")
                     {
                         // 输入引脚
-                        DataItem inputPin = DataCreationService.GetService<INonRelationalDataCreation>(DefSchemaType.InputPin.ToSchemaId()).CreateNew(ownerId, string.Empty, LogicalMark.ParameterChanged);
+                        DataItem inputPin = DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.InputPin.ToSchemaId()).CreateNew(ownerId, string.Empty, LogicalMark.ParameterChanged);
                         if (inputPin != null)
                         {
                             inputPin.Value = paramter.Value;
@@ -1132,7 +1133,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                         }
 
                         // 输出引脚
-                        DataItem outputPin = DataCreationService.GetService<INonRelationalDataCreation>(DefSchemaType.OutputPin.ToSchemaId()).CreateNew(ownerId, string.Empty, LogicalMark.ParameterChanged);
+                        DataItem outputPin = DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.OutputPin.ToSchemaId()).CreateNew(ownerId, string.Empty, LogicalMark.ParameterChanged);
                         if (outputPin != null)
                         {
                             outputPin.Value = paramter.Value;
@@ -1155,7 +1156,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                     }
                     else if (direction == "in")
                     {
-                        DataItem inputPin = DataCreationService.GetService<INonRelationalDataCreation>(DefSchemaType.InputPin.ToSchemaId()).CreateNew(ownerId,
+                        DataItem inputPin = DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.InputPin.ToSchemaId()).CreateNew(ownerId,
                             string.Empty, LogicalMark.ParameterChanged);
                         if (inputPin != null)
                         {
@@ -1176,7 +1177,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                     else
                     {
                         // OutputPin
-                        DataItem outputPin = DataCreationService.GetService<INonRelationalDataCreation>(DefSchemaType.OutputPin.ToSchemaId()).CreateNew(ownerId,
+                        DataItem outputPin = DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.OutputPin.ToSchemaId()).CreateNew(ownerId,
                             string.Empty, LogicalMark.ParameterChanged);
 
                         if (outputPin != null)
@@ -1326,7 +1327,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
 
             void ModifyStream(DataItem data)
             {
-                if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, DefSchemaType.Pin.ToSchemaId()))
+                if (CustomizationExtend.IsGeneralizationFrom(data.SchemaId, MetaClassConst.Pin.ToSchemaId()))
                 {
                     ExtendMethodService.RefreshCaptionOfMapElement(data);
                 }
@@ -1372,43 +1373,43 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                     if (value == "inout")
                     {
                         //创建输入引脚
-                        if (pins.FirstOrDefault(o => CustomizationExtend.IsGeneralizationFrom(o.SchemaId, DefSchemaType.InputPin.ToSchemaId())) == null)
+                        if (pins.FirstOrDefault(o => CustomizationExtend.IsGeneralizationFrom(o.SchemaId, MetaClassConst.InputPin.ToSchemaId())) == null)
                         {
-                            CreatePin(dataItem, ownerId, DefSchemaType.InputPin.ToSchemaId());
+                            CreatePin(dataItem, ownerId, MetaClassConst.InputPin.ToSchemaId());
                         }
 
                         //创建输出引脚
-                        if (pins.FirstOrDefault(o => CustomizationExtend.IsGeneralizationFrom(o.SchemaId, DefSchemaType.OutputPin.ToSchemaId())) == null)
+                        if (pins.FirstOrDefault(o => CustomizationExtend.IsGeneralizationFrom(o.SchemaId, MetaClassConst.OutputPin.ToSchemaId())) == null)
                         {
-                            CreatePin(dataItem, ownerId, DefSchemaType.OutputPin.ToSchemaId());
+                            CreatePin(dataItem, ownerId, MetaClassConst.OutputPin.ToSchemaId());
                         }
                     }
                     else if (value == "in")
                     {
                         //删除输出引脚，创建输入引脚
-                        List<DataItem> outputPins = pins.FindAll(o => CustomizationExtend.IsGeneralizationFrom(o.SchemaId, DefSchemaType.OutputPin.ToSchemaId())).ToList();
+                        List<DataItem> outputPins = pins.FindAll(o => CustomizationExtend.IsGeneralizationFrom(o.SchemaId, MetaClassConst.OutputPin.ToSchemaId())).ToList();
                         if (outputPins?.Count > 0)
                         {
                             ProductTreeServiceProxyer.Instance().DeleteTreeNodes(outputPins, TreeOperate.Delete);
                         }
 
-                        if (pins.FirstOrDefault(o => CustomizationExtend.IsGeneralizationFrom(o.SchemaId, DefSchemaType.InputPin.ToSchemaId())) == null)
+                        if (pins.FirstOrDefault(o => CustomizationExtend.IsGeneralizationFrom(o.SchemaId, MetaClassConst.InputPin.ToSchemaId())) == null)
                         {
-                            CreatePin(dataItem, ownerId, DefSchemaType.InputPin.ToSchemaId());
+                            CreatePin(dataItem, ownerId, MetaClassConst.InputPin.ToSchemaId());
                         }
                     }
                     else
                     {
                         //OutputPin
-                        List<DataItem> inputPins = pins.FindAll(o => CustomizationExtend.IsGeneralizationFrom(o.SchemaId, DefSchemaType.InputPin.ToSchemaId())).ToList();
+                        List<DataItem> inputPins = pins.FindAll(o => CustomizationExtend.IsGeneralizationFrom(o.SchemaId, MetaClassConst.InputPin.ToSchemaId())).ToList();
                         if (inputPins?.Count > 0)
                         {
                             ProductTreeServiceProxyer.Instance().DeleteTreeNodes(inputPins, TreeOperate.Delete);
                         }
 
-                        if (pins.FirstOrDefault(o => CustomizationExtend.IsGeneralizationFrom(o.SchemaId, DefSchemaType.OutputPin.ToSchemaId())) == null)
+                        if (pins.FirstOrDefault(o => CustomizationExtend.IsGeneralizationFrom(o.SchemaId, MetaClassConst.OutputPin.ToSchemaId())) == null)
                         {
-                            CreatePin(dataItem, ownerId, DefSchemaType.OutputPin.ToSchemaId());
+                            CreatePin(dataItem, ownerId, MetaClassConst.OutputPin.ToSchemaId());
                         }
                     }
 
@@ -1518,7 +1519,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
             // Only properties with state Add are considered, and only when their schema mark id is
             // the customization target's schema name or "UAFElement". This keeps the tag text
             // limited to stereotype-added properties.
-            foreach (var item in dataItem.DataProperties.FindAll(o => o.State == SchemaState.Add))
+            foreach (var item in dataItem.DataProperties.FindAll(o => o.State == DataPropertyState.Add))
             {
                 if (SchemaExtends.TryGetSchemaPropertyBy(SingleApp.Instance().CurrentWork, item.SchemaId, out SchemaPropertyItem schemaPropertyItem) && markIds.Contains(schemaPropertyItem.MarkId))
                 {
@@ -1776,7 +1777,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                         // 如果
                         // 【1】连线的结束处连接的是一个嵌套活动条
                         // 【2】则不允许将消息排序更改为......。
-                        IActivation activation = outLine.End.AttachElem as IActivation;
+                        var activation = outLine.End.AttachElem as global::MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation.Activation;
                         // A message ending on a nested activation can not become create, delete or
                         // reply.
                         if (activation is not null)
@@ -1930,7 +1931,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                 }
 
                 //创建新的DestructionOccurrenceSpecification
-                DataItem occurrenceSpecification = DataCreationService.GetService<INonRelationalDataCreation>(DefSchemaType.DestructionOccurrenceSpecification.ToSchemaId()).
+                DataItem occurrenceSpecification = DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.DestructionOccurrenceSpecification.ToSchemaId()).
                     CreateNew(((DataProperty)dataItem).Id, string.Empty, LogicalMark.None);
 
                 ExtendMethodService.TrySetDataPropertyValue(dataItem, "receiveEvent", ((DataProperty)occurrenceSpecification).Id);
@@ -1941,12 +1942,12 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
             {
                 if (ExtendMethodService.TryGetDataProperty(dataItem, "receiveEvent", out DataProperty receiveEvent) && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, receiveEvent.Value, out DataItem receiveEventData))
                 {
-                    if (CustomizationExtend.IsGeneralizationFrom(((DataProperty)receiveEventData).SchemaId, DefSchemaType.DestructionOccurrenceSpecification.ToSchemaId()))
+                    if (CustomizationExtend.IsGeneralizationFrom(((DataProperty)receiveEventData).SchemaId, MetaClassConst.DestructionOccurrenceSpecification.ToSchemaId()))
                     {
                         ProductTreeServiceProxyer.Instance().DeleteTreeNode(receiveEventData, TreeOperate.Delete);
 
                         //创建原始MessageOccurrenceSpecification
-                        DataItem occurrenceSpecification = DataCreationService.GetService<INonRelationalDataCreation>(DefSchemaType.MessageOccurrenceSpecification.ToSchemaId()).
+                        DataItem occurrenceSpecification = DataCreationService.GetService<INonRelationalDataCreation>(MetaClassConst.MessageOccurrenceSpecification.ToSchemaId()).
                         CreateNew(((DataProperty)dataItem).Id, string.Empty, LogicalMark.None);
 
                         ExtendMethodService.TrySetDataPropertyValue(dataItem, "receiveEvent", ((DataProperty)occurrenceSpecification).Id);
@@ -2198,7 +2199,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
 
                     // Output pins are keyed "2". All other pins, input pins included, are keyed
                     // "1".
-                    if (CustomizationExtend.IsGeneralizationFrom(((DataProperty)item).SchemaId, DefSchemaType.OutputPin.ToSchemaId()))
+                    if (CustomizationExtend.IsGeneralizationFrom(((DataProperty)item).SchemaId, MetaClassConst.OutputPin.ToSchemaId()))
                     {
                         keyValue = "2";
                     }
@@ -2219,5 +2220,26 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
             }
         }
 
+        #region 扩展方法的简写（ExtendMethodService 的扩展方法经 using static 不能以简单名调用）
+        protected static void RefreshMapElement(DataItem dataItem, MapRefreshFirstType firstType, MapRefreshSecondType secondType, params PropertyItem[] propertyItems) => ExtendMethodService.RefreshMapElement(dataItem, firstType, secondType, propertyItems);
+        protected static void RefreshCaptionOfMapElement(DataItem dataItem) => ExtendMethodService.RefreshCaptionOfMapElement(dataItem);
+        protected static bool TryGetDataProperty(DataItem dataItem, string proNameAs, out DataProperty dataProperty) => ExtendMethodService.TryGetDataProperty(dataItem, proNameAs, out dataProperty);
+        protected static bool TrySetDataPropertyValue(DataItem dataItem, string proName, string value) => ExtendMethodService.TrySetDataPropertyValue(dataItem, proName, value);
+        protected static bool TrySetDataPropertyValueBy(DataItem dataItem, string schemaPropertyId, string value) => ExtendMethodService.TrySetDataPropertyValueBy(dataItem, schemaPropertyId, value);
+        protected static string GetTextOfTaggedValue(DataProperty dataProperty) => ExtendMethodService.GetTextOfTaggedValue(dataProperty);
+        protected static void ShowConstraint(DataItem dataItem, DataItem constraintTarget) => ExtendMethodService.ShowConstraint(dataItem, constraintTarget);
+        protected static void RefreshConstraint(DataItem dataItem, OperType operType, string exceptId = "") => ExtendMethodService.RefreshConstraint(dataItem, operType, exceptId);
+        #endregion
+
+        /// <summary>
+        /// 活动分区的 represents 改变：图上分区的标题随之刷新
+        /// </summary>
+        protected void RepresentsOfActivityPartitionByPropertyChanged(DataItem dataItem, string newValue, string oldValue)
+        {
+            if (newValue != oldValue && dataItem.SchemaId.IsGeneralizationFrom(MetaClassConst.ActivityPartition.ToSchemaId()))
+            {
+                RefreshCaptionOfMapElement(dataItem);
+            }
+        }
     }
 }

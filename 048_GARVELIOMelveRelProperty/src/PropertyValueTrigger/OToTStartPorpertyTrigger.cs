@@ -56,7 +56,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                     ChangeOwner(dataItem, newValue);
                     break;
                 case "outgoing":
-                    ChangeOutgoingOrIncoming(dataItem, newValue, oldValue);
+                    ChangeOutgoingOrIncoming(dataItem, newValue, oldValue, true);
                     break;
                 case "onPort":
                     RefreshCaptionOfMapElement(dataItem);
@@ -1394,7 +1394,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                                         // The new one then ties it to the mapped model element, so
                                         // each symbol keeps exactly one owner relation.
                                         DataExtends.TryRemoveDataRelations(SingleApp.Instance().CurrentWork, keyEle.Id, out _);
-                                        if (DataExtends.TryGetPackageOwner(SingleApp.Instance().CurrentWork, value.Id, out PackageModel package))
+                                        if (DataExtends.TryGetPackageOwner(SingleApp.Instance().CurrentWork, value.Id, out BusinessModel package))
                                         {
                                             DataRelation relationKeyMain = new DataRelation();
                                             relationKeyMain.SourceId = value.Id; relationKeyMain.TargetId = keyEle.Id;

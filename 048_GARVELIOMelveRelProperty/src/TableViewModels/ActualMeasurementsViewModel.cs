@@ -180,7 +180,7 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                         };
                         displayEnums.Add(displayEnum);
                     }
-                    TableMultiElementReadonlyEditor MutilElementReadonlyEditor = new TableMultiElementReadonlyEditor(tagData: true);
+                    TableMultiElementReadonlyEditor MutilElementReadonlyEditor = new TableMultiElementReadonlyEditor(true);
                     MutilElementReadonlyEditor.InstantiatedEditor();
                     sysCell.Editor = MutilElementReadonlyEditor;
                     MutilElementReadonlyEditor.InitDefaultValue(displayEnums);
@@ -234,7 +234,7 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                             displayValues.Add(displayValue);
                         }
                     }
-                    MutilElementReadonlyEditor = new TableMultiElementReadonlyEditor(tagData: true);
+                    MutilElementReadonlyEditor = new TableMultiElementReadonlyEditor(true);
                     MutilElementReadonlyEditor.InstantiatedEditor();
                     sysCell.Editor = MutilElementReadonlyEditor;
                     MutilElementReadonlyEditor.InitDefaultValue(displayValues);

@@ -131,13 +131,13 @@ public class ConnectivityTableViewModel:BaseTableViewModel
             case "Realizeby":
                 if (GetRealizeData(data, out var childrenDataItems))
                 {
-                    foreach (var childrenDataItem in childrenDataItems)
+                    foreach (var realizeDataItem in childrenDataItems)
                     {
                         DisplayModel dis = new DisplayModel()
                         {
-                            Icon = childrenDataItem.SchemaId,
-                            Text = childrenDataItem.GetCaptionOfNode(),
-                            DataId = childrenDataItem.Id
+                            Icon = realizeDataItem.SchemaId,
+                            Text = realizeDataItem.GetCaptionOfNode(),
+                            DataId = realizeDataItem.Id
                         };
                         dispsList.Add(dis);
                     }

@@ -319,7 +319,7 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                             if (stereotypeId != null)
                             {
                                 var schemaItem = stereotypeId;
-                                if (schemaItem.Origin == SchemaOrigin.Graphical)
+                                if (schemaItem.Origin == (int)SchemaOrigin.Graphical)
                                 {
                                     var schemaId = schemaItem.Name.ToSchemaId();
                                     uafTypes.Add(new DisplayModel() { Icon = schemaId, Text = schemaItem.NameAs, DataId = schemaItem.Id });
@@ -362,7 +362,7 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                             {
                                 var schemaItem = stereotypeId;
                                 // Only stereotypes of Standard1 origin are listed as SysML types.
-                                if (schemaItem.Origin == SchemaOrigin.Standard1)
+                                if (schemaItem.Origin == (int)SchemaOrigin.Standard1)
                                 {
                                     var schemaId = schemaItem.Name.ToSchemaId();
                                     sysml1s.Add(new DisplayModel() { Icon = schemaId, Text = schemaItem.NameAs, DataId = schemaItem.Id });

@@ -11,7 +11,6 @@ using GARVELIO.MelveRel.Property.ViewModels;
 using GARVELIO.MelveRel.CommonClass;
 using Newtonsoft.Json.Linq;
 using GARVELIO.MelveRel.Modelib;
-using UseCaseEntity = MelveRel.AppFrame.Core.Models.UseCaseEntity;
 
 namespace GARVELIO.MelveRel.Property.TableViewModels
 {

@@ -17,7 +17,7 @@ using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.Models;
 using GARVELIO.MelveRel.Property.PropertyValueTrigger;
 using GARVELIO.MelveRel.Property.ViewModels;
-using static GARVELIO.MelveRel.DataService.FunctionService_Enum;
+using MelveRel.AppFrame.Core;
 
 namespace GARVELIO.MelveRel.Property.TableViewModels
 {
@@ -102,7 +102,7 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                         string pacakgeId = string.Empty;
                         // An element with no package owner keeps an empty parent id and becomes a
                         // top-level row.
-                        if (SingleApp.Instance().CurrentWork.TryGetPackageOwner(dataItem.Id, out DataItem pckData))
+                        if (SingleApp.Instance().CurrentWork.TryGetPackageOwner(dataItem.Id, out BusinessModel pckData))
                         {
                             pacakgeId = pckData.Id;
                             // Several elements can share one package, so its row is added only the

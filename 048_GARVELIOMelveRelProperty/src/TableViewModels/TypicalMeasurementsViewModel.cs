@@ -15,7 +15,7 @@ using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.Models;
 using GARVELIO.MelveRel.Property.PropertyValueTrigger;
 using GARVELIO.MelveRel.Property.ViewModels;
-using static GARVELIO.MelveRel.DataService.FunctionService_Enum;
+using MelveRel.AppFrame.Core;
 
 namespace GARVELIO.MelveRel.Property.TableViewModels
 {

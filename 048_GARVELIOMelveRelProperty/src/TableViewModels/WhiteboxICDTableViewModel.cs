@@ -625,3 +625,16 @@ public class WhiteboxICDTableViewModel : BaseTableViewModel
         }
     }
 }
+
+/// <summary>
+/// 连接器端列：组成部分、组成部分类型、端口（A 为源端，B 为目标端）
+/// </summary>
+public enum CellTitleCaption
+{
+    PartA,
+    PartAType,
+    PartB,
+    PartBType,
+    PortA,
+    PortB
+}

@@ -20,9 +20,9 @@ public class TableColumnEntity
     }
 
     /// <summary>
-    /// dataId is optional and defaults to an empty string.
+    /// columnId and dataId are optional and default to an empty string.
     /// </summary>
-    public TableColumnEntity(string caption, string columnId, string dataId = "")
+    public TableColumnEntity(string caption, string columnId = "", string dataId = "")
     {
         Caption = caption;
         ColumnId = columnId;

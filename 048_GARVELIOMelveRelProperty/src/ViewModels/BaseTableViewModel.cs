@@ -32,6 +32,8 @@ namespace GARVELIO.MelveRel.Property.ViewModels
 {
     public class BaseTableViewModel : ViewModelBase
     {
+        protected ICurrentService CurrentWork => SingleApp.Instance().CurrentWork;
+
         public event Action<DataItem> SetBarItemEnabled;
         public event Action<SysCell> TableCellSelected;
         public event Func<SysRow> RowSelected;
@@ -1298,7 +1300,7 @@ namespace GARVELIO.MelveRel.Property.ViewModels
                         foreach (var rowElementType in dp.Value.ToListBySplit(';'))
                         {
                             if (SchemaExtends.TryGetSchemaPropertyByStereotype(SingleApp.Instance().CurrentWork,
-                                    rowElementType, ref items))
+                                    rowElementType, out items))
                             {
                                 schemaProperty = items.Find(o => o.Id == item.ColumnId);
                                 if (schemaProperty != null)

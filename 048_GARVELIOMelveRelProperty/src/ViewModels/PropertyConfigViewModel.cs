@@ -22,6 +22,11 @@ namespace GARVELIO.MelveRel.Property.ViewModels
     /// <summary>
     /// 任务设置控件viewModel
     /// </summary>
+    /// <summary>
+    /// 属性配置确定后，携带改动的语义属性字典
+    /// </summary>
+    public delegate void SchameConfigChangedHandle(object dicValue);
+
     public class PropertyConfigViewModel : ViewModelBase
     {
         #region Fileds

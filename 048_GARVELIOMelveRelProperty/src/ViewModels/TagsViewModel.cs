@@ -4,12 +4,7 @@ using MelveRel.AppFrame.Interface;
 using Avalonia.Controls;
 using Avalonia.Threading;
 using GARVELIOInterface = GARVELIO.MelveRel.Interface;
-using GARVELIOInterfaceModel = GARVELIO.MelveRel.Interface.DataModel;
 using GARVELIOInterfaceAccess = GARVELIO.MelveRel.Interface.DataAccess;
-using GARVELIOInterfaceProvider = GARVELIO.MelveRel.Interface.DataProvider;
-using GARVELIOInterfaceCollaboration = GARVELIO.MelveRel.Interface.Collaboration;
-using GARVELIOInterfaceGraphCompute = GARVELIO.MelveRel.Interface.GraphCompute;
-using GARVELIOInterfaceDataAccessProvider = GARVELIO.MelveRel.Interface.DataAccessProvider;
 using MelveRel.DiagramMap.Core;
 using System;
 using System.Collections.Concurrent;
@@ -117,7 +112,7 @@ namespace GARVELIO.MelveRel.Property.ViewModels
                                 if (schemaDataItem != null)
                                 {
                                     SchemaDataItem item = schemaDataItem as SchemaDataItem;
-                                    if (item.Origin == SchemaOrigin.Project || item.Origin == SchemaOrigin.Global)
+                                    if (item.Origin == (int)SchemaOrigin.Project || item.Origin == (int)SchemaOrigin.Global)
                                     {
                                         DataPropertyArray.Add(property);
                                     }

@@ -9,12 +9,7 @@ using System.Linq;
 using System.Reactive;
 using System.Collections.Concurrent;
 using GARVELIOInterface = GARVELIO.MelveRel.Interface;
-using GARVELIOInterfaceModel = GARVELIO.MelveRel.Interface.DataModel;
 using GARVELIOInterfaceAccess = GARVELIO.MelveRel.Interface.DataAccess;
-using GARVELIOInterfaceProvider = GARVELIO.MelveRel.Interface.DataProvider;
-using GARVELIOInterfaceCollaboration = GARVELIO.MelveRel.Interface.Collaboration;
-using GARVELIOInterfaceGraphCompute = GARVELIO.MelveRel.Interface.GraphCompute;
-using GARVELIOInterfaceDataAccessProvider = GARVELIO.MelveRel.Interface.DataAccessProvider;
 
 namespace GARVELIO.MelveRel.Property.ViewModels
 {

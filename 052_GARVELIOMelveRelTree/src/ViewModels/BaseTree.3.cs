@@ -21,7 +21,6 @@ using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.DataAccess;
 using MelveRel.AppFrame.UI;
 using GARVELIO.MelveRel.ORM;
-using GARVELIO.MelveRel.UI.Extend;
 using MelveRel.Collaboration.Interface;
 
 namespace GARVELIO.MelveRel.Tree.ViewModels

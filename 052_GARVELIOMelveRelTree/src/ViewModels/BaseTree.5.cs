@@ -6,14 +6,11 @@ using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.CommonClass.ConfigModels;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.ORM;
-using GARVELIO.MelveRel.ORM.ExpressionTree;
-using GARVELIO.MelveRel.ORM.ExpressionTree.Common;
 
 namespace GARVELIO.MelveRel.Tree.ViewModels
 {

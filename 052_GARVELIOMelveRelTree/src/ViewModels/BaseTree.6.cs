@@ -2,8 +2,6 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
-using MelveRel.DiagramMap.Core.Requests;
-using MelveRel.DiagramMap.Core.Services;
 using Avalonia;
 using Avalonia.Collections;
 using Avalonia.Controls;
@@ -13,7 +11,6 @@ using Avalonia.Threading;
 using ReactiveUI;
 using GARVELIO.MelveRel.Command;
 using System.Reactive.Linq;
-using GARVELIO.MelveRel.Command.Commands;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
@@ -23,7 +20,6 @@ using static Ursa.Common.UrsaConsts;
 using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Property.ViewModels;
-using GARVELIO.MelveRel.UI.MenuGenerator;
 using GARVELIO.MelveRel.ORM;
 using Ursa.Controls;
 using System;
@@ -31,6 +27,8 @@ using DynamicData;
 using DynamicData.Binding;
 using Ursa.Controls.AggregatedDialog;
 
+using GARVELIO.MelveRel.UI.MenuGenerator;
+using ViewModelBase = GARVELIO.MelveRel.Interface.ViewModelBase;
 namespace GARVELIO.MelveRel.Tree.ViewModels;
 
 public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTreeNodeEntity>

@@ -25,6 +25,7 @@ using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.DataAccess;
 using Avalonia;
 
+using ViewModelBase = GARVELIO.MelveRel.Interface.ViewModelBase;
 namespace GARVELIO.MelveRel.Tree.ViewModels;
 
 /// <summary>
@@ -202,7 +203,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
     /// An async void method called from the UI; its exceptions are caught and written to the
     /// console, so callers never see them.
     /// </summary>
-    private async void AppliedStereotype(PixelPoint point, params List<DataItem> dataItems)
+    private async void AppliedStereotype(PixelPoint point, List<DataItem> dataItems)
     {
         try
         {

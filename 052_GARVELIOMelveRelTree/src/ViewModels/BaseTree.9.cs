@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.CommonClass;
 using MelveRel.AppFrame.Interface;
-using MelveRel.DiagramMap.Core.ViewModels;
 using GARVELIO.MelveRel.DataAccess;
 using Avalonia;
 using Avalonia.Threading;
@@ -11,7 +10,6 @@ using System.Threading.Tasks;
 using MelveRel.AppFrame.Core;
 using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.DataService;
-using GARVELIO.MelveRel.UI.LeftView;
 using System.Windows.Input;
 using GARVELIO.MelveRel.PubControl;
 using GARVELIO.MelveRel.ShortcutService;
@@ -22,6 +20,7 @@ using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.Collaboration.Interface;
 
+using ViewModelBase = GARVELIO.MelveRel.Interface.ViewModelBase;
 namespace GARVELIO.MelveRel.Tree.ViewModels
 {
     public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTreeNodeEntity>

@@ -16,7 +16,6 @@ using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
-using GARVELIO.MelveRel.Resources;
 using static GARVELIO.MelveRel.Tree.ViewModels.OperationSequenceModel;
 
 namespace GARVELIO.MelveRel.Tree.ViewModels;

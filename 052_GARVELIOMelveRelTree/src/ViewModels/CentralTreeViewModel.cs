@@ -13,13 +13,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive;
-using GARVELIO.MelveRel.Command.Commands;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Property;
-using GARVELIO.MelveRel.UI.Controls;
-using GARVELIO.MelveRel.UserDesignedTable;
 
 namespace GARVELIO.MelveRel.Tree.ViewModels;
 

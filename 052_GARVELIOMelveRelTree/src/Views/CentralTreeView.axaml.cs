@@ -28,11 +28,8 @@ using MelveRel.DiagramMap.Core.Views;
 
 using static MelveRel.AppFrame.Core.Extends.CustomizationExtend;
 
-using GARVELIO.MelveRel.UI.Services;
 
-using MelveRel.AppFrame.UI.Services;
 
-using GARVELIO.MelveRel.DataService.Extends;
 using GARVELIO.MelveRel.DataService;
 
 namespace GARVELIO.MelveRel.Tree.Views

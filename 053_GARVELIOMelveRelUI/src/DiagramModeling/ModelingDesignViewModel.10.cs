@@ -329,7 +329,7 @@ public partial class ModelingDesignViewModel : global::MelveRel.AppFrame.UI.View
     /// nodes and nodes with no data item are skipped. The flag name is inverted: true means an
     /// allowed node was found.
     /// </summary>
-    private Avalonia.Input.DragDropEffects GetDragDropEffects(params List<MTreeNodeEntity> nodes)
+    private Avalonia.Input.DragDropEffects GetDragDropEffects(List<MTreeNodeEntity> nodes)
     {
         bool isNull = false;
         foreach (var node in nodes)

@@ -1,11 +1,6 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Core.Helper;
-using MelveRel.AppFrame.Core.SelectDllMethod.Models;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.UI.Management;
-using MelveRel.AppFrame.UI.Selector;
-using MelveRel.AppFrame.UI.Views.Docks;
 using MelveRel.DiagramMap.GarleRen.Element.Activity;
 using MelveRel.DiagramMap.GarleRen.Element.Common;
 using MelveRel.DiagramMap.Core.Common;
@@ -25,8 +20,6 @@ using MelveRel.Collaboration.Interface;
 using MelveRel.Collaboration.Model;
 using System.Collections.Concurrent;
 using DocumentFormat.OpenXml.Wordprocessing;
-using GARVELIO.MelveRel.AUTO;
-using GARVELIO.MelveRel.CallContext.DS;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Command;
 using GARVELIO.MelveRel.DataAccess;
@@ -37,18 +30,10 @@ using GARVELIO.MelveRel.Doors;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataCreation;
-using GARVELIO.MelveRel.Interface.ElementMap;
-using GARVELIO.MelveRel.Interface.IntegratedService;
-using GARVELIO.MelveRel.Interface.IntegratedService.ProductTree;
-using GARVELIO.MelveRel.Interface.Property;
 using GARVELIO.MelveRel.ORM;
-using GARVELIO.MelveRel.Property.PropertyValueTrigger;
-using GARVELIO.MelveRel.Simulation.DigitalTwin.ServiceAgent;
-using GARVELIO.MelveRel.Simulation.DigitalTwin.SimConfig.IntegratedComponent;
 using GARVELIO.MelveRel.Word;
-using static MelveRel.AppFrame.Core.Extends.CustomizationExtend;
-using Keyboard = Avalonia.Input.Keyboard;
 
+using GARVELIO.MelveRel.Property.PropertyValueTrigger;
 namespace GARVELIO.MelveRel.UI.DiagramModeling;
 
 public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOperate

@@ -23,7 +23,6 @@ using DataGrid = Avalonia.Controls.DataGrid;
 using DataGridColumn = Avalonia.Controls.DataGridColumn;
 using DragEventArgs = Avalonia.Input.DragEventArgs;
 using System.Linq;
-using ClosingEventArgs = MelveRel.AppFrame.Interface.ClosingEventArgs;
 using Point = Avalonia.Point;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.Extend;

@@ -18,35 +18,21 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Views.Arrangements;
-using MelveRel.DiagramMap.Core.Views.Elements;
-using MelveRel.DiagramMap.Core.Views.Elements.Edge;
-using MelveRel.DiagramMap.Core.Views.Elements.Shape;
-using MelveRel.DiagramMap.Core.Views.Elements.TextMeta;
-using MelveRel.DiagramMap.Core.Views.Operations;
-using MelveRel.DiagramMap.Core.Views.Templates;
-using MelveRel.DiagramMap.Core.Enums;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Command;
-using GARVELIO.MelveRel.UI.Custom;
-using GARVELIO.MelveRel.UI.NoteSymbol;
 using GARVELIO.MelveRel.UI.DiagramModeling;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
-using GARVELIO.MelveRel.Extend.EventArgs;
 using GARVELIO.MelveRel.PubControl;
 using GARVELIO.MelveRel.Language;
 using GARVELIO.MelveRel.DataAccess;
 
-using GARVELIO.MelveRel.UI.Extend;
 using GARVELIO.MelveRel.UI.Views;
-using GARVELIO.MelveRel.UI.Views.Other.Modeling;
 using System.Collections.Generic;
 using System.Linq;
-using MelveRel.DiagramMap.Core.Views.Elements.Connector;
 
 namespace GARVELIO.MelveRel.UI.DiagramModeling
 {

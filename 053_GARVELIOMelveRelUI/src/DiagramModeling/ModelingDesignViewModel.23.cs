@@ -8,16 +8,10 @@ using MelveRel.Controls.TreeMap;
 using MelveRel.DiagramMap.GarleRen.Element;
 using MelveRel.DiagramMap.GarleRen.Element.Activity;
 using MelveRel.DiagramMap.GarleRen.Element.Common;
-using MelveRel.DiagramMap.GarleRen.Element.FreeForm;
 using MelveRel.DiagramMap.GarleRen.Element.StateMachine;
-using MelveRel.DiagramMap.GarleRen.Element.TO;
-using MelveRel.DiagramMap.GarleRen.ReplaceModel;
-using MelveRel.DiagramMap.GarleRen.Service;
-using MelveRel.DiagramMap.Core.Action;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model;
-using MelveRel.DiagramMap.Core.Model.Connection;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using MelveRel.DiagramMap.Core.Views;
 using MelveRel.Modelib.Common;
@@ -38,27 +32,23 @@ using System.Runtime.CompilerServices;
 using System.Xml.XPath;
 using Ursa.Controls;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.ConfigurationCache.ConfigCache.ConfigEntityExtend.ConfigOrganizationExtend;
-using GARVELIO.MelveRel.ConfigurationCache.ConfigCache.ConfigEntityExtend.ConfigSchemaExtend;
-using GARVELIO.MelveRel.ConfigurationCache.ConfigCache.ConfigEntityExtend.ConfigWorkExtend;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.Language;
-using GARVELIO.MelveRel.ORM.Service;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.PubControl.Views;
 using GARVELIO.MelveRel.Word;
-using GARVELIO.MelveRel.ConfigurationCache.ConfigCache.ConfigServerService;
 using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.Interface.DataCreation;
 
+using GARVELIO.MelveRel.Interface;
 namespace GARVELIO.MelveRel.UI.DiagramModeling
 {
     public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOperate
     {
-        private async void AppliedStereotype(params List<DataItem> dataItems)
+        private async void AppliedStereotype(List<DataItem> dataItems)
         {
             try
             {

@@ -24,7 +24,6 @@ using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Modelib;
-using GARVELIO.MelveRel.UI.Notifies;
 
 namespace GARVELIO.MelveRel.UI.DiagramModeling
 {

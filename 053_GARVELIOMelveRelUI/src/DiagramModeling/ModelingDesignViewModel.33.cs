@@ -1,42 +1,18 @@
 using System;
 using System.Linq;
-using MelveRel.AppFrame.Core.Commands;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Core.Tools;
-using MelveRel.AppFrame.Core.TreeHelpers;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.Interface.EventMessage;
-using MelveRel.AppFrame.UI.Messages;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.DiagramLayout;
-using MelveRel.DiagramMap.DiagramCenter;
-using MelveRel.DiagramMap.Layout;
-using GARVELIO.MelveRel.Command.MenuStripCommands;
-using GARVELIO.MelveRel.Command.RightBarCommands;
-using GARVELIO.MelveRel.Command.StatusBarCommands;
-using GARVELIO.MelveRel.Command.TabItemCommands;
-using GARVELIO.MelveRel.Command.Toolbar;
-using GARVELIO.MelveRel.CommonTools;
 using GARVELIO.MelveRel.DataAccess;
-using GARVELIO.MelveRel.Doors.DiagramOperate;
 using GARVELIO.MelveRel.Extend;
-using GARVELIO.MelveRel.Extend.Messages;
-using GARVELIO.MelveRel.Extend.ViewModels;
-using GARVELIO.MelveRel.MetaModelExtend;
-using GARVELIO.MelveRel.MetaModelExtend.DataImport;
 using GARVELIO.MelveRel.ORM;
 using GARVELIO.MelveRel.Property;
 using GARVELIO.MelveRel.PubControl.ViewModels;
-using GARVELIO.MelveRel.UI.CollaboratedAuthorization;
-using GARVELIO.MelveRel.UI.GeneralCollaboration.Modeling.Models;
-using GARVELIO.MelveRel.UI.GeneralCollaboration.Modeling.Service;
-using GARVELIO.MelveRel.UI.GeneralCollaboration.PlanStrategy.FileSystemExplorer;
-using GARVELIO.MelveRel.UI.GeneralCollaboration.PlanStrategy.StrategyDesign;
-using GARVELIO.MelveRel.UI.GeneralCollaboration.PlanStrategy.StrategyDesign.WorkInProgress;
-using GARVELIO.MelveRel.UI.GeneralCollaboration.PlanStrategy.StrategyDesign.WorkInProgress.Comment;
 using ConnectingLineEventArgs = MelveRel.DiagramMap.Core.Common.ConnectingLineEventArgs;
 
+using MelveRel.AppFrame.Core;
+using GARVELIO.MelveRel.Interface.DataAccess;
 namespace GARVELIO.MelveRel.UI.DiagramModeling;
 
 public partial class ModelingDesignViewModel : BaseChildViewModel, GARVELIO.MelveRel.Interface.IDiagramOperate

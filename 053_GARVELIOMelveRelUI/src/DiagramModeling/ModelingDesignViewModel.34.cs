@@ -1,24 +1,11 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.Interface.Utils;
 using MelveRel.AppFrame.UI.ViewModels;
-using MelveRel.Controls.Matrix.View;
-using MelveRel.Controls.Matrix.View.GridView;
-using MelveRel.Controls.Matrix.ViewModel;
-using MelveRel.Controls.Matrix.ViewModel.Node;
-using MelveRel.Controls.Matrix.ViewModel.Node.Utils;
-using MelveRel.DiagramMap.GarleRen.Providers;
-using MelveRel.DiagramMap.GarleRen.Views;
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Events;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Providers;
-using MelveRel.DiagramMap.Core.ViewModels;
-using MelveRel.DiagramMap.Core.ViewModels.Editors;
 using MelveRel.DiagramMap.Core.Views;
 using MelveRel.DiagramMap.Svg;
-using MelveRel.DiagramMap.Svg.Views;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
@@ -44,13 +31,12 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Doors;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
-using GARVELIO.MelveRel.Interface.CommonEnum;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.ORM;
 using GARVELIO.MelveRel.PubControl;
 using GARVELIO.MelveRel.Word;
-using GARVELIO.MelveRel.Word.Interface;
 
+using DataRelation = MelveRel.AppFrame.Interface.DataRelation;
 namespace GARVELIO.MelveRel.UI.DiagramModeling
 {
     public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOperate

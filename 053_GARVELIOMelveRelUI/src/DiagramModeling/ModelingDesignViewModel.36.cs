@@ -4,7 +4,6 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Interface.Handle;
 using System.Text.RegularExpressions;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Command;

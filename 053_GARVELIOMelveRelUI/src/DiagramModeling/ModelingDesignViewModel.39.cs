@@ -5,8 +5,6 @@ using MelveRel.AppFrame.UI;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.Modelib.Common.Interface;
-using DiagramModeling.Core;
 using DynamicData;
 using ReactiveUI;
 using System.Collections.Generic;
@@ -19,34 +17,23 @@ using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataAccess;
-using GARVELIO.MelveRel.Property.PropertyValueTrigger;
 using Avalonia;
 using GARVELIO.MelveRel.Word;
 using System;
 using System.Collections.Concurrent;
-using DiagramModeling.Controller;
 using Avalonia.Styling;
 using Avalonia.Media;
-using MelveRel.AppFrame.Interface.DiaGram;
-using MelveRel.Controls.TreeMap.Core.Matrix;
 using GARVELIO.MelveRel.ConfigurationCache;
-using static GARVELIO.MelveRel.CommonClass.ArtStructureCache;
-using GARVELIO.MelveRel.Interface.DataAccess.Props;
-using MelveRel.AppFrame.Interface.Extend;
 using MelveRel.Collaboration.Interface;
 using MelveRel.Collaboration.Model;
 using Avalonia.Threading;
-using MelveRel.AppFrame.Core.Model;
 using MelveRel.DiagramMap.Svg;
-using DiagramDesigner;
-using MelveRel.Controls.TreeMap.Core;
 using GARVELIO.MelveRel.DataCreation;
 using SkiaSharp;
 using DataExtends = MelveRel.AppFrame.Core.Extends.DataExtends;
 using GARVELIO.MelveRel.Doors;
-using GARVELIO.MelveRel.UI.DiagramModeling.ViewModel;
-using DiagramModeling.Core.Element;
 
+using GARVELIO.MelveRel.Property.PropertyValueTrigger;
 namespace GARVELIO.MelveRel.UI.DiagramModeling
 {
     public partial class ModelingDesignViewModel : BaseChildViewModel,IDiagramOperate

@@ -12,6 +12,7 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 
+using Avalonia.Media;
 namespace GARVELIO.MelveRel.UI.DiagramModeling;
 
 public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOperate

@@ -10,35 +10,21 @@ using ReactiveUI;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
-using GARVELIO.MelveRel.ChartTemplates;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Command;
-using GARVELIO.MelveRel.Command.CommandBase;
-using GARVELIO.MelveRel.Command.Commands;
 using GARVELIO.MelveRel.ConfigurationCache;
-using GARVELIO.MelveRel.DataAccess.TableDocking;
 using GARVELIO.MelveRel.DataCreation;
-using GARVELIO.MelveRel.DataInteraction.Const;
-using GARVELIO.MelveRel.DataInteraction.DataEngine;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Doors;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataCreation;
-using GARVELIO.MelveRel.Interface.Ele;
 using GARVELIO.MelveRel.Language;
 using GARVELIO.MelveRel.ORM;
 using GARVELIO.MelveRel.Property;
-using GARVELIO.MelveRel.ReadModel;
 using GARVELIO.MelveRel.ShortcutService;
-using GARVELIO.MelveRel.UI.Controls;
-using GARVELIO.MelveRel.UI.Model.Customizations;
 using GARVELIO.MelveRel.UI.Models;
-using GARVELIO.MelveRel.UI.Properties;
 using GARVELIO.MelveRel.UI.ViewModels;
-using GARVELIO.MelveRel.UI.ViewModels.Property;
-using GARVELIO.MelveRel.Utils;
 using GARVELIO.MelveRel.Word;
-using GARVELIO.MelveRel.Word.DataTransfers;
 
 namespace GARVELIO.MelveRel.UI.DiagramModeling
 {

@@ -1,17 +1,12 @@
-using MelveRel.DiagramMap.Avalonia.View.Layout;
 using MelveRel.DiagramMap.Core;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
-using MelveRel.DiagramMap.Core.Interface.Layout;
 using MelveRel.DiagramMap.Core.Model;
-using MelveRel.DiagramMap.Core.Model.Layout;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using MelveRel.DiagramMap.Core.Views;
-using MelveRel.DiagramMap.Layout.Algorithm.Hierarchy;
 using Avalonia;
 using global::MelveRel.AppFrame.Core;
 using global::MelveRel.AppFrame.Core.Extends;
-using global::MelveRel.AppFrame.Core.Models;
 using global::MelveRel.AppFrame.Interface;
 using global::MelveRel.AppFrame.UI.Interface;
 using MagicOnion;
@@ -20,13 +15,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using GARVELIO.MelveRel.Avalonia.Service;
 using GARVELIO.MelveRel.Command;
-using GARVELIO.MelveRel.Command.CollaCommand;
-using GARVELIO.MelveRel.Command.ModelCommand;
 using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.Component;
 using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataInteraction;
@@ -34,23 +25,17 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Language;
-using GARVELIO.MelveRel.Pub;
 using GARVELIO.MelveRel.PubControl;
-using GARVELIO.MelveRel.PubControl.Interface;
 using GARVELIO.MelveRel.ShortcutService;
 using GARVELIO.MelveRel.ShortcutService.Events;
-using GARVELIO.MelveRel.ModelQualityCheck;
-using GARVELIO.MelveRel.UI.Common;
 using GARVELIO.MelveRel.UI.DiagramModeling;
-using GARVELIO.MelveRel.UI.DiagramModeling.ProductTree;
-using GARVELIO.MelveRel.UI.PopupWindow;
 using DataItem = MelveRel.AppFrame.Interface.DataItem;
 
+using MelveRel.Modelib.Common;
 namespace GARVELIO.MelveRel.UI.DiagramModeling
 {
     public partial class ModelingDesignViewModel : IDiagramOperate
     {
-        public Diagram CurrentCanvas { get; set; }
 
         /// <summary>
         /// Returns translated stereotype labels for the element and, for shapes, refreshes their

@@ -1,3 +1,5 @@
+using GARVELIO.MelveRel.Property.PropertyValueTrigger;
+using GARVELIO.MelveRel.DataCreation;
 namespace GARVELIO.MelveRel.UI.DiagramModeling
 {
     using System;
@@ -20,7 +22,6 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
     using GARVELIO.MelveRel.Extend;
     using GARVELIO.MelveRel.Interface.DataAccess;
     using GARVELIO.MelveRel.Interface.DataCreation;
-    using GARVELIO.MelveRel.Property.PropertyValueTrigger;
     using GARVELIO.MelveRel.UI.Models;
 
     public partial class ModelingDesignViewModel

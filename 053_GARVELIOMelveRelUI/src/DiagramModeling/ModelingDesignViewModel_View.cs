@@ -16,8 +16,8 @@ using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
-using GARVELIO.MelveRel.UI.MenuGenerator;
 
+using GARVELIO.MelveRel.UI.MenuGenerator;
 namespace GARVELIO.MelveRel.UI.DiagramModeling;
 
 /// <summary>

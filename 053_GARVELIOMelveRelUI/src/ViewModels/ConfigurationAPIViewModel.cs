@@ -1,5 +1,4 @@
 using MelveRel.AppFrame.Core;
-using MelveRel.AppFrame.UI.Base;
 using MelveRel.AppFrame.UI.ViewModels;
 using ReactiveUI;
 using System;

@@ -1,4 +1,3 @@
-using MelveRel.AppFrame.UI.Base;
 using MelveRel.AppFrame.UI.ViewModels;
 using ReactiveUI;
 using System;
@@ -9,7 +8,6 @@ using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Language;
-using GARVELIO.MelveRel.PubControl.Controls;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using Global = GARVELIO.MelveRel.CommonClass.Global;
 

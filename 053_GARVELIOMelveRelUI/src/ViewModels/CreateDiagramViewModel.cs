@@ -9,9 +9,6 @@ using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using DynamicData;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.CommonClass.Base;
-using GARVELIO.MelveRel.CommonClass.Collaboration;
-using GARVELIO.MelveRel.CommonClass.Studio;
 using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataCreation;
@@ -21,11 +18,7 @@ using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Language;
 using GARVELIO.MelveRel.DataService;
-using GARVELIO.MelveRel.DataService.Collaboration;
-using GARVELIO.MelveRel.UI.LayoutDesign.Interface;
-using GARVELIO.MelveRel.UI.LayoutDesign.Separator.SeparatorCore;
 using GARVELIO.MelveRel.UI.Views;
-using GARVELIO.MelveRel.Interface.ViewModels;
 using Avalonia.Media.Imaging;
 
 namespace GARVELIO.MelveRel.UI.ViewModels
@@ -85,7 +78,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
 
                     if (dataItem != null)
                     {
-                        ProductTreeServiceProxyer.Instance().FixPositionTreeNode(dataItem.Id, EditMode.Central.ToString());
+                        ProductTreeServiceProxyer.Instance().FixPositionTreeNode(dataItem.Id, ProductTreeViewLocation.Central.ToString());
                     }
                     
                 }

@@ -1,11 +1,9 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Core.Utility;
 using MelveRel.AppFrame.Interface;
 using MelveRel.Controls.Matrix.ViewModels;
 using MelveRel.DiagramMap.Core;
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Contracts;
 using Avalonia.Media.Imaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using ReactiveUI;
@@ -479,7 +477,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                                 // equalRef to its new parameter.
                                 if (dataRelation.RelationType == "equalRef" && oriParameterItems.Exists(o => ((DataProperty)o).Id == dataRelation.SourceId))
                                 {
-                                    SingleApp.Instance().CurrentWork.TryRemoveDataRelationById(((DataProperty)dataRelation).Id, ref removedRelations);
+                                    SingleApp.Instance().CurrentWork.TryRemoveDataRelationById(((DataProperty)dataRelation).Id, out removedRelations);
                                 }
                             }
                         }

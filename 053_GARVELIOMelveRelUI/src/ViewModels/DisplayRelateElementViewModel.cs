@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.PubControl.DataSource;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core;
 using System.IO;

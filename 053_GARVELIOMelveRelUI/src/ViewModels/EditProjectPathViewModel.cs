@@ -6,7 +6,6 @@ using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
 using ReactiveUI;
-using MelveRel.AppFrame.UI.Controls;
 
 namespace GARVELIO.MelveRel.UI.ViewModels;
 

@@ -6,6 +6,7 @@ using MelveRel.AppFrame.UI.ViewModels;
 using GARVELIO.MelveRel.DataInteraction.ExportXmi;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.Interface;
+using ViewModelBase = GARVELIO.MelveRel.Interface.ViewModelBase;
 using Avalonia.Media.Imaging;
 using System.ComponentModel;
 using GARVELIO.MelveRel.DataService;

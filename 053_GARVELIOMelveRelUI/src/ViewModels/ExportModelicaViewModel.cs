@@ -2,14 +2,12 @@ using MelveRel.AppFrame.Interface;
 using System.Reactive;
 using Avalonia.Media.Imaging;
 using ReactiveUI;
-using MelveRel.AppFrame.UI.Controls;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.UI.ViewModels;
 using Control = Avalonia.Controls.Control;
 using MelveRel.DiagramMap.Core;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.Interface;
-using GARVELIO.MelveRel.Extend.Extends;
 using GARVELIO.MelveRel.DataService;
 using MelveRel.DiagramMap.GarleRen;
 

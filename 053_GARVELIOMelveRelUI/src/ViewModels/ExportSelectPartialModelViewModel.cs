@@ -1,13 +1,11 @@
-using MelveRel.AppFrame.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.Modelib.Common;
 using Newtonsoft.Json;
 using ReactiveUI;
 using GARVELIO.MelveRel.DataService;
-using GARVELIO.MelveRel.DataService.ModelTreeModule;
-using GARVELIO.MelveRel.DataService.PublicService;
 using GARVELIO.MelveRel.Interface;
+using ViewModelBase = GARVELIO.MelveRel.Interface.ViewModelBase;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 
 namespace GARVELIO.MelveRel.UI.ViewModels

@@ -4,6 +4,7 @@ using System.Linq;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.Controls.Matrix.Models;
+using DataRelation = MelveRel.Controls.Matrix.Models.DataRelation;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Views;
 using Avalonia;

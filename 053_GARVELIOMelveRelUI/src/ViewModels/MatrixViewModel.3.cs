@@ -626,7 +626,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         /// <summary>
         /// 根据选取阵列节点设置阵列交集元素类型
         /// </summary>
-        public void SetElementTypeByNodeData(bool isRow, params List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity> nodeEntitys)
+        public void SetElementTypeByNodeData(bool isRow, List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity> nodeEntitys)
         {
             if (nodeEntitys != null && nodeEntitys.Count > 0)
             {
@@ -668,7 +668,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             }
         }
 
-        public void SetRangeByNodeData(bool isRow, params List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity> nodes)
+        public void SetRangeByNodeData(bool isRow, List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity> nodes)
         {
             if (nodes != null && nodes.Count > 0)
             {
@@ -726,7 +726,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             }
         }
 
-        public void SetRelationByNodeData(params List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity> nodes)
+        public void SetRelationByNodeData(List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity> nodes)
         {
             if (nodes != null && nodes.Count > 0)
             {

@@ -5,6 +5,7 @@ using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.Controls.Matrix;
 using MelveRel.Controls.Matrix.Common;
 using MelveRel.Controls.Matrix.Models;
+using DataRelation = MelveRel.Controls.Matrix.Models.DataRelation;
 using MelveRel.DiagramMap.Core;
 using Avalonia.Controls;
 using Avalonia.Interactivity;

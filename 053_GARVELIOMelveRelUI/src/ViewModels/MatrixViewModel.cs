@@ -1,15 +1,11 @@
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.Interface.Dto;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.Controls.Matrix.Common;
-using MelveRel.Controls.Matrix.Components;
 using MelveRel.Controls.Matrix.Models;
-using MelveRel.Controls.Matrix.Utils;
 using MelveRel.Controls.Matrix.Views;
 using MelveRel.DiagramMap.Core.Views;
-using MelveRel.DiagramMap.Svg.Reports;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
@@ -23,15 +19,12 @@ using System.Linq;
 using System.Reactive;
 using System.Text;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.ConfigurationCache.Services;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.PubControl;
-using GARVELIO.PropertyControl.Services;
-using ToolBarService = GARVELIO.MelveRel.DataService.ToolBarService;
 
 namespace GARVELIO.MelveRel.UI.ViewModels;
 
@@ -214,7 +207,6 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
 
     private List<MatrixTreeNode> colTreeList;
     private List<MTreeNodeEntity> treeList;
-    private MatrixData matrixData;
     private bool backEnable;
     private bool forwardEnable;
     public bool BackEnable

@@ -1,10 +1,10 @@
 namespace GARVELIO.MelveRel.UI.ViewModels
 {
-    using MelveRel.AppFrame.Interface;
-    using MelveRel.AppFrame.Core;
-    using MelveRel.AppFrame.Core.Extends;
-    using MelveRel.AppFrame.UI.ViewModels;
-    using MelveRel.DiagramMap.Core.Common;
+    using global::MelveRel.AppFrame.Interface;
+    using global::MelveRel.AppFrame.Core;
+    using global::MelveRel.AppFrame.Core.Extends;
+    using global::MelveRel.AppFrame.UI.ViewModels;
+    using global::MelveRel.DiagramMap.Core.Common;
     using Avalonia.Controls;
     using Avalonia.Controls.Models.TreeDataGrid;
     using Avalonia.Controls.Selection;
@@ -20,9 +20,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
     using GARVELIO.MelveRel.CommonClass;
     using GARVELIO.MelveRel.DataService;
     using GARVELIO.MelveRel.Interface;
-    using GARVELIO.MelveRel.CommonClass.Constant;
     using GARVELIO.MelveRel.Extend;
-    using MelveRel.DiagramMap.Core.Map;
     using GARVELIO.MelveRel.Property;
 
 

@@ -4,22 +4,17 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.VisualTree;
 using MelveRel.AppFrame.Core;
-using MelveRel.AppFrame.Core.EventBusEntity;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
-using MelveRel.AppFrame.UI.Views.Controls.TreeMapExpandButton;
-using MelveRel.Controls.Matrix.Element;
 using MelveRel.DiagramMap.GarleRen.Business;
 using MelveRel.DiagramMap.GarleRen.Element.Relation;
 using MelveRel.DiagramMap.Core;
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Entity;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model;
 using MelveRel.DiagramMap.Core.Views;
 using MelveRel.DiagramMap.Svg;
-using MelveRel.Modelib.IdGenerator;
 using Newtonsoft.Json;
 using ReactiveUI;
 using System;
@@ -35,13 +30,11 @@ using GARVELIO.MelveRel.Command.BusinessDataCommand;
 using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.DataAccess;
-using GARVELIO.MelveRel.DataInteraction.TaskManage;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Doors;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Language;
-using GARVELIO.MelveRel.ORM.Entity;
 using GARVELIO.MelveRel.Property;
 using GARVELIO.MelveRel.PubControl;
 using GARVELIO.MelveRel.Word;
@@ -78,7 +71,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         /// 修改相关判据按钮显示内容
         /// </summary>
         /// <param name="mTreeNodes">包含的treeNode节点</param>
-        public void SetRelationByNodeData(params List<MTreeNodeEntity> mTreeNodes)
+        public void SetRelationByNodeData(List<MTreeNodeEntity> mTreeNodes)
         {
             if (mTreeNodes != null && mTreeNodes.Count > 0)
             {
@@ -137,7 +130,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         /// <summary>
         /// 修改元素类型按钮显示内容
         /// </summary>
-        public void SetElementTypeByNodeData(params List<MTreeNodeEntity> nodes)
+        public void SetElementTypeByNodeData(List<MTreeNodeEntity> nodes)
         {
             if (nodes != null && nodes.Count > 0)
             {
@@ -172,7 +165,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             }
         }
 
-        public void SetRangeByNodeData(params List<MTreeNodeEntity> nodes)
+        public void SetRangeByNodeData(List<MTreeNodeEntity> nodes)
         {
             if (nodes != null && nodes.Count > 0)
             {

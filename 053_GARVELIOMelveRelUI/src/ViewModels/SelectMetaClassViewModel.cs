@@ -85,7 +85,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                 if(schemaDataItem !=null)
                 {
                     var m = schemaDataItem;
-                    if (m.Origin == SchemaOrigin.Meta && m.IsSpecialized == false)
+                    if ((SchemaOrigin)m.Origin == SchemaOrigin.Meta && m.IsSpecialized == false)
                     {
                         _ = ImageProvider.Instance().GetImageBy(m.Id);
                         ToolBarButton toolBarButton = new ToolBarButton() { Name = m.Name, Id = m.Id };

@@ -149,7 +149,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                         {
                             if (InvokeSource == 1)
                             {
-                                ProductTreeServiceProxyer.Instance().ResetTreeNodeStatus(result);
+                                ProductTreeServiceProxyer.Instance().ResetTreeNodeStatus(result, TreeNodeStatus.Edit);
                             }
                             else
                             {
@@ -297,7 +297,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                         // value repositions the node by id instead.
                         if (InvokeSource == 1)
                         {
-                            ProductTreeServiceProxyer.Instance().ResetTreeNodeStatus(result);
+                            ProductTreeServiceProxyer.Instance().ResetTreeNodeStatus(result, TreeNodeStatus.Edit);
                         }
                         else
 

@@ -25,8 +25,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using GARVELIO.MelveRel.Command;
 using GARVELIO.MelveRel.Command.BusinessDataCommand;
-using GARVELIO.MelveRel.Command.DataCommand;
-using GARVELIO.MelveRel.Command.UICommand.DataFieldCommands;
 using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
@@ -36,11 +34,7 @@ using GARVELIO.MelveRel.Property.Models;
 using GARVELIO.MelveRel.Property.ViewModels;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.PubControl.Views;
-using GARVELIO.MelveRel.UI.Common;
-using GARVELIO.MelveRel.UI.Common.Commands;
 using GARVELIO.MelveRel.UI.ViewModels;
-using GARVELIO.MelveRel.UI.Views.Dialogs.ProjectBreakdown;
-using static GARVELIO.MelveRel.Command.DataCommand.AttributeCommand;
 
 namespace GARVELIO.MelveRel.UI.ViewModels
 {
@@ -131,7 +125,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         /// 元素类型行数据改变
         /// </summary>
         /// <param name="nodes"></param>
-        public void SetElementTypeByDragNodeData(params List<MTreeNodeEntity>? nodes)
+        public void SetElementTypeByDragNodeData(List<MTreeNodeEntity>? nodes)
         {
             if (nodes != null && nodes.Count > 0)
             {
@@ -211,7 +205,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         /// 改变范围值（需过滤）
         /// </summary>
         /// <param name="nodes"></param>
-        public void SetRangeByDragNodeData(params List<MTreeNodeEntity>? nodes)
+        public void SetRangeByDragNodeData(List<MTreeNodeEntity>? nodes)
         {
 
 
@@ -276,7 +270,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         /// <summary>
         /// 改变表格行值(需过滤)
         /// </summary>
-        public void SetTableRowByDragNodeData(params List<MTreeNodeEntity>? nodes)
+        public void SetTableRowByDragNodeData(List<MTreeNodeEntity>? nodes)
         {
             try
             {

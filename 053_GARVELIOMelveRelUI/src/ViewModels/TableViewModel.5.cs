@@ -7,14 +7,12 @@ using GARVELIO.MelveRel.Property.Models;
 using Newtonsoft.Json;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
-using GARVELIO.MelveRel.UI.Pub;
 using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using GARVELIO.MelveRel.Interface;
 using Avalonia.Threading;
 using GARVELIO.MelveRel.Property.ViewModels;
-using MelveRel.AppFrame.UI.Extend;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.DiagramMap.Core.Views;
 using ReactiveUI;
@@ -30,7 +28,6 @@ using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.ORM;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.UI.DiagramModeling;
-using GARVELIO.MelveRel.UI.Pub.ViewModels;
 
 namespace GARVELIO.MelveRel.UI.ViewModels
 {

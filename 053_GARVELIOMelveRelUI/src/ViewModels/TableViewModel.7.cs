@@ -21,7 +21,6 @@ using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Language;
-using GARVELIO.MelveRel.ORM.EntitiesExtend;
 using GARVELIO.MelveRel.Property.Models;
 using GARVELIO.MelveRel.Property.ViewModels;
 using GARVELIO.MelveRel.PubControl.ViewModels;

@@ -2,7 +2,6 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI;
-using MelveRel.AppFrame.UI.Handler;
 using MelveRel.AppFrame.UI.Views;
 using Avalonia;
 using Avalonia.Controls;
@@ -12,7 +11,6 @@ using Avalonia.Markup.Xaml;
 using System.Text.Json;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Extend;
-using GARVELIO.MelveRel.UI.Handle;
 using GARVELIO.MelveRel.UI.ViewModels;
 
 namespace GARVELIO.MelveRel.UI.Views;
@@ -259,7 +257,7 @@ public partial class MatrixView : BaseChildView
     /// </summary>
     /// <param name="isRow"></param>
     /// <param name="nodes"></param>
-    private void DragNodeOnElementType(bool isRow, params List<MTreeNodeEntity> nodes)
+    private void DragNodeOnElementType(bool isRow, List<MTreeNodeEntity> nodes)
     {
         // Drops that arrive before InitUI has set viewModel do nothing.
         viewModel?.SetElementTypeByNodeData(isRow, nodes);
@@ -284,7 +282,7 @@ public partial class MatrixView : BaseChildView
     /// / 拖拽放下
     /// </summary>
     /// <param name="nodes"></param>
-    private void DragNodeOnRange(bool isRow, params List<MTreeNodeEntity> nodes)
+    private void DragNodeOnRange(bool isRow, List<MTreeNodeEntity> nodes)
     {
         viewModel?.SetRangeByNodeData(isRow, nodes);
     }
@@ -308,7 +306,7 @@ public partial class MatrixView : BaseChildView
     /// / 拖拽放下
     /// </summary>
     /// <param name="nodes"></param>
-    private void DragNodeOnRelation(params List<MTreeNodeEntity> nodes)
+    private void DragNodeOnRelation(List<MTreeNodeEntity> nodes)
     {
         viewModel?.SetRelationByNodeData(nodes);
     }

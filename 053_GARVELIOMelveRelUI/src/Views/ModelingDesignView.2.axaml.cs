@@ -221,7 +221,7 @@ public partial class ModelingDesignView : BaseChildView
         };
         toolBarGroups.Bind(ItemsControl.ItemsSourceProperty, new Binding("ToolBarGroups"));
 
-        var scrollView = new ScrollViewer
+        scrollView = new ScrollViewer
         {
             Name = "scrollView",
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
@@ -246,12 +246,12 @@ public partial class ModelingDesignView : BaseChildView
         Grid.SetColumn(toolPanel, 0);
         toolPanel.SizeChanged += ToolBarPanel_SizeChanged;
 
-        var splitter = new GridSplitter { Name = "splitter" };
+        splitter = new GridSplitter { Name = "splitter" };
         Grid.SetColumn(splitter, 1);
         nameScope.Register("splitter", splitter);
 
         // 画布
-        var lifeHeader = new LifeHeader
+        lifeHeader = new LifeHeader
         {
             Name = "lifeHeader",
             Height = 18,
@@ -262,7 +262,7 @@ public partial class ModelingDesignView : BaseChildView
         lifeHeader.Bind(Visual.IsVisibleProperty, new Binding("IsVisibleLifeHeader"));
         nameScope.Register("lifeHeader", lifeHeader);
 
-        var diagram = new Diagram
+        diagram = new Diagram
         {
             Name = "diagram",
             HorizontalAlignment = HorizontalAlignment.Left,
@@ -278,7 +278,7 @@ public partial class ModelingDesignView : BaseChildView
         DragDrop.SetAllowDrop(diagram, true);
         nameScope.Register("diagram", diagram);
 
-        var scrollDiagram = new ScrollViewer
+        scrollDiagram = new ScrollViewer
         {
             Name = "scrollDiagram",
             HorizontalAlignment = HorizontalAlignment.Left,
@@ -291,6 +291,7 @@ public partial class ModelingDesignView : BaseChildView
                 Children = { lifeHeader, diagram }
             }
         };
+        diagramView = scrollDiagram;
         nameScope.Register("diagramView", scrollDiagram);
         nameScope.Register("scrollDiagram", scrollDiagram);
 

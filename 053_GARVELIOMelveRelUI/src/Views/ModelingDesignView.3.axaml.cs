@@ -10,6 +10,7 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using GARVELIO.MelveRel.DataService.Converters;
 
+using Avalonia.Input;
 namespace GARVELIO.MelveRel.UI.Views
 {
     public  partial class ModelingDesignView : BaseChildView

@@ -5,7 +5,6 @@ using Avalonia.Interactivity;
 using MelveRel.AppFrame.UI.Views;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Controls;
-using MelveRel.DiagramMap.Core.Models.Shapes;
 using MelveRel.DiagramMap.Core.Views;
 using System;
 using System.Collections.Generic;
@@ -15,7 +14,6 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.ShortcutService;
 using GARVELIO.MelveRel.ShortcutService.Models;
 using GARVELIO.MelveRel.UI.DiagramModeling;
-using GARVELIO.MelveRel.UI.Popover;
 
 namespace GARVELIO.MelveRel.UI.Views;
 

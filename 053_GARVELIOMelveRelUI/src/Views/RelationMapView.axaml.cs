@@ -1,4 +1,3 @@
-using MelveRel.DiagramMap.Core.Proto;
 using GARVELIO.MelveRel.UI.ViewModels;
 using System;
 using Avalonia.Controls;
@@ -17,8 +16,6 @@ using MelveRel.AppFrame.Interface;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.ShortcutService.Models;
 using GARVELIO.MelveRel.ShortcutService;
-using MelveRel.AppFrame.Core.Configs;
-using GARVELIO.MelveRel.UI.ViewModels.Dialogs;
 using GARVELIO.MelveRel.Interface;
 
 namespace GARVELIO.MelveRel.UI.Views;
@@ -249,7 +246,7 @@ public partial class RelationMapView : BaseChildView
     /// 处理关系拖拽。
     /// </summary>
     /// <param name="nodes"></param>
-    private void DragNodeOnRelation(params List<MTreeNodeEntity> nodes)
+    private void DragNodeOnRelation(List<MTreeNodeEntity> nodes)
     {
         if (viewModel != null)
         {
@@ -292,7 +289,7 @@ public partial class RelationMapView : BaseChildView
     /// 处理元素类型拖拽。
     /// </summary>
     /// <param name="nodes"></param>
-    private void DragNodeOnElementType(params List<MTreeNodeEntity> nodes)
+    private void DragNodeOnElementType(List<MTreeNodeEntity> nodes)
     {
         if (viewModel != null)
         {
@@ -320,7 +317,7 @@ public partial class RelationMapView : BaseChildView
     /// 处理子范围拖拽。
     /// </summary>
     /// <param name="nodes"></param>
-    private void DragNodeOnRange(params List<MTreeNodeEntity> nodes)
+    private void DragNodeOnRange(List<MTreeNodeEntity> nodes)
     {
         if (viewModel != null)
         {

@@ -10,6 +10,7 @@ using System.Data.Common;
 using System.Linq;
 using Avalonia.Markup.Xaml;
 
+using Avalonia.Interactivity;
 namespace GARVELIO.MelveRel.UI.Views;
 
 /// <summary>
@@ -26,6 +27,8 @@ public partial class SelectMetaClassView : ReactiveWindow<SelectMetaClassViewMod
     {
         public string SelectedId { get; set; }
     }
+
+    public SelectMetaClassView() { InitializeComponent(); }
 
     public SelectMetaClassView(SelectMetaClassViewModel viewModel) 
     {

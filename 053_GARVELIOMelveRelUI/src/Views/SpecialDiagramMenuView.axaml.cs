@@ -11,6 +11,7 @@ using Avalonia.Threading;
 using System.Linq;
 
 
+using Avalonia.Interactivity;
 namespace GARVELIO.MelveRel.UI.Views
 {
 	public partial class SpecialDiagramMenuView : ReactiveWindow<SpecialDiagramMenuViewModel>

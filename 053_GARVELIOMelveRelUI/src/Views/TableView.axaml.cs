@@ -308,7 +308,7 @@ namespace GARVELIO.MelveRel.UI.Views
         /// 当有对应类型节点资源的列表拖拽到元素类型框上时，将元素类型设置为当前节点
         /// </summary>
         /// <param name="nodes"></param>
-        private void DragNodeOnElementType(params List<MTreeNodeEntity> nodes)
+        private void DragNodeOnElementType(List<MTreeNodeEntity> nodes)
         {
             // The drop is silently ignored when the view is bound to anything other than a
             // TableViewModel.
@@ -335,7 +335,7 @@ namespace GARVELIO.MelveRel.UI.Views
 
         }
 
-        private void DragNodeOnRange(params List<MTreeNodeEntity> nodes)
+        private void DragNodeOnRange(List<MTreeNodeEntity> nodes)
         {
             if (DataContext is TableViewModel tableViemModel)
             {
@@ -343,7 +343,7 @@ namespace GARVELIO.MelveRel.UI.Views
             }
         }
 
-        private void DragNodeOnTableRow(params List<MTreeNodeEntity> nodes)
+        private void DragNodeOnTableRow(List<MTreeNodeEntity> nodes)
         {
             if (DataContext is TableViewModel tableViemModel)
             {

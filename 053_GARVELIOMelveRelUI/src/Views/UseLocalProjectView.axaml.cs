@@ -5,7 +5,6 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.ReactiveUI;
 using Ursa.Controls;
-using GARVELIO.MelveRel.DataService.Services;
 using GARVELIO.MelveRel.UI.ViewModels;
 using System.Linq;
 using Avalonia.Layout;

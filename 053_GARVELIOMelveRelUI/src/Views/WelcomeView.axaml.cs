@@ -7,7 +7,6 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using GARVELIO.MelveRel.UI.ViewModels;
 using MelveRel.AppFrame.UI.Views;
-using MelveRel.AppFrame.UI.Interfaces;
 using DocumentFormat.OpenXml.Drawing.Charts;
 
 

@@ -896,7 +896,7 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
                 {
                     if (SchemaExtends.TryGetSchemaPropertyBy(SingleApp.Instance().CurrentWork, propertyItem.SchemaId, out var SchemaProperty))
                     {
-                        if (SchemaProperty.Control.Visblity == EnumVisblity.Hide)
+                        if (SchemaProperty.Control.Visblity == (int)ControlVisibility.Hide)
                             continue;
                         value = string.Empty;
                         var newrow = table.NewRow();

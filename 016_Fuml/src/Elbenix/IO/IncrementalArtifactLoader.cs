@@ -124,7 +124,7 @@ namespace Fuml.Elbenix.IO
         }
 
         /// <summary>
-        /// The metaclass of a node: its xmi:type ("uml:Activity"), else the type of the owner's
+        /// The metaclass of a node: its xmi:type ("uml:Activity"; "uml:Model" being a package), else the type of the owner's
         /// property it stands in, else (for the document root) its own name ("Model" being a
         /// package). Null when the node is no model element (e.g. a body text).
         /// </summary>
@@ -133,7 +133,10 @@ namespace Fuml.Elbenix.IO
             var repository = InMemoryRepositoryManage.GetInMemoryRepository(jobContext);
             string type = node.getAttributes().FirstOrDefault(a => a.LocalName == "type" && a.Prefix == "xmi")?.Value;
             if (type != null)
-                return repository.GetClassifierByQualifiedName(type.Substring(type.IndexOf(':') + 1));
+            {
+                var typeName = type.Substring(type.IndexOf(':') + 1);
+                return repository.GetClassifierByQualifiedName(typeName == "Model" ? "Package" : typeName);
+            }
             if (parentAssembler != null)
             {
                 var property = parentAssembler.getPrototype().findProperty(node.getLocalName());

@@ -56,6 +56,16 @@ namespace Fuml.Syntax.Actions
         {
             multiplicityElement.upper = new Fuml.UMLPrimitiveTypes.UnlimitedNatural(value);
         }
+
+        public void setLowerValue(ValueSpecification lowerValue)
+        {
+            multiplicityElement.setLowerValue(lowerValue);
+        }
+
+        public void setUpperValue(ValueSpecification upperValue)
+        {
+            multiplicityElement.setUpperValue(upperValue);
+        }
     }
 
     public class InputPin : Pin
@@ -114,6 +124,12 @@ namespace Fuml.Syntax.Actions
         {
             addOutput(result);
             this.result.addValue(result);
+        }
+
+        /// <summary>Adds every pin of the list as a result, in order.</summary>
+        public void addResult(List<OutputPin> results)
+        {
+            foreach (var r in results) addResult(r);
         }
     }
 

@@ -112,6 +112,7 @@ namespace Fuml.Syntax.Classification
     {
         public bool isReadOnly = false;
         public Fuml.Syntax.CommonStructure.Type type = null;
+        public TypedElement typedElement = new TypedElement();
         public MultiplicityElement multiplicityElement = new MultiplicityElement();
 
         public void setIsReadOnly(bool isReadOnly)
@@ -121,7 +122,18 @@ namespace Fuml.Syntax.Classification
 
         public void setType(Fuml.Syntax.CommonStructure.Type type)
         {
+            typedElement.setType(type);
             this.type = type;
+        }
+
+        public void setLowerValue(Fuml.Syntax.Values.ValueSpecification lowerValue)
+        {
+            multiplicityElement.setLowerValue(lowerValue);
+        }
+
+        public void setUpperValue(Fuml.Syntax.Values.ValueSpecification upperValue)
+        {
+            multiplicityElement.setUpperValue(upperValue);
         }
     }
 
@@ -239,6 +251,16 @@ namespace Fuml.Syntax.Classification
         public void setDirection(ParameterDirectionKind direction)
         {
             this.direction = direction;
+        }
+
+        public void setLowerValue(Fuml.Syntax.Values.ValueSpecification lowerValue)
+        {
+            multiplicityElement.setLowerValue(lowerValue);
+        }
+
+        public void setUpperValue(Fuml.Syntax.Values.ValueSpecification upperValue)
+        {
+            multiplicityElement.setUpperValue(upperValue);
         }
 
         public void _setOperation(Operation operation)

@@ -61,7 +61,7 @@ namespace Fuml.Syntax.CommonStructure
     }
 
     /// <summary>A named element that has a type.</summary>
-    public abstract class TypedElement : NamedElement
+    public class TypedElement : NamedElement
     {
         public Type type = null;
 

@@ -291,7 +291,7 @@ public class UcConstraintsViewModel : BasePropertyItemViewModel
                 {
                     var elements = new List<global::MelveRel.DiagramMap.Core.Interface.IElement>();
                     if (SingleApp.Instance()
-                            .CurrentWork.TryGetChildElementItems(item, ref elementItems1))
+                            .CurrentWork.TryGetChildElementItems(item, out elementItems1))
                     {
                         foreach (var item1 in elementItems1)
                         {

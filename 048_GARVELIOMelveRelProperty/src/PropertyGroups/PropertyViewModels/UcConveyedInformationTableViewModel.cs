@@ -1,4 +1,5 @@
 using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.Models;

@@ -1,4 +1,5 @@
 using MelveRel.AppFrame.Core;
+using GARVELIO.MelveRel.CommonClass;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using ReactiveUI;

@@ -1,3 +1,4 @@
+using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Avalonia.Controls;

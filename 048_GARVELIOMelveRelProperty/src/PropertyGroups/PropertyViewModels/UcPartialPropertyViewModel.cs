@@ -308,7 +308,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                             Id = Guid.NewGuid().ToString(),
                             SchemaId = schemaProperty.Id,
                             OwnerId = MainData.Id,
-                            State = DataItemState.Unaltered,
+                            State = (int)DataItemState.Unaltered,
                             Value = schemaProperty.DefaultValue
                         };
                         MainData.DataProperties.Add(dataProperty);
@@ -394,7 +394,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                                 Id = Guid.NewGuid().ToString(),
                                 SchemaId = schemaProperty.Id,
                                 OwnerId = dataItem.Id,
-                                State = DataItemState.Unaltered,
+                                State = (int)DataItemState.Unaltered,
                                 Value = schemaProperty.DefaultValue
                             };
                             dataItem.DataProperties.Add(dataProperty);

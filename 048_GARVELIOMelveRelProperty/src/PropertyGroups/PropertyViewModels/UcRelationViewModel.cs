@@ -66,7 +66,7 @@ public class UcRelationViewModel : BasePropertyItemViewModel
         if (SingleApp.Instance().CurrentWork.TryGetDataItemByTarget(dataItem.Id, out inRelations))
             relations.AddRange(inRelations);
 
-        BaseTable.InitTable(dataItem, relations: relations);
+        BaseTable.InitTable(dataItem, null, null, relations);
     }
 
     public void ShowRelation(DataItem dataItem)

@@ -1214,7 +1214,7 @@ public partial class UcAttributesView : UserControl
                             ExtendMethodService.TrySetDataPropertyValue(generalItem, "value", tmp);
 
                         if (MainData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("LegendItem"),
-                                false, false)) LegendService.Instance().LegendItemElementsByCondition(MainData, tmp);
+                                false, false)) LegendService.Instance().LegendItemElementsByCondition(MainData, tmp, "");
 
                         ProductTreeServiceProxyer.Instance().ModifyTreeNode(generalItem);
                     }

@@ -12,7 +12,6 @@ using MelveRel.DiagramMap.Core.Views;
 using ReactiveUI;
 
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.CommonClass.Engineering;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;

@@ -11,7 +11,6 @@ using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.Extend;
-using GARVELIO.MelveRel.Extends;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.Compare;
 using GARVELIO.MelveRel.Interface.DataAccess;

@@ -136,9 +136,9 @@ public class UcDifferenceTreeViewModel:ViewModelBase,ICompareTree
         List<DifferenceProperty> dataDifference = null;
         if (entity.DifferentType == DifferentType.Modify)
         {
-            // Only modify entries flagged with ModifiedItem are shown, so the property panel
-            // displays the modified side of the pair.
-            var modifyData = DifferenceView.ModifyItems.Find(o => o.Id==entity.DataId&&o.ModifyState.HasFlag(ModifyState.ModifiedItem));
+            // Only entries whose data changed are shown, and the property panel displays the
+            // modified side of the pair.
+            var modifyData = DifferenceView.ModifyItems.Find(o => o.Id==entity.DataId&&o.ModifyState.HasFlag(ModifyType.DataModify));
             if (modifyData != null)
             {
                 dataItem = modifyData.ModifiedItem;

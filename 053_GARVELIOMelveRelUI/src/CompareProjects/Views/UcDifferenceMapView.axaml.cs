@@ -8,10 +8,6 @@ using Avalonia.Layout;
 using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Views;
-using GARVELIO.MelveRel.Interface.Events;
-using GARVELIO.MelveRel.Interface.Events.Data;
-using GARVELIO.MelveRel.PubControl.Utils;
-using GARVELIO.MelveRel.UI.CompareProjects.Models;
 using GARVELIO.MelveRel.UI.CompareProjects.ViewModels;
 
 namespace GARVELIO.MelveRel.UI.CompareProjects.Views

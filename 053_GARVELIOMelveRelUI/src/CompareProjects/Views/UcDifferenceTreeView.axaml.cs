@@ -48,9 +48,9 @@ namespace GARVELIO.MelveRel.UI.CompareProjects.Views
 	            global::MelveRel.AppFrame.Interface.DataItem? modifiedItem = null;
 	            if(nodeValue.DifferentType==DifferentType.Modify)
 	            {
-	                // Only modified items whose ModifyState has the Cross flag match here; any
-	                // other modified node finds nothing and the double-click opens no comparison.
-	                var currentMap = ds.DifferenceView.ModifyItems.Find(o => o.Id==nodeValue.DataId &&((o.ModifyState & DataModifyState.Cross) == DataModifyState.Cross));
+	                // Only modified items whose diagram changed match here; any other modified node
+	                // finds nothing and the double-click opens no comparison.
+	                var currentMap = ds.DifferenceView.ModifyItems.Find(o => o.Id==nodeValue.DataId &&((o.ModifyState & ModifyType.MapModify) == ModifyType.MapModify));
 	                if(currentMap!=null)
 	                {
 	                    modifiedItem=currentMap.ModifiedItem;

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
 using System.Text;
-using GARVELIO.MelveRel.ORM.Service;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Language;
 using GARVELIO.MelveRel.Interface;
@@ -30,6 +29,7 @@ using System.IO;
 using GARVELIO.MelveRel.Doors;
 using GARVELIO.MelveRel.Extend;
 using System.Security.Cryptography;
+using ViewModelBase = MelveRel.AppFrame.UI.ViewModels.ViewModelBase;
 
 namespace GARVELIO.MelveRel.UI.ConfigCustomTemplate.ViewModels
 {

@@ -95,9 +95,9 @@ namespace GARVELIO.MelveRel.UI.ConfigCustomTemplate.ViewModels
                 var chileNodes = new List<MTreeNodeEntity>();
                
                 foreach (var item in properties) {
-                    // A property is listed only when its visibility differs from the enum's
-                    // default value.
-                    if (item.Control.Visblity != default(SimpleVisibility))
+                    // A property is listed only when its visibility differs from the default
+                    // value 0.
+                    if (item.Control.Visblity != default)
                     {
                         var node = this.CreateMtreeNodeEntity(item);
                         if (node != null) {

@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using MelveRel.AppFrame.UI.Avalonia;
 using MelveRel.AppFrame.UI.ViewModels;
 using Avalonia.ReactiveUI;
 using GARVELIO.MelveRel.UI.ConfigCustomTemplate.ViewModels;

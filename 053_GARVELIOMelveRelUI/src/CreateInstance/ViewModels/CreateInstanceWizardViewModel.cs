@@ -1,7 +1,7 @@
 namespace GARVELIO.MelveRel.UI.CreateInstance.ViewModels
 {
-    using MelveRel.AppFrame.Core.Extends;
-    using MelveRel.AppFrame.Interface;
+    using global::MelveRel.AppFrame.Core.Extends;
+    using global::MelveRel.AppFrame.Interface;
     using Avalonia.Media.Imaging;
     using ReactiveUI;
     using System;
@@ -12,10 +12,6 @@ namespace GARVELIO.MelveRel.UI.CreateInstance.ViewModels
     using GARVELIO.MelveRel.Language;
     using GARVELIO.MelveRel.PubControl.ViewModels;
     using GARVELIO.MelveRel.PubControl.Views;
-    using GARVELIO.MelveRel.PubControl.Views.YinLian;
-    using GARVELIO.MelveRel.UI.Controls.CreateInstance.ViewModels;
-    using GARVELIO.MelveRel.UI.Controls.CreateInstance.Views;
-    using GARVELIO.MelveRel.UI.Controls.CreateInstance.Views.InSelectComponent;
 
     /// <summary>
     /// Wizard with two steps: step "1" picks properties via UcSelectPart, step "2" picks the owner

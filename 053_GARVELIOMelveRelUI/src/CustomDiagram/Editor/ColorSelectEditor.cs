@@ -14,7 +14,6 @@ using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.CommonClass;
 using MelveRel.DiagramMap.Core.Common;
 using GARVELIO.MelveRel.UI.CustomDiagram.MapPropertyBuild;
-using GARVELIO.MelveRel.Property.Extend;
 
 namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
 {

@@ -1,5 +1,4 @@
 using MelveRel.DiagramMap.Core.Common;
-using MelveRel.DiagramMap.Core.Common.FillPattern;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;

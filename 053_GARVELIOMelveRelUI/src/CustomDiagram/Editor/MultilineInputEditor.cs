@@ -32,8 +32,8 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
         {
             // Both the logical key and the physical key must be Enter.
             if (sender is TextBox _txtBox
-                && e.Key == Key.Enter
-                && e.PhysicalKey == PhysicalKey.Enter)
+                && e.Key == Avalonia.Input.Key.Enter
+                && e.PhysicalKey == Avalonia.Input.PhysicalKey.Enter)
             {
                 Value = _txtBox.Text;
             }

@@ -41,7 +41,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
             {
                 return new List<DisplayModel>()
                 {
-                    new DisplayModel{Icon=((IDataProperty)dataItem).SchemaId,Text=((IDataProperty)dataItem).Value,DataId=((IDataProperty)dataItem).Id}
+                    new DisplayModel{Icon=((DataProperty)dataItem).SchemaId,Text=((DataProperty)dataItem).Value,DataId=((DataProperty)dataItem).Id}
                 };
             }
             return null;
@@ -55,12 +55,12 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
             if (work.TryGetDataItem(val?.ToString(), out var dataItem))
             {
                 //取图片
-                if (ImageProvider.Instance().TreeImageList.TryGetValue(((IDataProperty)dataItem).SchemaId, out var bmp))
+                if (ImageProvider.Instance().TreeImageList.TryGetValue(((DataProperty)dataItem).SchemaId, out var bmp))
                 {
                     image.Source = bmp;
                 }
-                textBlock.Text = ((IDataProperty)dataItem).Value;
-                ToolTip.SetTip(textBlock, ((IDataProperty)dataItem).Value);
+                textBlock.Text = ((DataProperty)dataItem).Value;
+                ToolTip.SetTip(textBlock, ((DataProperty)dataItem).Value);
             }
         }
     }

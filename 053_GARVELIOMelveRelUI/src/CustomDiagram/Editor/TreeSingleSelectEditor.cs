@@ -79,7 +79,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
             {
                 return new List<DisplayModel>()
                 {
-                    new DisplayModel{Icon=((IDataProperty)dataItem).SchemaId,Text=CommonMethod.GetNodeCaptionAndPath(((IDataProperty)dataItem).Id),DataId=((IDataProperty)dataItem).Id}
+                    new DisplayModel{Icon=((DataProperty)dataItem).SchemaId,Text=CommonMethod.GetNodeCaptionAndPath(((DataProperty)dataItem).Id),DataId=((DataProperty)dataItem).Id}
                 };
             }
             // Values that match neither give null.
@@ -102,11 +102,11 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
             else if (SingleApp.Instance().CurrentWork.TryGetDataItem(val?.ToString(), out var dataItem))
             {
                 //取图片
-                if (ImageProvider.Instance().TreeImageList.TryGetValue(((IDataProperty)dataItem).SchemaId, out var bmp))
+                if (ImageProvider.Instance().TreeImageList.TryGetValue(((DataProperty)dataItem).SchemaId, out var bmp))
                 {
                     image.Source = bmp;
                 }
-                textBlock.Text = CommonMethod.GetNodeCaptionAndPath(((IDataProperty)dataItem).Id);
+                textBlock.Text = CommonMethod.GetNodeCaptionAndPath(((DataProperty)dataItem).Id);
             }
         }
 
@@ -129,11 +129,11 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
                 string classifier = string.Empty;
                 // For a class the class itself is the classifier; for a property it is the id in
                 // its "type" value.
-                if (((IDataProperty)MainDataItem).SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Class")))
+                if (((DataProperty)MainDataItem).SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Class")))
                 {
-                    classifier = ((IDataProperty)MainDataItem).Id;
+                    classifier = ((DataProperty)MainDataItem).Id;
                 }
-                else if (((IDataProperty)MainDataItem).SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Property")) && MainDataItem.TryGetDataProperty("type", out var subProp))
+                else if (((DataProperty)MainDataItem).SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Property")) && MainDataItem.TryGetDataProperty("type", out var subProp))
                 {
                     classifier = subProp.Value;
                 }
@@ -142,7 +142,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
                 {
                     vm.FilterRules = new List<FilterRuleEntity>()
                     {
-                        new FilterRuleEntity("classifier",classifier)
+                        new FilterRuleEntity("classifier", new string[] { classifier })
                     };
                 }
             }

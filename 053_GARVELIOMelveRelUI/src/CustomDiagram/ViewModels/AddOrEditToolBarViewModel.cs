@@ -8,7 +8,6 @@ using System.Reactive;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using System.Linq;
-using GARVELIO.MelveRel.DataAccess.Models;
 using GARVELIO.MelveRel.DataService;
 using System.Collections.Generic;
 using Avalonia;

@@ -10,6 +10,7 @@ using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.UI.CustomDiagram.Views;
+using ViewModelBase = MelveRel.AppFrame.UI.ViewModels.ViewModelBase;
 
 namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels;
 

@@ -25,6 +25,7 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.UI.CustomDiagram.Views;
+using ViewModelBase = MelveRel.AppFrame.UI.ViewModels.ViewModelBase;
 
 #endregion
 

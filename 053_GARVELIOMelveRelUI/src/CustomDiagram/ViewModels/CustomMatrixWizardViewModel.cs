@@ -11,14 +11,13 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
     using GARVELIO.MelveRel.DataService;
     using GARVELIO.MelveRel.Interface;
     using GARVELIO.MelveRel.PubControl.ViewModels;
-    using GARVELIO.MelveRel.UI.CustomDiagram.Common;
     using GARVELIO.MelveRel.UI.CustomDiagram.Models;
     using GARVELIO.MelveRel.UI.CustomDiagram.Views;
     using System;
-    using GARVELIO.MelveRel.UI.CustomDiagram.Commond;
     using Avalonia.Media.TextFormatting;
     using global::MelveRel.AppFrame.Core;
     using System.IO;
+    using ViewModelBase = global::MelveRel.AppFrame.UI.ViewModels.ViewModelBase;
 
     /// <summary>
     /// Hosts a three-step wizard (name and icon, used projects, matrix properties) whose steps are

@@ -1,5 +1,4 @@
 using MelveRel.AppFrame.Core;
-using MelveRel.AppFrame.Core.ModelService;
 using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
@@ -13,19 +12,15 @@ using System.ComponentModel;
 using System.Reactive.Linq;
 using Avalonia.Controls;
 using Avalonia.Data;
-using GARVELIO.MelveRel.CommonClass.PubAttrib;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataService;
-using GARVELIO.MelveRel.DataService.RepositoryInfoWindow.Models;
-using GARVELIO.MelveRel.DataService.RepositoryTree.RepositoryTreeList.ViewModels;
 using GARVELIO.MelveRel.Extend;
-using GARVELIO.MelveRel.Extensions;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.PubControl.Views;
-using GARVELIO.MelveRel.Services;
 using GARVELIO.MelveRel.UI.CustomDiagram.Models;
 using GARVELIO.MelveRel.UI.CustomDiagram.Views;
+using ViewModelBase = MelveRel.AppFrame.UI.ViewModels.ViewModelBase;
 
 namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels;
 

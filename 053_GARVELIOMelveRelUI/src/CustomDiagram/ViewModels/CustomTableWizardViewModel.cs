@@ -11,6 +11,7 @@ using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.UI.CustomDiagram.Models;
 using GARVELIO.MelveRel.UI.CustomDiagram.Views;
+using ViewModelBase = MelveRel.AppFrame.UI.ViewModels.ViewModelBase;
 
 namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
 {

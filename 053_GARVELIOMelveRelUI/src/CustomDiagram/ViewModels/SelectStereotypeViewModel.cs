@@ -1,5 +1,4 @@
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Core.ExtendMethods;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
 using Avalonia.Media.Imaging;
@@ -13,7 +12,6 @@ using System.Reactive;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.PubControl.ViewModels;
-using LogHelper = MelveRel.AppFrame.Core.ExtendMethods.LogHelper;
 
 namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
 {

@@ -1,12 +1,9 @@
-using MelveRel.DiagramMap.Core.Entity;
-using MelveRel.DiagramMap.Core.Manager;
 using Avalonia.Controls;
 using Avalonia.Controls.Selection;
 using ReactiveUI;
 using System.Collections.Generic;
 using System.Reactive;
 using System.Reactive.Linq;
-using GARVELIO.MelveRel.UC;
 
 namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
 {

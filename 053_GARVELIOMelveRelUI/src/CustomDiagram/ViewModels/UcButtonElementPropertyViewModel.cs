@@ -1,5 +1,4 @@
 using MelveRel.AppFrame.Core.Extends;
-using MelveRel.AppFrame.Core.ExtendMethods;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
 using Avalonia.Collections;
@@ -9,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.UI.ViewModels;
-using LogHelper = MelveRel.AppFrame.Core.ExtendMethods.LogHelper;
 
 namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
 {

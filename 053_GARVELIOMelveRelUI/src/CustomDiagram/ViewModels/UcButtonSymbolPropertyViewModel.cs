@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Language;
 using GARVELIO.MelveRel.ConfigurationCache;
-using GARVELIO.MelveRel.UI.MapEditServer.ViewModels;
 
 namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
 {

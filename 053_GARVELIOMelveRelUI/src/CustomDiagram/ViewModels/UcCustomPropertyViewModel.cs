@@ -13,7 +13,6 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.UI.CustomDiagram.Editor;
 using GARVELIO.MelveRel.UI.CustomDiagram.Models;
-using GARVELIO.MelveRel.UI.PubControl;
 
 namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
 {

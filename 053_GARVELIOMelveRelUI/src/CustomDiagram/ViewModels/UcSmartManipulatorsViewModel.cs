@@ -22,8 +22,6 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.ConfigurationCache;
 using MelveRel.AppFrame.UI.ViewModels;
-using MelveRel.AppFrame.UI.CustomUI.UserControls;
-using MelveRel.AppFrame.UI.Windows;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core;

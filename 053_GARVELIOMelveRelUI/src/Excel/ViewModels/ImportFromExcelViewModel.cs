@@ -7,7 +7,6 @@ using System.Reactive;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using MelveRel.AppFrame.Interface.Application;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.Controls.TreeMap.Models;
 using MelveRel.Controls.TreeMap.ViewModels;

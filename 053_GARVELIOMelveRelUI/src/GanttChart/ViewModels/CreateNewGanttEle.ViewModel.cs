@@ -7,13 +7,11 @@ using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
 using GARVELIO.MelveRel.CommonClass;
-using GARVELIO.MelveRel.Core;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel;
 using GARVELIO.MelveRel.PubControl.Views;
 using GARVELIO.MelveRel.PubControl;
 using GARVELIO.MelveRel.PubControl.ViewModels;
-using GARVELIO.MelveRel.Support;
 using System;
 using System.Collections.Generic;
 using GARVELIO.MelveRel.Interface;
@@ -159,6 +157,14 @@ public class CreateNewGanttEleViewModel : ViewModelBase
 
 
     public CreateNewGanttEleViewModel()
+    {
+    }
+
+    /// <summary>
+    /// 从已有元素中选一个（不新建、不排除），标题为 caption
+    /// </summary>
+    public CreateNewGanttEleViewModel(string schemaId, string caption)
+        : this(schemaId, null, new List<string>(), false, caption)
     {
     }
 

@@ -1,3 +1,4 @@
+using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.Controls.GanttChart.Common;
@@ -16,8 +17,6 @@ using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.PubControl.Views;
-using GARVELIO.MelveRel.UI.Explorers.Views;
-using GARVELIO.MelveRel.UI.Shortcuts;
 
 namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
 {

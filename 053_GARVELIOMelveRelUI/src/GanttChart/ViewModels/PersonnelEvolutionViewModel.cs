@@ -16,7 +16,6 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface.DataCreation;
-using GARVELIO.MelveRel.UI.GanttChart.Dialog;
 using GARVELIO.MelveRel.UI.GanttChart.ViewModels;
 
 namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels

@@ -18,7 +18,6 @@ using GARVELIO.MelveRel.Interface.DataCreation;
 using static MelveRel.AppFrame.Core.Extends.CustomizationExtend;
 using Image = Avalonia.Controls.Image;
 using ReactiveUI;
-using MelveRel.Controls.MessageBox;
 
 namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
 {
@@ -191,7 +190,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                 // since the new service is attached to the selected entry.
                 MenuItem serviceItem = new MenuItem();
                 serviceItem.Header = "服务";
-                serviceItem.Icon = new Image { Source = ProductImageService.Instance().GetImageBySchemaId(ToSchemaId("Service", SchemaOrigin.Artifact), 16) };
+                serviceItem.Icon = new Image { Source = ProductImageService.Instance().GetImageBySchemaId(CustomizationExtend.ToSchemaId("Service", SchemaOrigin.Artifact), 16) };
                 serviceItem.Command = ReactiveCommand.Create(AddService);
                 newContextMenu.Items.Add(serviceItem);
                 if (string.IsNullOrEmpty(SelectedId))
@@ -300,7 +299,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
         /// </summary>
         private DataItem? CreateActualProjectMilestone(string pid, string kind, string date)
         {
-            DataItem? dataItem = DataCreationService.GetService<INonRelationalDataCreation>(ToSchemaId("ActualProjectMilestone"))
+            DataItem? dataItem = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("ActualProjectMilestone"))
                .CreateNew(pid, "", LogicalMark.NonidentificationOr);
 
             if (dataItem != null)

@@ -261,10 +261,10 @@ public class UcPresentationDiagramViewModel : BaseChildViewModel
         return new TextParser
         {
             Areas = {
-                new TextArea(strContextKind + strDiagramType + " "){ FontColor = fontColor},//文本样式 默认&lt;&lt;01图&gt;&gt, 可选 01图或01
-                new TextArea(strContextType + strContextName){ FontColor = fontColor},//开始+类型+结束
-                new TextArea("[ "){ FontColor = fontColor},//开始+名称
-                new TextArea(strDiagramName + "]" ){ IconID = DiagramObject.Id, IconFileName =
+                new TextArea(strContextKind + strDiagramType + " ", false){ FontColor = fontColor},//文本样式 默认&lt;&lt;01图&gt;&gt, 可选 01图或01
+                new TextArea(strContextType + strContextName, false){ FontColor = fontColor},//开始+类型+结束
+                new TextArea("[ ", false){ FontColor = fontColor},//开始+名称
+                new TextArea(strDiagramName + "]", false){ IconID = DiagramObject.Id, IconFileName =
                     ProductImageService.Instance().GetSvgPathBy(DiagramObject.SVGIcon),
                     FontColor = fontColor}
             }

@@ -11,7 +11,6 @@ using GARVELIO.MelveRel.Language;
 using GARVELIO.MelveRel.PubControl;
 using GARVELIO.MelveRel.UI.CompareProjects;
 using GARVELIO.MelveRel.Property.Editors;
-using GARVELIO.MelveRel.UI.TreeGridsExControls.Local.Interface;
 using ReactiveUI;
 
 namespace GARVELIO.MelveRel.UI.ProjectMerge.Editor

@@ -17,10 +17,8 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataAccess;
-using GARVELIO.MelveRel.Interface.Extend.Model;
 using GARVELIO.MelveRel.Interface.ProjectMerge;
 using GARVELIO.MelveRel.UI.ProjectMerge.Editor;
-using GARVELIO.MelveRel.UI.ProjectMerge.Views.EditorUc;
 using DifferentType = GARVELIO.MelveRel.CommonClass.DifferentType;
 
 namespace GARVELIO.MelveRel.UI.ProjectMerge.ViewModels

@@ -7,7 +7,6 @@ using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface.ProjectMerge;
 using GARVELIO.MelveRel.UI.CompareProjects;
-using GARVELIO.MelveRel.UI.TreeGridsExControls.Local.Interface;
 using Avalonia.Media.Imaging;
 using ReactiveUI;
 

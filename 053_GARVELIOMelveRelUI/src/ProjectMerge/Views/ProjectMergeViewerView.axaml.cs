@@ -24,7 +24,7 @@ namespace GARVELIO.MelveRel.UI.ProjectMerge.Views
             this.ViewModel = vm;
             // The 'as' cast gives null if the container's DataContext is not an IDockContainer; it
             // is assigned before Init runs.
-            vm.TabContainer = this.tabContainer.DataContext as MelveRel.AppFrame.UI.UniDock.IDockContainer;
+            vm.TabContainer = this.tabContainer.DataContext as global::MelveRel.AppFrame.UI.UniDock.IDockContainer;
             vm.Init();
         }
 

@@ -5,8 +5,6 @@ using Avalonia.Media;
 using MelveRel.AppFrame.UI.Views;
 using System.Reflection.Emit;
 using System.Security.Cryptography;
-using GARVELIO.MelveRel.ORM.YY.AttributeModel;
-using GARVELIO.MelveRel.ORM.YY.DataModel;
 using GARVELIO.MelveRel.UI.ProjectMerge.ViewModels;
 
 namespace GARVELIO.MelveRel.UI.ProjectMerge.Views

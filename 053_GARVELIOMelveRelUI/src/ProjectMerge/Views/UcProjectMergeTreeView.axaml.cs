@@ -9,14 +9,10 @@ using System.Collections.Generic;
 using System.Linq;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
-using GARVELIO.MelveRel.DiagramMap.Core;
 using GARVELIO.MelveRel.Extend;
-using GARVELIO.MelveRel.LanguageSetting;
-using GARVELIO.MelveRel.UI.BatchView.BatchCore;
 using GARVELIO.MelveRel.UI.CompareProjects;
 using GARVELIO.MelveRel.UI.ProjectMerge.ViewModels;
 using Ursa.Controls;
-using GARVELIO.MelveRel.UI.ProjectMerge.Windows;
 
 namespace GARVELIO.MelveRel.UI.ProjectMerge.Views;
 
@@ -70,9 +66,9 @@ public partial class UcProjectMergeTreeView : UserControl
         {
             if (nodeValue.DifferentType == DifferentType.修改)
             {
-                // Only modified entries whose ModifyState has the 自动合并 flag set are matched; any
-                // other modified entry opens no comparison.
-                var modifyItem = treeDataSource.SourceView.ModifyItems.Find(o => o.Id == nodeValue.DataId && ((int)(o.ModifyState & ModifyState.自动合并) == (int)ModifyState.自动合并));
+                // Only modified entries whose diagram changed are matched; any other modified entry
+                // opens no comparison.
+                var modifyItem = treeDataSource.SourceView.ModifyItems.Find(o => o.Id == nodeValue.DataId && ((int)(o.ModifyState & ModifyType.MapModify) == (int)ModifyType.MapModify));
                 if (modifyItem != null)
                 {
                     // In the modified case the data item passed on is the modified side, not the

@@ -3,8 +3,6 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using System.Reflection.Emit;
 using System.Security.Cryptography;
-using GARVELIO.MelveRel.ORM.YY.AttributeModel;
-using GARVELIO.MelveRel.ORM.YY.DataModel;
 using GARVELIO.MelveRel.UI.ProjectMerge.ViewModels;
 
 namespace GARVELIO.MelveRel.UI.ProjectMerge.Views.Designers

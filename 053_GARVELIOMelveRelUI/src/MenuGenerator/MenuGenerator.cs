@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Avalonia;
+using Avalonia.Controls;
+using ReactiveUI;
+using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Interface;
+using GARVELIO.MelveRel.Command.WholeCommand;
+using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.DataAccess;
+using GARVELIO.MelveRel.DataCreation;
+using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Interface.DataAccess;
+using GARVELIO.MelveRel.Interface.DataCreation;
+using GARVELIO.MelveRel.Language;
+
+namespace GARVELIO.MelveRel.UI.MenuGenerator;
+
+/// <summary>
+/// 右键菜单的种类。
+/// </summary>
+public enum MenuType
+{
+    Undefined,
+    Create,
+    ClassDiagram,
+    Relation,
+    ActualIndividual,
+    Product,
+    History,
+    NewApplicationFile,
+    NewPackage,
+    Units,
+    SyncState,
+    StereoType,
+    Simulation,
+    Goto,
+    Refactor,
+    Tool,
+}
+
+/// <summary>
+/// 菜单的来源：NodeCreation(=1) 表示从树节点创建，创建后节点进入编辑状态；其它只定位节点。
+/// </summary>
+public enum InvokeSource
+{
+    None = 0,
+    NodeCreation = 1,
+}
+
+/// <summary>
+/// 树节点与图元的右键菜单生成器。新建元素(Create/NewPackage/ActualIndividual)与新建图表(ClassDiagram)
+/// 的菜单按定制数据列出可在该数据下创建的种类，点击即创建；其余种类给出一个带标题的空菜单项，
+/// 调用方按 Items.Count 决定是否显示。
+/// </summary>
+public class MenuGenerator
+{
+    private static MenuGenerator? instance;
+
+    public static MenuGenerator Instance() => instance ??= new MenuGenerator();
+
+    private static readonly Dictionary<MenuType, string> headers = new()
+    {
+        [MenuType.Undefined] = "其他",
+        [MenuType.Create] = "新建元素",
+        [MenuType.ClassDiagram] = "新建视图",
+        [MenuType.Relation] = "新建关系",
+        [MenuType.ActualIndividual] = "新建实例",
+        [MenuType.Product] = "产品",
+        [MenuType.History] = "历史",
+        [MenuType.NewApplicationFile] = "新建应用文件",
+        [MenuType.NewPackage] = "新建包",
+        [MenuType.Units] = "单位",
+        [MenuType.SyncState] = "同步状态",
+        [MenuType.StereoType] = "构造型",
+        [MenuType.Simulation] = "仿真",
+        [MenuType.Goto] = "转到",
+        [MenuType.Refactor] = "重构",
+        [MenuType.Tool] = "工具",
+    };
+
+    public MenuItem GenerateMenu(MenuType type, DataItem data, PixelPoint point = default,
+        InvokeSource source = InvokeSource.None)
+    {
+        var menu = new MenuItem { Header = headers[type] };
+        if (data == null || !DataAccessService.GetProxy().GetService<ICustomizationAccess>(out var access)) return menu;
+        switch (type)
+        {
+            case MenuType.Create:
+                AddGroups(menu, access.GetAllCreateElements(data.SchemaId), c => c.Caption,
+                    c => CreateElement(c.Id, data, source));
+                break;
+            case MenuType.NewPackage:
+            case MenuType.ActualIndividual:
+                // 新建包只列包的种类，新建实例只列实例规格的种类。
+                var baseId = (type == MenuType.NewPackage ? "Package" : "InstanceSpecification").ToSchemaId();
+                var elements = access.GetAllCreateElements(data.SchemaId)
+                    .ToDictionary(kv => kv.Key, kv => kv.Value.Where(c => c.Id.IsGeneralizationFrom(baseId)).ToList());
+                AddGroups(menu, elements, c => c.Caption, c => CreateElement(c.Id, data, source));
+                break;
+            case MenuType.ClassDiagram:
+                AddGroups(menu, access.GetAllCreateDiagramings(data.SchemaId), d => d.Caption,
+                    d => CreateDiagram(d.Id, data, source));
+                break;
+        }
+        return menu;
+    }
+
+    /// <summary>多选时的菜单：只有一条数据时与单选相同，否则为空。</summary>
+    public MenuItem GetMenuItemBy(MenuType type, IEnumerable<DataItem> datas)
+    {
+        var list = datas.Where(d => d != null).ToList();
+        return list.Count == 1 ? GenerateMenu(type, list[0]) : new MenuItem { Header = headers[type] };
+    }
+
+    public IEnumerable<MenuItem> GetMenuItemsBy(MenuType type, DataItem data)
+        => GenerateMenu(type, data).Items.OfType<MenuItem>().ToList();
+
+    /// <summary>每组一个子菜单，组内按标题排序；空组不加。</summary>
+    private static void AddGroups<T>(MenuItem menu, Dictionary<string, List<T>> groups, Func<T, string> caption, Action<T> create)
+    {
+        foreach (var kv in groups)
+        {
+            if (kv.Value.Count == 0) continue;
+            var group = new MenuItem { Header = kv.Key.ToLanguageString() };
+            foreach (var item in kv.Value.OrderBy(caption))
+                group.Items.Add(new MenuItem { Header = caption(item), Command = ReactiveCommand.Create(() => create(item)) });
+            menu.Items.Add(group);
+        }
+    }
+
+    private static void CreateElement(string customizationId, DataItem owner, InvokeSource source)
+    {
+        WholeCommandService.Instance().BeginTransactionCommandSet("创建" + customizationId);
+        var data = DataCreationService.GetService<INonRelationalDataCreation>(customizationId).CreateNew(owner.Id, "", LogicalMark.All);
+        WholeCommandService.Instance().EndTransactionCommandSet();
+        Locate(data, source);
+    }
+
+    private static void CreateDiagram(string diagramId, DataItem owner, InvokeSource source)
+    {
+        WholeCommandService.Instance().BeginTransactionCommandSet("创建" + diagramId);
+        var data = DataCreationService.GetService<IDiagramingDataCreation>(diagramId).CreateNew(owner.Id, "");
+        WholeCommandService.Instance().EndTransactionCommandSet();
+        Locate(data, source);
+    }
+
+    /// <summary>从树节点创建时新节点进入编辑状态，否则只定位到新节点。</summary>
+    private static void Locate(DataItem? data, InvokeSource source)
+    {
+        if (data is null) return;
+        if (source == InvokeSource.NodeCreation)
+            ProductTreeServiceProxyer.Instance().ResetTreeNodeStatus(data, TreeNodeStatus.Edit);
+        else
+            ProductTreeServiceProxyer.Instance().FixPositionTreeNode(data.Id, "Central");
+    }
+}

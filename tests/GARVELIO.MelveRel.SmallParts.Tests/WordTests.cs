@@ -1,0 +1,86 @@
+using System.Xml.Serialization;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+using GARVELIO.MelveRel.Extend.Tests;
+using GARVELIO.MelveRel.Word.DocGenerate;
+using GARVELIO.MelveRel.Word.DocTemplate;
+using MelveRel.AppFrame.Core;
+using Xunit;
+
+namespace GARVELIO.MelveRel.SmallParts.Tests;
+
+public class WordTests
+{
+    private const string WordNamespace = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+
+    /// <summary>
+    /// A template with one marked paragraph, and its rule configuration saved beside it.
+    /// </summary>
+    private static string Template(params MarkRuleItem[] rules)
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        string path = Path.Combine(folder, "template.docx");
+        using (var doc = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
+        {
+            var marked = new Paragraph(new Run(new Text("项目")));
+            marked.SetAttribute(new OpenXmlAttribute("custom", "CustomParaId", WordNamespace, "p1"));
+            doc.AddMainDocumentPart().Document = new Document(new Body(marked));
+        }
+        var config = new TemplateDocConfig { TemplateName = "T", DocumentFilePath = path, RuleItems = rules.ToList() };
+        using (var stream = File.Create(Path.ChangeExtension(path, ".xml")))
+        {
+            new XmlSerializer(typeof(TemplateDocConfig)).Serialize(stream, config);
+        }
+        return path;
+    }
+
+    private static Body Generate(string template)
+    {
+        string output = Path.Combine(Path.GetDirectoryName(template)!, "out.docx");
+        new DocumentGenerateService().GenerateWordByTemplate(template, output);
+        using var doc = WordprocessingDocument.Open(output, false);
+        return (Body)doc.MainDocumentPart!.Document.Body!.CloneNode(true);
+    }
+
+    [Fact]
+    public void TextRule_InsertsTheProjectNameAfterTheMarkedParagraph()
+    {
+        ModelFixture.Schemas(("word-block", "Block", Array.Empty<string>()));
+        ModelFixture.Load();
+        SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.ProjectName = "卫星";
+
+        var body = Generate(Template(new MarkRuleItem
+        {
+            ParagrapCustomId = "p1",
+            TargetTypeOfRule = RuleTargetType.Paragraph,
+            ContentDataType = WordDataType.ContentText,
+            RuleType = FillContentRule.FindProjectName
+        }));
+
+        Assert.Equal(new[] { "项目", "卫星" }, body.Elements<Paragraph>().Select(p => p.InnerText));
+    }
+
+    [Fact]
+    public void TableRule_WritesOneRowPerElementOfTheRuleSchema()
+    {
+        ModelFixture.Schemas(("word-req", "Requirement", Array.Empty<string>()), ("word-blk", "Block", Array.Empty<string>()));
+        var package = ModelFixture.Load(
+            ModelFixture.Item("r1", "word-req", "速度"),
+            ModelFixture.Item("r2", "word-req", "重量"),
+            ModelFixture.Item("b1", "word-blk", "整星"));
+        package.SchemaId = ModelFixture.Customization("word-blk");
+
+        var body = Generate(Template(new MarkRuleItem
+        {
+            ParagrapCustomId = "p1",
+            TargetTypeOfRule = RuleTargetType.Paragraph,
+            ContentDataType = WordDataType.Table,
+            RuleType = FillContentRule.FindTable,
+            ContentDataSchemaId = ModelFixture.Customization("word-req")
+        }));
+
+        var rows = body.Elements<Table>().Single().Elements<TableRow>().Select(r => r.InnerText).ToList();
+        Assert.Equal(new[] { "名称", "速度", "重量" }, rows);
+    }
+}

@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using System.Linq;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using GARVELIO.MelveRel.UI.CustomDiagram.Editor;
+using GARVELIO.MelveRel.UI.CustomDiagram.Models;
+using GARVELIO.MelveRel.UI.CustomDiagram.ViewModels;
+using MelveRel.AppFrame.Interface;
+using Xunit;
+
+namespace GARVELIO.MelveRel.UI.Tests;
+
+public class CustomDiagramWizardTests
+{
+    [AvaloniaFact]
+    public void The_table_property_page_lists_the_table_settings_with_their_editors()
+    {
+        var page = new UcCustomPropertyViewModel();
+
+        page.InitData(CustomDiagramType.Table, new DiagramTable { RowElementType = new[] { "Class", "Block" }, ShowFilter = true });
+
+        Assert.Equal("Class;Block", page.MainPropertyDic["RowElementType"].PropertyValue);
+        Assert.Equal(true, page.MainPropertyDic["ShowFilter"].PropertyValue);
+        var editors = page.DataGridPropertyDataSource.Cast<PropertyEditor>().ToList();
+        var showFilter = Assert.Single(editors, e => e.Name == "ShowFilter");
+        Assert.IsType<CheckBoxEditor>(showFilter);
+        Assert.Equal(PropertyGroupName.GenericTable, showFilter.Group);
+    }
+
+    [AvaloniaFact]
+    public void In_A_to_Z_mode_the_properties_form_one_group_sorted_by_display_name()
+    {
+        var page = new UcCustomPropertyViewModel { IsCheckedSort = true };
+
+        page.InitData(CustomDiagramType.Table, new DiagramTable());
+
+        var editors = page.DataGridPropertyDataSource.Cast<PropertyEditor>().ToList();
+        Assert.NotEmpty(editors);
+        Assert.All(editors, e => Assert.Equal("属性自定义", e.Group));
+        Assert.Equal(editors.Select(e => e.NameAs).OrderBy(n => n, System.StringComparer.CurrentCulture), editors.Select(e => e.NameAs));
+    }
+
+    [AvaloniaFact]
+    public void A_check_box_cell_writes_its_state_into_the_property_set()
+    {
+        var properties = new Dictionary<string, CustomProperty>
+        {
+            { "ShowScope", new CustomProperty { PropertyNameAs = "显示范围", ControlType = "BooleanCheckEdit", PropertyValue = false } }
+        };
+        var editor = PropertyEditorManager.Instance().GetEditorInstance("ShowScope", "BooleanCheckEdit", "");
+        editor.Init(properties, "ShowScope", "BooleanCheckEdit");
+        editor.InitDefaultValue();
+        editor.FillEditorContent(editor.Value);
+
+        ((CheckBox)editor.EditControl).IsChecked = true;
+
+        Assert.Equal(true, properties["ShowScope"].PropertyValue);
+        Assert.Equal("是", Assert.Single(editor.DisplayValue).Text);
+    }
+
+    [AvaloniaFact]
+    public void The_table_wizard_opens_on_name_and_icon_with_the_tables_caption()
+    {
+        var wizard = new CustomTableWizardViewModel();
+        wizard.InitData(new DiagramTable { Name = "ReqTable", Caption = "需求表" });
+        var steps = new List<DiagramWizardStep>();
+        wizard.DiagramWizardStepChanged = steps.Add;
+
+        wizard.NameIconIsChecked = true;
+
+        Assert.Equal(new[] { DiagramWizardStep.NameIcon }, steps);
+        Assert.False(wizard.BtnBackIsEnabled);
+        Assert.True(wizard.BtnNextIsEnabled);
+        var nameIcon = Assert.IsType<UcNameIconViewModel>(wizard.UcNameIconView.DataContext);
+        Assert.Equal("需求表", nameIcon.CustomName);
+        Assert.Equal("GenericTable.png", nameIcon.LowerPicURL);
+    }
+
+    [AvaloniaFact]
+    public void The_property_step_is_the_last_one_and_loads_the_tables_properties()
+    {
+        var wizard = new CustomTableWizardViewModel();
+        wizard.InitData(new DiagramTable { Name = "ReqTable", Caption = "需求表", ShowScope = true });
+        wizard.NameIconIsChecked = true;
+        var steps = new List<DiagramWizardStep>();
+        wizard.DiagramWizardStepChanged = steps.Add;
+
+        wizard.CustomPropertyIsChecked = true;
+
+        Assert.Equal(new[] { DiagramWizardStep.PropertyData }, steps);
+        Assert.False(wizard.NameIconIsChecked);
+        Assert.True(wizard.BtnBackIsEnabled);
+        Assert.False(wizard.BtnNextIsEnabled);
+        var page = Assert.IsType<UcCustomPropertyViewModel>(wizard.UcPropertyView.DataContext);
+        Assert.Equal(true, page.MainPropertyDic["ShowScope"].PropertyValue);
+    }
+}
