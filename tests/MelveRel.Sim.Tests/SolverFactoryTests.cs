@@ -67,4 +67,15 @@ public class SolverFactoryTests
 
         Assert.Empty(factory.Run("inst", "ctx", "y = speed * 2", Speed(2)));
     }
+
+    [Fact]
+    public void A_modelica_calculation_without_openmodelica_on_the_machine_gives_an_empty_result()
+    {
+        var factory = new SolverFactory();
+        var solver = factory.CreateSolver(Constraint("modelica", "Modelica"));
+        Assert.IsType<ModelicaSolver>(solver);
+        factory.AddSolver(solver);
+
+        Assert.Empty(factory.Run("inst", "ctx", "Modelica", Speed(2)));
+    }
 }
