@@ -440,6 +440,17 @@ namespace GARVELIO.MelveRel.Extend
                     {
                         return EnumDataType.Repository;
                     }
+                // 图表、数据表、矩阵、关联图、甘特图
+                case DataCategory.Diagram:
+                    return EnumDataType.Diagram;
+                case DataCategory.Table:
+                    return EnumDataType.Table;
+                case DataCategory.Matrix:
+                    return EnumDataType.Matrix;
+                case DataCategory.RelationMap:
+                    return EnumDataType.RelationMap;
+                case DataCategory.Gantt:
+                    return EnumDataType.Gantt;
 
             }
 

@@ -135,6 +135,49 @@ public class ApiHandlerTests
         Assert.Equal((int)APIResponseCode.当前打开模型不是需求, result.Code);
     }
 
+    [Fact]
+    public async Task ExportXmi_IntoAMissingFolder_IsPathIsNotExist()
+    {
+        var filePath = Path.Combine(Path.GetTempPath(), "no-such-folder-" + Guid.NewGuid(), "model.xmi");
+        var result = await _mediator.Send(new ExportXmiCommand(filePath, "project", new List<string> { "a" }, true));
+        Assert.Equal(4002, result.Code);
+        Assert.False(File.Exists(filePath));
+    }
+
+    [Fact]
+    public async Task ExportExcel_OfANonTable_IsModelIsNotTable()
+    {
+        var result = await _mediator.Send(new ExportExcelCommand("project", "a", Path.Combine(Path.GetTempPath(), "a.xlsx")));
+        Assert.Equal(4003, result.Code);
+    }
+
+    [Fact]
+    public void OrmTree_GivesTheOpenProjectsModelAsJson()
+    {
+        // The model tree starts at the project node.
+        SingleApp.Instance().CurrentWork.TryGetDataItem("pkg", out DataItem pkg);
+        pkg.OwnerId = "project";
+        var result = Assert.IsType<ContentResult>(new ForORMController().tree("project"));
+        Assert.StartsWith("application/json", result.ContentType);
+        var view = Newtonsoft.Json.JsonConvert.DeserializeObject<GARVELIO.MelveRel.CommonClass.ModelView>(result.Content);
+        Assert.Contains(view.DataModels, m => m.Id == "a" && m.Name == "Engine" && m.OwnerId == "pkg");
+    }
+
+    [Fact]
+    public void OrmTree_OfAnotherProject_Fails()
+    {
+        var result = Assert.IsType<ObjectResult>(new ForORMController().tree("other"));
+        Assert.Equal(500, result.StatusCode);
+    }
+
+    [Fact]
+    public async Task OrmEdit_OfAnUnknownElement_IsNotFoundAndKeepsNoSession()
+    {
+        var result = await new ForORMController().editPro("project", "nope", "token-1", "doc-1", "uuid-1");
+        Assert.IsType<NotFoundObjectResult>(result);
+        Assert.DoesNotContain("uuid-1", GARVELIO.MelveRel.ORM.ORMProxy.Instance()._uuids);
+    }
+
     [Theory]
     [InlineData(null, 6001)]
     [InlineData("Token abc", 6002)]
