@@ -13,5 +13,10 @@ namespace GARVELIO.MelveRel.CommonClass
         public string MarkId { get; set; }
         public string ControlType { get; set; }
         public int Visibility { get; set; }
+
+        /// <summary>
+        /// The options of a drop-down style value, separated by ';'.
+        /// </summary>
+        public string ControlFill { get; set; }
     }
 }

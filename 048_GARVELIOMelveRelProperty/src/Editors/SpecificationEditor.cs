@@ -635,7 +635,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                 viewModel.ClipDatas = new List<string> { MainData.Id };
                 viewModel.IncludeUnspecified = false;
                 List<string> owners = null;
-                if (CustomizationExtend.TryGetPossibleOwners(SingleApp.Instance().CurrentWork, MainData.SchemaId, ref owners))
+                if (CustomizationExtend.TryGetPossibleOwners(SingleApp.Instance().CurrentWork, MainData.SchemaId, out owners))
                 {
                     viewModel.FilterSchemaIds = owners;
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, MainData.OwnerId, out var owner))
@@ -1139,7 +1139,7 @@ namespace GARVELIO.MelveRel.Property.Editors
             v2.Add("lower");
             foreach (string item in v2)
             {
-                SingleApp.Instance().CurrentWork.TryGetDataProperty(MainData, item, out var _, includeConfigurationCache: false);
+                SingleApp.Instance().CurrentWork.TryGetDataProperty(MainData, item, out var _, false);
             }
         }
 

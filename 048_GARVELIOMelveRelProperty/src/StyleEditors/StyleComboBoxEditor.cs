@@ -45,7 +45,7 @@ namespace GARVELIO.MelveRel.Property.StyleEditors
             {
                 if (SchemaProperty.ControlFill != null)
                 {
-                    List<string> list = GeneralExtensionClass.ToListBySplit(SchemaProperty.ControlFill, ';');
+                    List<string> list = GeneralExtensionClass.ToListBySplit(SchemaProperty.ControlFill, ';').ToList();
                     foreach (var item in list)
                     {
                         // Duplicate entries in the list are added once, e.g. "a;b;a" gives two

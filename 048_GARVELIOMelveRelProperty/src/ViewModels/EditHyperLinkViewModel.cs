@@ -107,8 +107,8 @@ namespace GARVELIO.MelveRel.Property.ViewModels
                 this.RaiseAndSetIfChanged(ref _fileText, value, nameof(FileText));
             }
         }
-        private ReactiveCommand<Unit, Unit>? ClearFileCommand { get; set; }
-        private ReactiveCommand<Unit, Task>? SelectFileCommand { get; set; }
+        public ReactiveCommand<Unit, Unit>? ClearFileCommand { get; set; }
+        public ReactiveCommand<Unit, Task>? SelectFileCommand { get; set; }
         #endregion
 
         #region 绑定超链接网页属性
@@ -142,8 +142,8 @@ namespace GARVELIO.MelveRel.Property.ViewModels
                 this.RaiseAndSetIfChanged(ref _addressText, value, nameof(AddressText));
             }
         }
-        private ReactiveCommand<Unit, Unit>? ClearAddressCommand { get; set; }
-        private ReactiveCommand<Unit, Unit>? SelectAddressCommand { get; set; }
+        public ReactiveCommand<Unit, Unit>? ClearAddressCommand { get; set; }
+        public ReactiveCommand<Unit, Unit>? SelectAddressCommand { get; set; }
         #endregion
 
         #region 绑定超链接元素属性
@@ -183,8 +183,8 @@ namespace GARVELIO.MelveRel.Property.ViewModels
                 this.RaiseAndSetIfChanged(ref _modelText, value, nameof(ModelText));
             }
         }
-        private ReactiveCommand<Unit, Unit>? ClearModelCommand { get; set; }
-        private ReactiveCommand<Unit, Task>? SelectModelCommand { get; set; }
+        public ReactiveCommand<Unit, Unit>? ClearModelCommand { get; set; }
+        public ReactiveCommand<Unit, Task>? SelectModelCommand { get; set; }
         #endregion
 
         private int _tabIndex;

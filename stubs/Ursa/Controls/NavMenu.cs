@@ -34,6 +34,11 @@ public class NavMenu : ListBox
 
     protected override Type StyleKeyOverride => typeof(ListBox);
 
+    protected override Control CreateContainerForItemOverride(object? item, int index, object? recycleKey) => new NavMenuItem();
+
+    protected override bool NeedsContainerOverride(object? item, int index, out object? recycleKey) =>
+        NeedsContainer<NavMenuItem>(item, out recycleKey);
+
     private Control BuildEntry()
     {
         var panel = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
@@ -52,4 +57,10 @@ public class NavMenu : ListBox
         panel.Children.Add(header);
         return panel;
     }
+}
+
+/// <summary>An entry of a NavMenu: a list item that styles can select by this name.</summary>
+public class NavMenuItem : ListBoxItem
+{
+    protected override Type StyleKeyOverride => typeof(ListBoxItem);
 }
