@@ -16,5 +16,15 @@ namespace GARVELIO.MelveRel.DataService
             list.TryAdd(node);
             dataSource.Insert(list.FindIndex(o => ReferenceEquals(o, node)), node);
         }
+
+        /// <summary>
+        /// TryAddProfile for the tree's root collection: the node goes where the List overload would put it.
+        /// </summary>
+        public static void TryAddProfile(this ObservableCollection<MTreeNodeEntity> dataSource, MTreeNodeEntity node)
+        {
+            var list = dataSource.ToList();
+            list.TryAddProfile(node);
+            dataSource.Insert(list.FindIndex(o => ReferenceEquals(o, node)), node);
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace GARVELIO.MelveRel.DataService;
 /// <summary>
 /// The projects open at the same time, by project key; ProjectKey names the one being worked on.
 /// </summary>
-public class SwitchProjectsService
+public partial class SwitchProjectsService
 {
     private static SwitchProjectsService _instance;
 

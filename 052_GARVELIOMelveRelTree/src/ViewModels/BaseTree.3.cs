@@ -367,7 +367,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                 // are removed instead.
                 if (dataNode == null)//为空说明该数据是图，需要关闭。
                 {
-                    DataExtends.TryRemoveMapSet(SingleApp.Instance().CurrentWork, data.Id, out _, out _, removeImage: true);
+                    DataExtends.TryRemoveMapSet(SingleApp.Instance().CurrentWork, data.Id, out _, out _, isRemoveALL: true);
                 }
                 // The JSON reference file stored under this id is deleted together with the data.
                 FileOperationService.Instance().TryRemoveRefFile(FileType.Json, data.Id);

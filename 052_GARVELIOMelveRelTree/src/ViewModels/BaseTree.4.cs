@@ -112,7 +112,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                                         if (refItem.RelationType == "createRef" ||
                                         refItem.RelationType == "equalRef")
                                         {
-                                            DataExtends.TryRemoveDataRelations(SingleApp.Instance().CurrentWork, refItem.Id, ref removedRelations);
+                                            DataExtends.TryRemoveDataRelations(SingleApp.Instance().CurrentWork, refItem.Id, out removedRelations);
                                         }
                                     }
                                 }
@@ -149,15 +149,15 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                             //删除引用树节点
                             if (!refDataItem.IsExistRelationType("SlotRef", data.Id))
                             {
-                                DataExtends.TryRemoveDataItem(SingleApp.Instance().CurrentWork, refDataItem.Id, ref refInstance
-                                    , ref delNodeEles, ref delRelas);
+                                DataExtends.TryRemoveDataItem(SingleApp.Instance().CurrentWork, refDataItem.Id, out refInstance
+                                    , out delNodeEles, out delRelas);
                                 ProductTreeServiceProxyer.Instance().RemoveTreeNodeByDataId(refDataItem.Id);
                                 //移除该Instance及其子节点树节点(DataItem)
                                 var instanceSubEntitys = AllDataSource.FindAll(p => p.ParentId == refDataItem.Id);
                                 foreach (var subEntity in instanceSubEntitys)
                                 {
-                                    DataExtends.TryRemoveDataItem(SingleApp.Instance().CurrentWork, subEntity.DataId, ref delInstance
-                                        , ref delNodesChild, ref delRelasChild);
+                                    DataExtends.TryRemoveDataItem(SingleApp.Instance().CurrentWork, subEntity.DataId, out delInstance
+                                        , out delNodesChild, out delRelasChild);
                                     ProductTreeServiceProxyer.Instance().RemoveTreeNodeByDataId(subEntity.DataId);
                                 }
                             }
@@ -185,7 +185,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                     ElementItem? ele = null;
                     foreach (var item in refs)
                     {
-                        if (DataExtends.TryGetElementItem(SingleApp.Instance().CurrentWork, item.TargetId, ref ele)
+                        if (DataExtends.TryGetElementItem(SingleApp.Instance().CurrentWork, item.TargetId, out ele)
                             && DataExtends.TryGetMapSet(SingleApp.Instance().CurrentWork, ele.OwnerId, out var map))
                         {
                             // GetMapInnerEles appends into the shared eles list, so elements
@@ -300,7 +300,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                 DataItem? element = null;
                 List<ElementItem>? delNodes = null;
                 List<DataRelation>? delRelas = null;
-                DataExtends.TryRemoveDataItem(SingleApp.Instance().CurrentWork, data.Id, ref element, ref delNodes, ref delRelas);
+                DataExtends.TryRemoveDataItem(SingleApp.Instance().CurrentWork, data.Id, out element, out delNodes, out delRelas);
             }
             else if (data.GetDataType() == EnumDataType.Diagram)
             {
@@ -309,7 +309,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                 GlobalInterfaceController.Instance().MainViewOperate.CloseForm(data);
                 MapSetModel? xxx = null;
                 ElementItem[]? yyy = null;
-                DataExtends.TryRemoveMapSet(SingleApp.Instance().CurrentWork, data.Id, ref xxx, ref yyy, false);
+                DataExtends.TryRemoveMapSet(SingleApp.Instance().CurrentWork, data.Id, out xxx, out yyy, false);
             }
             else if (data.SchemaId.IsGeneralizationFrom("Package".ToSchemaId()))
             {
@@ -346,8 +346,8 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                 BusinessModel? bsModel = null;
                 ElementItem[]? delNode = null;
                 DataRelation[]? delRela = null;
-                DataExtends.TryRemoveBusinessModel(SingleApp.Instance().CurrentWork, data.Id, ref bsModel,
-                    ref delNode, ref delRela);
+                DataExtends.TryRemoveBusinessModel(SingleApp.Instance().CurrentWork, data.Id, out bsModel,
+                    out delNode, out delRela);
             }
             else
             {
@@ -368,8 +368,8 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                 DataItem? e = null;
                 List<ElementItem>? delNodeList = null;
                 List<DataRelation>? delRelaList = null;
-                DataExtends.TryRemoveDataItem(SingleApp.Instance().CurrentWork, data.Id, ref e, ref delNodeList
-                  , ref delRelaList);
+                DataExtends.TryRemoveDataItem(SingleApp.Instance().CurrentWork, data.Id, out e, out delNodeList
+                  , out delRelaList);
                 // A null result means no data item held this id. In that case the id is tried as a
                 // diagram map set instead.
                 if (e == null)
@@ -377,7 +377,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                     MapSetModel? xxx = null;
                     ElementItem[]? yyy = null;
                     DataExtends.TryRemoveMapSet(SingleApp.Instance().CurrentWork
-                        , data.Id, ref xxx, ref yyy, true);
+                        , data.Id, out xxx, out yyy, true);
                 }
 
                 //清除二进制数据文件

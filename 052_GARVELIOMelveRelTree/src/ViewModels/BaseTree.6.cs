@@ -50,12 +50,12 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
         {
             // Diagram nodes get no individual or class-diagram creation entries, and attached
             // files get no product entry.
-            if (!data.SchemaId.IsGeneralizationFrom(new SchemaId("Diagram")))
+            if (!data.SchemaId.IsGeneralizationFrom("Diagram".ToSchemaId()))
             {
                 contextMenu.Items.Add(MenuGenerator.Instance().GenerateMenu(MenuType.ActualIndividual, data, point, InvokeSource.NodeCreation));
                 contextMenu.Items.Add(MenuGenerator.Instance().GenerateMenu(MenuType.ClassDiagram, data, point, InvokeSource.NodeCreation));
             }
-            if (!data.SchemaId.IsGeneralizationFrom(new SchemaId("AttachedFile")))
+            if (!data.SchemaId.IsGeneralizationFrom("AttachedFile".ToSchemaId()))
             {
                 contextMenu.Items.Add(MenuGenerator.Instance().GenerateMenu(MenuType.Product, data, point));
             }
@@ -70,8 +70,8 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
                 if (historyMenu.Items.Count > 0) contextMenu.Items.Add(new Separator());
             }
 
-            if (!data.SchemaId.IsGeneralizationFrom(new SchemaId("Diagram")) &&
-                !data.SchemaId.IsGeneralizationFrom(new SchemaId("AttachedFile")))
+            if (!data.SchemaId.IsGeneralizationFrom("Diagram".ToSchemaId()) &&
+                !data.SchemaId.IsGeneralizationFrom("AttachedFile".ToSchemaId()))
                 contextMenu.Items.Add(MenuGenerator.Instance().GenerateMenu(MenuType.NewApplicationFile, data));
             var creates = MenuGenerator.Instance().GenerateMenu(MenuType.Create, data);
             if(creates.Items.Count > 0)
@@ -114,7 +114,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
             {
                 // Locating in the other tree is enabled only when the node exists there; the check
                 // is made once, when the menu is built.
-                if (data?.Id != null) ProductTreeServiceProxyer.Instance().UpdateSelectedByStructure(data.Id);
+                if (data?.Id != null) ProductTreeServiceProxyer.Instance().FixPositionTreeNode(data.Id, "Central");
                 return true;
             }, Observable.Return(ProductTreeServiceProxyer.Instance().IsExistTreeNode(data?.Id, "Central")))
         });
@@ -125,7 +125,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
             IsVisible = CurrentTreeKey == "Central",
             Command = ReactiveCommand.Create<bool>(() =>
             {
-                if (data?.Id != null) ProductTreeServiceProxyer.Instance().UpdateSelectedByCentral(data.Id);
+                if (data?.Id != null) ProductTreeServiceProxyer.Instance().FixPositionTreeNode(data.Id, "Diagram");
                 return true;
             }, Observable.Return(ProductTreeServiceProxyer.Instance().IsExistTreeNode(data.Id, "Diagram")))
         });
@@ -341,7 +341,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
                             await SingleApp.Instance().CurrentWork.DataOperate.Commit(default(CancellationToken));
                         }
                         //操作删除日志
-                        if (SingleApp.Instance().CurrentWork.ProjectMode == ProjectMode.ModelHistory
+                        if (DataStorageService.Instance().ProjectMode == ProjectMode.ModelHistory
                             && data is BaseNode node && node is IncrementalItem incrementalItem)
                         {
                             //删除自身
@@ -405,7 +405,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
 
         // Refresh is offered only for packages already linked to a server document through a
         // non-empty DocumentID.
-        if (data.SchemaId.IsGeneralizationFrom(new SchemaId("Package")) &&
+        if (data.SchemaId.IsGeneralizationFrom("Package".ToSchemaId()) &&
             data.TryGetDataProperty("DocumentID", out var packageId) &&
             !string.IsNullOrEmpty(packageId.Value))
         {
@@ -421,7 +421,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
         // whose owner is not the fixed project id, and that is editable.
         if ((entity.State & ProductTreeNodeState.Deleted) != ProductTreeNodeState.Deleted &&
             (entity.State & ProductTreeNodeState.FromSnapshot) != ProductTreeNodeState.FromSnapshot &&
-            entity.KindID.IsGeneralizationFrom(new SchemaId("Package")) &&
+            entity.KindID.IsGeneralizationFrom("Package".ToSchemaId()) &&
             data.OwnerId != "SYDEVIK-20150326-QUALERA30-PROJECT" && IsEnableBy(entity))
         {
             contextMenu.Items.Add(MenuGenerator.Instance().GenerateMenu(MenuType.NewPackage, data));
@@ -535,7 +535,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
                                     }
                                 }
                                 //操作删除日志
-                                if (SingleApp.Instance().CurrentWork.ProjectMode == ProjectMode.ModelHistory
+                                if (DataStorageService.Instance().ProjectMode == ProjectMode.ModelHistory
                                     && del is BaseNode node && node is IncrementalItem incrementalItem)
                                 {
                                     //删除自身

@@ -484,7 +484,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
         }
         // Duplicates come from overlapping selections and shared "value" targets; only the first
         // item for each Id is kept.
-        List<DataItem> dataItems = result.Distinct(o => o.Id).ToList();
+        List<DataItem> dataItems = result.DistinctBy(o => o.Id).ToList();
         SharedDataItemService.SetSharedDataItems(dataItems);
         return true;
     }
@@ -655,7 +655,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
                     }
                     // Ownership is set after the fix-ups, then the tree position is refreshed so
                     // the node appears under the target.
-                    item.SetDataItemOwnership(target.Id);
+                    SingleApp.Instance().CurrentWork.SetDataItemOwnership(item.Id, target.Id);
                     ProductTreeServiceProxyer.Instance().RefreshTreeNodeLocation(item);
                 }
             });

@@ -62,7 +62,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                     {
                         // The local project is dropped before the tree node is deleted and before
                         // the server copy or status is updated.
-                        SingleApp.Instance().CurrentWork.RemoveLocalProject(entity.OwnerId);
+                        ProjectMergeService.Instance().RemoveRefProject(entity.OwnerId);
                         ProductTreeServiceProxyer.Instance().DeleteTreeNode(data, TreeOperate.TreeDelete);
                         // In server cooperation mode the project's reference file is also deleted
                         // on the server; otherwise only the local project status is reset.
@@ -79,7 +79,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                 var userRes = await SysMessageBox.Show("移除工程【" + projName + "】会对当前工程产生影响，请确定是否继续？", "询问", SysMessageBoxButtons.YesNo);
                 if (userRes == SysDialogResult.Yes)
                 {
-                    SingleApp.Instance().CurrentWork.RemoveLocalProject(entity.OwnerId);
+                    ProjectMergeService.Instance().RemoveRefProject(entity.OwnerId);
                     ProductTreeServiceProxyer.Instance().DeleteTreeNode(data, TreeOperate.TreeDelete);
                     if (DataStorageService.Instance().ProjectMode == ProjectMode.ServerCooperate)
                         await CooperatingServiceProxyer.Instance().DeleteProjectReferFile(DataStorageService.Instance().ProjectInstance.ProjectService.Key, entity.OwnerId);

@@ -345,24 +345,24 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
 
             // A state of None clears every style on the node, including Abstract set just above
             // and validation flags, and strips New from all descendants.
-            if (model.State == DataItemState.None)
+            if ((DataItemState)model.State == DataItemState.None)
             {
                 node.Style = TreeNodeStyle.None;
                 updateChildren(node, TreeNodeStyle.None, true);
             }
             else
             {
-                if ((model.State & DataItemState.New) == DataItemState.New)
+                if (((DataItemState)model.State & DataItemState.New) == DataItemState.New)
                 {
                     node.Style |= TreeNodeStyle.New;
                 }
 
-                if ((model.State & DataItemState.Delete) == DataItemState.Delete)
+                if (((DataItemState)model.State & DataItemState.Delete) == DataItemState.Delete)
                 {
                     node.Style |= TreeNodeStyle.Delete;
                 }
 
-                if ((model.State & DataItemState.Modify) == DataItemState.Modify)
+                if (((DataItemState)model.State & DataItemState.Modify) == DataItemState.Modify)
                 {
                     if ((node.Style & TreeNodeStyle.Inherit) == TreeNodeStyle.Inherit)
                     {
@@ -374,7 +374,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
                     updateChildren(node, TreeNodeStyle.Inherit, false);
                 }
 
-                if ((model.State & DataItemState.Inherit) == DataItemState.Inherit)
+                if (((DataItemState)model.State & DataItemState.Inherit) == DataItemState.Inherit)
                 {
                     node.Style |= TreeNodeStyle.Inherit;
                 }
@@ -384,7 +384,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
             // first set flag among Fatal, Error, Warning and Info is cleared, so a node carrying
             // two keeps the second.
             SeverityKind severity = default;
-            if (GlobalInterfaceController.Instance().ValidationResultOperate.IsExistValidationResult(node.DataId, ref severity))
+            if (GlobalInterfaceController.Instance().ValidationResultOperate.IsExistValidationResult(node.DataId, out severity))
             {
                 switch (severity)
                 {
@@ -554,7 +554,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
         var node = FindNodeBy(dataId);
         if (node != null)
         {
-            return node.State;
+            return (DataItemState)node.State;
         }
 
         // In team mode an element absent from this tree is treated as editable unless a lock on
@@ -607,7 +607,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
         {
             return DataItemState.None;
         }
-        return node.State;
+        return (DataItemState)node.State;
     }
 
     /// <summary>

@@ -17,6 +17,7 @@ using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Property;
+using PropertyValueTrigger = GARVELIO.MelveRel.Property.PropertyValueTrigger;
 
 namespace GARVELIO.MelveRel.Tree.ViewModels;
 

@@ -1,0 +1,182 @@
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Interface;
+using MelveRel.Collaboration.Interface;
+using MelveRel.Collaboration.Model;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using GARVELIO.MelveRel.CommonClass;
+
+namespace GARVELIO.MelveRel.DataService
+{
+    /// <summary>
+    /// 团队工程的新建、打开、提交、本地保存与历史追溯（主程序的工程管理调用），均转给协同服务客户端
+    /// </summary>
+    public partial class CooperatingServiceProxyer
+    {
+        /// <summary>
+        /// 当前用户能否新建团队工程
+        /// </summary>
+        public bool IsAllowCreateProject => service?.CurrentUser?.CreateProjectFlag == true;
+
+        /// <summary>
+        /// 未提交修改的本地缓存文件（程序目录下 Cooperation\工程Key.xml）
+        /// </summary>
+        private static string CacheFilePath(string projectId)
+        {
+            return Path.Combine(SydevikEnvironment.BaseDirectory, "Cooperation", projectId + ".xml");
+        }
+
+        /// <summary>
+        /// 在服务器上新建团队工程，成功后作为当前工程载入
+        /// </summary>
+        public async Task<bool> CreateTeamProject(ProjectInstance instance)
+        {
+            if (service == null || instance == null || !await service.CreateTeamProject(instance))
+            {
+                return false;
+            }
+            LoadTeamProject(instance, null);
+            return true;
+        }
+
+        /// <summary>
+        /// 模型库原件拖入团队工程时也要收集锁定：编辑范围取全部元素
+        /// </summary>
+        public void UseMetaModel()
+        {
+            productEditRange = new List<string> { "Element".ToSchemaId() };
+        }
+
+        /// <summary>
+        /// 选择团队工程：返回工程Id（未选择为空）和是否只读使用
+        /// </summary>
+        public Task<Tuple<string, bool>> OpenTeamProjectTree(bool isOpen)
+        {
+            return service?.OpenTeamProjectTree(isOpen) ?? Task.FromResult(new Tuple<string, bool>("", false));
+        }
+
+        /// <summary>
+        /// 从服务器取团队工程，合并本地缓存的未提交修改后作为当前工程载入
+        /// </summary>
+        public async Task<bool> OpenTeamProject(string projectId, bool isUsed)
+        {
+            if (service == null || string.IsNullOrEmpty(projectId)) return false;
+            var result = await service.OpenTeamProject(projectId, isUsed);
+            if (result?.Item1 == null) return false;
+            LoadTeamProject(result.Item1, result.Item2);
+            await RefreshLockingInfo();
+            return true;
+        }
+
+        /// <summary>
+        /// 历史追溯对话框：返回选中的迭代Id（未选择为空）和操作（1 查看历史，2 回滚）
+        /// </summary>
+        public Task<Tuple<string, int>> HistoricalTracing(string projectId, string projectName)
+        {
+            return service?.HistoricalTracing(projectId, projectName) ?? Task.FromResult(new Tuple<string, int>("", 0));
+        }
+
+        /// <summary>
+        /// 按历史追溯的选择载入工程：回滚先恢复到该迭代再打开，查看历史打开该迭代的工程
+        /// </summary>
+        public async Task<bool> HistoricalTracing(Tuple<string, int> tracing, string projectId)
+        {
+            if (service == null || string.IsNullOrEmpty(tracing?.Item1)) return false;
+            Tuple<ProjectInstance, List<TreeNodeNameEntity>> result;
+            if (tracing.Item2 == 2)
+            {
+                if (!await service.VersionRestoreByIterationId(projectId, tracing.Item1)) return false;
+                result = await service.OpenTeamProject(projectId, false);
+            }
+            else
+            {
+                result = await service.OpenTeamProjectByIteration(tracing.Item1);
+            }
+            if (result?.Item1 == null) return false;
+            LoadTeamProject(result.Item1, result.Item2);
+            return true;
+        }
+
+        /// <summary>
+        /// 提交当前团队工程的修改：true 成功，false 服务器提交失败，null 数据检查不通过或出错
+        /// </summary>
+        public async Task<bool?> SubmitTeamProject()
+        {
+            if (service == null) return false;
+            try
+            {
+                if (!DataCheck(out string message))
+                {
+                    await global::MelveRel.AppFrame.UI.ViewModels.SysMessageBox.Show("存在重名数据，无法提交：" + message, "提示");
+                    return null;
+                }
+                await UpdateCacheData();
+                if (!await service.SubmitTeamProject(dataView, GetTreeNodeNames(), true))
+                {
+                    return false;
+                }
+                var cache = CacheFilePath(dataView.ProjectId);
+                if (File.Exists(cache)) File.Delete(cache);
+                dataView = new PendingDataView { ProjectId = ProjectId };
+                await RefreshLockingInfo();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Serilog.Log.Error(ex, "提交团队工程异常");
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// 把未提交的修改保存到本地缓存，下次打开该团队工程时合并
+        /// </summary>
+        public void SaveToLocal()
+        {
+            var projectId = ProjectId;
+            if (string.IsNullOrEmpty(projectId)) return;
+            dataView.ProjectId = projectId;
+            var path = CacheFilePath(projectId);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            XmlService.Instance().SerializeToXml(path, SerializableView(dataView));
+        }
+
+        /// <summary>
+        /// 释放当前团队工程的锁定并停止收集修改
+        /// </summary>
+        public void ReleasePermission()
+        {
+            DataCollectorRelease();
+            var projectId = ProjectId;
+            if (service != null && !string.IsNullOrEmpty(projectId))
+            {
+                _ = service.UnLockTeamProject(projectId);
+            }
+            AllLockingInfo = new List<LockingInfo>();
+        }
+
+        /// <summary>
+        /// 团队工程作为当前工程载入：有本地缓存的先合并，再开始收集修改
+        /// </summary>
+        private void LoadTeamProject(ProjectInstance instance, List<TreeNodeNameEntity> names)
+        {
+            var projectId = instance.ProjectService.Key;
+            var view = new PendingDataView { ProjectId = projectId };
+            var cache = CacheFilePath(projectId);
+            if (File.Exists(cache))
+            {
+                view = ReadCachefile(cache);
+                view.ProjectId = projectId;
+                MergeCacheData(ref instance, view);
+            }
+            dataView = view;
+            DataStorageService.Instance().ResetProjectMode(ProjectMode.TeamProductMode);
+            DataStorageService.Instance().SetProjectInstance(instance);
+            SetTreeNodeNameDic(names);
+            DataCollectorBinding();
+        }
+    }
+}

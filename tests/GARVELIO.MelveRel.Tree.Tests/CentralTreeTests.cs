@@ -1,0 +1,105 @@
+using Avalonia.Headless.XUnit;
+using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Tree.ViewModels;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.ResourceService;
+using MelveRel.AppFrame.Interface;
+using Xunit;
+
+namespace GARVELIO.MelveRel.Tree.Tests;
+
+public class CentralTreeTests
+{
+    /// <summary>
+    /// Opens a project with a package "Pkg" holding "Block1" and "Block2", and loads the model tree
+    /// through the tree service proxy, as the application does after opening a project.
+    /// </summary>
+    private static CentralTreeViewModel OpenProject()
+    {
+        var work = (CurrentService)SingleApp.Instance().CurrentWork;
+        work.ChangeSchema(new SchemaModelItem());
+        work.ChangeCustomization(new CustomizationMode());
+        work.ChangeDiagram(new DiagramMode());
+        var project = new ProjectInstance { Key = "p1", ProjectService = new ProjectServiceNode { Key = "p1", ProjectName = "Demo" } };
+        var business = new BusinessModel { Id = "b1", OwnerId = "p1" };
+        business.DataModels["pkg"] = new DataItem { Id = "pkg", OwnerId = "p1", SchemaId = "s", Value = "Pkg" };
+        business.DataModels["b1"] = new DataItem { Id = "b1", OwnerId = "pkg", SchemaId = "s", Value = "Block1", SortIndex = 1 };
+        business.DataModels["b2"] = new DataItem { Id = "b2", OwnerId = "pkg", SchemaId = "s", Value = "Block2", SortIndex = 2 };
+        project.ProjectBusiness[business.Id] = business;
+        work.ChangeProject(project);
+
+        ProductTreeServiceProxyer.RemoveSubscriber("Central");
+        var tree = new CentralTreeViewModel();
+        ProductTreeServiceProxyer.AddSubscriber(tree);
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>());
+        return tree;
+    }
+
+    [AvaloniaFact]
+    public void The_model_tree_shows_the_opened_projects_packages_and_elements()
+    {
+        var tree = OpenProject();
+
+        var root = Assert.Single(tree.DataSource);
+        Assert.Equal("p1", root.DataId);
+        Assert.True(root.IsExpanded);
+        var pkg = Assert.Single(root.SubNodes);
+        Assert.Equal("pkg", pkg.DataId);
+        Assert.Equal(new[] { "b1", "b2" }, pkg.SubNodes.Select(o => o.DataId));
+        Assert.True(tree.IsExistTreeNode("b2", "Central"));
+    }
+
+    [AvaloniaFact]
+    public void Searching_lists_the_matching_nodes_and_blank_text_hides_the_list()
+    {
+        var tree = OpenProject();
+
+        tree.SearchText = "block";
+        Assert.True(tree.IsHaveResult);
+        Assert.Equal(new[] { "b1", "b2" }, tree.SearchResults.Select(o => o.DataId).OrderBy(o => o));
+
+        tree.SearchText = "nothing";
+        Assert.False(tree.IsHaveResult);
+
+        tree.SearchText = "  ";
+        Assert.False(tree.IsHaveResult);
+        Assert.Empty(tree.SearchResults);
+    }
+
+    [AvaloniaFact]
+    public void Unlocking_a_node_marks_it_and_its_children_unlocked_but_skips_profile_children()
+    {
+        var tree = OpenProject();
+        var pkg = tree.DataSource[0].SubNodes[0];
+        pkg.SubNodes[1].State = 1; // a profile node
+
+        tree.UnlockTreeNode("pkg", isUnlockChild: true);
+
+        Assert.Equal((int)DataLockKind.UnLock, pkg.State);
+        Assert.True(pkg.Style.HasFlag(TreeNodeStyle.IsUnLocked));
+        Assert.Equal(32, pkg.SubNodes[0].State);
+        Assert.Equal(1, pkg.SubNodes[1].State);
+        Assert.False(pkg.SubNodes[1].Style.HasFlag(TreeNodeStyle.IsUnLocked));
+        Assert.Equal(DataItemState.Unlocked, tree.GetTreeNodeStateBy("pkg"));
+    }
+
+    [AvaloniaFact]
+    public void A_used_local_project_is_hung_in_the_tree_as_a_referenced_root_before_the_project()
+    {
+        var tree = OpenProject();
+        var library = new ProjectInstance { Key = "lib", ProjectService = new ProjectServiceNode { Key = "lib", ProjectName = "Lib", WorkDir = Path.GetTempPath() } };
+        var business = new BusinessModel { Id = "lb", OwnerId = "lib" };
+        business.DataModels["x"] = new DataItem { Id = "x", OwnerId = "lib", SchemaId = "s", Value = "X" };
+        library.ProjectBusiness[business.Id] = business;
+
+        tree.UseLocalProject(new List<ProjectInstance> { library }, false);
+
+        Assert.Equal(new[] { "lib", "p1" }, tree.DataSource.Select(o => o.DataId));
+        var libRoot = tree.DataSource[0];
+        Assert.Equal((int)DataItemState.Referenced, libRoot.State);
+        Assert.True(libRoot.Style.HasFlag(TreeNodeStyle.Bold));
+        Assert.Equal("x", Assert.Single(libRoot.SubNodes).DataId);
+        Assert.Contains(tree.AllDataSource, o => o.DataId == "x");
+    }
+}
