@@ -104,6 +104,7 @@ namespace MelveRel.AppFrame.Interface
         Official = 17,
         Project = 18,
         Standard1 = 19,
+        Doors = 20,
         Gw = GW
     }
 }

@@ -113,7 +113,11 @@ namespace MelveRel.AppFrame.Interface
         Timing = 30,
         UMLClass = 31,
         UMLClassDiagram = 32,
-        UMLDeploymentDiagram = 33
+        UMLDeploymentDiagram = 33,
+        MultiViewDiagram = 39,
+        MultiViewDiagram_Software = 40,
+        RequirementAnalysisDiagram = 41,
+        DataDictionary = 42
     }
 
 }

@@ -7,6 +7,22 @@ using GARVELIO.MelveRel.UI.CustomDiagram.ViewModels;
 namespace GARVELIO.MelveRel.UI;
 public partial class PreViewMapView : ReactiveWindow<PreViewMapViewModel>
 {
+    public PreViewMapView()
+    {
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// 预览窗口显示视图模型的画布
+    /// </summary>
+    public PreViewMapView(PreViewMapViewModel vm)
+    {
+        InitializeComponent();
+        ViewModel = vm;
+        DataContext = vm;
+        DiagramView.Content = vm.Canvas;
+    }
+
     /// <summary>
     /// 鼠标按下移动窗口
     /// </summary>

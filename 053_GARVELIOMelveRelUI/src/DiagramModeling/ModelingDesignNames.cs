@@ -2,6 +2,9 @@ using GARVELIO.MelveRel.CommonClass;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
+using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Interface;
 
 namespace GARVELIO.MelveRel.UI.DiagramModeling
 {
@@ -15,6 +18,36 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
 
         private static string ToStereotypeId(string metaClassConst, SchemaOrigin origin = SchemaOrigin.Standard)
             => CustomizationExtend.ToStereotypeId(metaClassConst, origin);
+
+        /// <summary>当前图所对应的模型数据项(仿真、分析结果以它为对象)。</summary>
+        private DataItem BelongAnalysisItem => CurrentWork.TryGetDataItem(CurrentMapsetModel.Id, out DataItem item) ? item : null;
+
+        /// <summary>
+        /// 需求分析图右键"保存分析结果"：把当前图上的分析结果存入工程。
+        /// </summary>
+        private void MenuRegistAnalysisResult_Click(object sender, Avalonia.Interactivity.RoutedEventArgs e)
+        {
+            GARVELIO.MelveRel.DataService.DataStorageService.Instance().SaveProjectData(true);
+        }
+
+        /// <summary>
+        /// 显示图的所属模型下某一模型类型的元素：选出的元素放到图上。
+        /// </summary>
+        private async Task ShowElementV1(MapSetModel mapset, string modelType)
+        {
+            if (!CurrentWork.TryGetDataItem(mapset.OwnerId, out DataItem owner)) return;
+            var windowService = CommonServiceProvider.GetService<IWindowService>();
+            var vm = new GARVELIO.MelveRel.PubControl.ViewModels.DisplayMapElementViewModel();
+            vm.SetExistData(GetDisplayMaps(modelType).ToArray());
+            vm.InitData(owner, false);
+            var selectResult = await windowService.ShowWindow<List<NestedStructureEntity>>(vm);
+            if (selectResult?.Count > 0)
+            {
+                GARVELIO.MelveRel.Command.WholeCommand.WholeCommandService.Instance().BeginTransactionCommandSet("显示元素");
+                ((IDiagramOperate)this).DisplayElements(selectResult);
+                GARVELIO.MelveRel.Command.WholeCommand.WholeCommandService.Instance().EndTransactionCommandSet("");
+            }
+        }
     }
 
     /// <summary>
@@ -112,5 +145,63 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
     {
         public const string Type = "type";
         public const string Parameter = "parameter";
+    }
+
+    /// <summary>
+    /// 图(MapSet)信息字段名：写入 Mark 与修改命令的类型。
+    /// </summary>
+    public static class MapsetInfoFieldID
+    {
+        public const string ShowDiagramInfo = "ShowDiagramInfo";
+    }
+
+    /// <summary>
+    /// 图元记录属性的名称。
+    /// </summary>
+    public static class GenealogyNameString
+    {
+        /// <summary>校验结果(严重级别)在图元上的记录名。</summary>
+        public const string ValidateResultID = "ValidateResultID";
+    }
+
+    /// <summary>
+    /// 右键菜单按元类区分的模型类型。
+    /// </summary>
+    public static class OperateControlSchemas
+    {
+        public static readonly string SchemaDataModel = CustomizationExtend.ToSchemaId("DataModel");
+        public static readonly string SchemaRequirementAnalysisInformationExchange = CustomizationExtend.ToSchemaId("InformationExchange");
+        public static readonly string SchemaScriptConfigure = CustomizationExtend.ToSchemaId("ScriptConfigure");
+    }
+
+    /// <summary>
+    /// 右键菜单中可"编辑元素值"(编辑区段)的图元类型。
+    /// </summary>
+    public static class ElementScriptConfig
+    {
+        public static readonly HashSet<string> ElementToEditCompartments = new HashSet<string>();
+    }
+
+    /// <summary>
+    /// 元素属性的取值。
+    /// </summary>
+    public static class ElementValue
+    {
+        /// <summary>聚合方式"组合"(aggregation 属性的值)。</summary>
+        public const string CompositeAggregationValue = "composite";
+    }
+
+    internal static class DataItemPropertyExtend
+    {
+        /// <summary>
+        /// 按属性名取数据属性的值；没有该属性时返回 false。
+        /// </summary>
+        public static bool TryGetDataPropertyValue(this DataItem dataItem, string proNameAs, out string value)
+        {
+            value = null;
+            if (!ExtendMethodService.TryGetDataProperty(dataItem, proNameAs, out DataProperty dataProperty)) return false;
+            value = dataProperty.Value;
+            return true;
+        }
     }
 }

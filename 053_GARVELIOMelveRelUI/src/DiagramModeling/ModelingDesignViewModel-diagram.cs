@@ -128,11 +128,11 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
             // thrown inside it are not caught by this try block.
             Task.Delay(10).ContinueWith(t =>
             {
-                if (ToolTipService.GetIsOpen(CurrentCanvas))
+                if (ToolTip.GetIsOpen(CurrentCanvas))
                 {
-                    (CurrentCanvas?.Parent as Canvas)?.Children.Remove(ToolTipService.GetControl(CurrentCanvas));
-                    ToolTipService.SetIsOpen(CurrentCanvas, false);
-                    CurrentCanvas.ShowToolTips = false;
+                    (CurrentCanvas?.Parent as Avalonia.Controls.Canvas)?.Children.Remove(ToolTip.GetTip(CurrentCanvas) as Control);
+                    ToolTip.SetIsOpen(CurrentCanvas, false);
+                    CurrentCanvas.ToolTipVisible = false;
                 }
             });
         }

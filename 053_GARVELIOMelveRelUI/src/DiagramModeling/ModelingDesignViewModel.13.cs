@@ -94,7 +94,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                                     // over the stereotype's own value. val is passed by ref and is
                                     // shared across loop passes, so it can still hold the previous
                                     // stereotype's keyword if the call leaves it unchanged.
-                                    if (CustomizationExtend.TryGetKeyword(SingleApp.Instance().CurrentWork, stereoData, ref val))
+                                    if (CustomizationExtend.TryGetKeyword(SingleApp.Instance().CurrentWork, stereoData, out val))
                                     {
                                         value2 = val;
                                     }

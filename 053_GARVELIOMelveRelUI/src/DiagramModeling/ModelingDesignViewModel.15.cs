@@ -602,7 +602,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
             {
                 DisplayElementOfTop2Bottom(dataItems);
             }
-            CurrentCanvas.OrganizationLayout();
+            CurrentCanvas.OrganizationLayout(global::MelveRel.DiagramMap.Core.Common.LayoutDirectionType.TopToBottom);
         }
 
 

@@ -21,6 +21,7 @@ using MelveRel.DiagramMap.Core.Model;
 using GARVELIO.MelveRel.Extend;
 using MelveRel.DiagramMap.Core.Model.Line;
 using GARVELIO.MelveRel.UI.Views;
+using GARVELIO.MelveRel.UI.Presentation.ViewModels;
 using GARVELIO.MelveRel.Command.WholeCommand;
 using Avalonia.Media;
 using MelveRel.DiagramMap.Svg;
@@ -51,7 +52,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
             Dictionary<DataItem, List<NestedStructureEntity>> structureDic = new Dictionary<DataItem, List<NestedStructureEntity>>();
             foreach (DataItem dataItem in dataItems)
             {
-                var templateSize = Core.CustomizationCache.GetTemplateElementSize(GetMapTypeBySchemaId(dataItem.SchemaId, dataItem));
+                var templateSize = global::MelveRel.DiagramMap.Core.Core.CustomizationCache.GetTemplateElementSize(GetMapTypeBySchemaId(dataItem.SchemaId, dataItem));
                 double x;
                 double y;
                 // Ports go at a fixed x of 10 near the top of the canvas instead of in the running

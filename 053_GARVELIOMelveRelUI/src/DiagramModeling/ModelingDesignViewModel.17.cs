@@ -87,7 +87,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                         // other children use a plain refresh.
                         if (dataItem.SchemaId.IsGeneralizationFrom(((string)"Port").ToSchemaId()))
                         {
-                            mapElement.RefreshMapElement(MapRefreshFirstType.PrependPort, propertyItems: new[] { newMapProp });
+                            mapElement.RefreshMapElement(MapRefreshFirstType.PrependPort, MapRefreshSecondType.None, new[] { newMapProp });
                             if (DataAccessService.GetProxy().GetService<IDataPropertyAccess>(out var instance))
                             {
                                 var proDirection = instance.GetDataPropertyBy(dataItem, "direction");
@@ -99,7 +99,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                                 {
                                     if (!string.IsNullOrEmpty(proDirection.Value))
                                     {
-                                        dataItem.RefreshMapElement(MapRefreshFirstType.ModifyDirection, propertyItems: new[] { new PropertyItem("", "", ConvertToByDirection(proDirection.Value).ToString()) });
+                                        dataItem.RefreshMapElement(MapRefreshFirstType.ModifyDirection, MapRefreshSecondType.None, new[] { new PropertyItem("", "", ConvertToByDirection(proDirection.Value).ToString()) });
                                     }
                                 }
                                 else
@@ -125,7 +125,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                                         // port's direction unchanged.
                                         if (!string.IsNullOrEmpty(dir))
                                         {
-                                            dataItem.RefreshMapElement(MapRefreshFirstType.ModifyDirection, propertyItems: new[] { new PropertyItem("", "", ConvertToByDirection(dir).ToString()) });
+                                            dataItem.RefreshMapElement(MapRefreshFirstType.ModifyDirection, MapRefreshSecondType.None, new[] { new PropertyItem("", "", ConvertToByDirection(dir).ToString()) });
                                         }
                                     }
                                 }
@@ -133,7 +133,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                         }
                         else
                         {
-                            mapElement.RefreshMapElement(propertyItems: new[] { newMapProp });
+                            mapElement.RefreshMapElement(MapRefreshFirstType.None, MapRefreshSecondType.None, new[] { newMapProp });
                         }
                         subEntity.IsValid = true;
                     }
@@ -272,7 +272,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                 // DiagramName and ModifyDate are marked RealtimeValue, while Author and
                 // CreationDate take the values read once here. Properties that are missing become
                 // empty strings.
-                CurrentCanvas.AddTableField(
+                CurrentCanvas.AddTableField([
                     new TableField()
                     {
                         FriendName = "图名称",
@@ -301,7 +301,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                         Value = modifyDateString,
                         RealtimeValue = true,
                     }
-                    );
+                    ]);
             }
 
             // The old value is the current checked state and the new value is its negation. The
@@ -340,7 +340,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                         // shown; other types list every displayed map.
                         if (DiagramObject.BaseType == UMLDiagramType.ActivityDiagram)
                         {
-                            var list = GetDisplayMaps<ActivityParameterNode>();
+                            var list = GetDisplayMaps("ActivityParameterNode".ToSchemaId());
                             vm.SetExistData(list.ToArray());
                         }
                         else
@@ -348,7 +348,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                             var list = GetDisplayMaps();
                             vm.SetExistData(list.ToArray());
                         }
-                        vm.InitData(dataItem);
+                        vm.InitData(dataItem, false);
                        
                         displayEntity = await windowService.ShowWindow<List<NestedStructureEntity>>(vm);
                         // A cancelled dialog or an empty selection produces no transaction, so no
@@ -394,7 +394,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
         });
         // Simulation is offered only when the diagram exists as a data item and quick simulation
         // allows it; the captured item is passed to the init handler.
-        if (SingleApp.Instance().CurrentWork.TryGetDataItem(CurrentMapsetModel.Id,out var currentDiagram)&&QuickSimulationService.Instance().IsAllowQuickSimulation(currentDiagram))
+        if (SingleApp.Instance().CurrentWork.TryGetDataItem(CurrentMapsetModel.Id,out var currentDiagram)&&SimulationDiagramService.Instance.IsAllowQuickSimulationHandel?.Invoke(currentDiagram) == true)
         {
             menu.Items.Add(new MenuItem()
             {

@@ -1,3 +1,4 @@
+using TextType = MelveRel.DiagramMap.Core.Common.TextMetaType;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
@@ -338,7 +339,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                 else
                 {
                     GlobalInterfaceController.Instance().PropertyOperate.ShowProperty(CurrentMapsetModel);
-                    GlobalInterfaceController.Instance().PropertyOperate.ShowStyleProperty(CurrentCanvas, CurrentMapsetModel);
+                    GlobalInterfaceController.Instance().PropertyOperate.ShowStyleProperty(CurrentCanvas, CurrentMapsetModel, !IsEnabled);
                 }
               
             }
@@ -352,13 +353,13 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     var dataitem = this.GetRealDataItemOfMapElement(firstElement);
                     GlobalInterfaceController.Instance().PropertyOperate.ShowProperty(dataitem);
                 }
-                GlobalInterfaceController.Instance().PropertyOperate.ShowStyleProperty(CurrentCanvas, elements);
+                GlobalInterfaceController.Instance().PropertyOperate.ShowStyleProperty(CurrentCanvas, elements, !IsEnabled);
                 
             }
             else
             {
                 GlobalInterfaceController.Instance().PropertyOperate.ShowProperty(CurrentMapsetModel);
-                GlobalInterfaceController.Instance().PropertyOperate.ShowStyleProperty(CurrentCanvas, CurrentMapsetModel);
+                GlobalInterfaceController.Instance().PropertyOperate.ShowStyleProperty(CurrentCanvas, CurrentMapsetModel, !IsEnabled);
             }
 
             if (isLeftClick == false)

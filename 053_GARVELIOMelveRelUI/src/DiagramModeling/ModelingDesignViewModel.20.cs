@@ -307,7 +307,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     // already contains.
                     ViewModel.SetExistData(new NestedStructureEntity[1] { ConvertToMapStructBy(maps) });
                 }
-                ViewModel.InitData(maindata);
+                ViewModel.InitData(maindata, true);
                 List<NestedStructureEntity> entities = await winservice.ShowWindow<List<NestedStructureEntity>>(ViewModel);
                 if (entities?.Count > 0)
                 {

@@ -42,7 +42,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
     /// </summary>
     private void DisplayRelations(IElement map)
     {
-        var transactionCommand = WholeCommandService.Instance().BeginTransactionCommandSet($"显示关系");
+        WholeCommandService.Instance().BeginTransactionCommandSet($"显示关系");
 
     if (map.TryGetDataItem(out DataItem dataItem))
         {

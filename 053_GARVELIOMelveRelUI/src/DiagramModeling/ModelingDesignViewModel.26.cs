@@ -268,7 +268,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
             // matrix target, so global menus act on this page.
             GlobalInterfaceController.Instance().TableMatrixOperate = null;
             GlobalInterfaceController.Instance().DiagramOperate = this;
-            GlobalInterfaceController.Instance().BottomMenuOperate.ResetBtnEnable(ButtonType.Help, true);
+            GlobalInterfaceController.Instance().BottomMenuOperate.ResetBtnEnable(ButtonType.Help, true, true);
             // Shows 0 when there is no canvas.
             GlobalInterfaceController.Instance().BottomMenuOperate.ResetScaling(CanvasScaling.HasValue ? CanvasScaling.Value : 0);
             GlobalInterfaceController.Instance().MenuViewOperate.SetButtonState("BtnExportPic", true);
@@ -279,13 +279,13 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                 if (CurrentCanvas.Selection.TryGetDataItem(out var dataITem))
                 {
                     GlobalInterfaceController.Instance().PropertyOperate.ShowProperty(dataITem);
-                    GlobalInterfaceController.Instance().PropertyOperate.ShowStyleProperty(CurrentCanvas, CurrentCanvas.Selection);
+                    GlobalInterfaceController.Instance().PropertyOperate.ShowStyleProperty(CurrentCanvas, CurrentCanvas.Selection, !IsEnabled);
                 }
             }
             else
             {
                 GlobalInterfaceController.Instance().PropertyOperate.ShowProperty(CurrentMapsetModel);
-                GlobalInterfaceController.Instance().PropertyOperate.ShowStyleProperty(CurrentCanvas, CurrentMapsetModel);
+                GlobalInterfaceController.Instance().PropertyOperate.ShowStyleProperty(CurrentCanvas, CurrentMapsetModel, !IsEnabled);
             }
             InitBackForwardEnable();//刷新可点击，可使用按键
         }

@@ -278,7 +278,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
         // The header is built from four text areas, all black. Only the last one carries the
         // diagram icon. For example, with only ShowDiagramName true and the name "Main", the areas
         // are " ", "", "[ " and "Main]".
-        string header = new TextParser
+        string header = new global::MelveRel.DiagramMap.Core.Common.TextParser
         {
             Areas =
             {

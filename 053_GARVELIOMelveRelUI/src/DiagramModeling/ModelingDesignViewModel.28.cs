@@ -56,7 +56,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                             });
                             // The image shape shows its caption rather than an icon, so the chosen
                             // image can be told apart by name.
-                            CurrentCanvas.UpdateValue(ele, ele.Stereotype, "VisibleStyle", StereotypeVisibleStyle.Caption, isRefreshUndoRedoMenu: false);
+                            CurrentCanvas.UpdateValue(ele, ele.Stereotype, "VisibleStyle", StereotypeVisibleStyle.Caption);
                         }
                     }
                     else if (ele.TypeID == "10625")
@@ -72,7 +72,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                                 {
                                     new PropertyItem("", "", ProductImageService.Instance().GetSvgPathBy(mi.SVGIcon))
                                 });
-                                CurrentCanvas.TriggerTextChanged(ele, data16.Value, isRefreshUndoRedoMenu: false);
+                                CurrentCanvas.TriggerTextChanged(ele, data16.Value);
                                 if (SingleApp.Instance().CurrentWork.TryGetPackageOwner(CurrentMapsetModel.Id, out var bm31))
                                 {
                                     // Here the referenced item is the source and the new element
@@ -88,7 +88,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                             }
                             if (ele is IShape s23)
                             {
-                                CurrentCanvas.UpdateValue(s23, s23.Stereotype, "VisibleStyle", StereotypeVisibleStyle.Icon, isRefreshUndoRedoMenu: false);
+                                CurrentCanvas.UpdateValue(s23, s23.Stereotype, "VisibleStyle", StereotypeVisibleStyle.Icon);
                             }
                             ele.RefreshMapElement(MapRefreshFirstType.ReferenceDataId, MapRefreshSecondType.None, new[]
                             {
@@ -134,7 +134,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     else if (SingleApp.Instance().CurrentWork.TryGetDataItem(tempValueInCreating, out var data14))
                     {
                         dataItem = data14;
-                        CurrentCanvas.TriggerTextChanged(ele, data14.Value, isRefreshUndoRedoMenu: false);
+                        CurrentCanvas.TriggerTextChanged(ele, data14.Value);
                         if (SingleApp.Instance().CurrentWork.TryGetPackageOwner(CurrentMapsetModel.Id, out var bm33))
                         {
                             DataRelation wt5 = new DataRelation

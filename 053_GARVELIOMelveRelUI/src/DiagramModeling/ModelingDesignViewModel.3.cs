@@ -1,3 +1,4 @@
+using TextType = MelveRel.DiagramMap.Core.Common.TextMetaType;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
@@ -234,12 +235,12 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                                 List<DataRelation> removes = null;
                                 foreach (var item in relations)
                                 {
-                                    SingleApp.Instance().CurrentWork.TryRemoveDataRelationById(item.Id, ref removes);
+                                    SingleApp.Instance().CurrentWork.TryRemoveDataRelationById(item.Id, out removes);
                                 }
                                 ProductTreeServiceProxyer.Instance().DeleteTreeNode(diagramItem, TreeOperate.None);
                             }
                             //建立数据关系
-                            DataItem owner;
+                            BusinessModel owner;
                             // The new relation from the found stereotype to this shape is added
                             // under the package that owns the current diagram set. Without such an
                             // owner no link is made.
@@ -360,7 +361,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                             }
                         }
                     }
-                    else if (lineItem.SchemaId.IsGeneralizationFrom("Transition".ToSchemaId(), withPro: true))
+                    else if (lineItem.SchemaId.IsGeneralizationFrom("Transition".ToSchemaId(), isSpecial: true))
                     {
                         var txt = obj.Name;
                         var yueshou = string.Empty;
@@ -443,7 +444,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     {
                         // For an opaque action, the label text is its body, so the body is set and
                         // the shape and tree name are refreshed from it.
-                        if (lineItem.SchemaId.IsGeneralizationFrom("OpaqueAction".ToSchemaId(), withPro: true))
+                        if (lineItem.SchemaId.IsGeneralizationFrom("OpaqueAction".ToSchemaId(), isSpecial: true))
                         {
                             lineItem.TrySetDataPropertyValue("body", obj.Name);
                             lineItem.RefreshMapElement(MapRefreshFirstType.Theme | MapRefreshFirstType.Template | MapRefreshFirstType.TemplatePart, MapRefreshSecondType.Void, new PropertyItem()

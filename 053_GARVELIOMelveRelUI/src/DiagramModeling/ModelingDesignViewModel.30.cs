@@ -45,7 +45,7 @@ using System.Reactive.Subjects;
 
 namespace GARVELIO.MelveRel.UI.DiagramModeling
 {
-    public partial class ModelingDesignViewModel(string viewUrl, string viewToken = null, object viewModel = null) : BaseChildViewModel(viewUrl, viewToken, viewModel), IDiagramOperate
+    public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOperate
     {
         /// <summary>
         /// 根据被拖拽的项生成图元
@@ -457,7 +457,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                                         {
                                             string specificationValue = null;
                                             ValueCategory specificationvalueType = default;
-                                            if (specificationItem.TryGetDisplayValueOfValueSpecification(PropertyNames.Specification, ref specificationValue, ref specificationvalueType))
+                                            if (specificationItem.TryGetDisplayValueOfValueSpecification(PropertyNames.Specification, out specificationValue, out specificationvalueType))
                                             {
                                                 // The invariant is shown in brackets, for example
                                                 // "x>0" becomes "[x>0]".
@@ -610,7 +610,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                                 {
                                     ExtendMethodService.RefreshMapElement(element, MapRefreshFirstType.Image, MapRefreshSecondType.Default, new PropertyItem("", "", ResourceProperty.Value));
                                 }
-                                if (TaggedValueExtend.GetTaggedValueStyle(dataItem) == TaggedValueStyle.Multiple_categories)//筛选出带有分类的受限值
+                                if (ExtendMethodService.GetTaggedValueStyle(dataItem) == TaggedValueStyle.Multiple_categories)//筛选出带有分类的受限值
                                 {
                                     List<DataProperty> taggedValueList = null;
                                     if (DataAccessService.GetProxy().GetService(out IDataPropertyAccess dataPropertyAccess))
@@ -629,7 +629,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                                         }
                                     }
                                 }
-                                else if (TaggedValueExtend.GetTaggedValueStyle(dataItem) == TaggedValueStyle.Key_Value_Pair)
+                                else if (ExtendMethodService.GetTaggedValueStyle(dataItem) == TaggedValueStyle.Key_Value_Pair)
                                 {
                                     if (DataAccessService.GetProxy().GetService(out IDataPropertyAccess dataPropertyAccess))
                                     {

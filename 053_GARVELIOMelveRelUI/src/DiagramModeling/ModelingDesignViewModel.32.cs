@@ -110,7 +110,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                                             sourceEle.RefreshMapElement(
                                                 MapRefreshFirstType.Custom_DataProperty_None,
                                                 attachData.SchemaId.ToMapRefreshSecondType(),
-                                                new PropertyItem(attachData.Id, attachData.Value, attachData.GetCaptionOfAttachText(sourceItem), OperType.None));
+                                                new PropertyItem(attachData.Id, attachData.Value, attachData.GetCaptionOfAttachText("", sourceItem), OperType.None));
                                         }
                                         else if (attachData.OwnerId == targetData.Id)
                                         {
@@ -119,7 +119,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                                             targetEle.RefreshMapElement(
                                                 MapRefreshFirstType.Custom_DataProperty_None,
                                                 attachData.SchemaId.ToMapRefreshSecondType(),
-                                                new PropertyItem(attachData.Id, attachData.Value, attachData.GetCaptionOfAttachText(targetItem), OperType.None));
+                                                new PropertyItem(attachData.Id, attachData.Value, attachData.GetCaptionOfAttachText("", targetItem), OperType.None));
                                         }
                                     }
                                 }

@@ -81,7 +81,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
 
                 DataItem pinData = CurrentWork.CreateInstance(schemaId, relevanceData.Id);
                 pinData.Value = child.Value;
-                FillDefaultPropertyBy(pinData);
+                FillDefaultPropertyBy(pinData, null);
                 ExtendMethodService.TrySetDataPropertyValue(pinData, "direction", direction);
                 AddNewData(pinData, relevanceData.Id);
                 ProductTreeServiceProxyer.Instance().AddTreeNode(pinData);

@@ -100,7 +100,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                         if (((DataProperty)lineStart).SchemaId != startSchemaId &&
                             SingleApp.Instance().CurrentWork.TryGetCustomizationItem(startSchemaId, out CustomizationItem stgarleRenizationItem))
                         {
-                            SingleApp.Instance().CurrentWork.TryApplyNewStereotype(lineStart, stgarleRenizationItem.CustomizationTarget[0]);
+                            SingleApp.Instance().CurrentWork.TryApplyNewStereotype(lineStart, [stgarleRenizationItem.CustomizationTarget[0]]);
                             ProductTreeServiceProxyer.Instance().RefreshTreeNodeImage(lineStart);
                         }
 
@@ -205,7 +205,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                         if (((DataProperty)lineEnd).SchemaId != endSchemaId &&
                             SingleApp.Instance().CurrentWork.TryGetCustomizationItem(endSchemaId, out CustomizationItem endCustomizationItem))
                         {
-                            SingleApp.Instance().CurrentWork.TryApplyNewStereotype(lineEnd, endCustomizationItem.CustomizationTarget[0]);
+                            SingleApp.Instance().CurrentWork.TryApplyNewStereotype(lineEnd, [endCustomizationItem.CustomizationTarget[0]]);
                             ProductTreeServiceProxyer.Instance().RefreshTreeNodeImage(lineEnd);
                         }
 

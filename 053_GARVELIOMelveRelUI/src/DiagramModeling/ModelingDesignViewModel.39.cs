@@ -368,7 +368,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     GARVELIO.MelveRel.CommonClass.ValueCategory valueCategory = default;
                     // The default value is copied only when it can be shown as a display value.
                     // Otherwise "value" is left unset.
-                    if (ExtendMethodService.TryGetDisplayValueOfValueSpecification(item, "defaultValue", ref defaultValue, ref valueCategory))
+                    if (ExtendMethodService.TryGetDisplayValueOfValueSpecification(item, "defaultValue", out defaultValue, out valueCategory))
                     {
                         ExtendMethodService.TrySetDataPropertyValue(valueProp, "value", defaultValue);
                     }
@@ -508,7 +508,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                             {
                                 if(rel.RelationType == "equalRef" || rel.RelationType == "createRef")
                                 {
-                                    DataExtends.TryRemoveDataRelationById(SingleApp.Instance().CurrentWork, rel.Id, ref removedRelations);
+                                    DataExtends.TryRemoveDataRelationById(SingleApp.Instance().CurrentWork, rel.Id, out removedRelations);
                                 }
                             }
                         }

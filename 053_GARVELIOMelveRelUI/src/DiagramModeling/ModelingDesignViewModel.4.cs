@@ -1,3 +1,4 @@
+using TextType = MelveRel.DiagramMap.Core.Common.TextMetaType;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
@@ -125,7 +126,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                         {
                             // Braces around a label, as in "{x > 0}", are trimmed before the text
                             // is stored as the specification value.
-                            dataItem.TrySetValueSpecificationValue("specification", obj.Text.Trim('{', '}'),
+                            CommonMethodClass.TrySetValueSpecificationValue(dataItem, "specification", obj.Text.Trim('{', '}'),
                                 out var outData);
                             // The tree is updated only when the label is itself a shape.
                             if (obj is IShape )
@@ -290,7 +291,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                                             .GetService<INonRelationalDataCreation>("Region".ToSchemaId())
                                             .CreateNew(dataItem.Id).TryGetAllElementItems(out var child))
                                     {
-                                        arg1.SetAttachID(child[0].Id, arg1.GetScenePos());
+                                        arg1.SetAttachID(child[0].Id, arg1.GetScenePos(), true);
                                         dataItem.TrySetDataPropertyValue("isSimple", false.ToString());
                                         dataItem.TrySetDataPropertyValue("isComposite", true.ToString());
                                         ProductTreeServiceProxyer.Instance().RefreshTreeNodeImage(dataItem);
@@ -322,7 +323,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                                             .GetService<INonRelationalDataCreation>("Region".ToSchemaId())
                                             .CreateNew(dataItem.Id).TryGetAllElementItems(out var child))
                                         {
-                                            arg1.SetAttachID(child[0].Id, arg1.GetScenePos());
+                                            arg1.SetAttachID(child[0].Id, arg1.GetScenePos(), true);
                                             dataItem.TrySetDataPropertyValue("isSimple", false.ToString());
                                             dataItem.TrySetDataPropertyValue("isComposite", true.ToString());
                                             ProductTreeServiceProxyer.Instance().RefreshTreeNodeImage(dataItem);

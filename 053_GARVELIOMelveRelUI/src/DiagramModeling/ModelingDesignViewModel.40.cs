@@ -608,7 +608,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
         _isManualSelection = true;
         // Each style is one bit of the font style value; a nonzero result of the mask means that
         // style is on, e.g. a style holding both bold and italic bits checks both buttons.
-        if ((mapElement.GetFontStyle() & FontStyle.BoldBit) > 0)
+        if ((mapElement.GetFontStyle() & AvaloniaFontStyle.Bold) > 0)
         {
             FontBoldChecked = true;
         }
@@ -617,7 +617,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
             FontBoldChecked = false;
         }
 
-        if ((mapElement.GetFontStyle() & FontStyle.ItalicsBit) > 0)
+        if ((mapElement.GetFontStyle() & AvaloniaFontStyle.Italic) > 0)
         {
             FontItalicsChecked = true;
         }
@@ -626,7 +626,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
             FontItalicsChecked = false;
         }
         // Underline is read from a bit that the name ties to both underline and strike-through.
-        if ((mapElement.GetFontStyle() & FontStyle.UnderlineADeleteLineBit) > 0)
+        if ((mapElement.GetFontStyle() & AvaloniaFontStyle.Underline) > 0)
         {
             FontUnderlineChecked = true;
         }

@@ -404,7 +404,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
         });
         // The analysis item is captured when the menu is built. The parameterised entry below
         // reads it again when it is clicked.
-        DataItem dataItem = DiagramObject.BelongAnalysisItem;
+        DataItem dataItem = BelongAnalysisItem;
         MenuItem menuSimulationModeling = new MenuItem();
         menuSimulationModeling.Header = Language.Resources.SimulationModelingMenuHeader;
         menuSimulationModeling.Icon = NavigationIcons.Instance().CanvasContextMenuIconDic?["SimulationModeling"];
@@ -416,13 +416,14 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
             SimulationDiagramService.Instance.SimulationInitHandel?.Invoke(dataItem, null);
         });
         MenuItem menuSimulationModelingWithParam = new MenuItem();
-        menuSimulationModelingWithParam.Header = menuSimulationModelingWithParam.ToolTip = Language.Resources.SimulationModelingWithParameterMenuHeader;
+        menuSimulationModelingWithParam.Header = Language.Resources.SimulationModelingWithParameterMenuHeader;
+        ToolTip.SetTip(menuSimulationModelingWithParam, menuSimulationModelingWithParam.Header);
         menuSimulationModelingWithParam.Icon = NavigationIcons.Instance().CanvasContextMenuIconDic?["PasteToPartDir"];
 
         menuSimulationModelingWithParam.Click += (async (sender, e) =>
         {
             //初始化窗口
-            await SimulationDiagramService.Instance.SimulationInitWithParamHandel?.Invoke(DiagramObject.BelongAnalysisItem);
+            await SimulationDiagramService.Instance.SimulationInitWithParamHandel?.Invoke(BelongAnalysisItem);
         });
 
         contentMenu.Items.Add(menuAttribute);
@@ -437,17 +438,17 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
         contentMenu.Items.Add(new Separator());
         // Plain simulation is offered only on multi-view diagrams. The parameterised entry is
         // always added.
-        if (DiagramObject.Type == DiagramType.MultiViewDiagram || DiagramObject.Type == DiagramType.MultiViewDiagram_Software)
+        if (DiagramObject.BaseType == UMLDiagramType.MultiViewDiagram || DiagramObject.BaseType == UMLDiagramType.MultiViewDiagram_Software)
         {
             contentMenu.Items.Add(menuSimulationModeling);
         }
 
         contentMenu.Items.Add(menuSimulationModelingWithParam);
 
-        if (DiagramObject.Type == DiagramType.RequirementAnalysisDiagram)
+        if (DiagramObject.BaseType == UMLDiagramType.RequirementAnalysisDiagram)
         {
             MenuItem menuRegistAnalysisResult = new MenuItem();
-            menuRegistAnalysisResult.Header = Resources.SaveAnalysisResultMenu;
+            menuRegistAnalysisResult.Header = Language.Resources.SaveAnalysisResultMenu;
             menuRegistAnalysisResult.Icon = NavigationIcons.Instance().CanvasContextMenuIconDic?["SimulationModeling"];
             menuRegistAnalysisResult.Click += MenuRegistAnalysisResult_Click;
             contentMenu.Items.Add(menuRegistAnalysisResult);
@@ -498,7 +499,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
         {
             ProductTreeServiceProxyer.Instance().FixPositionTreeNode(data.Id, "Diagram");
         });
-        if (this.DiagramObject.Type != DiagramType.DataDictionary)
+        if (this.DiagramObject.BaseType != UMLDiagramType.DataDictionary)
         {
             MenuItem menuButtonDelete = new MenuItem();
             menuButtonDelete.Command = ReactiveCommand.Create(() =>

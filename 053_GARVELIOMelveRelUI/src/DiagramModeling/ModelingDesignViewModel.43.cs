@@ -170,10 +170,10 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                                 // refreshes with [a, b, new].
                                 string? Ids = null;
                                 string? Names = null;
-                                holderElem.GetConstraintInfo(ref Ids, ref Names);
+                                holderElem.GetConstraintInfo(out Ids, out Names);
                                 if (!string.IsNullOrEmpty(Ids))
                                 {
-                                    List<string> constraintIds = Ids.ToListBySplit(';');
+                                    var constraintIds = Ids.ToListBySplit(';');
                                     DataItem? _dataItem;
                                     foreach (var item in constraintIds)
                                     {

@@ -137,7 +137,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                             Dictionary<MapRefreshSecondType, List<PropertyItem>> pPropertyItems = new Dictionary<MapRefreshSecondType, List<PropertyItem>>();
                             foreach (var txt in txTexts)
                             {
-                                if (txt.TextType == DiagramTextType.TaggedValue)
+                                if (txt.TextType == TextMetaType.TagValue)
                                 {
                                     // Tagged-value texts refresh through the element as a whole
                                     // rather than being collected here.

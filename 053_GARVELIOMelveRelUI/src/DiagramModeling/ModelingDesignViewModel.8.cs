@@ -106,7 +106,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
             {
                 var win = new TooltipWindow();
                 win.Content = tipMsg;
-                win.HoverHandled(centerCanvas.GetView(),GlobalValue.Language);
+                win.HoverHandled(CurrentCanvas);
             }));
         }
         /// <summary>
@@ -122,7 +122,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
             {
                 // Only items of the "Term" schema itself are read, without recursion and without
                 // versions.
-                var list = da.GetAllDataItemsByGeneralSchemaId(projId, "Term".ToSchemaId(SchemaOrigin.InformURL), isRecursion: false, isContainVersion: false);
+                var list = da.GetAllDataItemsByGeneralSchemaId(projId, "Term".ToSchemaId(SchemaOrigin.InformURL));
                 if (list.Count > 0)
                 {
                     termDatas = list;

@@ -128,13 +128,13 @@ public partial class ModelingDesignViewModel
         //源连线是否是关联类
         if (srcElement is ILine)
         {
-            if (srcElement.TryGetDataItem(out DataItem? ds) && ds.IsGeneralizedFromAssociationClass(SingleApp.Instance().CurrentWork))
+            if (srcElement.TryGetDataItem(out DataItem? ds) && SingleApp.Instance().CurrentWork.IsGeneralizedFromAssociationClass(ds))
             {
                 return false;
             }
         }
         //目标连线是否是关联类
-        else if (trgElement is ILine elm && elm.TryGetDataItem(out DataItem? md) && md.IsGeneralizedFromAssociationClass(SingleApp.Instance().CurrentWork))
+        else if (trgElement is ILine elm && elm.TryGetDataItem(out DataItem? md) && SingleApp.Instance().CurrentWork.IsGeneralizedFromAssociationClass(md))
         {
             return false;
         }

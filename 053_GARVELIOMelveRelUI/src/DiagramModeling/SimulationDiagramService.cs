@@ -25,6 +25,8 @@ public class SimulationDiagramService
     private static SimulationDiagramService _instance;
     public Func<DataItem, DataItem, Task> SimulationInitHandel;
     public Func<DataItem, bool> IsAllowQuickSimulationHandel;
+    /// <summary>带参数仿真的初始化(由仿真界面挂接)。</summary>
+    public Func<DataItem, Task> SimulationInitWithParamHandel;
     public System.Action<MapSetModel, Diagram> CreateAnimationHandel;
     public System.Action<MapSetModel> RemoveAnimationHandel;
     public System.Action ClearSimulationInfo;

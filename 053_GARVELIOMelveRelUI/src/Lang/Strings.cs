@@ -46,5 +46,6 @@ namespace GARVELIO.MelveRel.Language
         public const string ShowOrHideCanvasInfo = "显示/隐藏图信息";
         public const string SimulationModelingMenuHeader = "仿真";
         public const string SimulationModelingWithParameterMenuHeader = "带参数仿真";
+        public const string SaveAnalysisResultMenu = "保存分析结果";
     }
 }

@@ -364,7 +364,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             menuProductFind.Icon = new Image { Source = new Bitmap("Images/Assets/工程模型.png") };
             menuProductFind.Command = ReactiveCommand.Create(() =>
             {
-                ProductTreeService service = ProductTreeServiceProxyer.Instance();
+                var service = ProductTreeServiceProxyer.Instance();
                 service.FixPositionTreeNode(MainData.Id, "Central");
             });
             CurrentContextMenu.Items.Add(menuProductFind);
@@ -373,7 +373,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             moveItem.Icon = new Image { Source = new Bitmap("Images/Assets/图表模型.png") };
             moveItem.Command = ReactiveCommand.Create(() =>
             {
-                ProductTreeService service = ProductTreeServiceProxyer.Instance();
+                var service = ProductTreeServiceProxyer.Instance();
                 service.FixPositionTreeNode(MainData.Id, "Diagram");
             });
             // Locating in the diagram tree is enabled only when the map has a node there. Locating
@@ -410,7 +410,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                 Icon = new Image { Source = new Bitmap("Images/Assets/工程模型.png") },
                 Command = ReactiveCommand.Create(() =>
                 {
-                    ProductTreeService service = ProductTreeServiceProxyer.Instance();
+                    var service = ProductTreeServiceProxyer.Instance();
                     service.FixPositionTreeNode(dataItem.Id, "Central");
                 })
             };
@@ -421,7 +421,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                 IsEnabled = ProductTreeServiceProxyer.Instance().IsExistTreeNode(dataItem?.Id, "Diagram"),
                 Command = ReactiveCommand.Create(() =>
                 {
-                    ProductTreeService service = ProductTreeServiceProxyer.Instance();
+                    var service = ProductTreeServiceProxyer.Instance();
                     service.FixPositionTreeNode(dataItem.Id, "Diagram");
                 })
             };

@@ -7,6 +7,7 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.DiagramMap.GarleRen.Business;
 using MelveRel.DiagramMap.GarleRen.Element.Relation;
+using MelveRel.DiagramMap.Core.Common;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.Extend;
@@ -62,11 +63,11 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                 {
                     foreach (RelationLineItem languageInfo in tagDatas)
                     {
-                        _relationLinePatterns.Add(new RelationLinePattern(languageInfo.Caption, languageInfo.Id, languageInfo.LineColor, languageInfo.LineWidth, languageInfo.LineDashStyle));
+                        _relationLinePatterns.Add(new RelationLinePattern(languageInfo.Caption, languageInfo.Id, languageInfo.LineColor, languageInfo.LineWidth, languageInfo.LineDashStyle, LineCapType.None, LineCapType.None));
                     }
                     // The multiple-relation style is appended only when tag data exists; with null
                     // tag data only the styles from CustomSpecRelationLine are used.
-                    _relationLinePatterns.Add(new RelationLinePattern(_multipleRelationLine.Caption, _multipleRelationLine.Id, _multipleRelationLine.LineColor, _multipleRelationLine.LineWidth, _multipleRelationLine.LineDashStyle));
+                    _relationLinePatterns.Add(new RelationLinePattern(_multipleRelationLine.Caption, _multipleRelationLine.Id, _multipleRelationLine.LineColor, _multipleRelationLine.LineWidth, _multipleRelationLine.LineDashStyle, LineCapType.None, LineCapType.None));
                 }
                 CustomSpecRelationLine();
                 var relations = GetRelations(currentItem, iDepth);

@@ -73,7 +73,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                                     line => line.TargetId,
                                     data => data.Id,
                                     (line, data) => new { line, data })
-                                    .Where(a => !MainData.SchemaType.SchemaType.Contains(a.data.SchemaType.SchemaType))
+                                    .Where(a => !MainData.SchemaId.Contains(a.data.SchemaId))
                                     .Select(a => new { a.line, a.data })
                                     .ToList();
 
@@ -99,7 +99,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                                     line => line.SourceId,
                                     data => data.Id,
                                     (line, data) => new { line, data })
-                                    .Where(a => !MainData.SchemaType.SchemaType.Contains(a.data.SchemaType.SchemaType))
+                                    .Where(a => !MainData.SchemaId.Contains(a.data.SchemaId))
                                     .Select(a => new { a.line, a.data })
                                     .ToList();
                                 if (tList?.Count > 0)
@@ -123,7 +123,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                                     line => line.TargetId,
                                     data => data.Id,
                                     (line, data) => new { line, data })
-                                    .Where(a => !MainData.SchemaType.SchemaType.Contains(a.data.SchemaType.SchemaType))
+                                    .Where(a => !MainData.SchemaId.Contains(a.data.SchemaId))
                                     .Select(a => new { a.line, a.data })
                                     .ToList();
 
@@ -143,7 +143,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                                     line => line.SourceId,
                                     data => data.Id,
                                     (line, data) => new { line, data })
-                                    .Where(a => !MainData.SchemaType.SchemaType.Contains(a.data.SchemaType.SchemaType))
+                                    .Where(a => !MainData.SchemaId.Contains(a.data.SchemaId))
                                     .Select(a => new { a.line, a.data })
                                     .ToList();
                                 if (tList?.Count > 0)

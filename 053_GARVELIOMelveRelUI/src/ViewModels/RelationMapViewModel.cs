@@ -514,7 +514,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                 // before this view registers itself as the table/matrix operate.
                 GlobalInterfaceController.Instance().DiagramOperate = null;
                 GlobalInterfaceController.Instance().TableMatrixOperate = this;
-                GlobalInterfaceController.Instance().BottomMenuOperate.ResetBtnEnable();//底部按钮恢复初始化
+                GlobalInterfaceController.Instance().BottomMenuOperate.ResetBtnEnable(ButtonType.All, false, true);//底部按钮恢复初始化
                 GlobalInterfaceController.Instance().MenuViewOperate.SetButtonState("BtnExportPic", true);
                 // relationDiagram must already be created, because the zoom level is read here
                 // with no null check.

@@ -16,6 +16,7 @@ using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Property.ViewModels;
+using GARVELIO.MelveRel.Property.TableViewModels;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using Window = Avalonia.Controls.Window;
 using GARVELIO.MelveRel.PubControl.Views;

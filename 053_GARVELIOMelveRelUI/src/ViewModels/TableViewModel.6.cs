@@ -19,6 +19,7 @@ using GARVELIO.MelveRel.Property.ViewModels;
 using GARVELIO.MelveRel.DataAccess;
 using Avalonia.Controls;
 using GARVELIO.MelveRel.Property;
+using GARVELIO.MelveRel.Property.PropertyValueTrigger;
 using Avalonia.Controls.Primitives;
 using System.IO;
 using GARVELIO.MelveRel.CommonClass;

@@ -11,6 +11,7 @@ using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Property;
 using GARVELIO.MelveRel.Property.ViewModels;
+using GARVELIO.MelveRel.Property.TableViewModels;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;

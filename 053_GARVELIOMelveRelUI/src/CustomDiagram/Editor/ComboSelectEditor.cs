@@ -154,7 +154,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
                 }
             }
             //线的大类型判断
-            if (name.Contains(nameof(GARVELIO.MelveRel.UI.CustomDiagram.MapPropertyBuild.Line.LineType)))
+            if (name.Contains(nameof(GARVELIO.MelveRel.UI.CustomDiagram.MapPropertyBuild.LineStyleProperty.LineType)))
             {
                 var values = Enum.GetValues(typeof(LineType));
                 foreach (var value in values)
@@ -169,7 +169,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
             //位置上的 填充方式
             if (name.Contains("FillMode"))
             {
-                var values = Enum.GetValues(typeof(RegionFillMode));
+                var values = Enum.GetValues(typeof(FillPattern.RegionFillMode));
                 foreach (var value in values)
                 {
                     if (this.comboBox.Items.Contains(value))

@@ -17,6 +17,7 @@ using GARVELIO.MelveRel.Interface;
 using System.Reactive;
 using System.Reactive.Linq;
 using GARVELIO.MelveRel.ConfigurationCache;
+using GARVELIO.MelveRel.UI.CustomDiagram.Editor;
 
 namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
 {

@@ -1,5 +1,6 @@
 using MelveRel.Controls.GanttChart;
 using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.Controls.GanttChart.Common;
@@ -534,7 +535,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
             {
                 GlobalInterfaceController.Instance().DiagramOperate = null;
                 GlobalInterfaceController.Instance().TableMatrixOperate = this;
-                GlobalInterfaceController.Instance().BottomMenuOperate.ResetBtnEnable(ButtonType.Print);
+                GlobalInterfaceController.Instance().BottomMenuOperate.ResetBtnEnable(ButtonType.Print, false, true);
                 GlobalInterfaceController.Instance().MenuViewOperate.SetButtonState("BtnExportPic", true);
             }
 

@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using System.Linq;
+using Avalonia.Headless.XUnit;
+using GARVELIO.MelveRel.UI.DiagramModeling;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Interface;
+using Xunit;
+
+namespace GARVELIO.MelveRel.UI.Tests;
+
+public class ModelingDesignTests
+{
+    /// <summary>
+    /// A project holding one class diagram (map set "md.map" of the custom diagram "md.class"), whose
+    /// toolbox has a group of its own and a group taken from the base diagram "md.base".
+    /// </summary>
+    private static MapSetModel ClassDiagramProject(bool defineDiagram = true)
+    {
+        var work = (CurrentService)SingleApp.Instance().CurrentWork;
+        var diagrams = new DiagramMode();
+        if (defineDiagram)
+        {
+            var baseDiagram = new DiagramObject { Id = "md.base" };
+            baseDiagram.ToolBarConfiguration.ToolBarGroups.Add(new ToolBarGroup { Id = "common", Name = "公共", IsExpanded = true });
+            var classDiagram = new DiagramObject { Id = "md.class", Name = "类图", BaseType = UMLDiagramType.ClassDiagram };
+            classDiagram.ToolBarConfiguration.ToolBarGroups.Add(new ToolBarGroup { Id = "class", Name = "类" });
+            classDiagram.ToolBarConfiguration.ToolBarGroups.Add(new ToolBarGroup { Id = "common", FromDiagram = "md.base", IsExpanded = false });
+            classDiagram.ToolBarConfiguration.ToolBarGroups.Add(new ToolBarGroup { Id = "missing", FromDiagram = "md.none" });
+            diagrams.DiagramItems.Add(baseDiagram);
+            diagrams.DiagramItems.Add(classDiagram);
+        }
+        work.ChangeDiagram(diagrams);
+        var project = ProjectFiles.Project("md");
+        var map = new MapSetModel { Id = "md.map", Value = "主类图", OwnerId = "md.pkg", SchemaId = "md.class" };
+        project.ProjectBusiness["md.pkg"].MapModels[map.Id] = map;
+        SingleApp.Instance().CurrentWork.ChangeProject(project);
+        return map;
+    }
+
+    [AvaloniaFact]
+    public void Opening_a_class_diagram_loads_its_definition_and_toolbox()
+    {
+        var map = ClassDiagramProject();
+        var vm = new ModelingDesignViewModel();
+
+        vm.InitData(map, false);
+
+        Assert.Equal("md.map", vm.ID);
+        Assert.Equal("主类图", vm.Caption);
+        Assert.True(vm.IsEnabled);
+        Assert.Same(map, vm.CurrentMapsetModel);
+        // The group taken from the base diagram keeps this diagram's expansion; a group from a
+        // diagram that is not defined is left out.
+        Assert.Equal(new[] { "class", "common" }, vm.ToolBarGroups.Select(o => o.Id));
+        Assert.False(vm.ToolBarGroups.Single(o => o.Id == "common").IsExpanded);
+    }
+
+    [AvaloniaFact]
+    public void A_diagram_without_definition_opens_read_only_with_no_toolbox()
+    {
+        var map = ClassDiagramProject(defineDiagram: false);
+        var vm = new ModelingDesignViewModel();
+
+        vm.InitData(map, true);
+
+        Assert.Equal("主类图", vm.Caption);
+        Assert.False(vm.IsEnabled);
+        Assert.Null(vm.ToolBarGroups);
+    }
+}

@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Avalonia.Headless.XUnit;
+using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.Interface;
+using GARVELIO.MelveRel.UI.ViewModels;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.ResourceService;
+using MelveRel.AppFrame.Interface;
+using MelveRel.DiagramMap.GarleRen.Business;
+using MelveRel.DiagramMap.GarleRen.Element.Relation;
+using Xunit;
+
+namespace GARVELIO.MelveRel.UI.Tests;
+
+public class RelationMapTableAndPartTests
+{
+    private const string ClassSchema = "rt-Class";
+    private const string PropertySchema = "rt-Property";
+
+    /// <summary>
+    /// An open project: package item "pkg" holding classes A, B, C, a link A→B and a link C→A,
+    /// and D (of the map's own schema) linked from A.
+    /// </summary>
+    private static void OpenProject(params DataItem[] extra)
+    {
+        var work = (CurrentService)SingleApp.Instance().CurrentWork;
+        var schemas = new SchemaModelItem();
+        var customizations = new CustomizationMode();
+        foreach (var (id, name) in new[] { (ClassSchema, "Class"), (PropertySchema, "Property") })
+        {
+            schemas.SchemaDatas.Add(new SchemaDataItem { Id = id, Name = name, NameAs = name, Properties = new List<SchemaPropertyItem>() });
+            customizations.Customizations.Add(new CustomizationItem { Id = "c:" + id, Caption = name, CustomizationTarget = new[] { id } });
+        }
+        work.ChangeSchema(schemas);
+        work.ChangeCustomization(customizations);
+        work.ChangeDiagram(new DiagramMode());
+
+        var items = new List<DataItem>
+        {
+            new DataItem { Id = "pkg", Value = "Pkg", OwnerId = "p", SchemaId = "rt-Package" },
+            new DataItem { Id = "A", Value = "A", OwnerId = "pkg", SchemaId = ClassSchema },
+            new DataItem { Id = "B", Value = "B", OwnerId = "pkg", SchemaId = ClassSchema },
+            new DataItem { Id = "C", Value = "C", OwnerId = "pkg", SchemaId = ClassSchema },
+            new DataItem { Id = "D", Value = "D", OwnerId = "pkg", SchemaId = "rt-Map" },
+            new DataItem { Id = "AB", Value = "ab", OwnerId = "pkg", SchemaId = "rt-Dependency", SourceId = "A", TargetId = "B" },
+            new DataItem { Id = "CA", Value = "ca", OwnerId = "pkg", SchemaId = "rt-Dependency", SourceId = "C", TargetId = "A" },
+            new DataItem { Id = "AD", Value = "ad", OwnerId = "pkg", SchemaId = "rt-Dependency", SourceId = "A", TargetId = "D" },
+        };
+        items.AddRange(extra);
+        work.ChangeProject(ProjectFiles.Project("p", items.ToArray()));
+    }
+
+    private static DataItem Item(string id) =>
+        SingleApp.Instance().CurrentWork.ProjectMode.ProjectBusiness.Values.SelectMany(o => o.DataModels.Values).Single(o => o.Id == id);
+
+    private static List<string> RelatedTo(string direction)
+    {
+        var map = new DataItem { Id = "map", Value = "Map", OwnerId = "pkg", SchemaId = "rt-Map" };
+        map.DataProperties.Add(new DataProperty { Id = "map.ctx", OwnerId = "map", SchemaId = "contextElement", Value = "A" });
+        OpenProject(map);
+        var vm = new RelationMapViewModel();
+        vm.InitData(map, false);
+        var relations = new List<RelationLineItem> { new RelationLineItem { Id = "rt-Dependency", Caption = "依赖", Direction = direction } };
+        var range = new[] { "A", "B", "C", "D" }.Select(Item).ToList();
+
+        // LoadDataSource starts every build with an empty legend list.
+        typeof(RelationMapViewModel).GetField("_actualRelationLinePatterns", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .SetValue(vm, new List<RelationLinePattern>());
+        var build = typeof(RelationMapViewModel).GetMethod("GetRelationItem", BindingFlags.Instance | BindingFlags.NonPublic)!;
+        var root = (RelationItem)build.Invoke(vm, new object[] { Item("A"), range, 1, relations, new List<RelationLineItem>(), new List<RelationLineItem>() })!;
+
+        return root.Items.Cast<RelationItem>().Select(o => o.BusinessID).OrderBy(o => o).ToList();
+    }
+
+    [AvaloniaFact]
+    public void A_relation_map_follows_the_links_of_the_context_element_in_the_chosen_direction()
+    {
+        Assert.Equal(new[] { "B" }, RelatedTo("源到目标"));
+        Assert.Equal(new[] { "C" }, RelatedTo("目标到源"));
+        Assert.Equal(new[] { "B", "C" }, RelatedTo("双向"));
+    }
+
+    [AvaloniaFact]
+    public void A_table_lists_the_elements_of_its_row_type_inside_its_scope()
+    {
+        var table = new DataItem { Id = "table", Value = "Table", OwnerId = "pkg", SchemaId = "rt-Table" };
+        table.DataProperties.Add(new DataProperty { Id = "table.scope", OwnerId = "table", SchemaId = "scope", Value = "pkg" });
+        table.DataProperties.Add(new DataProperty { Id = "table.type", OwnerId = "table", SchemaId = "rowElementType", Value = ClassSchema });
+        OpenProject(table);
+        var vm = new TableViewModel();
+        vm.InitData(table, false);
+        var operate = (ITableMatrixOperate)vm;
+        operate.RefreshCondition("scope");
+        operate.RefreshCondition("rowElementType");
+
+        vm.RefreshTableData();
+
+        Assert.Equal(new[] { "A", "B", "C" }, vm.BaseTable.GetAllRows().OrderBy(o => o));
+    }
+
+    [AvaloniaFact]
+    public void The_part_tree_of_a_new_instance_gives_a_multi_valued_part_one_slot_per_value()
+    {
+        var wheels = new DataItem { Id = "wheels", Value = "wheels", OwnerId = "A", SchemaId = "c:" + PropertySchema };
+        wheels.DataProperties.Add(new DataProperty { Id = "wheels.m", OwnerId = "wheels", SchemaId = "multiplicity", Value = "4" });
+        var body = new DataItem { Id = "body", Value = "body", OwnerId = "A", SchemaId = "c:" + PropertySchema };
+        body.DataProperties.Add(new DataProperty { Id = "body.m", OwnerId = "body", SchemaId = "multiplicity", Value = "1" });
+        OpenProject(wheels, body);
+        var vm = new GARVELIO.MelveRel.UI.CreateInstance.ViewModels.UcSelectPartViewModel();
+
+        vm.InitPartsData(Item("A"));
+
+        var nodes = vm.TreeNodeEntitys;
+        var wheelsNode = nodes.Single(o => o.DataId == "wheels");
+        Assert.Equal(new[] { "[1]", "[2]", "[3]", "[4]" }, nodes.Where(o => o.Pid == wheelsNode.Id).Select(o => o.Name));
+        var bodyNode = nodes.Single(o => o.DataId == "body");
+        Assert.DoesNotContain(nodes, o => o.Pid == bodyNode.Id);
+    }
+}
