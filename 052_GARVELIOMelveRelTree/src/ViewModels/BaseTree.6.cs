@@ -85,20 +85,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
         {
             Header = "属性",
             Icon = new Image() { Source = new Bitmap("Images/Assets/属性.png") },
-            Command = ReactiveCommand.Create(() =>
-            {
-                // System nodes open as system files and all others as cloud files.
-                PropertyViewModel.EntityType = entity.NodeType == (int)DatabaseType.System ? ProductTreeEntityType.SystemFile : ProductTreeEntityType.CloudFile;
-                PropertyViewModel.Data = data;
-                // Any property load still running is cancelled before a new one starts, so an
-                // older load cannot fill the panel over the new data.
-                PropertyViewModel.CancellationTokenSource?.Cancel();
-                PropertyViewModel.CancellationTokenSource = new CancellationTokenSource();
-                PropertyViewModel.ReLoadProperty(PropertyViewModel.CancellationTokenSource.Token);
-                PropertyViewModel.DataInfo = $"{data.Name} 属性列表";
-                PropertyViewModel.IsEdit = false;
-                DockViewModel.Instance().ToolViewContainerDoc.ActiveItem = PropertyViewModel;
-            }),
+            Command = ReactiveCommand.Create(() => OpenProperty(data)),
             InputGesture = KeyBindingManager.GetKeyGesture("属性")
         });
         contextMenu.Items.Add(new Separator());
@@ -170,38 +157,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
             IsEnabled = IsEnableBy(entity),
             Header = "重命名",
             Icon = new Image() { Source = new Bitmap("Images/Assets/重命名.png") },
-            Command = ReactiveCommand.Create(() =>
-            {
-                PropertyViewModel.Data = data;
-                PropertyViewModel.Name = data.Name;
-                var header = PropertyViewModel.Columns.First(c => c.Header() == "名称");
-                PropertyViewModel.SelectedColumn = header;
-                PropertyViewModel.IsEdit = true;
-                // The rename is carried out through the property panel's name column; the panel
-                // must already have a column headed "名称", or First throws.
-                PropertyViewModel.PropertyValueEditor1Commit += (s, e) =>
-                {
-                    PropertyViewModel.IsEdit = false;
-                    // The handler clears itself after the first commit, so a later edit does not
-                    // rename this node again.
-                    PropertyViewModel.PropertyValueEditor1Commit = null;
-                    if (e is Row row)
-                    {
-                        // Only the first row of the property list is treated as the name; edits to
-                        // other rows do not rename the node.
-                        if (PropertyViewModel.DataList.IndexOf(row) == 0 && _currentTreeData != null)
-                        {
-                            var currTreeData = _currentTreeData;
-                            if (!string.Equals(currTreeData.Name, row.Value as string))
-                            {
-                                currTreeData.Name = row.Value as string;
-                                _ = ProductTreeServiceProxyer.Instance().ModefyDataNameAsync(currTreeData, default(CancellationToken));
-                            }
-                        }
-                    }
-                };
-
-            }, Observable.Return(IsAllowRename(data))),
+            Command = ReactiveCommand.Create(() => Rename(data), Observable.Return(IsAllowRename(data))),
             InputGesture = KeyBindingManager.GetKeyGesture("重命名")
         });
         contextMenu.Items.Add(new MenuItem()
@@ -244,116 +200,27 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
             Icon = new Image() { Source = new Bitmap("Images/Assets/删除.png") },
             Command = ReactiveCommand.CreateFromTask(async () =>
             {
-
-                var parent = TreeViewModel.Instance().Root.GetParentNode(entity);
-                MTreeNodeEntity? nextOrPreview = null;
-
                 var id = data?.Id;
-                var treeKey = entity.TreeKey;
-
-                var opIndex = -1;
-
-                if (parent != null)
-                {
-                    nextOrPreview = parent.Children.GetNextOrPreviewNode(entity);
-
-                    // Finds the first history step that holds an operation on this id, so the
-                    // deletion can be reconciled with the undo/redo record before the node goes.
-                    var op = id == null ? null : DataOperateProxy.Instance().TransactionCaches.OperationHistory.FirstOrDefault(c => c.Any(d => d.ID == id));
-
-                    if (op != null)
-                    {
-                        var undoOrRedo = op.FirstOrDefault(c => c.ID == id);
-                        // opIndex stays -1 when the id is found in no history step, or when the
-                        // node has no parent; OnEntityDel then always gets false for its last
-                        // argument.
-                        opIndex = DataOperateProxy.Instance().TransactionCaches.OperationHistory.IndexOf(op);
-                        if (undoOrRedo?.State == PersistenceState.Deleted || undoOrRedo?.State == PersistenceState.Modified)
-                        {
-
-                            // Dropping the matching entry leaves that history step one item
-                            // shorter; if it ends up empty, the count check passed to OnEntityDel
-                            // is true.
-                            op.Remove(undoOrRedo);
-                        }
-                    }
-                }
-
 
                 Dictionary<string, List<string>>? dependInfo = null;
                 // A node whose data has no Id cannot be checked for dependents, so the delete
                 // fails here instead of asking the user.
-                if (id != null) dependInfo = CommandServiceProxy.Instance().GetDependentInfo(id, entity.TreeKey);
+                if (id != null) dependInfo = GetDependentInfo(id);
                 else throw new Exception();
 
                 // The user confirms against the list of objects that reference this one; only OK
                 // goes on to delete.
-                var result = delDependMsgBox((data?.Comment ?? "此对象") + "被其他对象引用", delDependHyperLink(dependInfo));
+                var result = await SysMessageBox.Show(delDependHyperLink(dependInfo), (data?.Value ?? "此对象") + "被其他对象引用", SysMessageBoxButtons.OkCancel);
 
-                if (result == MsgBoxResult.OK)
+                if (result == SysDialogResult.OK)
                 {
                     // Cleared before the delete so the property panel does not keep showing the
                     // removed object.
                     CurrentDataProperties = null;
 
-                    if (parent != null)
-                    {
-                        // The neighbour takes over the tree key and source of the removed node
-                        // before it is selected, so the selection stays in the same tree.
-                        if (nextOrPreview != null)
-                        {
-                            nextOrPreview.TreeKey = entity.TreeKey;
-                            nextOrPreview.RootTree = entity.RootTree;
-                            TreeViewModel.Instance().SelectTreeItem(nextOrPreview);
-                        }
-
-                        var selectedNodes = new List<MTreeNodeEntity>
-                        {
-                            entity
-                        };
-
-                        // Each tree source takes its own route: a UDP tree is saved before the
-                        // delete, an MDM tree is only deleted, and the System tree is only
-                        // refreshed.
-                        if (entity.RootTree == TreeSource.UDP)
-                        {
-                            await GlobalContext.ProductTreeService.UdpTreeLoadService._save();
-                            await CommandServiceProxy.Instance().DeleteObject(selectedNodes, false, default(CancellationToken));
-                        }
-                        else if (entity.RootTree == TreeSource.MDM)
-                        {
-                            await CommandServiceProxy.Instance().DeleteObject(selectedNodes, false, default(CancellationToken));
-                        }
-                        else if (entity.RootTree == TreeSource.System)
-                        {
-                            await GlobalContext.ProductTreeService.ModelTreeService?.refresh();
-                        }
-
-                        //操作实例删除日志
-                        var packageId = data.OwnerId;
-                        var packageItem = SingleApp.Instance().CurrentWork.DataOperate.QueryObject(packageId);
-                        // A revision is recorded on the owning package only when it is a Package
-                        // and has no pending changes, so a package that is already being edited is
-                        // not committed halfway.
-                        if (packageItem != null && packageItem.SchemaId.IsChildClass("Package") && packageItem.State == PersistenceState.Unchanged)
-                        {
-                            await SingleApp.Instance().CurrentWork.DataOperate.InvokeAddRevision(packageItem, default(CancellationToken));
-                            await SingleApp.Instance().CurrentWork.DataOperate.Commit(default(CancellationToken));
-                        }
-                        //操作删除日志
-                        if (DataStorageService.Instance().ProjectMode == ProjectMode.ModelHistory
-                            && data is BaseNode node && node is IncrementalItem incrementalItem)
-                        {
-                            //删除自身
-                            await SingleApp.Instance().CurrentWork.DataOperate.InvokeAddRevision(incrementalItem, default(CancellationToken));
-                            await SingleApp.Instance().CurrentWork.DataOperate.Commit(default(CancellationToken));
-                        }
-
-                        // The last argument tells whether the matching history step became empty
-                        // once this node's entry was taken out.
-                        await CommandManager.Instance().OnEntityDel(treeKey, id ?? string.Empty,
-                            opIndex != -1 && DataOperateProxy.Instance().TransactionCaches.OperationHistory[opIndex].Count == 0);
-                    }
+                    // The tree's delete selects the neighbour of the removed node, runs in one
+                    // transaction command set and asks before removing a referenced project.
+                    await disBindContaineredRelation(entity, data);
                 }
             })
         };
@@ -472,86 +339,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
             Header = "删除",
             IsEnabled = IsEnableBy(entities[0]),
             Icon = new Image() { Source = new Bitmap("Images/Assets/删除.png") },
-            Command = ReactiveCommand.Create(async () =>
-            {
-                // This first pass only decides whether any node may be deleted; no work runs when
-                // none may.
-                var delList = new List<DataItem>();
-                foreach (var i in entities)
-                {
-                    if(IsAllowDelete(i))
-                    {
-                        var item = i.TransfromDataItem();
-                        if (item != null)
-                        {
-                            delList.Add(item);
-                        }
-                    }
-                }
-                if (delList.Count > 0)
-                {
-                    await ProgressService.Instance().RunWithLoadingAsync("正在删除数据，请稍等...", async () =>
-                    {
-                        foreach (var i in entities)
-                        {
-                            if (IsAllowDelete(i))
-                            {
-                                var del = i.TransfromDataItem();
-
-                                var parent = TreeViewModel.Instance().Root.GetParentNode(i);
-                                if (parent != null)
-                                {
-                                    var next = parent.Children.GetNextOrPreviewNode(i);
-                                    if (next != null)
-                                    {
-                                        next.TreeKey = i.TreeKey;
-                                        next.RootTree = i.RootTree;
-                                        TreeViewModel.Instance().SelectTreeItem(next);
-                                    }
-                                }
-                                if (i.RootTree == TreeSource.UDP)
-                                {
-                                    await GlobalContext.ProductTreeService.UdpTreeLoadService._save();
-                                }
-                                else if (i.RootTree == TreeSource.MDM)
-                                {
-                                }
-                                else if (i.RootTree == TreeSource.System)
-                                {
-                                    await GlobalContext.ProductTreeService.ModelTreeService?.refresh();
-                                }
-
-                                //操作实例删除日志
-                                if (del is IncrementalItem iItem)
-                                {
-                                    var packageId = iItem.OwnerId;
-                                    var packageItem = SingleApp.Instance().CurrentWork.DataOperate.QueryObject(packageId);
-                                    // Unlike the single-node delete, a revision is recorded here
-                                    // only when the owner is a Coupling with no pending changes.
-                                    if (packageItem is not null && packageItem.SchemaId.IsChildClass("Coupling") && packageItem.State == PersistenceState.Unchanged)
-                                    {
-                                        await SingleApp.Instance().CurrentWork.DataOperate.InvokeAddRevision(packageItem, default(CancellationToken));
-                                        await SingleApp.Instance().CurrentWork.DataOperate.Commit(default(CancellationToken));
-                                    }
-                                }
-                                //操作删除日志
-                                if (DataStorageService.Instance().ProjectMode == ProjectMode.ModelHistory
-                                    && del is BaseNode node && node is IncrementalItem incrementalItem)
-                                {
-                                    //删除自身
-                                    await SingleApp.Instance().CurrentWork.DataOperate.InvokeAddRevision(incrementalItem, default(CancellationToken));
-                                    await SingleApp.Instance().CurrentWork.DataOperate.Commit(default(CancellationToken));
-                                }
-
-
-                                // The whole selection is passed on every pass of the loop, not
-                                // just the current node.
-                                await CommandServiceProxy.Instance().DeleteObject(entities);
-                            }
-                        }
-                    });
-                }
-            }),
+            Command = ReactiveCommand.CreateFromTask(() => BatchDelData(entities)),
             InputGesture = KeyBindingManager.GetKeyGesture("删除")
         };
 
