@@ -3,7 +3,9 @@ using System.Linq;
 using Avalonia.Headless.XUnit;
 using GARVELIO.MelveRel.UI.DiagramModeling;
 using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
+using MelveRel.DiagramMap.Core.Common;
 using Xunit;
 
 namespace GARVELIO.MelveRel.UI.Tests;
@@ -53,6 +55,21 @@ public class ModelingDesignTests
         // diagram that is not defined is left out.
         Assert.Equal(new[] { "class", "common" }, vm.ToolBarGroups.Select(o => o.Id));
         Assert.False(vm.ToolBarGroups.Single(o => o.Id == "common").IsExpanded);
+    }
+
+    [AvaloniaFact]
+    public void The_view_opens_the_diagram_on_its_canvas()
+    {
+        var map = ClassDiagramProject();
+        var vm = new ModelingDesignViewModel();
+        vm.InitData(map, false);
+        var view = new GARVELIO.MelveRel.UI.Views.ModelingDesignView { DataContext = vm };
+
+        view.InitUI();
+
+        Assert.NotNull(vm.CurrentCanvas);
+        Assert.Equal("md.map", vm.CurrentCanvas.DiagramID);
+        Assert.Equal(PermissionType.Normal, vm.CurrentCanvas.PermissionType);
     }
 
     [AvaloniaFact]

@@ -504,6 +504,14 @@ namespace MelveRel.DiagramMap.Core.Common
         DefinationProperties = 65536,
         Extend = 131072,
         IsLabelDetail = 262144,
+
+        // Named by the parts that use them.
+        UmlTerShaLab = 524288,
+        TerShaLab = 1048576,
+        Annotation = 2097152,
+        TtSm35ConnectionBetween = 4194304,
+        Label = 8388608,
+        Attach = 16777216,
     }
 
     /// <summary>

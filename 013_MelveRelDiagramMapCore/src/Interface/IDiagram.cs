@@ -713,6 +713,15 @@ namespace MelveRel.DiagramMap.Core.Interface
         /// </summary>
         SimulationInfo SimInfo { get; set; }
         /// <summary>
+        /// 模型的格式类型与模型类型(由业务写入)
+        /// </summary>
+        int ModelFormatType { get; set; }
+        string ModelType { get; set; }
+        /// <summary>
+        /// 图元在层次(左右层)中的相邻图元
+        /// </summary>
+        ElementRelationShip RelationShip { get; }
+        /// <summary>
         /// 指示当前对象tips是否可见
         /// </summary>
         bool ToolTipVisible

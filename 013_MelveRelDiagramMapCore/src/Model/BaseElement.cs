@@ -245,6 +245,9 @@ namespace MelveRel.DiagramMap.Core.Model
         /// 是否显示工具按钮
         /// </summary>
         public bool ToolTipVisible { get; set; } = true;
+        public int ModelFormatType { get; set; }
+        public string ModelType { get; set; }
+        public ElementRelationShip RelationShip { get; } = new ElementRelationShip();
 
         /// <summary>
         /// 所属图形

@@ -515,10 +515,10 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
             RecursionVirtualConfig(o, colNodes);
         });
 
-        // The relation array is passed on as it is here, after the line items are cleared on the
-        // UI thread.
+        // The relations are filled after the line items are cleared on the UI thread.
         DataRelation[] dataRelations = null;
         Dispatcher.UIThread.Invoke(ClearRelationLineItem);
+        dataRelations = GetDataRelations(rowNodes, colNodes);
 
         FilterByShowType(dataRelations, rowNodes, colNodes);
 
@@ -549,6 +549,8 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
 
         Dispatcher.UIThread.Invoke(() =>
         {
+            MelveRelMatrix.AddMatrixTreeNode(rowTreeList.ToArray(), colTreeList.ToArray());
+            MelveRelMatrix.AddDataRelation(dataRelations);
         });
     }
     private System.Collections.Generic.List<GARVELIO.MelveRel.CommonClass.RelationLineItem> GetRelationLineItemsByTagData()
@@ -724,7 +726,7 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
                 if (item != null && !ExtendMethodService.IsNotDisplayNode(item))
                 {
                     //判断各包文档类型有没有选中的情况
-                    if (types.FirstOrDefault(o => o.Equals(((DataProperty)item).DataType)) != null)
+                    if (types.FirstOrDefault(o => o.Equals(((DataProperty)item).SchemaId)) != null)
                     {
                         // A new entity is built from t rather than adding t itself.
                         datas.Add(new MTreeNodeEntity(t));
@@ -737,6 +739,23 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
             }
         }
         return datas;
+
+        // 范围节点下属的元素：类型匹配的加入（isIncludeSubtype 时含子类型），逐层向下
+        void GetDatasInNodePath(string ownerId)
+        {
+            foreach (MTreeNodeEntity sub in treeNodeEntities.FindAll(o => o.OwnerId == ownerId))
+            {
+                if (dataIds.Contains(sub.DataId)) continue;
+                DataItem subItem = ExtendMethodService.TransfromDataItem(sub);
+                if (subItem == null || ExtendMethodService.IsNotDisplayNode(subItem)) continue;
+                dataIds.Add(sub.DataId);
+                if (types.Contains(subItem.SchemaId) || (isIncludeSubtype && types.Any(o => global::MelveRel.AppFrame.Core.Extends.CustomizationExtend.IsGeneralizationFrom(subItem.SchemaId, o, true, false))))
+                {
+                    datas.Add(new MTreeNodeEntity(sub));
+                }
+                GetDatasInNodePath(sub.DataId);
+            }
+        }
     }
     #endregion
 }

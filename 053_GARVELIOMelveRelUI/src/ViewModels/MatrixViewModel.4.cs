@@ -5,6 +5,7 @@ using MelveRel.AppFrame.UI.ViewModels;
 using MelveRel.AppFrame.UI.Views;
 using MelveRel.Controls.Matrix.Common;
 using MelveRel.Controls.Matrix.Models;
+using DataRelation = MelveRel.Controls.Matrix.Models.DataRelation;
 using MelveRel.Controls.Matrix.Views;
 using MelveRel.Modelib.Common;
 using Avalonia;
@@ -423,11 +424,11 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
             // keeps every selected relation unfiltered.
             if (direction == 0)
             {
-                datarelations = datarelations.Where(o => o.ColId == rowNode.ID && o.RowId == colNode.ID).ToArray();
+                datarelations = datarelations.Where(o => o.SrcID == rowNode.ID && o.TrgID == colNode.ID).ToArray();
             }
             else if (direction == 1)
             {
-                datarelations = datarelations.Where(o => o.ColId == colNode.ID && o.RowId == rowNode.ID).ToArray();
+                datarelations = datarelations.Where(o => o.SrcID == colNode.ID && o.TrgID == rowNode.ID).ToArray();
             }
             DataRelation[] relations = new DataRelation[] { };
             if (datarelations != null && datarelations.Length > 0)
@@ -449,7 +450,7 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
             {
 
                 var item = buttonItems.Item1.Concat(buttonItems.Item2).FirstOrDefault();
-                var line = relationItems.Find(o => o.ButtonBarTag == item.Tag as string);
+                var line = relationItems.Find(o => o.Id == item.Tag as string);
                 //没有关系  创建
                 if (relations != null && relations.Length == 0)
                 {

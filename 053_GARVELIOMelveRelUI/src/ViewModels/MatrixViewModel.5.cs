@@ -166,16 +166,16 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             // only the delete section. Navigation appears only with "0".
             if (popupType == "0" || popupType == "1")
             {
-                AddMenuItems(tuple.Item1, "创建关系(从行到列)");
-                AddMenuItems(tuple.Item2, "创建关系(从列到行)");
+                AddLoadRelationContextMenu(tuple.Item1, "创建关系(从行到列)");
+                AddLoadRelationContextMenu(tuple.Item2, "创建关系(从列到行)");
             }
             if (popupType == "0" || popupType == "2")
             {
-                AddMenuItems(tuple.Item3, "删除关系");
+                AddLoadRelationContextMenu(tuple.Item3, "删除关系");
             }
             if (popupType == "0")
             {
-                AddNavigateMenuItems(tuple.Item4);
+                AddLoadNavigationContextMenu(tuple.Item4);
             }
             return contextMenu;
         }
@@ -209,11 +209,11 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             // source is the column item are kept. Any other value keeps them all.
             if (direction == 0)
             {
-                selectedRelations = selectedRelations.Where(o => o.TargetID == colDataItem.Id).ToArray();
+                selectedRelations = selectedRelations.Where(o => o.TrgID == colDataItem.Id).ToArray();
             }
             else if (direction == 1)
             {
-                selectedRelations = selectedRelations.Where(o => o.SourceID == colDataItem.Id).ToArray();
+                selectedRelations = selectedRelations.Where(o => o.SrcID == colDataItem.Id).ToArray();
             }
             // With no eligible relation types, all four lists come back empty and no navigation
             // items are built either.
@@ -251,6 +251,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                         createMenuItem = new MenuItem()
                         {
                             Header = "创建" + relation.Caption,
+                            Tag = relation.Id,
                             Command = ReactiveCommand.Create(() => OnCreateRelation(relation, rowDataItem.Id, colDataItem.Id))
                         };
                     }
@@ -266,6 +267,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                         createMenuItem = new MenuItem()
                         {
                             Header = "创建" + relation.Caption,
+                            Tag = relation.Id,
                             Command = ReactiveCommand.Create(() => OnCreateRelation(relation, colDataItem.Id, rowDataItem.Id))
                         };
                     }
@@ -304,7 +306,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                     {
                         return;
                     }
-                    var pRowDataItem = DataExtends.GetDataItem(SingleApp.Instance().CurrentWork, rowNode.PID);
+                    DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, rowNode.PID, out DataItem pRowDataItem);
                     DataItem pColDataItem;
                     // When both headers share a parent, the lookup is reused instead of fetching
                     // the same item twice.
@@ -314,7 +316,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                     }
                     else
                     {
-                        pColDataItem = DataExtends.GetDataItem(SingleApp.Instance().CurrentWork, colNode.PID);
+                        DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, colNode.PID, out pColDataItem);
                     }
                     // The row's parent collection takes priority. The column's parent is only
                     // offered when the row's parent is not an enumerable collection, so at most
@@ -323,21 +325,21 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                     {
                         MenuItem navigateMenuItem = new MenuItem()
                         {
-                            Header = "导航至" + pRowDataItem.GetCaption(),
+                            Header = "导航至" + pRowDataItem.GetCaptionOfNode(),
                             Command = ReactiveCommand.Create(() =>
                             {
                                 ProductTreeServiceProxyer.Instance().FixPositionTreeNode(pRowDataItem.Id);
-                                GlobalInterfaceController.Instance().MainViewOperate.UpdateMatrixView(pRowDataItem);
+                                GlobalInterfaceController.Instance().MainViewOperate.OpenForm(pRowDataItem);
                             })
                         };
                         lstNavigate.Add(navigateMenuItem);
                         MenuItem navigateMenuItem1 = new MenuItem()
                         {
-                            Header = "导航至" + colDataItem.GetCaption(),
+                            Header = "导航至" + colDataItem.GetCaptionOfNode(),
                             Command = ReactiveCommand.Create(() =>
                             {
                                 ProductTreeServiceProxyer.Instance().FixPositionTreeNode(colDataItem.Id);
-                                GlobalInterfaceController.Instance().MainViewOperate.UpdateMatrixView(colDataItem);
+                                GlobalInterfaceController.Instance().MainViewOperate.OpenForm(colDataItem);
                             })
                         };
                         lstNavigate.Add(navigateMenuItem1);
@@ -348,21 +350,21 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                         {
                             MenuItem navigateMenuItem = new MenuItem()
                             {
-                                Header = "导航至" + pColDataItem.GetCaption(),
+                                Header = "导航至" + pColDataItem.GetCaptionOfNode(),
                                 Command = ReactiveCommand.Create(() =>
                                 {
                                     ProductTreeServiceProxyer.Instance().FixPositionTreeNode(pColDataItem.Id);
-                                    GlobalInterfaceController.Instance().MainViewOperate.UpdateMatrixView(pColDataItem);
+                                    GlobalInterfaceController.Instance().MainViewOperate.OpenForm(pColDataItem);
                                 })
                             };
                             lstNavigate.Add(navigateMenuItem);
                             MenuItem navigateMenuItem1 = new MenuItem()
                             {
-                                Header = "导航至" + rowDataItem.GetCaption(),
+                                Header = "导航至" + rowDataItem.GetCaptionOfNode(),
                                 Command = ReactiveCommand.Create(() =>
                                 {
                                     ProductTreeServiceProxyer.Instance().FixPositionTreeNode(rowDataItem.Id);
-                                    GlobalInterfaceController.Instance().MainViewOperate.UpdateMatrixView(rowDataItem);
+                                    GlobalInterfaceController.Instance().MainViewOperate.OpenForm(rowDataItem);
                                 })
                             };
                             lstNavigate.Add(navigateMenuItem1);

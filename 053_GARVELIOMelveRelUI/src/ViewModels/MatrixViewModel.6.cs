@@ -3,6 +3,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.Controls.Matrix.Models;
+using DataRelation = MelveRel.Controls.Matrix.Models.DataRelation;
 using GARVELIO.MelveRel.Command.BusinessDataCommand;
 using GARVELIO.MelveRel.Command.WholeCommand;
 using Newtonsoft.Json;

@@ -403,14 +403,14 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
     private void SetRecordData()
     {
         removeItemsCol.Clear();
-        if (this.TryGetDataProperty(MainData, "removeColumnElement", out DataProperty dt) && !string.IsNullOrEmpty(dt.Value))
+        if (ExtendMethodService.TryGetDataProperty(MainData, "removeColumnElement", out DataProperty dt) && !string.IsNullOrEmpty(dt.Value))
         {
             var tmpStrList = dt.Value.ToListBySplit(';');
             removeItemsCol.AddRange(tmpStrList);
         }
 
         removeItemsRow.Clear();
-        if (this.TryGetDataProperty(MainData, "removeRowElement", out dt) && !string.IsNullOrEmpty(dt.Value))
+        if (ExtendMethodService.TryGetDataProperty(MainData, "removeRowElement", out dt) && !string.IsNullOrEmpty(dt.Value))
         {
             var tmpStrList = dt.Value.ToListBySplit(';');
             removeItemsRow.AddRange(tmpStrList);
@@ -423,7 +423,7 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
         try
         {
             orderCol.Clear();
-            if (this.TryGetDataProperty(MainData, "columnCustomOrder", out dt))
+            if (ExtendMethodService.TryGetDataProperty(MainData, "columnCustomOrder", out dt))
             {
                 // The property value is read without an empty check, so an empty value reaches the
                 // deserializer.
@@ -435,7 +435,7 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
             }
 
             orderRow.Clear();
-            if (this.TryGetDataProperty(MainData, "rowCustomOrder", out dt))
+            if (ExtendMethodService.TryGetDataProperty(MainData, "rowCustomOrder", out dt))
             {
                 orderRow = JsonConvert.DeserializeObject(dt.Value.ToString(), typeof(Dictionary<string, List<string>>)) as Dictionary<string, List<string>>;
                 if (orderRow == null)
@@ -451,14 +451,14 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
         #endregion
 
         collegeItemsCol.Clear();
-        if (this.TryGetDataProperty(MainData, "columnCollapsedNodes", out dt) && !string.IsNullOrEmpty(dt.Value))
+        if (ExtendMethodService.TryGetDataProperty(MainData, "columnCollapsedNodes", out dt) && !string.IsNullOrEmpty(dt.Value))
         {
             var tmpStrList = dt.Value.ToListBySplit(';');
             collegeItemsCol.AddRange(tmpStrList);
         }
 
         collegeItemsRow.Clear();
-        if (this.TryGetDataProperty(MainData, "rowCollapsedNodes", out dt) && !string.IsNullOrEmpty(dt.Value))
+        if (ExtendMethodService.TryGetDataProperty(MainData, "rowCollapsedNodes", out dt) && !string.IsNullOrEmpty(dt.Value))
         {
             var tmpStrList = dt.Value.ToListBySplit(';');
             collegeItemsRow.AddRange(tmpStrList);
@@ -467,7 +467,7 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
 
     private void SetBtnRowRangeData()
     {
-        if (this.TryGetDataProperty(MainData, "rowScope", out DataProperty dataProperty) && !string.IsNullOrEmpty(dataProperty.Value))
+        if (ExtendMethodService.TryGetDataProperty(MainData, "rowScope", out DataProperty dataProperty) && !string.IsNullOrEmpty(dataProperty.Value))
         {
             GetRangeData(dataProperty.Value.ToString(), out string rangeIds, out string displayText);
             RowRange = displayText;
@@ -535,7 +535,7 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
 
     private void SetBtnColRangeData()
     {
-        if (this.TryGetDataProperty(MainData, "columnScope", out DataProperty dataProperty) && !string.IsNullOrEmpty(dataProperty.Value))
+        if (ExtendMethodService.TryGetDataProperty(MainData, "columnScope", out DataProperty dataProperty) && !string.IsNullOrEmpty(dataProperty.Value))
         {
             GetRangeData(dataProperty.Value.ToString(), out string rangeIds, out string displayText);
             ColRange = displayText;
@@ -550,7 +550,7 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
 
     private void SetBtnRowElemenTypeData()
     {
-        if (this.TryGetDataProperty(MainData, "rowElementType", out DataProperty dataProperty) && !string.IsNullOrEmpty(dataProperty.Value))
+        if (ExtendMethodService.TryGetDataProperty(MainData, "rowElementType", out DataProperty dataProperty) && !string.IsNullOrEmpty(dataProperty.Value))
         {
             var tmpStrList = dataProperty.Value.ToListBySplit(';');
 
@@ -587,7 +587,7 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
 
     private void SetBtnColElementTypeData()
     {
-        if (this.TryGetDataProperty(MainData, "columnElementType", out DataProperty dataProperty) && !string.IsNullOrEmpty(dataProperty.Value))
+        if (ExtendMethodService.TryGetDataProperty(MainData, "columnElementType", out DataProperty dataProperty) && !string.IsNullOrEmpty(dataProperty.Value))
         {
             var tmpStrList = dataProperty.Value.ToListBySplit(';');
 
@@ -622,7 +622,7 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
     private void SetBtnRelationData()
     {
 
-        if (this.TryGetDataProperty(MainData, "dependencyCriteria", out DataProperty dataProperty) && !string.IsNullOrEmpty(dataProperty.Value))
+        if (ExtendMethodService.TryGetDataProperty(MainData, "dependencyCriteria", out DataProperty dataProperty) && !string.IsNullOrEmpty(dataProperty.Value))
         {
             var strTexts = new List<string>();
             List<RelationLineItem> legendItems = new List<RelationLineItem>();
