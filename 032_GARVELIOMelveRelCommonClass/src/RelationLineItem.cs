@@ -11,7 +11,7 @@ namespace GARVELIO.MelveRel.CommonClass
  /// colour, width, dash style and style name raise change notifications; Id, the schema fields,
  /// Group and the rest are plain properties.
  /// </summary>
- public class RelationLineItem : ReactiveObject
+ public partial class RelationLineItem : ReactiveObject
     {
         private string _Caption;
         private string _Direction;

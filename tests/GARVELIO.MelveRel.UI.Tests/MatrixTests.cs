@@ -1,9 +1,13 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.UI.Presentation.ViewModels;
 using GARVELIO.MelveRel.UI.ViewModels;
 using GARVELIO.MelveRel.UI.Views;
 using MelveRel.AppFrame.Core;
@@ -23,14 +27,30 @@ public class MatrixTests
     /// An open project: package "pkg" with classes A, B, C and a dependency A→B; the matrix takes
     /// classes in "pkg" as rows and columns and the dependency as its criterion.
     /// </summary>
-    private static (MatrixViewModel Vm, MatrixView View) OpenMatrix(int showType = -1, int direction = -1)
+    private static DataItem OpenProject()
     {
+        // The node order (Configer/default.nog) that the row and column sort reads; empty here.
+        var order = (NodeOrderFileResourceService)SingleApp.Instance().ResourceManager.NodeOrderFileResourceService;
+        Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "Configer"));
+        order.WriteTo(new OrderMode { NodeOrderModes = new List<NodeOrderMode>() }, Path.Combine(AppContext.BaseDirectory, "Configer", "default.nog"));
+        order.InitalizeService();
+
         var work = (CurrentService)SingleApp.Instance().CurrentWork;
         var schemas = new SchemaModelItem();
         schemas.SchemaDatas.Add(new SchemaDataItem { Id = ClassSchema, Name = "Class", NameAs = "Class", Properties = new List<SchemaPropertyItem>() });
+        // The matrix's own type: a diagram whose custom diagram is a matrix.
+        schemas.SchemaDatas.Add(new SchemaDataItem { Id = "mx-Diagram", Name = "Diagram", NameAs = "Diagram", Properties = new List<SchemaPropertyItem>() });
+        schemas.SchemaDatas.Add(new SchemaDataItem { Id = "mx-MatrixMeta", Name = "Matrix", NameAs = "Matrix", Origin = (int)SchemaOrigin.Standard, Properties = new List<SchemaPropertyItem>() });
         work.ChangeSchema(schemas);
-        work.ChangeCustomization(new CustomizationMode());
-        work.ChangeDiagram(new DiagramMode());
+        var customizations = new CustomizationMode();
+        customizations.Customizations.Add(new CustomizationItem { Id = "mx-Matrix", Caption = "Matrix", CustomizationTarget = new[] { "mx-MatrixMeta" } });
+        work.ChangeCustomization(customizations);
+        var diagrams = new DiagramMode();
+        diagrams.DiagramItems.Add(new DiagramMatrix { Id = "mx-Matrix", MetaType = "DiagramMatrix" });
+        work.ChangeDiagram(diagrams);
+        var generalizations = (Dictionary<string, HashSet<string>>)typeof(CurrentService)
+            .GetProperty("GeneralizationRelations", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(work)!;
+        generalizations["mx-MatrixMeta"] = new HashSet<string> { "mx-MatrixMeta", "mx-Diagram" };
 
         var criteria = new List<RelationLineItem> { new RelationLineItem { Id = "mx-Dependency", Caption = "依赖", Direction = "源到目标", ClassicName = "关系", IsApply = true } };
         var matrix = new DataItem { Id = "matrix", Value = "Matrix", OwnerId = "pkg", SchemaId = "mx-Matrix" };
@@ -45,8 +65,15 @@ public class MatrixTests
             new DataItem { Id = "C", Value = "C", OwnerId = "pkg", SchemaId = ClassSchema },
             new DataItem { Id = "AB", Value = "ab", OwnerId = "pkg", SchemaId = "mx-Dependency", SourceId = "A", TargetId = "B" },
             matrix));
+        // 程序载入时建立的图标表
+        GARVELIO.MelveRel.DataService.ImageProvider.Instance().InitData();
+        return matrix;
+    }
 
-        var vm = new MatrixViewModel { SelectShowTypeIndex = showType, SelectDirectionIndex = direction };
+    private static (MatrixViewModel Vm, MatrixView View) OpenMatrix()
+    {
+        var matrix = OpenProject();
+        var vm = new MatrixViewModel();
         vm.InitData(matrix, false);
         var view = new MatrixView { DataContext = vm };
         var window = new Window { Content = view, Width = 800, Height = 600 };
@@ -78,10 +105,32 @@ public class MatrixTests
     [AvaloniaFact]
     public void Showing_only_the_specified_endpoints_keeps_the_sources_as_rows_and_the_targets_as_columns()
     {
-        // Show type 1 = only the specified endpoints; direction 0 = row to column.
-        var (vm, _) = OpenMatrix(showType: 1, direction: 0);
+        var (vm, _) = OpenMatrix();
+        // Show type 1 = only the specified endpoints; direction 0 = row to column; then the refresh
+        // that a changed matrix setting triggers.
+        vm.SelectShowTypeIndex = 1;
+        vm.SelectDirectionIndex = 0;
+        ((GARVELIO.MelveRel.Interface.ITableMatrixOperate)vm).RefreshDatas();
+        Dispatcher.UIThread.RunJobs();
 
         Assert.Equal(new[] { "A" }, Ids(vm.MelveRelMatrix.GetVerNodes()));
         Assert.Equal(new[] { "B" }, Ids(vm.MelveRelMatrix.GetHorNodes()));
+    }
+
+    [AvaloniaFact]
+    public void Presenting_a_matrix_opens_it_without_its_header_and_toolbar()
+    {
+        var matrix = OpenProject();
+        var vm = new PresentationViewModel();
+        var window = new PresentationView(vm);
+        window.Show();
+
+        vm.InitData(matrix);
+        Dispatcher.UIThread.RunJobs();
+
+        var shown = Assert.IsType<MatrixViewModel>(Assert.Single(vm.TabContainer.FindAllBaseChildForm()));
+        Assert.Equal("Matrix", shown.Caption);
+        Assert.False(shown.IsVisibleHead);
+        Assert.False(shown.IsVisibleToolBar);
     }
 }

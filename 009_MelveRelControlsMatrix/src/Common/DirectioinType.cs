@@ -18,9 +18,9 @@ namespace MelveRel.Controls.Matrix.Common
         /// </summary>
         Both,
 
-        // Named by the parts that use them.
-        col_to_row = 3,
-        Double = 4,
-        row_to_col = 5
+        // Other names of the three directions above, used by the parts that use them.
+        col_to_row = ColtoRow,
+        Double = Both,
+        row_to_col = RowToCol
     }
 }

@@ -126,6 +126,7 @@ public class PresentationViewModel : ViewModelBase, IPresentationOperate
             var child = (T)TabContainer.CreateNew(typeof(T));
             if (child != null)
             {
+                if (child is ITableMatrixOperate tableMatrix) tableMatrix.IsPresentation = true;
                 SetPresentationAdditionalInformation(child, strOrder);
                 child.InitData(dataItem, GARVELIO.MelveRel.DataService.DataReadOnlyService.IsReadOnlyBy(dataItem.Id));
                 SetVisibleArea(child);
