@@ -950,5 +950,19 @@ namespace MelveRel.AppFrame.Core.Extends
             return false;
         }
         #endregion
+
+        #region 固定Id（值与在用的单选视图模型所比较的相同）
+
+        /// <summary>工程根的OwnerId</summary>
+        public static string ProjectLevelId => AppConsts.ProjectKind;
+        /// <summary>SysML库资源的Key</summary>
+        public static string SysMLLibraryId => "bc901283-8ccb-478f-9f47-e2717f93b7f2";
+        public static string DataLibraryId => "4faa68f0-e1bc-d6af-150a-13ac95171309";
+        public static string ValuePackageId => "ec7594f4-5441-c9d0-9f71-a305c0ba275c";
+        public static string DataTypeLibraryId => "991a286f-3462-5d5c-400c-218e7883355f";
+        public static string EnumerationLibraryId => "27e738ab-0776-19a3-8377-1049e3132697";
+        public static string UpdateableContainerId => "abe1798f-1634-2449-db2e-1a9237efa33d";
+
+        #endregion
     }
 }

@@ -667,7 +667,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                                     rootNode.SubNodes.Insert(0, item);
                                     // A top node carries over its placeholder child so it can
                                     // still be expanded lazily.
-                                    var emptyItem = lstTemp.Find(o => o.Pid == item.Id && o.KindID == TreeNodeStyles.EmptyNode);
+                                    var emptyItem = lstTemp.Find(o => o.Pid == item.Id && o.KindID == AppConsts.EmptyKind);
                                     if (emptyItem != null)
                                     {
                                         item.SubNodes.Add(emptyItem);
@@ -1365,8 +1365,8 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                 //从全部设计设施中找到子节点
                 List<MTreeNodeEntity> temp = new List<MTreeNodeEntity>();
                 // Children are looked up among auxiliary entries only, and only for nodes whose
-                // DuplicateState is Not. Otherwise nothing is added.
-                if (entity.DuplicateState == DuplicateState.Not)
+                // DuplicateState is ORIGINAL. Otherwise nothing is added.
+                if (entity.DuplicateState == ReferenceNodeState.ORIGINAL)
                 {
                     temp = resourceAllEntites.FindAll(o => o.OwnerId == entity.DataId);
                 }
