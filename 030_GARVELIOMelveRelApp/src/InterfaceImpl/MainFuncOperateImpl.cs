@@ -614,7 +614,7 @@ namespace GARVELIO.MelveRel.App.InterfaceImpl
                         GlobalInterfaceController.Instance().MainViewOperate.ResetBinding(false);
                         // Setting the status to Check_In means the Project_Modify checks no longer
                         // prompt for this project.
-                        SingleApp.Instance().CurrentWork?.ProjectMode?.ProjectService.Status = ProjectStatus.Project_Check_In;//设置关闭工程默认未修改
+                        if (SingleApp.Instance().CurrentWork?.ProjectMode != null) SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Status = ProjectStatus.Project_Check_In;//设置关闭工程默认未修改
                         WholeCommandService.Instance().Dispose();
                         return UrsaMessageBoxResult.Yes;
                     // No still keeps a team project's changes locally and gives up its permission.
@@ -639,7 +639,7 @@ namespace GARVELIO.MelveRel.App.InterfaceImpl
                         }
                         DataStorageService.Instance().CloseProject();
                         ProductTreeServiceProxyer.Instance().ClearTreeNode();
-                        SingleApp.Instance().CurrentWork?.ProjectMode?.ProjectService.Status = ProjectStatus.Project_Check_In;//设置关闭工程默认未修改
+                        if (SingleApp.Instance().CurrentWork?.ProjectMode != null) SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Status = ProjectStatus.Project_Check_In;//设置关闭工程默认未修改
                         WholeCommandService.Instance().Dispose();
                         return UrsaMessageBoxResult.No;
                     case UrsaMessageBoxResult.Cancel:
@@ -770,7 +770,7 @@ namespace GARVELIO.MelveRel.App.InterfaceImpl
             }
             DataStorageService.Instance().CloseProject();
             ProductTreeServiceProxyer.Instance().ClearTreeNode();
-            SingleApp.Instance().CurrentWork?.ProjectMode?.ProjectService.Status = ProjectStatus.Project_Check_In;//设置关闭工程默认未修改
+            if (SingleApp.Instance().CurrentWork?.ProjectMode != null) SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Status = ProjectStatus.Project_Check_In;//设置关闭工程默认未修改
             WholeCommandService.Instance().Dispose();
         }
         private void GiveUpProject()
@@ -791,7 +791,7 @@ namespace GARVELIO.MelveRel.App.InterfaceImpl
             }
             DataStorageService.Instance().CloseProject();
             ProductTreeServiceProxyer.Instance().ClearTreeNode();
-            SingleApp.Instance().CurrentWork?.ProjectMode?.ProjectService.Status = ProjectStatus.Project_Check_In;//设置关闭工程默认未修改
+            if (SingleApp.Instance().CurrentWork?.ProjectMode != null) SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Status = ProjectStatus.Project_Check_In;//设置关闭工程默认未修改
             WholeCommandService.Instance().Dispose();
         }
         #endregion

@@ -1,0 +1,543 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reactive;
+using System.Threading.Tasks;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Media;
+using Avalonia.Platform.Storage;
+using Avalonia.Threading;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Interface;
+using MelveRel.AppFrame.UI;
+using MelveRel.AppFrame.UI.Interface;
+using MelveRel.AppFrame.UI.UniDock;
+using MelveRel.DiagramMap.Core.Views;
+using MelveRel.Sim.UI.ViewModels;
+using MelveRel.Sim.UI.Views;
+using ReactiveUI;
+using Serilog;
+using GARVELIO.MelveRel.App.InterfaceImpl;
+using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.ConfigurationCache;
+using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.Interface;
+using GARVELIO.MelveRel.Matlab;
+using GARVELIO.MelveRel.OpenModelica;
+using GARVELIO.MelveRel.Reqif;
+using GARVELIO.MelveRel.UI.DiagramModeling;
+using GARVELIO.MelveRel.UI.GanttChart.ViewModels;
+using GARVELIO.MelveRel.UI.GanttChart.Views;
+using GARVELIO.MelveRel.UI.ViewModels;
+using GARVELIO.MelveRel.UI.Views;
+
+namespace GARVELIO.MelveRel.App.ViewModels
+{
+    /// <summary>
+    /// 主界面: the document area (TabContainer), the bottom operate area (BottomTabContainer), the
+    /// widths of the tree and property columns and the window title. It is the program's
+    /// IMainViewOperate, registered by Init.
+    /// </summary>
+    public class MainViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBase, IMainViewOperate
+    {
+        private const double SideWidth = 300;
+        private const double BottomHeight = 220;
+
+        private string title = ProductName;
+        private GridLength leftColumnWidth = new GridLength(SideWidth);
+        private GridLength rightColumnWidth = new GridLength(SideWidth);
+        private GridLength bottomRowHeight = new GridLength(0);
+        private bool isBottomPanelVisible;
+        private bool isORMLogin;
+
+        public const string ProductName = "GARVELIO MelveRel";
+
+        public MainViewModel()
+        {
+            ExpandRightPanelCommand = ReactiveCommand.Create(ShowPropertyArea);
+        }
+
+        #region 绑定属性
+        public string Title { get => title; set => this.RaiseAndSetIfChanged(ref title, value); }
+
+        public GridLength LeftColumnWidth { get => leftColumnWidth; set => this.RaiseAndSetIfChanged(ref leftColumnWidth, value); }
+
+        public GridLength RightColumnWidth { get => rightColumnWidth; set => this.RaiseAndSetIfChanged(ref rightColumnWidth, value); }
+
+        public GridLength BottomRowHeight { get => bottomRowHeight; set => this.RaiseAndSetIfChanged(ref bottomRowHeight, value); }
+
+        public bool IsBottomPanelVisible { get => isBottomPanelVisible; set => this.RaiseAndSetIfChanged(ref isBottomPanelVisible, value); }
+
+        /// <summary>
+        /// 是否已登录ORM
+        /// </summary>
+        public bool IsORMLogin { get => isORMLogin; set => this.RaiseAndSetIfChanged(ref isORMLogin, value); }
+
+        public ReactiveCommand<Unit, Unit> ExpandRightPanelCommand { get; }
+
+        /// <summary>
+        /// 视图区容器
+        /// </summary>
+        public IDockContainer TabContainer { get; set; }
+
+        /// <summary>
+        /// 底部操作区容器
+        /// </summary>
+        public IDockContainer BottomTabContainer { get; set; }
+        #endregion
+
+        /// <summary>
+        /// Call after both containers are set: registers the views of the forms this view model
+        /// opens and makes this the program's main view.
+        /// </summary>
+        public void Init()
+        {
+            if (TabContainer is AvaDockContainerViewModel dock)
+            {
+                dock.ViewTemplates.Add(typeof(WelcomeViewModel), typeof(WelcomeView));
+                dock.ViewTemplates.Add(typeof(ModelingDesignViewModel), typeof(ModelingDesignView));
+                dock.ViewTemplates.Add(typeof(TableViewModel), typeof(TableView));
+                dock.ViewTemplates.Add(typeof(MatrixViewModel), typeof(MatrixView));
+                dock.ViewTemplates.Add(typeof(RelationMapViewModel), typeof(RelationMapView));
+                dock.ViewTemplates.Add(typeof(GanttChartViewModel), typeof(GanttChartView));
+                dock.InitDataTemplates();
+            }
+            if (BottomTabContainer is AvaDockContainerViewModel bottomDock)
+            {
+                bottomDock.ViewTemplates.Add(typeof(ModelValidationViewModel), typeof(ModelValidationView));
+                bottomDock.ViewTemplates.Add(typeof(SimulationContainerViewModel), typeof(SimulationContainerView));
+                bottomDock.InitDataTemplates();
+            }
+            GlobalInterfaceController.Instance().MainViewOperate = this;
+            GlobalInterfaceController.Instance().MainFuncOperate = new MainFuncOperateImpl();
+        }
+
+        /// <summary>
+        /// ORM登录状态
+        /// </summary>
+        public void LoginORMSuccess(bool isLogin)
+        {
+            IsORMLogin = isLogin;
+        }
+
+        #region 视图
+        public void ShowWelcomePage()
+        {
+            if (TabContainer == null) return;
+            var welcome = TabContainer.FindAllBaseChildForm(typeof(WelcomeViewModel)).FirstOrDefault() as WelcomeViewModel;
+            if (welcome == null)
+            {
+                welcome = TabContainer.CreateNew(typeof(WelcomeViewModel)) as WelcomeViewModel;
+                if (welcome == null) return;
+                welcome.InitUI();
+            }
+            welcome.ShowMe();
+            // The start page shows alone: the tree and property columns come back with a project.
+            ResetBothSides(DataStorageService.Instance().ProjectInstance != null);
+        }
+
+        public void CloseWelcomePage()
+        {
+            TabContainer?.FindAllBaseChildForm(typeof(WelcomeViewModel)).ForEach(o => o.Close());
+        }
+
+        /// <summary>
+        /// 按数据类型打开视图; an open view of the item is brought to the front.
+        /// </summary>
+        public void OpenForm(DataItem dataItem, bool isShow = true)
+        {
+            if (dataItem == null || TabContainer == null) return;
+            var opened = TabContainer.FindBaseChildForm(dataItem.Id);
+            if (opened != null)
+            {
+                if (isShow) opened.ShowMe();
+                return;
+            }
+            var formType = FormTypeOf(dataItem.GetDataType());
+            if (formType == null)
+            {
+                Log.Warning("OpenForm: no view for {Id} of kind {Kind}", dataItem.Id, dataItem.GetDataType());
+                return;
+            }
+            var child = TabContainer.CreateNew(formType);
+            if (child == null) return;
+            child.ID = dataItem.Id;
+            child.InitData(dataItem, DataReadOnlyService.IsReadOnlyBy(dataItem.Id));
+            child.ShowMe("", isShow);
+        }
+
+        /// <summary>
+        /// The view model that shows a kind of data item; null for kinds that open no view.
+        /// </summary>
+        public static Type FormTypeOf(EnumDataType dataType)
+        {
+            switch (dataType)
+            {
+                case EnumDataType.Diagram:
+                    return typeof(ModelingDesignViewModel);
+                case EnumDataType.Table:
+                    return typeof(TableViewModel);
+                case EnumDataType.DT_Matrix:
+                    return typeof(MatrixViewModel);
+                case EnumDataType.RelationMap:
+                    return typeof(RelationMapViewModel);
+                case EnumDataType.GanttChart:
+                    return typeof(GanttChartViewModel);
+                default:
+                    return null;
+            }
+        }
+
+        public void CloseForm(DataItem dataItem)
+        {
+            if (dataItem == null) return;
+            TabContainer?.FindBaseChildForm(dataItem.Id)?.Close();
+        }
+
+        public void DoForward(string dataItemId)
+        {
+            if (TryGetDataItem(dataItemId, out var data)) OpenForm(data);
+        }
+
+        public void DoBackward(string dataItemId)
+        {
+            if (TryGetDataItem(dataItemId, out var data)) OpenForm(data);
+        }
+
+        public void RefreshCanvasCaption(string dataId)
+        {
+            if (TryGetDataItem(dataId, out var data)) ChangeFormText(data);
+        }
+
+        public void SetDiagramOwnerInfo(DataItem dataItem, bool isDisplay)
+        {
+            if (dataItem == null) return;
+            (FindCanvasFormBy(dataItem.Id))?.SetDiagramInfoVisible(isDisplay);
+        }
+
+        public IDiagramOperate FindCanvasFormBy(string id)
+        {
+            if (string.IsNullOrEmpty(id)) return null;
+            return TabContainer?.FindBaseChildForm(id) as IDiagramOperate;
+        }
+
+        public ITableMatrixOperate FindTableMatrixFormBy(DataItem dataItem)
+        {
+            if (dataItem == null) return null;
+            return TabContainer?.FindBaseChildForm(dataItem.Id) as ITableMatrixOperate;
+        }
+
+        /// <summary>
+        /// A table or matrix that is not open is opened without being shown to draw it.
+        /// </summary>
+        public IImage GetImageOfTableMatrix(DataItem dataItem, string fileName)
+        {
+            var form = FindTableMatrixFormBy(dataItem);
+            if (form == null)
+            {
+                OpenForm(dataItem, false);
+                form = FindTableMatrixFormBy(dataItem);
+            }
+            return form?.SavePicture(fileName);
+        }
+
+        public void OpenPropertyForm(DataItem dataItem, PropertyTabType propertyTabType = default)
+        {
+            ShowPropertyArea();
+            GlobalInterfaceController.Instance().PropertyOperate?.ShowProperty(dataItem);
+        }
+
+        public void SetProjectStatus(ProjectStatus projectStatus)
+        {
+            var name = SwitchProjectsService.Instance().CurrentProject?.Caption;
+            Title = string.IsNullOrEmpty(name)
+                ? ProductName
+                : $"{ProductName} - {name}{(projectStatus == ProjectStatus.Changed ? " *" : "")}";
+        }
+
+        public void ResetProjectStatus(bool isSave = true)
+        {
+            SetProjectStatus(isSave ? ProjectStatus.None : ProjectStatus.Changed);
+        }
+        #endregion
+
+        #region 操作区
+        public void ShowOperateArea(OperateAreaType type)
+        {
+            if (BottomTabContainer == null) return;
+            switch (type)
+            {
+                case OperateAreaType.Simulation:
+                    ShowBottomForm(typeof(SimulationContainerViewModel), "仿真");
+                    break;
+                case OperateAreaType.PropertyWindow:
+                    ShowPropertyArea();
+                    return;
+                default:
+                    // 校验结果 (ModelValidation, AppResult, All)
+                    ShowBottomForm(typeof(ModelValidationViewModel), "校验结果");
+                    break;
+            }
+            IsBottomPanelVisible = true;
+            BottomRowHeight = new GridLength(BottomHeight);
+        }
+
+        private void ShowBottomForm(Type type, string caption)
+        {
+            var form = BottomTabContainer.FindAllBaseChildForm(type).FirstOrDefault();
+            if (form == null)
+            {
+                form = BottomTabContainer.CreateNew(type);
+                form?.InitData(new DataItem { Id = type.Name, Value = caption }, false);
+            }
+            form?.ShowMe();
+        }
+
+        /// <summary>
+        /// The validation and simulation views call this from their own OnClosed (with Validation
+        /// and PropertyWindow), before they leave the container: the bottom row is folded after
+        /// the close has finished, once nothing is left in it.
+        /// </summary>
+        public void CloseOperateArea(OperateAreaType type)
+        {
+            if (BottomTabContainer == null) return;
+            switch (type)
+            {
+                case OperateAreaType.Simulation:
+                    BottomTabContainer.FindAllBaseChildForm(typeof(SimulationContainerViewModel)).ForEach(o => o.Close());
+                    break;
+                case OperateAreaType.All:
+                    BottomTabContainer.RemoveAll();
+                    break;
+            }
+            Dispatcher.UIThread.Post(() =>
+            {
+                if (BottomTabContainer.FindAllBaseChildForm().Count == 0)
+                {
+                    IsBottomPanelVisible = false;
+                    BottomRowHeight = new GridLength(0);
+                }
+            });
+        }
+
+        public bool GetBottomIsCanChangeSize() => IsBottomPanelVisible;
+
+        public bool GetBottomIsCanPresentation() => TabContainer?.GetActivatedForm() is ITableMatrixOperate or IDiagramOperate;
+
+        public object GetCurrentDockContainer() => TabContainer;
+        #endregion
+
+        #region 视图状态
+        public void ResetOpenedFormState()
+        {
+            TabContainer?.FindAllBaseChildForm().ForEach(o => o.SwitchReadonlyStatus(DataReadOnlyService.IsReadOnlyBy(o.ID)));
+        }
+
+        public void SetViewsState(bool allowClose, params string[] ids)
+        {
+            TabContainer?.SetChildFormsState(allowClose, ids);
+        }
+
+        /// <summary>
+        /// Called when a project has been opened (true) or closed (false).
+        /// </summary>
+        public void ResetBinding(bool isOpen)
+        {
+            ResetBothSides(isOpen);
+            SetProjectStatus(ProjectStatus.None);
+        }
+
+        public void ResetBothSides(bool visible)
+        {
+            LeftColumnWidth = new GridLength(visible ? SideWidth : 0);
+            RightColumnWidth = new GridLength(visible ? SideWidth : 0);
+        }
+
+        public void ShowPropertyArea()
+        {
+            RightColumnWidth = new GridLength(SideWidth);
+        }
+
+        public void ShowTreeArea()
+        {
+            LeftColumnWidth = new GridLength(SideWidth);
+        }
+
+        public List<string> GetAllOpenBaseChildIds()
+        {
+            return TabContainer?.FindAllBaseChildForm().Select(o => o.ID).ToList() ?? new List<string>();
+        }
+
+        /// <summary>
+        /// Reopens the views recorded for the current project when it was last left.
+        /// </summary>
+        public void OpenRecordDiagrams()
+        {
+            string projectKey = SingleApp.Instance().CurrentWork?.ProjectMode?.ProjectService?.Key;
+            if (string.IsNullOrEmpty(projectKey)) return;
+            var record = LocalConfiger.Instance().ProjectRecords?.Find(a => a.ID == projectKey);
+            if (record?.OpenDiagrams == null) return;
+            foreach (var id in record.OpenDiagrams.ToList())
+            {
+                if (TryGetDataItem(id, out var data)) OpenForm(data);
+            }
+        }
+
+        public void CloseAllView(string exceptId = "")
+        {
+            if (TabContainer == null) return;
+            var except = string.IsNullOrEmpty(exceptId) ? null : TabContainer.FindBaseChildForm(exceptId);
+            if (except == null)
+            {
+                TabContainer.RemoveAll();
+            }
+            else
+            {
+                TabContainer.RemoveAllExcept(except);
+            }
+        }
+
+        public void ChangeFormText(DataItem data)
+        {
+            if (data == null) return;
+            var form = TabContainer?.FindBaseChildForm(data.Id);
+            if (form != null) TabContainer.UpdateFormText(form);
+        }
+
+        public void RefreshPropertyGroup(DataItem data)
+        {
+            GlobalInterfaceController.Instance().PropertyOperate?.ShowProperty(data);
+        }
+
+        /// <summary>
+        /// 刷新矩阵: the open matrix of the item reloads its data.
+        /// </summary>
+        public void UpdateMatrixView(DataItem data)
+        {
+            FindTableMatrixFormBy(data)?.RefreshDatas();
+        }
+
+        public void LoadThumbnail(Diagram canvas)
+        {
+            GlobalInterfaceController.Instance().PropertyOperate?.ShowThumbnail(canvas);
+        }
+        #endregion
+
+        #region 导入导出
+        public Task ImportProject()
+        {
+            Log.Warning("ImportProject: not in this build");
+            return Task.CompletedTask;
+        }
+
+        public async Task Req_ImportFromReqIf(string ownerId = "")
+        {
+            var file = await PickFile("ReqIF", "*.reqif", "*.reqifz");
+            if (file != null) await ReqifService.ImportRequrimentFromReqif(file, ownerId);
+        }
+
+        public Task Req_ImportFromWord(string ownerId = "")
+        {
+            Log.Warning("Req_ImportFromWord: not in this build");
+            return Task.CompletedTask;
+        }
+
+        public Task Req_ImportFromDoors(string ownerId = "")
+        {
+            Log.Warning("Req_ImportFromDoors: not in this build");
+            return Task.CompletedTask;
+        }
+
+        public Task Req_ImportFromORM(string ownerId = "")
+        {
+            Log.Warning("Req_ImportFromORM: not in this build");
+            return Task.CompletedTask;
+        }
+
+        public Task Req_ExportSpecfications() => ReqifService.ExportReqifSpecifications();
+
+        public Task Req_ExportElements() => ReqifService.ExportReqifElements();
+
+        public async Task ImportFile(string ownerId, ImExportFileType fileType)
+        {
+            switch (fileType)
+            {
+                case ImExportFileType.ReqIF:
+                    await Req_ImportFromReqIf(ownerId);
+                    break;
+                case ImExportFileType.Simulink:
+                    var slx = await PickFile("Simulink", "*.slx", "*.mdl");
+                    if (slx != null) new ImportSimulinkService().ImportSimulinkModel(ownerId, slx);
+                    break;
+                case ImExportFileType.Modelica:
+                    var mo = await PickFile("Modelica", "*.mo");
+                    if (mo != null) await new ImportModelicaService().ImportModelicaModel(ownerId, mo);
+                    break;
+                default:
+                    Log.Warning("ImportFile: {Type} not in this build", fileType);
+                    break;
+            }
+        }
+
+        public void UpdateORMRequirement()
+        {
+            Log.Warning("UpdateORMRequirement: not in this build");
+        }
+
+        public void ExportToORM()
+        {
+            Log.Warning("ExportToORM: not in this build");
+        }
+
+        public string GetORMNewName(string pkgId)
+        {
+            Log.Warning("GetORMNewName: not in this build");
+            return string.Empty;
+        }
+
+        public void SubmitToORM()
+        {
+            Log.Warning("SubmitToORM: not in this build");
+        }
+
+        public void ImportModelViewByXmiString(string xmiString)
+        {
+            Log.Warning("ImportModelViewByXmiString: not in this build");
+        }
+
+        public void GenerateAutoModelView(DataItem data)
+        {
+            Log.Warning("GenerateAutoModelView: not in this build");
+        }
+
+        public void AutoCreateDiagramView(DataItem data)
+        {
+            Log.Warning("AutoCreateDiagramView: not in this build");
+        }
+        #endregion
+
+        private static bool TryGetDataItem(string id, out DataItem data)
+        {
+            data = null;
+            return !string.IsNullOrEmpty(id)
+                && SingleApp.Instance().CurrentWork != null
+                && SingleApp.Instance().CurrentWork.TryGetDataItem(id, out data);
+        }
+
+        private static async Task<string> PickFile(string name, params string[] patterns)
+        {
+            var window = (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
+            if (window == null) return null;
+            var files = await window.StorageProvider.OpenFilePickerAsync(new FilePickerOpenOptions
+            {
+                AllowMultiple = false,
+                FileTypeFilter = new[] { new FilePickerFileType(name) { Patterns = patterns } },
+            });
+            return files.FirstOrDefault()?.TryGetLocalPath();
+        }
+    }
+}
