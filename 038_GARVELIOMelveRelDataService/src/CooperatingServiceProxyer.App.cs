@@ -159,6 +159,148 @@ namespace GARVELIO.MelveRel.DataService
         }
 
         /// <summary>
+        /// 修改登录用户信息
+        /// </summary>
+        public Task<bool> ModifyLoginUserInfo() => service?.ModifyLoginUserInfo() ?? Task.FromResult(false);
+
+        /// <summary>
+        /// 服务端配置
+        /// </summary>
+        public Task ServerConfig()
+        {
+            service?.ServerConfig();
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// 当前团队工程的权限设置
+        /// </summary>
+        public Task PermissionSetting()
+        {
+            if (service != null && !string.IsNullOrEmpty(ProjectId))
+            {
+                service.AuthorityConfig(ProjectId);
+            }
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// 转为团队工程窗口：返回以所填名称和所选工作空间新建的工程（取消为空）
+        /// </summary>
+        public Task<ProjectInstance> OpenTransferToTeamProjectForm(string prjName, ProjectPerspective perspective)
+        {
+            return service?.OpenTransferToTeamProject(prjName, perspective) ?? Task.FromResult<ProjectInstance>(null);
+        }
+
+        /// <summary>
+        /// 把 path 处的本地工程以窗口所填的名称和工作空间上传为团队工程，成功后作为当前工程载入
+        /// </summary>
+        public async Task<bool> TransferToTeamProject(ProjectInstance instance, string path)
+        {
+            if (service == null || instance?.ProjectService == null || string.IsNullOrEmpty(path)) return false;
+            var local = DataStorageService.Instance().ExtractOnlyProjectInstance(path);
+            if (local?.ProjectService == null) return false;
+            local.ProjectService.ProjectName = instance.ProjectService.ProjectName;
+            local.ProjectService.WorkDir = instance.ProjectService.WorkDir;
+            if (!await service.TurnToTeamProject(local, null))
+            {
+                await global::MelveRel.AppFrame.UI.ViewModels.SysMessageBox.Show("转为团队工程失败：" + service.ErrInfo, "提示");
+                return false;
+            }
+            LoadTeamProject(local, null);
+            return true;
+        }
+
+        /// <summary>
+        /// 从服务器更新当前团队工程：未提交的修改先存入本地缓存，重新载入时合并
+        /// </summary>
+        public async Task<bool> UpdateTeamProject()
+        {
+            var projectId = ProjectId;
+            if (service == null || string.IsNullOrEmpty(projectId)) return false;
+            SaveToLocal();
+            var result = await service.OpenTeamProject(projectId, false);
+            if (result?.Item1 == null) return false;
+            DataCollectorRelease();
+            LoadTeamProject(result.Item1, result.Item2);
+            await RefreshLockingInfo();
+            return true;
+        }
+
+        /// <summary>
+        /// 解锁当前团队工程，成功后刷新锁定信息
+        /// </summary>
+        public async Task<bool> UnLockTeamProject()
+        {
+            var projectId = ProjectId;
+            if (service == null || string.IsNullOrEmpty(projectId) || !await service.UnLockTeamProject(projectId)) return false;
+            await RefreshLockingInfo();
+            return true;
+        }
+
+        /// <summary>
+        /// 删除当前团队工程（服务器上的工程及本地缓存），删除前确认
+        /// </summary>
+        public async Task<bool> DeleteTeamProject()
+        {
+            var projectId = ProjectId;
+            if (service == null || string.IsNullOrEmpty(projectId)) return false;
+            if (await global::MelveRel.AppFrame.UI.ViewModels.SysMessageBox.Show("确定删除服务器上的当前团队工程？", "提示", global::MelveRel.AppFrame.UI.ViewModels.SysMessageBoxButtons.YesNo) != global::MelveRel.AppFrame.UI.ViewModels.SysDialogResult.Yes)
+            {
+                return false;
+            }
+            if (!await service.DeleteTeamProject(projectId)) return false;
+            DataCollectorRelease();
+            var cache = CacheFilePath(projectId);
+            if (File.Exists(cache)) File.Delete(cache);
+            dataView = new PendingDataView();
+            AllLockingInfo = new List<LockingInfo>();
+            return true;
+        }
+
+        /// <summary>
+        /// 编辑分支
+        /// </summary>
+        public void EditBranches(string projectId, string projectName) => service?.EditBranches(projectId, projectName);
+
+        /// <summary>
+        /// 版本对比：返回选中用于对比的工程（取消为空）
+        /// </summary>
+        public Task<ProjectInstance> BranchCompare(string projectId, string projectName)
+        {
+            return service?.BranchCompare(projectId, projectName) ?? Task.FromResult<ProjectInstance>(null);
+        }
+
+        /// <summary>
+        /// 版本合并：返回要合并的两个工程（取消为空）
+        /// </summary>
+        public Task<Tuple<ProjectInstance, ProjectInstance>> BranchMerge(string projectId, string projectName)
+        {
+            return service?.BranchMerge(projectId, projectName) ?? Task.FromResult<Tuple<ProjectInstance, ProjectInstance>>(null);
+        }
+
+        /// <summary>
+        /// 当前工程的参考文件
+        /// </summary>
+        public Task<List<CooperationProjectReferFileModel>> FindProjectReferFiles(string prjKey)
+        {
+            return service?.FindProjectReferFiles(prjKey) ?? Task.FromResult(new List<CooperationProjectReferFileModel>());
+        }
+
+        public Task<CooperationProjectReferFileModel> CreateProjectReferFile(CooperationProjectReferFileModel model)
+        {
+            return service?.CreateProjectReferFile(model) ?? Task.FromResult<CooperationProjectReferFileModel>(null);
+        }
+
+        /// <summary>
+        /// 取被引用的团队工程
+        /// </summary>
+        public Task<ProjectInstance> GetProjectInstance(string projectId)
+        {
+            return service?.LoadRefTeamProject(projectId) ?? Task.FromResult<ProjectInstance>(null);
+        }
+
+        /// <summary>
         /// 团队工程作为当前工程载入：有本地缓存的先合并，再开始收集修改
         /// </summary>
         private void LoadTeamProject(ProjectInstance instance, List<TreeNodeNameEntity> names)

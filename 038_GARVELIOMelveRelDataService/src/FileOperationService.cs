@@ -11,7 +11,7 @@ namespace GARVELIO.MelveRel.DataService;
 /// Files of the open project: unpacking and packing the project archive, its working folder, the
 /// files copied into it, and the locks that keep a second client from opening the same archive.
 /// </summary>
-public class FileOperationService
+public partial class FileOperationService
 {
     private static FileOperationService _instance;
     /// <summary> Archives this client holds open, by full path. </summary>

@@ -1,4 +1,5 @@
 using GARVELIO.MelveRel.DataService;
+using MelveRel.AppFrame.Interface;
 using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
@@ -14,5 +15,18 @@ public class TeamProjectTests
         Assert.Equal(string.Empty, (await proxy.OpenTeamProjectTree(true)).Item1);
         Assert.False(await proxy.OpenTeamProject("project", false));
         Assert.False(await proxy.SubmitTeamProject());
+    }
+
+    [Fact]
+    public async Task Before_the_team_server_is_connected_the_menu_cannot_update_unlock_delete_or_transfer_a_team_project()
+    {
+        var proxy = CooperatingServiceProxyer.Instance();
+
+        Assert.False(await proxy.UpdateTeamProject());
+        Assert.False(await proxy.UnLockTeamProject());
+        Assert.False(await proxy.DeleteTeamProject());
+        Assert.Null(await proxy.OpenTransferToTeamProjectForm("p", ProjectPerspective.SysML));
+        Assert.False(await proxy.TransferToTeamProject(new ProjectInstance(), "p.garvelio"));
+        Assert.Empty(await proxy.FindProjectReferFiles("p"));
     }
 }
