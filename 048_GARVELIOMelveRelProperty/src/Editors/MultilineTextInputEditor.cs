@@ -14,6 +14,8 @@ using System.Collections.Generic;
 using Ursa.Controls;
 using GARVELIO.MelveRel.Property.ViewModels;
 using GARVELIO.MelveRel.Property.Views;
+using MultiLineTextInputView = GARVELIO.MelveRel.PubControl.Views.MultiLineTextInputView;
+using MultiLineTextInputViewModel = GARVELIO.MelveRel.PubControl.ViewModels.MultiLineTextInputViewModel;
 
 namespace GARVELIO.MelveRel.Property.Editors;
 

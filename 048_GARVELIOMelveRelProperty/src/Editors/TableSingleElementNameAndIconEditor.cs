@@ -12,6 +12,8 @@ using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.PubControl;
 using GARVELIO.MelveRel.Property.ViewModels;
 using GARVELIO.MelveRel.Property.Views;
+using MultiLineTextInputView = GARVELIO.MelveRel.PubControl.Views.MultiLineTextInputView;
+using MultiLineTextInputViewModel = GARVELIO.MelveRel.PubControl.ViewModels.MultiLineTextInputViewModel;
 namespace GARVELIO.MelveRel.Property.Editors
 {
     /// <summary>
