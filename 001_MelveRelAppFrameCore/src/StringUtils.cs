@@ -90,6 +90,7 @@ namespace MelveRel.AppFrame.Core
                 {
                     result = NetworkInterface.GetAllNetworkInterfaces()
                         .Where(o => o.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                        .OrderByDescending(o => o.OperationalStatus == OperationalStatus.Up)
                         .Select(o => BitConverter.ToString(o.GetPhysicalAddress().GetAddressBytes()))
                         .FirstOrDefault(o => !string.IsNullOrEmpty(o)) ?? string.Empty;
                 }
