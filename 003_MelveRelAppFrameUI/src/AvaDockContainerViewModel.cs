@@ -331,6 +331,7 @@ public class AvaDockContainerViewModel : RootDock, IDockContainer
             // keyed by ID; both must stay equal for close and find to hit the right entry.
             baseForm.Id = baseForm.ID;
             baseForm.Title = GetTitle(baseForm.Caption);
+            SetContent(baseForm);
             Tabs.Add(baseForm);
             _documentDock.ActiveDockable = baseForm;
 
@@ -353,6 +354,7 @@ public class AvaDockContainerViewModel : RootDock, IDockContainer
             }
             baseForm.Id = baseForm.ID;
             baseForm.Title = GetTitle(baseForm.Caption);
+            SetContent(baseForm);
 
             // 添加方式改为每次都独立，不复用上一个
             _factory.AddDockable(dock, baseForm);
@@ -360,6 +362,15 @@ public class AvaDockContainerViewModel : RootDock, IDockContainer
             // 激活新添加的页签
             _factory.SetActiveDockable(dock);
         }
+    }
+
+    /// <summary>
+    /// Dock draws a document from its own Content, so the form gets its registered view there.
+    /// </summary>
+    private void SetContent(BaseChildViewModel baseForm)
+    {
+        if (ViewTemplates.TryGetValue(baseForm.GetType(), out var viewType))
+            baseForm.Content = GetOrCreateView(baseForm, viewType);
     }
 
     /// <summary>

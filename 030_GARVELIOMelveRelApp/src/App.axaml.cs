@@ -188,15 +188,16 @@ public class App : Application
         }
     }
 
-    private void AutoOpenProject()
+    private async void AutoOpenProject()
     {
         var args = Environment.GetCommandLineArgs();
         foreach (var t in args)
         {
-            // The match is case-sensitive, and every matching argument is opened in turn.
+            // The match is case-sensitive, and every matching argument is opened in turn, each
+            // after the one before has finished.
             if (t.Trim().EndsWith(".garvelio"))
             {
-                GlobalInterfaceController.Instance().MainFuncOperate.OpenProject(t.Trim());
+                await GlobalInterfaceController.Instance().MainFuncOperate.OpenProject(t.Trim());
             }
         }
     }

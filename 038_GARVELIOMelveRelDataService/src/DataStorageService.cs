@@ -655,11 +655,11 @@ public class DataStorageService
                         this.modzipPath = prjPath;
                         // The new archive is locked only after it has been written.
                         FileOperationService.Instance().LockFile(modzipPath);
-                        GlobalInterfaceController.Instance().MainViewOperate.SetProjectStatus(ProjectStatus.Deployed);
                         LocalConfiger.Instance().AddRecord(this.projectInstance.ProjectService?.TransformProjectRecord(this.modzipPath));
                         // The project is registered only after modzipPath and ModFileName hold the
-                        // new values.
+                        // new values, and the title, which names the registered project, after it.
                         SwitchProjectsService.Instance().AddProject();
+                        GlobalInterfaceController.Instance().MainViewOperate.SetProjectStatus(ProjectStatus.Deployed);
                         return true;
                     }
                 }

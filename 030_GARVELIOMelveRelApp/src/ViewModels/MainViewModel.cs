@@ -111,6 +111,9 @@ namespace GARVELIO.MelveRel.App.ViewModels
                 bottomDock.ViewTemplates.Add(typeof(ModelValidationViewModel), typeof(ModelValidationView));
                 bottomDock.ViewTemplates.Add(typeof(SimulationContainerViewModel), typeof(SimulationContainerView));
                 bottomDock.InitDataTemplates();
+                // The validation results form registers itself as ValidationResultOperate, which
+                // save, close and switch call: it is there from the start, the bottom row folded.
+                ShowBottomForm(typeof(ModelValidationViewModel), "校验结果");
             }
             GlobalInterfaceController.Instance().MainViewOperate = this;
             GlobalInterfaceController.Instance().MainFuncOperate = new MainFuncOperateImpl();
@@ -133,7 +136,8 @@ namespace GARVELIO.MelveRel.App.ViewModels
             {
                 welcome = TabContainer.CreateNew(typeof(WelcomeViewModel)) as WelcomeViewModel;
                 if (welcome == null) return;
-                welcome.InitUI();
+                // Caption and icon; the view's own InitUI fills the lists.
+                welcome.InitData(new DataItem { Id = nameof(WelcomeViewModel), Value = MenuConst.StartPage }, false);
             }
             welcome.ShowMe();
             // The start page shows alone: the tree and property columns come back with a project.

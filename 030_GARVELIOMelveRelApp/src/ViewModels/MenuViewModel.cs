@@ -2657,6 +2657,11 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
     /// </summary>
     public ObservableCollection<SwitchNode> ListDataSource => GetSource();
 
+    /// <summary>
+    /// 工程切换 opens: the bound list is read again, with the projects open now.
+    /// </summary>
+    public void RefreshListDataSource() => this.RaisePropertyChanged(nameof(ListDataSource));
+
     private SwitchNode _selectedEntity;
 
     public SwitchNode SelectedEntity

@@ -37,6 +37,8 @@ namespace GARVELIO.MelveRel.App.Views
         {
             this.InitializeComponent();
             this.ViewModel = this.mainView.DataContext as MainViewModel;
+            // The menus start as the project actions leave them: no project open, not signed in.
+            MenuEnabledService.Instance().ResetMenuEnabled(MenuAction.NOT_SETUP);
 
             try
             {

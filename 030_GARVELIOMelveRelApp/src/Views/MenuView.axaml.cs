@@ -20,6 +20,11 @@ namespace GARVELIO.MelveRel.App.Views
             GlobalInterfaceController.Instance().MenuViewOperate=this;
         }
 
+        private void ProjectSwitch_SubmenuOpened(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.MenuViewModel)?.RefreshListDataSource();
+        }
+
         private void Border_DoubleTapped(object sender, TappedEventArgs e)
         {
             // Only project nodes carry an MTreeNodeEntity context. Any other tapped border ends

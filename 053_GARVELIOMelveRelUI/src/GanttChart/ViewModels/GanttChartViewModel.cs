@@ -138,7 +138,8 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
             set => this.RaiseAndSetIfChanged(ref _IsDisplaySetColumn, value);
         }
 
-        private List<string> _MarkingDataSource;
+        // The choices of the 标记 and 标签显示 boxes, read by position (see their Changed methods).
+        private List<string> _MarkingDataSource = new() { "无", "日期范围" };
         public List<string> MarkingDataSource
         {
             get => _MarkingDataSource;
@@ -156,7 +157,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
             }
         }
 
-        private List<string> _LabelingDataSource;
+        private List<string> _LabelingDataSource = new() { "无", "在条内带图标", "在条内不带图标" };
         public List<string> LabelingDataSource
         {
             get => _LabelingDataSource;
@@ -959,8 +960,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
             {
                 MelveRelGanttPliot.MapBar.Param.MainBarParam.IsDrawImage = selectLabeling == 1;
                 MelveRelGanttPliot.MapBar.Param.ChildBarParam.IsDrawImage = selectLabeling == 1;
-                // When LabelingDataSource is null, IndexOf throws before this block and the try
-                // does not catch it. The try covers only the bar settings.
+                // The try covers only the bar settings.
                 if (selectLabeling != 0)
                 {
                     MelveRelGanttPliot.MapBar.Param.MainBarParam.PositionType = LabelPositionType.Left;
