@@ -457,14 +457,20 @@ namespace GARVELIO.MelveRel.DataCreation
                     switch (diagramObject.BaseType)
                     {
                         case UMLDiagramType.UMLActivityDiagram:
+                        case UMLDiagramType.Activity:
+                        case UMLDiagramType.ActivityDiagram:
                             return "ActivityDiagram";
+                        case UMLDiagramType.SequenceDiagram:
                         case UMLDiagramType.UMLSequenceDiagram:
                         // Use-case sequence diagrams reuse the sequence diagram handler.
                         case UMLDiagramType.UMLUseCaseSequenceDiagram:
                             return "SequenceDiagram";
                         case UMLDiagramType.UMLStateMachineDiagram:
+                        case UMLDiagramType.StateMachine:
+                        case UMLDiagramType.StateMachineDiagram:
                             return "StateMachineDiagram";
                         case UMLDiagramType.UMLCompositeStructure:
+                        case UMLDiagramType.CompositeStructureDiagram:
                             return "CompositeStructureDiagram";
                     }
                     // This key has no factory case, so it gets the default diagram handler under

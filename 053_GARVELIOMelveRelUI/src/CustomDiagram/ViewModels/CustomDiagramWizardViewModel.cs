@@ -644,7 +644,7 @@ public class CustomDiagramWizardViewModel : ViewModelBase
             };
 
             //先写入文件
-            string savePath = AppDomain.CurrentDomain.BaseDirectory + "\\Data\\Defaults\\Diagrams\\" + diagramObject.Caption + ".cdf";
+            string savePath = System.IO.Path.Combine(SydevikEnvironment.BaseDirectory, SydevikEnvironment.DiagramDirectory, diagramObject.Caption + ".cdf");
             MetaDiagramResourceService resourceService = SingleApp.Instance().ResourceManager.MetaDiagramService as MetaDiagramResourceService;
             resourceService.WriteTo(diagramObject, savePath);
 
@@ -653,7 +653,7 @@ public class CustomDiagramWizardViewModel : ViewModelBase
             // same, so this check is what stops the file just written from being deleted.
             if (diagramObject.Caption != DefaultDiagramName)
             {
-                string deletePath = AppDomain.CurrentDomain.BaseDirectory + "\\Data\\Defaults\\Diagrams\\" + DefaultDiagramName + ".cdf";
+                string deletePath = System.IO.Path.Combine(SydevikEnvironment.BaseDirectory, SydevikEnvironment.DiagramDirectory, DefaultDiagramName + ".cdf");
                 if (File.Exists(deletePath))
                 {
                     File.Delete(deletePath);

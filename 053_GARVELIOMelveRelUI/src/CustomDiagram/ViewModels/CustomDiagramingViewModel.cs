@@ -396,7 +396,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                             // The file name comes from Caption plus ".cdf". For example, a view
                             // captioned "Flow" maps to Data\Defaults\Diagrams\Flow.cdf under the
                             // base directory. A missing file is skipped without error.
-                            string filePath = AppDomain.CurrentDomain.BaseDirectory + "\\Data\\Defaults\\Diagrams\\" + diagram.Caption + ".cdf";
+                            string filePath = System.IO.Path.Combine(SydevikEnvironment.BaseDirectory, SydevikEnvironment.DiagramDirectory, diagram.Caption + ".cdf");
                             if (File.Exists(filePath))
                             {
                                 File.Delete(filePath);

@@ -391,13 +391,13 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
 
 
             //写入.cmf文件
-            string path = AppDomain.CurrentDomain.BaseDirectory + "\\Data\\Defaults\\Diagrams\\" + matrixObject.Caption + ".cmf";
+            string path = System.IO.Path.Combine(SydevikEnvironment.BaseDirectory, SydevikEnvironment.DiagramDirectory, matrixObject.Caption + ".cmf");
             (SingleApp.Instance().ResourceManager.MetaDiagramService as MetaDiagramResourceService).WriteTo(
                 matrixObject, path);
             //删除原来的文件
             if (defaultDiagramName != matrixObject.Caption)
             {
-                string defaultPath = AppDomain.CurrentDomain.BaseDirectory + "\\Data\\Defaults\\Diagrams\\" + defaultDiagramName + ".cmf";
+                string defaultPath = System.IO.Path.Combine(SydevikEnvironment.BaseDirectory, SydevikEnvironment.DiagramDirectory, defaultDiagramName + ".cmf");
                 if (System.IO.File.Exists(defaultPath))
                 {
                     System.IO.File.Delete(defaultPath);

@@ -446,7 +446,7 @@ public class CustomRelationMapWizardViewModel : ViewModelBase
         // The definition file is named after the caption, so a caption "Flow" is written to
         // BaseDirectory\Data\Defaults\Diagrams\Flow.crf and a later rename writes a new file
         // instead of overwriting this one.
-        string crfPath = System.AppDomain.CurrentDomain.BaseDirectory + "\\Data\\Defaults\\Diagrams\\" + DiagramObj.Caption + ".crf";
+        string crfPath = System.IO.Path.Combine(SydevikEnvironment.BaseDirectory, SydevikEnvironment.DiagramDirectory, DiagramObj.Caption + ".crf");
 
         (SingleApp.Instance().ResourceManager.MetaDiagramService as MetaDiagramResourceService).WriteTo(DiagramObj, crfPath);
 
@@ -455,7 +455,7 @@ public class CustomRelationMapWizardViewModel : ViewModelBase
         if (DefaultDiagramName != DiagramObj.Caption)
         {
             //旧的crf文件需要删掉
-            string oldCrfPath = System.AppDomain.CurrentDomain.BaseDirectory + "\\Data\\Defaults\\Diagrams\\" + DefaultDiagramName + ".crf";
+            string oldCrfPath = System.IO.Path.Combine(SydevikEnvironment.BaseDirectory, SydevikEnvironment.DiagramDirectory, DefaultDiagramName + ".crf");
             if (System.IO.File.Exists(oldCrfPath))
             {
                 System.IO.File.Delete(oldCrfPath);

@@ -348,13 +348,13 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
             }
             // The definition file is named after the caption, so a renamed type is written to a
             // new file.
-            string path = AppDomain.CurrentDomain.BaseDirectory + "\\Data\\Defaults\\Diagrams\\" + defaultDiagram.Caption + ".ctf";
+            string path = System.IO.Path.Combine(SydevikEnvironment.BaseDirectory, SydevikEnvironment.DiagramDirectory, defaultDiagram.Caption + ".ctf");
             (SingleApp.Instance().ResourceManager.MetaDiagramService as MetaDiagramResourceService).WriteTo(defaultDiagram, path);
             // After a rename, the file for the old name is deleted so the type is not listed
             // twice.
             if (DefaultDiagramName != defaultDiagram.Caption)
             {
-                string borrworPath = AppDomain.CurrentDomain.BaseDirectory + "\\Data\\Defaults\\Diagrams\\" + DefaultDiagramName + ".ctf";
+                string borrworPath = System.IO.Path.Combine(SydevikEnvironment.BaseDirectory, SydevikEnvironment.DiagramDirectory, DefaultDiagramName + ".ctf");
                 if (File.Exists(borrworPath))
                 {
                     File.Delete(borrworPath);
