@@ -29,6 +29,15 @@ namespace MelveRel.AppFrame.Core.Extends
                 ProjectPerspective = perspective,
                 SchemaVersion = currentWork?.SchemaMode?.Version,
             };
+            // The project's root model element: a business whose Id is the project key, of the
+            // Model kind (Package when the data has no Model kind), owned by the project.
+            var rootKind = currentWork == null ? "" : "Model".ToSchemaId();
+            var root = currentWork?.CreateInstance(string.IsNullOrEmpty(rootKind) ? "Package".ToSchemaId() : rootKind, AppConsts.ProjectKind, key);
+            if (root != null)
+            {
+                root.Value = name;
+                instance.ProjectBusiness[key] = root.TransformBusinessModel();
+            }
             return instance;
         }
 
