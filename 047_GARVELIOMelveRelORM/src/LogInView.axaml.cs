@@ -40,9 +40,11 @@ public partial class LogInView : Window
         try
         {
             // Any non-empty reply counts as signed in; a null or empty reply means the server
-            // refused.
-            if (!string.IsNullOrEmpty(ORMService.Login(txt_Address.Text, txt_Name.Text, txt_Pwd.Text)))
+            // refused. The token is kept on the proxy, where every later request reads it.
+            string token = ORMService.Login(txt_Address.Text, txt_Name.Text, txt_Pwd.Text);
+            if (!string.IsNullOrEmpty(token))
             {
+                ORMProxy.Instance().token = token;
                 var config = ToolIntegrationService.Instance().IntegrationView.IntegrationEntities.Find(o => o.ToolName == "ReqManager");
                 if (config != null)
                 {

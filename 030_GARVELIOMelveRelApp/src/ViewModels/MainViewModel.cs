@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reactive;
 using System.Threading.Tasks;
@@ -23,11 +24,14 @@ using Serilog;
 using GARVELIO.MelveRel.App.InterfaceImpl;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.ConfigurationCache;
+using GARVELIO.MelveRel.DataInteraction.ImportXmi;
 using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Doors;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Matlab;
 using GARVELIO.MelveRel.OpenModelica;
+using GARVELIO.MelveRel.ORM;
 using GARVELIO.MelveRel.Reqif;
 using GARVELIO.MelveRel.UI.DiagramModeling;
 using GARVELIO.MelveRel.UI.GanttChart.ViewModels;
@@ -428,10 +432,35 @@ namespace GARVELIO.MelveRel.App.ViewModels
         #endregion
 
         #region 导入导出
-        public Task ImportProject()
+        /// <summary>
+        /// 导入MelveRel模型: the picked project's packages and elements are added to the open project
+        /// with new ids, as a template is applied to a new project.
+        /// </summary>
+        public async Task ImportProject()
         {
-            Log.Warning("ImportProject: not in this build");
-            return Task.CompletedTask;
+            string projectKey = SingleApp.Instance().CurrentWork?.ProjectMode?.ProjectService?.Key;
+            if (string.IsNullOrEmpty(projectKey)) return;
+            var file = await PickFile("MelveRel", "*" + Global.Suffix);
+            if (file != null) ImportProjectFile(file, projectKey);
+        }
+
+        /// <summary>
+        /// Imports the project file into the project projectKey and shows what it brought in the tree;
+        /// false when the file cannot be read.
+        /// </summary>
+        public bool ImportProjectFile(string file, string projectKey)
+        {
+            var source = ProjectMergeService.Instance().ImportProjectWithNewIds(file, projectKey, true, false);
+            if (source == null) return false;
+            var items = new List<DataItem>();
+            foreach (var business in source.ProjectBusiness.Values)
+            {
+                if (business.Id != projectKey) items.Add(business);
+                items.AddRange(business.DataModels.Values.Where(o => o.Id != projectKey));
+            }
+            ProductTreeServiceProxyer.Instance().AddTreeNodes(items);
+            SetProjectStatus(ProjectStatus.Changed);
+            return true;
         }
 
         public async Task Req_ImportFromReqIf(string ownerId = "")
@@ -446,16 +475,54 @@ namespace GARVELIO.MelveRel.App.ViewModels
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// 导入DOORS需求: 039's dialog lists the modules of the DOORS set up in 工具集成 and imports the
+        /// chosen one.
+        /// </summary>
         public Task Req_ImportFromDoors(string ownerId = "")
         {
-            Log.Warning("Req_ImportFromDoors: not in this build");
-            return Task.CompletedTask;
+            var view = new ImportDoorsView();
+            var window = MainWindow();
+            return window == null ? Task.CompletedTask : view.ShowDialog(window);
         }
 
-        public Task Req_ImportFromORM(string ownerId = "")
+        /// <summary>
+        /// 导入ReqManager需求: signs in when no token is held, lets the user pick documents of the
+        /// server and imports each one's ReqIF as ORM requirements.
+        /// </summary>
+        public async Task Req_ImportFromORM(string ownerId = "")
         {
-            Log.Warning("Req_ImportFromORM: not in this build");
-            return Task.CompletedTask;
+            if (!await LogInORM()) return;
+            var documents = await ORMProxy.Instance().ImportRequirements();
+            if (documents == null) return;
+            foreach (var document in documents)
+            {
+                await ImportORMDocument(document.DataId, ownerId);
+            }
+        }
+
+        /// <summary>
+        /// Fetches the document's ReqIF from the ReqManager server and imports it with the ORM flag.
+        /// </summary>
+        public static async Task<bool> ImportORMDocument(string documentId, string ownerId)
+        {
+            string file = ORMService.GetReqif(documentId);
+            if (string.IsNullOrEmpty(file)) return false;
+            if (!ORMProxy.Instance()._documentIds.Contains(documentId)) ORMProxy.Instance()._documentIds.Add(documentId);
+            return await ReqifService.ImportRequrimentFromReqif(file, ownerId, true);
+        }
+
+        /// <summary>
+        /// True when a ReqManager token is held or the sign-in window gets one.
+        /// </summary>
+        private async Task<bool> LogInORM()
+        {
+            if (!string.IsNullOrEmpty(ORMProxy.Instance().token)) return true;
+            var window = MainWindow();
+            if (window == null) return false;
+            bool done = await new LogInView().ShowDialog<bool>(window);
+            LoginORMSuccess(done);
+            return done;
         }
 
         public Task Req_ExportSpecfications() => ReqifService.ExportReqifSpecifications();
@@ -483,30 +550,70 @@ namespace GARVELIO.MelveRel.App.ViewModels
             }
         }
 
+        /// <summary>
+        /// 从ReqManager刷新: the package focused in the tree reloads the items of its ReqManager
+        /// document (DocumentID).
+        /// </summary>
         public void UpdateORMRequirement()
         {
-            Log.Warning("UpdateORMRequirement: not in this build");
+            var package = ProductTreeServiceProxyer.Instance().GetFocusedNodeData();
+            if (package == null || !package.TryGetDataProperty(PropertyConst.DocumentID, out var document) || string.IsNullOrEmpty(document.Value)) return;
+            var items = ORMService.GetReqItems(document.Value);
+            if (items != null) ORMService.RefreshReqItems(items, package.Id);
         }
 
+        /// <summary>
+        /// 导出到ReqManager: the element focused in the tree and what it holds are written to a ReqIF
+        /// file that is uploaded under the name GetORMNewName gives.
+        /// </summary>
         public void ExportToORM()
         {
-            Log.Warning("ExportToORM: not in this build");
+            var data = ProductTreeServiceProxyer.Instance().GetFocusedNodeData();
+            if (data == null) return;
+            string name = GetORMNewName(data.Id);
+            string file = Path.Combine(Global.LocalConfigPath, "TempData", name + ".reqif");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            var items = new List<DataItem> { data };
+            if (DataExtends.TryGetAllDataItemsByOwner(SingleApp.Instance().CurrentWork, data.Id, out List<DataItem> owned)) items.AddRange(owned);
+            var ids = items.Select(o => o.Id).ToHashSet();
+            var requirements = items.Where(o => o.SchemaId.IsGeneralizationFrom("Requirement".ToSchemaId())).Select(o => new ReqifDataModel
+            {
+                SchemaId = o.SchemaId,
+                dataId = o.Id,
+                Name = o.Value,
+                Type = "Requirement",
+                ID = o.TryGetDataProperty("id", out var id) ? id.Value : null,
+                Text = o.TryGetDataProperty("text", out var text) ? text.Value : null,
+                PId = ids.Contains(o.OwnerId) ? o.OwnerId : null,
+            }).ToArray();
+            if (requirements.Length > 0 && ReqifHelper.WriteRequrimentToReqif(file, requirements)) ORMService.UploadFile(file, name);
         }
 
+        /// <summary>
+        /// The name a package goes to ReqManager under: its own name, else its id.
+        /// </summary>
         public string GetORMNewName(string pkgId)
         {
-            Log.Warning("GetORMNewName: not in this build");
-            return string.Empty;
+            return TryGetDataItem(pkgId, out var data) && !string.IsNullOrEmpty(data.Value) ? data.Value : pkgId;
         }
 
+        /// <summary>
+        /// 提交到ReqManager: the project's model view goes to the server with the documents imported
+        /// in this session.
+        /// </summary>
         public void SubmitToORM()
         {
-            Log.Warning("SubmitToORM: not in this build");
+            _ = ORMService.SubmitProject();
         }
 
+        /// <summary>
+        /// A model handed over as XMI text (029's API) is imported by 037's XMI import into a new
+        /// project named after the product in the local work folder.
+        /// </summary>
         public void ImportModelViewByXmiString(string xmiString)
         {
-            Log.Warning("ImportModelViewByXmiString: not in this build");
+            string file = Path.Combine(Global.LocalConfigPath, "TempData", "ModelView.xmi");
+            _ = GenerateXmiService.Instance().ImportMagicDrawXmiFile(file, xmiString);
         }
 
         public void GenerateAutoModelView(DataItem data)
@@ -527,6 +634,8 @@ namespace GARVELIO.MelveRel.App.ViewModels
                 && SingleApp.Instance().CurrentWork != null
                 && SingleApp.Instance().CurrentWork.TryGetDataItem(id, out data);
         }
+
+        private static Window MainWindow() => (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
 
         private static async Task<string> PickFile(string name, params string[] patterns)
         {

@@ -1752,10 +1752,17 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
         var view = new ExportToProjectTemplateView(model);
         if (await view.ShowDialog<bool>((Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow) ) 
         {
-            string category = model.CategoryName;
-            string templateName = model.TemplateName;
-            string savePath = model.SaveLocation;
+            ExportProjectTemplate(model.CategoryName, model.TemplateName, model.SaveLocation);
+        }
+    }
 
+    /// <summary>
+    /// Writes the open project as the template templateName of category into
+    /// savePath/&lt;templateName&gt;.tpzip: descriptor.xml, the icon and the project file.
+    /// </summary>
+    public void ExportProjectTemplate(string category, string templateName, string savePath)
+    {
+        {
             ProgressService.Instance().Show("导出工程模版", "正在导出模版数据，请稍等...");
             string tempPath = Path.Combine(savePath, templateName);
 
@@ -1799,12 +1806,11 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
                     descriptor.Icon = descriptor.Perspective == "UAF" ? "UAF_Project.png" : "SysML_Project.png";
                     descriptor.TemplateKind = 0;
 
-                    if (SingleApp.Instance().CurrentWork.TryGetDataItem( SingleApp.Instance().CurrentWork.ProjectMode.Key, out DataItem project))
-                    {
-                        // The project file name is taken from the root item's value, with the
-                        // project file extension added.
-                        descriptor.FilePath = project.Value + ".garvelio";
-                    }
+                    // The project file name is taken from the root item's value (else the
+                    // project's name), with the project file extension added.
+                    descriptor.FilePath = (SingleApp.Instance().CurrentWork.TryGetDataItem(SingleApp.Instance().CurrentWork.ProjectMode.Key, out DataItem project)
+                        ? project.Value
+                        : SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.ProjectName) + Global.Suffix;
 
                     // descriptor.xml is the file ImportProjectTemplate looks for at the archive
                     // root.
@@ -1818,7 +1824,7 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
                 //移动该目录下的图标文件
                 if (descriptor.Perspective == "UAF")
                 {
-                    string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data\\Templates\\UAF Project\\UAF_Project.png");
+                    string filePath = Path.Combine(ResourceViewCacheService.TemplatesDirectory, "UAF Project", "UAF_Project.png");
                     if (File.Exists(filePath))
                     {
                         string destinationPath = Path.Combine(tempPath, "UAF_Project.png");
@@ -1827,7 +1833,7 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
                 }
                 else
                 {
-                    string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data\\Templates\\SysML Project\\SysML_Project.png");
+                    string filePath = Path.Combine(ResourceViewCacheService.TemplatesDirectory, "SysML Project", "SysML_Project.png");
                     if (File.Exists(filePath))
                     {
                         string destinationPath = Path.Combine(tempPath, "SysML_Project.png");
@@ -1936,8 +1942,8 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
 
     #region 导入工程模板
     /// <summary>
-    /// Imports a .tpzip template by extracting it into Data\Templates\&lt;archive name&gt; under
-    /// the application folder and registering its descriptor. A template whose category and name
+    /// Imports a .tpzip template by extracting it into the templates folder (Data/Templates/&lt;archive
+    /// name&gt; beside the program) and registering its descriptor. A template whose category and name
     /// are both already registered is not added again, but completion is still reported.
     /// </summary>
     private async Task ImportProjectTemplate()
@@ -1950,11 +1956,19 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
         {
             return;
         }
+        await ImportProjectTemplate(templateFilePath);
+    }
+
+    /// <summary>
+    /// Extracts the template archive into the templates folder and registers it for 新建.
+    /// </summary>
+    public async Task ImportProjectTemplate(string templateFilePath)
+    {
         try
         {
             string zipFilePath = templateFilePath; // tpzip文件路径
             string templatename = Path.GetFileNameWithoutExtension(zipFilePath);
-            string extractPath = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Data\\Templates", templatename); // 解压缩目录路径
+            string extractPath = Path.Combine(ResourceViewCacheService.TemplatesDirectory, templatename); // 解压缩目录路径
 
             // 检查解压缩目录是否存在，如果不存在则创建
             if (!Directory.Exists(extractPath))

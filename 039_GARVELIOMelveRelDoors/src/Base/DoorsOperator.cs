@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using MelveRel.AppFrame.Interface;
+using MelveRel.AppFrame.UI.ViewModels;
 using GARVELIO.MelveRel.Doors.Base;
 
 namespace GARVELIO.MelveRel.Doors.Base;
@@ -157,12 +158,23 @@ public class DoorsOperator : IDoorsOperator
             }
         };
 
-        process.Start();
+        try
+        {
+            process.Start();
+        }
+        catch (System.ComponentModel.Win32Exception ex)
+        {
+            // The client cannot be started here (missing, not executable on this system): the user
+            // is told and the script gets no output.
+            File.Delete(dxlFilePath);
+            SysMessageBox.Show($"无法运行DOORS程序“{doorsPath}”：{ex.Message}", "提示信息");
+            return string.Empty;
+        }
         var output = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
         
-        // The temp script is removed only after a normal run; if Start or reading the output
-        // throws, the file stays in the temp folder.
+        // The temp script is removed after the run; if reading the output throws, the file stays
+        // in the temp folder.
         File.Delete(dxlFilePath);
         
         return output;

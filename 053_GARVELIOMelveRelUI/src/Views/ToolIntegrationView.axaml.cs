@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Doors.Views;
 using GARVELIO.MelveRel.Interface;
@@ -50,6 +51,7 @@ public partial class ToolIntegrationView : Window
             {
                 model.Path = reqfileresult;
                 model.IsIntegration = "已集成";
+                ToolIntegrationService.Instance().SaveIntergrationData();
                 RefreshGrid();
             }
         }
