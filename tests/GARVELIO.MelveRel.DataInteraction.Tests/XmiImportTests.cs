@@ -56,8 +56,8 @@ public class XmiImportTests
         var key = work.ProjectMode.Key;
         Assert.Equal(Path.GetFileNameWithoutExtension(path), work.ProjectMode.ProjectService.ProjectName);
         DataItem Get(string id) => DataExtends.TryGetDataItem(work, id, out var item) ? item : throw new Xunit.Sdk.XunitException("missing " + id);
-        // The XMI model is the project's root package.
-        Assert.Equal((AppConsts.ProjectKind, "Model"), (Get(key).OwnerId, Get(key).Value));
+        // The new project's root package (named after the project) holds the XMI model's elements.
+        Assert.Equal((AppConsts.ProjectKind, Path.GetFileNameWithoutExtension(path)), (Get(key).OwnerId, Get(key).Value));
         Assert.Equal((key, "Pkg"), (Get("p1").OwnerId, Get("p1").Value));
         Assert.Equal(("p1", "Car"), (Get("c1").OwnerId, Get("c1").Value));
         Assert.Equal(("c1", "wheels"), (Get("a1").OwnerId, Get("a1").Value));

@@ -95,9 +95,10 @@ public class MainViewTests
 
         w.Click(page.GetLogicalDescendants().OfType<Button>().Single());
         var mac = ((UCCopyMacModel)page.DataContext!).MacAddress;
-        // The machine code is a real card's address, not the loopback's zeros.
+        // The machine code is a real card's address, not the loopback's zeros; cards that are up come first.
         var card = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
             .Where(n => n.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
+            .OrderByDescending(n => n.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up)
             .Select(n => BitConverter.ToString(n.GetPhysicalAddress().GetAddressBytes()))
             .FirstOrDefault(a => a.Length > 0) ?? string.Empty;
         Assert.Equal(card, mac);
