@@ -7,9 +7,13 @@ namespace GARVELIO.MelveRel.ShortcutService.Models
     {
         Global,
         HomePage,
-        CentralTreeRegion,
         DiagramDesignView,
-        ModelingDiagram,
-        DiagramMap
+
+        // The names the views set when they get the focus, for the regions the shortcut services
+        // check: the model tree is the home page's region, the diagram and relation map views the
+        // design view's.
+        CentralTreeRegion = HomePage,
+        ModelingDiagram = DiagramDesignView,
+        DiagramMap = DiagramDesignView
     }
 }
