@@ -179,6 +179,23 @@ public class MetamodelDataTests : IDisposable
         Assert.DoesNotContain(Children(block), d => d.Id == port.Id);
         WholeCommandService.Instance().Redo();
         Assert.Contains(Children(block), d => d.Id == port.Id);
+        Assert.Equal("Property".ToSchemaId(), Create(tree, block, "属性").SchemaId);
+
+        // Each kind of the issue is made under the root by its own creator.
+        foreach (var (caption, kind) in new[] { ("包", "c.Package"), ("需求", "c.Requirement"), ("活动", "c.Activity"), ("状态机", "c.StateMachine"),
+                     ("交互", "c.Interaction"), ("用例", "c.UseCase"), ("参与者", "c.Actor") })
+        {
+            Assert.Equal(kind, Create(tree, root, caption).SchemaId);
+        }
+        var machine = Children(root).Single(d => d.SchemaId == "c.StateMachine");
+        Assert.Equal("c.Region", Assert.Single(Children(machine)).SchemaId);
+        foreach (var (owner, caption) in new[] { ("c.Activity", "不透明动作"), ("c.Activity", "控制流"), ("c.Interaction", "生命线"), ("c.Interaction", "消息") })
+        {
+            Create(tree, Children(root).Single(d => d.SchemaId == owner), caption);
+        }
+        var region = Children(machine).Single();
+        Create(tree, region, "状态");
+        Create(tree, region, "转换");
     }
 
     [AvaloniaFact]
