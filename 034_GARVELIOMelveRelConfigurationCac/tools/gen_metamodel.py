@@ -28,6 +28,36 @@ FIXED_PROP = {  # (owner name, property name) -> property id
     ('Pseudostate', 'kind'): 'acbfe9c9-7f0d-4ec9-c306-4e58a7c52ceb',
 }
 
+# Controls other than the plain ones: the name and qualified name are the element's own, the owner is worked out.
+CONTROL = {
+    ('NamedElement', 'name'): ", Specification: SelfName",
+    ('NamedElement', 'qualifiedName'): ", IsReadOnly: true, Specification: SelfQualifiedName",
+    ('Element', 'owner'): ", IsReadOnly: true, Specification: FindOwner, SpecPurpose: 2",
+}
+# 055 fields of Element that the code reads under other names (Sync Element, Active Hyperlink, Applied Stereotype).
+DROP_055 = {('Element', 'SyncElement'), ('Element', 'TaggedValue'), ('Element', 'AppliedStereotype'), ('Element', 'ActiveHyperlink')}
+
+# Chinese display names (NameAs) of the properties most kinds show; Name stays the name the code looks up.
+NAME_AS = {
+    'name': '名称', 'owner': '所有者', 'visibility': '可见性', 'qualifiedName': '限定名', 'Documention': '文档', 'To Do': '待办',
+    'Active Hyperlink': '超链接', 'Image': '图片', 'Author': '作者', 'Creation date': '创建日期',
+    'Modification date': '修改日期', 'Last modified by': '最后修改人', 'Sync Element': '同步元素',
+    'Applied Stereotype': '应用的构造型', 'type': '类型', 'multiplicity': '多重性', 'aggregation': '聚合类型',
+    'isAbstract': '是否抽象', 'isLeaf': '是否叶', 'isStatic': '是否静态', 'isReadOnly': '是否只读', 'isDerived': '是否派生',
+    'isComposite': '是否组合', 'isOrdered': '是否有序', 'isUnique': '是否唯一', 'isActive': '是否主动',
+    'isEncapsulated': '是否封装', 'defaultValue': '默认值', 'direction': '方向', 'body': '正文', 'text': '文本',
+    'id': '编号', 'reqID': '需求编号', 'language': '语言', 'isBehavior': '是否行为', 'isConjugated': '是否共轭',
+    'isService': '是否服务', 'kind': '种类', 'guard': '守卫', 'effect': '效果', 'source': '源', 'target': '目标',
+    'trigger': '触发器', 'event': '事件', 'entry': '进入', 'exit': '退出', 'doActivity': '执行活动',
+    'behavior': '行为', 'operation': '操作', 'signal': '信号', 'represents': '代表', 'messageSort': '消息类型',
+    'messageKind': '消息种类', 'classifier': '分类器', 'specification': '规范', 'value': '值', 'annotatedElement': '注释元素',
+    'ownedComment': '注释', 'isReentrant': '是否可重入', 'isSingleExecution': '是否单次执行',
+    'lowerBound': '下限', 'upperBound': '上限', 'ordering': '排序', 'isControlType': '是否控制类型',
+    'upperValue': '上限值', 'lowerValue': '下限值', 'classifierBehavior': '分类器行为', 'submachine': '子状态机',
+    'interaction': '交互', 'coveredBy': '覆盖', 'selector': '选择器', 'interactionOperator': '交互算子',
+    'extendedCase': '扩展用例', 'addition': '包含用例', 'condition': '条件', 'risk': '风险', 'VerifyMethod': '验证方法',
+}
+
 # ---- SysML diagram kinds (SysMLDiagramingConst) ------------------------------------------------
 D = dict(BDD='8ae70f22-58f5-41b8-baa8-f21e09c39781', IBD='59bad1d0-8b27-4b15-bd9e-2104e6183179',
          ACT='f63310fe-6e01-4095-8e30-d8af644ba312', SEQ='dd088e22-e419-49b2-876d-3cee0eb4a2e3',
@@ -73,7 +103,8 @@ EXTRA_UML = {  # name -> (base, abstract, properties [(name, kind, default)])
     'problem': ('Comment', False, []),
     'rationale': ('Comment', False, []),
     'TimeLine': ('NamedElement', False, []),
-    'Vertical': ('NamedElement', False, []),
+    'Direct Association': ('Association', False, []), 'Direct Composition': ('Association', False, []),
+    'Direct Aggregation': ('Association', False, []),
     'UI': ('Class', False, []),
     'SimulationConfig': ('Class', False, [('executionTarget', 'ref:Element', None), ('startTime', 'real', None),
                          ('endTime', 'real', None), ('stepSize', 'real', None), ('autoStart', 'bool', 'false'),
@@ -83,7 +114,7 @@ EXTRA_UML = {  # name -> (base, abstract, properties [(name, kind, default)])
     'TimeSeriesChart': ('Property', False, [('yLabel', 'str', None), ('plotStyle', 'str', None)]),
     'StatusIndicators': ('Property', False, []),
 }
-for w in ['ActiveImage', 'Button', 'CheckBox', 'ComboBox', 'Frame', 'GroupBox', 'ImageSwitcher', 'Label', 'Panel',
+for w in ['Inactive', 'Vertical', 'ActiveImage', 'Button', 'CheckBox', 'ComboBox', 'Frame', 'GroupBox', 'ImageSwitcher', 'Label', 'Panel',
           'ProgressBar', 'RadioButton', 'ScrollPanel', 'Slider', 'TextArea', 'TextField']:
     EXTRA_UML[w] = ('Class', False, [])
 EXTRA_GEN = [('Class', 'EncapsulatedClassifier'), ('Property', 'ConnectableElement'), ('StructuralFeature', 'TypedElement'),
@@ -330,10 +361,12 @@ KINDS = {  # name -> (caption, category, possible owners)
     'MetricDefinition': ('度量定义', '通用', None), 'MetricInstance': ('度量实例', '通用', None),
     'ParameterDefinition': ('参数定义', '通用', None), 'ValidationBasedMetricDefinition': ('验证度量定义', '通用', None),
     'Measurement': ('测量', '通用', None), 'MeasurementSet': ('测量集', '通用', None), 'objectiveFunction': ('目标函数', '通用', None),
-    'TimeLine': ('时间线', '交互', None), 'Vertical': ('垂直', '交互', None),
+    'TimeLine': ('时间线', '交互', None),
+    'Direct Association': ('定向关联', '关系', None), 'Direct Composition': ('定向组合', '关系', None),
+    'Direct Aggregation': ('定向聚合', '关系', None),
 }
 KINDS = {k: v for k, v in KINDS.items() if v}
-for w, c in [('ActiveImage', '动态图片'), ('Button', '按钮'), ('CheckBox', '复选框'), ('ComboBox', '下拉框'), ('Frame', '框架'),
+for w, c in [('Inactive', '非活动容器'), ('Vertical', '垂直布局'), ('ActiveImage', '动态图片'), ('Button', '按钮'), ('CheckBox', '复选框'), ('ComboBox', '下拉框'), ('Frame', '框架'),
              ('GroupBox', '分组框'), ('ImageSwitcher', '图片切换器'), ('Label', '标签'), ('Panel', '面板'), ('ProgressBar', '进度条'),
              ('RadioButton', '单选按钮'), ('ScrollPanel', '滚动面板'), ('Slider', '滑块'), ('TextArea', '文本区'), ('TextField', '文本框')]:
     KINDS[w] = (c, '界面', ['UI', 'Frame', 'Panel', 'GroupBox', 'ScrollPanel'])
@@ -428,7 +461,7 @@ def main():
             if init and init not in ('null', '""', 'string.Empty') and not init.startswith('new '):
                 default = init.split('.')[-1].strip('"')
                 default = uname(default) if kind == 'str' else default
-            if kind.startswith('list:') and uname(fname) not in named:
+            if kind.startswith('list:') and uname(fname) not in named or (uname(n), fname) in DROP_055:
                 continue
             props.append((uname(fname), kind, default))
         meta[uname(n)] = dict(abstract=c['abstract'], bases=bases, props=props)
@@ -462,7 +495,7 @@ def main():
         meta[n]['own'] = own
 
     def uid(n):
-        return FIXED.get(n, 'uml.' + n)
+        return FIXED.get(n, 'uml.' + n.replace(' ', ''))
 
     def sid(ref):  # 'Class' -> uml id, 'sysml:Block' -> sysml id
         return 'sysml.' + ref[6:] if ref.startswith('sysml:') else uid(ref)
@@ -480,10 +513,12 @@ def main():
             ctl = 'MultiRowInputEdit'
         if name == 'Applied Stereotype':
             vis = 0
-        out = f"  - {{Id: {q(pid)}, Name: {q(name)}, NameAs: {q(name)}"
+        if (owner_name, name) == ('Element', 'owner'):
+            ctl, src = 'SingleElementDisplay', 'uml.Element'
+        out = f"  - {{Id: {q(pid)}, Name: {q(name)}, NameAs: {q(NAME_AS.get(name, name))}"
         if default is not None:
             out += f", DefaultValue: {q(str(default).lower() if kind == 'bool' else str(default))}"
-        out += f", Control: {{ControlType: {ctl}, Visblity: {vis}" + (f", DataSourceType: {q(src)}" if src else '') + '}}'
+        out += f", Control: {{ControlType: {ctl}, Visblity: {vis}" + (f", DataSourceType: {q(src)}" if src else '') + CONTROL.get((owner_name, name), '') + '}}'
         return out
 
     lines = ['# UML metaclasses (generated by tools/gen_metamodel.py from 055 GARVELIO.MelveRel.UMLSyntax and its tables).',
@@ -528,7 +563,7 @@ def main():
 
     # ---- element kinds ----
     def cust(name, target, cap, cat, owners, diagrams, cid=None):
-        out = f"- Id: {q(cid or 'c.' + name)}\n  Name: {q(name)}\n  Caption: {q(cap)}\n  Category: {q(cat)}\n" \
+        out = f"- Id: {q(cid or 'c.' + name.replace(' ', ''))}\n  Name: {q(name)}\n  Caption: {q(cap)}\n  Category: {q(cat)}\n" \
               f"  CustomizationTarget: [{q(target)}]\n  HideMetatype: true"
         if owners:
             out += '\n  PossibleOwners: [' + ', '.join(q(sid(o)) for o in owners) + ']'

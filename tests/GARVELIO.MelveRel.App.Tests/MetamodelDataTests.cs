@@ -207,8 +207,11 @@ public class MetamodelDataTests : IDisposable
         // The new element is focused in the tree, so the property panel shows its rows.
         var rows = Panel.PropertyTab.DataSource.Cast<GridEditor>().ToList();
         Assert.Equal(requirement.Value, Panel.PropertyTab.Caption);
-        Assert.Contains(rows, r => r.Name == "name");
-        var text = Assert.Single(rows, r => r.Name == "text");
+        // The name row is captioned in Chinese and shows the element's own name.
+        var name = Assert.Single(rows, r => r.Key == "name");
+        Assert.Equal("名称", name.Name);
+        Assert.Equal(requirement.Value, name.Value);
+        var text = Assert.Single(rows, r => r.Key == "text");
 
         text.Value = "质量小于 50 kg";
         Assert.True(requirement.TryGetDataProperty("text", out var property));
@@ -218,7 +221,7 @@ public class MetamodelDataTests : IDisposable
         WholeCommandService.Instance().Redo();
         Assert.Equal("质量小于 50 kg", property.Value);
 
-        rows.Single(r => r.Name == "name").Value = "质量";
+        name.Value = "质量";
         Assert.Equal("质量", requirement.Value);
         Assert.True(DataStorageService.Instance().SaveProjectData(true));
         var path = DataStorageService.Instance().ProjectInstance.ProjectService.FilePath;
