@@ -199,6 +199,19 @@ public class MetamodelDataTests : IDisposable
     }
 
     [AvaloniaFact]
+    public void A_UML_project_offers_the_UML_kinds_and_none_of_the_SysML_stereotypes()
+    {
+        LoadShippedData();
+        var (tree, root) = NewProject(ProjectPerspective.UML);
+
+        var captions = CreateMenu(tree, root.Id).Values.SelectMany(v => v).Select(m => (string)m.Header!).ToList();
+        Assert.Contains("类", captions);
+        Assert.Contains("活动", captions);
+        Assert.DoesNotContain("模块", captions);
+        Assert.DoesNotContain("需求", captions);
+    }
+
+    [AvaloniaFact]
     public void A_changed_property_shows_in_the_property_panel_undoes_and_is_kept_after_save_and_reopen()
     {
         LoadShippedData();
