@@ -196,6 +196,14 @@ public class MetamodelDataTests : IDisposable
         var region = Children(machine).Single();
         Create(tree, region, "状态");
         Create(tree, region, "转换");
+
+        // The tree's search box finds the block, and deleting it as the tree's 删除 does takes it out of the model.
+        tree.SearchText = block.Value;
+        Assert.Contains(tree.SearchResults, n => n.DataId == block.Id);
+        WholeCommandService.Instance().BeginTransactionCommandSet("删除数据：" + block.Value);
+        ProductTreeServiceProxyer.Instance().DeleteTreeNode(block);
+        WholeCommandService.Instance().EndTransactionCommandSet("");
+        Assert.DoesNotContain(Children(root), d => d.Id == block.Id);
     }
 
     [AvaloniaFact]
