@@ -41,10 +41,10 @@ namespace GARVELIO.MelveRel.DataCreation
                     // branches, are not given the owner id.
                     DataExtends.AddNew(SingleApp.Instance().CurrentWork, dataItem.TransformBusinessModel());
                 }
-                else if (dataItem.GetDataType() == EnumDataType.Customization)
+                else if (dataItem.GetDataType() == EnumDataType.Diagram)
                 {
-                    // Customization items are stored as a MapSetModel under the resolved package
-                    // owner.
+                    // Diagrams (kinds of the diagram folder) are stored as a MapSetModel under the
+                    // resolved package owner.
                     MapSetModel mapSetModel = dataItem.Transform();
                     DataExtends.AddNew(SingleApp.Instance().CurrentWork, ownerDataItem.Id, mapSetModel);
                 }

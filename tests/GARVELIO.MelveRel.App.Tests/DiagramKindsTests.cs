@@ -4,9 +4,11 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using GARVELIO.MelveRel.App.ViewModels;
+using MelveRel.AppFrame.UI.ViewModels;
 using GARVELIO.MelveRel.Command.BusinessDataCommand;
 using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.UI.DiagramModeling;
 using GARVELIO.MelveRel.UI.ViewModels;
@@ -16,6 +18,7 @@ using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Common;
+using MelveRel.DiagramMap.Core.Core;
 using MelveRel.DiagramMap.Core.Interface;
 using Xunit;
 
@@ -33,15 +36,24 @@ public class DiagramKindsTests
     private const string DependencyMatrix = "4770ebcd-12a9-47b0-9ad2-edd9ae693d2d";
 
     /// <summary>The loading steps after the licence check (AppLoadingViewModel), then a new SysML project.</summary>
-    private static DataItem NewProject()
+    /// <summary>The view model that the main view opens for a data item (MainViewModel.FormTypeOf), given the item.</summary>
+    private static T Opened<T>(DataItem data) where T : BaseChildViewModel, new()
+    {
+        Assert.Equal(typeof(T), MainViewModel.FormTypeOf(data.GetDataType()));
+        var vm = new T();
+        vm.InitData(data, false);
+        return vm;
+    }
+
+    private static async Task<DataItem> NewProject()
     {
         var home = Path.Combine(Path.GetTempPath(), "App.Tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(home, "Documents"));
         Environment.SetEnvironmentVariable("HOME", home);
         SingleApp.Instance().InitalizeService();
         var loading = new AppLoadingViewModel();
-        loading.InitConfig().GetAwaiter().GetResult();
-        loading.InitCache().GetAwaiter().GetResult();
+        await loading.InitConfig();
+        await loading.InitCache();
         var folder = Path.Combine(home, "p");
         Directory.CreateDirectory(folder);
         Assert.True(DataStorageService.Instance().CreateNewProject("卫星", folder, ProjectPerspective.SysML));
@@ -52,23 +64,21 @@ public class DiagramKindsTests
     private static IEnumerable<DataItem> All() => SingleApp.Instance().CurrentWork.ProjectMode.ProjectBusiness.Values
         .SelectMany(b => b.DataModels.Values.Concat(b.MapModels.Values));
 
-    /// <summary>新建视图 on the node: the captions it offers, then the kind picked.</summary>
+    /// <summary>新建视图 on the node: the captions it offers, then the kind picked, made by its creator as the dialog does.</summary>
     private static DataItem NewView(DataItem owner, string kindId, out List<string> offered)
     {
         var vm = new CreateDiagramViewModel { MainData = owner };
         offered = vm.FilterGroups.SelectMany(g => g.ToolBarButtons ?? new List<ToolBarButton>()).Select(b => b.Name).ToList();
-        var before = All().Select(d => d.Id).ToHashSet();
-        vm.SelectItemId = kindId;
-        return All().Single(d => d.SchemaId == kindId && !before.Contains(d.Id));
+        return DataCreationService.GetService<IDiagramingDataCreation>(kindId).CreateNew(owner.Id, "");
     }
 
     private static DataItem NewElement(DataItem owner, string kind) =>
         DataCreationService.GetService<INonRelationalDataCreation>(kind).CreateNew(owner.Id);
 
     [AvaloniaFact]
-    public void A_block_definition_diagram_is_offered_opens_with_its_toolbox_and_two_blocks_and_an_association_drawn_on_it_are_in_the_model()
+    public async Task A_block_definition_diagram_is_offered_opens_with_its_toolbox_and_two_blocks_and_an_association_drawn_on_it_are_in_the_model()
     {
-        var root = NewProject();
+        var root = await NewProject();
         var diagram = NewView(root, Bdd, out var offered);
         foreach (var caption in new[] { "模块定义图", "内部模块图", "活动图", "序列图", "状态机图", "用例图", "需求图", "包图", "需求表", "依赖矩阵", "关系图" })
         {
@@ -76,10 +86,14 @@ public class DiagramKindsTests
         }
         Assert.Equal(root.Id, diagram.OwnerId);
 
-        var vm = new ModelingDesignViewModel();
-        vm.InitData(diagram, false);
+        var vm = Opened<ModelingDesignViewModel>(diagram);
         new ModelingDesignView { DataContext = vm }.InitUI();
         Assert.Contains("模块", vm.ToolBarGroups.SelectMany(g => g.ToolBarButtonExts).Select(b => b.Btn.Name));
+        // The block's shape: its template (ProjectOptions.xml, the diagram kind) on a base shape of DiagramBase.xml.
+        Assert.NotEmpty(GARVELIO.MelveRel.ConfigurationCache.ProjectOptionsCacheService.Instance().ProjectOptions.SymbolStylesItems);
+        Assert.NotNull(CustomizationCache.Template);
+        Assert.Equal("BaseMetaClass", CustomizationCache.GetBaseTypeID("Block"));
+        Assert.NotNull(CustomizationCache.ElementTypeSet.GetElementType("BaseMetaClass")?.Type);
         // As a click on the toolbox button, then on the canvas.
         IElement DrawBlock(Point at)
         {
@@ -100,32 +114,33 @@ public class DiagramKindsTests
     }
 
     [AvaloniaFact]
-    public void A_requirement_table_lists_the_requirements_of_its_scope()
+    public async Task A_requirement_table_lists_the_requirements_of_its_scope()
     {
-        var root = NewProject();
+        var root = await NewProject();
         var r1 = NewElement(root, "c.Requirement");
         var r2 = NewElement(root, "c.Requirement");
         NewElement(root, "c.Block");
         var table = NewView(root, RequirementTable, out _);
 
-        var vm = new TableViewModel();
-        vm.InitData(table, false);
-        vm.RefreshTableData();
+        var vm = Opened<TableViewModel>(table);
+        var view = new TableView { DataContext = vm };
+        new Window { Content = view, Width = 800, Height = 600 }.Show();
+        view.InitUI();
+        Dispatcher.UIThread.RunJobs();
 
         Assert.Equal(new[] { r1.Id, r2.Id }.OrderBy(o => o), vm.BaseTable.GetAllRows().OrderBy(o => o));
     }
 
     [AvaloniaFact]
-    public void A_dependency_matrix_shows_the_satisfy_between_a_block_and_a_requirement()
+    public async Task A_dependency_matrix_shows_the_satisfy_between_a_block_and_a_requirement()
     {
-        var root = NewProject();
+        var root = await NewProject();
         var block = NewElement(root, "c.Block");
         var requirement = NewElement(root, "c.Requirement");
         var satisfy = DataCreationService.GetService<IRelationalDataCreation>("c.Satisfy").CreateNew(root.Id, block.Id, requirement.Id);
         var matrix = NewView(root, DependencyMatrix, out _);
 
-        var vm = new MatrixViewModel();
-        vm.InitData(matrix, false);
+        var vm = Opened<MatrixViewModel>(matrix);
         var view = new MatrixView { DataContext = vm };
         new Window { Content = view, Width = 800, Height = 600 }.Show();
         view.InitUI();

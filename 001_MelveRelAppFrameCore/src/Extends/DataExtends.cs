@@ -819,9 +819,8 @@ public static class DataExtends {
                     // Only tokens that are Guids, or that start with '_' and are longer than 30
                     // characters, count as references. Other text is stored but linked to nothing.
                     if ( Guid.TryParse(eachId, out _) || (eachId.StartsWith("_") && eachId.Length>30)) {
-                        // The new relation has no Id set here and is stored under whatever Id the
-                        // model gives it.
                         DataRelation relation = new DataRelation() {
+                            Id = Guid.NewGuid().ToString(),
                             SourceId = dataItem.Id,
                             TargetId = eachId,
                             Value = propertyId,

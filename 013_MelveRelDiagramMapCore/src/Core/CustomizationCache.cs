@@ -147,7 +147,7 @@ namespace MelveRel.DiagramMap.Core.Core
                 // even if reading fails partway.
                 ElementType e = new ElementType(string.Empty, string.Empty, string.Empty, null);
                 ElementTypeSet.AddElement(e);
-                e.ReadValueFrom(et.Entities, true);
+                e.ReadValueFrom(et.Entities);
             }
         }
 
@@ -240,7 +240,7 @@ namespace MelveRel.DiagramMap.Core.Core
                 entities.ReadValueFrom("template", (ed) =>
                 {
                     m_template = ed;
-                }, false);
+                });
             }
             else
             {
