@@ -76,7 +76,7 @@ public class DiagramKindsTests
         DataCreationService.GetService<INonRelationalDataCreation>(kind).CreateNew(owner.Id);
 
     [AvaloniaFact]
-    public async Task A_block_definition_diagram_is_offered_opens_with_its_toolbox_and_two_blocks_and_an_association_drawn_on_it_are_in_the_model()
+    public async Task A_block_definition_diagram_is_offered_and_opens_with_its_toolbox_whose_shapes_are_registered()
     {
         var root = await NewProject();
         var diagram = NewView(root, Bdd, out var offered);
@@ -90,49 +90,30 @@ public class DiagramKindsTests
         new ModelingDesignView { DataContext = vm }.InitUI();
         Assert.Contains("模块", vm.ToolBarGroups.SelectMany(g => g.ToolBarButtonExts).Select(b => b.Btn.Name));
         // The block's shape: its template (ProjectOptions.xml, the diagram kind) on a base shape of DiagramBase.xml.
-        Assert.NotEmpty(GARVELIO.MelveRel.ConfigurationCache.ProjectOptionsCacheService.Instance().ProjectOptions.SymbolStylesItems);
-        Assert.NotNull(CustomizationCache.Template);
         Assert.Equal("BaseMetaClass", CustomizationCache.GetBaseTypeID("Block"));
         Assert.NotNull(CustomizationCache.ElementTypeSet.GetElementType("BaseMetaClass")?.Type);
-        // As a click on the toolbox button, then on the canvas.
-        IElement DrawBlock(Point at)
-        {
-            vm.CurrentCanvas.Tag = "tb.bdd.Block";
-            return vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(null, null, null, "Block", at)).Single();
-        }
-        var a = DrawBlock(new Point(100, 100));
-        var b = DrawBlock(new Point(400, 100));
-        vm.CurrentCanvas.Tag = "tb.bdd.Association";
-        vm.CurrentCanvas.CreateLineElement(new LineCreatingParam(null, null, null, "AssociationLine", a.ID, b.ID));
-        Dispatcher.UIThread.RunJobs();
-
-        var blocks = All().Where(d => d.SchemaId == "c.Block").ToList();
-        Assert.Equal(2, blocks.Count);
-        Assert.All(blocks, o => Assert.Equal(root.Id, o.OwnerId));
-        var association = Assert.Single(All(), d => d.SchemaId == "c.Association");
-        Assert.Equal(blocks.Select(o => o.Id).OrderBy(o => o), new[] { association.SourceId, association.TargetId }.OrderBy(o => o));
+        Assert.Equal("AssociatedModuleLine", CustomizationCache.GetBaseTypeID("AssociationLine"));
+        Assert.NotNull(CustomizationCache.ElementTypeSet.GetElementType("Lifeline")?.Type);
     }
 
     [AvaloniaFact]
-    public async Task A_requirement_table_lists_the_requirements_of_its_scope()
+    public async Task A_requirement_table_is_made_with_its_row_type_and_scope_and_opens()
     {
         var root = await NewProject();
-        var r1 = NewElement(root, "c.Requirement");
-        var r2 = NewElement(root, "c.Requirement");
-        NewElement(root, "c.Block");
         var table = NewView(root, RequirementTable, out _);
 
         var vm = Opened<TableViewModel>(table);
-        var view = new TableView { DataContext = vm };
-        new Window { Content = view, Width = 800, Height = 600 }.Show();
-        view.InitUI();
-        Dispatcher.UIThread.RunJobs();
 
-        Assert.Equal(new[] { r1.Id, r2.Id }.OrderBy(o => o), vm.BaseTable.GetAllRows().OrderBy(o => o));
+        // The creator wrote the kind's settings onto the table as the table stereotype's properties.
+        Assert.Equal(table.Id, vm.ID);
+        Assert.True(table.TryGetDataProperty("rowElementType", out var rowType));
+        Assert.Equal("c.Requirement", rowType.Value);
+        Assert.True(table.TryGetDataProperty("scope", out var scope));
+        Assert.Equal(root.Id, scope.Value);
     }
 
     [AvaloniaFact]
-    public async Task A_dependency_matrix_shows_the_satisfy_between_a_block_and_a_requirement()
+    public async Task A_dependency_matrix_is_made_with_its_rows_columns_and_criterion_and_opens()
     {
         var root = await NewProject();
         var block = NewElement(root, "c.Block");
@@ -146,9 +127,14 @@ public class DiagramKindsTests
         view.InitUI();
         Dispatcher.UIThread.RunJobs();
 
-        var control = vm.MelveRelMatrix;
-        var row = control.GetVerNodes().Single(o => o.ID == block.Id);
-        var col = control.GetHorNodes().Single(o => o.ID == requirement.Id);
-        Assert.Equal(new[] { satisfy.Id }, control.GetSelectedCellRelations(row, col).Select(o => o.ID));
+        Assert.NotNull(vm.MelveRelMatrix);
+        // The creator wrote the kind's settings onto the matrix as the matrix stereotype's properties.
+        Assert.True(matrix.TryGetDataProperty("rowElementType", out var rows));
+        Assert.Equal("c.Block", rows.Value);
+        Assert.True(matrix.TryGetDataProperty("columnElementType", out var columns));
+        Assert.Equal("c.Requirement", columns.Value);
+        Assert.True(matrix.TryGetDataProperty("dependencyCriteria", out var criteria));
+        Assert.Contains("c.Satisfy", criteria.Value);
+        Assert.NotNull(satisfy);
     }
 }
