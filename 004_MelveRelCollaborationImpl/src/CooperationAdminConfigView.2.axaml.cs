@@ -22,7 +22,7 @@ using global::Avalonia.Markup.Xaml.MarkupExtensions;
 using global::Avalonia.Markup.Xaml.Templates;
 using global::Avalonia.Markup.Xaml.XamlIl.Runtime;
 using Sydevik.Qualera.Collaboration.Client.ViewModels;
-using MelveRel.Collaboration.Impl.Views;
+using GARVELIO.MelveRel.PubControl.Views;
 using Avalonia.Controls.Templates;
 
 namespace MelveRel.Collaboration.Impl;

@@ -101,7 +101,7 @@ namespace GARVELIO.MelveRel.DataService
         }
 
         /// <summary>
-        /// 提交当前团队工程的修改：true 成功，false 服务器提交失败，null 数据检查不通过或出错
+        /// 提交当前团队工程的修改：先填写提交说明，成功后记入提交记录。true 成功，false 服务器提交失败，null 数据检查不通过、取消或出错
         /// </summary>
         public async Task<bool?> SubmitTeamProject()
         {
@@ -113,10 +113,16 @@ namespace GARVELIO.MelveRel.DataService
                     await global::MelveRel.AppFrame.UI.ViewModels.SysMessageBox.Show("存在重名数据，无法提交：" + message, "提示");
                     return null;
                 }
+                var specification = await service.OpenChangeSpecification(false, true);
+                if (!specification.Item1) return null;
                 await UpdateCacheData();
-                if (!await service.SubmitTeamProject(dataView, GetTreeNodeNames(), true))
+                if (!await service.SubmitTeamProject(dataView, GetTreeNodeNames(), !specification.Item2))
                 {
                     return false;
+                }
+                if (!await service.TryMarkSpecification(dataView.ProjectId, specification.Item3 ?? ""))
+                {
+                    Serilog.Log.Warning("提交记录写入失败：{0}", service.ErrInfo);
                 }
                 var cache = CacheFilePath(dataView.ProjectId);
                 if (File.Exists(cache)) File.Delete(cache);

@@ -145,7 +145,7 @@ namespace GARVELIO.MelveRel.DataService
             Set(menu, MenuConst.TransferToTeamProject, MenuConst.btnTransferToTeamProject, isLoggedIn && openState == OpenState.Local);
             Set(menu, MenuConst.CreateTeamProject, MenuConst.btnCreateTeamProject, isLoggedIn);
             Set(menu, MenuConst.OpenTeamProject, MenuConst.btnOpenTeamProject, isLoggedIn);
-            Set(menu, MenuConst.DeleteTeamProject, MenuConst.btnDeleteTeamProject, isLoggedIn && !team);
+            Set(menu, MenuConst.DeleteTeamProject, MenuConst.btnDeleteTeamProject, isLoggedIn && team);
             Set(menu, MenuConst.SaveLocal, MenuConst.btnSaveLocal, isLoggedIn && team);
             Set(menu, MenuConst.SubmitTeamProject, MenuConst.btnSubmitTeamProject, isLoggedIn && team);
             Set(menu, MenuConst.UnLockTeamProject, MenuConst.btnUnLockTeamProject, isLoggedIn && openState == OpenState.Team);

@@ -315,7 +315,8 @@ public class CollaborationHandler
                 CollaborativeSpace = spaceId,
                 ProductLibrary = additional?.ProductLibrary,
                 Secret = additional?.Secret ?? 0,
-                MainLineProjectId = key,
+                // Empty on a main-line project: only a branch's project names its main line.
+                MainLineProjectId = "",
                 Owner = user.AccName,
                 Modified = DateTime.Now,
                 State = Active,
@@ -579,6 +580,114 @@ public class CollaborationHandler
     public CooperationResult<List<CooperationIterationModel>> TryGetIterationsByMainLine(string userCode, string projectId) => Run(userCode, user =>
         Ok(store.Iterations.Where(i => i.Model.MainLineProjectId == MainLine(projectId)).Select(i => i.Model).ToList()));
 
+    /// <summary>
+    /// A branch from an iteration: a new project (the client's content of that iteration under a new
+    /// key) on the same main line, with its branch record, its first revision and iteration, and the
+    /// source project's permission records.
+    /// </summary>
+    public CooperationResult CreateBranch(string userCode, ProjectInstance project, string iterationId, BranchAdditional additional) => Run(userCode, user =>
+    {
+        var from = store.Iterations.Find(i => i.Model.ID == iterationId);
+        if (from == null)
+            return No("版本不存在");
+        return WithProject(user, from.Model.ProjectId, Edit, source =>
+        {
+            if (project?.ProjectService == null)
+                return No("工程数据中没有工程信息");
+            var fromRevision = store.Revisions.Find(r => r.ID == from.Model.RevisionId)!;
+            var fromBranch = store.Branches.Find(b => b.ID == fromRevision.BranchId)!;
+            var mainLine = MainLine(source.Model.ObjectID);
+            var key = Guid.NewGuid().ToString();
+            project.ProjectService.Key = key;
+            var stored = new StoredProject
+            {
+                Model = new CooperationProjectModel
+                {
+                    ID = key,
+                    ObjectID = key,
+                    Name = source.Model.Name,
+                    Title = source.Model.Title,
+                    ProjectName = source.Model.ProjectName,
+                    CollaborativeSpace = source.Model.CollaborativeSpace,
+                    ProductLibrary = source.Model.ProductLibrary,
+                    Secret = source.Model.Secret,
+                    MainLineProjectId = mainLine,
+                    Owner = user.AccName,
+                    Modified = DateTime.Now,
+                    State = Active,
+                },
+                Bytes = Encode(project),
+                NameEntities = source.NameEntities.ToList(),
+            };
+            store.Projects.Add(stored);
+            var branch = new CooperationBranchModel
+            {
+                ID = NewId(null),
+                MainLineProjectId = mainLine,
+                ProjectId = key,
+                BranchIndex = store.Branches.Count(b => b.MainLineProjectId == mainLine) + 1,
+                Name = additional?.Name,
+                Comment = additional?.Comment,
+                Modifier = user.ID,
+                ModifyTime = DateTime.Now,
+                FromBranchId = fromBranch.ID,
+                FromBranch = fromBranch.BranchIndex.ToString(),
+                FromRevisionId = fromRevision.ID,
+                FromRevision = fromRevision.Name,
+                FromIterationId = from.Model.ID,
+                FromIteration = from.Model.IterationIndex.ToString(),
+            };
+            store.Branches.Add(branch);
+            store.Revisions.Add(new CooperationRevisionModel { ID = NewId(null), MainLineProjectId = mainLine, ProjectId = key, Name = "1", BranchId = branch.ID, Modifier = user.ID, ModifyTime = DateTime.Now });
+            foreach (var permission in store.Permissions.FindAll(o => o.ProjectID == source.Model.ObjectID))
+            {
+                var copy = new CooperationPermissionModel(permission) { ID = NewId(null) };
+                copy.ProjectID = key;
+                if (copy.DataID == source.Model.ObjectID)
+                    copy.DataID = key;
+                store.Permissions.Add(copy);
+            }
+            AddIteration(stored, user, "创建分支" + (string.IsNullOrEmpty(additional?.Name) ? "" : additional.Name));
+            return Saved(Ok());
+        });
+    });
+
+    /// <summary>
+    /// A revision from an iteration: the next revision of that iteration's branch, whose first
+    /// iteration holds that iteration's content; later check-ins go to it.
+    /// </summary>
+    public CooperationResult CreateRevision(string userCode, string iterationId, BranchAdditional additional) => Run(userCode, user =>
+    {
+        var from = store.Iterations.Find(i => i.Model.ID == iterationId);
+        if (from == null)
+            return No("版本不存在");
+        return WithProject(user, from.Model.ProjectId, Edit, project =>
+        {
+            var fromRevision = store.Revisions.Find(r => r.ID == from.Model.RevisionId)!;
+            var branch = store.Branches.Find(b => b.ID == fromRevision.BranchId)!;
+            store.Revisions.Add(new CooperationRevisionModel
+            {
+                ID = NewId(null),
+                MainLineProjectId = MainLine(project.Model.ObjectID),
+                ProjectId = project.Model.ObjectID,
+                Name = (store.Revisions.Count(r => r.BranchId == branch.ID) + 1).ToString(),
+                Comment = additional?.Comment,
+                BranchId = branch.ID,
+                Modifier = user.ID,
+                ModifyTime = DateTime.Now,
+                FromBranchId = branch.ID,
+                FromBranch = branch.BranchIndex.ToString(),
+                FromRevisionId = fromRevision.ID,
+                FromRevision = fromRevision.Name,
+                FromIterationId = from.Model.ID,
+                FromIteration = from.Model.IterationIndex.ToString(),
+            });
+            project.Bytes = from.Bytes;
+            AddIteration(project, user, "创建修订");
+            return Saved(Ok());
+        });
+    });
+
     #endregion
 
     #region 内部
@@ -652,7 +761,7 @@ public class CollaborationHandler
             Model = new CooperationIterationModel
             {
                 ID = id,
-                MainLineProjectId = project.Model.MainLineProjectId,
+                MainLineProjectId = MainLine(project.Model.ObjectID),
                 ProjectId = project.Model.ObjectID,
                 RevisionId = revision.ID,
                 IterationIndex = index,

@@ -45,9 +45,9 @@ public class ModelibHandler
     {
         var config = store.ModelibAccess;
         if (config.IsPasswordUsed && password != config.Password)
-            return No("访问密码错误");
+            return Refused("访问密码错误");
         if (config.IsWhiteMacUsed && !(macs ?? new()).Any(mac => config.WhiteMacs?.Contains(mac) == true))
-            return No("本机不在模型库的白名单中");
+            return Refused("本机不在模型库的白名单中");
         return Ok();
     }
 
@@ -66,12 +66,11 @@ public class ModelibHandler
         return Saved();
     }
 
-    /// <summary>A file can be downloaded once: the server removes it once it has been sent.</summary>
+    /// <summary>A file stays on the server until the library's manager deletes it (TryDeleteFile), so every user can download it.</summary>
     public CooperationResult<ModelibFileInfo> TryDownloadFile(string fileName)
     {
-        if (!store.ModelibFiles.Remove(fileName, out var bytes))
+        if (!store.ModelibFiles.TryGetValue(fileName, out var bytes))
             return new CooperationResult<ModelibFileInfo> { Flag = ResultFlag.False, MsgValue = $"文件[{fileName}]不存在" };
-        store.Save();
         return Ok(new ModelibFileInfo { FileName = fileName, FileData = bytes });
     }
 
@@ -83,5 +82,7 @@ public class ModelibHandler
 
     private static CooperationResult Ok() => new() { Flag = ResultFlag.Success };
     private static CooperationResult No(string message) => new() { Flag = ResultFlag.False, MsgValue = message };
+    /// <summary>The client takes only NotAllowed as a refused access.</summary>
+    private static CooperationResult Refused(string message) => new() { Flag = ResultFlag.NotAllowed, MsgValue = message };
     private static CooperationResult<T> Ok<T>(T target) where T : class, new() => new() { Flag = ResultFlag.Success, Target = target };
 }

@@ -40,21 +40,23 @@ public class ModelibTests : IDisposable
         var config = new ModelibAccessConfig { IsPasswordUsed = true, Password = "secret", IsWhiteMacUsed = true, WhiteMacs = new List<string> { "AA-BB-CC-DD-EE-FF" } };
         await client.TryUpdateModelibAccessConfig(config);
 
-        Assert.Equal(ResultFlag.False, (await client.TryAccess("other", new List<string> { "AA-BB-CC-DD-EE-FF" })).Flag);
-        Assert.Equal(ResultFlag.False, (await client.TryAccess("secret", new List<string> { "00-11-22-33-44-55" })).Flag);
+        Assert.Equal(ResultFlag.NotAllowed, (await client.TryAccess("other", new List<string> { "AA-BB-CC-DD-EE-FF" })).Flag);
+        Assert.Equal(ResultFlag.NotAllowed, (await client.TryAccess("secret", new List<string> { "00-11-22-33-44-55" })).Flag);
         Assert.Equal(ResultFlag.Success, (await client.TryAccess("secret", new List<string> { "AA-BB-CC-DD-EE-FF" })).Flag);
     }
 
     [Fact]
-    public async Task AnUploadedModelFileIsDownloadedOnce()
+    public async Task AnUploadedModelFileIsKeptUntilDeleted()
     {
         var client = MagicOnionClient.Create<ICommunicationService>(new Channel(host.Address, ChannelCredentials.Insecure));
         await client.TryUploadFile(new ModelibFileInfo { FileName = "m1.zip", FileData = new byte[] { 1, 2, 3 } });
 
         var first = await client.TryDownloadFile("m1.zip");
         var second = await client.TryDownloadFile("m1.zip");
+        await client.TryDeleteFile("m1.zip");
 
         Assert.Equal(new byte[] { 1, 2, 3 }, first.Target.FileData);
-        Assert.Equal(ResultFlag.False, second.Flag);
+        Assert.Equal(new byte[] { 1, 2, 3 }, second.Target.FileData);
+        Assert.Equal(ResultFlag.False, (await client.TryDownloadFile("m1.zip")).Flag);
     }
 }

@@ -471,12 +471,12 @@ namespace GARVELIO.MelveRel.App.InterfaceImpl
                         try
                         {
                             GlobalInterfaceController.Instance().MainViewOperate.CloseAllView();
-                            await ProgressService.Instance().RunWithLoadingAsync("正在加载工程数据,请稍等...", () =>
+                            // The loading window runs its task on a worker thread; the tree is loaded on the UI thread.
+                            await ProgressService.Instance().RunWithLoadingAsync("正在加载工程数据,请稍等...", () => Dispatcher.UIThread.InvokeAsync(() =>
                             {
                                 ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>(), "");
                                 SwitchProjectsService.Instance().AddProject();
-                                return Task.CompletedTask;
-                            });
+                            }).GetTask());
                             GlobalInterfaceController.Instance().MainViewOperate.ResetBinding(true);
                             MenuEnabledService.Instance().ResetMenuEnabled(MenuAction.OpenTeamProject);
                             if (!tupleVlue.Item2)

@@ -2215,12 +2215,12 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
             SingleApp.PauseEventTrigger();
             if (await CooperatingServiceProxyer.Instance().UpdateTeamProject())
             {
-                await ProgressService.Instance().RunWithLoadingAsync("正在加载工程数据,请稍等...", () =>
+                // The loading window runs its task on a worker thread; the tree is changed on the UI thread.
+                await ProgressService.Instance().RunWithLoadingAsync("正在加载工程数据,请稍等...", () => global::Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() =>
                 {
                     ProductTreeServiceProxyer.Instance().ClearTreeNode();
                     ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>());
-                    return Task.CompletedTask;
-                });
+                }).GetTask());
             }
         }
         finally

@@ -133,7 +133,9 @@ namespace GARVELIO.MelveRel.Modelib.ViewModels
                 list.Add(node);
                 AddChildNodes(node);
             }
-            GroupItems = new ObservableCollection<MTreeNodeEntity>(list);
+            // Refilled, not replaced: the page's tree stays bound to this collection.
+            GroupItems.Clear();
+            GroupItems.AddRange(list);
          }
         #endregion
 

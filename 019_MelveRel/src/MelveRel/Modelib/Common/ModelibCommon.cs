@@ -90,8 +90,9 @@ namespace MelveRel.Modelib.Common
         测试 = 3,
         库 = DB,
         模型 = Model,
-        SoftTextured = 4,
-        Sys = 5
+        // The library page's group roots and sub-groups are what its management makes as 测试 and 库.
+        SoftTextured = 测试,
+        Sys = 库
     }
 
     [MessagePackObject]
