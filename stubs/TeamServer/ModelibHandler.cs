@@ -46,7 +46,7 @@ public class ModelibHandler
         var config = store.ModelibAccess;
         if (config.IsPasswordUsed && password != config.Password)
             return Refused("访问密码错误");
-        if (config.IsWhiteMacUsed && !(macs ?? new()).Any(mac => config.WhiteMacs?.Contains(mac) == true))
+        if (config.IsWhiteMacUsed && config.WhiteMacs?.Count > 0 && !(macs ?? new()).Any(mac => config.WhiteMacs?.Contains(mac) == true))
             return Refused("本机不在模型库的白名单中");
         return Ok();
     }
