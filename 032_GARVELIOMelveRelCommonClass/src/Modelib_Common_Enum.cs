@@ -177,12 +177,13 @@ namespace GARVELIO.MelveRel.CommonClass
         DirectoryTree = 5,
         ManyNode = 6,
         ModelEntity = 7,
-        Modelib = 8,
+        // A library item dragged onto a diagram: GetDragInfo names it ModelEntity, the drop's check Modelib, the drop TemplateModelib.
+        Modelib = ModelEntity,
         ModelTreeMultipleNode = 9,
         ModelTreeNode = 10,
         OnlyOneNode = 11,
         OtherNode = 12,
-        TemplateModelib = 13
+        TemplateModelib = ModelEntity
     }
 
     public enum DragPosition
