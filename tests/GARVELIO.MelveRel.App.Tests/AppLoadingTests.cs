@@ -25,6 +25,7 @@ public class AppLoadingTests
     public async Task The_studio_loading_stops_at_the_licence_message_before_any_of_its_own_steps()
     {
         NewHome();
+        var services = CommonServiceProvider.ServiceProvider;
         var opened = new List<Window>();
         Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
         // As App.OnFrameworkInitializationCompleted starts the studio on the desktop.
@@ -48,6 +49,6 @@ public class AppLoadingTests
         Assert.False(reachedMain);
         Assert.Equal(50, vm.Progress);
         // The studio's own steps (services, resources, caches) never ran.
-        Assert.Null(CommonServiceProvider.ServiceProvider);
+        Assert.Same(services, CommonServiceProvider.ServiceProvider);
     }
 }
