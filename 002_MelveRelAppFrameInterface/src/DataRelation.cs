@@ -16,6 +16,15 @@ namespace MelveRel.AppFrame.Interface
         private string _sourceId;
         private string _targetId;
 
+        /// <summary>
+        /// A new relation has its own Id, under which the model keeps it (as ValidationRule does); reading a
+        /// stored relation sets its stored Id.
+        /// </summary>
+        public DataRelation()
+        {
+            Id = Guid.NewGuid().ToString();
+        }
+
         [Key(7)]
         public string SourceId
         {

@@ -3,12 +3,12 @@ using Avalonia.Threading;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
+using MelveRel.AppFrame.UI;
 using MelveRel.AppFrame.UI.UniDock;
 using GARVELIO.MelveRel.App.ViewModels;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
-using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.UI.ViewModels;
@@ -58,7 +58,7 @@ public class ValidationRunTests
     /// <summary>As the property grid writes a property of an element.</summary>
     private static void SetProperty(DataItem item, string propertyName, string value)
     {
-        Assert.True(item.TryGetDataProperty(propertyName, out var property));
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataProperty(item, propertyName, out var property));
         Assert.True(SingleApp.Instance().CurrentWork.TrySetDataProperty(item, property.SchemaId, value));
     }
 

@@ -819,8 +819,7 @@ public static class DataExtends {
                     // Only tokens that are Guids, or that start with '_' and are longer than 30
                     // characters, count as references. Other text is stored but linked to nothing.
                     if ( Guid.TryParse(eachId, out _) || (eachId.StartsWith("_") && eachId.Length>30)) {
-                        // The new relation has no Id set here and is stored under whatever Id the
-                        // model gives it.
+                        // The new relation takes a new Id from its constructor.
                         DataRelation relation = new DataRelation() {
                             SourceId = dataItem.Id,
                             TargetId = eachId,
