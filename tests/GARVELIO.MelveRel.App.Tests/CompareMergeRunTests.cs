@@ -6,7 +6,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.Controls.DiagramComparer.Views;
-using MelveRel.DiagramMap.Core.Core;
+using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataCreation;
@@ -14,6 +14,8 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.UI.CompareProjects;
+using GARVELIO.MelveRel.UI.DiagramModeling;
+using GARVELIO.MelveRel.UI.Views;
 using GARVELIO.MelveRel.UI.CompareProjects.ViewModels;
 using GARVELIO.MelveRel.UI.ProjectMerge.ViewModels;
 using Xunit;
@@ -40,25 +42,25 @@ public class CompareMergeRunTests
         Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
         var root = await ValidationRunTests.LoadStudioWithNewProject("Compare");
         var work = SingleApp.Instance().CurrentWork;
-        var engine = ValidationRunTests.Create("Block", root.Id);
         var diagram = DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLBDDDiagram).CreateNew(root.Id, "");
         Assert.True(work.TryGetMapSet(diagram.Id, out MapSetModel map));
-        // As the diagram editor places a block's shape: the diagram's template for the kind, tied to the block.
-        var template = work.DiagramMode.DiagramItems.OfType<DiagramObject>().Single(d => d.Id == SysMLDiagramingConst.SysMLBDDDiagram)
-            .MapTemplateConfiguration.MapTemplates.Single(t => t.MapType == "Block").Template;
-        var shape = (IShape)CustomizationCache.CreateElement("Block", template);
-        shape.ID = Guid.NewGuid().ToString();
-        shape.BusinessID = engine.Id;
-        shape.SetLocation(new Point(40, 40));
-        work.AddNew(shape.Transform(map.Id));
+        // A block drawn on the diagram: a click on the toolbox button, then on the canvas.
+        var editor = new ModelingDesignViewModel();
+        editor.InitData(diagram, false);
+        new ModelingDesignView { DataContext = editor }.InitUI();
+        editor.CurrentCanvas.Tag = "tb.bdd.Block";
+        var shape = (IShape)editor.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(null, null, null, "Block", new Point(100, 100))).Single();
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(work.TryGetDataItem(shape.BusinessID, out var engine));
+        Assert.True(map.ElementModels.ContainsKey(shape.ID));
         // Saved, then saved as a copy that is changed: the saved file is the base of the comparison.
         Assert.True(DataStorageService.Instance().SaveProjectData());
         var saved = Path.Combine(Path.GetDirectoryName(DataStorageService.Instance().ModzipPath)!, "Saved" + Global.Suffix);
         File.Copy(DataStorageService.Instance().ModzipPath, saved);
         engine.Value = "Motor";
         var pump = ValidationRunTests.Create("Block", root.Id);
-        shape.SetLocation(new Point(300, 200));
-        Assert.True(work.TryModifyElementItem(shape.Transform(map.Id)));
+        shape.MoveTo(new Point(300, 200), true);
+        Dispatcher.UIThread.RunJobs();
 
         var viewer = await WindowOf<CompareDifferenceViewerViewModel>(opened, () =>
             CompareProjectService.Instance().CompareProjectsAsync(DataStorageService.Instance().ExtractOnlyProjectInstance(saved), false));
