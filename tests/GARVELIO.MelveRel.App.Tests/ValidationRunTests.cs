@@ -18,7 +18,7 @@ namespace GARVELIO.MelveRel.App.Tests;
 
 public class ValidationRunTests
 {
-    private class StatusBar : IBottomMenuOperate
+    internal class StatusBar : IBottomMenuOperate
     {
         public string Errors = "";
         public void ResetBtnEnable(ButtonType type, bool enable, bool isCanPresentation) { }
