@@ -330,8 +330,8 @@ public class DataItemAccess : IDataItemAccess
                 if (SingleApp.Instance().CurrentWork.GetDataItemCategory(item.SchemaId) == DataCategory.Diagram && SingleApp.Instance().CurrentWork.TryGetCustomDiagram(item.SchemaId, out var diagram))
                 {
                     if (diagram.BaseType == UMLDiagramType.UseCaseDiagram
-                    || diagram.BaseType == UMLDiagramType.StateMachineDiagram
-                    || diagram.BaseType == UMLDiagramType.ActivityDiagram)
+                    || diagram.BaseType == UMLDiagramType.StateMachineDiagram || diagram.BaseType == UMLDiagramType.StateMachine
+                    || diagram.BaseType == UMLDiagramType.ActivityDiagram || diagram.BaseType == UMLDiagramType.Activity)
                     {
                         return item;
                     }
