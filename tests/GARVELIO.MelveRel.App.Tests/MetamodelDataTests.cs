@@ -144,6 +144,9 @@ public class MetamodelDataTests : IDisposable
         Assert.True("c.Port".IsGeneralizationFrom("Property".ToSchemaId()));
         Assert.True("c.PartProperty".IsGeneralizationFrom("Property".ToSchemaId()));
         Assert.True("c.Block".IsGeneralizationFrom("Class".ToSchemaId()));
+        // The code also names the target kind by its metaclass name.
+        Assert.True("c.ObjectFlow".IsGeneralizationFrom("ActivityEdge"));
+        Assert.False("c.Block".IsGeneralizationFrom("ActivityEdge"));
         // 文件 > 新建 lists both templates.
         ResourceViewCacheService.Instance().InitData();
         Assert.Equal(new[] { "SysML", "UML" }, ResourceViewCacheService.Instance().ResourceView.TemplateDescriptors.Select(t => t.Perspective));

@@ -773,6 +773,11 @@ namespace MelveRel.AppFrame.Core.Extends
             {
                 targetId = customizationItem.CustomizationTarget[0];
             }
+            //目标以元类名给出（IsGeneralizationFrom("ObjectFlow")）时，取该名称的元素类型
+            else if (targetId == targetSchemaId && SingleApp.Instance().CurrentWork.TryGetCustomizationItem(ToSchemaId(targetSchemaId), out customizationItem))
+            {
+                targetId = customizationItem.CustomizationTarget[0];
+            }
 
             if (isSpecial)
             {
