@@ -575,18 +575,7 @@ namespace GARVELIO.MelveRel.App.ViewModels
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             var items = new List<DataItem> { data };
             if (DataExtends.TryGetAllDataItemsByOwner(SingleApp.Instance().CurrentWork, data.Id, out List<DataItem> owned)) items.AddRange(owned);
-            var ids = items.Select(o => o.Id).ToHashSet();
-            var requirements = items.Where(o => o.SchemaId.IsGeneralizationFrom("Requirement".ToSchemaId())).Select(o => new ReqifDataModel
-            {
-                SchemaId = o.SchemaId,
-                dataId = o.Id,
-                Name = o.Value,
-                Type = "Requirement",
-                ID = o.TryGetDataProperty("id", out var id) ? id.Value : null,
-                Text = o.TryGetDataProperty("text", out var text) ? text.Value : null,
-                PId = ids.Contains(o.OwnerId) ? o.OwnerId : null,
-            }).ToArray();
-            if (requirements.Length > 0 && ReqifHelper.WriteRequrimentToReqif(file, requirements)) ORMService.UploadFile(file, name);
+            if (ReqifService.ExportORMReqif(file, items.ToArray())) ORMService.UploadFile(file, name);
         }
 
         /// <summary>

@@ -1785,7 +1785,7 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
                     // For example, if category "A" has index 2 and its last template has index 5,
                     // the new template gets 2 and 6. FindLast follows list order, not the highest
                     // index.
-                    descriptor.CategoryIndex = ResourceViewCacheService.Instance().ResourceView.TemplateDescriptors.Max(t => t.CategoryIndex) + 1;
+                    descriptor.CategoryIndex = ResourceViewCacheService.Instance().ResourceView.TemplateDescriptors.Select(t => t.CategoryIndex).DefaultIfEmpty(-1).Max() + 1;
                     descriptor.TemplateIndex = 0;
 
                     TemplateDescriptor? categoryItem = ResourceViewCacheService.Instance().ResourceView.TemplateDescriptors.Find(o => o.Category == category);

@@ -1,0 +1,202 @@
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using GARVELIO.MelveRel.App.ViewModels;
+using GARVELIO.MelveRel.App.Views;
+using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.ConfigurationCache;
+using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.ORM;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Interface;
+using Xunit;
+using static GARVELIO.MelveRel.Extend.Tests.ModelFixture;
+
+namespace GARVELIO.MelveRel.App.Tests;
+
+public class ImportExportJobsTests
+{
+    private static string NewDirectory() => Directory.CreateTempSubdirectory("app-io-").FullName;
+
+    /// <summary>
+    /// A new project in dir, as 新建 makes it; the caller unlocks the archive it returns.
+    /// </summary>
+    private static string NewProject(string dir, string name)
+    {
+        Assert.True(DataStorageService.Instance().CreateNewProject(name, dir, ProjectPerspective.SysML));
+        return Path.Combine(dir, name + Global.Suffix);
+    }
+
+    [AvaloniaFact]
+    public void Importing_a_project_adds_its_packages_and_elements_to_the_open_project_with_new_ids()
+    {
+        var dir = NewDirectory();
+        var source = new ProjectInstance { Key = "src", ProjectService = new ProjectServiceNode { Key = "src", ProjectName = "src" } };
+        var package = new BusinessModel { Id = "src.pkg", OwnerId = "src", Value = "动力" };
+        package.DataModels["src.engine"] = new DataItem { Id = "src.engine", Value = "发动机", OwnerId = "src.pkg" };
+        source.ProjectBusiness[package.Id] = package;
+        Directory.CreateDirectory(Path.Combine(dir, "~src"));
+        ProjectExtends.SaveBinProject(source, Path.Combine(dir, "~src", "src.bin"));
+        string file = Path.Combine(dir, "src" + Global.Suffix);
+        FileOperationService.Instance().CompressModzip(Path.Combine(dir, "~src", "src.bin"), file);
+        string target = NewProject(dir, "目标");
+        var project = SingleApp.Instance().CurrentWork.ProjectMode;
+        try
+        {
+            Assert.True(new MainViewModel().ImportProjectFile(file, project.ProjectService.Key));
+
+            var imported = Assert.Single(project.ProjectBusiness.Values, o => o.Value == "动力");
+            Assert.NotEqual("src.pkg", imported.Id);
+            Assert.Equal(project.ProjectService.Key, imported.OwnerId);
+            Assert.Equal(imported.Id, Assert.Single(imported.DataModels.Values, o => o.Value == "发动机").OwnerId);
+            Assert.False(new MainViewModel().ImportProjectFile(Path.Combine(dir, "none" + Global.Suffix), project.ProjectService.Key));
+        }
+        finally
+        {
+            FileOperationService.Instance().UnLockFile(target);
+        }
+    }
+
+    [AvaloniaFact]
+    public void The_import_menu_offers_reqif_simulink_and_modelica_into_a_package()
+    {
+        var view = new MenuView();
+
+        var entries = view.GetLogicalDescendants().OfType<MenuItem>().Single(o => (o.Header as string) == "导入到包").Items.OfType<MenuItem>().ToList();
+
+        var vm = (MenuViewModel)view.DataContext!;
+        Assert.All(entries, o => Assert.Same(vm.ImportFileCommand, o.Command));
+        Assert.Equal(new object[] { ImExportFileType.ReqIF, ImExportFileType.Simulink, ImExportFileType.Modelica }, entries.Select(o => o.CommandParameter));
+    }
+
+    [AvaloniaFact]
+    public void An_exported_template_holds_the_project_and_once_imported_is_offered_by_new()
+    {
+        var dir = NewDirectory();
+        string archive = NewProject(dir, "整星模板源");
+        var menu = new MenuViewModel();
+        string folder = Path.Combine(ResourceViewCacheService.TemplatesDirectory, "整星");
+        try
+        {
+            menu.ExportProjectTemplate("自定义", "整星", dir);
+
+            string tpzip = Path.Combine(dir, "整星.tpzip");
+            using (var zip = ZipFile.OpenRead(tpzip))
+            {
+                Assert.Contains(zip.Entries, o => o.FullName == "descriptor.xml");
+                Assert.Contains(zip.Entries, o => o.FullName == "整星模板源" + Global.Suffix);
+            }
+
+            // Registered before the closing message, which stays open here.
+            _ = menu.ImportProjectTemplate(tpzip);
+
+            var template = Assert.Single(ResourceViewCacheService.Instance().ResourceView.TemplateDescriptors, o => o.Name == "整星");
+            Assert.Equal(Path.Combine(folder, "整星模板源" + Global.Suffix), template.FilePath);
+            Assert.True(File.Exists(template.FilePath));
+        }
+        finally
+        {
+            ResourceViewCacheService.Instance().ResourceView.TemplateDescriptors.RemoveAll(o => o.Name == "整星");
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            FileOperationService.Instance().UnLockFile(archive);
+        }
+    }
+
+    /// <summary>
+    /// A ReqManager server for the test, answering the requests in the format the README gives:
+    /// the token of a sign-in, one document, and that document's ReqIF (two requirements) only to
+    /// a request that carries the token.
+    /// </summary>
+    private static (HttpListener Listener, string Url) ReqManagerServer()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        string url = $"http://127.0.0.1:{port}";
+        var listener = new HttpListener();
+        listener.Prefixes.Add(url + "/");
+        listener.Start();
+        string reqif = """
+            <?xml version="1.0" encoding="UTF-8"?>
+            <REQ-IF><THE-HEADER><REQ-IF-HEADER IDENTIFIER="h"><REQ-IF-TOOL-ID>ReqManager</REQ-IF-TOOL-ID></REQ-IF-HEADER></THE-HEADER>
+            <CORE-CONTENT><REQ-IF-CONTENT>
+            <SPEC-TYPES><SPEC-OBJECT-TYPE IDENTIFIER="T1" LONG-NAME="Requirement"><SPEC-ATTRIBUTES>
+            <ATTRIBUTE-DEFINITION-XHTML IDENTIFIER="A1" LONG-NAME="ReqIF.Name"/><ATTRIBUTE-DEFINITION-XHTML IDENTIFIER="A2" LONG-NAME="ReqIF.Text"/><ATTRIBUTE-DEFINITION-XHTML IDENTIFIER="A3" LONG-NAME="Section"/>
+            </SPEC-ATTRIBUTES></SPEC-OBJECT-TYPE></SPEC-TYPES>
+            <SPEC-OBJECTS>
+            <SPEC-OBJECT IDENTIFIER="orm-r1"><TYPE><SPEC-OBJECT-TYPE-REF>T1</SPEC-OBJECT-TYPE-REF></TYPE><VALUES>
+            <ATTRIBUTE-VALUE-XHTML><DEFINITION><ATTRIBUTE-DEFINITION-XHTML-REF>A1</ATTRIBUTE-DEFINITION-XHTML-REF></DEFINITION><THE-VALUE><div>速度</div></THE-VALUE></ATTRIBUTE-VALUE-XHTML>
+            <ATTRIBUTE-VALUE-XHTML><DEFINITION><ATTRIBUTE-DEFINITION-XHTML-REF>A2</ATTRIBUTE-DEFINITION-XHTML-REF></DEFINITION><THE-VALUE><div>不低于80km/h</div></THE-VALUE></ATTRIBUTE-VALUE-XHTML>
+            <ATTRIBUTE-VALUE-XHTML><DEFINITION><ATTRIBUTE-DEFINITION-XHTML-REF>A3</ATTRIBUTE-DEFINITION-XHTML-REF></DEFINITION><THE-VALUE><div>1</div></THE-VALUE></ATTRIBUTE-VALUE-XHTML>
+            </VALUES></SPEC-OBJECT>
+            <SPEC-OBJECT IDENTIFIER="orm-r2"><TYPE><SPEC-OBJECT-TYPE-REF>T1</SPEC-OBJECT-TYPE-REF></TYPE><VALUES>
+            <ATTRIBUTE-VALUE-XHTML><DEFINITION><ATTRIBUTE-DEFINITION-XHTML-REF>A1</ATTRIBUTE-DEFINITION-XHTML-REF></DEFINITION><THE-VALUE><div>续航</div></THE-VALUE></ATTRIBUTE-VALUE-XHTML>
+            <ATTRIBUTE-VALUE-XHTML><DEFINITION><ATTRIBUTE-DEFINITION-XHTML-REF>A3</ATTRIBUTE-DEFINITION-XHTML-REF></DEFINITION><THE-VALUE><div>2</div></THE-VALUE></ATTRIBUTE-VALUE-XHTML>
+            </VALUES></SPEC-OBJECT>
+            </SPEC-OBJECTS></REQ-IF-CONTENT></CORE-CONTENT></REQ-IF>
+            """;
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await listener.GetContextAsync(); } catch { return; }
+                bool signedIn = context.Request.Headers["Authorization"] == "Bearer tok-1";
+                string body = context.Request.Url!.AbsolutePath switch
+                {
+                    "/oauth/token" => """{"access_token":"tok-1"}""",
+                    _ when !signedIn => """{"error":"invalid_token","error_description":"未登录"}""",
+                    "/api/qualera/getData" => """{"success":true,"data":[{"id":"D1","name":"整星需求"}]}""",
+                    "/api/item/exportLineReqif" => "{\"success\":true,\"data\":\"" + Convert.ToBase64String(Encoding.UTF8.GetBytes(reqif)) + "\"}",
+                    _ => """{"error":"not_found","error_description":"无此接口"}""",
+                };
+                byte[] bytes = Encoding.UTF8.GetBytes(body);
+                context.Response.ContentType = "application/json";
+                await context.Response.OutputStream.WriteAsync(bytes);
+                context.Response.Close();
+            }
+        });
+        return (listener, url);
+    }
+
+    [AvaloniaFact]
+    public async Task ReqManager_signs_in_keeps_the_token_and_imports_the_two_requirements_of_a_document()
+    {
+        Schemas(("orm-Requirement", "Requirement", []), ("orm-Package", "Package", []));
+        Load().SchemaId = Customization("orm-Package");
+        var (server, url) = ReqManagerServer();
+        ORMProxy.Instance().token = null;
+        try
+        {
+            var login = new LogInView();
+            login.FindControl<TextBox>("txt_Address")!.Text = url;
+            login.FindControl<TextBox>("txt_Name")!.Text = "admin";
+            login.FindControl<TextBox>("txt_Pwd")!.Text = "123456";
+            login.GetLogicalDescendants().OfType<Button>().Single(o => (o.Content as string) == "连接").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.Equal("tok-1", ORMProxy.Instance().token);
+
+            var documents = new ImportRequirementViewModel();
+            documents.InitData();
+            var document = Assert.Single(documents.TreeDataSource);
+            Assert.Equal("整星需求", document.Name);
+
+            Assert.True(await MainViewModel.ImportORMDocument(document.DataId, "business"));
+
+            Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItemsBySchemas(new[] { Customization("orm-Requirement") }, out var requirements));
+            Assert.Equal(new[] { "续航", "速度" }, requirements.Select(o => o.Value).OrderBy(o => o));
+            Assert.All(requirements, o => Assert.Equal((int)DataItemState.Agreed, o.State));
+        }
+        finally
+        {
+            server.Stop();
+            ORMProxy.Instance().token = null;
+        }
+    }
+}
