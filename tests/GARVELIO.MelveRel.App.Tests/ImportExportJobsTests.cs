@@ -1,4 +1,5 @@
 using System.IO.Compression;
+using System.Reflection;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -14,9 +15,9 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.ORM;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using static GARVELIO.MelveRel.Extend.Tests.ModelFixture;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -25,10 +26,13 @@ public class ImportExportJobsTests
     private static string NewDirectory() => Directory.CreateTempSubdirectory("app-io-").FullName;
 
     /// <summary>
-    /// A new project in dir, as 新建 makes it; the caller unlocks the archive it returns.
+    /// A new project in dir, as 新建 makes it, on the shipped metamodel loaded as the studio loads it
+    /// (AppLoadingViewModel.InitCache); the caller unlocks the archive it returns.
     /// </summary>
     private static string NewProject(string dir, string name)
     {
+        SingleApp.Instance().InitalizeService();
+        typeof(CurrentService).GetMethod("InitCache", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(SingleApp.Instance().CurrentWork, null);
         Assert.True(DataStorageService.Instance().CreateNewProject(name, dir, ProjectPerspective.SysML));
         return Path.Combine(dir, name + Global.Suffix);
     }
@@ -80,6 +84,7 @@ public class ImportExportJobsTests
     {
         var dir = NewDirectory();
         string archive = NewProject(dir, "整星模板源");
+        ResourceViewCacheService.Instance().InitData();
         var menu = new MenuViewModel();
         string folder = Path.Combine(ResourceViewCacheService.TemplatesDirectory, "整星");
         try
@@ -91,6 +96,7 @@ public class ImportExportJobsTests
             {
                 Assert.Contains(zip.Entries, o => o.FullName == "descriptor.xml");
                 Assert.Contains(zip.Entries, o => o.FullName == "整星模板源" + Global.Suffix);
+                Assert.Contains(zip.Entries, o => o.FullName == "SysML_Project.png");
             }
 
             // Registered before the closing message, which stays open here.
@@ -99,6 +105,7 @@ public class ImportExportJobsTests
             var template = Assert.Single(ResourceViewCacheService.Instance().ResourceView.TemplateDescriptors, o => o.Name == "整星");
             Assert.Equal(Path.Combine(folder, "整星模板源" + Global.Suffix), template.FilePath);
             Assert.True(File.Exists(template.FilePath));
+            Assert.True(File.Exists(template.Icon));
         }
         finally
         {
@@ -169,8 +176,8 @@ public class ImportExportJobsTests
     [AvaloniaFact]
     public async Task ReqManager_signs_in_keeps_the_token_and_imports_the_two_requirements_of_a_document()
     {
-        Schemas(("orm-Requirement", "Requirement", []), ("orm-Package", "Package", []));
-        Load().SchemaId = Customization("orm-Package");
+        string archive = NewProject(NewDirectory(), "需求");
+        string projectKey = SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Key;
         var (server, url) = ReqManagerServer();
         ORMProxy.Instance().token = null;
         try
@@ -187,9 +194,9 @@ public class ImportExportJobsTests
             var document = Assert.Single(documents.TreeDataSource);
             Assert.Equal("整星需求", document.Name);
 
-            Assert.True(await MainViewModel.ImportORMDocument(document.DataId, "business"));
+            Assert.True(await MainViewModel.ImportORMDocument(document.DataId, projectKey));
 
-            Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItemsBySchemas(new[] { Customization("orm-Requirement") }, out var requirements));
+            Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItemsBySchemas(new[] { "Requirement".ToSchemaId() }, out var requirements));
             Assert.Equal(new[] { "续航", "速度" }, requirements.Select(o => o.Value).OrderBy(o => o));
             Assert.All(requirements, o => Assert.Equal((int)DataItemState.Agreed, o.State));
         }
@@ -197,6 +204,7 @@ public class ImportExportJobsTests
         {
             server.Stop();
             ORMProxy.Instance().token = null;
+            FileOperationService.Instance().UnLockFile(archive);
         }
     }
 }

@@ -1821,24 +1821,12 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
                 {
                     Console.WriteLine("保存xml异常:" + e.Message);
                 }
-                //移动该目录下的图标文件
-                if (descriptor.Perspective == "UAF")
+                //移动该目录下的图标文件: the icon of an installed template, of the same perspective if there is one
+                string iconPath = ResourceViewCacheService.Instance().ResourceView.TemplateDescriptors
+                    .OrderBy(t => t.Perspective == descriptor.Perspective ? 0 : 1).FirstOrDefault(t => File.Exists(t.Icon))?.Icon;
+                if (iconPath != null)
                 {
-                    string filePath = Path.Combine(ResourceViewCacheService.TemplatesDirectory, "UAF Project", "UAF_Project.png");
-                    if (File.Exists(filePath))
-                    {
-                        string destinationPath = Path.Combine(tempPath, "UAF_Project.png");
-                        File.Copy(filePath, destinationPath, true);
-                    }
-                }
-                else
-                {
-                    string filePath = Path.Combine(ResourceViewCacheService.TemplatesDirectory, "SysML Project", "SysML_Project.png");
-                    if (File.Exists(filePath))
-                    {
-                        string destinationPath = Path.Combine(tempPath, "SysML_Project.png");
-                        File.Copy(filePath, destinationPath, true);
-                    }
+                    File.Copy(iconPath, Path.Combine(tempPath, descriptor.Icon), true);
                 }
 
                 #region 先进行mdzip压缩
