@@ -179,6 +179,44 @@ public class MetamodelDataTests : IDisposable
         Assert.DoesNotContain(Children(block), d => d.Id == port.Id);
         WholeCommandService.Instance().Redo();
         Assert.Contains(Children(block), d => d.Id == port.Id);
+        Assert.Equal("Property".ToSchemaId(), Create(tree, block, "属性").SchemaId);
+
+        // Each kind of the issue is made under the root by its own creator.
+        foreach (var (caption, kind) in new[] { ("包", "c.Package"), ("需求", "c.Requirement"), ("活动", "c.Activity"), ("状态机", "c.StateMachine"),
+                     ("交互", "c.Interaction"), ("用例", "c.UseCase"), ("参与者", "c.Actor") })
+        {
+            Assert.Equal(kind, Create(tree, root, caption).SchemaId);
+        }
+        var machine = Children(root).Single(d => d.SchemaId == "c.StateMachine");
+        Assert.Equal("c.Region", Assert.Single(Children(machine)).SchemaId);
+        foreach (var (owner, caption) in new[] { ("c.Activity", "不透明动作"), ("c.Activity", "控制流"), ("c.Interaction", "生命线"), ("c.Interaction", "消息") })
+        {
+            Create(tree, Children(root).Single(d => d.SchemaId == owner), caption);
+        }
+        var region = Children(machine).Single();
+        Create(tree, region, "状态");
+        Create(tree, region, "转换");
+
+        // The tree's search box finds the block, and deleting it as the tree's 删除 does takes it out of the model.
+        tree.SearchText = block.Value;
+        Assert.Contains(tree.SearchResults, n => n.DataId == block.Id);
+        WholeCommandService.Instance().BeginTransactionCommandSet("删除数据：" + block.Value);
+        ProductTreeServiceProxyer.Instance().DeleteTreeNode(block);
+        WholeCommandService.Instance().EndTransactionCommandSet("");
+        Assert.DoesNotContain(Children(root), d => d.Id == block.Id);
+    }
+
+    [AvaloniaFact]
+    public void A_UML_project_offers_the_UML_kinds_and_none_of_the_SysML_stereotypes()
+    {
+        LoadShippedData();
+        var (tree, root) = NewProject(ProjectPerspective.UML);
+
+        var captions = CreateMenu(tree, root.Id).Values.SelectMany(v => v).Select(m => (string)m.Header!).ToList();
+        Assert.Contains("类", captions);
+        Assert.Contains("活动", captions);
+        Assert.DoesNotContain("模块", captions);
+        Assert.DoesNotContain("需求", captions);
     }
 
     [AvaloniaFact]
@@ -190,8 +228,11 @@ public class MetamodelDataTests : IDisposable
         // The new element is focused in the tree, so the property panel shows its rows.
         var rows = Panel.PropertyTab.DataSource.Cast<GridEditor>().ToList();
         Assert.Equal(requirement.Value, Panel.PropertyTab.Caption);
-        Assert.Contains(rows, r => r.Name == "name");
-        var text = Assert.Single(rows, r => r.Name == "text");
+        // The name row is captioned in Chinese and shows the element's own name.
+        var name = Assert.Single(rows, r => r.Key == "name");
+        Assert.Equal("名称", name.Name);
+        Assert.Equal(requirement.Value, name.Value);
+        var text = Assert.Single(rows, r => r.Key == "text");
 
         text.Value = "质量小于 50 kg";
         Assert.True(requirement.TryGetDataProperty("text", out var property));
@@ -201,7 +242,7 @@ public class MetamodelDataTests : IDisposable
         WholeCommandService.Instance().Redo();
         Assert.Equal("质量小于 50 kg", property.Value);
 
-        rows.Single(r => r.Name == "name").Value = "质量";
+        name.Value = "质量";
         Assert.Equal("质量", requirement.Value);
         Assert.True(DataStorageService.Instance().SaveProjectData(true));
         var path = DataStorageService.Instance().ProjectInstance.ProjectService.FilePath;
