@@ -1785,7 +1785,7 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
                     // For example, if category "A" has index 2 and its last template has index 5,
                     // the new template gets 2 and 6. FindLast follows list order, not the highest
                     // index.
-                    descriptor.CategoryIndex = ResourceViewCacheService.Instance().ResourceView.TemplateDescriptors.Max(t => t.CategoryIndex) + 1;
+                    descriptor.CategoryIndex = ResourceViewCacheService.Instance().ResourceView.TemplateDescriptors.Select(t => t.CategoryIndex).DefaultIfEmpty(-1).Max() + 1;
                     descriptor.TemplateIndex = 0;
 
                     TemplateDescriptor? categoryItem = ResourceViewCacheService.Instance().ResourceView.TemplateDescriptors.Find(o => o.Category == category);
@@ -1821,24 +1821,12 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
                 {
                     Console.WriteLine("保存xml异常:" + e.Message);
                 }
-                //移动该目录下的图标文件
-                if (descriptor.Perspective == "UAF")
+                //移动该目录下的图标文件: the icon of an installed template, of the same perspective if there is one
+                string iconPath = ResourceViewCacheService.Instance().ResourceView.TemplateDescriptors
+                    .OrderBy(t => t.Perspective == descriptor.Perspective ? 0 : 1).FirstOrDefault(t => File.Exists(t.Icon))?.Icon;
+                if (iconPath != null)
                 {
-                    string filePath = Path.Combine(ResourceViewCacheService.TemplatesDirectory, "UAF Project", "UAF_Project.png");
-                    if (File.Exists(filePath))
-                    {
-                        string destinationPath = Path.Combine(tempPath, "UAF_Project.png");
-                        File.Copy(filePath, destinationPath, true);
-                    }
-                }
-                else
-                {
-                    string filePath = Path.Combine(ResourceViewCacheService.TemplatesDirectory, "SysML Project", "SysML_Project.png");
-                    if (File.Exists(filePath))
-                    {
-                        string destinationPath = Path.Combine(tempPath, "SysML_Project.png");
-                        File.Copy(filePath, destinationPath, true);
-                    }
+                    File.Copy(iconPath, Path.Combine(tempPath, descriptor.Icon), true);
                 }
 
                 #region 先进行mdzip压缩
