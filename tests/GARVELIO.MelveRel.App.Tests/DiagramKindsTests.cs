@@ -57,6 +57,9 @@ public class DiagramKindsTests
         var folder = Path.Combine(home, "p");
         Directory.CreateDirectory(folder);
         Assert.True(DataStorageService.Instance().CreateNewProject("卫星", folder, ProjectPerspective.SysML));
+        // As MainFuncOperateImpl.CreateProject goes on: the trees load the new project.
+        ProductTreeServiceProxyer.Instance().ClearTreeNode();
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity>(), "");
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Key, out var root));
         return root!;
     }

@@ -42,8 +42,8 @@ public class ImportExportJobsTests
     {
         var dir = NewDirectory();
         var source = new ProjectInstance { Key = "src", ProjectService = new ProjectServiceNode { Key = "src", ProjectName = "src" } };
-        var package = new BusinessModel { Id = "src.pkg", OwnerId = "src", Value = "动力" };
-        package.DataModels["src.engine"] = new DataItem { Id = "src.engine", Value = "发动机", OwnerId = "src.pkg" };
+        var package = new BusinessModel { Id = "src.pkg", OwnerId = "src", Value = "动力", SchemaId = "c.Package" };
+        package.DataModels["src.engine"] = new DataItem { Id = "src.engine", Value = "发动机", OwnerId = "src.pkg", SchemaId = "c.Block" };
         source.ProjectBusiness[package.Id] = package;
         Directory.CreateDirectory(Path.Combine(dir, "~src"));
         ProjectExtends.SaveBinProject(source, Path.Combine(dir, "~src", "src.bin"));
@@ -177,6 +177,8 @@ public class ImportExportJobsTests
     public async Task ReqManager_signs_in_keeps_the_token_and_imports_the_two_requirements_of_a_document()
     {
         string archive = NewProject(NewDirectory(), "需求");
+        // The fetched ReqIF goes to the work folder of the user's settings, there once a project has been opened.
+        Directory.CreateDirectory(Path.Combine(Global.LocalConfigPath, "TempData"));
         string projectKey = SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Key;
         var (server, url) = ReqManagerServer();
         ORMProxy.Instance().token = null;

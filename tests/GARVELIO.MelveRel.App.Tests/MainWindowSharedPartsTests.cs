@@ -34,6 +34,10 @@ public class MainWindowSharedPartsTests
     private static string NewProject(string home)
     {
         var name = "p" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        // The shipped metamodel, loaded as the loading steps do (AppLoadingViewModel.InitCache).
+        global::MelveRel.AppFrame.Core.SingleApp.Instance().InitalizeService();
+        typeof(global::MelveRel.AppFrame.Core.ResourceService.CurrentService).GetMethod("InitCache", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
+            .Invoke(global::MelveRel.AppFrame.Core.SingleApp.Instance().CurrentWork, null);
         Assert.True(DataStorageService.Instance().CreateNewProject(name, home, ProjectPerspective.SysML));
         SwitchProjectsService.Instance().AddProject();
         GlobalInterfaceController.Instance().MainViewOperate.ResetBinding(true);

@@ -43,6 +43,9 @@ public class ValidationRunTests
         await loading.InitResources();
         await loading.InitCache();
         Assert.True(DataStorageService.Instance().CreateNewProject(name, home, ProjectPerspective.SysML));
+        // As MainFuncOperateImpl.CreateProject goes on: the trees load the new project.
+        ProductTreeServiceProxyer.Instance().ClearTreeNode();
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity>(), "");
         var project = SingleApp.Instance().CurrentWork.ProjectMode;
         return project.ProjectBusiness[project.ProjectService.Key];
     }

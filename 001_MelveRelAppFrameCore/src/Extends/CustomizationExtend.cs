@@ -773,10 +773,10 @@ namespace MelveRel.AppFrame.Core.Extends
             {
                 targetId = customizationItem.CustomizationTarget[0];
             }
-            //目标以元类名给出（IsGeneralizationFrom("ObjectFlow")）时，取该名称的元素类型
-            else if (targetId == targetSchemaId && SingleApp.Instance().CurrentWork.TryGetCustomizationItem(ToSchemaId(targetSchemaId), out customizationItem))
+            //目标以元类名给出（IsGeneralizationFrom("ObjectFlow")）时，取该名称的元类
+            else if (targetId == targetSchemaId && ToSchemaId(targetSchemaId) is { Length: > 0 } namedId)
             {
-                targetId = customizationItem.CustomizationTarget[0];
+                targetId = SingleApp.Instance().CurrentWork.TryGetCustomizationItem(namedId, out customizationItem) ? customizationItem.CustomizationTarget[0] : namedId;
             }
 
             if (isSpecial)
