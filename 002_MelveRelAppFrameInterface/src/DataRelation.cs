@@ -16,6 +16,12 @@ namespace MelveRel.AppFrame.Interface
         private string _sourceId;
         private string _targetId;
 
+        /// <summary>A new relation has its own id, as the callers that store it under its Id (AddNew) expect.</summary>
+        public DataRelation()
+        {
+            Id = Guid.NewGuid().ToString();
+        }
+
         [Key(7)]
         public string SourceId
         {

@@ -96,6 +96,47 @@ public class DiagramKindsTests
         Assert.NotNull(CustomizationCache.ElementTypeSet.GetElementType("Lifeline")?.Type);
     }
 
+    /// <summary>A toolbox button clicked (ModelingDesignView.Button_Click), then the canvas creating the shape it sets.</summary>
+    private static IElement[] Draw(ModelingDesignViewModel vm, string caption, Func<string, IElement[]> create)
+    {
+        var btn = vm.ToolBarGroups.SelectMany(g => g.ToolBarButtonExts).Single(b => b.Btn.Name == caption).Btn;
+        vm.CurrentCanvas.Tag = btn.Id;
+        vm.CurrentCanvas.CreatingParam = new CreateingParam(btn.MapType, "");
+        return create(btn.MapType);
+    }
+
+    [AvaloniaFact]
+    public async Task Two_blocks_drawn_from_the_bdd_toolbox_are_joined_by_an_association_in_the_diagram_and_the_model()
+    {
+        var root = await NewProject();
+        var diagram = NewView(root, Bdd, out _);
+        // The validation results form and the status bar that the main view holds, which a new element is reported to.
+        _ = new ModelValidationViewModel();
+        _ = new BottomMenuViewModel();
+        var vm = Opened<ModelingDesignViewModel>(diagram);
+        var view = new ModelingDesignView { DataContext = vm };
+        new Window { Content = view, Width = 1000, Height = 700 }.Show();
+        view.InitUI();
+        Dispatcher.UIThread.RunJobs();
+
+        var a = Draw(vm, "模块", t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(150, 150))));
+        var b = Draw(vm, "模块", t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(500, 150))));
+        Assert.NotEmpty(a);
+        Assert.NotEmpty(b);
+        var line = Draw(vm, "关联", t => vm.CurrentCanvas.CreateLineElement(new LineCreatingParam(Guid.NewGuid().ToString(), "", "", t, a[0].ID, b[0].ID)));
+        Assert.NotEmpty(line);
+
+        Assert.True(a[0].TryGetDataItem(out DataItem blockA));
+        Assert.True(b[0].TryGetDataItem(out DataItem blockB));
+        Assert.True(line[0].TryGetDataItem(out DataItem association));
+        Assert.Equal("c.Block", blockA.SchemaId);
+        Assert.Equal("c.Block", blockB.SchemaId);
+        Assert.Equal("c.Association", association.SchemaId);
+        Assert.Equal(2, vm.CurrentCanvas.GetAllElement().Count(e => e.TypeID == "Block"));
+        Assert.Contains(All(), d => d.Id == blockA.Id);
+        Assert.Contains(All(), d => d.Id == association.Id);
+    }
+
     [AvaloniaFact]
     public async Task A_requirement_table_is_made_with_its_row_type_and_scope_and_opens()
     {

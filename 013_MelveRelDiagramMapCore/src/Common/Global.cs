@@ -31,7 +31,8 @@ namespace MelveRel.DiagramMap.Core.Common
         /// </summary>
         MoveLeftTop = 4,
 
-        // Named by the parts that use them.
+        // Named by the parts that use them. Normal (053's editable diagram) and ReadWrite (an editable relation map)
+        // grant every permission, as Full does.
         DragAll = 5,
         Select = 6,
         CompactSet = 7,
@@ -196,9 +197,9 @@ namespace MelveRel.DiagramMap.Core.Common
         Null = 64,
         ReadonlyShowAll = 128,
         Commandable = 256,
-        Normal = 512,
+        Normal = Full,
         OnlyRead = 1024,
-        ReadWrite = 2048,
+        ReadWrite = Full,
         SimulationUI = 4096
     }
 
