@@ -20,6 +20,7 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Core;
 using MelveRel.DiagramMap.Core.Interface;
+using GARVELIO.MelveRel.CommonClass;
 using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
@@ -57,6 +58,8 @@ public class DiagramKindsTests
         var folder = Path.Combine(home, "p");
         Directory.CreateDirectory(folder);
         Assert.True(DataStorageService.Instance().CreateNewProject("卫星", folder, ProjectPerspective.SysML));
+        // The trees loaded as 新建项目 (MenuViewModel) loads them after the project is made.
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>());
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Key, out var root));
         return root!;
     }
