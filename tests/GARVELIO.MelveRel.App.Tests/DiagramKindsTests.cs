@@ -147,11 +147,17 @@ public class DiagramKindsTests
         var table = NewView(root, RequirementTable, out _);
 
         var vm = Opened<TableViewModel>(table);
+        var view = new TableView { DataContext = vm };
+        new Window { Content = view, Width = 800, Height = 600 }.Show();
+        view.InitUI();
+        Dispatcher.UIThread.RunJobs();
+        // The row element type is the requirement's schema, as the table's own type picker writes it.
+        Assert.Equal("Requirement;", vm.ElementType);
 
         // The creator wrote the kind's settings onto the table as the table stereotype's properties.
         Assert.Equal(table.Id, vm.ID);
         Assert.True(table.TryGetDataProperty("rowElementType", out var rowType));
-        Assert.Equal("c.Requirement", rowType.Value);
+        Assert.Equal("sysml.Requirement", rowType.Value);
         Assert.True(table.TryGetDataProperty("scope", out var scope));
         Assert.Equal(root.Id, scope.Value);
     }
