@@ -122,6 +122,8 @@ namespace GARVELIO.MelveRel.Command.BusinessDataCommand
 
             SingleApp.DataItemFieldUpdateAction -= DataItemFieldUpdateAction;
             SingleApp.DataItemFieldUpdateAction += DataItemFieldUpdateAction;
+            // A data item's field changes (name, owner, ...) reach DataItemFieldUpdateAction only through this binding.
+            SingleApp.BindingEvent();
 
             SingleApp.RefreshAddElementAction -= RefreshAddElementAction;
             SingleApp.RefreshAddElementAction += RefreshAddElementAction;

@@ -1,0 +1,148 @@
+using System.Reflection;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using GARVELIO.MelveRel.App.Views;
+using GARVELIO.MelveRel.Command.BusinessDataCommand;
+using GARVELIO.MelveRel.Command.WholeCommand;
+using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.ConfigurationCache;
+using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.ShortcutService;
+using GARVELIO.MelveRel.Tree.ViewModels;
+using GARVELIO.MelveRel.Tree.Views;
+using GARVELIO.MelveRel.UI.ViewModels;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Core.ResourceService;
+using MelveRel.AppFrame.Interface;
+using Xunit;
+
+namespace GARVELIO.MelveRel.App.Tests;
+
+/// <summary>
+/// The model tree's editing jobs as a user does them in the main window: rename with F2 or a second click,
+/// drag onto a package, undo and redo from the menu.
+/// </summary>
+public class TreeEditingTests : IDisposable
+{
+    private static MainWindow? window;
+    private static CentralTreeView View = null!;
+    private static CentralTreeViewModel Tree = null!;
+
+    public void Dispose()
+    {
+        if (DataStorageService.Instance().ProjectInstance != null) DataStorageService.Instance().CloseProject();
+        window?.Close();
+        window = null;
+    }
+
+    /// <summary>The shipped data loaded as after the licence check, the main window shown, a new SysML project made.</summary>
+    private static DataItem Start()
+    {
+        var home = Path.Combine(Path.GetTempPath(), "App.Tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(home, "Documents"));
+        Environment.SetEnvironmentVariable("HOME", home);
+        SingleApp.Instance().InitalizeService();
+        var work = (CurrentService)SingleApp.Instance().CurrentWork;
+        typeof(CurrentService).GetMethod("InitCache", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(work, null);
+        BusinessCommandService.Instance().DataCollectorBinding();
+        ProductTreeServiceProxyer.RemoveSubscriber("Central");
+        ProductTreeServiceProxyer.RemoveSubscriber("Diagram");
+        window = new MainWindow { Width = 1400, Height = 900 };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        View = window.GetVisualDescendants().OfType<CentralTreeView>().Single();
+        Tree = (CentralTreeViewModel)View.DataContext!;
+
+        ResourceViewCacheService.Instance().InitData();
+        var dialog = new CreateNewProjectViewModel();
+        dialog.InitProjectModels();
+        dialog.ProjectModelGroups.SelectMany(g => g.ProjectItems).Single(i => i.Perspective == ProjectPerspective.SysML).IsSelected = true;
+        dialog.PrjName = "sat";
+        dialog.PrjPath = home;
+        dialog.OKCommand.Execute().Subscribe();
+        Dispatcher.UIThread.RunJobs();
+        ProductTreeServiceProxyer.Instance().ClearTreeNode();
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>(), "");
+        GlobalInterfaceController.Instance().MainViewOperate.ResetBinding(true);
+        MenuEnabledService.Instance().ResetMenuEnabled(MenuAction.OpenProject);
+        WholeCommandService.Instance().Dispose();
+        Assert.True(work.TryGetDataItem(DataStorageService.Instance().ProjectInstance.ProjectService.Key, out var root));
+        return root!;
+    }
+
+    private static MTreeNodeEntity Node(string dataId)
+    {
+        for (var level = Tree.DataSource.ToList(); level.Count > 0; level = level.SelectMany(n => n.SubNodes).ToList())
+        {
+            var found = level.FirstOrDefault(n => n.DataId == dataId);
+            if (found != null) return found;
+        }
+        throw new Xunit.Sdk.XunitException("no tree node for " + dataId);
+    }
+
+    /// <summary>Right-click the owner's node, 新建元素 > group > caption; the new element.</summary>
+    private static DataItem Create(DataItem owner, string caption)
+    {
+        var before = SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(owner.Id, out List<DataItem>? old) ? old!.Select(d => d.Id).ToHashSet() : new HashSet<string>();
+        var menu = Tree.CreateMenuForSingleNode(Node(owner.Id))!;
+        var create = menu.Items.OfType<MenuItem>().Single(m => (string)m.Header! == "新建元素");
+        create.Items.OfType<MenuItem>().SelectMany(g => g.Items.OfType<MenuItem>()).First(m => (string)m.Header! == caption).Command!.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(owner.Id, out List<DataItem>? now));
+        return Assert.Single(now!, d => !before.Contains(d.Id));
+    }
+
+    private static TreeViewItem Item(string dataId)
+    {
+        Dispatcher.UIThread.RunJobs();
+        window!.UpdateLayout();
+        return View.GetVisualDescendants().OfType<TreeViewItem>().Single(i => (i.DataContext as MTreeNodeEntity)?.DataId == dataId);
+    }
+
+    private static void Type(string text)
+    {
+        Dispatcher.UIThread.RunJobs();
+        window!.KeyTextInput(text);
+        window.KeyPressQwerty(PhysicalKey.Enter, RawInputModifiers.None);
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    [AvaloniaFact]
+    public void F2_renames_the_focused_element_and_the_rename_undoes_and_redoes()
+    {
+        var root = Start();
+        var package = Create(root, "包");
+        var first = package.Value;
+        var item = Item(package.Id);
+        var point = item.TranslatePoint(new Avalonia.Point(40, 8), window!)!.Value;
+        Console.WriteLine($"DBG point={point} bounds={item.Bounds} view={View.Bounds} vvis={View.IsEffectivelyVisible} win={window!.ClientSize} hit={window!.InputHitTest(point)} vis={item.IsEffectivelyVisible}");
+        window!.MouseDown(point, MouseButton.Left);
+        window.MouseUp(point, MouseButton.Left);
+        Dispatcher.UIThread.RunJobs();
+
+        Console.WriteLine($"DBG keys={KeyBindingLibraryInitializer.KeyEntities.Count} region={KeyBindingLibraryInitializer.RegionManager.CurrentRegion} focused={Tree.FocusedNodeEntity?.DataId==package.Id} focus={window.FocusManager?.GetFocusedElement()}");
+        window.KeyPressQwerty(PhysicalKey.F2, RawInputModifiers.None);
+        Assert.True(Node(package.Id).IsEditing);
+        var box = item.GetVisualDescendants().OfType<TextBox>().Single();
+        box.SelectAll();
+        var h = WholeCommandService.Instance().WholeHistoryOper; var b = BusinessCommandService.Instance().BusinessHistoryOper;
+        Console.WriteLine($"DBG before top={h.GetTopUndoCommand()?.Description} wagg={h.M_AggIndex} bagg={b.M_AggIndex} sub={b.IsSubscribeCommand} trig={BusinessCommandService.Instance().IsTriggerCommand}");
+        Type("Pkg1");
+        Console.WriteLine($"DBG after top={h.GetTopUndoCommand()?.Description} wagg={h.M_AggIndex} bagg={b.M_AggIndex} sub={b.IsSubscribeCommand} n={b.Commands.Count}");
+
+        Assert.Equal("Pkg1", package.Value);
+        Assert.False(Node(package.Id).IsEditing);
+        WholeCommandService.Instance().Undo();
+        Assert.Equal(first, package.Value);
+        Assert.Equal(first, Node(package.Id).Name);
+        WholeCommandService.Instance().Redo();
+        Assert.Equal("Pkg1", package.Value);
+    }
+}
