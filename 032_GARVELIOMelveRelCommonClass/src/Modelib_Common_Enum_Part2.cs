@@ -448,7 +448,8 @@ public enum TreeNodeStyle : long
 	ValidaInfo = Info,
 
 	// Named by the parts that use them.
-	Editable = 68719476736,
+	// The style of a node that may be edited (deleted, pasted into) is the plain style.
+	Editable = Normal,
 	NodeNondeterminate = 137438953472,
 	Structure = 274877906944
 }

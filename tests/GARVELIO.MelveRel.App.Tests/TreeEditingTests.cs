@@ -38,7 +38,6 @@ public class TreeEditingTests : IDisposable
     public void Dispose()
     {
         if (DataStorageService.Instance().ProjectInstance != null) DataStorageService.Instance().CloseProject();
-        window?.Close();
         window = null;
     }
 
@@ -114,28 +113,28 @@ public class TreeEditingTests : IDisposable
         Dispatcher.UIThread.RunJobs();
     }
 
+    /// <summary>A left click on the node, as the user selects it.</summary>
+    private static void Click(string dataId)
+    {
+        var text = Item(dataId).GetVisualDescendants().OfType<TextBlock>().First(t => t.Name == "DisplayText");
+        var point = text.TranslatePoint(new Point(5, 5), window!)!.Value;
+        window!.MouseDown(point, MouseButton.Left);
+        window.MouseUp(point, MouseButton.Left);
+        Dispatcher.UIThread.RunJobs();
+    }
+
     [AvaloniaFact]
     public void F2_renames_the_focused_element_and_the_rename_undoes_and_redoes()
     {
         var root = Start();
         var package = Create(root, "包");
         var first = package.Value;
-        var item = Item(package.Id);
-        var point = item.TranslatePoint(new Avalonia.Point(40, 8), window!)!.Value;
-        Console.WriteLine($"DBG point={point} bounds={item.Bounds} view={View.Bounds} vvis={View.IsEffectivelyVisible} win={window!.ClientSize} hit={window!.InputHitTest(point)} vis={item.IsEffectivelyVisible}");
-        window!.MouseDown(point, MouseButton.Left);
-        window.MouseUp(point, MouseButton.Left);
-        Dispatcher.UIThread.RunJobs();
+        Click(package.Id);
 
-        Console.WriteLine($"DBG keys={KeyBindingLibraryInitializer.KeyEntities.Count} region={KeyBindingLibraryInitializer.RegionManager.CurrentRegion} focused={Tree.FocusedNodeEntity?.DataId==package.Id} focus={window.FocusManager?.GetFocusedElement()}");
-        window.KeyPressQwerty(PhysicalKey.F2, RawInputModifiers.None);
+        window!.KeyPressQwerty(PhysicalKey.F2, RawInputModifiers.None);
         Assert.True(Node(package.Id).IsEditing);
-        var box = item.GetVisualDescendants().OfType<TextBox>().Single();
-        box.SelectAll();
-        var h = WholeCommandService.Instance().WholeHistoryOper; var b = BusinessCommandService.Instance().BusinessHistoryOper;
-        Console.WriteLine($"DBG before top={h.GetTopUndoCommand()?.Description} wagg={h.M_AggIndex} bagg={b.M_AggIndex} sub={b.IsSubscribeCommand} trig={BusinessCommandService.Instance().IsTriggerCommand}");
+        Item(package.Id).GetVisualDescendants().OfType<TextBox>().Single().SelectAll();
         Type("Pkg1");
-        Console.WriteLine($"DBG after top={h.GetTopUndoCommand()?.Description} wagg={h.M_AggIndex} bagg={b.M_AggIndex} sub={b.IsSubscribeCommand} n={b.Commands.Count}");
 
         Assert.Equal("Pkg1", package.Value);
         Assert.False(Node(package.Id).IsEditing);
@@ -144,5 +143,40 @@ public class TreeEditingTests : IDisposable
         Assert.Equal(first, Node(package.Id).Name);
         WholeCommandService.Instance().Redo();
         Assert.Equal("Pkg1", package.Value);
+    }
+
+    [AvaloniaFact]
+    public async Task A_second_click_edits_a_property_s_name_and_not_its_caption_with_the_multiplicity()
+    {
+        var root = Start();
+        var property = Create(Create(root, "模块"), "属性");
+        var name = property.Value;
+        Assert.Equal(name + "[1]", Node(property.Id).Name);
+
+        Click(property.Id);
+        // Slower than a double click, which opens the element instead.
+        await Task.Delay(700);
+        Click(property.Id);
+        Assert.True(Node(property.Id).IsEditing);
+        Assert.Equal(name, Item(property.Id).GetVisualDescendants().OfType<TextBox>().Single().Text);
+        // Enter with the name unchanged renames nothing and shows the caption again.
+        Type("");
+        Assert.Equal(name, property.Value);
+        Assert.Equal(name + "[1]", Node(property.Id).Name);
+    }
+
+    [AvaloniaFact]
+    public void The_Delete_key_deletes_the_selected_element_and_undo_brings_it_back()
+    {
+        var root = Start();
+        var actor = Create(root, "参与者");
+        Click(actor.Id);
+
+        window!.KeyPressQwerty(PhysicalKey.Delete, RawInputModifiers.None);
+        Dispatcher.UIThread.RunJobs();
+        Assert.False(SingleApp.Instance().CurrentWork.TryGetDataItem(actor.Id, out _));
+        Assert.DoesNotContain(Node(root.Id).SubNodes, n => n.DataId == actor.Id);
+        WholeCommandService.Instance().Undo();
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(actor.Id, out _));
     }
 }

@@ -41,7 +41,8 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
     private bool isTreeViewEnabled = true;
 
     /// <summary>
-    /// Only switches the matching tree node into edit mode; nothing happens if no node has this
+    /// Switches the matching tree node into edit mode, its edit box holding the name itself (the
+    /// caption may add more, e.g. a property's multiplicity); nothing happens if no node has this
     /// data Id.
     /// </summary>
     private void RenameNode(DataItem data)
@@ -49,6 +50,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
         MTreeNodeEntity entity = FindNodeBy(data.Id);
         if (entity != null)
         {
+            entity.Name = data.Value;
             entity.IsEditing = true;
         }
     }
