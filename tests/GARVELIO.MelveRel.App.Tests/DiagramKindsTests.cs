@@ -112,6 +112,8 @@ public class DiagramKindsTests
     [AvaloniaFact]
     public async Task Two_blocks_drawn_from_the_bdd_toolbox_are_joined_by_an_association_in_the_diagram_and_the_model()
     {
+        // The model tree of the main view, which answers the tree-state queries of the creators.
+        _ = new GARVELIO.MelveRel.Tree.Views.CentralTreeView();
         var root = await NewProject();
         var diagram = NewView(root, Bdd, out _);
         // The validation results form and the status bar that the main view holds, which a new element is reported to.

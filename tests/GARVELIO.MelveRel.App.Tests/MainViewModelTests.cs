@@ -41,8 +41,7 @@ public class MainViewModelTests
     public void The_main_view_registers_itself_and_shows_one_welcome_page_without_the_side_columns()
     {
         // The start page shows when no project is open.
-        for (int i = 0; i < 10 && GARVELIO.MelveRel.DataService.DataStorageService.Instance().ProjectInstance != null; i++)
-            GARVELIO.MelveRel.DataService.DataStorageService.Instance().CloseProject();
+        GARVELIO.MelveRel.DataService.DataStorageService.Instance().SetProjectInstance(null);
         var vm = NewMain();
         Assert.Same(vm, GlobalInterfaceController.Instance().MainViewOperate);
 
