@@ -4,8 +4,19 @@ using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.Sim.Interfaces.Models;
 using MelveRel.Sim.UI.Services;
+using MelveRel.Sim.UI.ViewModels;
+using MelveRel.Sim.DataService;
+using MelveRel.Engine.SchedulingEngine;
+using MelveRel.AppFrame.UI;
+using MelveRel.AppFrame.UI.UniDock;
+using Avalonia.Threading;
+using GARVELIO.MelveRel.App.ViewModels;
+using GARVELIO.MelveRel.UI.DiagramModeling;
+using System.Reactive.Linq;
 using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.DataCreation;
+using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using Xunit;
 
@@ -13,6 +24,12 @@ namespace GARVELIO.MelveRel.App.Tests;
 
 public class SimulationRunTests
 {
+    public class Absent : System.Reflection.DispatchProxy
+    {
+        protected override object? Invoke(System.Reflection.MethodInfo? method, object?[]? args) =>
+            method!.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+    }
+
     /// <summary>
     /// 编译仿真 on an activity builds its simulation instance (SimInstanceService, as the simulation area does
     /// before it loads the jobs) from the kinds of the shipped schema, with the activity diagram to animate.
@@ -31,5 +48,60 @@ public class SimulationRunTests
         Assert.Equal(ExecutionType.Activity, instance!.Type);
         Assert.Same(activity, instance.Element);
         Assert.NotNull(instance.MapSetModel);
+    }
+
+    /// <summary>As the activity diagram's flow tool joins two nodes of an activity.</summary>
+    internal static DataItem Flow(DataItem activity, DataItem source, DataItem target)
+    {
+        var flow = DataCreationService.GetService<IRelationalDataCreation>("ControlFlow".ToSchemaId()).CreateNew(activity.Id, source.Id, target.Id);
+        Assert.NotNull(flow);
+        return flow;
+    }
+
+    /// <summary>
+    /// 编译仿真 on an activity (initial node, two actions, final node joined by control flows) opens the simulation
+    /// area, which builds the run; 编译 and 开始 of its toolbar run it through the fUML engine, which reports each
+    /// node it enters, the actions in their order.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task An_activity_runs_through_the_fuml_engine_and_reports_its_actions_in_order()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("ActivityRun");
+        var main = new MainViewModel
+        {
+            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+        };
+        main.Init();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        // The studio's menu and property panel, which the animated diagram tells when it comes to the front.
+        GlobalInterfaceController.Instance().MenuViewOperate = System.Reflection.DispatchProxy.Create<IMenuViewOperate, Absent>();
+        GlobalInterfaceController.Instance().PropertyOperate = System.Reflection.DispatchProxy.Create<IPropertyOperate, Absent>();
+        var activity = ValidationRunTests.Create("Activity", root.Id);
+        DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLActivityDiagram).CreateNew(activity.Id, "");
+        var initial = ValidationRunTests.Create("InitialNode", activity.Id);
+        var first = ValidationRunTests.Create("OpaqueAction", activity.Id);
+        var second = ValidationRunTests.Create("OpaqueAction", activity.Id);
+        var final = ValidationRunTests.Create("ActivityFinalNode", activity.Id);
+        Flow(activity, initial, first);
+        Flow(activity, first, second);
+        Flow(activity, second, final);
+
+        main.ShowOperateArea(OperateAreaType.Simulation);
+        var area = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
+        // SimulationInit's work without its loading dialog, which needs the studio's main window.
+        area.SimulationInstance = new SimInstanceService().GenerateSimInstance(activity, true);
+        typeof(SimulationContainerViewModel).GetMethod("LoadSimulationInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(area, [area.SimulationInstance]);
+        await area.SimulationTool.CompileCommand.Execute();
+        var steps = new List<string>();
+        NotificationEventHub.ExecuteEntry += (_, e) => { lock (steps) steps.Add(e.Message.Id); };
+        await area.SimulationTool.StartPauseCommand.Execute();
+        for (var i = 0; i < 100 && !steps.Contains(final.Id); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(50);
+        }
+
+        Assert.Equal(new[] { first.Id, second.Id, final.Id }, steps);
     }
 }

@@ -277,13 +277,14 @@ public class SimulationAnimation
                 DataItem diagramDataItem;
                 _ = this.CurrentService.TryGetDataItem(arg2.Message.Id, out diagramDataItem);
                 _ = diagramDataItem.TryGetAllElementItems(out var allElementItems);
-                foreach (var item in allElementItems)
+                foreach (var item in allElementItems ?? [])
                 {
                     element = _currentCanvas.GetElement(item.Id);
                     if (element != null)
                         _mapElement.TryAdd(arg2.Message.Id, element);
                 }
-                
+                // Not drawn on the diagram: cached as null, as the entry of a node is.
+                _mapElement.TryAdd(arg2.Message.Id, null);
             }
             element = _mapElement[arg2.Message.Id];
             HeightLightAsync(element, true);
