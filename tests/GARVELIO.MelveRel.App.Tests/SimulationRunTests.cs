@@ -90,6 +90,7 @@ public class SimulationRunTests
         main.ShowOperateArea(OperateAreaType.Simulation);
         var area = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
         // SimulationInit's work without its loading dialog, which needs the studio's main window.
+        SimulationDiagramService.Instance.ClearAnimationCache();
         area.SimulationInstance = new SimInstanceService().GenerateSimInstance(activity, true);
         typeof(SimulationContainerViewModel).GetMethod("LoadSimulationInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(area, [area.SimulationInstance]);
         await area.SimulationTool.CompileCommand.Execute();
