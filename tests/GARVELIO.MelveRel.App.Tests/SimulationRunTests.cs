@@ -7,6 +7,7 @@ using MelveRel.Sim.UI.Services;
 using MelveRel.Sim.UI.ViewModels;
 using MelveRel.Sim.DataService;
 using MelveRel.Engine.SchedulingEngine;
+using MelveRel.Engine.SchedulingEngine.MQ;
 using MelveRel.AppFrame.UI;
 using MelveRel.AppFrame.UI.UniDock;
 using Avalonia.Threading;
@@ -104,5 +105,64 @@ public class SimulationRunTests
         }
 
         Assert.Equal(new[] { first.Id, second.Id, final.Id }, steps);
+    }
+
+    /// <summary>
+    /// 编译仿真 on a state machine (initial pseudostate, two states, a transition on a signal's trigger) runs it
+    /// through the SCXML engine; 激活 of the trigger in the 事件 panel moves it into the second state.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_state_machine_runs_and_its_trigger_moves_it_to_the_second_state()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("StateRun");
+        var main = new MainViewModel
+        {
+            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+        };
+        main.Init();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        GlobalInterfaceController.Instance().MenuViewOperate = System.Reflection.DispatchProxy.Create<IMenuViewOperate, Absent>();
+        GlobalInterfaceController.Instance().PropertyOperate = System.Reflection.DispatchProxy.Create<IPropertyOperate, Absent>();
+        var machine = ValidationRunTests.Create("StateMachine", root.Id);
+        DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLStateMachineDiagram).CreateNew(machine.Id, "");
+        // The state machine's creator gives it its region.
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(machine.Id, out List<DataItem> owned));
+        var region = owned.Single(o => o.SchemaId == "Region".ToSchemaId());
+        var initial = ValidationRunTests.Create("Pseudostate", region.Id);
+        ValidationRunTests.SetProperty(initial, "kind", "initial");
+        var idle = ValidationRunTests.Create("State", region.Id);
+        var busy = ValidationRunTests.Create("State", region.Id);
+        var signal = ValidationRunTests.Create("Signal", root.Id);
+        var signalEvent = ValidationRunTests.Create("SignalEvent", root.Id);
+        ValidationRunTests.SetProperty(signalEvent, "signal", signal.Id);
+        var transitions = DataCreationService.GetService<IRelationalDataCreation>("Transition".ToSchemaId());
+        Assert.NotNull(transitions.CreateNew(region.Id, initial.Id, idle.Id));
+        var start = transitions.CreateNew(region.Id, idle.Id, busy.Id);
+        var trigger = ValidationRunTests.Create("Trigger", start.Id);
+        ValidationRunTests.SetProperty(trigger, "event", signalEvent.Id);
+
+        main.ShowOperateArea(OperateAreaType.Simulation);
+        var area = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
+        SimulationDiagramService.Instance.ClearAnimationCache();
+        area.SimulationInstance = new SimInstanceService().GenerateSimInstance(machine, true);
+        typeof(SimulationContainerViewModel).GetMethod("LoadSimulationInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(area, [area.SimulationInstance]);
+        await area.SimulationTool.CompileCommand.Execute();
+        var states = new List<string>();
+        NotificationEventHub.ExecuteEntry += (_, e) => { lock (states) states.Add(e.Message.Id); };
+        await area.SimulationTool.StartPauseCommand.Execute();
+        for (var i = 0; i < 40 && !states.Contains(idle.Id); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
+        Assert.Equal(idle.Id + "@@" + idle.Value, states.Last());
+
+        // As 激活 in the 事件 panel sends the trigger's signal to the run.
+        SchedulingMQ.SendMessage(machine.Id, new SignalMessageEventArg
+        {
+            Sender = machine.Id,
+            Context = machine.Id,
+            Message = new SignalMessage { SendType = SignalSendType.ActivateTrigger, Id = signal.Id, Name = signal.Value },
+        });
+        for (var i = 0; i < 40 && states.Count < 3; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
+
+        Assert.Equal(busy.Id + "@@" + busy.Value, states.Last());
     }
 }

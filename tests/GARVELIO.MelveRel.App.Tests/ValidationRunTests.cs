@@ -56,7 +56,7 @@ public class ValidationRunTests
     }
 
     /// <summary>As the property grid writes a property of an element.</summary>
-    private static void SetProperty(DataItem item, string propertyName, string value)
+    internal static void SetProperty(DataItem item, string propertyName, string value)
     {
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataProperty(item, propertyName, out var property));
         Assert.True(SingleApp.Instance().CurrentWork.TrySetDataProperty(item, property.SchemaId, value));
