@@ -4,8 +4,20 @@ using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.Sim.Interfaces.Models;
 using MelveRel.Sim.UI.Services;
+using MelveRel.Sim.UI.ViewModels;
+using MelveRel.Sim.DataService;
+using MelveRel.Engine.SchedulingEngine;
+using MelveRel.Engine.SchedulingEngine.MQ;
+using MelveRel.AppFrame.UI;
+using MelveRel.AppFrame.UI.UniDock;
+using Avalonia.Threading;
+using GARVELIO.MelveRel.App.ViewModels;
+using GARVELIO.MelveRel.UI.DiagramModeling;
+using System.Reactive.Linq;
 using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.DataCreation;
+using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using Xunit;
 
@@ -13,6 +25,12 @@ namespace GARVELIO.MelveRel.App.Tests;
 
 public class SimulationRunTests
 {
+    public class Absent : System.Reflection.DispatchProxy
+    {
+        protected override object? Invoke(System.Reflection.MethodInfo? method, object?[]? args) =>
+            method!.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+    }
+
     /// <summary>
     /// 编译仿真 on an activity builds its simulation instance (SimInstanceService, as the simulation area does
     /// before it loads the jobs) from the kinds of the shipped schema, with the activity diagram to animate.
@@ -31,5 +49,120 @@ public class SimulationRunTests
         Assert.Equal(ExecutionType.Activity, instance!.Type);
         Assert.Same(activity, instance.Element);
         Assert.NotNull(instance.MapSetModel);
+    }
+
+    /// <summary>As the activity diagram's flow tool joins two nodes of an activity.</summary>
+    internal static DataItem Flow(DataItem activity, DataItem source, DataItem target)
+    {
+        var flow = DataCreationService.GetService<IRelationalDataCreation>("ControlFlow".ToSchemaId()).CreateNew(activity.Id, source.Id, target.Id);
+        Assert.NotNull(flow);
+        return flow;
+    }
+
+    /// <summary>
+    /// 编译仿真 on an activity (initial node, two actions, final node joined by control flows) opens the simulation
+    /// area, which builds the run; 编译 and 开始 of its toolbar run it through the fUML engine, which reports each
+    /// node it enters, the actions in their order.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task An_activity_runs_through_the_fuml_engine_and_reports_its_actions_in_order()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("ActivityRun");
+        var main = new MainViewModel
+        {
+            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+        };
+        main.Init();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        // The studio's menu and property panel, which the animated diagram tells when it comes to the front.
+        GlobalInterfaceController.Instance().MenuViewOperate = System.Reflection.DispatchProxy.Create<IMenuViewOperate, Absent>();
+        GlobalInterfaceController.Instance().PropertyOperate = System.Reflection.DispatchProxy.Create<IPropertyOperate, Absent>();
+        var activity = ValidationRunTests.Create("Activity", root.Id);
+        DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLActivityDiagram).CreateNew(activity.Id, "");
+        var initial = ValidationRunTests.Create("InitialNode", activity.Id);
+        var first = ValidationRunTests.Create("OpaqueAction", activity.Id);
+        var second = ValidationRunTests.Create("OpaqueAction", activity.Id);
+        var final = ValidationRunTests.Create("ActivityFinalNode", activity.Id);
+        Flow(activity, initial, first);
+        Flow(activity, first, second);
+        Flow(activity, second, final);
+
+        main.ShowOperateArea(OperateAreaType.Simulation);
+        var area = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
+        // SimulationInit's work without its loading dialog, which needs the studio's main window.
+        SimulationDiagramService.Instance.ClearAnimationCache();
+        area.SimulationInstance = new SimInstanceService().GenerateSimInstance(activity, true);
+        typeof(SimulationContainerViewModel).GetMethod("LoadSimulationInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(area, [area.SimulationInstance]);
+        await area.SimulationTool.CompileCommand.Execute();
+        var steps = new List<string>();
+        NotificationEventHub.ExecuteEntry += (_, e) => { lock (steps) steps.Add(e.Message.Id); };
+        await area.SimulationTool.StartPauseCommand.Execute();
+        for (var i = 0; i < 100 && !steps.Contains(final.Id); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(50);
+        }
+
+        Assert.Equal(new[] { first.Id, second.Id, final.Id }, steps);
+    }
+
+    /// <summary>
+    /// 编译仿真 on a state machine (initial pseudostate, two states, a transition on a signal's trigger) runs it
+    /// through the SCXML engine; 激活 of the trigger in the 事件 panel moves it into the second state.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_state_machine_runs_and_its_trigger_moves_it_to_the_second_state()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("StateRun");
+        var main = new MainViewModel
+        {
+            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+        };
+        main.Init();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        GlobalInterfaceController.Instance().MenuViewOperate = System.Reflection.DispatchProxy.Create<IMenuViewOperate, Absent>();
+        GlobalInterfaceController.Instance().PropertyOperate = System.Reflection.DispatchProxy.Create<IPropertyOperate, Absent>();
+        var machine = ValidationRunTests.Create("StateMachine", root.Id);
+        DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLStateMachineDiagram).CreateNew(machine.Id, "");
+        // The state machine's creator gives it its region.
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(machine.Id, out List<DataItem> owned));
+        var region = owned.Single(o => o.SchemaId == "Region".ToSchemaId());
+        var initial = ValidationRunTests.Create("Pseudostate", region.Id);
+        ValidationRunTests.SetProperty(initial, "kind", "initial");
+        var idle = ValidationRunTests.Create("State", region.Id);
+        var busy = ValidationRunTests.Create("State", region.Id);
+        var signal = ValidationRunTests.Create("Signal", root.Id);
+        var signalEvent = ValidationRunTests.Create("SignalEvent", root.Id);
+        ValidationRunTests.SetProperty(signalEvent, "signal", signal.Id);
+        var transitions = DataCreationService.GetService<IRelationalDataCreation>("Transition".ToSchemaId());
+        Assert.NotNull(transitions.CreateNew(region.Id, initial.Id, idle.Id));
+        var start = transitions.CreateNew(region.Id, idle.Id, busy.Id);
+        var trigger = ValidationRunTests.Create("Trigger", start.Id);
+        ValidationRunTests.SetProperty(trigger, "event", signalEvent.Id);
+
+        main.ShowOperateArea(OperateAreaType.Simulation);
+        var area = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
+        SimulationDiagramService.Instance.ClearAnimationCache();
+        area.SimulationInstance = new SimInstanceService().GenerateSimInstance(machine, true);
+        typeof(SimulationContainerViewModel).GetMethod("LoadSimulationInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(area, [area.SimulationInstance]);
+        await area.SimulationTool.CompileCommand.Execute();
+        var states = new List<string>();
+        NotificationEventHub.ExecuteEntry += (_, e) => { lock (states) states.Add(e.Message.Id); };
+        await area.SimulationTool.StartPauseCommand.Execute();
+        for (var i = 0; i < 40 && !states.Contains(idle.Id); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
+        Assert.Equal(idle.Id + "@@" + idle.Value, states.Last());
+
+        // As 激活 in the 事件 panel sends the trigger's signal to the run.
+        SchedulingMQ.SendMessage(machine.Id, new SignalMessageEventArg
+        {
+            Sender = machine.Id,
+            Context = machine.Id,
+            Message = new SignalMessage { SendType = SignalSendType.ActivateTrigger, Id = signal.Id, Name = signal.Value },
+        });
+        for (var i = 0; i < 40 && states.Count < 3; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
+
+        Assert.Equal(busy.Id + "@@" + busy.Value, states.Last());
     }
 }
