@@ -112,9 +112,14 @@ public class DiagramKindsTests
     [AvaloniaFact]
     public async Task Two_blocks_drawn_from_the_bdd_toolbox_are_joined_by_an_association_in_the_diagram_and_the_model()
     {
-        // The model tree of the main view, which answers the tree-state queries of the creators.
-        _ = new GARVELIO.MelveRel.Tree.Views.CentralTreeView();
         var root = await NewProject();
+        // The main view's parts (model tree, property panel), registered as at start; the trees load the project.
+        ProductTreeServiceProxyer.RemoveSubscriber("Central");
+        ProductTreeServiceProxyer.RemoveSubscriber("Diagram");
+        new Window { Content = new GARVELIO.MelveRel.App.Views.MainView(), Width = 1400, Height = 900 }.Show();
+        Dispatcher.UIThread.RunJobs();
+        ProductTreeServiceProxyer.Instance().ClearTreeNode();
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity>(), "");
         var diagram = NewView(root, Bdd, out _);
         // The validation results form and the status bar that the main view holds, which a new element is reported to.
         _ = new ModelValidationViewModel();
