@@ -49,4 +49,20 @@ public class MenuEnabledTests
         Assert.False(menu.Enabled[MenuConst.btnOpenTeamProject]);
         Assert.True(menu.Enabled[MenuConst.ConnectServer]);
     }
+
+    [Fact]
+    public void Deleting_a_team_project_is_offered_while_one_is_open()
+    {
+        var menu = new MenuView();
+        GlobalInterfaceController.Instance().MenuViewOperate = menu;
+        var service = MenuEnabledService.Instance();
+
+        service.ResetMenuEnabled();
+        service.ResetMenuEnabled(MenuAction.NOT_OPEN_PROJECT);
+        Assert.False(menu.Enabled[MenuConst.btnDeleteTeamProject]);
+        service.ResetMenuEnabled(MenuAction.OpenTeamProject);
+        Assert.True(menu.Enabled[MenuConst.btnDeleteTeamProject]);
+        service.ResetMenuEnabled(MenuAction.NOT_SETUP);
+        Assert.False(menu.Enabled[MenuConst.btnDeleteTeamProject]);
+    }
 }

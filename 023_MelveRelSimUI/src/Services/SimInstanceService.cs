@@ -65,7 +65,7 @@ namespace MelveRel.Sim.UI.Services
             this.specifiedBehavior = specifiedBehavior;
             // For a diagram, the model element that owns it is built instead. The instance table
             // diagram is the one exception and is handled as itself further down.
-            if (_diagramData.SchemaId.IsGeneralizationFrom("Diagram".ToSchemaId()))
+            if (_diagramData.SchemaId.IsGeneralizationFrom("Diagram"))
             {
                 //如果ic图
                 if (_diagramData.SchemaId == "08d914e5-1bd4-4fe7-8849-bbdd91c6b700")
@@ -83,19 +83,19 @@ namespace MelveRel.Sim.UI.Services
             }
 
             //根据元素类型，生成仿真实例
-            if (_diagramData.SchemaId.IsGeneralizationFrom( "SimulationConfig".ToSchemaId()))
+            if (_diagramData.SchemaId.IsGeneralizationFrom( "SimulationConfig"))
             {
                 _simInstance = CreateSimInstanceBySimConfig(_diagramData);
             }
-            else if( _diagramData.SchemaId.IsGeneralizationFrom( "Behavior".ToSchemaId()))
+            else if( _diagramData.SchemaId.IsGeneralizationFrom( "Behavior"))
             {
                 _simInstance = CreateSimInstanceByBehavior(_diagramData, _diagramData);
             }
-            else if (_diagramData.SchemaId.IsGeneralizationFrom("Class".ToSchemaId(), true))
+            else if (_diagramData.SchemaId.IsGeneralizationFrom("Class", true))
             {
                 _simInstance = CreateSimInstanceByClass(_diagramData, _diagramData);
             }
-            else if (_diagramData.SchemaId.IsGeneralizationFrom("InstanceSpecification".ToSchemaId()))
+            else if (_diagramData.SchemaId.IsGeneralizationFrom("InstanceSpecification"))
             {
                 //此处的元素本身，可能是根数据，也能够是子数据，然后构建后，部分子数据替换根数据提供的属性
                 _simInstance = CreateSimInstanceByInstanceSpe(_diagramData);
@@ -123,11 +123,11 @@ namespace MelveRel.Sim.UI.Services
         /// <returns></returns>
         public SimulationInstance? GenerateParametricSimInstance( DataItem? dataItem)
         {
-            if (dataItem.SchemaId.IsGeneralizationFrom("Class".ToSchemaId()))
+            if (dataItem.SchemaId.IsGeneralizationFrom("Class"))
             {
                 return CreateSimInstanceByClass(dataItem, dataItem, isOnlyPara : true);
             }
-            else if (dataItem.SchemaId.IsGeneralizationFrom("InstanceSpecification".ToSchemaId()))
+            else if (dataItem.SchemaId.IsGeneralizationFrom("InstanceSpecification"))
             {
                 return CreateSimInstanceByInstanceSpe(dataItem);
             }
@@ -276,17 +276,17 @@ namespace MelveRel.Sim.UI.Services
             else
             {
                 //如果为活动
-                if (behabior.SchemaId.IsGeneralizationFrom("Activity".ToSchemaId()))
+                if (behabior.SchemaId.IsGeneralizationFrom("Activity"))
                 {
                     return CreateSimInstanceByActivity(behabior, context);
                 }
                 //如果为状态图
-                else if (behabior.SchemaId.IsGeneralizationFrom("StateMachine".ToSchemaId()))
+                else if (behabior.SchemaId.IsGeneralizationFrom("StateMachine"))
                 {
                     return CreateSimInstanceByStateMachine(behabior, context);
                 }
                 //如果为交互
-                else if (behabior.SchemaId.IsGeneralizationFrom("Interaction".ToSchemaId()))
+                else if (behabior.SchemaId.IsGeneralizationFrom("Interaction"))
                 {
                     return CreateSimInstanceByInteraction(behabior, context);
                 }
@@ -338,7 +338,7 @@ namespace MelveRel.Sim.UI.Services
                 foreach (DataItem item in children)
                 {
                     //CallBehaviorAction
-                    if (item.SchemaId.IsGeneralizationFrom("CallBehaviorAction".ToSchemaId()))
+                    if (item.SchemaId.IsGeneralizationFrom("CallBehaviorAction"))
                     {
                         if (item.TryGetDataProperty("behavior", out DataProperty propValue))
                         {
@@ -356,7 +356,7 @@ namespace MelveRel.Sim.UI.Services
                         }                        
                     }
                     //CallOperationAction
-                    else if( item.SchemaId.IsGeneralizationFrom( "CallOperationAction".ToSchemaId()))
+                    else if( item.SchemaId.IsGeneralizationFrom( "CallOperationAction"))
                     {
                         if (!item.TryGetDataProperty("operation", out DataProperty operation))
                         {
@@ -393,7 +393,7 @@ namespace MelveRel.Sim.UI.Services
                         }                        
                     }
                     //SignalEvent
-                    else if( item.SchemaId.IsGeneralizationFrom( "SignalEvent".ToSchemaId()))  //信号
+                    else if( item.SchemaId.IsGeneralizationFrom( "SignalEvent"))  //信号
                     {
                         if (item.TryGetDataProperty("signal", out DataProperty signal))
                         {
@@ -403,18 +403,18 @@ namespace MelveRel.Sim.UI.Services
                         }
                     }
                     //如果为触发器
-                    else if (item.SchemaId.IsGeneralizationFrom("AcceptEventAction".ToSchemaId()))
+                    else if (item.SchemaId.IsGeneralizationFrom("AcceptEventAction"))
                     {
                         if (SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(item.Id, out List<DataItem>? accNodes))
                         {
                             //查找触发器
-                            DataItem? _acc = accNodes.Find(o => o.SchemaId.IsGeneralizationFrom("Trigger".ToSchemaId()));
+                            DataItem? _acc = accNodes.Find(o => o.SchemaId.IsGeneralizationFrom("Trigger"));
                             if (_acc != null)
                             {
                                 List<DataItem> _signals = dataItemAccess.GetAssociatedDataItemBySource(_acc.Id, "ref");
                                 foreach (DataItem _data in _signals)
                                 {
-                                    if (_data.SchemaId.IsGeneralizationFrom("SignalEvent".ToSchemaId()))
+                                    if (_data.SchemaId.IsGeneralizationFrom("SignalEvent"))
                                     {
                                         if (_data.TryGetDataProperty("signal", out DataProperty signal))
                                         {
@@ -425,13 +425,13 @@ namespace MelveRel.Sim.UI.Services
                             }
                         }
                     }
-                    else if (item.SchemaId.IsGeneralizationFrom("CreateObjectAction".ToSchemaId()))
+                    else if (item.SchemaId.IsGeneralizationFrom("CreateObjectAction"))
                     {
                         if (item.TryGetDataProperty("classifier", out DataProperty classifier))
                         {
                             if (SingleApp.Instance().CurrentWork.TryGetDataItem(classifier.Value, out DataItem classifierData))
                             {
-                                if (classifierData.SchemaId.IsGeneralizationFrom("Class".ToSchemaId()))
+                                if (classifierData.SchemaId.IsGeneralizationFrom("Class"))
                                 {
                                     if (classifierData.TryGetDataProperty("classifierBehavior", out DataProperty classifierBehavior))
                                     {
@@ -453,14 +453,14 @@ namespace MelveRel.Sim.UI.Services
                         }
                     }
                     //StartObjectBehaviorAction，找到StartObjectBehaviorAction关系引入的对象行为
-                    else if (item.SchemaId.IsGeneralizationFrom("StartObjectBehaviorAction".ToSchemaId()))
+                    else if (item.SchemaId.IsGeneralizationFrom("StartObjectBehaviorAction"))
                     {
                         if (SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(item.Id, out List<DataItem>? startNodes))
                         {
                             //找到与输出相关节点，如输出对应类的属性
                             foreach (DataItem _object in startNodes)
                             {
-                                if (!_object.SchemaId.IsGeneralizationFrom("InputPin".ToSchemaId()))
+                                if (!_object.SchemaId.IsGeneralizationFrom("InputPin"))
                                 {
                                     continue;
                                 }
@@ -472,14 +472,14 @@ namespace MelveRel.Sim.UI.Services
                                         // Only flows whose source is an OutputPin are followed.
                                         // The pin's owner must be a ReadStructuralFeatureAction
                                         // for the feature's type behavior to be recorded.
-                                        if (!SingleApp.Instance().CurrentWork.TryGetDataItem(_source.SourceId, out DataItem readSF) || !readSF.SchemaId.IsGeneralizationFrom("OutputPin".ToSchemaId()))
+                                        if (!SingleApp.Instance().CurrentWork.TryGetDataItem(_source.SourceId, out DataItem readSF) || !readSF.SchemaId.IsGeneralizationFrom("OutputPin"))
                                         {
                                             continue;
                                         }
                                         //获取属性节点
                                         if (SingleApp.Instance().CurrentWork.TryGetDataItem(readSF.OwnerId, out DataItem readStruNode))
                                         {
-                                            if (readStruNode.SchemaId.IsGeneralizationFrom("ReadStructuralFeatureAction".ToSchemaId()))
+                                            if (readStruNode.SchemaId.IsGeneralizationFrom("ReadStructuralFeatureAction"))
                                             {
                                                 if (readStruNode.TryGetDataProperty("structuralFeature", out DataProperty structuralFeature))
                                                 {
@@ -545,14 +545,14 @@ namespace MelveRel.Sim.UI.Services
                 foreach (DataItem _data in children)
                 {
                     //如果为【Region】
-                    if (_data.SchemaId.IsGeneralizationFrom("Region".ToSchemaId()))
+                    if (_data.SchemaId.IsGeneralizationFrom("Region"))
                     {
                         if (currentService.TryGetAllDataItemsByOwner(_data.Id, out List<DataItem>? chilidren))
                         {
                             foreach (DataItem item in chilidren)
                             {
                                 //如果为状态【State】
-                                if (item.SchemaId.IsGeneralizationFrom("State".ToSchemaId(), true))
+                                if (item.SchemaId.IsGeneralizationFrom("State", true))
                                 {
                                     //判断状态Entry属性
                                     if (item.TryGetDataProperty("entry", out DataProperty entry))
@@ -623,7 +623,7 @@ namespace MelveRel.Sim.UI.Services
                                     }
                                 }
                                 //如果为转换【Transition】
-                                else if (item.SchemaId.IsGeneralizationFrom("Transition".ToSchemaId(), true))
+                                else if (item.SchemaId.IsGeneralizationFrom("Transition", true))
                                 {
                                     if (item.TryGetDataProperty("effect", out DataProperty effect))
                                     {
@@ -631,7 +631,7 @@ namespace MelveRel.Sim.UI.Services
                                         if (SingleApp.Instance().CurrentWork.TryGetDataItem(effect.Value, out DataItem effectData))
                                         {
                                             //如果为行为
-                                            if (effectData.SchemaId.IsGeneralizationFrom("Behavior".ToSchemaId()))
+                                            if (effectData.SchemaId.IsGeneralizationFrom("Behavior"))
                                             {
                                                 SimulationInstance? subIns = CreateSimInstanceByBehavior(effectData, context);
                                                 if (subIns != null) _root.SubInstances.Add(subIns);
@@ -644,7 +644,7 @@ namespace MelveRel.Sim.UI.Services
                                         if (SingleApp.Instance().CurrentWork.TryGetDataItem(trigger.Value, out DataItem triggerData))
                                         {
                                             //如果为SignalEvent
-                                            if (triggerData.SchemaId.IsGeneralizationFrom("SignalEvent".ToSchemaId()))
+                                            if (triggerData.SchemaId.IsGeneralizationFrom("SignalEvent"))
                                             {
                                                 if (triggerData.TryGetDataProperty("signal", out DataProperty signal))
                                                 {
@@ -696,7 +696,7 @@ namespace MelveRel.Sim.UI.Services
                 foreach (DataItem _data in children)
                 {
                     //如果为角色
-                    if (!_data.SchemaId.IsGeneralizationFrom("Lifeline".ToSchemaId()))
+                    if (!_data.SchemaId.IsGeneralizationFrom("Lifeline"))
                     {
                         continue;
                     }
@@ -820,14 +820,14 @@ namespace MelveRel.Sim.UI.Services
                     //获得类元素绑定的行为
                     if (currentService.TryGetDataItem(classifierBehaviorProp.Value, out DataItem classifierBehavior))
                     {                        
-                        if( classifierBehavior.SchemaId.IsGeneralizationFrom( "OpaqueBehavior".ToSchemaId()))
+                        if( classifierBehavior.SchemaId.IsGeneralizationFrom( "OpaqueBehavior"))
                         {
                             // Opaque behaviors bypass the cycle-tracking list because they have no
                             // diagram or children to recurse into, and they are never null, so
                             // they are always added.
                             root.SubInstances.Add(CreateSimInstanceByOpaqueBehavior(classifierBehavior, context));
                         }
-                        else if( classifierBehavior.SchemaId.IsGeneralizationFrom("Behavior".ToSchemaId()))
+                        else if( classifierBehavior.SchemaId.IsGeneralizationFrom("Behavior"))
                         {
                             if (!existInstanceList.Exists(o => o == context.Id + "_" + classifierBehavior.Id))
                             {
@@ -868,7 +868,7 @@ namespace MelveRel.Sim.UI.Services
                 foreach (DataItem item in properties)
                 {
                     //如果为属性节点
-                    if (item.SchemaId.IsGeneralizationFrom("Property".ToSchemaId(), true))
+                    if (item.SchemaId.IsGeneralizationFrom("Property", true))
                     {
                         if (!item.TryGetDataProperty("type", out DataProperty typeProperty))
                         {
@@ -893,7 +893,7 @@ namespace MelveRel.Sim.UI.Services
                         if (currentService.TryGetDataItem(typeProperty.Value, out DataItem? getClassData))
                         {
                             //当属性为类，则依据类构建的仿真实例，构建的实例不为类的本身，而是类的特征
-                            if (getClassData.SchemaId.IsGeneralizationFrom("Class".ToSchemaId()))
+                            if (getClassData.SchemaId.IsGeneralizationFrom("Class"))
                             {
                                 // The parametric master flag is passed on unchanged to all
                                 // descendants, and otherwise the child gets this node's type. That
@@ -1021,11 +1021,11 @@ namespace MelveRel.Sim.UI.Services
                 if (currentService.TryGetDataItem(classifierBehaviorProp.Value, out DataItem classifierBehavior))
                 {
                     SimulationInstance? instanceIns = null;
-                    if (classifierBehavior.SchemaId.IsGeneralizationFrom("OpaqueBehavior".ToSchemaId()))
+                    if (classifierBehavior.SchemaId.IsGeneralizationFrom("OpaqueBehavior"))
                     {
                         instanceIns = CreateSimInstanceByOpaqueBehavior(classifierBehavior, context);
                     }
-                    else if (classifierBehavior.SchemaId.IsGeneralizationFrom("Behavior".ToSchemaId()))
+                    else if (classifierBehavior.SchemaId.IsGeneralizationFrom("Behavior"))
                     {
                         if (!existInstanceList.Exists(o => o == instanceSpe.Id + "_" + classifierBehavior.Id))
                         {
@@ -1072,7 +1072,7 @@ namespace MelveRel.Sim.UI.Services
                 foreach (DataItem item in properties)
                 {
                     //如果为属性节点
-                    if (item.SchemaId.IsGeneralizationFrom("Property".ToSchemaId(), true))
+                    if (item.SchemaId.IsGeneralizationFrom("Property", true))
                     {
                         if (!item.TryGetDataProperty("type", out DataProperty typeProperty))
                         {
@@ -1100,7 +1100,7 @@ namespace MelveRel.Sim.UI.Services
                             if( TryGetSlotValueByFeature(instanceSpe, item, out DataItem insSlotData, out DataItem ins))
                             {
                                 //当属性为类，则依据类构建的仿真实例，构建的实例不为类的本身，而是类的特征
-                                if (ins.SchemaId.IsGeneralizationFrom("Class".ToSchemaId()))
+                                if (ins.SchemaId.IsGeneralizationFrom("Class"))
                                 {
                                     //判断映射关系中是否存在
                                     if( contextMapping.ContainsKey(item.Id))
@@ -1123,7 +1123,7 @@ namespace MelveRel.Sim.UI.Services
                             else
                             {
                                 //当属性为类，则依据类构建的仿真实例，构建的实例不为类的本身，而是类的特征
-                                if (getClassData.SchemaId.IsGeneralizationFrom("Class".ToSchemaId()) && !getClassData.SchemaId.IsGeneralizationFrom("ConstraintBlock".ToSchemaId()))
+                                if (getClassData.SchemaId.IsGeneralizationFrom("Class") && !getClassData.SchemaId.IsGeneralizationFrom("ConstraintBlock"))
                                 {
                                     // Properties with no slot in the instance specification fall
                                     // back to plain class building. Constraint blocks are left out
@@ -1229,7 +1229,7 @@ namespace MelveRel.Sim.UI.Services
                 foreach (DataItem item in properties)
                 {
                     //如果为约束
-                    if (item.SchemaId.IsGeneralizationFrom("Constraint".ToSchemaId()))
+                    if (item.SchemaId.IsGeneralizationFrom("Constraint"))
                     {
                         if (item.TryGetDataProperty("constrainedElement", out DataProperty constraint))
                         {
@@ -1240,7 +1240,7 @@ namespace MelveRel.Sim.UI.Services
                         }
                     }
                     //如果为属性
-                    else if (item.SchemaId.IsGeneralizationFrom("ConstraintProperty".ToSchemaId()) || item.SchemaId.IsGeneralizationFrom("PartProperty".ToSchemaId()))
+                    else if (item.SchemaId.IsGeneralizationFrom("ConstraintProperty") || item.SchemaId.IsGeneralizationFrom("PartProperty"))
                     {
                         if (item.TryGetDataProperty("type", out DataProperty type))
                         {
