@@ -17,6 +17,10 @@ public class CreateNewProjectTests
     private static CreateNewProjectViewModel Dialog(string name, string path, string template)
     {
         ProjectFiles.TitleImage("L_新建工程.png");
+        // The shipped metamodel, loaded as the loading steps do before any project (AppLoadingViewModel.InitCache).
+        SingleApp.Instance().InitalizeService();
+        typeof(global::MelveRel.AppFrame.Core.ResourceService.CurrentService).GetMethod("InitCache", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
+            .Invoke(SingleApp.Instance().CurrentWork, null);
         return new CreateNewProjectViewModel
         {
             PrjName = name,
