@@ -35,6 +35,10 @@ public class DataStorageTests
         var validation = new ValidationView();
         GlobalInterfaceController.Instance().ValidationResultOperate = validation;
         var storage = DataStorageService.Instance();
+        // The shipped metamodel, loaded as the loading steps do before any project (AppLoadingViewModel.InitCache).
+        global::MelveRel.AppFrame.Core.SingleApp.Instance().InitalizeService();
+        typeof(global::MelveRel.AppFrame.Core.ResourceService.CurrentService).GetMethod("InitCache", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
+            .Invoke(global::MelveRel.AppFrame.Core.SingleApp.Instance().CurrentWork, null);
 
         Assert.True(storage.CreateNewProject(name, dir, ProjectPerspective.SysML));
         Assert.True(File.Exists(archive));
