@@ -106,7 +106,8 @@ namespace GARVELIO.MelveRel.Property.Views
                 }
             }
             source.RowSelection!.SelectionChanged += RowSelection_SelectionChanged;
-            dataGrid.Source = source;
+            // A source without columns throws when the grid reads its rows; InitTable clears the columns before it sets them.
+            dataGrid.Source = source.Columns.Count > 0 ? source : null;
         }
 
         private static GridEditor FindEditor(SysRow row, string key)
