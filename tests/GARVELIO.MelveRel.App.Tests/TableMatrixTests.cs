@@ -40,6 +40,7 @@ public class TableMatrixTests
         var loading = new AppLoadingViewModel();
         await loading.InitConfig();
         await loading.InitCache();
+        await loading.InitResources();
         var folder = Path.Combine(home, "p");
         Directory.CreateDirectory(folder);
         Assert.True(DataStorageService.Instance().CreateNewProject("卫星", folder, ProjectPerspective.SysML));

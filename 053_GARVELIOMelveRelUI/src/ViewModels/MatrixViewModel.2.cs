@@ -726,7 +726,7 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
                 if (item != null && !ExtendMethodService.IsNotDisplayNode(item))
                 {
                     //判断各包文档类型有没有选中的情况
-                    if (types.FirstOrDefault(o => o.Equals(((DataProperty)item).SchemaId)) != null)
+                    if (types.Any(o => global::MelveRel.AppFrame.Core.Extends.CustomizationExtend.IsGeneralizationFrom(item.SchemaId, o, !isIncludeSubtype, false)))
                     {
                         // A new entity is built from t rather than adding t itself.
                         datas.Add(new MTreeNodeEntity(t));
@@ -749,7 +749,8 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
                 DataItem subItem = ExtendMethodService.TransfromDataItem(sub);
                 if (subItem == null || ExtendMethodService.IsNotDisplayNode(subItem)) continue;
                 dataIds.Add(sub.DataId);
-                if (types.Contains(subItem.SchemaId) || (isIncludeSubtype && types.Any(o => global::MelveRel.AppFrame.Core.Extends.CustomizationExtend.IsGeneralizationFrom(subItem.SchemaId, o, true, false))))
+                // The types are schema ids (the type pickers write a kind's target); an item's SchemaId is its kind.
+                if (types.Any(o => global::MelveRel.AppFrame.Core.Extends.CustomizationExtend.IsGeneralizationFrom(subItem.SchemaId, o, !isIncludeSubtype, false)))
                 {
                     datas.Add(new MTreeNodeEntity(sub));
                 }
