@@ -108,6 +108,9 @@ public partial class TreeListDataCacheService
             return new List<MTreeNodeEntity>();
         }
         var root = BuildTree(project, IsTreeItem, DataItemState.Normal, out allDataList);
+        // The flat list holds the project's root node as well: the pickers find it by its owner (the project kind) and
+        // a matrix over the whole model (takeWholeModelAsScope) takes it as its scope.
+        allDataList.Insert(0, root);
         TreeListAllDataSource = allDataList;
         return new List<MTreeNodeEntity> { root };
     }
@@ -173,13 +176,17 @@ public partial class TreeListDataCacheService
     }
 
     /// <summary>
-    /// 按归属关系（OwnerId）把工程的数据项组织成以工程节点为根的树；allNodes 为全部数据节点（不含根）
+    /// 按归属关系（OwnerId）把工程的数据项组织成以工程节点为根的树；allNodes 为全部数据节点（不含根；GenerateFullTreeDataSource 再把根加在最前）
     /// </summary>
     private static MTreeNodeEntity BuildTree(ProjectInstance project, Func<DataItem, bool> filter, DataItemState state, out List<MTreeNodeEntity> allNodes)
     {
         allNodes = new List<MTreeNodeEntity>();
         var root = project.ProjectService.ParseToNode();
-        root.Tag = "Root";
+        // "Root" marks the roots of other projects (resources, local and team projects) in the flat lists.
+        if (state != DataItemState.Normal)
+        {
+            root.Tag = "Root";
+        }
         root.IsExpanded = true;
 
         var byOwner = GetDataItems(project).Where(o => o.Id != project.ProjectService.Key && filter(o))

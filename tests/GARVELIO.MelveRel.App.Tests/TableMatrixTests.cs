@@ -82,6 +82,15 @@ public class TableMatrixTests
         return main;
     }
 
+    /// <summary>The main view's parts (model tree, property panel), registered as at start.</summary>
+    private static void MainView()
+    {
+        ProductTreeServiceProxyer.RemoveSubscriber("Central");
+        ProductTreeServiceProxyer.RemoveSubscriber("Diagram");
+        new Window { Content = new GARVELIO.MelveRel.App.Views.MainView(), Width = 1400, Height = 900 }.Show();
+        Dispatcher.UIThread.RunJobs();
+    }
+
     private static async Task Until(Func<bool> done)
     {
         for (var i = 0; i < 100 && !done(); i++)
@@ -137,11 +146,16 @@ public class TableMatrixTests
     public async Task A_relation_map_opens_over_the_model()
     {
         var root = await NewProject();
+        MainView();
         var block = NewElement(root, "c.Block");
         var map = NewView(root, RelationMap);
 
-        var vm = Opened<RelationMapViewModel>(map, v => new RelationMapView { DataContext = v });
-        Assert.Equal(map.Id, vm.ID);
+        RelationMapView? view = null;
+        var vm = Opened<RelationMapViewModel>(map, v => view = new RelationMapView { DataContext = v });
+        view!.InitUI();
+        Dispatcher.UIThread.RunJobs();
+        // The map is laid out from its context element, the diagram's owner.
+        Assert.NotEmpty(vm.relationDiagram.GetAllElement());
     }
 
     [AvaloniaFact]

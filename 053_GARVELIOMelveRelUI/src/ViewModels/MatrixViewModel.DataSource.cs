@@ -169,12 +169,12 @@ namespace GARVELIO.MelveRel.UI.ViewModels
     internal static class TreeListDataCacheServiceMatrixExtend
     {
         /// <summary>
-        /// 当前工程模型树的全部节点（平铺，含根节点，不含 Profile 等辅助资源）：范围可以是工程根（takeWholeModelAsScope）
+        /// 当前工程模型树的全部节点（平铺，不含 Profile 等辅助资源）
         /// </summary>
         public static List<MTreeNodeEntity> GenerateTreeDataSourceExceptProfile(this TreeListDataCacheService service)
         {
-            var roots = service.GenerateFullTreeDataSource(out var allDataList);
-            return roots.Concat(allDataList).ToList();
+            service.GenerateFullTreeDataSource(out var allDataList);
+            return allDataList;
         }
     }
 }
