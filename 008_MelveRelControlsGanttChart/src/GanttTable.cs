@@ -685,10 +685,11 @@ public partial class GanttTable : UserControl
         var x = 0;
         // 表格起始位置：map表头高度减去表格表头高度
         var y = (MapHeaderHeight - Param.HeaderRowHeight);
-        var w = Width;
+        // The laid-out size (Bounds): Width and Height stay NaN unless set, and Width never is.
+        var w = Bounds.Width;
         // Inside a ScrollViewer the height is the viewport height. Otherwise it is what remains
         // below the table top.
-        var h = View == null ? (Height - y) : View.Viewport.Height;
+        var h = View == null ? (Bounds.Height - y) : View.Viewport.Height;
         return new Rect(x, y, w, h);
     }
     /// <summary>

@@ -89,6 +89,8 @@ public class TableMatrixTests
         ProductTreeServiceProxyer.RemoveSubscriber("Diagram");
         new Window { Content = new GARVELIO.MelveRel.App.Views.MainView(), Width = 1400, Height = 900 }.Show();
         Dispatcher.UIThread.RunJobs();
+        ProductTreeServiceProxyer.Instance().ClearTreeNode();
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity>(), "");
     }
 
     private static async Task Until(Func<bool> done)
@@ -162,6 +164,7 @@ public class TableMatrixTests
     public async Task A_gantt_chart_is_made_through_its_wizard_and_opens_over_the_model()
     {
         var root = await NewProject();
+        MainView();
         NewElement(root, "c.Requirement");
         var main = MainWindow();
         // The wizard (GanttChartCreateWizardView) finished with OK once it shows.
