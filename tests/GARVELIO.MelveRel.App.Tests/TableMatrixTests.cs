@@ -168,19 +168,24 @@ public class TableMatrixTests
         NewElement(root, "c.Requirement");
         var main = MainWindow();
         // The wizard (GanttChartCreateWizardView) finished with OK once it shows.
+        string? step2 = null;
         var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(50) };
         timer.Tick += (_, _) =>
         {
             if (main.OwnedWindows.OfType<GARVELIO.MelveRel.PubControl.GanttChartCreateWizardView>().FirstOrDefault() is { } wizard)
             {
                 timer.Stop();
+                step2 = wizard.ViewModel!.Step2CheckBoxContent;
                 Assert.True(wizard.ViewModel!.BtnFinishSaveData());
                 wizard.Close(Ursa.Controls.DialogResult.OK);
             }
         };
         timer.Start();
         var gantt = NewView(root, Gantt);
-        Assert.NotNull(gantt);
+        Assert.Equal("选择需求", step2);
+        Assert.Equal(root.Id, gantt.OwnerId);
+        Assert.True(gantt.TryGetDataProperty("entryElementType", out var entryType));
+        Assert.Equal("sysml.Requirement", entryType.Value);
 
         var vm = Opened<GanttChartViewModel>(gantt, v => new GanttChartView { DataContext = v });
         Assert.Equal(gantt.Id, vm.ID);
