@@ -1,6 +1,7 @@
 using System.Reflection;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Input;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using GARVELIO.MelveRel.App.ViewModels;
@@ -109,8 +110,8 @@ public class DiagramKindsTests
         return create(btn.MapType);
     }
 
-    [AvaloniaFact]
-    public async Task Two_blocks_drawn_from_the_bdd_toolbox_are_joined_by_an_association_in_the_diagram_and_the_model()
+    /// <summary>A new diagram of the kind under a new project's root, opened in the designer as the main view opens it.</summary>
+    private static async Task<ModelingDesignViewModel> OpenNewDiagram(string kindId)
     {
         var root = await NewProject();
         // The main view's parts (model tree, property panel), registered as at start; the trees load the project.
@@ -120,7 +121,7 @@ public class DiagramKindsTests
         Dispatcher.UIThread.RunJobs();
         ProductTreeServiceProxyer.Instance().ClearTreeNode();
         ProductTreeServiceProxyer.Instance().LoadTreeData(new List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity>(), "");
-        var diagram = NewView(root, Bdd, out _);
+        var diagram = NewView(root, kindId, out _);
         // The validation results form and the status bar that the main view holds, which a new element is reported to.
         _ = new ModelValidationViewModel();
         _ = new BottomMenuViewModel();
@@ -129,6 +130,13 @@ public class DiagramKindsTests
         new Window { Content = view, Width = 1000, Height = 700 }.Show();
         view.InitUI();
         Dispatcher.UIThread.RunJobs();
+        return vm;
+    }
+
+    [AvaloniaFact]
+    public async Task Two_blocks_drawn_from_the_bdd_toolbox_are_joined_by_an_association_in_the_diagram_and_the_model()
+    {
+        var vm = await OpenNewDiagram(Bdd);
 
         var a = Draw(vm, "模块", t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(150, 150))));
         var b = Draw(vm, "模块", t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(500, 150))));
@@ -146,6 +154,54 @@ public class DiagramKindsTests
         Assert.Equal(2, vm.CurrentCanvas.GetAllElement().Count(e => e.TypeID == "Block"));
         Assert.Contains(All(), d => d.Id == blockA.Id);
         Assert.Contains(All(), d => d.Id == association.Id);
+    }
+
+    [AvaloniaFact]
+    public async Task A_block_dragged_from_the_model_tree_onto_a_diagram_gets_its_shape()
+    {
+        var vm = await OpenNewDiagram(Bdd);
+        var work = SingleApp.Instance().CurrentWork;
+        Assert.True(work.TryGetDataItem(work.ProjectMode.ProjectService.Key, out var root));
+        var block = NewElement(root!, "c.Block");
+
+        // The model tree's drag payload (CentralTreeView): the selected nodes as JSON text; then the canvas's drag-over and drop.
+        var data = new DataObject();
+        data.Set(DataFormats.Text, System.Text.Json.JsonSerializer.Serialize(new List<MTreeNodeEntity> { new() { DataId = block.Id, KindID = block.SchemaId, Name = block.Value } }));
+        var canvas = vm.CurrentCanvas;
+        canvas.OnDragOver(canvas, new DragEventArgs(DragDrop.DragOverEvent, data, canvas, new Point(200, 200), KeyModifiers.None));
+        canvas.OnDrop(canvas, new DragEventArgs(DragDrop.DropEvent, data, canvas, new Point(200, 200), KeyModifiers.None));
+        Dispatcher.UIThread.RunJobs();
+
+        var shape = Assert.Single(canvas.GetAllElement(), e => e.TypeID == "Block");
+        Assert.True(shape.TryGetDataItem(out DataItem shown));
+        Assert.Equal(block.Id, shown.Id);
+    }
+
+    /// <summary>The other diagram kinds: two shapes drawn from the kind's toolbox, joined by a line of its toolbox.</summary>
+    [AvaloniaTheory]
+    [InlineData("f63310fe-6e01-4095-8e30-d8af644ba312", "动作", "c.OpaqueAction", "动作", "c.OpaqueAction", "控制流", "c.ControlFlow")]
+    [InlineData("d42ba338-6d4d-47e3-a2ae-5bd41e039d86", "状态", "c.State", "状态", "c.State", "转换", "c.Transition")]
+    [InlineData("dd088e22-e419-49b2-876d-3cee0eb4a2e3", "生命线", "c.Lifeline", "生命线", "c.Lifeline", "消息", "c.Message")]
+    [InlineData("50251E36-F033-C747-3ACD-7D1472933562", "参与者", "c.Actor", "用例", "c.UseCase", "关联", "c.Association")]
+    [InlineData("dbda92be-f397-4832-938c-a076cfa242f9", "模块", "c.Block", "需求", "c.Requirement", "满足", "c.Satisfy")]
+    public async Task Two_shapes_and_a_line_are_drawn_from_the_toolbox_of_each_diagram_kind(string kindId, string first, string firstKind, string second, string secondKind, string line, string lineKind)
+    {
+        var vm = await OpenNewDiagram(kindId);
+
+        var a = Draw(vm, first, t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(150, 150))));
+        var b = Draw(vm, second, t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(500, 150))));
+        Assert.NotEmpty(a);
+        Assert.NotEmpty(b);
+        var l = Draw(vm, line, t => vm.CurrentCanvas.CreateLineElement(new LineCreatingParam(Guid.NewGuid().ToString(), "", "", t, a[0].ID, b[0].ID)));
+        Assert.NotEmpty(l);
+
+        Assert.True(a[0].TryGetDataItem(out DataItem dataA));
+        Assert.True(b[0].TryGetDataItem(out DataItem dataB));
+        Assert.True(l[0].TryGetDataItem(out DataItem relation));
+        Assert.Equal(firstKind, dataA.SchemaId);
+        Assert.Equal(secondKind, dataB.SchemaId);
+        Assert.Equal(lineKind, relation.SchemaId);
+        Assert.Contains(All(), d => d.Id == relation.Id);
     }
 
     [AvaloniaFact]

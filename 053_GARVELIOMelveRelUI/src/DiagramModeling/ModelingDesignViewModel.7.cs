@@ -64,7 +64,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
             var treeNodes = data as List<MTreeNodeEntity>;
             // A tree drag with a null or empty node list is refused here. This is what lets
             // treeNodes[0] further down be read without a bounds check.
-            if (dragType == DragNodeType.DirectoryStrucTree || dragType == DragNodeType.DirectoryTree)
+            if (dragType == DragNodeType.DirectoryStrucTree || dragType is DragNodeType.ModelTreeNode or DragNodeType.ModelTreeMultipleNode)
             {
                 if (treeNodes == null || !treeNodes.Any())
                 {
@@ -83,7 +83,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
             }
             // Same effects check for model-tree drags. The null test is redundant because the
             // empty-list check above already returned false for a null list.
-            if (dragType == DragNodeType.DirectoryTree)
+            if (dragType is DragNodeType.ModelTreeNode or DragNodeType.ModelTreeMultipleNode)
             {
                 var models = data as List<MTreeNodeEntity>;
                 if (models != null && (GetDragDropEffects(models) == DragDropEffects.None))

@@ -50,17 +50,17 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                 {
                     var nodeEntity = JsonSerializer.Deserialize<List<MTreeNodeEntity>>(jsonStr);
                     // A JSON literal null deserializes to null and falls through; an empty array
-                    // yields a non-null list of count 0 and is reported as ManyNode.
+                    // yields a non-null list of count 0 and is reported as ModelTreeMultipleNode.
                     if (nodeEntity != null)
                     {
                         obj = nodeEntity;
                         if (nodeEntity.Count == 1)
                         {
-                            return DragNodeType.OnlyOneNode;
+                            return DragNodeType.ModelTreeNode;
                         }
                         else
                         {
-                            return DragNodeType.ManyNode;
+                            return DragNodeType.ModelTreeMultipleNode;
                         }
                     }
                 }
