@@ -2,6 +2,8 @@ using System.Reflection;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
+using Avalonia.Headless;
+using Avalonia.VisualTree;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using GARVELIO.MelveRel.App.ViewModels;
@@ -110,6 +112,27 @@ public class DiagramKindsTests
         return create(btn.MapType);
     }
 
+    /// <summary>A line button clicked, then the source and the target shape clicked on the canvas with the mouse: the canvas
+    /// makes the line being drawn when it renders, and asks the diagram at each end whether the line may join it.</summary>
+    private static IElement Connect(ModelingDesignViewModel vm, string caption, IElement source, IElement target)
+    {
+        var canvas = vm.CurrentCanvas;
+        var window = (Window)canvas.GetVisualRoot()!;
+        var before = canvas.GetAllElement().Select(e => e.ID).ToHashSet();
+        Draw(vm, caption, _ => Array.Empty<IElement>());
+        foreach (var end in new[] { source, target })
+        {
+            var at = canvas.TranslatePoint(canvas.GetDiagramPtByScenePt(end.GetSceneRectangle().Center), window)!.Value;
+            window.MouseMove(at);
+            AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+            Dispatcher.UIThread.RunJobs();
+            window.MouseDown(at, MouseButton.Left);
+            window.MouseUp(at, MouseButton.Left);
+            Dispatcher.UIThread.RunJobs();
+        }
+        return Assert.Single(canvas.GetAllElement(), e => e is ILine && !before.Contains(e.ID));
+    }
+
     /// <summary>A new diagram of the kind under a new project's root, opened in the designer as the main view opens it.</summary>
     private static async Task<ModelingDesignViewModel> OpenNewDiagram(string kindId)
     {
@@ -142,12 +165,11 @@ public class DiagramKindsTests
         var b = Draw(vm, "模块", t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(500, 150))));
         Assert.NotEmpty(a);
         Assert.NotEmpty(b);
-        var line = Draw(vm, "关联", t => vm.CurrentCanvas.CreateLineElement(new LineCreatingParam(Guid.NewGuid().ToString(), "", "", t, a[0].ID, b[0].ID)));
-        Assert.NotEmpty(line);
+        var line = Connect(vm, "关联", a[0], b[0]);
 
         Assert.True(a[0].TryGetDataItem(out DataItem blockA));
         Assert.True(b[0].TryGetDataItem(out DataItem blockB));
-        Assert.True(line[0].TryGetDataItem(out DataItem association));
+        Assert.True(line.TryGetDataItem(out DataItem association));
         Assert.Equal("c.Block", blockA.SchemaId);
         Assert.Equal("c.Block", blockB.SchemaId);
         Assert.Equal("c.Association", association.SchemaId);
@@ -177,7 +199,7 @@ public class DiagramKindsTests
         Assert.Equal(block.Id, shown.Id);
     }
 
-    /// <summary>The other diagram kinds: two shapes drawn from the kind's toolbox, joined by a line of its toolbox.</summary>
+    /// <summary>The other diagram kinds: two shapes drawn from the kind's toolbox, joined with the mouse by a line of its toolbox.</summary>
     [AvaloniaTheory]
     [InlineData("f63310fe-6e01-4095-8e30-d8af644ba312", "动作", "c.OpaqueAction", "动作", "c.OpaqueAction", "控制流", "c.ControlFlow")]
     [InlineData("d42ba338-6d4d-47e3-a2ae-5bd41e039d86", "状态", "c.State", "状态", "c.State", "转换", "c.Transition")]
@@ -192,12 +214,11 @@ public class DiagramKindsTests
         var b = Draw(vm, second, t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(500, 150))));
         Assert.NotEmpty(a);
         Assert.NotEmpty(b);
-        var l = Draw(vm, line, t => vm.CurrentCanvas.CreateLineElement(new LineCreatingParam(Guid.NewGuid().ToString(), "", "", t, a[0].ID, b[0].ID)));
-        Assert.NotEmpty(l);
+        var l = Connect(vm, line, a[0], b[0]);
 
         Assert.True(a[0].TryGetDataItem(out DataItem dataA));
         Assert.True(b[0].TryGetDataItem(out DataItem dataB));
-        Assert.True(l[0].TryGetDataItem(out DataItem relation));
+        Assert.True(l.TryGetDataItem(out DataItem relation));
         Assert.Equal(firstKind, dataA.SchemaId);
         Assert.Equal(secondKind, dataB.SchemaId);
         Assert.Equal(lineKind, relation.SchemaId);
