@@ -60,9 +60,9 @@ public class UMLFileParserService
             return false;
         }
         string key = project.ProjectService.Key;
-        // 工程根下的顶层模型，导出时逐层带出其下的元素、图和关系
+        // 工程根下的顶层模型和图，导出时逐层带出其下的元素、图和关系
         List<string> ids = project.ProjectBusiness.Values.Where(o => o != null)
-            .SelectMany(o => new DataItem[] { o }.Concat(o.DataModels.Values))
+            .SelectMany(o => new DataItem[] { o }.Concat(o.DataModels.Values).Concat(o.MapModels.Values))
             .Where(o => o.OwnerId == key && o.Id != key)
             .OrderBy(o => o.SortIndex).Select(o => o.Id).Distinct().ToList();
         Log.Information("导出UML文件 {FileName}，版本 {Version}，方式 {Mode}", fileName, version, exportMode);

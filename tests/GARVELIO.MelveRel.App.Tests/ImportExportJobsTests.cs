@@ -9,9 +9,16 @@ using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using GARVELIO.MelveRel.App.ViewModels;
 using GARVELIO.MelveRel.App.Views;
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.ConfigurationCache;
+using GARVELIO.MelveRel.DataCreation;
+using GARVELIO.MelveRel.DataInteraction.ImportXmi;
 using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.ExportHtml.ViewModels;
+using GARVELIO.MelveRel.Interface.DataCreation;
+using GARVELIO.MelveRel.UI.ViewModels;
 using GARVELIO.MelveRel.ORM;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
@@ -206,6 +213,143 @@ public class ImportExportJobsTests
         {
             server.Stop();
             ORMProxy.Instance().token = null;
+            FileOperationService.Instance().UnLockFile(archive);
+        }
+    }
+
+    private const string Bdd = "8ae70f22-58f5-41b8-baa8-f21e09c39781";
+
+    /// <summary>
+    /// The loading steps after the licence check (AppLoadingViewModel), then a new SysML project holding
+    /// a block, a requirement and a block definition diagram under its root; the caller unlocks the archive.
+    /// </summary>
+    private static async Task<(string Archive, DataItem Block, DataItem Requirement, DataItem Diagram)> NewProjectWithElements()
+    {
+        var home = Path.Combine(Path.GetTempPath(), "App.Tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(home, "Documents"));
+        Environment.SetEnvironmentVariable("HOME", home);
+        SingleApp.Instance().InitalizeService();
+        var loading = new AppLoadingViewModel();
+        await loading.InitConfig();
+        await loading.InitCache();
+        var folder = Path.Combine(home, "p");
+        Directory.CreateDirectory(folder);
+        Assert.True(DataStorageService.Instance().CreateNewProject("卫星", folder, ProjectPerspective.SysML));
+        string key = SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Key;
+        var block = DataCreationService.GetService<INonRelationalDataCreation>("c.Block").CreateNew(key);
+        block.Value = "电源";
+        var requirement = DataCreationService.GetService<INonRelationalDataCreation>("c.Requirement").CreateNew(key);
+        requirement.Value = "供电";
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(DataCreationService.GetService<IDiagramingDataCreation>(Bdd).CreateNew(key, "").Id, out var diagram));
+        diagram.Value = "电源结构";
+        return (Path.Combine(folder, "卫星" + Global.Suffix), block, requirement, diagram);
+    }
+
+    /// <summary>
+    /// The studio shows its waiting and message windows over the desktop lifetime's main window; the
+    /// headless application has none, so the test gives it one and takes it away afterwards.
+    /// </summary>
+    private static IDisposable MainWindow()
+    {
+        var main = new Window();
+        var lifetime = typeof(Application).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Single(f => f.FieldType == typeof(IApplicationLifetime));
+        lifetime.SetValue(Application.Current, new ClassicDesktopStyleApplicationLifetime { MainWindow = main });
+        main.Show();
+        return System.Reactive.Disposables.Disposable.Create(() =>
+        {
+            lifetime.SetValue(Application.Current, null);
+            main.Close();
+        });
+    }
+
+    private static DataItem Named(string value) => SingleApp.Instance().CurrentWork.ProjectMode.ProjectBusiness.Values
+        .SelectMany(b => new DataItem[] { b }.Concat(b.DataModels.Values)).Single(o => o.Value == value);
+
+    [AvaloniaFact]
+    public async Task An_xmi_export_holds_the_projects_elements_and_its_import_makes_a_project_with_them()
+    {
+        var (archive, block, requirement, diagram) = await NewProjectWithElements();
+        var dir = NewDirectory();
+        using (MainWindow())
+        {
+            // 导出XMI适配MagicDraw: the dialog's file name and folder, then its 导出.
+            var export = new ExportModelViewModel { IsExportMdzip = false, ExportFileName = "卫星", SavePath = dir };
+            Assert.True(await export.ExportModeDataAsync());
+        }
+        string file = Path.Combine(dir, "卫星.xml");
+        string text = File.ReadAllText(file);
+        Assert.Contains("name=\"电源\"", text);
+        Assert.Contains("name=\"供电\"", text);
+        Assert.Contains("<sysml:Block", text);
+        Assert.Contains("<sysml:Requirement", text);
+        Assert.Contains("name=\"电源结构\"", text);
+        FileOperationService.Instance().UnLockFile(archive);
+
+        // 导入XMI文件 of that file: a new project named after it, holding the block and the requirement.
+        Assert.True(await GenerateXmiService.Instance().ImportMagicDrawXmiFile(file));
+        try
+        {
+            Assert.Equal("卫星", SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.ProjectName);
+            Assert.Equal((block.Id, "c.Block"), (Named("电源").Id, Named("电源").SchemaId));
+            Assert.Equal((requirement.Id, "c.Requirement"), (Named("供电").Id, Named("供电").SchemaId));
+            Assert.Equal(diagram.SchemaId, Assert.Single(SingleApp.Instance().CurrentWork.ProjectMode.ProjectBusiness.Values.SelectMany(b => b.MapModels.Values), o => o.Id == diagram.Id).SchemaId);
+        }
+        finally
+        {
+            FileOperationService.Instance().UnLockFile(DataStorageService.Instance().ModzipPath);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task A_magicdraw_archive_export_holds_the_model_and_its_import_makes_a_project_with_it()
+    {
+        var (archive, block, requirement, _) = await NewProjectWithElements();
+        var dir = NewDirectory();
+        using (MainWindow())
+        {
+            // 导出MagicDraw模型: the project's model file zipped into an .mdzip.
+            var export = new ExportModelViewModel { IsExportMdzip = true, ExportFileName = "卫星", SavePath = dir };
+            Assert.True(await export.ExportModeDataAsync());
+        }
+        string mdzip = Path.Combine(dir, "卫星.mdzip");
+        FileOperationService.Instance().UnLockFile(archive);
+
+        // 导入MagicDraw模型, as the menu does once the dialog has given the file.
+        Assert.True(FileOperationService.Instance().TryDecompressMdzip(mdzip, out string localPath, out _, true));
+        Assert.True(await GenerateXmiService.Instance().ImportMagicDrawMdzip(localPath, mdzip));
+        try
+        {
+            Assert.Equal(block.Id, Named("电源").Id);
+            Assert.Equal(requirement.Id, Named("供电").Id);
+        }
+        finally
+        {
+            FileOperationService.Instance().UnLockFile(DataStorageService.Instance().ModzipPath);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task The_html_export_writes_a_page_listing_the_elements_with_their_property_pages_and_the_diagram_image()
+    {
+        var (archive, block, requirement, diagram) = await NewProjectWithElements();
+        var dir = NewDirectory();
+        try
+        {
+            // 导出Html: the folder chosen in the dialog, then its 确定.
+            Assert.True(new ExportToHtmlViewModel { FolderPath = dir }.Export());
+
+            string page = File.ReadAllText(Path.Combine(dir, "index.html"));
+            Assert.Contains("电源", page);
+            Assert.Contains("供电", page);
+            Assert.Contains("电源结构", page);
+            Assert.True(File.Exists(Path.Combine(dir, "properties", block.Id + ".properties.html")));
+            Assert.True(File.Exists(Path.Combine(dir, "properties", requirement.Id + ".properties.html")));
+            // The diagram's node points at its picture (drawn into images/ by the studio's renderer; the
+            // headless one of the tests writes none).
+            Assert.Contains($"data-png-path=\"images/{diagram.Id}.png\"", page);
+        }
+        finally
+        {
             FileOperationService.Instance().UnLockFile(archive);
         }
     }

@@ -6,8 +6,11 @@ using System.Threading.Tasks;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
+using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.UMLParser;
+using GARVELIO.MelveRel.UMLParser.MDElement;
 using GARVELIO.MelveRel.UMLSyntax.Classification;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
 using GARVELIO.MelveRel.UMLSyntax.Packages;
@@ -21,7 +24,10 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
     /// Imported are the owned elements (packaged elements, attributes, operations, nested
     /// classifiers and comments, each under its owner, keeping its XMI id and name), then the
     /// dependencies (client → supplier) and generalizations (specific → general) whose two ends
-    /// were imported. An element whose metaclass has no schema is skipped with its contents.
+    /// were imported. An element takes the schema of a stereotype applied to it in the file (a
+    /// sysml:Block on a class gives a block) when the project has it as an element kind, else its metaclass's; an
+    /// element with neither is skipped with its contents. Diagrams come as diagrams of the kind
+    /// the file names, under their imported context or the root; their shapes are not read back.
     /// </summary>
     public class GenerateXmiService
     {
@@ -116,8 +122,11 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
                 }
                 var importedIds = new HashSet<string>();
                 var relations = new List<(Element Relation, string OwnerId)>();
+                stereotypes = view.AdditionalStereotypeNodes.Where(o => !string.IsNullOrEmpty(o.base_Id))
+                    .GroupBy(o => o.base_Id).ToDictionary(g => g.Key, g => g.Select(o => o.nodeType).ToList());
                 ImportOwnedElements(view.ModelView, rootId, importedIds, relations);
                 ImportRelations(relations, importedIds);
+                ImportDiagrams(view.OwnedDiagrams, rootId, importedIds);
                 return true;
             }
             catch (Exception ex)
@@ -204,11 +213,17 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
         }
 
         /// <summary>
+        /// The stereotype names applied in the file, by the id of the element they apply to.
+        /// </summary>
+        private Dictionary<string, List<string>> stereotypes = new();
+
+        /// <summary>
         /// A comment takes its body lines as its value; any other element its name.
         /// </summary>
-        private static DataItem CreateData(Element element, string ownerId)
+        private DataItem CreateData(Element element, string ownerId)
         {
-            string schemaId = MetaClassName(element).ToSchemaId();
+            string schemaId = (stereotypes.TryGetValue(element.getXmiId() ?? string.Empty, out var names) ? names : new List<string>())
+                .Select(o => o.ToSchemaId()).FirstOrDefault(o => SingleApp.Instance().CurrentWork.TryGetCustomizationItem(o, out _)) ?? MetaClassName(element).ToSchemaId();
             if (string.IsNullOrEmpty(schemaId))
             {
                 return null;
@@ -267,6 +282,26 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
                     continue;
                 }
                 AddData(schemaId, ownerId, relation.getXmiId(), name, sourceId, targetId);
+            }
+        }
+
+        /// <summary>
+        /// Each diagram as an empty diagram of the project's diagram kind whose name the file gives
+        /// as its type (MagicDraw writes SysML kinds with a "SysML " prefix), keeping its id and name.
+        /// A diagram of a kind the project does not have is left out.
+        /// </summary>
+        private static void ImportDiagrams(List<Diagram> diagrams, string rootId, HashSet<string> importedIds)
+        {
+            foreach (Diagram diagram in diagrams)
+            {
+                var kind = SingleApp.Instance().CurrentWork.DiagramMode.DiagramItems
+                    .Find(o => !string.IsNullOrEmpty(o.Name) && (diagram.type == o.Name || diagram.type == "SysML " + o.Name));
+                if (kind == null)
+                {
+                    continue;
+                }
+                string ownerId = diagram.context != null && importedIds.Contains(diagram.context) ? diagram.context : rootId;
+                DataCreationService.GetService<IDiagramingDataCreation>(kind.Id)?.CreateXmiNew(ownerId, diagram.name, diagram.getXmiId());
             }
         }
 

@@ -226,6 +226,11 @@ public class SelectedXmiExportService
             {
                 try
                 {
+                    // A selected diagram is exported as a diagram too.
+                    if (dataItem is MapSetModel selectedMap)
+                    {
+                        _mapSets.Add(selectedMap);
+                    }
                     // This scan collects every diagram and every table or matrix below each
                     // selected item. The actual model elements are created separately by
                     // GeneratePartialModel.
