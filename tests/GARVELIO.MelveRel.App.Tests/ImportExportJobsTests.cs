@@ -301,6 +301,31 @@ public class ImportExportJobsTests
     }
 
     [AvaloniaFact]
+    public async Task The_simconductor_export_writes_the_model_for_simconductor_when_no_simconductor_address_is_set()
+    {
+        var (archive, _, _, _) = await NewProjectWithElements();
+        string file = Path.Combine(Global.LocalConfigPath, "TempData", "SimConductor", "卫星.xmi");
+        try
+        {
+            using (MainWindow())
+            {
+                // 导出Xmi适配SimConductor: SimConductor is asked for and waited for (five tries two
+                // seconds apart), then the model is written to the folder it is sent from.
+                new MenuViewModel().ExportXmiSimConductorCommand.Execute().Subscribe();
+                for (int i = 0; i < 300 && !(File.Exists(file) && File.ReadAllText(file).Contains("</xmi:XMI>")); i++)
+                {
+                    await Task.Delay(100);
+                }
+            }
+            Assert.Contains("name=\"电源\"", File.ReadAllText(file));
+        }
+        finally
+        {
+            FileOperationService.Instance().UnLockFile(archive);
+        }
+    }
+
+    [AvaloniaFact]
     public async Task A_magicdraw_archive_export_holds_the_model_and_its_import_makes_a_project_with_it()
     {
         var (archive, block, requirement, _) = await NewProjectWithElements();

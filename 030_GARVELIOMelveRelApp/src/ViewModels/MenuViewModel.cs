@@ -1481,7 +1481,7 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
                 // This check runs before export; its result is not used here.
                 await SelectedXmiExportService.Instance.IsSimConductorRunningAsync();
 
-                string localConfigPath = Path.Combine(Global.LocalConfigPath, "TempData\\SimConductor");
+                string localConfigPath = Path.Combine(Global.LocalConfigPath, "TempData", "SimConductor");
 
                 string fileName = Path.Combine(localConfigPath, $"{project.Value}.xmi");
 

@@ -76,7 +76,7 @@ public class SelectedXmiExportService
             _mapSets.Clear();
             _fileName = fileName;
             string sfDir = Path.Combine(Global.LocalConfigPath,
-                @"TempData\SimConductor"); //xmi文件输出的目标路径，用来向SimConductor发送文件路径
+                "TempData", "SimConductor"); //xmi文件输出的目标路径，用来向SimConductor发送文件路径
             if (string.IsNullOrWhiteSpace(_fileName))
             {
                 // When no path is given, the file is named after the item's display value inside
@@ -2284,7 +2284,8 @@ public class SelectedXmiExportService
     private async Task<bool> CheckSimConductorStatusAsync()
     {
         string? url = Configuration.AppSettings["SimConductorURL"];
-        url = url.TrimEnd('/') + "/sim/ide/project/now";
+        // An unset address is a SimConductor that does not answer.
+        url = url?.TrimEnd('/') + "/sim/ide/project/now";
         try
         {
             var response = await _httpClient.GetAsync(url);
