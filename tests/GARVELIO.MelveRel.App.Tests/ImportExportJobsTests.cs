@@ -290,6 +290,7 @@ public class ImportExportJobsTests
         try
         {
             Assert.Equal("卫星", SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.ProjectName);
+            Assert.Equal(ProjectPerspective.SysML, SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.ProjectPerspective);
             Assert.Equal((block.Id, "c.Block"), (Named("电源").Id, Named("电源").SchemaId));
             Assert.Equal((requirement.Id, "c.Requirement"), (Named("供电").Id, Named("供电").SchemaId));
             Assert.Equal(diagram.SchemaId, Assert.Single(SingleApp.Instance().CurrentWork.ProjectMode.ProjectBusiness.Values.SelectMany(b => b.MapModels.Values), o => o.Id == diagram.Id).SchemaId);

@@ -110,7 +110,9 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
             {
                 string name = Path.GetFileNameWithoutExtension(sourcePath);
                 string folder = Path.GetDirectoryName(Path.GetFullPath(sourcePath));
-                if (!DataStorageService.Instance().CreateNewProject(name, folder, ToPerspective(view.ProjectType)))
+                // A file that applies SysML stereotypes is a SysML model, whatever type the parser gave.
+                bool sysml = view.AdditionalStereotypeNodes.Any(o => string.Equals(o.Prefix, "sysml", StringComparison.OrdinalIgnoreCase));
+                if (!DataStorageService.Instance().CreateNewProject(name, folder, sysml ? ProjectPerspective.SysML : ToPerspective(view.ProjectType)))
                 {
                     return false;
                 }
