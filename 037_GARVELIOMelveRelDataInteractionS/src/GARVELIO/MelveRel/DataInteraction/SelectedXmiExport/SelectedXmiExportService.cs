@@ -226,8 +226,8 @@ public class SelectedXmiExportService
             {
                 try
                 {
-                    // A selected diagram is exported as a diagram too.
-                    if (dataItem is MapSetModel selectedMap)
+                    // A selected diagram is exported as a diagram too, once.
+                    if (dataItem is MapSetModel selectedMap && !_mapSets.Contains(selectedMap))
                     {
                         _mapSets.Add(selectedMap);
                     }
@@ -242,7 +242,10 @@ public class SelectedXmiExportService
                             var dataType = childData.GetDataType();
                             if (childData is MapSetModel modelSet)
                             {
-                                _mapSets.Add(modelSet);
+                                if (!_mapSets.Contains(modelSet))
+                                {
+                                    _mapSets.Add(modelSet);
+                                }
                             }
                             else
                             {
