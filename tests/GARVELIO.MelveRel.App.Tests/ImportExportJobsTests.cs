@@ -17,6 +17,7 @@ using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataInteraction.ImportXmi;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.ExportHtml.ViewModels;
+using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.UI.ViewModels;
 using GARVELIO.MelveRel.ORM;
@@ -240,6 +241,7 @@ public class ImportExportJobsTests
         block.Value = "电源";
         var requirement = DataCreationService.GetService<INonRelationalDataCreation>("c.Requirement").CreateNew(key);
         requirement.Value = "供电";
+        Assert.True(requirement.TrySetDataPropertyValue("text", "母线电压28V"));
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(DataCreationService.GetService<IDiagramingDataCreation>(Bdd).CreateNew(key, "").Id, out var diagram));
         diagram.Value = "电源结构";
         return (Path.Combine(folder, "卫星" + Global.Suffix), block, requirement, diagram);
@@ -293,6 +295,9 @@ public class ImportExportJobsTests
             Assert.Equal(ProjectPerspective.SysML, SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.ProjectPerspective);
             Assert.Equal((block.Id, "c.Block"), (Named("电源").Id, Named("电源").SchemaId));
             Assert.Equal((requirement.Id, "c.Requirement"), (Named("供电").Id, Named("供电").SchemaId));
+            // The requirement's text, written as a tagged value of its stereotype, is its text again.
+            Assert.True(Named("供电").TryGetDataProperty("text", out var requirementText));
+            Assert.Equal("母线电压28V", requirementText.Value);
             Assert.Equal(diagram.SchemaId, Assert.Single(SingleApp.Instance().CurrentWork.ProjectMode.ProjectBusiness.Values.SelectMany(b => b.MapModels.Values), o => o.Id == diagram.Id).SchemaId);
         }
         finally

@@ -6,11 +6,14 @@ using System.Threading.Tasks;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
+using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataCreation;
+using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.UMLParser;
 using GARVELIO.MelveRel.UMLParser.MDElement;
+using GARVELIO.MelveRel.UMLSyntax.Additional;
 using GARVELIO.MelveRel.UMLSyntax.Classification;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
 using GARVELIO.MelveRel.UMLSyntax.Packages;
@@ -125,7 +128,7 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
                 var importedIds = new HashSet<string>();
                 var relations = new List<(Element Relation, string OwnerId)>();
                 stereotypes = view.AdditionalStereotypeNodes.Where(o => !string.IsNullOrEmpty(o.base_Id))
-                    .GroupBy(o => o.base_Id).ToDictionary(g => g.Key, g => g.Select(o => o.nodeType).ToList());
+                    .GroupBy(o => o.base_Id).ToDictionary(g => g.Key, g => g.ToList());
                 ImportOwnedElements(view.ModelView, rootId, importedIds, relations);
                 ImportRelations(relations, importedIds);
                 ImportDiagrams(view.OwnedDiagrams, rootId, importedIds);
@@ -215,23 +218,32 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
         }
 
         /// <summary>
-        /// The stereotype names applied in the file, by the id of the element they apply to.
+        /// The stereotypes applied in the file, by the id of the element they apply to.
         /// </summary>
-        private Dictionary<string, List<string>> stereotypes = new();
+        private Dictionary<string, List<AdditionalStereotypeNode>> stereotypes = new();
 
         /// <summary>
-        /// A comment takes its body lines as its value; any other element its name.
+        /// A comment takes its body lines as its value; any other element its name. The tagged values
+        /// of its stereotypes (a requirement's id and text) become its properties of those names, a list
+        /// of ids (written space-separated) as the ';'-separated ids the properties hold.
         /// </summary>
         private DataItem CreateData(Element element, string ownerId)
         {
-            string schemaId = (stereotypes.TryGetValue(element.getXmiId() ?? string.Empty, out var names) ? names : new List<string>())
-                .Select(o => o.ToSchemaId()).FirstOrDefault(o => SingleApp.Instance().CurrentWork.TryGetCustomizationItem(o, out _)) ?? MetaClassName(element).ToSchemaId();
+            var applied = stereotypes.TryGetValue(element.getXmiId() ?? string.Empty, out var nodes) ? nodes : new List<AdditionalStereotypeNode>();
+            string schemaId = applied.Select(o => o.nodeType.ToSchemaId())
+                .FirstOrDefault(o => SingleApp.Instance().CurrentWork.TryGetCustomizationItem(o, out _)) ?? MetaClassName(element).ToSchemaId();
             if (string.IsNullOrEmpty(schemaId))
             {
                 return null;
             }
             string value = element is Comment comment ? string.Join(Environment.NewLine, comment.body) : (element as NamedElement)?.name ?? string.Empty;
-            return AddData(schemaId, ownerId, element.getXmiId(), value, null, null);
+            DataItem data = AddData(schemaId, ownerId, element.getXmiId(), value, null, null);
+            foreach (var tagged in data == null ? Enumerable.Empty<KeyValuePair<string, string>>() : applied.SelectMany(o => o.PropertyDic ?? new Dictionary<string, string>()))
+            {
+                string ids = tagged.Value.Replace(' ', ';');
+                data.TrySetXmiDataPropertyValue(tagged.Key, ids.IsGuids(out _) ? ids : tagged.Value);
+            }
+            return data;
         }
 
         /// <summary>
