@@ -76,7 +76,7 @@ public class SelectedXmiExportService
             _mapSets.Clear();
             _fileName = fileName;
             string sfDir = Path.Combine(Global.LocalConfigPath,
-                @"TempData\SimConductor"); //xmi文件输出的目标路径，用来向SimConductor发送文件路径
+                "TempData", "SimConductor"); //xmi文件输出的目标路径，用来向SimConductor发送文件路径
             if (string.IsNullOrWhiteSpace(_fileName))
             {
                 // When no path is given, the file is named after the item's display value inside
@@ -226,6 +226,11 @@ public class SelectedXmiExportService
             {
                 try
                 {
+                    // A selected diagram is exported as a diagram too, once.
+                    if (dataItem is MapSetModel selectedMap && !_mapSets.Contains(selectedMap))
+                    {
+                        _mapSets.Add(selectedMap);
+                    }
                     // This scan collects every diagram and every table or matrix below each
                     // selected item. The actual model elements are created separately by
                     // GeneratePartialModel.
@@ -237,7 +242,10 @@ public class SelectedXmiExportService
                             var dataType = childData.GetDataType();
                             if (childData is MapSetModel modelSet)
                             {
-                                _mapSets.Add(modelSet);
+                                if (!_mapSets.Contains(modelSet))
+                                {
+                                    _mapSets.Add(modelSet);
+                                }
                             }
                             else
                             {
@@ -2279,7 +2287,8 @@ public class SelectedXmiExportService
     private async Task<bool> CheckSimConductorStatusAsync()
     {
         string? url = Configuration.AppSettings["SimConductorURL"];
-        url = url.TrimEnd('/') + "/sim/ide/project/now";
+        // An unset address is a SimConductor that does not answer.
+        url = url?.TrimEnd('/') + "/sim/ide/project/now";
         try
         {
             var response = await _httpClient.GetAsync(url);
