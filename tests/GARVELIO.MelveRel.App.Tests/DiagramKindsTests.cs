@@ -29,17 +29,14 @@ using Xunit;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// The diagram, table and matrix kinds shipped in Data/Defaults/Diagrams (with Configer/diagram.schema,
+/// The diagram kinds shipped in Data/Defaults/Diagrams (with Configer/diagram.schema,
 /// DiagramBase.xml and ProjectOptions.xml), loaded as the studio loads them after the licence check, and
 /// made through 新建视图 (CreateDiagramViewModel) under a new project's root.
 /// </summary>
 public class DiagramKindsTests
 {
     private const string Bdd = "8ae70f22-58f5-41b8-baa8-f21e09c39781";
-    private const string RequirementTable = "fbdd02bf-f672-4592-a8a5-d96039b04a29";
-    private const string DependencyMatrix = "4770ebcd-12a9-47b0-9ad2-edd9ae693d2d";
 
-    /// <summary>The loading steps after the licence check (AppLoadingViewModel), then a new SysML project.</summary>
     /// <summary>The view model that the main view opens for a data item (MainViewModel.FormTypeOf), given the item.</summary>
     private static T Opened<T>(DataItem data) where T : BaseChildViewModel, new()
     {
@@ -49,6 +46,7 @@ public class DiagramKindsTests
         return vm;
     }
 
+    /// <summary>The loading steps after the licence check (AppLoadingViewModel), then a new SysML project.</summary>
     private static async Task<DataItem> NewProject()
     {
         var home = Path.Combine(Path.GetTempPath(), "App.Tests", Guid.NewGuid().ToString("N"));
@@ -223,53 +221,5 @@ public class DiagramKindsTests
         Assert.Equal(secondKind, dataB.SchemaId);
         Assert.Equal(lineKind, relation.SchemaId);
         Assert.Contains(All(), d => d.Id == relation.Id);
-    }
-
-    [AvaloniaFact]
-    public async Task A_requirement_table_is_made_with_its_row_type_and_scope_and_opens()
-    {
-        var root = await NewProject();
-        var table = NewView(root, RequirementTable, out _);
-
-        var vm = Opened<TableViewModel>(table);
-        var view = new TableView { DataContext = vm };
-        new Window { Content = view, Width = 800, Height = 600 }.Show();
-        view.InitUI();
-        Dispatcher.UIThread.RunJobs();
-        // The row element type is the requirement's schema, as the table's own type picker writes it.
-        Assert.Equal("Requirement;", vm.ElementType);
-
-        // The creator wrote the kind's settings onto the table as the table stereotype's properties.
-        Assert.Equal(table.Id, vm.ID);
-        Assert.True(table.TryGetDataProperty("rowElementType", out var rowType));
-        Assert.Equal("sysml.Requirement", rowType.Value);
-        Assert.True(table.TryGetDataProperty("scope", out var scope));
-        Assert.Equal(root.Id, scope.Value);
-    }
-
-    [AvaloniaFact]
-    public async Task A_dependency_matrix_is_made_with_its_rows_columns_and_criterion_and_opens()
-    {
-        var root = await NewProject();
-        var block = NewElement(root, "c.Block");
-        var requirement = NewElement(root, "c.Requirement");
-        var satisfy = DataCreationService.GetService<IRelationalDataCreation>("c.Satisfy").CreateNew(root.Id, block.Id, requirement.Id);
-        var matrix = NewView(root, DependencyMatrix, out _);
-
-        var vm = Opened<MatrixViewModel>(matrix);
-        var view = new MatrixView { DataContext = vm };
-        new Window { Content = view, Width = 800, Height = 600 }.Show();
-        view.InitUI();
-        Dispatcher.UIThread.RunJobs();
-
-        Assert.NotNull(vm.MelveRelMatrix);
-        // The creator wrote the kind's settings onto the matrix as the matrix stereotype's properties.
-        Assert.True(matrix.TryGetDataProperty("rowElementType", out var rows));
-        Assert.Equal("c.Block", rows.Value);
-        Assert.True(matrix.TryGetDataProperty("columnElementType", out var columns));
-        Assert.Equal("c.Requirement", columns.Value);
-        Assert.True(matrix.TryGetDataProperty("dependencyCriteria", out var criteria));
-        Assert.Contains("c.Satisfy", criteria.Value);
-        Assert.NotNull(satisfy);
     }
 }

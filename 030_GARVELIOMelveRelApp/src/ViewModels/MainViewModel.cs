@@ -261,6 +261,8 @@ namespace GARVELIO.MelveRel.App.ViewModels
 
         public void SetProjectStatus(ProjectStatus projectStatus)
         {
+            // The close and save paths read the status from the project itself.
+            if (DataStorageService.Instance().ProjectInstance?.ProjectService is { } projectService) projectService.Status = projectStatus;
             var name = SwitchProjectsService.Instance().CurrentProject?.Caption;
             Title = string.IsNullOrEmpty(name)
                 ? ProductName
