@@ -204,7 +204,7 @@ public class TeamCollaborationJobsTests : IDisposable
         nodes.SelectMany(n => new[] { n }.Concat(Flatten(n.SubNodes)));
 
     /// <summary>Runs the UI jobs until the condition holds (the calls under test are async void).</summary>
-    private static async Task Until(Func<bool> condition)
+    internal static async Task Until(Func<bool> condition)
     {
         for (var i = 0; i < 200 && !condition(); i++)
         {

@@ -524,7 +524,8 @@ namespace GARVELIO.MelveRel.App.InterfaceImpl
                     ProgressService.Instance().Show("正在加载工程数据,请稍等...", "");
                     ProductTreeServiceProxyer.Instance().ClearTreeNode();
                     GlobalInterfaceController.Instance().MainViewOperate.CloseAllView();
-                    await Task.Run(() => {
+                    // The tree is loaded on the UI thread, as the open path does.
+                    await Dispatcher.UIThread.InvokeAsync(() => {
                         ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>(), "");
                         SwitchProjectsService.Instance().AddProject();
                     });
