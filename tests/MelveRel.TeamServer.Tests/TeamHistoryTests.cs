@@ -83,9 +83,12 @@ public class TeamHistoryTests : IDisposable
             menu.Coop_UpdateTeamProjectCommand.Execute().Subscribe();
             await Until(() => Nodes(tree, added.Id).Count > 0 && main.Dialogs == 0);
 
-            Assert.Single(tree.DataSource, n => n.DataId == projectId);
-            Assert.Single(Nodes(tree, added.Id));
-            Assert.Single(Nodes(tree, local.Id));
+            // As the tree view shows them (a tree changed off the UI thread showed the root twice).
+            mainView.UpdateLayout();
+            Assert.Equal(1, Shown(mainView, projectId));
+            Assert.Equal(1, Shown(mainView, added.Id));
+            Assert.Equal(1, Shown(mainView, local.Id));
+            Assert.Single(tree.DataSource);
             Assert.Equal("加模块", Assert.Single(host.Store.OperationLogs).SubmitText);
             Assert.Equal("bob", host.Store.OperationLogs[0].Account);
         }
@@ -229,6 +232,9 @@ public class TeamHistoryTests : IDisposable
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(id, out var item));
         return item!;
     }
+
+    private static int Shown(Control view, string dataId) =>
+        view.GetVisualDescendants().OfType<TreeViewItem>().Count(i => (i.DataContext as GARVELIO.MelveRel.CommonClass.MTreeNodeEntity)?.DataId == dataId);
 
     private static List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity> Nodes(GARVELIO.MelveRel.Tree.ViewModels.CentralTreeViewModel tree, string dataId)
     {
