@@ -286,42 +286,6 @@ public class TeamHistoryTests : IDisposable
         return true;
     }
 
-    /// <summary>The steps after the licence check (AppLoadingViewModel) that load the shipped metamodel, once; then a new local SysML project.</summary>
-    internal static class Studio
-    {
-        private static bool loaded;
-
-        public static async Task Load()
-        {
-            if (!loaded)
-            {
-                var home = Path.Combine(Path.GetTempPath(), "TeamServer.Tests", Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(Path.Combine(home, "Documents"));
-                Environment.SetEnvironmentVariable("HOME", home);
-                SingleApp.Instance().InitalizeService();
-                var loading = new GARVELIO.MelveRel.App.ViewModels.AppLoadingViewModel();
-                await loading.InitConfig();
-                await loading.InitCache();
-                loaded = true;
-            }
-            else
-            {
-                // Another job may have put a metamodel of its own in place.
-                GARVELIO.MelveRel.ConfigurationCache.ConfigurationCacheService.InitCacheData();
-                typeof(CurrentService).GetMethod("InitCache", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(SingleApp.Instance().CurrentWork, null);
-            }
-        }
-
-        public static async Task<DataItem> NewProject()
-        {
-            await Load();
-            var folder = Path.Combine(Path.GetTempPath(), "TeamServer.Tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            Assert.True(DataStorageService.Instance().CreateNewProject("卫星", folder, ProjectPerspective.SysML));
-            return Item(DataStorageService.Instance().ProjectInstance.ProjectService.Key);
-        }
-    }
-
     /// <summary>What a click on the button does: its command, else its click handler.</summary>
     private static void Click(Window window, string caption)
     {
@@ -331,44 +295,81 @@ public class TeamHistoryTests : IDisposable
         else
             button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
     }
+}
 
-    /// <summary>
-    /// The studio's main window, which 004 shows its dialogs over (the desktop lifetime's); the headless
-    /// application has no lifetime and takes none once set up, so the scope gives it one.
-    /// </summary>
-    private sealed class MainWindowScope : IDisposable
+/// <summary>The steps after the licence check (AppLoadingViewModel) that load the shipped metamodel, once; then a new local SysML project.</summary>
+internal static class Studio
+{
+    private static bool loaded;
+
+    public static async Task Load()
     {
-        private static readonly FieldInfo Lifetime = typeof(Application).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Single(f => f.FieldType == typeof(IApplicationLifetime));
-        private readonly Window main;
-
-        public MainWindowScope(Control? content = null)
+        if (!loaded)
         {
-            main = new Window { Content = content, Width = 1400, Height = 900 };
-            Lifetime.SetValue(Application.Current, new ClassicDesktopStyleApplicationLifetime { MainWindow = main });
-            main.Show();
+            var home = Path.Combine(Path.GetTempPath(), "TeamServer.Tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            SingleApp.Instance().InitalizeService();
+            var loading = new GARVELIO.MelveRel.App.ViewModels.AppLoadingViewModel();
+            await loading.InitConfig();
+            await loading.InitCache();
+            loaded = true;
         }
-
-        public async Task<T> Owned<T>() where T : Window
+        else
         {
-            await Until(() => main.OwnedWindows.OfType<T>().Any(w => w.IsVisible));
-            return main.OwnedWindows.OfType<T>().Last(w => w.IsVisible);
+            // Another job may have put a metamodel of its own in place.
+            GARVELIO.MelveRel.ConfigurationCache.ConfigurationCacheService.InitCacheData();
+            typeof(CurrentService).GetMethod("InitCache", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(SingleApp.Instance().CurrentWork, null);
         }
+    }
 
-        public int Dialogs => main.OwnedWindows.Count(w => w.IsVisible);
+    public static async Task<DataItem> NewProject()
+    {
+        await Load();
+        var folder = Path.Combine(Path.GetTempPath(), "TeamServer.Tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        Assert.True(DataStorageService.Instance().CreateNewProject("卫星", folder, ProjectPerspective.SysML));
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(DataStorageService.Instance().ProjectInstance.ProjectService.Key, out var root));
+        return root!;
+    }
+}
 
-        /// <summary>What the dialog's own close (on its view model's request) does once the window is activated; headless windows are not.</summary>
-        public void Closed(Window dialog, object result)
-        {
-            if (dialog.IsVisible)
-                dialog.Close(result);
-        }
+/// <summary>
+/// The studio's main window, which 004 shows its dialogs over (the desktop lifetime's); the headless
+/// application has no lifetime and takes none once set up, so the scope gives it one.
+/// </summary>
+internal sealed class MainWindowScope : IDisposable
+{
+    private static readonly FieldInfo Lifetime = typeof(Application).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Single(f => f.FieldType == typeof(IApplicationLifetime));
+    private readonly Window main;
 
-        public void Dispose()
-        {
-            foreach (var owned in main.OwnedWindows.ToList())
-                owned.Close();
-            main.Close();
-            Lifetime.SetValue(Application.Current, null);
-        }
+    public MainWindowScope(Control? content = null)
+    {
+        main = new Window { Content = content, Width = 1400, Height = 900 };
+        Lifetime.SetValue(Application.Current, new ClassicDesktopStyleApplicationLifetime { MainWindow = main });
+        main.Show();
+    }
+
+    public async Task<T> Owned<T>() where T : Window
+    {
+        await Until(() => main.OwnedWindows.OfType<T>().Any(w => w.IsVisible));
+        return main.OwnedWindows.OfType<T>().Last(w => w.IsVisible);
+    }
+
+    public int Dialogs => main.OwnedWindows.Count(w => w.IsVisible);
+
+    /// <summary>What the dialog's own close (on its view model's request) does once the window is activated; headless windows are not.</summary>
+    public void Closed(Window dialog, object result)
+    {
+        if (dialog.IsVisible)
+            dialog.Close(result);
+    }
+
+    public void Dispose()
+    {
+        foreach (var owned in main.OwnedWindows.ToList())
+            owned.Close();
+        main.Close();
+        Lifetime.SetValue(Application.Current, null);
     }
 }

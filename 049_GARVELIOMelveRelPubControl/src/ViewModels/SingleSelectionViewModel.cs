@@ -463,12 +463,12 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                 }
                 if (!IsApplyFilter)
                 {
-                    if (resourceTree != null)
+                    // A project with no resource libraries has an empty resource tree: nothing to merge or remove.
+                    if (resourceTree?.Count > 0)
                     {
                         var apply = resourceTree.FindAll(o => o.OwnerId != "SYDEVIK-20150326-QUALERA30-PROJECT");
                         // When every resource node hangs under the project root copy, only that
-                        // root's children are merged in. resourceTree[0] assumes the list is not
-                        // empty.
+                        // root's children are merged in.
                         if (apply.Count == 0 && resourceTree[0].OwnerId == "SYDEVIK-20150326-QUALERA30-PROJECT")
                         {
                             foreach (var item in resourceTree[0].SubNodes)
@@ -501,7 +501,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                 }
                 else
                 {
-                    if (resourceTree != null)
+                    if (resourceTree?.Count > 0)
                     {
                         // Mirror of the merge above. It removes the same top-level resource nodes
                         // that the merge inserted.
