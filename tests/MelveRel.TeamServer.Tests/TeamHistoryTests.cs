@@ -62,7 +62,6 @@ public class TeamHistoryTests : IDisposable
             var named = new ProjectInstance { ProjectService = new ProjectServiceNode { ProjectName = "卫星", WorkDir = bll.CollaborativeSpace.SpaceId } };
             Assert.True(await proxy.TransferToTeamProject(named, DataStorageService.Instance().ModzipPath));
             var projectId = DataStorageService.Instance().ProjectInstance.ProjectService.Key;
-            var first = Assert.Single(host.Store.Iterations).Model.ID;
 
             bll.CurrentUser = bob;
             Assert.True(await proxy.OpenTeamProject(projectId, true));
@@ -73,11 +72,18 @@ public class TeamHistoryTests : IDisposable
             main.Closed(specification, true);
             Assert.True(await submit);
 
-            // admin's copy, as it was before bob's submit.
+            // admin's copy as it was before bob's submit: 历史追溯, 查看版本数据 of the first version.
             bll.CurrentUser = admin;
-            Assert.True(await proxy.HistoricalTracing(new Tuple<string, int>(first, 1), projectId));
-            ProductTreeServiceProxyer.Instance().ClearTreeNode();
-            ProductTreeServiceProxyer.Instance().LoadTreeData(new List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity>(), "");
+            menu.Coop_HistoricalTracingCommand.Execute().Subscribe();
+            var history = await main.Owned<HistoricalTracingView>();
+            var versions = (HistoricalTracingViewModel)history.DataContext!;
+            await Until(() => versions.BranchSource != null);
+            versions.BranchSource.RowSelection!.Select(new IndexPath(0, 0, 1));
+            versions.ShowHistoryCommand.Execute().Subscribe();
+            main.Closed(history, true);
+            await Until(() => main.Dialogs == 0 && Nodes(tree, local.Id).Count > 0);
+            mainView.UpdateLayout();
+            Assert.Equal(1, Shown(mainView, projectId));
             Assert.Empty(Nodes(tree, added.Id));
 
             menu.Coop_UpdateTeamProjectCommand.Execute().Subscribe();
