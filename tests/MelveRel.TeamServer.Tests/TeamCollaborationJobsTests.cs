@@ -133,13 +133,9 @@ public class TeamCollaborationJobsTests : IDisposable
     [AvaloniaFact]
     public async Task GroupsMadeInLibraryManagementAreListedInTheLibrary()
     {
+        // Library groups are shown as packages, as the shipped metamodel's element kinds give them.
+        await Studio.Load();
         LocalConfiger.Instance().ModelibServerConfig.IPAddress = host.Address;
-        // Library groups are shown as packages, as the open project's element kinds give them.
-        var work = (CurrentService)SingleApp.Instance().CurrentWork;
-        var schemas = new SchemaModelItem();
-        schemas.SchemaDatas.Add(new SchemaDataItem { Id = "ml-package", Name = "Package", NameAs = "Package", Properties = new List<SchemaPropertyItem>() });
-        work.ChangeSchema(schemas);
-        work.ChangeCustomization(new CustomizationMode());
         var client = CommonCommunicationService.GetClient();
         var manage = new ModelibManageViewModel
         {

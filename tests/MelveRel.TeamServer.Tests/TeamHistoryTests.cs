@@ -49,6 +49,9 @@ public class TeamHistoryTests : IDisposable
         var root = await Studio.NewProject();
         var local = NewElement(root, "c.Block");
         SwitchProjectsService.Instance().AddProject();
+        // The main view's parts, registered as at start.
+        ProductTreeServiceProxyer.RemoveSubscriber("Central");
+        ProductTreeServiceProxyer.RemoveSubscriber("Diagram");
         var mainView = new GARVELIO.MelveRel.App.Views.MainView();
         using var main = new MainWindowScope(mainView);
         var tree = (GARVELIO.MelveRel.Tree.ViewModels.CentralTreeViewModel)mainView.GetVisualDescendants().OfType<GARVELIO.MelveRel.Tree.Views.CentralTreeView>().Single().DataContext!;
@@ -303,30 +306,23 @@ public class TeamHistoryTests : IDisposable
     }
 }
 
-/// <summary>The steps after the licence check (AppLoadingViewModel) that load the shipped metamodel, once; then a new local SysML project.</summary>
+/// <summary>The steps after the licence check (AppLoadingViewModel) that load the shipped metamodel, once for the process; a new local SysML project.</summary>
 internal static class Studio
 {
     private static bool loaded;
 
     public static async Task Load()
     {
-        if (!loaded)
-        {
-            var home = Path.Combine(Path.GetTempPath(), "TeamServer.Tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
-            SingleApp.Instance().InitalizeService();
-            var loading = new GARVELIO.MelveRel.App.ViewModels.AppLoadingViewModel();
-            await loading.InitConfig();
-            await loading.InitCache();
-            loaded = true;
-        }
-        else
-        {
-            // Another job may have put a metamodel of its own in place.
-            GARVELIO.MelveRel.ConfigurationCache.ConfigurationCacheService.InitCacheData();
-            typeof(CurrentService).GetMethod("InitCache", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(SingleApp.Instance().CurrentWork, null);
-        }
+        if (loaded)
+            return;
+        var home = Path.Combine(Path.GetTempPath(), "TeamServer.Tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(home, "Documents"));
+        Environment.SetEnvironmentVariable("HOME", home);
+        SingleApp.Instance().InitalizeService();
+        var loading = new GARVELIO.MelveRel.App.ViewModels.AppLoadingViewModel();
+        await loading.InitConfig();
+        await loading.InitCache();
+        loaded = true;
     }
 
     public static async Task<DataItem> NewProject()
@@ -335,6 +331,8 @@ internal static class Studio
         var folder = Path.Combine(Path.GetTempPath(), "TeamServer.Tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         Assert.True(DataStorageService.Instance().CreateNewProject("卫星", folder, ProjectPerspective.SysML));
+        // A local project, also after a job that left a team project open.
+        DataStorageService.Instance().ResetProjectMode(GARVELIO.MelveRel.CommonClass.ProjectMode.Local);
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(DataStorageService.Instance().ProjectInstance.ProjectService.Key, out var root));
         return root!;
     }
