@@ -56,7 +56,7 @@ public class TeamHistoryTests : IDisposable
         using var main = new MainWindowScope(mainView);
         var tree = (GARVELIO.MelveRel.Tree.ViewModels.CentralTreeViewModel)mainView.GetVisualDescendants().OfType<GARVELIO.MelveRel.Tree.Views.CentralTreeView>().Single().DataContext!;
         var menu = (GARVELIO.MelveRel.App.ViewModels.MenuViewModel)mainView.GetVisualDescendants().OfType<GARVELIO.MelveRel.App.Views.MenuView>().Single().DataContext!;
-        var (admin, bob) = await TwoMembers();
+        var (admin, bob, _) = await TwoMembers();
         var proxy = CooperatingServiceProxyer.Instance();
         proxy.InitService(bll);
         try
@@ -219,8 +219,8 @@ public class TeamHistoryTests : IDisposable
         Assert.True(await Submit(bob, "blk-2", "电池", "加电池"));
     }
 
-    /// <summary>admin and bob signed in, bob a member of admin's team.</summary>
-    private async Task<(UserModel Admin, UserModel Bob)> TwoMembers()
+    /// <summary>admin and bob signed in; admin's team, bob a member of it unless told.</summary>
+    private async Task<(UserModel Admin, UserModel Bob, Func<Task> Join)> TwoMembers(bool join = true)
     {
         bll.ServerAddress = host.Address;
         var admin = await SignIn("admin", "admin");
@@ -229,8 +229,10 @@ public class TeamHistoryTests : IDisposable
         bll.CollaborativeSpace = Assert.Single(await bll.GetAllTeam());
         var user = new CooperationUserModel { AccName = "bob", Name = "鲍勃", Password = StringUtils.Encryting("123456") };
         Assert.Equal(ResultFlag.Success, (await service.TryCreateNewUser(admin.Id, user)).Flag);
-        await service.TryCreateNewTeamUserRel(admin.Id, new CooperationTeamUserRelationModel { TeamID = team.ID, Account = "bob" });
-        return (admin, await SignIn("bob", "鲍勃"));
+        Func<Task> joinTeam = async () => await service.TryCreateNewTeamUserRel(admin.Id, new CooperationTeamUserRelationModel { TeamID = team.ID, Account = "bob" });
+        if (join)
+            await joinTeam();
+        return (admin, await SignIn("bob", "鲍勃"), joinTeam);
     }
 
     private static DataItem NewElement(DataItem owner, string kind) =>
@@ -259,22 +261,14 @@ public class TeamHistoryTests : IDisposable
     /// </summary>
     private async Task<(UserModel Admin, UserModel Bob)> ProjectOfTwoMembers(bool bobJoinsFirst)
     {
-        bll.ServerAddress = host.Address;
-        var admin = await SignIn("admin", "admin");
+        var (admin, bob, join) = await TwoMembers(bobJoinsFirst);
         bll.CurrentUser = admin;
-        var team = (await service.TryCreateNewTeam(admin.Id, new CooperationTeamModel { Name = "总体组" })).Target;
-        bll.CollaborativeSpace = Assert.Single(await bll.GetAllTeam());
-        var user = new CooperationUserModel { AccName = "bob", Name = "鲍勃", Password = StringUtils.Encryting("123456") };
-        Assert.Equal(ResultFlag.Success, (await service.TryCreateNewUser(admin.Id, user)).Flag);
-        var member = new CooperationTeamUserRelationModel { TeamID = team.ID, Account = "bob" };
-        if (bobJoinsFirst)
-            await service.TryCreateNewTeamUserRel(admin.Id, member);
         var project = new ProjectInstance { Key = ProjectId, ProjectService = new ProjectServiceNode { Key = ProjectId, ProjectName = "卫星", ProjectCaption = "卫星" } };
         project.ProjectBusiness[PackageId] = new BusinessModel { Id = PackageId, OwnerId = ProjectId, SchemaId = "Package", Value = "结构" };
         Assert.True(await bll.CreateTeamProject(project), bll.ErrInfo);
         if (!bobJoinsFirst)
-            await service.TryCreateNewTeamUserRel(admin.Id, member);
-        return (admin, await SignIn("bob", "鲍勃"));
+            await join();
+        return (admin, bob);
     }
 
     private async Task<UserModel> SignIn(string account, string name)
