@@ -98,7 +98,7 @@ public class TeamCollaborationJobsTests : IDisposable
     }
 
     [Fact]
-    public async Task ABranchIsMadeFromAnIterationAndListedOnTheMainLine()
+    public async Task ABranchIsMadeFromAnIterationListedOnTheMainLineAndSubmittedTo()
     {
         var bll = await SignInAsAdmin();
         bll.CollaborativeSpace = await MakeTeam();
@@ -113,6 +113,14 @@ public class TeamCollaborationJobsTests : IDisposable
         var branch = Assert.Single(listed.Item1, b => b.Name == "分支2(试验)");
         Assert.Equal("修订2.1(1)", branch.SubNodes.Single().SubNodes.Single().Caption);
         Assert.Contains(listed.Item1, b => b.Name == "分支1(主线)");
+
+        // A submit to the branch is a version of the branch, not of the main line.
+        var change = new PendingDataView { ProjectId = branch.ProjectId };
+        change.AddDataItems["pkg-1"] = new List<DataItem> { new() { Id = "blk-9", OwnerId = "pkg-1", SchemaId = "Block", Value = "试验件" } };
+        Assert.True(await bll.SubmitTeamProject(change, new List<TreeNodeNameEntity>(), true), bll.ErrInfo);
+        var after = (await new BranchManagementService().GetBranchesByMainLineId("prj-1")).Item1;
+        Assert.Equal(new[] { "修订2.1(2)", "修订2.1(1)" }, after.Single(b => b.Name == "分支2(试验)").SubNodes.Single().SubNodes.Select(i => i.Caption));
+        Assert.Equal("修订1.1(1)", after.Single(b => b.Name == "分支1(主线)").SubNodes.Single().SubNodes.Single().Caption);
     }
 
     [Fact]
