@@ -98,6 +98,20 @@ public class TeamHistoryTests : IDisposable
             Assert.Equal(1, Shown(mainView, added.Id));
             Assert.Equal(1, Shown(mainView, local.Id));
             Assert.Single(tree.DataSource);
+
+            // 打开团队工程 on the open project: the root once again.
+            menu.Coop_OpenTeamProjectCommand.Execute().Subscribe();
+            var open = await main.Owned<OpenTeamProjectView>();
+            var choice = (OpenTeamProjectViewModel)open.DataContext!;
+            await Until(() => Flatten(choice.OnlineSource).Any(n => n.Id == projectId));
+            choice.IsTeam = true;
+            choice.SelectOnlineNode = Flatten(choice.OnlineSource).First(n => n.Id == projectId);
+            choice.OkCommand.Execute().Subscribe();
+            main.Closed(open, true);
+            await Until(() => main.Dialogs == 0 && Nodes(tree, added.Id).Count > 0);
+            mainView.UpdateLayout();
+            Assert.Equal(1, Shown(mainView, projectId));
+            Assert.Equal(1, Shown(mainView, added.Id));
             Assert.Equal("加模块", Assert.Single(host.Store.OperationLogs).SubmitText);
             Assert.Equal("bob", host.Store.OperationLogs[0].Account);
         }
@@ -243,6 +257,9 @@ public class TeamHistoryTests : IDisposable
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(id, out var item));
         return item!;
     }
+
+    private static IEnumerable<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity> Flatten(IEnumerable<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity>? nodes) =>
+        (nodes ?? Enumerable.Empty<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity>()).SelectMany(n => new[] { n }.Concat(Flatten(n.SubNodes)));
 
     private static int Shown(Control view, string dataId) =>
         view.GetVisualDescendants().OfType<TreeViewItem>().Count(i => (i.DataContext as GARVELIO.MelveRel.CommonClass.MTreeNodeEntity)?.DataId == dataId);
