@@ -24,7 +24,7 @@ using static MelveRel.TeamServer.Tests.TeamCollaborationJobsTests;
 
 namespace MelveRel.TeamServer.Tests;
 
-/// <summary>历史追溯, 版本对比 and 权限设置 of a team project, through 004's own dialogs against the stand-in.</summary>
+/// <summary>更新工程, 历史追溯, 版本对比 and 权限设置 of a team project, through the studio's menu and 004's own dialogs against the stand-in.</summary>
 public class TeamHistoryTests : IDisposable
 {
     private const string ProjectId = "prj-1";
@@ -41,7 +41,8 @@ public class TeamHistoryTests : IDisposable
     /// <summary>
     /// The done-when chain: a local project with an element is transferred; bob opens it, adds an
     /// element and submits it with a description; admin, still at the first version, 更新工程 from
-    /// the menu: the tree shows the project once and bob's element once.
+    /// the menu: the tree shows the project once and bob's element once; so again after 打开团队工程
+    /// on the open project.
     /// </summary>
     [AvaloniaFact]
     public async Task AMembersSubmitShowsOnceInTheOtherMembersTreeAfterUpdate()
