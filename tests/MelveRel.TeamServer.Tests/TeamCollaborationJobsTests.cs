@@ -98,7 +98,7 @@ public class TeamCollaborationJobsTests : IDisposable
     }
 
     [Fact]
-    public async Task ABranchIsMadeFromAnIterationAndListedOnTheMainLine()
+    public async Task ABranchIsMadeFromAnIterationListedOnTheMainLineAndSubmittedTo()
     {
         var bll = await SignInAsAdmin();
         bll.CollaborativeSpace = await MakeTeam();
@@ -113,6 +113,14 @@ public class TeamCollaborationJobsTests : IDisposable
         var branch = Assert.Single(listed.Item1, b => b.Name == "分支2(试验)");
         Assert.Equal("修订2.1(1)", branch.SubNodes.Single().SubNodes.Single().Caption);
         Assert.Contains(listed.Item1, b => b.Name == "分支1(主线)");
+
+        // A submit to the branch is a version of the branch, not of the main line.
+        var change = new PendingDataView { ProjectId = branch.ProjectId };
+        change.AddDataItems["pkg-1"] = new List<DataItem> { new() { Id = "blk-9", OwnerId = "pkg-1", SchemaId = "Block", Value = "试验件" } };
+        Assert.True(await bll.SubmitTeamProject(change, new List<TreeNodeNameEntity>(), true), bll.ErrInfo);
+        var after = (await new BranchManagementService().GetBranchesByMainLineId("prj-1")).Item1;
+        Assert.Equal(new[] { "修订2.1(2)", "修订2.1(1)" }, after.Single(b => b.Name == "分支2(试验)").SubNodes.Single().SubNodes.Select(i => i.Caption));
+        Assert.Equal("修订1.1(1)", after.Single(b => b.Name == "分支1(主线)").SubNodes.Single().SubNodes.Single().Caption);
     }
 
     [Fact]
@@ -133,13 +141,9 @@ public class TeamCollaborationJobsTests : IDisposable
     [AvaloniaFact]
     public async Task GroupsMadeInLibraryManagementAreListedInTheLibrary()
     {
+        // Library groups are shown as packages, as the shipped metamodel's element kinds give them.
+        await Studio.Load();
         LocalConfiger.Instance().ModelibServerConfig.IPAddress = host.Address;
-        // Library groups are shown as packages, as the open project's element kinds give them.
-        var work = (CurrentService)SingleApp.Instance().CurrentWork;
-        var schemas = new SchemaModelItem();
-        schemas.SchemaDatas.Add(new SchemaDataItem { Id = "ml-package", Name = "Package", NameAs = "Package", Properties = new List<SchemaPropertyItem>() });
-        work.ChangeSchema(schemas);
-        work.ChangeCustomization(new CustomizationMode());
         var client = CommonCommunicationService.GetClient();
         var manage = new ModelibManageViewModel
         {
@@ -204,7 +208,7 @@ public class TeamCollaborationJobsTests : IDisposable
         nodes.SelectMany(n => new[] { n }.Concat(Flatten(n.SubNodes)));
 
     /// <summary>Runs the UI jobs until the condition holds (the calls under test are async void).</summary>
-    private static async Task Until(Func<bool> condition)
+    internal static async Task Until(Func<bool> condition)
     {
         for (var i = 0; i < 200 && !condition(); i++)
         {
