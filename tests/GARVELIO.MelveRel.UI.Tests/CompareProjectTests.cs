@@ -36,7 +36,7 @@ public class CompareProjectTests
         Assert.All(view.ModifyItems, o => Assert.Equal(ModifyType.DataModify, o.ModifyState));
         var mass = properties.Single(o => o.Id == "changed").Properties.Single();
         Assert.Equal(("mass", "1", "2"), (mass.SchemaId, (string)mass.BaseValue, (string)mass.Value));
-        Assert.Equal("Value", properties.Single(o => o.Id == "renamed").Properties.Single().SchemaId);
+        Assert.Equal("230275e5-7f36-2ebe-20a2-10747643f786", properties.Single(o => o.Id == "renamed").Properties.Single().SchemaId);
     }
 
     [Fact]

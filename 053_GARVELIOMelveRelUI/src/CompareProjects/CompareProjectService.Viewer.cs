@@ -15,12 +15,11 @@ namespace GARVELIO.MelveRel.DataService;
 public partial class CompareProjectService
 {
     /// <summary>
-    /// 打开对比窗口：差异列表与对比树取平铺数据源，树另挂成层级；基线工程放在一个独立的当前服务里，供图对比读取
+    /// 打开对比窗口：差异列表与对比树取平铺数据源，树另挂成层级；基线工程放在一个独立的当前服务里（用当前工程的元模型），供属性对比和图对比读取
     /// </summary>
     partial void ShowDifference(ProjectInstance baseProject, DifferenceView view, List<DifferentNodeEntity> dataSource, List<DataDifferenceProperty> properties)
     {
-        var baseService = new CurrentService();
-        baseService.ChangeProject(baseProject);
+        var baseService = MergeProjectService.ServiceOf(baseProject);
         var viewModel = new CompareDifferenceViewerViewModel
         {
             DataSource = dataSource,

@@ -68,8 +68,13 @@ public partial class CompareProjectService
     partial void ShowDifference(ProjectInstance baseProject, DifferenceView view, List<DifferentNodeEntity> dataSource, List<DataDifferenceProperty> properties);
 
     /// <summary>
+    /// 名称属性（NamedElement.name）的固定 Id：名称（DataItem.Value）的变更记在它下面，属性对比表按它显示
+    /// </summary>
+    private const string NameProperty = "230275e5-7f36-2ebe-20a2-10747643f786";
+
+    /// <summary>
     /// 对比两个工程的数据项（包、数据项、图）：只在 current 中的为新增，只在 baseProject 中的为删除，两边都有而名称、
-    /// 类型、归属、源/目标或属性值不同的为数据变更，数据相同而图的内容（图元素）不同的为图变更。两个工程的根（工程 Key）视为同一个。
+    /// 类型、归属、源/目标或属性值不同的为数据变更，图的内容（图元素）不同的为图变更（两者可同时成立）。两个工程的根（工程 Key）视为同一个。
     /// properties 为每个变更数据项的变更属性（基线值、当前值）。
     /// </summary>
     public DifferenceView Compare(ProjectInstance baseProject, ProjectInstance current, out List<DataDifferenceProperty> properties)
@@ -103,7 +108,7 @@ public partial class CompareProjectService
                     difference.Properties.Add(new DifferenceProperty { SchemaId = schemaId, BaseValue = baseValue, Value = value });
                 }
             }
-            Check(nameof(DataItem.Value), baseItem.Value, item.Value);
+            Check(NameProperty, baseItem.Value, item.Value);
             Check(nameof(DataItem.SchemaId), baseItem.SchemaId, item.SchemaId);
             Check(nameof(DataItem.OwnerId), baseItem.OwnerId == baseKey ? currentKey : baseItem.OwnerId, item.OwnerId);
             Check(nameof(DataItem.SourceId), baseItem.SourceId, item.SourceId);
@@ -124,11 +129,11 @@ public partial class CompareProjectService
                 modify.DifferenceId = difference.Properties.Select(o => o.SchemaId).ToList();
                 properties.Add(difference);
             }
-            else if (item is MapSetModel map && baseItem is MapSetModel baseMap && !SameMap(baseMap, map))
+            if (item is MapSetModel map && baseItem is MapSetModel baseMap && !SameMap(baseMap, map))
             {
-                modify.ModifyState = ModifyType.MapModify;
+                modify.ModifyState |= ModifyType.MapModify;
             }
-            else
+            if (modify.ModifyState == ModifyType.Normal)
             {
                 continue;
             }

@@ -142,13 +142,19 @@ public class MergeProjectService
         return result.Values.ToList();
     }
 
-    private static ICurrentService ServiceOf(ProjectInstance project)
+    /// <summary>
+    /// 读取工程数据的服务：当前工程即当前服务，其他工程放在一个独立的服务里，用当前服务的元模型（语义、元素类型）
+    /// </summary>
+    internal static ICurrentService ServiceOf(ProjectInstance project)
     {
-        if (project == SingleApp.Instance().CurrentWork?.ProjectMode)
+        var work = SingleApp.Instance().CurrentWork;
+        if (project == work?.ProjectMode)
         {
-            return SingleApp.Instance().CurrentWork;
+            return work;
         }
         var service = new CurrentService();
+        service.ChangeSchema(work?.SchemaMode);
+        service.ChangeCustomization(work?.CustomizationMode);
         service.ChangeProject(project);
         return service;
     }
