@@ -41,10 +41,17 @@ public partial class TreeListDataCacheService
         return _instance;
     }
 
+    private List<MTreeNodeEntity> treeListAllDataSource = new List<MTreeNodeEntity>();
+
     /// <summary>
-    /// 当前工程模型树的全部节点（扁平列表），由 GenerateFullTreeDataSource 刷新
+    /// 当前工程模型树的全部节点（扁平列表）：有模型树时即模型树的节点列表（新建、删除元素时随之更新），
+    /// 否则为 GenerateFullTreeDataSource 最近生成的列表
     /// </summary>
-    public List<MTreeNodeEntity> TreeListAllDataSource { get; private set; } = new List<MTreeNodeEntity>();
+    public List<MTreeNodeEntity> TreeListAllDataSource
+    {
+        get => ProductTreeServiceProxyer.Instance().GetTreeListAllDataSource("Central") ?? treeListAllDataSource;
+        private set => treeListAllDataSource = value;
+    }
 
     /// <summary>
     /// 最近一次导入的新节点及其挂载的父节点Id
@@ -96,7 +103,7 @@ public partial class TreeListDataCacheService
     }
 
     /// <summary>
-    /// 生成当前工程的模型树，并刷新 TreeListAllDataSource
+    /// 生成当前工程的模型树，并刷新 TreeListAllDataSource（含根节点）
     /// </summary>
     public List<MTreeNodeEntity> GenerateFullTreeDataSource(out List<MTreeNodeEntity> allDataList)
     {
@@ -108,6 +115,9 @@ public partial class TreeListDataCacheService
             return new List<MTreeNodeEntity>();
         }
         var root = BuildTree(project, IsTreeItem, DataItemState.Normal, out allDataList);
+        // The flat list starts with the root (owned by the project kind), from which the selection
+        // dialogs build their trees (untagged: a node tagged "Root" they would hang under it again).
+        allDataList.Insert(0, root);
         TreeListAllDataSource = allDataList;
         return new List<MTreeNodeEntity> { root };
     }
@@ -179,7 +189,6 @@ public partial class TreeListDataCacheService
     {
         allNodes = new List<MTreeNodeEntity>();
         var root = project.ProjectService.ParseToNode();
-        root.Tag = "Root";
         root.IsExpanded = true;
 
         var byOwner = GetDataItems(project).Where(o => o.Id != project.ProjectService.Key && filter(o))

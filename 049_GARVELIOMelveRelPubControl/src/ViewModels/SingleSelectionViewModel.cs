@@ -467,9 +467,9 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                     {
                         var apply = resourceTree.FindAll(o => o.OwnerId != "SYDEVIK-20150326-QUALERA30-PROJECT");
                         // When every resource node hangs under the project root copy, only that
-                        // root's children are merged in. resourceTree[0] assumes the list is not
-                        // empty.
-                        if (apply.Count == 0 && resourceTree[0].OwnerId == "SYDEVIK-20150326-QUALERA30-PROJECT")
+                        // root's children are merged in. A project without resources has an empty
+                        // resource tree and merges nothing.
+                        if (apply.Count == 0 && resourceTree.Count > 0 && resourceTree[0].OwnerId == "SYDEVIK-20150326-QUALERA30-PROJECT")
                         {
                             foreach (var item in resourceTree[0].SubNodes)
                             {
@@ -506,7 +506,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                         // Mirror of the merge above. It removes the same top-level resource nodes
                         // that the merge inserted.
                         var notApply = resourceTree.FindAll(o => o.OwnerId != "SYDEVIK-20150326-QUALERA30-PROJECT");
-                        if (notApply.Count == 0 && resourceTree[0].OwnerId == "SYDEVIK-20150326-QUALERA30-PROJECT")
+                        if (notApply.Count == 0 && resourceTree.Count > 0 && resourceTree[0].OwnerId == "SYDEVIK-20150326-QUALERA30-PROJECT")
                         {
                             foreach (var item in resourceTree[0].SubNodes)
                             {

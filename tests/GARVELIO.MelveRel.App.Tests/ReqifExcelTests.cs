@@ -1,0 +1,153 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using GARVELIO.MelveRel.App.ViewModels;
+using GARVELIO.MelveRel.App.Views;
+using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.DataCreation;
+using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.Interface.DataCreation;
+using GARVELIO.MelveRel.PubControl.ViewModels;
+using GARVELIO.MelveRel.PubControl.Views;
+using GARVELIO.MelveRel.Reqif;
+using GARVELIO.MelveRel.Reqif.Views;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Interface;
+using MelveRel.AppFrame.UI;
+using MelveRel.AppFrame.UI.UniDock;
+using Xunit;
+
+namespace GARVELIO.MelveRel.App.Tests;
+
+/// <summary>
+/// 文件 > 导入/导出: ReqIF (导出 > 元素, 导入 > ReqIF) and 导入Excel文件, run on a new project of the shipped
+/// metamodel that holds requirements, over a main window as in the studio.
+/// </summary>
+public class ReqifExcelTests
+{
+    /// <summary>The loading steps after the licence check (AppLoadingViewModel), then a new SysML project.</summary>
+    private static async Task<DataItem> NewProject()
+    {
+        var home = Path.Combine(Path.GetTempPath(), "App.Tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(home, "Documents"));
+        Environment.SetEnvironmentVariable("HOME", home);
+        SingleApp.Instance().InitalizeService();
+        var loading = new AppLoadingViewModel();
+        await loading.InitConfig();
+        await loading.InitResources();
+        await loading.InitCache();
+        var folder = Path.Combine(home, "p");
+        Directory.CreateDirectory(folder);
+        Assert.True(DataStorageService.Instance().CreateNewProject("卫星", folder, ProjectPerspective.SysML));
+        // As MainFuncOperateImpl.CreateProject goes on: the trees load the new project.
+        ProductTreeServiceProxyer.Instance().ClearTreeNode();
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>(), "");
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Key, out var root));
+        return root!;
+    }
+
+    /// <summary>
+    /// The main window (model tree, property panel, the main view model the menu calls), the
+    /// trees loading the project. The studio shows its dialogs over the desktop lifetime's main window; the
+    /// headless application has no lifetime and takes none once set up, so the test gives it one.
+    /// </summary>
+    private static System.Reflection.FieldInfo Studio(List<Window> opened)
+    {
+        Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
+        ProductTreeServiceProxyer.RemoveSubscriber("Central");
+        ProductTreeServiceProxyer.RemoveSubscriber("Diagram");
+        var main = new MainWindow { Width = 1400, Height = 900 };
+        var lifetime = typeof(Application).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Single(f => f.FieldType == typeof(IApplicationLifetime));
+        lifetime.SetValue(Application.Current!, new ClassicDesktopStyleApplicationLifetime { MainWindow = main });
+        main.Show();
+        Dispatcher.UIThread.RunJobs();
+        ProductTreeServiceProxyer.Instance().ClearTreeNode();
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>(), "");
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        return lifetime;
+    }
+
+    private static async Task<T> Opened<T>(List<Window> opened) where T : Window
+    {
+        for (int i = 0; i < 200 && !opened.OfType<T>().Any(w => w.IsVisible); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+        return opened.OfType<T>().Last(w => w.IsVisible);
+    }
+
+    private static void Click(Window window, string caption) =>
+        window.GetVisualDescendants().OfType<Button>().First(b => (b.Content as string) == caption).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+    private static DataItem Requirement(DataItem owner, string name, string id, string text)
+    {
+        var item = DataCreationService.GetService<INonRelationalDataCreation>("Requirement".ToSchemaId()).CreateNew(owner.Id, "", LogicalMark.All);
+        item.Value = name;
+        item.TrySetDataPropertyValue("id", id);
+        item.TrySetDataPropertyValue("text", text);
+        return item;
+    }
+
+    private static string? Property(DataItem item, string name) => item.TryGetDataProperty(name, out var p) ? p.Value : null;
+
+    [AvaloniaFact]
+    public async Task Requirements_exported_to_reqif_come_back_on_import_into_another_project()
+    {
+        var opened = new List<Window>();
+        var root = await NewProject();
+        var lifetime = Studio(opened);
+        var speed = Requirement(root, "速度", "1", "不低于80km/h");
+        var range = Requirement(root, "续航", "2", "不少于500km");
+        var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".reqif");
+
+        // 文件 > 导出 > 元素: both requirements picked, then the file named.
+        var menu = new MenuViewModel();
+        menu.ExportElements.Execute().Subscribe();
+        var pick = await Opened<ProjectTreeMultiSelectionView>(opened);
+        var choose = pick.ViewModel!;
+        for (int i = 0; i < 100 && !choose.SingleSelectionVM.TreeDataSource.Any(n => n.DataId == root.Id); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+        // The project picked in the tree, and 全部添加 takes the requirements under it.
+        choose.SingleSelectionVM.SelectedEntity = choose.SingleSelectionVM.TreeDataSource.Single(n => n.DataId == root.Id);
+        choose.AddAllCommand.Execute().Subscribe();
+        Assert.Equal(new[] { speed.Id, range.Id }.OrderBy(o => o), choose.SelectedDataIds.OrderBy(o => o));
+        Click(pick, "确定");
+        var save = await Opened<ExportReqIFFileView>(opened);
+        save.FindControl<TextBox>("TextBoxPart")!.Text = file;
+        Click(save, "确定");
+        for (int i = 0; i < 100 && !File.Exists(file); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+        var written = File.ReadAllText(file);
+        Assert.Contains("LONG-NAME=\"速度\"", written);
+        Assert.Contains("不少于500km", written);
+
+        // Into a new project: 导入 > ReqIF on the file the picker returns (MainViewModel.Req_ImportFromReqIf).
+        var folder = Path.Combine(Path.GetDirectoryName(DataStorageService.Instance().ModzipPath)!, "b");
+        Directory.CreateDirectory(folder);
+        Assert.True(DataStorageService.Instance().CreateNewProject("整星", folder, ProjectPerspective.SysML));
+        ProductTreeServiceProxyer.Instance().ClearTreeNode();
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>(), "");
+        var work = SingleApp.Instance().CurrentWork;
+        Assert.False(work.TryGetDataItemsBySchemas(new[] { "Requirement".ToSchemaId() }, out _));
+        Assert.True(await ReqifService.ImportRequrimentFromReqif(file, work.ProjectMode.ProjectService.Key));
+
+        Assert.True(work.TryGetDataItemsBySchemas(new[] { "Requirement".ToSchemaId() }, out var imported));
+        Assert.Equal(new[] { ("续航", "2", "不少于500km"), ("速度", "1", "不低于80km/h") },
+            imported.Select(r => (r.Value, Property(r, "id"), Property(r, "text"))).OrderBy(r => r.Value));
+        Assert.All(imported, r => Assert.Equal(work.ProjectMode.ProjectService.Key, r.OwnerId));
+        lifetime.SetValue(Application.Current, null);
+    }
+}
