@@ -11,6 +11,7 @@ using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.PubControl.Views;
@@ -148,6 +149,77 @@ public class ReqifExcelTests
         Assert.Equal(new[] { ("续航", "2", "不少于500km"), ("速度", "1", "不低于80km/h") },
             imported.Select(r => (r.Value, Property(r, "id"), Property(r, "text"))).OrderBy(r => r.Value));
         Assert.All(imported, r => Assert.Equal(work.ProjectMode.ProjectService.Key, r.OwnerId));
+        lifetime.SetValue(Application.Current, null);
+    }
+
+    /// <summary>The file picker of the test: it returns the given path.</summary>
+    private class PickedFile(string path) : IFileOperateService
+    {
+        public Task<string> SaveFileAsync(string defaultFileName, string filter) => Task.FromResult(path);
+        public Task<string> OpenFileAsync(string title, string filter) => Task.FromResult(path);
+        public Task<string> OpenFileAsync(string title, string filter, string startLocalPath) => Task.FromResult(path);
+        public Task<string> OpenFolderDialogAsync() => Task.FromResult(path);
+    }
+
+    [AvaloniaFact]
+    public async Task Rows_of_an_excel_sheet_become_requirements_with_the_mapped_properties()
+    {
+        var opened = new List<Window>();
+        var root = await NewProject();
+        var lifetime = Studio(opened);
+        var table = new System.Data.DataTable("需求");
+        table.Columns.Add("名称");
+        table.Columns.Add("文本");
+        table.Rows.Add("速度", "不低于80km/h");
+        table.Rows.Add("续航", "不少于500km");
+        var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
+        Assert.True(ExcelHelpService.Instance().ExportDataTableToExcel(table, file, "需求"));
+        var services = new Microsoft.Extensions.DependencyInjection.ServiceCollection();
+        Microsoft.Extensions.DependencyInjection.ServiceCollectionServiceExtensions.AddSingleton<IFileOperateService>(services, new PickedFile(file));
+        typeof(CommonServiceProvider).GetProperty(nameof(CommonServiceProvider.ServiceProvider))!.SetValue(null, Microsoft.Extensions.DependencyInjection.ServiceCollectionContainerBuilderExtensions.BuildServiceProvider(services));
+
+        // 文件 > 导入 > 导入Excel文件: the file, the element kind, the properties, the target, then 一键同名连接 and 确定.
+        new MenuViewModel().ImportExcelCommand.Execute().Subscribe();
+        var dialog = await Opened<GARVELIO.MelveRel.UI.Excel.Views.ImportFromExcelView>(opened);
+        var vm = dialog.ViewModel!;
+        vm.SelectPathCommand.Execute().Subscribe();
+        Dispatcher.UIThread.RunJobs();
+        vm.btnElementTypeCommand.Execute().Subscribe();
+        var kinds = await Opened<ElementTypeSingleSelectionView>(opened);
+        kinds.ViewModel!.SelectedEntity = kinds.ViewModel.TreeDataSource.SelectMany(n => n.SubNodes).First(n => n.Id == "sysml.Requirement");
+        Click(kinds, "确定");
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal("Requirement", vm.ElementType);
+        vm.btnPropertiesToMapCommand.Execute().Subscribe();
+        var columns = await Opened<PropertySelectionView>(opened);
+        foreach (var property in columns.ViewModel!.UcCheckTreeViewModel.TreeDataSource.SelectMany(n => n.SubNodes).Where(n => n.Name is "名称" or "文本"))
+        {
+            property.IsChecked = true;
+        }
+        Click(columns, "确定");
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal("名称;文本", vm.PropertiesToMap);
+        vm.btnTargetScopeCommand.Execute().Subscribe();
+        var target = await Opened<ProjectTreeSingleSelectionView>(opened);
+        for (int i = 0; i < 100 && !target.ViewModel!.TreeDataSource.Any(n => n.DataId == root.Id); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+        target.ViewModel!.SelectedEntity = target.ViewModel.TreeDataSource.Single(n => n.DataId == root.Id);
+        Click(target, "确定");
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal("卫星", vm.TargetRange);
+        vm.AutoConnectCommand.Execute().Subscribe();
+        Assert.Equal(2, vm.MapViewModel.Mappings.Count);
+        vm.OKCommand.Execute().Subscribe();
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItemsBySchemas(new[] { "Requirement".ToSchemaId() }, out var made));
+        Assert.Equal(new[] { ("续航", "不少于500km"), ("速度", "不低于80km/h") }, made.Select(r => (r.Value, Property(r, "text"))).OrderBy(r => r.Value));
+        Assert.All(made, r => Assert.Equal(root.Id, r.OwnerId));
+        Assert.False(dialog.IsVisible);
+        CommonServiceProvider.InitService();
         lifetime.SetValue(Application.Current, null);
     }
 }
