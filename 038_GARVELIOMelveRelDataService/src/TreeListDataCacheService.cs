@@ -115,8 +115,9 @@ public partial class TreeListDataCacheService
             return new List<MTreeNodeEntity>();
         }
         var root = BuildTree(project, IsTreeItem, DataItemState.Normal, out allDataList);
-        // The flat list starts with the root (owned by the project kind), from which the selection
-        // dialogs build their trees (untagged: a node tagged "Root" they would hang under it again).
+        // The flat list starts with the project's own root (owned by the project kind), from which the
+        // selection dialogs build their trees; "Root" marks the roots of referenced projects hung beside it.
+        root.Tag = null;
         allDataList.Insert(0, root);
         TreeListAllDataSource = allDataList;
         return new List<MTreeNodeEntity> { root };
@@ -189,6 +190,7 @@ public partial class TreeListDataCacheService
     {
         allNodes = new List<MTreeNodeEntity>();
         var root = project.ProjectService.ParseToNode();
+        root.Tag = "Root";
         root.IsExpanded = true;
 
         var byOwner = GetDataItems(project).Where(o => o.Id != project.ProjectService.Key && filter(o))
