@@ -801,25 +801,9 @@ namespace GARVELIO.MelveRel.Reqif
                 {
                     for (int j = 0; j < list.Count - 1 - i; j++)
                     {
-                        string noj = list[j].ID;
-                        // Version needs at least two parts, so a bare number such as "7" is padded
-                        // to "7.0" before parsing.
-                        if (!noj.Contains('.'))
-                        {
-                            noj = noj + ".0";
-                        }
-                        string onj = list[j + 1].ID;
-                        if (!onj.Contains('.'))
-                        {
-                            onj = onj + ".0";
-                        }
-                        // Each ID is reduced to digits and dots and parsed as a Version, so
-                        // "REQ-3" becomes "3.0" and "1.10" sorts after "1.9" rather than before it
-                        // as a string would. An ID with no digits, more than four parts, or a null
-                        // ID throws, and the whole read then returns false with no models.
-                        Version objA = new Version(Regex.Replace(noj, @"[^0-9.]+", ""));
-                        Version objB = new Version(Regex.Replace(onj, @"[^0-9.]+", ""));
-                        if (objA.CompareTo(objB) > 0)
+                        Version objA = Number(list[j].ID);
+                        Version objB = Number(list[j + 1].ID);
+                        if (objA != null && objB != null && objA.CompareTo(objB) > 0)
                         {
                             var temp = list[j];
                             list[j] = list[j + 1];
@@ -835,6 +819,22 @@ namespace GARVELIO.MelveRel.Reqif
             }
             return isOk;
         }
+        /// <summary>
+        /// The number an ID is sorted by: the ID reduced to digits and dots, read as a Version, so "REQ-3"
+        /// gives 3.0 and "1.10" sorts after "1.9" rather than before it as a string would (a bare number such
+        /// as "7" is padded to "7.0"). An ID that gives none (none at all, as relations have, no digits, more
+        /// than four parts) gives null and keeps its place.
+        /// </summary>
+        private static Version Number(string id)
+        {
+            string no = id ?? string.Empty;
+            if (!no.Contains('.'))
+            {
+                no = no + ".0";
+            }
+            return Version.TryParse(Regex.Replace(no, @"[^0-9.]+", ""), out Version number) ? number : null;
+        }
+
         /// <summary>
         /// Walks a SPEC-HIERARCHY tree depth first. Each node's object gets the enclosing package
         /// or object id as its parent, and that object id then becomes the parent for its own

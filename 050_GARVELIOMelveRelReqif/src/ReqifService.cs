@@ -676,6 +676,13 @@ namespace GARVELIO.MelveRel.Reqif
                                                 //需求和线关系都会有的操作
                                                 newData.Value = e.Name;
 
+                                                //线关系的两端：文件中的源、目标需求
+                                                if (!isReqif)
+                                                {
+                                                    newData.SourceId = e.SourceId;
+                                                    newData.TargetId = e.TargetId;
+                                                }
+
                                                 //只有需求会有的操作
                                                 if (isReqif)
                                                 {

@@ -152,6 +152,31 @@ public class ReqifExcelTests
         lifetime.SetValue(Application.Current, null);
     }
 
+    [AvaloniaFact]
+    public async Task A_reqif_file_whose_requirements_are_joined_by_a_relation_brings_both_and_the_relation()
+    {
+        var root = await NewProject();
+        var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".reqif");
+        string system = Guid.NewGuid().ToString(), speed = Guid.NewGuid().ToString(), derive = Guid.NewGuid().ToString();
+        // As 导出 > 规范 writes a package's requirements and the relation between them: relations carry no number.
+        Assert.True(ReqifHelper.WriteRequrimentToReqif(file, new[]
+        {
+            new ReqifDataModel { Type = "Requirement", SchemaId = "c.Requirement", dataId = speed, Name = "速度", ID = "1.2", Text = "不低于80km/h" },
+            new ReqifDataModel { Type = "Requirement", SchemaId = "c.Requirement", dataId = system, Name = "整车", ID = "1", Text = "整车需求" },
+            new ReqifDataModel { Type = "DeriveReqt", SchemaId = "c.DeriveReqt", dataId = derive, Name = "派生", SourceId = speed, TargetId = system },
+        }));
+
+        Assert.True(await ReqifService.ImportRequrimentFromReqif(file, root.Id));
+
+        var work = SingleApp.Instance().CurrentWork;
+        Assert.True(work.TryGetDataItem(system, out var whole));
+        Assert.Equal(("整车", "1"), (whole.Value, Property(whole, "id")));
+        Assert.True(work.TryGetDataItem(speed, out var part));
+        Assert.Equal(("速度", "不低于80km/h"), (part.Value, Property(part, "text")));
+        var relation = Assert.Single(work.ProjectMode.ProjectBusiness.Values.SelectMany(b => b.DataModels.Values), o => o.SchemaId == "Derive".ToSchemaId());
+        Assert.Equal((speed, system), (relation.SourceId, relation.TargetId));
+    }
+
     /// <summary>The file picker of the test: it returns the given path.</summary>
     private class PickedFile(string path) : IFileOperateService
     {
