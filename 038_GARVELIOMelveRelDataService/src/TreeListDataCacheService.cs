@@ -108,6 +108,9 @@ public partial class TreeListDataCacheService
             return new List<MTreeNodeEntity>();
         }
         var root = BuildTree(project, IsTreeItem, DataItemState.Normal, out allDataList);
+        // 扁平列表也含工程的根（所有者为 AppConsts.ProjectKind）：选择器由它找到树的根。Tag "Root" 只标引入工程的根。
+        root.Tag = null;
+        allDataList.Insert(0, root);
         TreeListAllDataSource = allDataList;
         return new List<MTreeNodeEntity> { root };
     }

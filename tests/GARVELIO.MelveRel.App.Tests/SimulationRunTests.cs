@@ -19,6 +19,8 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataCreation;
+using GARVELIO.MelveRel.PubControl.ViewModels;
+using GARVELIO.MelveRel.PubControl.Views;
 using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
@@ -164,5 +166,37 @@ public class SimulationRunTests
         for (var i = 0; i < 40 && states.Count < 3; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
 
         Assert.Equal(busy.Id + "@@" + busy.Value, states.Last());
+    }
+
+    /// <summary>
+    /// 仿真配置图 opens the picker of a mounting place (packages, as its menu sets it up); the picker's tree
+    /// starts at the model's root, which can be picked.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task The_simulation_menus_picker_lists_the_models_root()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("Picker");
+        var picker = new SingleSelectionViewModel
+        {
+            FilterSchemaIds = new List<string> { BaseSchemaId.PACKAGE.ToSchemaId() },
+            IncludeSysMLProfile = false,
+            IncludeUnspecified = false,
+            PropertyKey = "CreateNew",
+        };
+
+        // The model tree of the main window, which loads the project as it opens.
+        ProductTreeServiceProxyer.RemoveSubscriber("Central");
+        _ = new GARVELIO.MelveRel.Tree.Views.CentralTreeView();
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>(), "");
+        var view = new ProjectTreeSingleSelectionView(picker);
+        for (var i = 0; i < 40 && picker.TreeDataSource.Count == 0; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
+        await Task.Delay(200);
+        Dispatcher.UIThread.RunJobs();
+
+        var top = Assert.Single(picker.TreeDataSource);
+        Assert.Equal(root.Id, top.DataId);
+        Assert.DoesNotContain(top.SubNodes, n => n.DataId == root.Id);
+        picker.SelectedEntity = top;
+        Assert.Equal(root.Id, picker.SelectedDataId);
     }
 }
