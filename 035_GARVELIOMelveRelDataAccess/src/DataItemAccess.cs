@@ -318,8 +318,8 @@ public class DataItemAccess : IDataItemAccess
     }
 
     /// <summary>
-    /// Returns the first child diagram whose base type is use case, state or activity, in the
-    /// owner's child order.
+    /// Returns the first child diagram whose base type is use case, sequence, state or activity, in
+    /// the owner's child order (an interaction's behaviour diagram is its sequence diagram).
     /// </summary>
     DataItem IDataItemAccess.GetFirstBehaviorDiagram(string dataItemId)
     {
@@ -329,7 +329,7 @@ public class DataItemAccess : IDataItemAccess
             {
                 if (SingleApp.Instance().CurrentWork.GetDataItemCategory(item.SchemaId) == DataCategory.Diagram && SingleApp.Instance().CurrentWork.TryGetCustomDiagram(item.SchemaId, out var diagram))
                 {
-                    if (diagram.BaseType == UMLDiagramType.UseCaseDiagram
+                    if (diagram.BaseType == UMLDiagramType.UseCaseDiagram || diagram.BaseType == UMLDiagramType.SequenceDiagram
                     || diagram.BaseType == UMLDiagramType.StateMachineDiagram || diagram.BaseType == UMLDiagramType.StateMachine
                     || diagram.BaseType == UMLDiagramType.ActivityDiagram || diagram.BaseType == UMLDiagramType.Activity)
                     {

@@ -199,4 +199,46 @@ public class SimulationRunTests
         picker.SelectedEntity = top;
         Assert.Equal(root.Id, picker.SelectedDataId);
     }
+
+    /// <summary>
+    /// 编译仿真 on an interaction (two lifelines, a signal message between them) runs its sequence diagram
+    /// through the sequence engine: the message is played, its signal sent, and the end of the run reported.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_sequence_diagram_plays_its_message_and_sends_its_signal()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("SequenceRun");
+        var main = new MainViewModel
+        {
+            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+        };
+        main.Init();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        GlobalInterfaceController.Instance().MenuViewOperate = System.Reflection.DispatchProxy.Create<IMenuViewOperate, Absent>();
+        GlobalInterfaceController.Instance().PropertyOperate = System.Reflection.DispatchProxy.Create<IPropertyOperate, Absent>();
+        var interaction = ValidationRunTests.Create("Interaction", root.Id);
+        DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLSequenceDiagram).CreateNew(interaction.Id, "");
+        ValidationRunTests.Create("Lifeline", interaction.Id);
+        ValidationRunTests.Create("Lifeline", interaction.Id);
+        var signal = ValidationRunTests.Create("Signal", root.Id);
+        var message = ValidationRunTests.Create("Message", interaction.Id);
+        ValidationRunTests.SetProperty(message, "messageSort", "asynchSignal");
+        ValidationRunTests.SetProperty(message, "signature", signal.Id);
+
+        main.ShowOperateArea(OperateAreaType.Simulation);
+        var area = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
+        SimulationDiagramService.Instance.ClearAnimationCache();
+        area.SimulationInstance = new SimInstanceService().GenerateSimInstance(interaction, true);
+        typeof(SimulationContainerViewModel).GetMethod("LoadSimulationInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(area, [area.SimulationInstance]);
+        await area.SimulationTool.CompileCommand.Execute();
+        var steps = new List<string>();
+        NotificationEventHub.ExecuteEntry += (_, e) => { lock (steps) steps.Add("play " + e.Message.Id); };
+        NotificationEventHub.SignalTrigger += (_, e) => { lock (steps) steps.Add("signal " + e.Message.Id); };
+        NotificationEventHub.ExecuteStop += (_, e) => { lock (steps) steps.Add("end " + e.Sender); };
+        await area.SimulationTool.StartPauseCommand.Execute();
+        for (var i = 0; i < 100 && !steps.Contains("end " + interaction.Id); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
+
+        Assert.Equal(new[] { "play " + message.Id, "signal " + signal.Id, "end " + interaction.Id }, steps);
+    }
 }
