@@ -357,7 +357,9 @@ namespace MelveRel.Sim.ScriptSolver
         {
             sb.AppendLine(" private void DeserializeObject(string json)");
             sb.AppendLine("{");
-            sb.AppendLine("Dictionary<string, object> dictionary = JsonSerializer.Deserialize<Dictionary<string, object>>(json);");
+            // Newtonsoft.Json is among the libraries the script is compiled with (CSharpEngine); its JsonConvert
+            // reads the text into plain numbers and strings that the conversions below take.
+            sb.AppendLine("Dictionary<string, object> dictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(json);");
             foreach (var param in _parameters)
             {
                 if (string.IsNullOrWhiteSpace(param.ConvertName))

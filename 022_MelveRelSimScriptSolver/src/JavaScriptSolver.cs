@@ -25,9 +25,10 @@ namespace MelveRel.Sim.ScriptSolver
 
         public bool Build()
         {
-            // A key of the form "<id>_{{language:...}}" is a statement body: it applies to all
-            // scenes and its scene id uses the part before the marker.
-            var models = Calculate.Key.Split(new string[] { "_{{language" }, StringSplitOptions.RemoveEmptyEntries);
+            // A key of the form "<id>_{language:...}{...}" (CollaborationScriptContent, as the C# solver
+            // reads it) is a statement body: it applies to all scenes and its scene id uses the part
+            // before the marker.
+            var models = Calculate.Key.Split(new string[] { "_{language" }, StringSplitOptions.RemoveEmptyEntries);
 
 
             if (models.Length >= 2)
@@ -161,7 +162,9 @@ namespace MelveRel.Sim.ScriptSolver
                 }
                 if (parData != null)
                 {
-                    propertyKeys.Add((parData.ConvertName ?? parData.Name),
+                    // Under the model's name, which the script uses (it is not rewritten) and UpdateDataCenter
+                    // looks the results up by; ConvertName is the C# solver's name for the same parameter.
+                    propertyKeys.Add(parData.Name,
                         parData.MultipleValues ?? parData.RuntimeValue);
                     parameters.Add(parData);
                 }

@@ -36,6 +36,8 @@ CONTROL = {
 }
 # 055 fields of Element that the code reads under other names (Sync Element, Active Hyperlink, Applied Stereotype).
 DROP_055 = {('Element', 'SyncElement'), ('Element', 'TaggedValue'), ('Element', 'AppliedStereotype'), ('Element', 'ActiveHyperlink')}
+# 055 fields the code reads under another name: a trigger's event is 'event' (ScXmlService, the 事件 panel).
+RENAME_055 = {('Trigger', 'eventModel'): 'event'}
 
 # Chinese display names (NameAs) of the properties most kinds show; Name stays the name the code looks up.
 NAME_AS = {
@@ -67,7 +69,8 @@ D = dict(BDD='8ae70f22-58f5-41b8-baa8-f21e09c39781', IBD='59bad1d0-8b27-4b15-bd9
          INSTTABLE='08d914e5-1bd4-4fe7-8849-bbdd91c6b700', DEPMATRIX='4770ebcd-12a9-47b0-9ad2-edd9ae693d2d',
          ALLOCMATRIX='45fc7273-8b25-4d91-974c-682a3135d7f0', RELMAP='7d4f08ae-7d6f-4698-bb22-5e25139e241b',
          ACTMAP='b3a1488d-297b-4994-84e9-2b717709a136', STRUCTMAP='c9bca98c-af13-437c-bebb-c83cecc3047c',
-         INSTMAP='502aa804-b1ec-4808-b55a-32c8fd3e1156')
+         INSTMAP='502aa804-b1ec-4808-b55a-32c8fd3e1156',
+         SCD='779b26a0-b399-4a12-b147-cf56ed74bec9', UID='1daba5e8-e793-4de3-853c-5bcdd199e7dd')  # OtherDiagramingConst: 仿真配置图, 图形面板图
 ALL_DIAGRAMS = list(D.values())
 
 # ---- UML metaclasses not in 055, and extra generalizations (055 has single inheritance) -------------
@@ -463,7 +466,7 @@ def main():
                 default = uname(default) if kind == 'str' else default
             if kind.startswith('list:') and uname(fname) not in named or (uname(n), fname) in DROP_055:
                 continue
-            props.append((uname(fname), kind, default))
+            props.append((RENAME_055.get((uname(n), fname), uname(fname)), kind, default))
         meta[uname(n)] = dict(abstract=c['abstract'], bases=bases, props=props)
     for n, (base, abstract, props) in EXTRA_UML.items():
         if n not in meta:

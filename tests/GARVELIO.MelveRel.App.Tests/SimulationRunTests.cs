@@ -21,6 +21,9 @@ using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.PubControl.Views;
+using GARVELIO.MelveRel.UI.ViewModels;
+using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.UI.Views;
 using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
@@ -240,5 +243,83 @@ public class SimulationRunTests
         for (var i = 0; i < 100 && !steps.Contains("end " + interaction.Id); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
 
         Assert.Equal(new[] { "play " + message.Id, "signal " + signal.Id, "end " + interaction.Id }, steps);
+    }
+
+    /// <summary>
+    /// 编译仿真 on an activity whose two script actions (a C# one, then a JavaScript one) work on a value of the
+    /// activity: the run compiles each script with its engine and runs them in order, and the value shows both.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_csharp_and_a_javascript_script_action_run_in_order_on_the_activitys_value()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("ScriptRun");
+        var main = new MainViewModel
+        {
+            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+        };
+        main.Init();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        GlobalInterfaceController.Instance().MenuViewOperate = System.Reflection.DispatchProxy.Create<IMenuViewOperate, Absent>();
+        GlobalInterfaceController.Instance().PropertyOperate = System.Reflection.DispatchProxy.Create<IPropertyOperate, Absent>();
+        // A class with a value whose behaviour is the activity; the value is typed by a value type of the model.
+        var block = ValidationRunTests.Create("Class", root.Id);
+        var number = ValidationRunTests.Create("ValueType", root.Id);
+        var count = ValidationRunTests.Create("Property", block.Id);
+        count.Value = "count";
+        ValidationRunTests.SetProperty(count, "type", number.Id);
+        var activity = ValidationRunTests.Create("Activity", block.Id);
+        ValidationRunTests.SetProperty(block, "classifierBehavior", activity.Id);
+        DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLActivityDiagram).CreateNew(activity.Id, "");
+        var initial = ValidationRunTests.Create("InitialNode", activity.Id);
+        var csharp = ValidationRunTests.Create("OpaqueAction", activity.Id);
+        ValidationRunTests.SetProperty(csharp, "language", "CSharp");
+        ValidationRunTests.SetProperty(csharp, "body", "count = 2;");
+        var javascript = ValidationRunTests.Create("OpaqueAction", activity.Id);
+        ValidationRunTests.SetProperty(javascript, "language", "JavaScript");
+        ValidationRunTests.SetProperty(javascript, "body", "count = count * 10;");
+        var final = ValidationRunTests.Create("ActivityFinalNode", activity.Id);
+        Flow(activity, initial, csharp);
+        Flow(activity, csharp, javascript);
+        Flow(activity, javascript, final);
+
+        main.ShowOperateArea(OperateAreaType.Simulation);
+        var area = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
+        SimulationDiagramService.Instance.ClearAnimationCache();
+        area.SimulationInstance = new SimInstanceService().GenerateSimInstance(block, true);
+        typeof(SimulationContainerViewModel).GetMethod("LoadSimulationInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(area, [area.SimulationInstance]);
+        await area.SimulationTool.CompileCommand.Execute();
+        var steps = new List<string>();
+        NotificationEventHub.ExecuteEntry += (_, e) => { lock (steps) steps.Add(e.Message.Id); };
+        await area.SimulationTool.StartPauseCommand.Execute();
+        for (var i = 0; i < 200 && !steps.Contains(final.Id); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
+
+        Assert.Equal(new[] { csharp.Id, javascript.Id, final.Id }, steps);
+        Assert.Equal(20d, Convert.ToDouble(global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(block.Id, count.Id)?.RuntimeValue));
+    }
+
+    /// <summary>
+    /// 仿真配置图 and 图形面板图 of the 仿真 menu make their diagram kinds (OtherDiagramingConst) under the package
+    /// picked in their picker; 新建视图 offers both, and each opens with its toolbox.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task The_simulation_configuration_and_ui_diagrams_are_made_offered_and_open_with_their_toolboxes()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("SimDiagrams");
+        var offered = new CreateDiagramViewModel { MainData = root }.FilterGroups
+            .SelectMany(g => g.ToolBarButtons ?? new List<ToolBarButton>()).Select(b => b.Name).ToList();
+        Assert.Contains("仿真配置图", offered);
+        Assert.Contains("图形面板图", offered);
+
+        foreach (var (kind, button) in new[] { (OtherDiagramingConst.SimulationConfigDiagram, "仿真配置"), (OtherDiagramingConst.UIDiagram, "按钮") })
+        {
+            var diagram = DataCreationService.GetService<IDiagramingDataCreation>(kind).CreateNew(root.Id);
+            Assert.Equal((kind, root.Id), (diagram.SchemaId, diagram.OwnerId));
+            Assert.Equal(typeof(ModelingDesignViewModel), MainViewModel.FormTypeOf(diagram.GetDataType()));
+            var vm = new ModelingDesignViewModel();
+            vm.InitData(diagram, false);
+            new ModelingDesignView { DataContext = vm }.InitUI();
+            Assert.Contains(button, vm.ToolBarGroups.SelectMany(g => g.ToolBarButtonExts).Select(b => b.Btn.Name));
+        }
     }
 }
