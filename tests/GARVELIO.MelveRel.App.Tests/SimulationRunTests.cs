@@ -322,4 +322,54 @@ public class SimulationRunTests
             Assert.Contains(button, vm.ToolBarGroups.SelectMany(g => g.ToolBarButtonExts).Select(b => b.Btn.Name));
         }
     }
+
+    /// <summary>
+    /// A transition's trigger whose event is set in the property grid (the grid hands the change to the property
+    /// triggers) is listed in the 事件 panel once 编译 has run, under its signal's name.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task The_event_panel_lists_the_signal_of_a_transitions_trigger_after_compiling()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("EventPanel");
+        var main = new MainViewModel
+        {
+            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+        };
+        main.Init();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        GlobalInterfaceController.Instance().MenuViewOperate = System.Reflection.DispatchProxy.Create<IMenuViewOperate, Absent>();
+        GlobalInterfaceController.Instance().PropertyOperate = System.Reflection.DispatchProxy.Create<IPropertyOperate, Absent>();
+        var machine = ValidationRunTests.Create("StateMachine", root.Id);
+        DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLStateMachineDiagram).CreateNew(machine.Id, "");
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(machine.Id, out List<DataItem> owned));
+        var region = owned.Single(o => o.SchemaId == "Region".ToSchemaId());
+        var initial = ValidationRunTests.Create("Pseudostate", region.Id);
+        ValidationRunTests.SetProperty(initial, "kind", "initial");
+        var idle = ValidationRunTests.Create("State", region.Id);
+        var busy = ValidationRunTests.Create("State", region.Id);
+        var signal = ValidationRunTests.Create("Signal", root.Id);
+        var signalEvent = ValidationRunTests.Create("SignalEvent", root.Id);
+        ValidationRunTests.SetProperty(signalEvent, "signal", signal.Id);
+        var transitions = DataCreationService.GetService<IRelationalDataCreation>("Transition".ToSchemaId());
+        transitions.CreateNew(region.Id, initial.Id, idle.Id);
+        var start = transitions.CreateNew(region.Id, idle.Id, busy.Id);
+        var trigger = ValidationRunTests.Create("Trigger", start.Id);
+        ValidationRunTests.SetProperty(trigger, "event", signalEvent.Id);
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataProperty(trigger, "event", out var eventProperty));
+        GARVELIO.MelveRel.Property.PropertyValueTrigger.PropertyRefreshService.Instance().PropertyValueChanged(trigger, eventProperty, signalEvent.Id);
+
+        main.ShowOperateArea(OperateAreaType.Simulation);
+        var area = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
+        SimulationDiagramService.Instance.ClearAnimationCache();
+        area.SimulationInstance = new SimInstanceService().GenerateSimInstance(machine, true);
+        typeof(SimulationContainerViewModel).GetMethod("LoadSimulationInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(area, [area.SimulationInstance]);
+        await area.SimulationTool.CompileCommand.Execute();
+        Dispatcher.UIThread.RunJobs();
+
+        var panel = (global::MelveRel.Sim.UserControls.ViewModels.UcTriggerViewModel)typeof(SimulationContainerViewModel)
+            .GetField("TriggerViewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(area)!;
+        var listed = Assert.Single(panel.Items);
+        Assert.Equal((signal.Value, signal.Id), (listed.Name, listed.DataId));
+    }
 }
