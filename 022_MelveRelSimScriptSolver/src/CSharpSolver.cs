@@ -43,7 +43,9 @@ namespace MelveRel.Sim.ScriptSolver
             }
             else
             {
-                _attachedPart = $"{Calculate.ActionScope}@{Calculate.Key}";
+                // The scope its parameters carry (SimulationParameterService): "<scope>@<part>", and for the
+                // top model, whose scope is empty, the part alone.
+                _attachedPart = string.IsNullOrEmpty(Calculate.ActionScope) ? Calculate.Key : $"{Calculate.ActionScope}@{Calculate.Key}";
                 _sceneId = $"{Calculate.ActionScope}";
             }
             string tempScript = string.Empty;

@@ -372,4 +372,46 @@ public class SimulationRunTests
         var listed = Assert.Single(panel.Items);
         Assert.Equal((signal.Value, signal.Id), (listed.Name, listed.DataId));
     }
+
+    /// <summary>
+    /// A constraint block (its creator gives it a constraint with an expression) with parameters width and height
+    /// (default values) and area: the parametric run (ParametricSimulationService) solves the constraint and
+    /// reports area's value.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_constraint_blocks_calculation_gives_its_value()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("ConstraintRun");
+        var block = ValidationRunTests.Create("ConstraintBlock", root.Id);
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(block.Id, out List<DataItem> owned));
+        var constraint = owned.Single(o => o.SchemaId == "Constraint".ToSchemaId());
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(constraint.Id, out List<DataItem> specification));
+        ValidationRunTests.SetProperty(specification.Single(), "body", "area = width * height");
+        DataItem Parameter(string name, string? value)
+        {
+            var parameter = ValidationRunTests.Create("ConstraintParameter", block.Id);
+            parameter.Value = name;
+            if (value != null)
+            {
+                var literal = ValidationRunTests.Create("LiteralReal", parameter.Id);
+                ValidationRunTests.SetProperty(literal, "value", value);
+                ValidationRunTests.SetProperty(parameter, "defaultValue", literal.Id);
+            }
+            return parameter;
+        }
+        Parameter("width", "3");
+        Parameter("height", "4");
+        var area = Parameter("area", null);
+
+        // No simulation run is open (an earlier test's run is closed).
+        JobManager.Dispose();
+        var service = new ParametricSimulationService();
+        var result = new TaskCompletionSource<Dictionary<string, List<SimulationParameter>>>();
+        service.GetSimulationResult += r => result.TrySetResult(r);
+        service.QuickRun(block);
+        var values = await result.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        var solved = values[block.Id].Single(p => p.DataId == area.Id);
+        Assert.Equal(12d, Convert.ToDouble(solved.Value));
+    }
 }

@@ -60,6 +60,9 @@ namespace MelveRel.Engine.SchedulingEngine.DC
                 var scene = GetOrCreateScene(model.InstanceId, model.sceneId ?? string.Empty);
                 if (scene.ContextParameters.Exists(p => p.Id == model.Parameter.Id && p.ActionScope == model.Parameter.ActionScope))
                     return;
+                // The initial value (model text, e.g. a default "3") takes its declared type as written values do.
+                if (ValueConverter.TryConvert(model.Parameter.Type, model.Parameter.RuntimeValue, out var converted))
+                    model.Parameter.RuntimeValue = converted;
                 scene.ContextParameters.Add(model.Parameter);
             }
         }
