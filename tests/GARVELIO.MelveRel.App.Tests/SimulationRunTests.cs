@@ -374,14 +374,23 @@ public class SimulationRunTests
     }
 
     /// <summary>
-    /// A constraint block (its creator gives it a constraint with an expression) with parameters width and height
-    /// (default values) and area: the parametric run (ParametricSimulationService) solves the constraint and
-    /// reports area's value.
+    /// 编译仿真 on a constraint block (its creator gives it a constraint with an expression) with parameters width
+    /// and height (default values) and area: 编译 and 开始 solve the constraint through the calculation engine, and
+    /// area gets its value.
     /// </summary>
     [AvaloniaFact]
     public async Task A_constraint_blocks_calculation_gives_its_value()
     {
-        var root = await ValidationRunTests.LoadStudioWithNewProject("ConstraintRun");
+        var root = await ValidationRunTests.LoadStudioWithNewProject("ConstraintArea");
+        var main = new MainViewModel
+        {
+            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+        };
+        main.Init();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        GlobalInterfaceController.Instance().MenuViewOperate = System.Reflection.DispatchProxy.Create<IMenuViewOperate, Absent>();
+        GlobalInterfaceController.Instance().PropertyOperate = System.Reflection.DispatchProxy.Create<IPropertyOperate, Absent>();
         var block = ValidationRunTests.Create("ConstraintBlock", root.Id);
         Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(block.Id, out List<DataItem> owned));
         var constraint = owned.Single(o => o.SchemaId == "Constraint".ToSchemaId());
@@ -403,15 +412,17 @@ public class SimulationRunTests
         Parameter("height", "4");
         var area = Parameter("area", null);
 
-        // No simulation run is open (an earlier test's run is closed).
-        JobManager.Dispose();
-        var service = new ParametricSimulationService();
-        var result = new TaskCompletionSource<Dictionary<string, List<SimulationParameter>>>();
-        service.GetSimulationResult += r => result.TrySetResult(r);
-        service.QuickRun(block);
-        var values = await result.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        main.ShowOperateArea(OperateAreaType.Simulation);
+        var simulation = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
+        SimulationDiagramService.Instance.ClearAnimationCache();
+        simulation.SimulationInstance = new SimInstanceService().GenerateSimInstance(block, true);
+        Assert.NotNull(simulation.SimulationInstance);
+        typeof(SimulationContainerViewModel).GetMethod("LoadSimulationInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(simulation, [simulation.SimulationInstance]);
+        await simulation.SimulationTool.CompileCommand.Execute();
+        await simulation.SimulationTool.StartPauseCommand.Execute();
+        object? value = null;
+        for (var i = 0; i < 100 && value == null; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); value = global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(block.Id, area.Id)?.RuntimeValue; }
 
-        var solved = values[block.Id].Single(p => p.DataId == area.Id);
-        Assert.Equal(12d, Convert.ToDouble(solved.Value));
+        Assert.Equal(12d, Convert.ToDouble(value));
     }
 }

@@ -91,7 +91,9 @@ namespace MelveRel.Sim.UI.Services
             {
                 _simInstance = CreateSimInstanceByBehavior(_diagramData, _diagramData);
             }
-            else if (_diagramData.SchemaId.IsGeneralizationFrom("Class", true))
+            // Any kind of class, a SysML block too: the shipped kinds of blocks target their stereotype, which the
+            // special (first stereotype) match would compare with Class.
+            else if (_diagramData.SchemaId.IsGeneralizationFrom("Class"))
             {
                 _simInstance = CreateSimInstanceByClass(_diagramData, _diagramData);
             }
