@@ -43,7 +43,9 @@ namespace MelveRel.Sim.ScriptSolver
             }
             else
             {
-                _attachedPart = $"{Calculate.ActionScope}@{Calculate.Key}";
+                // The scope its parameters carry (SimulationParameterService): "<scope>@<part>", and for the
+                // top model, whose scope is empty, the part alone.
+                _attachedPart = string.IsNullOrEmpty(Calculate.ActionScope) ? Calculate.Key : $"{Calculate.ActionScope}@{Calculate.Key}";
                 _sceneId = $"{Calculate.ActionScope}";
             }
             string tempScript = string.Empty;
@@ -357,7 +359,9 @@ namespace MelveRel.Sim.ScriptSolver
         {
             sb.AppendLine(" private void DeserializeObject(string json)");
             sb.AppendLine("{");
-            sb.AppendLine("Dictionary<string, object> dictionary = JsonSerializer.Deserialize<Dictionary<string, object>>(json);");
+            // Newtonsoft.Json is among the libraries the script is compiled with (CSharpEngine); its JsonConvert
+            // reads the text into plain numbers and strings that the conversions below take.
+            sb.AppendLine("Dictionary<string, object> dictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(json);");
             foreach (var param in _parameters)
             {
                 if (string.IsNullOrWhiteSpace(param.ConvertName))

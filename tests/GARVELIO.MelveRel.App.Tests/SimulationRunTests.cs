@@ -19,6 +19,11 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataCreation;
+using GARVELIO.MelveRel.PubControl.ViewModels;
+using GARVELIO.MelveRel.PubControl.Views;
+using GARVELIO.MelveRel.UI.ViewModels;
+using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.UI.Views;
 using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
@@ -164,5 +169,260 @@ public class SimulationRunTests
         for (var i = 0; i < 40 && states.Count < 3; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
 
         Assert.Equal(busy.Id + "@@" + busy.Value, states.Last());
+    }
+
+    /// <summary>
+    /// 仿真配置图 opens the picker of a mounting place (packages, as its menu sets it up); the picker's tree
+    /// starts at the model's root, which can be picked.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task The_simulation_menus_picker_lists_the_models_root()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("Picker");
+        var picker = new SingleSelectionViewModel
+        {
+            FilterSchemaIds = new List<string> { BaseSchemaId.PACKAGE.ToSchemaId() },
+            IncludeSysMLProfile = false,
+            IncludeUnspecified = false,
+            PropertyKey = "CreateNew",
+        };
+
+        // The model tree of the main window, which loads the project as it opens.
+        ProductTreeServiceProxyer.RemoveSubscriber("Central");
+        _ = new GARVELIO.MelveRel.Tree.Views.CentralTreeView();
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>(), "");
+        var view = new ProjectTreeSingleSelectionView(picker);
+        for (var i = 0; i < 40 && picker.TreeDataSource.Count == 0; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
+        await Task.Delay(200);
+        Dispatcher.UIThread.RunJobs();
+
+        var top = Assert.Single(picker.TreeDataSource);
+        Assert.Equal(root.Id, top.DataId);
+        Assert.DoesNotContain(top.SubNodes, n => n.DataId == root.Id);
+        picker.SelectedEntity = top;
+        Assert.Equal(root.Id, picker.SelectedDataId);
+    }
+
+    /// <summary>
+    /// 编译仿真 on an interaction (two lifelines, a signal message between them) runs its sequence diagram
+    /// through the sequence engine: the message is played, its signal sent, and the end of the run reported.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_sequence_diagram_plays_its_message_and_sends_its_signal()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("SequenceRun");
+        var main = new MainViewModel
+        {
+            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+        };
+        main.Init();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        GlobalInterfaceController.Instance().MenuViewOperate = System.Reflection.DispatchProxy.Create<IMenuViewOperate, Absent>();
+        GlobalInterfaceController.Instance().PropertyOperate = System.Reflection.DispatchProxy.Create<IPropertyOperate, Absent>();
+        var interaction = ValidationRunTests.Create("Interaction", root.Id);
+        DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLSequenceDiagram).CreateNew(interaction.Id, "");
+        ValidationRunTests.Create("Lifeline", interaction.Id);
+        ValidationRunTests.Create("Lifeline", interaction.Id);
+        var signal = ValidationRunTests.Create("Signal", root.Id);
+        var message = ValidationRunTests.Create("Message", interaction.Id);
+        ValidationRunTests.SetProperty(message, "messageSort", "asynchSignal");
+        ValidationRunTests.SetProperty(message, "signature", signal.Id);
+
+        main.ShowOperateArea(OperateAreaType.Simulation);
+        var area = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
+        SimulationDiagramService.Instance.ClearAnimationCache();
+        area.SimulationInstance = new SimInstanceService().GenerateSimInstance(interaction, true);
+        typeof(SimulationContainerViewModel).GetMethod("LoadSimulationInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(area, [area.SimulationInstance]);
+        await area.SimulationTool.CompileCommand.Execute();
+        var steps = new List<string>();
+        NotificationEventHub.ExecuteEntry += (_, e) => { lock (steps) steps.Add("play " + e.Message.Id); };
+        NotificationEventHub.SignalTrigger += (_, e) => { lock (steps) steps.Add("signal " + e.Message.Id); };
+        NotificationEventHub.ExecuteStop += (_, e) => { lock (steps) steps.Add("end " + e.Sender); };
+        await area.SimulationTool.StartPauseCommand.Execute();
+        for (var i = 0; i < 100 && !steps.Contains("end " + interaction.Id); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
+
+        Assert.Equal(new[] { "play " + message.Id, "signal " + signal.Id, "end " + interaction.Id }, steps);
+    }
+
+    /// <summary>
+    /// 编译仿真 on an activity whose two script actions (a C# one, then a JavaScript one) work on a value of the
+    /// activity: the run compiles each script with its engine and runs them in order, and the value shows both.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_csharp_and_a_javascript_script_action_run_in_order_on_the_activitys_value()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("ScriptRun");
+        var main = new MainViewModel
+        {
+            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+        };
+        main.Init();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        GlobalInterfaceController.Instance().MenuViewOperate = System.Reflection.DispatchProxy.Create<IMenuViewOperate, Absent>();
+        GlobalInterfaceController.Instance().PropertyOperate = System.Reflection.DispatchProxy.Create<IPropertyOperate, Absent>();
+        // A class with a value whose behaviour is the activity; the value is typed by a value type of the model.
+        var block = ValidationRunTests.Create("Class", root.Id);
+        var number = ValidationRunTests.Create("ValueType", root.Id);
+        var count = ValidationRunTests.Create("Property", block.Id);
+        count.Value = "count";
+        ValidationRunTests.SetProperty(count, "type", number.Id);
+        var activity = ValidationRunTests.Create("Activity", block.Id);
+        ValidationRunTests.SetProperty(block, "classifierBehavior", activity.Id);
+        DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLActivityDiagram).CreateNew(activity.Id, "");
+        var initial = ValidationRunTests.Create("InitialNode", activity.Id);
+        var csharp = ValidationRunTests.Create("OpaqueAction", activity.Id);
+        ValidationRunTests.SetProperty(csharp, "language", "CSharp");
+        ValidationRunTests.SetProperty(csharp, "body", "count = 2;");
+        var javascript = ValidationRunTests.Create("OpaqueAction", activity.Id);
+        ValidationRunTests.SetProperty(javascript, "language", "JavaScript");
+        ValidationRunTests.SetProperty(javascript, "body", "count = count * 10;");
+        var final = ValidationRunTests.Create("ActivityFinalNode", activity.Id);
+        Flow(activity, initial, csharp);
+        Flow(activity, csharp, javascript);
+        Flow(activity, javascript, final);
+
+        main.ShowOperateArea(OperateAreaType.Simulation);
+        var area = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
+        SimulationDiagramService.Instance.ClearAnimationCache();
+        area.SimulationInstance = new SimInstanceService().GenerateSimInstance(block, true);
+        typeof(SimulationContainerViewModel).GetMethod("LoadSimulationInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(area, [area.SimulationInstance]);
+        await area.SimulationTool.CompileCommand.Execute();
+        var steps = new List<string>();
+        NotificationEventHub.ExecuteEntry += (_, e) => { lock (steps) steps.Add(e.Message.Id); };
+        await area.SimulationTool.StartPauseCommand.Execute();
+        for (var i = 0; i < 200 && !steps.Contains(final.Id); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
+
+        Assert.Equal(new[] { csharp.Id, javascript.Id, final.Id }, steps);
+        Assert.Equal(20d, Convert.ToDouble(global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(block.Id, count.Id)?.RuntimeValue));
+    }
+
+    /// <summary>
+    /// 仿真配置图 and 图形面板图 of the 仿真 menu make their diagram kinds (OtherDiagramingConst) under the package
+    /// picked in their picker; 新建视图 offers both, and each opens with its toolbox.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task The_simulation_configuration_and_ui_diagrams_are_made_offered_and_open_with_their_toolboxes()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("SimDiagrams");
+        var offered = new CreateDiagramViewModel { MainData = root }.FilterGroups
+            .SelectMany(g => g.ToolBarButtons ?? new List<ToolBarButton>()).Select(b => b.Name).ToList();
+        Assert.Contains("仿真配置图", offered);
+        Assert.Contains("图形面板图", offered);
+
+        foreach (var (kind, button) in new[] { (OtherDiagramingConst.SimulationConfigDiagram, "仿真配置"), (OtherDiagramingConst.UIDiagram, "按钮") })
+        {
+            var diagram = DataCreationService.GetService<IDiagramingDataCreation>(kind).CreateNew(root.Id);
+            Assert.Equal((kind, root.Id), (diagram.SchemaId, diagram.OwnerId));
+            Assert.Equal(typeof(ModelingDesignViewModel), MainViewModel.FormTypeOf(diagram.GetDataType()));
+            var vm = new ModelingDesignViewModel();
+            vm.InitData(diagram, false);
+            new ModelingDesignView { DataContext = vm }.InitUI();
+            Assert.Contains(button, vm.ToolBarGroups.SelectMany(g => g.ToolBarButtonExts).Select(b => b.Btn.Name));
+        }
+    }
+
+    /// <summary>
+    /// A transition's trigger whose event is set in the property grid (the grid hands the change to the property
+    /// triggers) is listed in the 事件 panel once 编译 has run, under its signal's name.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task The_event_panel_lists_the_signal_of_a_transitions_trigger_after_compiling()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("EventPanel");
+        var main = new MainViewModel
+        {
+            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+        };
+        main.Init();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        GlobalInterfaceController.Instance().MenuViewOperate = System.Reflection.DispatchProxy.Create<IMenuViewOperate, Absent>();
+        GlobalInterfaceController.Instance().PropertyOperate = System.Reflection.DispatchProxy.Create<IPropertyOperate, Absent>();
+        var machine = ValidationRunTests.Create("StateMachine", root.Id);
+        DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLStateMachineDiagram).CreateNew(machine.Id, "");
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(machine.Id, out List<DataItem> owned));
+        var region = owned.Single(o => o.SchemaId == "Region".ToSchemaId());
+        var initial = ValidationRunTests.Create("Pseudostate", region.Id);
+        ValidationRunTests.SetProperty(initial, "kind", "initial");
+        var idle = ValidationRunTests.Create("State", region.Id);
+        var busy = ValidationRunTests.Create("State", region.Id);
+        var signal = ValidationRunTests.Create("Signal", root.Id);
+        var signalEvent = ValidationRunTests.Create("SignalEvent", root.Id);
+        ValidationRunTests.SetProperty(signalEvent, "signal", signal.Id);
+        var transitions = DataCreationService.GetService<IRelationalDataCreation>("Transition".ToSchemaId());
+        transitions.CreateNew(region.Id, initial.Id, idle.Id);
+        var start = transitions.CreateNew(region.Id, idle.Id, busy.Id);
+        var trigger = ValidationRunTests.Create("Trigger", start.Id);
+        ValidationRunTests.SetProperty(trigger, "event", signalEvent.Id);
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataProperty(trigger, "event", out var eventProperty));
+        GARVELIO.MelveRel.Property.PropertyValueTrigger.PropertyRefreshService.Instance().PropertyValueChanged(trigger, eventProperty, signalEvent.Id);
+
+        main.ShowOperateArea(OperateAreaType.Simulation);
+        var area = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
+        SimulationDiagramService.Instance.ClearAnimationCache();
+        area.SimulationInstance = new SimInstanceService().GenerateSimInstance(machine, true);
+        typeof(SimulationContainerViewModel).GetMethod("LoadSimulationInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(area, [area.SimulationInstance]);
+        await area.SimulationTool.CompileCommand.Execute();
+        Dispatcher.UIThread.RunJobs();
+
+        var panel = (global::MelveRel.Sim.UserControls.ViewModels.UcTriggerViewModel)typeof(SimulationContainerViewModel)
+            .GetField("TriggerViewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(area)!;
+        var listed = Assert.Single(panel.Items);
+        Assert.Equal((signal.Value, signal.Id), (listed.Name, listed.DataId));
+    }
+
+    /// <summary>
+    /// 编译仿真 on a constraint block (its creator gives it a constraint with an expression) with parameters width
+    /// and height (default values) and area: 编译 and 开始 solve the constraint through the calculation engine, and
+    /// area gets its value.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_constraint_blocks_calculation_gives_its_value()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("ConstraintArea");
+        var main = new MainViewModel
+        {
+            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+        };
+        main.Init();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        GlobalInterfaceController.Instance().MenuViewOperate = System.Reflection.DispatchProxy.Create<IMenuViewOperate, Absent>();
+        GlobalInterfaceController.Instance().PropertyOperate = System.Reflection.DispatchProxy.Create<IPropertyOperate, Absent>();
+        var block = ValidationRunTests.Create("ConstraintBlock", root.Id);
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(block.Id, out List<DataItem> owned));
+        var constraint = owned.Single(o => o.SchemaId == "Constraint".ToSchemaId());
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(constraint.Id, out List<DataItem> specification));
+        ValidationRunTests.SetProperty(specification.Single(), "body", "area = width * height");
+        DataItem Parameter(string name, string? value)
+        {
+            var parameter = ValidationRunTests.Create("ConstraintParameter", block.Id);
+            parameter.Value = name;
+            if (value != null)
+            {
+                var literal = ValidationRunTests.Create("LiteralReal", parameter.Id);
+                ValidationRunTests.SetProperty(literal, "value", value);
+                ValidationRunTests.SetProperty(parameter, "defaultValue", literal.Id);
+            }
+            return parameter;
+        }
+        Parameter("width", "3");
+        Parameter("height", "4");
+        var area = Parameter("area", null);
+
+        main.ShowOperateArea(OperateAreaType.Simulation);
+        var simulation = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
+        SimulationDiagramService.Instance.ClearAnimationCache();
+        simulation.SimulationInstance = new SimInstanceService().GenerateSimInstance(block, true);
+        Assert.NotNull(simulation.SimulationInstance);
+        typeof(SimulationContainerViewModel).GetMethod("LoadSimulationInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(simulation, [simulation.SimulationInstance]);
+        await simulation.SimulationTool.CompileCommand.Execute();
+        await simulation.SimulationTool.StartPauseCommand.Execute();
+        object? value = null;
+        for (var i = 0; i < 100 && value == null; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); value = global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(block.Id, area.Id)?.RuntimeValue; }
+
+        Assert.Equal(12d, Convert.ToDouble(value));
     }
 }
