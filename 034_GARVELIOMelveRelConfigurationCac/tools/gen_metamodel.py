@@ -70,7 +70,8 @@ D = dict(BDD='8ae70f22-58f5-41b8-baa8-f21e09c39781', IBD='59bad1d0-8b27-4b15-bd9
          ALLOCMATRIX='45fc7273-8b25-4d91-974c-682a3135d7f0', RELMAP='7d4f08ae-7d6f-4698-bb22-5e25139e241b',
          ACTMAP='b3a1488d-297b-4994-84e9-2b717709a136', STRUCTMAP='c9bca98c-af13-437c-bebb-c83cecc3047c',
          INSTMAP='502aa804-b1ec-4808-b55a-32c8fd3e1156',
-         SCD='779b26a0-b399-4a12-b147-cf56ed74bec9', UID='1daba5e8-e793-4de3-853c-5bcdd199e7dd')  # OtherDiagramingConst: 仿真配置图, 图形面板图
+         SCD='779b26a0-b399-4a12-b147-cf56ed74bec9', UID='1daba5e8-e793-4de3-853c-5bcdd199e7dd',  # OtherDiagramingConst: 仿真配置图, 图形面板图
+         GANTT='1f0c8e52-3b7a-4c55-9d0e-6a2f4b8c7d31')  # Data/Defaults/Diagrams/gantt.cgf (no constant names it)
 ALL_DIAGRAMS = list(D.values())
 
 # ---- UML metaclasses not in 055, and extra generalizations (055 has single inheritance) -------------
