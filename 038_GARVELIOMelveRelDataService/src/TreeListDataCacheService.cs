@@ -244,6 +244,11 @@ public partial class TreeListDataCacheService
             {
                 yield return item;
             }
+            // 图表以映射集存放（DataCreation.AddNewData）
+            foreach (var map in business.MapModels.Values)
+            {
+                yield return map;
+            }
         }
     }
 
