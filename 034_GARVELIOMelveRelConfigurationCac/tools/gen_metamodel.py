@@ -79,7 +79,7 @@ EXTRA_UML = {  # name -> (base, abstract, properties [(name, kind, default)])
                       ('PossibleOwners', 'str', None), ('SuggestedOwnedDiagrams', 'str', None), ('HiddenOwnedTypes', 'str', None),
                       ('HiddenOwnedDiagrams', 'str', None), ('AllowedRelationships', 'str', None), ('DisallowedRelationships', 'str', None),
                       ('TypesForSource', 'str', None), ('TypesForTarget', 'str', None), ('QuickCreateByDrag', 'str', None),
-                      ('Category', 'str', None), ('Caption', 'str', None), ('BindingElementType', 'str', None)]),
+                      ('Category', 'str', None), ('Caption', 'str', None), ('BindingElementType', 'str', None), ('HideMetatype', 'bool', None)]),
     'MetaProperty': ('Property', False, [('originProperty', 'str', None)]),
     'PropertyGroup': ('NamedElement', False, [('properties', 'str', None)]),
     'DerivedPropertySpecification': ('Property', False, [('expression', 'text', None)]),

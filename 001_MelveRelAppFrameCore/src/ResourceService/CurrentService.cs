@@ -331,6 +331,8 @@ namespace MelveRel.AppFrame.Core.ResourceService
         public void ChangeProject(ProjectInstance mode)
         {
             ProjectMode = mode;
+            // The stereotypes, extensions and customizations the project defines become its own kinds.
+            if (mode != null) InitSelfElements(mode);
         }
 
         public void ChangeOrder(OrderMode mode)
