@@ -104,6 +104,11 @@ public class CustomDiagramTests
             var diagram = DataCreationService.GetService<IDiagramingDataCreation>(button.Id).CreateNew(subsystem.Id, "");
             Assert.Equal(wizard.DiagramObject.Id, diagram.SchemaId);
             Assert.Equal(subsystem.Id, diagram.OwnerId);
+
+            // 关闭 (DataStorageService.CloseProject) takes the project's own kinds away with it.
+            work.ClearExtraElments();
+            Assert.False(work.TryGetCustomizationItem(customization.Id, out _));
+            Assert.False(work.TryGetSchemaDataBy(stereotype.Id, out _));
         }
         finally
         {

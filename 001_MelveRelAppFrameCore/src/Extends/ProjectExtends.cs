@@ -162,8 +162,8 @@ namespace MelveRel.AppFrame.Core.Extends
         }
 
         /// <summary>
-        /// Removes from the schema cache the elements that the referenced projects of the current
-        /// project brought in.
+        /// Removes from the schema cache the elements that the current project (ChangeProject) and its
+        /// referenced projects brought in.
         /// </summary>
         public static void ClearExtraElments(this ICurrentService currentWork)
         {
@@ -172,6 +172,7 @@ namespace MelveRel.AppFrame.Core.Extends
                 var businessModels = currentWork.ProjectMode.ReferencedProject
                     .Where(p => p?.ProjectBusiness != null)
                     .SelectMany(p => p.ProjectBusiness.Values)
+                    .Concat(currentWork.ProjectMode.ProjectBusiness.Values)
                     .ToList();
                 current.RemoveExtraElements(businessModels);
             }
