@@ -69,13 +69,13 @@ public class CustomDiagramTests
             Assert.True(File.Exists(saved));
             work.DiagramMode.DiagramItems.Add(wizard.DiagramObject);
 
-            // 新建元素 in the model tree: a 配置文件, in it a 构造型 (made to extend Element) and a 定制 whose targets are
-            // the 构造型 and the Package metaclass, with the caption it is offered under and the owners it may be made in.
+            // 新建元素 in the model tree: a 配置文件, in it a 构造型 (made to extend Element) and a 定制 whose targets, typed in
+            // its properties, are the 构造型 by its name and the Package metaclass, with its caption and the owners it may be made in.
             var profile = NewElement(root, "c.Profile");
             var stereotype = NewElement(profile, Stereotype);
             stereotype.Value = "子系统包";
             var customization = NewElement(profile, Customization);
-            Assert.True(work.TrySetDataProperty(customization, Customization + ".CustomizationTarget", stereotype.Id + ";uml.Package"));
+            Assert.True(work.TrySetDataProperty(customization, Customization + ".CustomizationTarget", "子系统包;uml.Package"));
             Assert.True(work.TrySetDataProperty(customization, Customization + ".Caption", "子系统"));
             Assert.True(work.TrySetDataProperty(customization, Customization + ".PossibleOwners", "uml.Package"));
             Assert.True(work.TrySetDataProperty(customization, Customization + ".HideMetatype", "true"));
