@@ -126,7 +126,7 @@ EXTRA_GEN = [('Class', 'EncapsulatedClassifier'), ('Property', 'ConnectableEleme
              ('Operation', 'BehavioralFeature'), ('Interaction', 'InteractionFragment'), ('State', 'Namespace'),
              ('Region', 'Namespace'), ('Package', 'TemplateableElement'), ('Classifier', 'Namespace'),
              ('ObjectNode', 'TypedElement'), ('ActivityGroup', 'Element'), ('ExtensionPoint', 'NamedElement'),
-             ('Association', 'Relationship')]
+             ('Association', 'Relationship'), ('Dependency', 'DirectedRelationship'), ('InformationFlow', 'DirectedRelationship')]
 # extra properties the code reads by name (names.txt), on the metaclass that holds them
 EXTRA_PROPS = {
     'Element': [('Applied Stereotype', 'str', None), ('Documention', 'text', None), ('To Do', 'text', None),
