@@ -101,7 +101,7 @@ namespace GARVELIO.MelveRel.DataCreation
                 //只对需要有固定归属关系的继承自非建模图形的图的归属关联关系进行处理：
                 if (!string.IsNullOrEmpty(ownershipTypeOfDiagram)
                     && SingleApp.Instance().CurrentWork.TryGetDataItem(ownerOfDiagram, out var owenr)
-                    && !(owenr!.SchemaId != ownershipTypeOfDiagram && owenr.SchemaId.IsGeneralizationFrom(ownershipTypeOfDiagram)))  //必须为非直接与非间接继承
+                    && !owenr!.SchemaId.IsGeneralizationFrom(ownershipTypeOfDiagram))  //必须为非直接与非间接继承
                 {
                     var relationDataCreation = DataCreationService.GetService<INonRelationalDataCreation>(ownershipTypeOfDiagram);
                     // The new relation is created under the original owner and takes the owner's

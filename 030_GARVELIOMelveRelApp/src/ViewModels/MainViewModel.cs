@@ -121,6 +121,9 @@ namespace GARVELIO.MelveRel.App.ViewModels
             }
             GlobalInterfaceController.Instance().MainViewOperate = this;
             GlobalInterfaceController.Instance().MainFuncOperate = new MainFuncOperateImpl();
+            // The diagram's 仿真 item: offered where the diagram's owner is a behavior or a class, as the simulation builds them.
+            SimulationDiagramService.Instance.IsAllowQuickSimulationHandel = diagram => SingleApp.Instance().CurrentWork.TryGetDataItem(diagram.OwnerId, out var owner)
+                && (owner.SchemaId.IsGeneralizationFrom("Behavior".ToSchemaId()) || owner.SchemaId.IsGeneralizationFrom("Class".ToSchemaId()));
         }
 
         /// <summary>

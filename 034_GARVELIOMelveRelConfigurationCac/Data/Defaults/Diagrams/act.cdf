@@ -9,6 +9,7 @@ BaseType: Activity
 MetaType: DiagramObject
 Version: "3.0"
 Stereotypes: ['588a8c23-b572-b5bc-6133-e8f8e2faf29d']
+FixedBelong: uml.Activity
 ToolBarConfiguration:
   ToolBarGroups:
   - Id: tg.act.e
