@@ -41,7 +41,7 @@ public class AvaDockContainerViewModel : RootDock, IDockContainer
     /// Entries are added in GetOrCreateView and removed only when a child actually closes, so a
     /// panel that refuses to close keeps its view.
     /// </summary>
-    private Dictionary<string, BaseChildView> _viewCache = new();
+    private Dictionary<string, UserControl> _viewCache = new();
 
     /// <summary>
     /// 模板集
@@ -126,15 +126,15 @@ public class AvaDockContainerViewModel : RootDock, IDockContainer
         {
             // A cache hit ignores the requested type, so two view models with the same ID always
             // share the first view built.
-            if (_viewCache.TryGetValue(vm.ID, out BaseChildView cachedView))
+            if (_viewCache.TryGetValue(vm.ID, out UserControl cachedView))
                 return cachedView;
-            // If the type is not a BaseChildView, null is returned and nothing is cached, so the
-            // next request tries again.
-            var view = Activator.CreateInstance(type) as BaseChildView;
+            // Any UserControl is a panel's view (the simulation panels are plain ones); a
+            // BaseChildView also gets its InitUI.
+            var view = Activator.CreateInstance(type) as UserControl;
             if (view is not null)
             {
                 view.DataContext = vm;
-                view.InitUI();
+                (view as BaseChildView)?.InitUI();
                 _viewCache[vm.ID] = view;
             }
             return view;

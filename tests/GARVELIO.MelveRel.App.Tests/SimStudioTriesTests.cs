@@ -29,4 +29,21 @@ public class SimStudioTriesTests
         var activity = ValidationRunTests.Create("Activity", root.Id);
         Assert.Equal(activity.Id, DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLActivityDiagram).CreateNew(activity.Id, "").OwnerId);
     }
+
+    /// <summary>
+    /// The simulation area's panels (会话, 控制台, 变量, 事件, 断点, 监视: plain user controls) get their views from
+    /// the dock, so the console shows what the run writes.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task The_simulation_areas_panels_get_their_views()
+    {
+        await ValidationRunTests.LoadStudioWithNewProject("SimPanels");
+        var view = new global::MelveRel.Sim.UI.Views.SimulationContainerView();
+        var area = (global::MelveRel.Sim.UI.ViewModels.SimulationContainerViewModel)view.DataContext!;
+
+        var panels = area.SimTabContainer.FindAllBaseChildForm().Cast<global::MelveRel.AppFrame.UI.ViewModels.BaseChildViewModel>().ToList();
+
+        Assert.Equal(6, panels.Count);
+        Assert.All(panels, p => Assert.Same(p, Assert.IsAssignableFrom<Avalonia.Controls.UserControl>(p.Content).DataContext));
+    }
 }
