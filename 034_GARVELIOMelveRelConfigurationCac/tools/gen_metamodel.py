@@ -135,6 +135,7 @@ EXTRA_PROPS = {
                 ('Sync Element', 'ref:Element', None)],
     'MultiplicityElement': [('multiplicity', 'str', '1')],
     'Stereotype': [('icon', 'str', None)],
+    'Pseudostate': [('kind', 'str', 'initial')],  # UML: kind = initial unless set; 055 leaves it unset
 }
 # SysML stereotypes: name -> (base (uml metaclass name or 'sysml:<Name>'), caption, category, properties)
 SYSML = {

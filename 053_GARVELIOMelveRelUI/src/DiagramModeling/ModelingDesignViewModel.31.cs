@@ -335,7 +335,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     }
 
                 }
-                else if (DiagramObject.BaseType == UMLDiagramType.BEHAVIOR_STATE_MACHINE || DiagramObject.BaseType == UMLDiagramType.STATE_MACHINE)
+                else if (DiagramObject.BaseType == UMLDiagramType.BEHAVIOR_STATE_MACHINE || DiagramObject.BaseType == UMLDiagramType.STATE_MACHINE || DiagramObject.BaseType == UMLDiagramType.StateMachine)
                 {
                     //EntryPoint和ExitPoint节点默认到根节点上
                     if (ExtendMethodService.TryGetDataItem(ele, out var dataItem))
