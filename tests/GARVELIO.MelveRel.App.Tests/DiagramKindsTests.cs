@@ -102,7 +102,7 @@ public class DiagramKindsTests
     }
 
     /// <summary>A toolbox button clicked (ModelingDesignView.Button_Click), then the canvas creating the shape it sets.</summary>
-    private static IElement[] Draw(ModelingDesignViewModel vm, string caption, Func<string, IElement[]> create)
+    internal static IElement[] Draw(ModelingDesignViewModel vm, string caption, Func<string, IElement[]> create)
     {
         var btn = vm.ToolBarGroups.SelectMany(g => g.ToolBarButtonExts).Single(b => b.Btn.Name == caption).Btn;
         vm.CurrentCanvas.Tag = btn.Id;
@@ -112,7 +112,7 @@ public class DiagramKindsTests
 
     /// <summary>A line button clicked, then the source and the target shape clicked on the canvas with the mouse: the canvas
     /// makes the line being drawn when it renders, and asks the diagram at each end whether the line may join it.</summary>
-    private static IElement Connect(ModelingDesignViewModel vm, string caption, IElement source, IElement target)
+    internal static IElement Connect(ModelingDesignViewModel vm, string caption, IElement source, IElement target)
     {
         var canvas = vm.CurrentCanvas;
         var window = (Window)canvas.GetVisualRoot()!;
@@ -221,5 +221,27 @@ public class DiagramKindsTests
         Assert.Equal(secondKind, dataB.SchemaId);
         Assert.Equal(lineKind, relation.SchemaId);
         Assert.Contains(All(), d => d.Id == relation.Id);
+    }
+
+    [AvaloniaFact]
+    public async Task A_transition_is_drawn_from_the_initial_state_and_the_state_machine_elements_go_into_its_region()
+    {
+        var vm = await OpenNewDiagram("d42ba338-6d4d-47e3-a2ae-5bd41e039d86");
+        var initial = Draw(vm, "初始状态", t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(150, 150))))[0];
+        var state = Draw(vm, "状态", t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(500, 150))))[0];
+
+        var line = Connect(vm, "转换", initial, state);
+
+        Assert.True(initial.TryGetDataItem(out DataItem pseudostate));
+        Assert.True(state.TryGetDataItem(out DataItem target));
+        Assert.True(line.TryGetDataItem(out DataItem transition));
+        Assert.Equal("c.Pseudostate", pseudostate.SchemaId);
+        Assert.Equal(pseudostate.Id, transition.SourceId);
+        Assert.Equal(target.Id, transition.TargetId);
+        // The states and the transition go into the region that the diagram's state machine got with it.
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(transition.OwnerId, out var region));
+        Assert.Equal("c.Region", region.SchemaId);
+        Assert.Equal(region.Id, target.OwnerId);
+        Assert.Equal(region.Id, pseudostate.OwnerId);
     }
 }

@@ -55,33 +55,6 @@ public class StudioTriesTests
         return root!;
     }
 
-    private static IElement[] Draw(ModelingDesignViewModel vm, string caption, Func<string, IElement[]> create)
-    {
-        var btn = vm.ToolBarGroups.SelectMany(g => g.ToolBarButtonExts).Single(b => b.Btn.Name == caption).Btn;
-        vm.CurrentCanvas.Tag = btn.Id;
-        vm.CurrentCanvas.CreatingParam = new CreateingParam(btn.MapType, "");
-        return create(btn.MapType);
-    }
-
-    private static IElement Connect(ModelingDesignViewModel vm, string caption, IElement source, IElement target)
-    {
-        var canvas = vm.CurrentCanvas;
-        var window = (Window)canvas.GetVisualRoot()!;
-        var before = canvas.GetAllElement().Select(e => e.ID).ToHashSet();
-        Draw(vm, caption, _ => Array.Empty<IElement>());
-        foreach (var end in new[] { source, target })
-        {
-            var at = canvas.TranslatePoint(canvas.GetDiagramPtByScenePt(end.GetSceneRectangle().Center), window)!.Value;
-            window.MouseMove(at);
-            AvaloniaHeadlessPlatform.ForceRenderTimerTick();
-            Dispatcher.UIThread.RunJobs();
-            window.MouseDown(at, MouseButton.Left);
-            window.MouseUp(at, MouseButton.Left);
-            Dispatcher.UIThread.RunJobs();
-        }
-        return Assert.Single(canvas.GetAllElement(), e => e is ILine && !before.Contains(e.ID));
-    }
-
     /// <summary>满足 is a Dependency (through Abstraction): drawn with the mouse it is made as a relation with its two ends,
     /// which the dependency matrix then finds from the block's row.</summary>
     [AvaloniaFact]
@@ -97,9 +70,9 @@ public class StudioTriesTests
         new Window { Content = view, Width = 1000, Height = 700 }.Show();
         view.InitUI();
         Dispatcher.UIThread.RunJobs();
-        var a = Draw(vm, "模块", t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(150, 150))));
-        var b = Draw(vm, "需求", t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(500, 150))));
-        var line = Connect(vm, "满足", a[0], b[0]);
+        var a = DiagramKindsTests.Draw(vm, "模块", t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(150, 150))));
+        var b = DiagramKindsTests.Draw(vm, "需求", t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(500, 150))));
+        var line = DiagramKindsTests.Connect(vm, "满足", a[0], b[0]);
         Assert.True(a[0].TryGetDataItem(out DataItem block));
         Assert.True(b[0].TryGetDataItem(out DataItem requirement));
         Assert.True(line.TryGetDataItem(out DataItem satisfy));
