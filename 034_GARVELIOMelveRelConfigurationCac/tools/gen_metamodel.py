@@ -34,6 +34,8 @@ CONTROL = {
     ('NamedElement', 'qualifiedName'): ", IsReadOnly: true, Specification: SelfQualifiedName",
     ('Element', 'owner'): ", IsReadOnly: true, Specification: FindOwner, SpecPurpose: 2",
 }
+# Editors other than the plain ones: a constraint's specification is typed as text (048 SpecificationEditor).
+EDITOR = {('Constraint', 'specification'): 'DragdropSpeicificationEdit'}
 # 055 fields of Element that the code reads under other names (Sync Element, Active Hyperlink, Applied Stereotype).
 DROP_055 = {('Element', 'SyncElement'), ('Element', 'TaggedValue'), ('Element', 'AppliedStereotype'), ('Element', 'ActiveHyperlink')}
 # 055 fields named otherwise than the property the code reads (event is a C# keyword in 055)
@@ -399,6 +401,9 @@ DIAGRAMS = {
     'sysml:Requirement': [D['REQ'], D['REQTABLE']], 'sysml:TestCase': [D['ACT'], D['SEQ'], D['STM']],
 }
 
+# what the 新建元素 menu of a relation kind offers (SuggestedOwnedTypes; it reads no PossibleOwners for relations)
+SUGGESTED = {'Transition': ['Trigger']}
+
 # the kinds a relation drawn on a diagram may start and end at (TypesForSource, TypesForTarget); the diagram checks both ends
 ENDS = {
     'Association': ('Classifier', 'Classifier'), 'Generalization': ('Classifier', 'Classifier'),
@@ -533,6 +538,7 @@ def main():
             vis = 0
         if (owner_name, name) == ('Element', 'owner'):
             ctl, src = 'SingleElementDisplay', 'uml.Element'
+        ctl = EDITOR.get((owner_name, name), ctl)
         out = f"  - {{Id: {q(pid)}, Name: {q(name)}, NameAs: {q(NAME_AS.get(name, name))}"
         if default is not None:
             out += f", DefaultValue: {q(str(default).lower() if kind == 'bool' else str(default))}"
@@ -546,7 +552,8 @@ def main():
     for n in sorted(meta):
         m = meta[n]
         origin = 1 if n in extra_origin and n not in ('Customization', 'MetaProperty', 'PropertyGroup', 'DerivedPropertySpecification', 'TaggedValue', 'IntegerTaggedValue') else 0
-        rel = n in ('Relationship', 'Connector', 'ActivityEdge', 'Transition', 'Message')  # IsRelationShip also looks at the ancestors
+        # IsRelationShip also looks at the ancestors; a Message is no relation (MessageCreation makes a drawn one under the interaction)
+        rel = n in ('Relationship', 'Connector', 'ActivityEdge', 'Transition')
         lines.append(f"- Id: {q(uid(n))}\n  Name: {q(n)}\n  NameAs: {q(n)}\n  Origin: {origin}" + ('\n  IsAbstract: true' if m['abstract'] else '') + ('\n  IsRelation: true' if rel else ''))
         if m['own']:
             lines.append('  Properties:')
@@ -587,6 +594,8 @@ def main():
             out += f"\n  TypesForSource: [{q(sid(ends[0]))}]\n  TypesForTarget: [{q(sid(ends[1]))}]"
         if owners:
             out += '\n  PossibleOwners: [' + ', '.join(q(sid(o)) for o in owners) + ']'
+        if SUGGESTED.get(name):
+            out += '\n  SuggestedOwnedTypes: [' + ', '.join(q(sid(o)) for o in SUGGESTED[name]) + ']'
         if diagrams:
             out += '\n  SuggestedOwnedDiagrams: [' + ', '.join(q(d) for d in diagrams) + ']'
         return out

@@ -65,7 +65,7 @@ namespace MelveRel.Engine.SchedulingEngine.DC
 
         public string SignalName { get; set; }
 
-        public List<SignalParameter> SignalParameters { get; set; }
+        public List<SignalParameter> SignalParameters { get; set; } = new List<SignalParameter>();
     }
 
     public class SignalParameter
