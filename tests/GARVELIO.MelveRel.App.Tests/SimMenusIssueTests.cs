@@ -154,4 +154,82 @@ public class SimMenusIssueTests
 
         Assert.Equal(new[] { message.Id }, steps);
     }
+
+    /// <summary>
+    /// A constraint block's 约束 focused in the property panel: its 规范 row is the specification editor, where
+    /// `area = width * height` is typed; with width 3 and height 4 the run gives area 12.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_constraint_typed_in_the_property_panel_is_solved_in_the_run()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("TypedConstraint");
+        ProductTreeServiceProxyer.RemoveSubscriber("Central");
+        ProductTreeServiceProxyer.RemoveSubscriber("Diagram");
+        new Window { Content = new GARVELIO.MelveRel.App.Views.MainView(), Width = 1400, Height = 900 }.Show();
+        Dispatcher.UIThread.RunJobs();
+        var panel = (GARVELIO.MelveRel.Property.ViewModels.PropertyContainerViewModel)GlobalInterfaceController.Instance().PropertyOperate;
+        var block = ValidationRunTests.Create("ConstraintBlock", root.Id);
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(block.Id, out List<DataItem> owned));
+        var constraint = owned.Single(o => o.SchemaId == "Constraint".ToSchemaId());
+        ((IPropertyOperate)panel).ShowProperty(constraint);
+        Dispatcher.UIThread.RunJobs();
+        var row = Assert.Single(panel.PropertyTab.DataSource.Cast<GARVELIO.MelveRel.Property.Editors.GridEditor>(), r => r.Key == "specification");
+        Assert.IsType<GARVELIO.MelveRel.Property.Editors.SpecificationEditor>(row);
+        row.Value = "area = width * height";
+        DataItem Parameter(string name, string? value)
+        {
+            var parameter = ValidationRunTests.Create("ConstraintParameter", block.Id);
+            parameter.Value = name;
+            if (value != null)
+            {
+                var literal = ValidationRunTests.Create("LiteralReal", parameter.Id);
+                ValidationRunTests.SetProperty(literal, "value", value);
+                ValidationRunTests.SetProperty(parameter, "defaultValue", literal.Id);
+            }
+            return parameter;
+        }
+        Parameter("width", "3");
+        Parameter("height", "4");
+        var area = Parameter("area", null);
+
+        var simulation = await Compile(Main(), block);
+        await simulation.SimulationTool.StartPauseCommand.Execute();
+        object? value = null;
+        await Until(() => (value = global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(block.Id, area.Id)?.RuntimeValue) != null);
+
+        Assert.Equal(12d, Convert.ToDouble(value));
+    }
+
+    /// <summary>
+    /// 工程合并 of a saved copy into the open project, two ways (the open project is its own ancestor): the
+    /// renamed block shows the open project's name in the 目标工程 column beside the source's.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_two_way_merge_shows_the_target_projects_values()
+    {
+        var opened = new List<Window>();
+        Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
+        var root = await ValidationRunTests.LoadStudioWithNewProject("TwoWayMerge");
+        _ = new ModelValidationViewModel();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        var main = new Window();
+        var lifetime = typeof(Application).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Single(f => f.FieldType == typeof(Avalonia.Controls.ApplicationLifetimes.IApplicationLifetime));
+        lifetime.SetValue(Application.Current!, new Avalonia.Controls.ApplicationLifetimes.ClassicDesktopStyleApplicationLifetime { MainWindow = main });
+        main.Show();
+        var engine = ValidationRunTests.Create("Block", root.Id);
+        Assert.True(DataStorageService.Instance().SaveProjectData());
+        var saved = Path.Combine(Path.GetDirectoryName(DataStorageService.Instance().ModzipPath)!, "Saved" + Global.Suffix);
+        File.Copy(DataStorageService.Instance().ModzipPath, saved);
+        var before = engine.Value;
+        engine.Value = "Motor";
+
+        _ = MergeProjectService.Instance().ProjectMergeAsync(DataStorageService.Instance().ExtractOnlyProjectInstance(saved), SingleApp.Instance().CurrentWork.ProjectMode, false, false);
+        await Until(() => opened.Any(w => w.DataContext is GARVELIO.MelveRel.UI.ProjectMerge.ViewModels.ProjectMergeViewerViewModel));
+        var viewer = (GARVELIO.MelveRel.UI.ProjectMerge.ViewModels.ProjectMergeViewerViewModel)opened.Last().DataContext!;
+        viewer.UcProjectMergeViewModel.ProjectMergeTreeViewModel.FixPositionNode(engine.Id);
+        var name = Assert.Single(viewer.UcProjectMergeViewModel.ProjectMergePropertyViewModel.DataGridDataSource.Cast<GARVELIO.MelveRel.UI.ProjectMerge.Editor.MergeGridEditor>());
+        lifetime.SetValue(Application.Current, null);
+
+        Assert.Equal(("Motor", before, "Motor"), (name.AncestorRealValue, name.SourceRealValue, name.TargetRealValue));
+    }
 }

@@ -110,7 +110,13 @@ public class MergeProjectService
             var merge = data.Properties.Find(o => o.SchemaId == p.SchemaId);
             if (merge == null)
             {
-                merge = new MergeProperty { SchemaId = p.SchemaId, AncestorValue = p.BaseValue, AncestorRealValue = p.BaseValue?.ToString() };
+                // 两侧先取祖先值，变更的一侧再覆盖（两方合并时目标即祖先，不变更也显示其值）
+                var realValue = p.BaseValue?.ToString();
+                merge = new MergeProperty
+                {
+                    SchemaId = p.SchemaId, AncestorValue = p.BaseValue, AncestorRealValue = realValue, SourceValue = p.BaseValue, SourceRealValue = realValue,
+                    TargetValue = p.BaseValue, TargetRealValue = realValue, MergeValue = p.BaseValue, MergeRealValue = realValue
+                };
                 data.Properties.Add(merge);
             }
             return merge;
