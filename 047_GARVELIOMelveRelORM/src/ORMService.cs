@@ -103,16 +103,12 @@ namespace GARVELIO.MelveRel.ORM
 
             if (response.success)
             {
-                // The payload is Base64. It is decoded and saved as UTF-8 text to
-                // TempData/<documentId>.reqif, overwriting any earlier copy, and that path is
-                // returned.
+                // The payload is Base64. Its bytes are saved as they are (a byte-order mark of the
+                // file included) to TempData/<documentId>.reqif, overwriting any earlier copy, and
+                // that path is returned.
                 byte[] bytes = Convert.FromBase64String(response.data);
                 string url = Path.Combine(Global.LocalConfigPath, "TempData", documentId + ".reqif");
-                StreamWriter sw = new StreamWriter(url, false, Encoding.UTF8);
-                string result = Encoding.UTF8.GetString(bytes);
-                sw.Write(result);
-                sw.Close();
-                sw.Dispose();
+                File.WriteAllBytes(url, bytes);
                 return url;
             }
 
