@@ -180,8 +180,14 @@ public class CollaborationHandler
     public CooperationResult<List<CooperationProjectModel>> TryGetAllDeletedProjects(string userCode) => Run(userCode, user =>
         Ok(store.Projects.Where(p => p.Model.State == Deleted).Select(p => p.Model).ToList()));
 
+    /// <summary>
+    /// A project's records; without a project, the space's: its own record and the records of the projects
+    /// in it (no space: of the projects outside any space).
+    /// </summary>
     public CooperationResult<List<CooperationPermissionModel>> TryGetPermissions(string userCode, string spaceId, string projectId) => Run(userCode, user =>
-        Ok(store.Permissions.FindAll(p => p.ProjectID == projectId)));
+        Ok(!string.IsNullOrEmpty(projectId) ? store.Permissions.FindAll(p => p.ProjectID == projectId)
+            : store.Permissions.FindAll(p => string.IsNullOrEmpty(p.ProjectID) ? !string.IsNullOrEmpty(spaceId) && p.DataID == spaceId
+                : (store.Projects.Find(o => o.Model.ObjectID == p.ProjectID)?.Model.CollaborativeSpace ?? "") == (spaceId ?? ""))));
 
     /// <summary>The space's own permission record (DataID the space, no project); none gives a null target.</summary>
     public CooperationResult<CooperationPermissionModel> TryGetSpacePermission(string userCode, string spaceId) => Run(userCode, user =>
@@ -582,7 +588,7 @@ public class CollaborationHandler
 
     /// <summary>
     /// A branch from an iteration: a new project (the client's content of that iteration under a new
-    /// key) on the same main line, with its branch record, its first revision and iteration, and the
+    /// key: its root, the owners and files that name the root) on the same main line, with its branch record, its first revision and iteration, and the
     /// source project's permission records.
     /// </summary>
     public CooperationResult CreateBranch(string userCode, ProjectInstance project, string iterationId, BranchAdditional additional) => Run(userCode, user =>
@@ -598,7 +604,7 @@ public class CollaborationHandler
             var fromBranch = store.Branches.Find(b => b.ID == fromRevision.BranchId)!;
             var mainLine = MainLine(source.Model.ObjectID);
             var key = Guid.NewGuid().ToString();
-            project.ProjectService.Key = key;
+            var sourceKey = source.Model.ObjectID;
             var stored = new StoredProject
             {
                 Model = new CooperationProjectModel
@@ -616,8 +622,8 @@ public class CollaborationHandler
                     Modified = DateTime.Now,
                     State = Active,
                 },
-                Bytes = Encode(project),
-                NameEntities = source.NameEntities.ToList(),
+                Bytes = Rekey(project, sourceKey, key),
+                NameEntities = source.NameEntities.Select(e => new TreeNodeNameEntity { Id = e.Id == sourceKey ? key : e.Id, Name = e.Name }).ToList(),
             };
             store.Projects.Add(stored);
             var branch = new CooperationBranchModel
@@ -829,6 +835,10 @@ public class CollaborationHandler
             JsonSerializer.Serialize(zip, instance, JsonOptions);
         return output.ToArray();
     }
+
+    /// <summary>The content with each use of one key (the project's and its root's id, the owners that name it, its files) made another.</summary>
+    private static byte[] Rekey(ProjectInstance instance, string from, string to) =>
+        Encode(JsonSerializer.Deserialize<ProjectInstance>(JsonSerializer.Serialize(instance, JsonOptions).Replace(from, to), JsonOptions)!);
 
     private static string NewId(string? id) => string.IsNullOrEmpty(id) ? Guid.NewGuid().ToString() : id;
 
