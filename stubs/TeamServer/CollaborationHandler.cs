@@ -588,8 +588,8 @@ public class CollaborationHandler
 
     /// <summary>
     /// A branch from an iteration: a new project (the client's content of that iteration under a new
-    /// key: its root, the owners and files that name the root) on the same main line, with its branch record, its first revision and iteration, and the
-    /// source project's permission records.
+    /// key: its root, the owners and files that named the source's) on the same main line, with its
+    /// branch record, its first revision and iteration, and the source project's permission records.
     /// </summary>
     public CooperationResult CreateBranch(string userCode, ProjectInstance project, string iterationId, BranchAdditional additional) => Run(userCode, user =>
     {

@@ -11,7 +11,6 @@ using MelveRel.Collaboration.Impl.ViewModels;
 using MelveRel.Collaboration.Interface;
 using MelveRel.Collaboration.Model;
 using Xunit;
-using static MelveRel.TeamServer.Tests.TeamCollaborationJobsTests;
 
 namespace MelveRel.TeamServer.Tests;
 
