@@ -47,7 +47,7 @@ public class DiagramKindsTests
     }
 
     /// <summary>The loading steps after the licence check (AppLoadingViewModel), then a new SysML project.</summary>
-    private static async Task<DataItem> NewProject()
+    internal static async Task<DataItem> NewProject()
     {
         var home = Path.Combine(Path.GetTempPath(), "App.Tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(home, "Documents"));
@@ -132,7 +132,7 @@ public class DiagramKindsTests
     }
 
     /// <summary>A new diagram of the kind under a new project's root, opened in the designer as the main view opens it.</summary>
-    private static async Task<ModelingDesignViewModel> OpenNewDiagram(string kindId)
+    internal static async Task<ModelingDesignViewModel> OpenNewDiagram(string kindId)
     {
         var root = await NewProject();
         // The main view's parts (model tree, property panel), registered as at start; the trees load the project.

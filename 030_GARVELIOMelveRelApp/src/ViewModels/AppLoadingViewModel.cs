@@ -38,6 +38,9 @@ namespace GARVELIO.MelveRel.App.ViewModels
             await Task.Run(() =>
             {
                 CommonServiceProvider.InitService();
+                // Profiles beside the program: the auxiliary projects and the unpacked projects
+                // (ZipOperationService); closing the main window empties it.
+                Directory.CreateDirectory(Path.Combine(SydevikEnvironment.BaseDirectory, "Profiles"));
             });
         }
 

@@ -124,8 +124,8 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
     {
         try
         {
-            // The tooltip is closed after a short delay on a thread-pool continuation; exceptions
-            // thrown inside it are not caught by this try block.
+            // The tooltip is closed after a short delay, in a continuation on the UI thread (the
+            // pressed canvas's context); exceptions thrown inside it are not caught by this try block.
             Task.Delay(10).ContinueWith(t =>
             {
                 if (ToolTip.GetIsOpen(CurrentCanvas))
@@ -134,7 +134,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                     ToolTip.SetIsOpen(CurrentCanvas, false);
                     CurrentCanvas.ToolTipVisible = false;
                 }
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
         catch (Exception exception)
         {
