@@ -215,7 +215,7 @@ SYSML = {
     'nonStreaming': ('ActivityParameterNode', '非流式', None, []),
     'TriggerOnNestedPort': ('Trigger', '嵌套端口触发器', None, [('onNestedPort', 'list:Port', None)]),
     'InvocationOnNestedPortAction': ('InvocationAction', '嵌套端口调用', None, [('onNestedPort', 'list:Port', None)]),
-    'ORMRequirementDocument': ('Package', '需求文档', None, []),
+    'ORMRequirementDocument': ('Package', '需求文档', None, [('DocumentID', 'str', None), ('DocumentVersion', 'str', None)]),
     'ORMRequirement': ('sysml:Requirement', 'ORM需求', None, []),
     'ReqIf.Identifiable': ('Element', 'ReqIF标识', None, [('ReqIf.identifier', 'str', None), ('ReqIf.longName', 'str', None)]),
     'HierarchyElement': ('Element', '层级元素', None, []),

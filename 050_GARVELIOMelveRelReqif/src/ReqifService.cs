@@ -444,6 +444,10 @@ namespace GARVELIO.MelveRel.Reqif
                                     // Specification packages always go under the project root,
                                     // whatever ownerId is.
                                     newElement.OwnerId = DataStorageService.Instance().ProjectInstance.Key;
+                                    // A ReqManager document's package (需求文档) keeps the document's id, which
+                                    // names the file (ORMService.GetReqif writes TempData/<documentId>.reqif).
+                                    if (isORM && DataExtends.TryAttachExtraStereotypes(SingleApp.Instance().CurrentWork, newElement, "ORMRequirementDocument".ToStereotypeId()))
+                                        newElement.TrySetDataPropertyValue(PropertyConst.DocumentID, System.IO.Path.GetFileNameWithoutExtension(fileName));
                                     DataExtends.TryAttachExtraStereotypes(SingleApp.Instance().CurrentWork, newElement, "Specification".ToStereotypeId());
 
                                     DataStorageService.Instance().AddNewData(newElement, newElement.OwnerId);

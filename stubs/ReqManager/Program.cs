@@ -44,7 +44,7 @@ app.MapPost("/oauth/token", async (HttpRequest request) =>
 app.MapGet("/api/qualera/getData", (HttpRequest request) =>
     !SignedIn(request) ? NotSignedIn() : Ok(store.Documents.Select(o => new { id = o.Id, name = o.Name }).ToList()));
 
-// A document's ReqIF as Base64: docId in a JSON body (POST) or in the query (GET).
+// A document's ReqIF as Base64, the document a specification of it (ReqifItems.Export): docId in a JSON body (POST) or in the query (GET).
 async Task<IResult> ExportReqif(HttpRequest request)
 {
     if (!SignedIn(request)) return NotSignedIn();
@@ -55,7 +55,7 @@ async Task<IResult> ExportReqif(HttpRequest request)
         docId = body.RootElement.TryGetProperty("docId", out var id) ? id.GetString() : null;
     }
     var document = store.FindDocument(docId);
-    return document == null ? Fail($"文档{docId}不存在") : Ok(document.Content);
+    return document == null ? Fail($"文档{docId}不存在") : Ok(Convert.ToBase64String(ReqifItems.Export(document.Id, document.Name, Convert.FromBase64String(document.Content))));
 }
 app.MapPost("/api/item/exportLineReqif", ExportReqif);
 app.MapGet("/api/item/exportLineReqif", ExportReqif);

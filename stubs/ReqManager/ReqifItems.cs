@@ -3,7 +3,7 @@
 // item of node type "1" under its parent in the SPEC-HIERARCHY ("0" at the top), numbered by its
 // place there; its text (ReqIF.Text) is an item of node type "2" beneath it. Each SPEC-RELATION is a
 // relation named by its type (Refine 细化, DeriveReqt 派生, Satisfy 满足, Verify 验证, Trace 追踪,
-// Copy 复制, Allocate 分配).
+// Copy 复制, Allocate 分配). Export gives a document's ReqIF with the document as its specification.
 using System.Xml.Linq;
 
 namespace MelveRel.ReqManager;
@@ -107,5 +107,29 @@ public static class ReqifItems
             });
         }
         return new { itemdata = items, relationGroup = relations };
+    }
+
+    /// <summary>
+    /// A document's ReqIF as exportLineReqif serves it: the document is a SPECIFICATION (its id and name)
+    /// holding the objects at the top; a file that has specifications of its own is served as it was uploaded.
+    /// </summary>
+    public static byte[] Export(string id, string name, byte[] reqif)
+    {
+        XDocument doc;
+        using (var stream = new MemoryStream(reqif))
+        {
+            doc = XDocument.Load(stream);
+        }
+        var content = doc.Descendants().FirstOrDefault(o => o.Name.LocalName == "REQ-IF-CONTENT");
+        if (content == null || doc.Descendants().Any(o => o.Name.LocalName == "SPECIFICATION")) return reqif;
+        XNamespace ns = content.Name.Namespace;
+        var objects = content.Descendants(ns + "SPEC-OBJECT").Select(o => (string)o.Attribute("IDENTIFIER")).Where(o => !string.IsNullOrEmpty(o));
+        content.Add(new XElement(ns + "SPECIFICATIONS", new XElement(ns + "SPECIFICATION",
+            new XAttribute("IDENTIFIER", id), new XAttribute("LONG-NAME", name),
+            new XElement(ns + "CHILDREN", objects.Select(o => new XElement(ns + "SPEC-HIERARCHY", new XAttribute("IDENTIFIER", o + "-" + id),
+                new XElement(ns + "OBJECT", new XElement(ns + "SPEC-OBJECT-REF", o))))))));
+        using var result = new MemoryStream();
+        doc.Save(result);
+        return result.ToArray();
     }
 }

@@ -4,6 +4,9 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using GARVELIO.MelveRel.App.Views;
 using GARVELIO.MelveRel.App.ViewModels;
 using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
@@ -12,6 +15,8 @@ using GARVELIO.MelveRel.ORM;
 using GARVELIO.MelveRel.Reqif;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.Tree.ViewModels;
+using GARVELIO.MelveRel.Tree.Views;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Core.Extends;
@@ -91,6 +96,30 @@ public class ReqManagerStandInTests : IDisposable
         return file;
     }
 
+    /// <summary>The main window's model tree, showing the open project.</summary>
+    private static CentralTreeViewModel Tree()
+    {
+        ProductTreeServiceProxyer.RemoveSubscriber("Central");
+        ProductTreeServiceProxyer.RemoveSubscriber("Diagram");
+        var window = new MainWindow { Width = 1400, Height = 900 };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        var tree = (CentralTreeViewModel)window.GetVisualDescendants().OfType<CentralTreeView>().Single().DataContext!;
+        ProductTreeServiceProxyer.Instance().ClearTreeNode();
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>(), "");
+        return tree;
+    }
+
+    /// <summary>The node of the element is selected and right-clicked, and the menu's entry chosen.</summary>
+    private static void RightClick(CentralTreeViewModel tree, string dataId, string entry)
+    {
+        var node = tree.AllDataSource.Single(o => o.DataId == dataId);
+        tree.FocusedNodeEntity = node;
+        var menu = tree.CreateMenuForSingleNode(node)!;
+        menu.Items.OfType<MenuItem>().Single(o => (o.Header as string) == entry).Command!.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+    }
+
     private static IEnumerable<string> Requirements() =>
         SingleApp.Instance().CurrentWork.TryGetDataItemsBySchemas(new[] { "Requirement".ToSchemaId() }, out var items) ? items.Select(o => o.Value).Order() : [];
 
@@ -135,5 +164,48 @@ public class ReqManagerStandInTests : IDisposable
         var items = ORMService.GetReqItems(documentId);
         ORMService.RefreshReqItems(items, target);
         Assert.Equal(new[] { "续航里程", "速度" }, Requirements());
+    }
+
+    [AvaloniaFact]
+    public async Task An_imported_documents_package_refreshes_from_reqmanager_through_its_tree_menu()
+    {
+        NewProject("源");
+        SignIn("123456");
+        string file = ExportPackage(SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Key);
+        string target = NewProject("目标");
+        var tree = Tree();
+        var documents = new ImportRequirementViewModel();
+        documents.InitData();
+        string documentId = Assert.Single(documents.TreeDataSource).DataId;
+        Assert.True(await MainViewModel.ImportORMDocument(documentId, target));
+
+        // The document's package (需求文档) knows its document.
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItemsBySchemas(new[] { "ORMRequirementDocument".ToSchemaId() }, out var packages));
+        var package = Assert.Single(packages);
+        Assert.True(package.TryGetDataProperty(PropertyConst.DocumentID, out var document));
+        Assert.Equal(documentId, document.Value);
+
+        File.WriteAllText(file, File.ReadAllText(file).Replace("续航", "续航里程"));
+        ORMService.UploadFile(file, "整星需求");
+        RightClick(tree, package.Id, "从ReqManager刷新");
+        Assert.Equal(new[] { "续航里程", "速度" }, Requirements());
+    }
+
+    [AvaloniaFact]
+    public void A_package_exported_through_its_tree_menu_is_a_document_of_reqmanager()
+    {
+        string key = NewProject("源");
+        var tree = Tree();
+        SignIn("123456");
+        var package = DataCreationService.GetService<INonRelationalDataCreation>("c.Package").CreateNew(key);
+        package.Value = "整星需求";
+        var requirement = DataCreationService.GetService<INonRelationalDataCreation>("c.Requirement").CreateNew(package.Id);
+        requirement.Value = "速度";
+        ProductTreeServiceProxyer.Instance().AddTreeNodes(new List<DataItem> { package, requirement });
+
+        RightClick(tree, package.Id, "导出到ReqManager");
+        var documents = new ImportRequirementViewModel();
+        documents.InitData();
+        Assert.Equal("整星需求", Assert.Single(documents.TreeDataSource).Name);
     }
 }

@@ -270,6 +270,13 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
             }
         }
 
+        // Exporting to the requirements server is offered on packages, once a token is held.
+        if (data.SchemaId.IsGeneralizationFrom("Package".ToSchemaId()) &&
+            (!string.IsNullOrEmpty(ORMProxy.Instance()._token) || !string.IsNullOrEmpty(ORMProxy.Instance().token)))
+        {
+            contextMenu.Items.Add(exportToReqMenu);
+        }
+
         // Refresh is offered only for packages already linked to a server document through a
         // non-empty DocumentID.
         if (data.SchemaId.IsGeneralizationFrom("Package".ToSchemaId()) &&
