@@ -48,11 +48,18 @@ namespace GARVELIO.MelveRel.OpenModelica
 
                     //加载模型
                     var id = _modelica.LoadModel(path);
+                    if (string.IsNullOrEmpty(id))
+                    {
+                        // omc's own errors say why the file does not load (a parser error, a missing file).
+                        var error = _modelica.GetErrorString();
+                        await Dispatcher.UIThread.InvokeAsync(() => SysMessageBox.Show(error, "导入失败"));
+                        return;
+                    }
                     //获取当前打开的模型信息
                     var modelJson = _modelica.GetModelInstanceJson(id);
 
                     //设置模型文件存储路径
-                    _tempDirectoryPath = Path.Combine(Global.LocalConfigPath, "TempData\\ModelicaTemp");
+                    _tempDirectoryPath = Path.Combine(Global.LocalConfigPath, "TempData", "ModelicaTemp");
                     if (!Directory.Exists(_tempDirectoryPath))
                     {
                         Directory.CreateDirectory(_tempDirectoryPath);
