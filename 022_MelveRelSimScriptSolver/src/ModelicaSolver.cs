@@ -228,7 +228,8 @@ namespace MelveRel.Sim.ScriptSolver
             foreach (ContextParameter parameter in needCalParameter)
             {
                 _parameters.Add(parameter);
-                var type = parameter.Type.ToLowerInvariant();
+                // A parameter typed by a built-in primitive that is no element of the project has no Type.
+                var type = parameter.Type?.ToLowerInvariant() ?? string.Empty;
                 string? script = null;
                 // Names containing "der(" are kept in _parameters but never overridden.
                 if (parameter.Name.Contains("der("))

@@ -150,8 +150,11 @@ namespace GARVELIO.MelveRel.OpenModelica
             CreateProperty(item, modelicaModel);
 
             // The copied file is linked to the new block through its id, so it is copied only
-            // after the block exists.
-            FileOperationService.Instance().CopyFileToProject(FileType.OpenModelicaFile, fileName, item.Id);
+            // after the block exists: into Modelibs\<block id>\<modelName>.mo of the working folder,
+            // where the Modelica solver reads it.
+            var target = Path.Combine(SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.WorkDir, "Modelibs", item.Id, modelicaModel.Name + ".mo");
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(fileName, target, true);
         }
         /// <summary>
         /// 创建模块-约束模块

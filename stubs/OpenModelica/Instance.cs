@@ -173,6 +173,9 @@ public class Instance
     private readonly HashSet<string> _evaluating = new();
     private Dictionary<string, string> _overrides = new();
 
+    /// <summary>What the simulation run reports without failing, as omc's run-time does (an unknown -override).</summary>
+    public List<string> Warnings { get; } = new();
+
     /// <summary>
     /// Flattens the class to its variables (components of connector and other class types become
     /// a.b names), checks that its equations and connections name them, and returns the columns of the
@@ -184,7 +187,7 @@ public class Instance
         var derivatives = new HashSet<string>();
         Collect(cls, "", new List<(Modification, string)>(), derivatives);
         foreach (var name in overrides.Keys.Where(n => _variables.All(v => v.Name != n)))
-            throw new ModelicaException($"-override: {name} is not a variable of {cls.FullName}.");
+            Warnings.Add($"Warning: -override: {name} is not a variable of {cls.FullName}; it is ignored.");
         var columns = new List<(string, object)>();
         foreach (var variable in _variables.Where(v => v.Type != "String"))
         {

@@ -215,7 +215,8 @@ public class Session
                 if (eq > 0) overrides[pair[..eq].Trim()] = pair[(eq + 1)..].Trim();
             }
         }
-        var columns = Instantiate(cls, i => i.Flatten(cls, overrides));
+        var instance = new Instance(_loaded);
+        var columns = Instantiate(cls, _ => instance.Flatten(cls, overrides));
         if (columns == null) return Result("", "Failed to build model: " + cls.FullName);
 
         var prefix = named.GetValueOrDefault("fileNamePrefix") as string ?? cls.FullName;
@@ -236,7 +237,7 @@ public class Session
             csv.Append('\n');
         }
         File.WriteAllText(file, csv.ToString());
-        return Result(file, "The simulation finished successfully (this omc solves no equations: each variable holds its start value).\n");
+        return Result(file, string.Concat(instance.Warnings.Select(w => w + "\n")) + "The simulation finished successfully (this omc solves no equations: each variable holds its start value).\n");
     }
 
     /// <summary>The variable names of a result file: the columns of its header.</summary>

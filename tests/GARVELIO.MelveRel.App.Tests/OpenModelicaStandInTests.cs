@@ -1,14 +1,34 @@
-using System.Reflection;
-using Avalonia;
-using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
+using Avalonia;
+using GARVELIO.MelveRel.App.ViewModels;
+using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.DataCreation;
+using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.Interface.DataCreation;
+using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.OpenModelica;
-using MelveRel.AppFrame.Core;
+using GARVELIO.MelveRel.PubControl.ViewModels;
+using GARVELIO.MelveRel.PubControl.Views;
+using GARVELIO.MelveRel.UI.DiagramModeling;
+using GARVELIO.MelveRel.UI.ViewModels;
+using GARVELIO.MelveRel.UI.Views;
 using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
+using MelveRel.AppFrame.UI.UniDock;
+using MelveRel.AppFrame.UI;
+using MelveRel.Engine.SchedulingEngine.MQ;
+using MelveRel.Engine.SchedulingEngine;
+using MelveRel.Sim.DataService;
+using MelveRel.Sim.Interfaces.Models;
+using MelveRel.Sim.UI.Services;
+using MelveRel.Sim.UI.ViewModels;
+using System.Reactive.Linq;
+using System.Reflection;
 using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
@@ -61,6 +81,19 @@ public class OpenModelicaStandInTests
         });
     }
 
+    /// <summary>A new project, and RC.mo imported into its root package as 导入到包 > Modelica imports a picked file.</summary>
+    private static async Task<BusinessModel> ImportRc()
+    {
+        UseStandIn();
+        var root = await ValidationRunTests.LoadStudioWithNewProject("Modelica");
+        var file = Path.Combine(Directory.CreateTempSubdirectory("modelica-").FullName, "RC.mo");
+        File.WriteAllText(file, RcModel);
+        using (MainWindow())
+            await new ImportModelicaService().ImportModelicaModel(root.Id, file);
+        Dispatcher.UIThread.RunJobs();
+        return root;
+    }
+
     /// <summary>
     /// 导入到包 > Modelica (the picked file goes to ImportModelicaService): the model becomes a Modelica
     /// constraint block in the package, one constraint parameter per component and derivative, a
@@ -69,15 +102,8 @@ public class OpenModelicaStandInTests
     [AvaloniaFact]
     public async Task Importing_a_modelica_file_makes_a_constraint_block_with_its_components()
     {
-        UseStandIn();
-        var root = await ValidationRunTests.LoadStudioWithNewProject("Modelica");
-        var file = Path.Combine(Directory.CreateTempSubdirectory("modelica-").FullName, "RC.mo");
-        File.WriteAllText(file, RcModel);
+        var root = await ImportRc();
         var work = SingleApp.Instance().CurrentWork;
-
-        using (MainWindow())
-            await new ImportModelicaService().ImportModelicaModel(root.Id, file);
-        Dispatcher.UIThread.RunJobs();
 
         var block = Assert.Single(root.DataModels.Values, o => o.SchemaId == "ConstraintBlock".ToSchemaId());
         Assert.Equal("RC", block.Value);
@@ -92,5 +118,42 @@ public class OpenModelicaStandInTests
         }
         Assert.Equal("100", DefaultValue(parameters["R"]));
         Assert.Equal("1", DefaultValue(parameters["v"]));
+    }
+
+    /// <summary>
+    /// 编译仿真 and 开始 on the imported block: the Modelica solver has omc simulate the model with the block's
+    /// parameter values as overrides and reads the last row of its result back into the parameters.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_modelica_blocks_simulation_reads_back_omcs_result()
+    {
+        var root = await ImportRc();
+        var block = Assert.Single(root.DataModels.Values, o => o.SchemaId == "ConstraintBlock".ToSchemaId());
+        var parameters = root.DataModels.Values.Where(o => o.OwnerId == block.Id).ToDictionary(o => o.Value);
+        var main = new MainViewModel
+        {
+            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+        };
+        main.Init();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
+        GlobalInterfaceController.Instance().MenuViewOperate = System.Reflection.DispatchProxy.Create<IMenuViewOperate, SimulationRunTests.Absent>();
+        GlobalInterfaceController.Instance().PropertyOperate = System.Reflection.DispatchProxy.Create<IPropertyOperate, SimulationRunTests.Absent>();
+
+        main.ShowOperateArea(OperateAreaType.Simulation);
+        var simulation = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
+        SimulationDiagramService.Instance.ClearAnimationCache();
+        simulation.SimulationInstance = new SimInstanceService().GenerateSimInstance(block, true);
+        Assert.NotNull(simulation.SimulationInstance);
+        typeof(SimulationContainerViewModel).GetMethod("LoadSimulationInstance", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(simulation, [simulation.SimulationInstance]);
+        await simulation.SimulationTool.CompileCommand.Execute();
+        await simulation.SimulationTool.StartPauseCommand.Execute();
+        object? Value(string name) => global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(block.Id, parameters[name].Id)?.RuntimeValue;
+        for (var i = 0; i < 100 && Value("i") == null; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
+
+        // i has no start value: only the result file gives it one; der(v) is a column only omc writes.
+        Assert.Equal(0d, Value("i"));
+        Assert.Equal(0d, Value("der(v)"));
+        Assert.Equal(1d, Value("v"));
     }
 }
