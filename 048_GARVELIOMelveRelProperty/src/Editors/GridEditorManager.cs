@@ -5,7 +5,7 @@ namespace GARVELIO.MelveRel.Property.Editors;
 
 /// <summary>
 /// 属性编辑器工厂：按语义属性的控件类型（SchemaControl.ControlType）给出属性表格的编辑器。
-/// 同一属性（属性Id + 分组标题）每次拿到同一个编辑器实例，重建属性表时沿用。
+/// 每次调用给出一个新的编辑器实例：表格的每个单元格各自初始化自己的编辑器。
 /// 未登记的控件类型没有编辑器（返回 null，该行不显示）。
 /// </summary>
 public class GridEditorManager
@@ -40,15 +40,8 @@ public class GridEditorManager
         { "TablestylePropertyUsabilityEdit", "MultiElementSelectEditor" },
     };
 
-    private readonly Dictionary<string, GridEditor> editors = new Dictionary<string, GridEditor>();
-
     public GridEditor GetEditorInstance(string schemaPropertyId, string controlType, string caption = "")
     {
-        string key = schemaPropertyId + "|" + caption;
-        if (editors.TryGetValue(key, out GridEditor editor) && editor.ControlType == controlType)
-        {
-            return editor;
-        }
         // 名称含 MultiSelectEdit 的多选类型都由多元素选择编辑器按控件类型打开对应的选择框
         if (!EditTypeDicts.TryGetValue(controlType ?? string.Empty, out string typeName))
         {
@@ -64,10 +57,9 @@ public class GridEditorManager
         {
             return null;
         }
-        editor = (GridEditor)Activator.CreateInstance(type);
+        var editor = (GridEditor)Activator.CreateInstance(type);
         editor.ControlType = controlType;
         editor.InstantiatedEditor();
-        editors[key] = editor;
         return editor;
     }
 }

@@ -328,7 +328,8 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                     }
                 }
                 // Package members reached through source or target relations are removed
-                // recursively before the business model itself.
+                // recursively before the package itself (a business model, or a data item of its
+                // owner when made by 新建元素).
                 if (DataExtends.TryGetDataItemBySource(SingleApp.Instance().CurrentWork, data.Id, out var sourceRelations))
                 {
                     foreach (var item in sourceRelations)
@@ -344,7 +345,10 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                         TryRemoveNode(item, operate, instance);
                     }
                 }
-                DataExtends.TryRemoveBusinessModel(SingleApp.Instance().CurrentWork, data.Id, out _, out _, out _);
+                if (!DataExtends.TryRemoveBusinessModel(SingleApp.Instance().CurrentWork, data.Id, out _, out _, out _))
+                {
+                    DataExtends.TryRemoveDataItem(SingleApp.Instance().CurrentWork, data.Id, out _, out _, out _);
+                }
             }
             else
             {

@@ -327,7 +327,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                     }
                 }
                 // Packages also cascade to items linked by source and by target, then are removed
-                // as a business model rather than as a plain data item.
+                // as a business model, or as a data item of their owner when made by 新建元素.
                 if (DataExtends.TryGetDataItemBySource(SingleApp.Instance().CurrentWork, data.Id, out var sourceItems))
                 {
                     foreach (var item in sourceItems)
@@ -346,8 +346,11 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                 BusinessModel? bsModel = null;
                 ElementItem[]? delNode = null;
                 DataRelation[]? delRela = null;
-                DataExtends.TryRemoveBusinessModel(SingleApp.Instance().CurrentWork, data.Id, out bsModel,
-                    out delNode, out delRela);
+                if (!DataExtends.TryRemoveBusinessModel(SingleApp.Instance().CurrentWork, data.Id, out bsModel,
+                    out delNode, out delRela))
+                {
+                    DataExtends.TryRemoveDataItem(SingleApp.Instance().CurrentWork, data.Id, out _, out _, out _);
+                }
             }
             else
             {

@@ -139,17 +139,10 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
         }
         contextMenu.Items.Add(new Separator());
 
-        contextMenu.Items.Add(new MenuItem
-        {
-            IsEnabled = IsEnableBy(entity),
-            Header = "构造型",
-            Icon = new Image { Source = new Bitmap("Images/Assets/构造型.png") },
-            Command = ReactiveCommand.Create(() =>
-            {
-                var menu = MenuGenerator.Instance().GenerateMenu(MenuType.StereoType, data);
-                menu.Open();
-            }),
-        });
+        var stereotypeMenu = MenuGenerator.Instance().GenerateMenu(MenuType.StereoType, data);
+        stereotypeMenu.IsEnabled = IsEnableBy(entity) && stereotypeMenu.Items.Count > 0;
+        stereotypeMenu.Icon = new Image { Source = new Bitmap("Images/Assets/构造型.png") };
+        contextMenu.Items.Add(stereotypeMenu);
 
         contextMenu.Items.Add(new Separator());
         contextMenu.Items.Add(new MenuItem()

@@ -4,6 +4,7 @@ using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
 using ReactiveUI;
+using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using GARVELIO.MelveRel.Command.WholeCommand;
@@ -103,6 +104,9 @@ public class MenuGenerator
                 AddGroups(menu, access.GetAllCreateDiagramings(data.SchemaId), d => d.Caption,
                     d => CreateDiagram(d.Id, data, source));
                 break;
+            case MenuType.StereoType:
+                AddStereotypes(menu, data);
+                break;
         }
         return menu;
     }
@@ -127,6 +131,51 @@ public class MenuGenerator
             foreach (var item in kv.Value.OrderBy(caption))
                 group.Items.Add(new MenuItem { Header = caption(item), Command = ReactiveCommand.Create(() => create(item)) });
             menu.Items.Add(group);
+        }
+    }
+
+    /// <summary>
+    /// 构造型：元模型中扩展该元素元类（或其基类）的构造型及其派生构造型（抽象的除外），以及工程配置文件中
+    /// 可应用于该种类的构造型，按名称排序；已应用的打勾，点击未应用的即由 TryAttachExtraStereotypes 附加。
+    /// 带定制的构造型会把尚无构造型的元素改为它的种类，所以只列出扩展元素本身元类的（改种类后元类不变），
+    /// 已有构造型的元素则不列（该方法跳过它们）。
+    /// </summary>
+    private static void AddStereotypes(MenuItem menu, DataItem data)
+    {
+        var work = SingleApp.Instance().CurrentWork;
+        if (!work.TryGetInherentMetaClassAndStereotype(data.SchemaId, out var metaClass, out var own) || metaClass == null) return;
+        work.TryGetInheritSchemaDataByGeneralization(metaClass.Id, out var bases);
+        bases.Add(metaClass.Id);
+        var stereotypes = new Dictionary<string, string>();
+        foreach (var extension in work.SchemaMode.SchemaRelations.Where(r => r.RelationType == "extension" && bases.Contains(r.TargetId)))
+        {
+            if (!work.TryGetDerivedSchemasByBaseSchema(extension.SourceId, out var ids)) continue;
+            foreach (var stereotype in work.SchemaMode.SchemaDatas.Where(s => ids.Contains(s.Id)))
+            {
+                if (work.IsApplyStereotypes(data, stereotype.Id) || !work.TryGetCustomizationItemBy(stereotype.Id, out _)
+                    || (!(own?.Length > 0) && extension.TargetId == metaClass.Id))
+                    stereotypes.TryAdd(stereotype.Id, stereotype.Name);
+            }
+        }
+        if (work.TryGetApplicableStereotypesBy(data.SchemaId, out var profiled))
+            profiled.ForEach(p => stereotypes.TryAdd(p.Id, p.Value));
+        foreach (var stereotype in stereotypes.OrderBy(s => s.Value))
+        {
+            var applied = work.IsApplyStereotypes(data, stereotype.Key);
+            menu.Items.Add(new MenuItem
+            {
+                Header = stereotype.Value,
+                ToggleType = MenuItemToggleType.CheckBox,
+                IsChecked = applied,
+                Command = ReactiveCommand.Create(() =>
+                {
+                    if (applied) return;
+                    WholeCommandService.Instance().BeginTransactionCommandSet("应用构造型" + stereotype.Value);
+                    work.TryAttachExtraStereotypes(data, stereotype.Key);
+                    WholeCommandService.Instance().EndTransactionCommandSet();
+                    ProductTreeServiceProxyer.Instance().ModifyTreeNode(data);
+                }),
+            });
         }
     }
 

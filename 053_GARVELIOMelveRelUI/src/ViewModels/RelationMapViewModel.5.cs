@@ -47,21 +47,24 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             var relationMapItems = new List<RelationMapItem>();
             var multipleChildNodeAndRelationItems = new List<Tuple<DataItem, RelationItem>>();
 
-            // Link lookups run once per call, before the loop over relation types, so each
-            // direction's query result is shared by all entries in relations.
+            // Link lookups run once per call, before the loop over relation types, and each
+            // entry in relations filters them by its kind.
             if (relations?.Count > 0)
             {
-                List<DataItem> su = new List<DataItem>();
-                List<DataItem> de = new List<DataItem>();
+                List<DataItem> allSu = new List<DataItem>();
+                List<DataItem> allDe = new List<DataItem>();
 
                 if (DataExtends.TryGetDataItemBySource(SingleApp.Instance().CurrentWork, preNode.Id, out var savesu))
-                    su.AddRange(savesu);//查询本节点以源的方式的关系
+                    allSu.AddRange(savesu);//查询本节点以源的方式的关系
 
                 if (DataExtends.TryGetDataItemByTarget(SingleApp.Instance().CurrentWork, preNode.Id, out var savede))
-                    de.AddRange(savede);//查询本节点以目标的方式的关系
+                    allDe.AddRange(savede);//查询本节点以目标的方式的关系
 
                 foreach (var rel in relations)
                 {
+                    // Each criterion takes only the links of its own relation kind.
+                    var su = allSu.FindAll(line => line.SchemaId.IsGeneralizationFrom(rel.Id));
+                    var de = allDe.FindAll(line => line.SchemaId.IsGeneralizationFrom(rel.Id));
                     switch (rel.Direction)
                     {
                         case "源到目标":

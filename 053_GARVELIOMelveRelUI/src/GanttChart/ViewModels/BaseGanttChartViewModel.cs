@@ -110,13 +110,14 @@ public class BaseGanttChartViewModel : ViewModelBase
                     diagFlow.TryGetDataProperty("startDate", out var dpStart);
                     diagFlow.TryGetDataProperty("endDate", out var dpEnd);
                     // The start and end properties hold the id of another data item, and the date
-                    // text is read from that item's "value" property.
-                    if (SingleApp.Instance().CurrentWork.TryGetDataItem(dpStart.Value, out var diStart) && diStart.TryGetDataProperty("value", out var diStartValue))
+                    // text is read from that item's "value" property; kinds without them (such as
+                    // requirements) keep the default range below.
+                    if (SingleApp.Instance().CurrentWork.TryGetDataItem(dpStart?.Value, out var diStart) && diStart.TryGetDataProperty("value", out var diStartValue))
                     {
                         startText = diStartValue.Value;
                     }
 
-                    if (SingleApp.Instance().CurrentWork.TryGetDataItem(dpEnd.Value, out var diEnd) && diEnd.TryGetDataProperty("value", out var diEndValue))
+                    if (SingleApp.Instance().CurrentWork.TryGetDataItem(dpEnd?.Value, out var diEnd) && diEnd.TryGetDataProperty("value", out var diEndValue))
                     {
                         endText = diEndValue.Value;
                     }
