@@ -34,7 +34,7 @@ public partial class SyntaxCreationService
   /// These are the events already handled in this conversion, matched by their xmi id, so the same
   /// event is never added twice.
   /// </summary>
-  private List<Event> EventDataElements;
+  private List<Event> EventDataElements = new List<Event>();
 
   #endregion
 
@@ -71,8 +71,7 @@ public partial class SyntaxCreationService
               addMethod.Invoke(element, parameters);
             }
 
-            // The event is recorded whether or not it was attached. This list must be non-null
-            // before any element is filled.
+            // The event is recorded whether or not it was attached.
             EventDataElements.Add(evnetElement);
           }
         }

@@ -291,6 +291,16 @@ if (IsNotNullNodeElement(nodeElement)) {
 if (DataAccessService.GetProxy().GetService<IDataPropertyAccess>(out var dataPropertyAccess)) {
                 result = dataPropertyAccess.GetRealValueOfProperty(dataItem, propertyName);
             }
+            // A relation drawn or made in the studio keeps its ends as its SourceId and TargetId.
+            if (string.IsNullOrEmpty(result) && !string.IsNullOrEmpty(dataItem.SourceId))
+            {
+                result = propertyName switch
+                {
+                    "client" or "source" => dataItem.SourceId,
+                    "supplier" or "target" or "general" => dataItem.TargetId,
+                    _ => result
+                };
+            }
             return !string.IsNullOrEmpty(result);
 }
         #endregion

@@ -229,9 +229,7 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
         /// </summary>
         private DataItem CreateData(Element element, string ownerId)
         {
-            var applied = stereotypes.TryGetValue(element.getXmiId() ?? string.Empty, out var nodes) ? nodes : new List<AdditionalStereotypeNode>();
-            string schemaId = applied.Select(o => o.nodeType.ToSchemaId())
-                .FirstOrDefault(o => SingleApp.Instance().CurrentWork.TryGetCustomizationItem(o, out _)) ?? MetaClassName(element).ToSchemaId();
+            string schemaId = KindOf(element, out var applied);
             if (string.IsNullOrEmpty(schemaId))
             {
                 return null;
@@ -244,6 +242,14 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
                 data.TrySetXmiDataPropertyValue(tagged.Key, ids.IsGuids(out _) ? ids : tagged.Value);
             }
             return data;
+        }
+
+        /// <summary>The kind of its applied stereotype that the project has, else its metaclass.</summary>
+        private string KindOf(Element element, out List<AdditionalStereotypeNode> applied)
+        {
+            applied = stereotypes.TryGetValue(element.getXmiId() ?? string.Empty, out var nodes) ? nodes : new List<AdditionalStereotypeNode>();
+            return applied.Select(o => o.nodeType.ToSchemaId())
+                .FirstOrDefault(o => SingleApp.Instance().CurrentWork.TryGetCustomizationItem(o, out _)) ?? MetaClassName(element).ToSchemaId();
         }
 
         /// <summary>
@@ -268,7 +274,7 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
             return data;
         }
 
-        private static void ImportRelations(List<(Element Relation, string OwnerId)> relations, HashSet<string> importedIds)
+        private void ImportRelations(List<(Element Relation, string OwnerId)> relations, HashSet<string> importedIds)
         {
             foreach (var (relation, ownerId) in relations)
             {
@@ -290,7 +296,7 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
                 {
                     continue;
                 }
-                string schemaId = MetaClassName(relation).ToSchemaId();
+                string schemaId = KindOf(relation, out _);
                 if (string.IsNullOrEmpty(schemaId))
                 {
                     continue;
