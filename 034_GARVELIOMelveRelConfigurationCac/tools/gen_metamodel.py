@@ -137,6 +137,11 @@ EXTRA_PROPS = {
     'Stereotype': [('icon', 'str', None)],
     'Pseudostate': [('kind', 'str', 'initial')],  # UML: kind = initial unless set; 055 leaves it unset
 }
+# ReqIF stereotypes (Origin 7, ids reqif.<Name>), applied with no element kind of their own: name -> (extended metaclass, properties).
+# 文件 > 导出 > 规范 exports the packages given «Specification» ("Specification".ToStereotypeId(SchemaOrigin.ReqIF)).
+REQIF = {
+    'Specification': ('Package', []),
+}
 # SysML stereotypes: name -> (base (uml metaclass name or 'sysml:<Name>'), caption, category, properties)
 SYSML = {
     'Block': ('Class', '模块', '结构', [('isEncapsulated', 'bool', 'false')]),
@@ -574,6 +579,11 @@ def main():
         else:
             lines.append('  Properties: []')
         rels.append((ident, sid(base), 'generalization' if base.startswith('sysml:') else 'extension'))
+    for n, (base, props) in REQIF.items():
+        ident = 'reqif.' + n
+        lines.append(f"- Id: {q(ident)}\n  Name: {q(n)}\n  NameAs: {q(n)}\n  Origin: 7\n  Properties:" + ('' if props else ' []'))
+        lines += [prop_yaml(ident, n, p) for p in props]
+        rels.append((ident, uid(base), 'extension'))
     lines.append('SchemaRelations:')
     for i, (s, t, r) in enumerate(rels):
         lines.append(f"- {{Id: sysml.r{i + 1}, SourceId: {q(s)}, TargetId: {q(t)}, RelationType: {r}}}")

@@ -268,6 +268,11 @@ namespace GARVELIO.MelveRel.Reqif
                         {
                             if (DataExtends.TryGetAllDataItemsByOwner(SingleApp.Instance().CurrentWork, k, out dataItems))
                             {
+                                // A relation drawn on a diagram is owned by the package that stores its source (the
+                                // project's root), so the relations joining two of this package's elements are added.
+                                var owned = dataItems.Select(o => o.Id).ToHashSet();
+                                dataItems.AddRange(SingleApp.Instance().CurrentWork.ProjectMode.ProjectBusiness.Values.SelectMany(o => o.DataModels.Values)
+                                    .Where(o => !owned.Contains(o.Id) && owned.Contains(o.SourceId ?? "") && owned.Contains(o.TargetId ?? "")).ToList());
                                 foreach (var t in dataItems)
                                 {
                                     ReqifDataModel model = new ReqifDataModel();
@@ -317,7 +322,7 @@ namespace GARVELIO.MelveRel.Reqif
                                         {
                                             model.Type = "Refine";
                                         }
-                                        else if (t.SchemaId.IsGeneralizationFrom("Derive".ToSchemaId()))
+                                        else if (t.SchemaId.IsGeneralizationFrom("Derive".ToSchemaId()) || t.SchemaId.IsGeneralizationFrom("DeriveReqt".ToSchemaId()))
                                         {
                                             model.Type = "DeriveReqt";
                                         }
@@ -444,7 +449,7 @@ namespace GARVELIO.MelveRel.Reqif
                                     // Specification packages always go under the project root,
                                     // whatever ownerId is.
                                     newElement.OwnerId = DataStorageService.Instance().ProjectInstance.Key;
-                                    DataExtends.TryAttachExtraStereotypes(SingleApp.Instance().CurrentWork, newElement, "Specification".ToStereotypeId());
+                                    DataExtends.TryAttachExtraStereotypes(SingleApp.Instance().CurrentWork, newElement, "Specification".ToStereotypeId(SchemaOrigin.ReqIF));
 
                                     DataStorageService.Instance().AddNewData(newElement, newElement.OwnerId);
 

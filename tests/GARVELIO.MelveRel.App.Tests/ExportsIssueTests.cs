@@ -3,6 +3,9 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
 using GARVELIO.MelveRel.App.ViewModels;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataCreation;
@@ -10,6 +13,12 @@ using GARVELIO.MelveRel.DataInteraction.ImportXmi;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataCreation;
+using GARVELIO.MelveRel.PubControl.Views;
+using GARVELIO.MelveRel.Reqif;
+using GARVELIO.MelveRel.Reqif.Views;
+using GARVELIO.MelveRel.UI.DiagramModeling;
+using GARVELIO.MelveRel.UI.Views;
+using MelveRel.DiagramMap.Core.Common;
 using GARVELIO.MelveRel.UI.ViewModels;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
@@ -48,18 +57,19 @@ public class ExportsIssueTests
         return item;
     }
 
-    /// <summary>The studio shows its waiting and message windows over the desktop lifetime's main window.</summary>
+    /// <summary>The main window (model tree, property panel); the studio shows its dialogs over the desktop lifetime's main window.</summary>
     private static IDisposable MainWindow()
     {
-        var main = new Window();
+        ProductTreeServiceProxyer.RemoveSubscriber("Central");
+        ProductTreeServiceProxyer.RemoveSubscriber("Diagram");
+        var main = new GARVELIO.MelveRel.App.Views.MainWindow { Width = 1400, Height = 900 };
         var lifetime = typeof(Application).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Single(f => f.FieldType == typeof(IApplicationLifetime));
         lifetime.SetValue(Application.Current, new ClassicDesktopStyleApplicationLifetime { MainWindow = main });
         main.Show();
-        return System.Reactive.Disposables.Disposable.Create(() =>
-        {
-            lifetime.SetValue(Application.Current, null);
-            main.Close();
-        });
+        Dispatcher.UIThread.RunJobs();
+        ProductTreeServiceProxyer.Instance().ClearTreeNode();
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>(), "");
+        return System.Reactive.Disposables.Disposable.Create(() => lifetime.SetValue(Application.Current, null));
     }
 
     /// <summary>Each element of the open project as (name, kind, owner's name), relations as (kind, source's name, target's name).</summary>
@@ -105,5 +115,87 @@ public class ExportsIssueTests
         {
             FileOperationService.Instance().UnLockFile(DataStorageService.Instance().ModzipPath);
         }
+    }
+
+    private static async Task<T> Opened<T>(List<Window> opened) where T : Window
+    {
+        for (int i = 0; i < 200 && !opened.OfType<T>().Any(w => w.IsVisible); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+        return opened.OfType<T>().Last(w => w.IsVisible);
+    }
+
+    private static void Click(Window window, string caption) =>
+        window.GetVisualDescendants().OfType<Button>().First(b => (b.Content as string) == caption).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+    [AvaloniaFact]
+    public async Task A_package_given_specification_exports_its_requirements_and_the_relation_drawn_between_them_and_both_come_back()
+    {
+        var root = await NewProject("卫星");
+        await new AppLoadingViewModel().InitResources();
+        var opened = new List<Window>();
+        Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
+        using var main = MainWindow();
+        var package = Create("c.Package", root, "整星需求");
+        // As the tree's 构造型 menu applies it.
+        Assert.True(SingleApp.Instance().CurrentWork.TryAttachExtraStereotypes(package, "Specification".ToStereotypeId(SchemaOrigin.ReqIF)));
+        // Two requirements drawn on a requirement diagram of the package, joined by a 派生需求 line.
+        var diagram = DataCreationService.GetService<IDiagramingDataCreation>("dbda92be-f397-4832-938c-a076cfa242f9").CreateNew(package.Id, "");
+        _ = new ModelValidationViewModel();
+        _ = new BottomMenuViewModel();
+        var vm = new ModelingDesignViewModel();
+        vm.InitData(diagram, false);
+        var view = new ModelingDesignView { DataContext = vm };
+        new Window { Content = view, Width = 1000, Height = 700 }.Show();
+        view.InitUI();
+        Dispatcher.UIThread.RunJobs();
+        var a = DiagramKindsTests.Draw(vm, "需求", t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(150, 150))));
+        var b = DiagramKindsTests.Draw(vm, "需求", t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(500, 150))));
+        Assert.True(DiagramKindsTests.Connect(vm, "派生需求", a[0], b[0]).TryGetDataItem(out DataItem derive));
+        Assert.True(a[0].TryGetDataItem(out DataItem speed));
+        Assert.True(b[0].TryGetDataItem(out DataItem whole));
+        speed.Value = "速度";
+        whole.Value = "整车";
+        Assert.True(speed.TrySetDataPropertyValue("text", "不低于80km/h"));
+        var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".reqif");
+
+        // 文件 > 导出 > 规范: the package picked, then the file named.
+        new MenuViewModel().ExportSpecfications.Execute().Subscribe();
+        var pick = await Opened<ProjectTreeMultiSelectionView>(opened);
+        var choose = pick.ViewModel!;
+        for (int i = 0; i < 100 && !choose.SingleSelectionVM.TreeDataSource.Any(n => n.DataId == root.Id); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+        choose.SingleSelectionVM.SelectedEntity = choose.SingleSelectionVM.TreeDataSource.Single(n => n.DataId == root.Id).SubNodes.Single(n => n.DataId == package.Id);
+        choose.AddCommand.Execute().Subscribe();
+        Assert.Equal(new[] { package.Id }, choose.SelectedDataIds);
+        Click(pick, "确定");
+        var save = await Opened<ExportReqIFFileView>(opened);
+        save.FindControl<TextBox>("TextBoxPart")!.Text = file;
+        Click(save, "确定");
+        for (int i = 0; i < 100 && !File.Exists(file); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+        FileOperationService.Instance().UnLockFile(DataStorageService.Instance().ModzipPath);
+
+        // 导入 > ReqIF into another project.
+        await NewProject("整星");
+        var work = SingleApp.Instance().CurrentWork;
+        Assert.True(await ReqifService.ImportRequrimentFromReqif(file, work.ProjectMode.ProjectService.Key));
+        Assert.True(work.TryGetDataItem(package.Id, out var specification));
+        Assert.Equal(("整星需求", package.SchemaId), (specification.Value, specification.SchemaId));
+        Assert.True(work.TryGetDataItem(speed.Id, out var importedSpeed));
+        Assert.Equal(("速度", "不低于80km/h", package.Id), (importedSpeed.Value, importedSpeed.TryGetDataProperty("text", out var t) ? t.Value : null, importedSpeed.OwnerId));
+        Assert.True(work.TryGetDataItem(whole.Id, out _));
+        var relation = Assert.Single(work.ProjectMode.ProjectBusiness.Values.SelectMany(x => x.DataModels.Values), o => !string.IsNullOrEmpty(o.SourceId));
+        // 派生需求 is written as ReqIF's DeriveReqt, which the import makes a 派生 (Derive) relation.
+        Assert.Equal(("Derive".ToSchemaId(), speed.Id, whole.Id), (relation.SchemaId, relation.SourceId, relation.TargetId));
+        FileOperationService.Instance().UnLockFile(DataStorageService.Instance().ModzipPath);
     }
 }
