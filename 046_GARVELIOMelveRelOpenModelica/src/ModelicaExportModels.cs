@@ -6,13 +6,14 @@ using MelveRel.AppFrame.Interface;
 namespace GARVELIO.MelveRel.OpenModelica
 {
     /// <summary>
-    /// How the Modelica export writes properties that carry no Modelica stereotype: not at all,
-    /// as plain variables, or (any other value) as parameters. The export receives it as an int.
+    /// How the Modelica export writes properties that carry no Modelica stereotype: as plain
+    /// variables, not at all, or (any other value) as parameters. The export receives the option
+    /// of ExportModelicaView (0 变量, 1 参数, 2 不导出) as an int.
     /// </summary>
     public enum PropertyExportEnum
     {
-        DoNotExport = 0,
-        VariableParameterExport = 1,
+        VariableParameterExport = 0,
+        DoNotExport = 2,
     }
 
     /// <summary>

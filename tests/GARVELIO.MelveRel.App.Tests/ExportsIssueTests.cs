@@ -198,4 +198,45 @@ public class ExportsIssueTests
         Assert.Equal(("Derive".ToSchemaId(), speed.Id, whole.Id), (relation.SchemaId, relation.SourceId, relation.TargetId));
         FileOperationService.Instance().UnLockFile(DataStorageService.Instance().ModzipPath);
     }
+
+    [AvaloniaFact]
+    public async Task The_modelica_export_writes_a_mo_file_of_the_picked_block_with_its_value_properties()
+    {
+        var root = await NewProject("卫星");
+        await new AppLoadingViewModel().InitResources();
+        var opened = new List<Window>();
+        Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
+        using var main = MainWindow();
+        var voltage = Create("c.ValueType", root, "Voltage");
+        var battery = Create("c.Block", root, "Battery");
+        var level = Create("c.ValueProperty", battery, "level");
+        Assert.True(level.TrySetDataPropertyValue("type", voltage.Id));
+        var file = Path.Combine(Directory.CreateTempSubdirectory("mo-").FullName, "Battery.mo");
+
+        // 文件 > 导出 > 导出Modelica文件: the block picked, then 参数 and the path in ExportModelicaView.
+        new MenuViewModel().ExportModelicaCommand.Execute().Subscribe();
+        var pick = await Opened<ProjectTreeSingleSelectionView>(opened);
+        for (int i = 0; i < 100 && !pick.ViewModel!.TreeDataSource.Any(n => n.DataId == root.Id); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+        pick.ViewModel!.SelectedEntity = pick.ViewModel.TreeDataSource.Single(n => n.DataId == root.Id).SubNodes.Single(n => n.DataId == battery.Id);
+        Click(pick, "确定");
+        var options = await Opened<ExportModelicaView>(opened);
+        options.ViewModel!.ExportType = 1;
+        options.ViewModel.PrjPath = file;
+        Dispatcher.UIThread.RunJobs();
+        options.ViewModel.OkCommand.Execute().Subscribe();
+        for (int i = 0; i < 100 && !File.Exists(file); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+
+        string text = File.ReadAllText(file);
+        Assert.Contains("model Battery", text);
+        Assert.Contains("parameter Voltage level", text);
+        FileOperationService.Instance().UnLockFile(DataStorageService.Instance().ModzipPath);
+    }
 }

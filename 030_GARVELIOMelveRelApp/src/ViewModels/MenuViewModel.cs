@@ -390,6 +390,11 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
     public ReactiveCommand<Unit, Unit> ExportHtmlCommand { get; }
 
     /// <summary>
+    /// 导出Modelica文件命令
+    /// </summary>
+    public ReactiveCommand<Unit, Unit> ExportModelicaCommand { get; }
+
+    /// <summary>
     ///  设置中文显示命令
     /// </summary>
     public ReactiveCommand<Unit, Unit> DisplayChineseCommand { get; }
@@ -656,6 +661,8 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
         this.ImportProjectTemplateCommand = ReactiveCommand.CreateFromTask(ImportProjectTemplate);
 
         this.ExportHtmlCommand = ReactiveCommand.CreateFromTask(ExportHtml);
+
+        this.ExportModelicaCommand = ReactiveCommand.CreateFromTask(ExportModelica);
 
         this.DisplayChineseCommand = ReactiveCommand.Create(Config_ModelChineseDisplay);
 
@@ -2037,6 +2044,26 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
         var helpVM = new ExportToHtmlViewModel();
         var view = new ExportToHtmlView(helpVM);
         await view.ShowDialog<bool>(Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop ? desktop.MainWindow : null);
+    }
+
+    /// <summary>
+    /// 导出Modelica文件: the block picked in the model tree, then the option and the .mo path of ExportModelicaView.
+    /// </summary>
+    private async Task ExportModelica()
+    {
+        var owner = (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
+        var dialog = new ProjectTreeSingleSelectionView(new SingleSelectionViewModel { FilterSchemaIds = new List<string> { "Block".ToSchemaId() } }) { Title = "选择模块" };
+        var id = await dialog.ShowDialog<string>(owner);
+        if (string.IsNullOrEmpty(id) || !SingleApp.Instance().CurrentWork.TryGetDataItem(id, out var block))
+        {
+            return;
+        }
+        var model = new ExportModelicaViewModel { ModelName = block.Value };
+        if (await new ExportModelicaView { ViewModel = model }.ShowDialog<bool>(owner))
+        {
+            ModelicaExportService.Instance.ExportModelica(block, model.PrjPath, model.ExportType);
+            NotificationService.Instance().Show(NotificationType.Success, "导出Modelica文件完成！");
+        }
     }
     #endregion
 
