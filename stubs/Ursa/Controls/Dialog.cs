@@ -30,7 +30,7 @@ public class DialogOptions
 public static class Dialog
 {
     /// <summary>
-    /// Hosts a new TView with vm as DataContext in a modal window over owner (or the active
+    /// Hosts a new TView with vm as DataContext in a modal window over owner (or the main
     /// window). When vm is an IDialogContext, its RequestClose closes the window and its argument,
     /// when a TResult, is the result; any other close gives default(TResult).
     /// </summary>

@@ -36,7 +36,7 @@ public enum MessageBoxResult
 public static class MessageBox
 {
     /// <summary>
-    /// Shows the message in a modal window over the application's active (or main) window and
+    /// Shows the message in a modal window over the application's main window, above every window, and
     /// returns the pressed button; closing the window without a button gives None.
     /// </summary>
     public static Task<MessageBoxResult> ShowAsync(string message, string? title = null,

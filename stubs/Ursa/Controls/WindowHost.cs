@@ -1,5 +1,5 @@
 // Part of the stand-in for Irihi.Ursa (not served here): shows a window modally over the
-// application's active window and hands back the value it was closed with.
+// application's main window (or the given owner) and hands back the value it was closed with.
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 
@@ -21,13 +21,18 @@ internal class ResultWindow : Window
 
 internal static class WindowHost
 {
-    /// <summary>The given owner, else the desktop application's active window, else its main window.</summary>
+    /// <summary>
+    /// The given owner; else the desktop application's main window while it shows, not the active window,
+    /// which may close before the message is answered (a dialog closing after its message, a loading
+    /// window) and take the message with it; else the active window, else the main window.
+    /// </summary>
     public static Window? FindOwner(Window? owner)
     {
         if (owner != null)
             return owner;
         if (Avalonia.Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-            return desktop.Windows.FirstOrDefault(w => w.IsActive && w.IsVisible) ?? desktop.MainWindow;
+            return desktop.MainWindow is { IsVisible: true } main ? main
+                : desktop.Windows.FirstOrDefault(w => w.IsActive && w.IsVisible) ?? desktop.MainWindow;
         return null;
     }
 
@@ -40,6 +45,9 @@ internal static class WindowHost
     {
         var done = new TaskCompletionSource<T>();
         window.Closed += (_, _) => done.TrySetResult(window.Result is T value ? value : default!);
+        // With no owner given, the window the user works in may be a dialog over the found owner:
+        // the window stays above every window until it is answered.
+        window.Topmost = owner == null;
         owner = FindOwner(owner);
         if (owner != null && owner.IsVisible && !ReferenceEquals(owner, window))
         {
