@@ -190,6 +190,7 @@ public class ExportsIssueTests
         Assert.True(await ReqifService.ImportRequrimentFromReqif(file, work.ProjectMode.ProjectService.Key));
         Assert.True(work.TryGetDataItem(package.Id, out var specification));
         Assert.Equal(("整星需求", package.SchemaId), (specification.Value, specification.SchemaId));
+        Assert.True(work.IsApplyStereotypes(specification, "Specification".ToStereotypeId(SchemaOrigin.ReqIF)));
         Assert.True(work.TryGetDataItem(speed.Id, out var importedSpeed));
         Assert.Equal(("速度", "不低于80km/h", package.Id), (importedSpeed.Value, importedSpeed.TryGetDataProperty("text", out var t) ? t.Value : null, importedSpeed.OwnerId));
         Assert.True(work.TryGetDataItem(whole.Id, out _));
