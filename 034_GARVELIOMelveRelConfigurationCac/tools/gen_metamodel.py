@@ -413,6 +413,7 @@ ENDS = {
     'Dependency': ('NamedElement', 'NamedElement'), 'Abstraction': ('NamedElement', 'NamedElement'),
     'Usage': ('NamedElement', 'NamedElement'), 'Realization': ('NamedElement', 'NamedElement'),
     'InterfaceRealization': ('Classifier', 'Interface'), 'Connector': ('ConnectableElement', 'ConnectableElement'),
+    'sysml:BindingConnector': ('ConnectableElement', 'ConnectableElement'),
     'ControlFlow': ('ActivityNode', 'ActivityNode'), 'ObjectFlow': ('ActivityNode', 'ActivityNode'),
     'Transition': ('Vertex', 'Vertex'), 'Message': ('Element', 'Element'),
     'Include': ('UseCase', 'UseCase'), 'Extend': ('UseCase', 'UseCase'),

@@ -303,7 +303,7 @@ namespace GARVELIO.MelveRel.Extend
         Composite = 1048692,
         CPR_LINE_STYLE = 1048693,
         Deferrable = 1048694,
-        DisplayAllParams = 1048695,
+        DisplayAllParams = Port, // the shape lays the items out as its ports
         DoActivity = 1048696,
         ElseClauseAdjustLifeline = 1048697,
         ErrorMark = 1048698,

@@ -125,7 +125,7 @@ namespace MelveRel.DiagramMap.Core.Common
         Void = 12,
         ADD = Add,
         Added = 13,
-        AttachPort = 14,
+        AttachPort = Add, // a port laid out on its shape (MapRefreshFirstType.Port adds the Add items)
         Clear = 15,
         Del = 16,
         Deleted = 17,
