@@ -176,21 +176,9 @@ public class SimMenusIssueTests
         var row = Assert.Single(panel.PropertyTab.DataSource.Cast<GARVELIO.MelveRel.Property.Editors.GridEditor>(), r => r.Key == "specification");
         Assert.IsType<GARVELIO.MelveRel.Property.Editors.SpecificationEditor>(row);
         row.Value = "area = width * height";
-        DataItem Parameter(string name, string? value)
-        {
-            var parameter = ValidationRunTests.Create("ConstraintParameter", block.Id);
-            parameter.Value = name;
-            if (value != null)
-            {
-                var literal = ValidationRunTests.Create("LiteralReal", parameter.Id);
-                ValidationRunTests.SetProperty(literal, "value", value);
-                ValidationRunTests.SetProperty(parameter, "defaultValue", literal.Id);
-            }
-            return parameter;
-        }
-        Parameter("width", "3");
-        Parameter("height", "4");
-        var area = Parameter("area", null);
+        SimulationRunTests.ConstraintParameter(block, "width", "3");
+        SimulationRunTests.ConstraintParameter(block, "height", "4");
+        var area = SimulationRunTests.ConstraintParameter(block, "area", null);
 
         var simulation = await Compile(Main(), block);
         await simulation.SimulationTool.StartPauseCommand.Execute();

@@ -56,6 +56,20 @@ public class SimulationRunTests
         Assert.NotNull(instance.MapSetModel);
     }
 
+    /// <summary>A constraint parameter of the block, with a real default value when one is given.</summary>
+    internal static DataItem ConstraintParameter(DataItem block, string name, string? value)
+    {
+        var parameter = ValidationRunTests.Create("ConstraintParameter", block.Id);
+        parameter.Value = name;
+        if (value != null)
+        {
+            var literal = ValidationRunTests.Create("LiteralReal", parameter.Id);
+            ValidationRunTests.SetProperty(literal, "value", value);
+            ValidationRunTests.SetProperty(parameter, "defaultValue", literal.Id);
+        }
+        return parameter;
+    }
+
     /// <summary>As the activity diagram's flow tool joins two nodes of an activity.</summary>
     internal static DataItem Flow(DataItem activity, DataItem source, DataItem target)
     {
@@ -396,21 +410,9 @@ public class SimulationRunTests
         var constraint = owned.Single(o => o.SchemaId == "Constraint".ToSchemaId());
         Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(constraint.Id, out List<DataItem> specification));
         ValidationRunTests.SetProperty(specification.Single(), "body", "area = width * height");
-        DataItem Parameter(string name, string? value)
-        {
-            var parameter = ValidationRunTests.Create("ConstraintParameter", block.Id);
-            parameter.Value = name;
-            if (value != null)
-            {
-                var literal = ValidationRunTests.Create("LiteralReal", parameter.Id);
-                ValidationRunTests.SetProperty(literal, "value", value);
-                ValidationRunTests.SetProperty(parameter, "defaultValue", literal.Id);
-            }
-            return parameter;
-        }
-        Parameter("width", "3");
-        Parameter("height", "4");
-        var area = Parameter("area", null);
+        ConstraintParameter(block, "width", "3");
+        ConstraintParameter(block, "height", "4");
+        var area = ConstraintParameter(block, "area", null);
 
         main.ShowOperateArea(OperateAreaType.Simulation);
         var simulation = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;
