@@ -34,8 +34,9 @@ CONTROL = {
     ('NamedElement', 'qualifiedName'): ", IsReadOnly: true, Specification: SelfQualifiedName",
     ('Element', 'owner'): ", IsReadOnly: true, Specification: FindOwner, SpecPurpose: 2",
 }
-# Editors other than the plain ones: a constraint's specification is typed as text (048 SpecificationEditor).
-EDITOR = {('Constraint', 'specification'): 'DragdropSpeicificationEdit'}
+# Editors other than the plain ones: a constraint's specification and a default value are typed as text (048 SpecificationEditor).
+EDITOR = {('Constraint', 'specification'): 'DragdropSpeicificationEdit', ('Property', 'defaultValue'): 'DragdropSpeicificationEdit',
+          ('Parameter', 'defaultValue'): 'DragdropSpeicificationEdit'}
 # 055 fields of Element that the code reads under other names (Sync Element, Active Hyperlink, Applied Stereotype).
 DROP_055 = {('Element', 'SyncElement'), ('Element', 'TaggedValue'), ('Element', 'AppliedStereotype'), ('Element', 'ActiveHyperlink')}
 # 055 fields named otherwise than the property the code reads (event is a C# keyword in 055)
@@ -395,9 +396,9 @@ SYSML_OWNERS = {
     'interfaceRequirement': PKG_OWNERS + ['sysml:Requirement'], 'performanceRequirement': PKG_OWNERS + ['sysml:Requirement'],
     'physicalRequirement': PKG_OWNERS + ['sysml:Requirement'], 'usabilityRequirement': PKG_OWNERS + ['sysml:Requirement'],
 }
-# stereotypes applied on top of an element of another kind (046's Modelica import marks its constraint block so):
-# they get no kind of their own, since TryAttachExtraStereotypes skips a stereotype that has one
-EXTRA_ONLY = {'Modelica'}
+# stereotypes applied on top of an element of another kind (046's Modelica import marks its constraint block so,
+# 044's Simulink import its block): they get no kind of their own, since TryAttachExtraStereotypes skips a stereotype that has one
+EXTRA_ONLY = {'Modelica', 'SimulinkBlock'}
 # diagram kinds a kind may own (新建视图); the diagram kinds themselves ship with the diagram data
 DIAGRAMS = {
     'Package': ALL_DIAGRAMS, 'Model': ALL_DIAGRAMS, 'Profile': ALL_DIAGRAMS,
