@@ -561,7 +561,7 @@ def main():
     extra_origin = {n for n in EXTRA_UML}
     for n in sorted(meta):
         m = meta[n]
-        origin = 1 if n in extra_origin and n not in ('Customization', 'MetaProperty', 'PropertyGroup', 'DerivedPropertySpecification', 'TaggedValue', 'IntegerTaggedValue') else 0
+        origin = 1 if n in extra_origin and n not in ('Customization', 'MetaProperty', 'PropertyGroup', 'DerivedPropertySpecification', 'TaggedValue', 'IntegerTaggedValue', 'AttachedFile') else 0
         # IsRelationShip also looks at the ancestors; a Message is no relation (MessageCreation makes a drawn one under the interaction)
         rel = n in ('Relationship', 'Connector', 'ActivityEdge', 'Transition')
         lines.append(f"- Id: {q(uid(n))}\n  Name: {q(n)}\n  NameAs: {q(n)}\n  Origin: {origin}" + ('\n  IsAbstract: true' if m['abstract'] else '') + ('\n  IsRelation: true' if rel else ''))
