@@ -20,6 +20,7 @@ public class RequirementCreation : NonRelationalDataCreation
         DataItem data = SingleApp.Instance().CurrentWork.CreateInstance(SchemaId, ownerId);
         // An empty or null name falls back to the next incremented name.
         data.Value = string.IsNullOrEmpty(name) ? GetIncrementName(data) : name;
+        FillDefaultPropertyBy(data);
         AddNewData(data, ownerId);
         // The number is set after AddNewData, so the requirement is already stored under its owner
         // when it is numbered.

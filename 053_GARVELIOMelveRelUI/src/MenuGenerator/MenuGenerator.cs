@@ -15,6 +15,8 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Language;
+using GARVELIO.MelveRel.Property.ViewModels;
+using GARVELIO.MelveRel.Property.Views;
 
 namespace GARVELIO.MelveRel.UI.MenuGenerator;
 
@@ -51,9 +53,9 @@ public enum InvokeSource
 }
 
 /// <summary>
-/// 树节点与图元的右键菜单生成器。新建元素(Create/NewPackage/ActualIndividual)与新建图表(ClassDiagram)
-/// 的菜单按定制数据列出可在该数据下创建的种类，点击即创建；其余种类给出一个带标题的空菜单项，
-/// 调用方按 Items.Count 决定是否显示。
+/// 树节点与图元的右键菜单生成器。新建元素(Create/NewPackage/ActualIndividual/NewApplicationFile)与新建图表(ClassDiagram)
+/// 的菜单按定制数据列出可在该数据下创建的种类，点击即创建；构造型、转到、新建关系各列其项；
+/// 没有子项的菜单不显示。
 /// </summary>
 public class MenuGenerator
 {
@@ -94,8 +96,9 @@ public class MenuGenerator
                 break;
             case MenuType.NewPackage:
             case MenuType.ActualIndividual:
-                // 新建包只列包的种类，新建实例只列实例规格的种类。
-                var baseId = (type == MenuType.NewPackage ? "Package" : "InstanceSpecification").ToSchemaId();
+            case MenuType.NewApplicationFile:
+                // 新建包只列包的种类，新建实例只列实例规格的种类，新建应用文件只列附属文件的种类。
+                var baseId = (type == MenuType.NewPackage ? "Package" : type == MenuType.NewApplicationFile ? "AttachedFile" : "InstanceSpecification").ToSchemaId();
                 var elements = access.GetAllCreateElements(data.SchemaId)
                     .ToDictionary(kv => kv.Key, kv => kv.Value.Where(c => c.Id.IsGeneralizationFrom(baseId)).ToList());
                 AddGroups(menu, elements, c => c.Caption, c => CreateElement(c.Id, data, source));
@@ -107,7 +110,14 @@ public class MenuGenerator
             case MenuType.StereoType:
                 AddStereotypes(menu, data);
                 break;
+            case MenuType.Goto:
+                AddGotoTargets(menu, data);
+                break;
+            case MenuType.Relation:
+                AddRelationMenus(menu, access, data, point);
+                break;
         }
+        menu.IsVisible = menu.Items.Count > 0;
         return menu;
     }
 
@@ -115,7 +125,7 @@ public class MenuGenerator
     public MenuItem GetMenuItemBy(MenuType type, IEnumerable<DataItem> datas)
     {
         var list = datas.Where(d => d != null).ToList();
-        return list.Count == 1 ? GenerateMenu(type, list[0]) : new MenuItem { Header = headers[type] };
+        return list.Count == 1 ? GenerateMenu(type, list[0]) : new MenuItem { Header = headers[type], IsVisible = false };
     }
 
     public IEnumerable<MenuItem> GetMenuItemsBy(MenuType type, DataItem data)
@@ -171,12 +181,73 @@ public class MenuGenerator
                 {
                     if (applied) return;
                     WholeCommandService.Instance().BeginTransactionCommandSet("应用构造型" + stereotype.Value);
+                    // 与其它属性编辑一样发出属性改变，撤销/恢复由此记录。
+                    work.TryGetDataProperty(data, "Applied Stereotype", out var property);
+                    var oldValue = property?.Value;
                     work.TryAttachExtraStereotypes(data, stereotype.Key);
+                    if (property != null && property.Value != oldValue)
+                        SingleApp.RefreshPropertyDataAction?.Invoke(data, property, oldValue);
                     WholeCommandService.Instance().EndTransactionCommandSet();
                     ProductTreeServiceProxyer.Instance().ModifyTreeNode(data);
                 }),
             });
         }
+    }
+
+    /// <summary>
+    /// 转到：显示该元素的图（TryGetUsageInMapsets）、它拥有的图（TryGetOwnedDiagrams）、它的超链接（GetHyperlinks 中
+    /// 指向元素的）与它的类型，各为一组；点击图即打开，点击其它元素即在模型树中定位。
+    /// </summary>
+    private static void AddGotoTargets(MenuItem menu, DataItem data)
+    {
+        var work = SingleApp.Instance().CurrentWork;
+        var groups = new Dictionary<string, IEnumerable<DataItem?>>();
+        if (work.TryGetUsageInMapsets(data.Id, out var mapsets))
+            groups["所在的图"] = mapsets.Select(m => work.TryGetDataItem(m.Id, out var diagram) ? diagram : null);
+        if (DataAccessService.GetProxy().GetService<IDataItemAccess>(out var items))
+        {
+            groups["拥有的图"] = items.TryGetOwnedDiagrams(data);
+            groups["超链接"] = items.GetHyperlinks(data.Id).Select(l =>
+                work.TryGetDataProperty(l, "value", out var value) && work.TryGetDataItem(value.Value, out var target) ? target : null);
+        }
+        if (work.TryGetDataProperty(data, "type", out var type) && work.TryGetDataItem(type.Value, out var typeItem))
+            groups["类型"] = new[] { typeItem };
+        foreach (var kv in groups)
+        {
+            var group = new MenuItem { Header = kv.Key };
+            foreach (var target in kv.Value.OfType<DataItem>().DistinctBy(d => d.Id))
+                group.Items.Add(new MenuItem { Header = target.Value, Command = ReactiveCommand.Create(() => GoTo(target)) });
+            if (group.Items.Count > 0) menu.Items.Add(group);
+        }
+    }
+
+    private static void GoTo(DataItem target)
+    {
+        if (target.SchemaId.IsGeneralizationFrom("Diagram".ToSchemaId()))
+            GlobalInterfaceController.Instance().MainViewOperate.OpenForm(target, true);
+        else
+            ProductTreeServiceProxyer.Instance().FixPositionTreeNode(target.Id, "Central");
+    }
+
+    private static CreateMenuView? relationMenuView;
+
+    /// <summary>新建出向关系/新建入向关系：在图元处显示 048 的关系创建菜单（菜单类型 3、4），只列有可建关系的方向。</summary>
+    private static void AddRelationMenus(MenuItem menu, ICustomizationAccess access, DataItem data, PixelPoint point)
+    {
+        if (access.GetAllCreateOutgoingRelations(data.SchemaId).Values.Any(l => l.Count > 0))
+            menu.Items.Add(new MenuItem { Header = "新建出向关系", Command = ReactiveCommand.Create(() => ShowRelationMenu(data, 3, point)) });
+        if (access.GetAllCreateIncomingRelations(data.SchemaId).Values.Any(l => l.Count > 0))
+            menu.Items.Add(new MenuItem { Header = "新建入向关系", Command = ReactiveCommand.Create(() => ShowRelationMenu(data, 4, point)) });
+    }
+
+    private static void ShowRelationMenu(DataItem data, int menuType, PixelPoint point)
+    {
+        var manager = new CreateMenuViewModel { MainData = data, MenuType = menuType };
+        manager.InitToolBar();
+        relationMenuView ??= new CreateMenuView();
+        relationMenuView.DataContext = manager;
+        relationMenuView.Topmost = true;
+        relationMenuView.OnShow(point);
     }
 
     private static void CreateElement(string customizationId, DataItem owner, InvokeSource source)

@@ -58,7 +58,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
             {
                 // The stored lower URL swaps ".svg" for ".png", while the high setter stores its
                 // value as given.
-                _ButtonLowerURL = value.Replace(".svg", ".png");
+                _ButtonLowerURL = value?.Replace(".svg", ".png");
                 // The delete option is enabled exactly when a non-empty URL is set, so clearing
                 // with an empty string disables it.
                 IsLowerPicDelete = !string.IsNullOrEmpty(value);
