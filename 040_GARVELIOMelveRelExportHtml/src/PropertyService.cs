@@ -3,6 +3,8 @@ using System.Linq;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
+using GARVELIO.MelveRel.DataAccess;
+using GARVELIO.MelveRel.Interface.DataAccess;
 
 namespace GARVELIO.MelveRel.ExportHtml
 {
@@ -23,8 +25,8 @@ namespace GARVELIO.MelveRel.ExportHtml
         }
 
         /// <summary>
-        /// 元素模式中可见的属性，按模式顺序。值引用其他数据项时给出SysItem（引用多个时为List&lt;SysItem&gt;），
-        /// 否则给出文本；元素上没有的属性取模式默认值
+        /// 元素模式中可见的属性，按模式顺序，值同属性页（名称、限定名等按规范取）。值引用其他数据项时给出SysItem
+        /// （引用多个时为List&lt;SysItem&gt;），否则给出文本；元素上没有的属性取模式默认值
         /// </summary>
         public List<DataItemProperty> GetDataItemSchemaProperty(DataItem dataItem)
         {
@@ -43,6 +45,11 @@ namespace GARVELIO.MelveRel.ExportHtml
                     continue;
                 }
                 string value = dataItem.DataProperties.Find(o => o.SchemaId == schemaProperty.Id)?.Value ?? schemaProperty.DefaultValue;
+                // 与属性页一样取真实值：名称即数据项的值，限定名等由规范计算
+                if (DataAccessService.GetProxy().GetService(out IDataPropertyAccess access) && access.GetRealValueOfProperty(dataItem, schemaProperty) is { Length: > 0 } real)
+                {
+                    value = real;
+                }
                 result.Add(new DataItemProperty
                 {
                     Id = schemaProperty.Id,

@@ -232,6 +232,7 @@ public class ImportExportJobsTests
         SingleApp.Instance().InitalizeService();
         var loading = new AppLoadingViewModel();
         await loading.InitConfig();
+        await loading.InitResources();
         await loading.InitCache();
         var folder = Path.Combine(home, "p");
         Directory.CreateDirectory(folder);

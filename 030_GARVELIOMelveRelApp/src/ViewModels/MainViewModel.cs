@@ -475,7 +475,14 @@ namespace GARVELIO.MelveRel.App.ViewModels
         public async Task Req_ImportFromReqIf(string ownerId = "")
         {
             var file = await PickFile("ReqIF", "*.reqif", "*.reqifz");
-            if (file != null) await ReqifService.ImportRequrimentFromReqif(file, ownerId);
+            if (file == null) return;
+            if (string.IsNullOrEmpty(ownerId))
+            {
+                // 文件 > 导入: into the package selected in the tree, else under the project's root.
+                var focused = ProductTreeServiceProxyer.Instance().GetFocusedNodeData();
+                ownerId = focused != null && focused.SchemaId.IsGeneralizationFrom("Package".ToSchemaId()) ? focused.Id : SingleApp.Instance().CurrentWork.ProjectMode.Key;
+            }
+            await ReqifService.ImportRequrimentFromReqif(file, ownerId);
         }
 
         public Task Req_ImportFromWord(string ownerId = "")
@@ -572,8 +579,8 @@ namespace GARVELIO.MelveRel.App.ViewModels
         }
 
         /// <summary>
-        /// 导出到ReqManager: the element focused in the tree and what it holds are written to a ReqIF
-        /// file that is uploaded under the name GetORMNewName gives.
+        /// 导出到ReqManager: the requirements the element focused in the tree holds, and the relations
+        /// joining them, are written to a ReqIF file that is uploaded under the name GetORMNewName gives.
         /// </summary>
         public void ExportToORM()
         {
@@ -582,8 +589,15 @@ namespace GARVELIO.MelveRel.App.ViewModels
             string name = GetORMNewName(data.Id);
             string file = Path.Combine(Global.LocalConfigPath, "TempData", name + ".reqif");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            var items = new List<DataItem> { data };
-            if (DataExtends.TryGetAllDataItemsByOwner(SingleApp.Instance().CurrentWork, data.Id, out List<DataItem> owned)) items.AddRange(owned);
+            var items = new List<DataItem>();
+            if (DataExtends.TryGetAllDataItemsByOwner(SingleApp.Instance().CurrentWork, data.Id, out List<DataItem> owned))
+            {
+                items.AddRange(owned.Where(o => o.SchemaId.IsGeneralizationFrom("Requirement".ToSchemaId())));
+                // A relation drawn on a diagram is owned by the project's root, so those joining two of the requirements are added.
+                var ids = items.Select(o => o.Id).ToHashSet();
+                items.AddRange(SingleApp.Instance().CurrentWork.ProjectMode.ProjectBusiness.Values.SelectMany(o => o.DataModels.Values)
+                    .Where(o => ids.Contains(o.SourceId ?? "") && ids.Contains(o.TargetId ?? "")));
+            }
             if (ReqifService.ExportORMReqif(file, items.ToArray())) ORMService.UploadFile(file, name);
         }
 

@@ -81,6 +81,20 @@ public class MergeProjectService
             return;
         }
         var dataSource = compare.GenerateDifferenceNodes(ancestor, source, sourceView);
+        // 目标工程自己的差异也进树：只在目标中新增的加节点，目标中删除、变更而源未变的标出
+        foreach (var node in compare.GenerateDifferenceNodes(ancestor, target, targetView).Where(o => o.DifferentType != DifferentType.Normal))
+        {
+            var same = dataSource.Find(o => o.Id == node.Id);
+            if (same == null)
+            {
+                node.Pid = node.Pid == target.ProjectService.Key ? dataSource[0].Id : node.Pid;
+                dataSource.Add(node);
+            }
+            else if (same.DifferentType == DifferentType.Normal)
+            {
+                same.DifferentType = node.DifferentType;
+            }
+        }
         var viewModel = new ProjectMergeViewerViewModel
         {
             DataSource = dataSource,

@@ -379,7 +379,8 @@ namespace GARVELIO.MelveRel.UI.ProjectMerge.ViewModels
                 //此时当前节点必定是接受的
                 if (AncestorService.TryGetDataItem(node.DataId, out DataItem data))
                 {
-                    var properties = Properties.Find(o => o.Id == data.Id)?.Properties;
+                    // A deleted element has no changed properties to roll back.
+                    var properties = Properties.Find(o => o.Id == data.Id)?.Properties ?? new List<MergeProperty>();
                     foreach (var item in properties)
                     {
                         item.MergeValue = string.Empty;
