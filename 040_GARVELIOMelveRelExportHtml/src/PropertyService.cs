@@ -45,8 +45,12 @@ namespace GARVELIO.MelveRel.ExportHtml
                     continue;
                 }
                 string value = dataItem.DataProperties.Find(o => o.SchemaId == schemaProperty.Id)?.Value ?? schemaProperty.DefaultValue;
-                // 与属性页一样取真实值：名称即数据项的值，限定名等由规范计算
-                if (DataAccessService.GetProxy().GetService(out IDataPropertyAccess access) && access.GetRealValueOfProperty(dataItem, schemaProperty) is { Length: > 0 } real)
+                // 与属性页一样取真实值：名称即数据项的值，限定名等由规范计算；工程根没有所有者
+                if (schemaProperty.Name == "owner" && dataItem.OwnerId == AppConsts.ProjectKind)
+                {
+                    value = "";
+                }
+                else if (DataAccessService.GetProxy().GetService(out IDataPropertyAccess access) && access.GetRealValueOfProperty(dataItem, schemaProperty) is { Length: > 0 } real)
                 {
                     value = real;
                 }
