@@ -107,6 +107,9 @@ public class MenuGenerator
             case MenuType.StereoType:
                 AddStereotypes(menu, data);
                 break;
+            case MenuType.Simulation:
+                AddSimulation(menu, data);
+                break;
         }
         return menu;
     }
@@ -203,5 +206,22 @@ public class MenuGenerator
             ProductTreeServiceProxyer.Instance().ResetTreeNodeStatus(data, TreeNodeStatus.Edit);
         else
             ProductTreeServiceProxyer.Instance().FixPositionTreeNode(data.Id, "Central");
+    }
+
+    /// <summary>
+    /// 仿真 › 编译仿真：行为、类（模块、约束模块）与实例规格，如画布的仿真：打开仿真区，由它的初始化处理生成并加载实例。
+    /// </summary>
+    private static void AddSimulation(MenuItem menu, DataItem data)
+    {
+        if (!data.SchemaId.IsGeneralizationFrom("Class".ToSchemaId()) && !data.SchemaId.IsGeneralizationFrom("InstanceSpecification".ToSchemaId())) return;
+        menu.Items.Add(new MenuItem
+        {
+            Header = "编译仿真",
+            Command = ReactiveCommand.Create(() =>
+            {
+                GlobalInterfaceController.Instance().MainViewOperate.ShowOperateArea(OperateAreaType.Simulation);
+                DiagramModeling.SimulationDiagramService.Instance.SimulationInitHandel?.Invoke(data, null);
+            }),
+        });
     }
 }

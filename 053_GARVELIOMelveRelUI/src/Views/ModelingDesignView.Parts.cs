@@ -3,6 +3,8 @@ using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
+using Avalonia.Input;
+using Avalonia.Interactivity;
 using Avalonia.Layout;
 using GARVELIO.MelveRel.DataService.Converters;
 using GARVELIO.MelveRel.UI.Models;
@@ -30,9 +32,9 @@ public partial class ModelingDesignView : BaseChildView
     private static ITemplate<Panel?> CreateSidebarItemsPanel() => new FuncTemplate<Panel?>(() => new StackPanel());
 
     /// <summary>
-    /// 侧边栏项：图标加标题的按钮，点击时以项自身为参数执行它的 ClickCommand。
+    /// 侧边栏项：图标加标题的按钮，点击时以项自身为参数执行它的 ClickCommand；指针在按钮上时画布失去焦点不收起侧边栏。
     /// </summary>
-    private static IDataTemplate CreateSidebarItemTemplate() => new FuncDataTemplate<SidebarItem>((item, _) =>
+    private IDataTemplate CreateSidebarItemTemplate() => new FuncDataTemplate<SidebarItem>((item, _) =>
     {
         var panel = new StackPanel { Orientation = Orientation.Horizontal };
         var icon = new Image { Width = 16, Height = 16, Margin = new Thickness(0, 0, 4, 0) };
@@ -42,6 +44,8 @@ public partial class ModelingDesignView : BaseChildView
         panel.Children.Add(icon);
         panel.Children.Add(title);
         var button = new Button { Content = panel, HorizontalAlignment = HorizontalAlignment.Stretch, CommandParameter = item };
+        button.AddHandler(InputElement.PointerEnteredEvent, Btn_OnPointerEntered, RoutingStrategies.Direct | RoutingStrategies.Bubble);
+        button.AddHandler(InputElement.PointerExitedEvent, Btn_OnPointerExited, RoutingStrategies.Direct | RoutingStrategies.Bubble);
         button.Bind(Button.CommandProperty, new Binding(nameof(SidebarItem.ClickCommand)));
         return button;
     }, true);
