@@ -120,9 +120,11 @@ public class Issue46Tests
         ValidationRunTests.SetProperty(specification.Single(), "body", "area = width * height");
         var canvas = vm.CurrentCanvas;
         var window = (Window)canvas.GetVisualRoot()!;
-        // The shape clicked: the canvas reports its selection, and the view model opens the sidebar.
-        canvas.SetElementSelected(shape, false, true);
-        canvas.Focus();
+        var at = canvas.TranslatePoint(canvas.GetDiagramPtByScenePt(shape.GetSceneRectangle().Center), window)!.Value;
+        window.MouseMove(at);
+        Dispatcher.UIThread.RunJobs();
+        window.MouseDown(at, MouseButton.Left);
+        window.MouseUp(at, MouseButton.Left);
         Dispatcher.UIThread.RunJobs();
         Assert.True(vm.IsShowSidebar);
         Assert.True(canvas.IsFocused);

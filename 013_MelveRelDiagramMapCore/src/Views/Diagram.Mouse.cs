@@ -100,7 +100,7 @@ public partial class Diagram
             return;
         }
 
-        if (MouseOper != MouseOper.None)
+        if (IsMouseTool)
         {
             m_dragingOffset = View == null ? Vector.Zero : View.Offset;
             m_dragLineMovType = DragLineType.None;
@@ -162,7 +162,7 @@ public partial class Diagram
             return;
         }
 
-        if (pressed && MouseOper != MouseOper.None)
+        if (pressed && IsMouseTool)
         {
             MoveWhenMouseOper();
             Invalidate();
@@ -210,7 +210,7 @@ public partial class Diagram
             {
                 ReleaseWhenCreating(e);
             }
-            else if (MouseOper != MouseOper.None)
+            else if (IsMouseTool)
             {
                 ReleaseWhenMouseOper();
             }
@@ -328,6 +328,12 @@ public partial class Diagram
     #endregion
 
     #region mouse tools
+    /// <summary>
+    /// A mouse tool holds the pointer from press to release; the select modes that the diagram views set (Select,
+    /// Selected) pick and move elements as None does.
+    /// </summary>
+    private bool IsMouseTool => MouseOper is not (MouseOper.None or MouseOper.Select or MouseOper.Selected);
+
     /// <summary>
     /// DragCanvas pans the view with the pointer. The space tools decide on the first real move
     /// whether the split runs horizontally or vertically.
