@@ -6,14 +6,15 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using GARVELIO.MelveRel.ConfigurationCache;
 
 namespace GARVELIO.MelveRel.OpenModelica
 {
     /// <summary>
     /// Drives the OpenModelica compiler (omc). Each request is written as a .mos script and run
     /// by omc; the model files loaded since Init are loaded again at the start of every script,
-    /// so the requests share one model state. omc is looked up in %OPENMODELICAHOME%/bin and
-    /// then on the PATH.
+    /// so the requests share one model state. omc is the program set for OpenModelica in 工具集成,
+    /// else it is looked up in %OPENMODELICAHOME%/bin and then on the PATH.
     /// </summary>
     public class OpenModelicaController
     {
@@ -43,7 +44,7 @@ namespace GARVELIO.MelveRel.OpenModelica
             _omcPath = FindOmc();
             if (_omcPath == null)
             {
-                _lastError = "OpenModelica (omc) is not installed: it was found neither in %OPENMODELICAHOME%/bin nor on the PATH.";
+                _lastError = "OpenModelica (omc) is not installed: it is set neither in 工具集成 nor found in %OPENMODELICAHOME%/bin or on the PATH.";
                 return 0;
             }
 
@@ -257,6 +258,10 @@ namespace GARVELIO.MelveRel.OpenModelica
 
         private static string FindOmc()
         {
+            var configured = ToolIntegrationService.Instance().IntegrationView.IntegrationEntities.Find(o => o.ToolName == "OpenModelica")?.Path;
+            if (!string.IsNullOrEmpty(configured) && File.Exists(configured))
+                return configured;
+
             var exeName = OperatingSystem.IsWindows() ? "omc.exe" : "omc";
             var home = Environment.GetEnvironmentVariable("OPENMODELICAHOME");
             if (!string.IsNullOrEmpty(home))

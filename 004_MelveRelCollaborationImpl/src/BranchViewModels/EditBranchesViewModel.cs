@@ -63,7 +63,7 @@ namespace MelveRel.Collaboration.Impl.BranchViewModels
 
         public async void InitData()
         {
-            var res = await BranchManagementService.Instance().GetBranchesByProjectIdAsync(ProjectId);
+            var res = await BranchManagementService.Instance().GetBranchesByMainLineId(ProjectId);
             if (res == null || res.Item1 == null)
             {
                 SysMessageBox.Show(string.IsNullOrEmpty(res?.Item2) ? "获取版本数据失败" : res.Item2, "提示");
