@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 namespace MelveRel.Collaboration.Impl.BranchViewModels
 {
     /// <summary>
-    /// 编辑分支：显示工程的版本树，从选中的迭代创建修订或分支
+    /// 编辑分支：显示工程所在主线的版本树（主线上的全部分支），从选中的迭代创建修订或分支
     /// </summary>
     public class EditBranchesViewModel : SysWindow
     {
