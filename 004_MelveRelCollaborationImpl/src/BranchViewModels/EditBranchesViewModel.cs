@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 namespace MelveRel.Collaboration.Impl.BranchViewModels
 {
     /// <summary>
-    /// 编辑分支：显示工程的版本树，从选中的迭代创建修订或分支
+    /// 编辑分支：显示工程所在主线的版本树（主线上的全部分支），从选中的迭代创建修订或分支
     /// </summary>
     public class EditBranchesViewModel : SysWindow
     {
@@ -63,7 +63,7 @@ namespace MelveRel.Collaboration.Impl.BranchViewModels
 
         public async void InitData()
         {
-            var res = await BranchManagementService.Instance().GetBranchesByProjectIdAsync(ProjectId);
+            var res = await BranchManagementService.Instance().GetBranchesByMainLineId(ProjectId);
             if (res == null || res.Item1 == null)
             {
                 SysMessageBox.Show(string.IsNullOrEmpty(res?.Item2) ? "获取版本数据失败" : res.Item2, "提示");
