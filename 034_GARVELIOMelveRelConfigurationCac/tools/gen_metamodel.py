@@ -89,7 +89,8 @@ EXTRA_UML = {  # name -> (base, abstract, properties [(name, kind, default)])
     'DerivedPropertySpecification': ('Property', False, [('expression', 'text', None)]),
     'TaggedValue': ('Element', True, [('tagDefinition', 'ref:Property', None)]),
     'IntegerTaggedValue': ('TaggedValue', False, [('value', 'int', None)]),
-    'AttachedFile': ('NamedElement', False, [('file', 'str', None)]),
+    'AttachedFile': ('NamedElement', False, [('file', 'str', None), ('body', 'text', None), ('size', 'str', None),  # 036 AttachedFileCreation
+                     ('attachedAt', 'str', None), ('author', 'str', None), ('modifiedAt', 'str', None)]),
     'ElementGroup': ('NamedElement', False, [('member', 'list:Element', None)]),
     'Legend': ('NamedElement', False, []),
     'LegendItem': ('NamedElement', False, [('adornment', 'str', None)]),

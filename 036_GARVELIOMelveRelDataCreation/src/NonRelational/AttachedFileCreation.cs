@@ -73,6 +73,8 @@ public class AttachedFileCreation:NonRelationalDataCreation
 
 			ProductTreeServiceProxyer.Instance().RefreshTreeNodeName(data);
 			ProductTreeServiceProxyer.Instance().RefreshTreeNodeImage(data);
+			// The node was shown in the property panel before the file was picked.
+			GlobalInterfaceController.Instance().MainViewOperate.RefreshPropertyGroup(data);
 		}
 	}
 }
