@@ -28,7 +28,6 @@ using MelveRel.Sim.DataService;
 using MelveRel.Sim.UI.ViewModels;
 using System.Reactive.Linq;
 using Xunit;
-using Absent = GARVELIO.MelveRel.App.Tests.SimulationRunTests.Absent;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -38,11 +37,6 @@ namespace GARVELIO.MelveRel.App.Tests;
 /// </summary>
 public class Issue46Tests
 {
-    private static async Task Until(Func<bool> done)
-    {
-        for (var i = 0; i < 100 && !done(); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
-    }
-
     /// <summary>
     /// A constraint block's constraint parameters get their 默认值 typed in the property panel (width 3, height 4);
     /// right-click the block in the model tree > 仿真 > 编译仿真 builds its run, and 开始 gives area 12.
@@ -79,11 +73,7 @@ public class Issue46Tests
             row.Value = value;
         }
 
-        var main = new MainViewModel { TabContainer = new AvaDockContainerView().DataContext as IDockContainer, BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer };
-        main.Init();
-        GlobalInterfaceController.Instance().BottomMenuOperate = new ValidationRunTests.StatusBar();
-        GlobalInterfaceController.Instance().MenuViewOperate = System.Reflection.DispatchProxy.Create<IMenuViewOperate, Absent>();
-        GlobalInterfaceController.Instance().PropertyOperate = System.Reflection.DispatchProxy.Create<IPropertyOperate, Absent>();
+        SimMenusIssueTests.Main();
         // The loading window of the run's set-up is owned by the main window.
         var lifetime = typeof(Application).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Single(f => f.FieldType == typeof(Avalonia.Controls.ApplicationLifetimes.IApplicationLifetime));
         lifetime.SetValue(Application.Current!, new Avalonia.Controls.ApplicationLifetimes.ClassicDesktopStyleApplicationLifetime { MainWindow = window });
@@ -92,13 +82,13 @@ public class Issue46Tests
         var simulation = Assert.Single(tree.CreateMenuForSingleNode(node)!.Items.OfType<MenuItem>(), m => (string)m.Header! == "仿真");
         Assert.Single(simulation.Items.OfType<MenuItem>(), m => (string)m.Header! == "编译仿真").Command!.Execute(null);
         SimulationContainerViewModel? area = null;
-        await Until(() => (area = SimoxController.Instance().SimulationContainer as SimulationContainerViewModel)?.SimulationInstance != null);
+        await SimMenusIssueTests.Until(() => (area = SimoxController.Instance().SimulationContainer as SimulationContainerViewModel)?.SimulationInstance != null);
         lifetime.SetValue(Application.Current, null);
         Assert.Same(block, area!.SimulationInstance.Element);
         await area.SimulationTool.CompileCommand.Execute();
         await area.SimulationTool.StartPauseCommand.Execute();
         object? result = null;
-        await Until(() => (result = global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(block.Id, Parameter("area").Id)?.RuntimeValue) != null);
+        await SimMenusIssueTests.Until(() => (result = global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(block.Id, Parameter("area").Id)?.RuntimeValue) != null);
 
         Assert.Equal(12d, Convert.ToDouble(result));
     }

@@ -208,15 +208,6 @@ public class Issue47Tests
         Assert.Equal((block.Id, requirement.Id), (satisfy.SourceId, satisfy.TargetId));
     }
 
-    /// <summary>The file picker of the test: it returns the given path.</summary>
-    private class PickedFile(string path) : IFileOperateService
-    {
-        public Task<string> SaveFileAsync(string defaultFileName, string filter) => Task.FromResult(path);
-        public Task<string> OpenFileAsync(string title, string filter) => Task.FromResult(path);
-        public Task<string> OpenFileAsync(string title, string filter, string startLocalPath) => Task.FromResult(path);
-        public Task<string> OpenFolderDialogAsync() => Task.FromResult(path);
-    }
-
     [AvaloniaFact]
     public async Task New_application_file_attaches_the_picked_file_and_the_tree_menu_shows_no_empty_item()
     {
@@ -224,7 +215,7 @@ public class Issue47Tests
         var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
         File.WriteAllText(file, "轨道参数");
         var services = new Microsoft.Extensions.DependencyInjection.ServiceCollection();
-        Microsoft.Extensions.DependencyInjection.ServiceCollectionServiceExtensions.AddSingleton<IFileOperateService>(services, new PickedFile(file));
+        Microsoft.Extensions.DependencyInjection.ServiceCollectionServiceExtensions.AddSingleton<IFileOperateService>(services, new ReqifExcelTests.PickedFile(file));
         typeof(CommonServiceProvider).GetProperty(nameof(CommonServiceProvider.ServiceProvider))!.SetValue(null, Microsoft.Extensions.DependencyInjection.ServiceCollectionContainerBuilderExtensions.BuildServiceProvider(services));
         var package = Create(root, "包");
 

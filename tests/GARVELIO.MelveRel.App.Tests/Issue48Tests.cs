@@ -34,11 +34,6 @@ namespace GARVELIO.MelveRel.App.Tests;
 /// </summary>
 public class Issue48Tests
 {
-    private static async Task Until(Func<bool> done)
-    {
-        for (var i = 0; i < 100 && !done(); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
-    }
-
     /// <summary>The studio shows its dialogs over the desktop lifetime's main window; the test gives the headless application one.</summary>
     private static IDisposable Lifetime(Window main)
     {
@@ -87,13 +82,13 @@ public class Issue48Tests
 
         // 工具 > 工程合并: source and ancestor picked, 3路合并, 合并.
         new MenuViewModel().ProjectMergeCommand.Execute().Subscribe();
-        await Until(() => opened.Any(w => w.DataContext is ProjectMergeViewModel));
+        await SimMenusIssueTests.Until(() => opened.Any(w => w.DataContext is ProjectMergeViewModel));
         var dialog = opened.Last(w => w.DataContext is ProjectMergeViewModel);
         dialog.FindControl<TextBox>("txt_Source")!.Text = source;
         dialog.FindControl<TextBox>("txt_Ancestor")!.Text = ancestor;
         Assert.True(dialog.FindControl<RadioButton>("rb_ThreeWay")!.IsChecked);
         dialog.GetVisualDescendants().OfType<Button>().Single(b => (b.Content as string) == "合并").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        await Until(() => opened.Any(w => w.DataContext is ProjectMergeViewerViewModel));
+        await SimMenusIssueTests.Until(() => opened.Any(w => w.DataContext is ProjectMergeViewerViewModel));
         var viewer = (ProjectMergeViewerViewModel)opened.Last(w => w.DataContext is ProjectMergeViewerViewModel).DataContext!;
         var tree = viewer.UcProjectMergeViewModel.ProjectMergeTreeViewModel;
 

@@ -178,7 +178,7 @@ public class ReqifExcelTests
     }
 
     /// <summary>The file picker of the test: it returns the given path.</summary>
-    private class PickedFile(string path) : IFileOperateService
+    internal class PickedFile(string path) : IFileOperateService
     {
         public Task<string> SaveFileAsync(string defaultFileName, string filter) => Task.FromResult(path);
         public Task<string> OpenFileAsync(string title, string filter) => Task.FromResult(path);

@@ -37,7 +37,7 @@ namespace GARVELIO.MelveRel.App.Tests;
 /// </summary>
 public class SimMenusIssueTests
 {
-    private static MainViewModel Main()
+    internal static MainViewModel Main()
     {
         var main = new MainViewModel
         {
@@ -64,7 +64,7 @@ public class SimMenusIssueTests
         return area;
     }
 
-    private static async Task Until(Func<bool> done)
+    internal static async Task Until(Func<bool> done)
     {
         for (var i = 0; i < 100 && !done(); i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
     }
