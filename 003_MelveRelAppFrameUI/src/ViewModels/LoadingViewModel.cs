@@ -255,7 +255,10 @@ namespace MelveRel.AppFrame.UI.ViewModels
                 {
                     directoryPath = Path.Combine(Configuration.AppSettings["localConfiguratorPath"], ToLocalPath(SydevikEnvironment.VersionKind));
                 }
-                directoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), ToLocalPath(SydevikEnvironment.VersionKind));
+                else
+                {
+                    directoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), ToLocalPath(SydevikEnvironment.VersionKind));
+                }
                 // 判断当前用户有无本程序保存配置信息的路径
                 if (!Directory.Exists(directoryPath))
                 {
