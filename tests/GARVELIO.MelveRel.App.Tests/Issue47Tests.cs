@@ -117,6 +117,21 @@ public class Issue47Tests
     }
 
     [AvaloniaFact]
+    public async Task Undoing_a_stereotype_that_changes_the_kind_keeps_the_stereotype_applied_before()
+    {
+        var root = await Start();
+        var package = Create(root, "包");
+        var work = SingleApp.Instance().CurrentWork;
+
+        Execute(MenuOf(package, "构造型"), "Specification");
+        Execute(MenuOf(package, "构造型"), "ORMRequirementDocument");
+        Assert.NotEqual("c.Package", package.SchemaId);
+        WholeCommandService.Instance().Undo();
+        Assert.Equal("c.Package", package.SchemaId);
+        Assert.True(work.IsApplyStereotypes(package, "reqif.Specification"));
+    }
+
+    [AvaloniaFact]
     public async Task A_requirement_made_by_new_element_gets_the_default_text_of_the_project_options()
     {
         var root = await Start();

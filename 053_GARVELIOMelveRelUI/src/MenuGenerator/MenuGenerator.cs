@@ -7,6 +7,7 @@ using ReactiveUI;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
+using GARVELIO.MelveRel.Command.BusinessDataCommand;
 using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataAccess;
@@ -184,10 +185,12 @@ public class MenuGenerator
                 {
                     if (applied) return;
                     WholeCommandService.Instance().BeginTransactionCommandSet("应用构造型" + stereotype.Value);
-                    // 与其它属性编辑一样发出属性改变，撤销/恢复由此记录。
+                    // 与其它属性编辑一样发出属性改变，撤销/恢复由此记录；它也还原种类，故种类的改变不另记。
                     work.TryGetDataProperty(data, "Applied Stereotype", out var property);
                     var oldValue = property?.Value;
+                    BusinessCommandService.Instance().IsTriggerCommand = false;
                     work.TryAttachExtraStereotypes(data, stereotype.Key);
+                    BusinessCommandService.Instance().IsTriggerCommand = true;
                     if (property != null && property.Value != oldValue)
                         SingleApp.RefreshPropertyDataAction?.Invoke(data, property, oldValue);
                     WholeCommandService.Instance().EndTransactionCommandSet();
