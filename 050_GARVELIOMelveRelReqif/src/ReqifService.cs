@@ -350,6 +350,11 @@ namespace GARVELIO.MelveRel.Reqif
                                         model.TargetId = t.TargetId;
                                         model.SourceId = t.SourceId;
                                     }
+                                    else
+                                    {
+                                        // 图等其它元素既非需求也非关系，不写入
+                                        continue;
+                                    }
 
                                     reqrements.Add(model);
                                 }

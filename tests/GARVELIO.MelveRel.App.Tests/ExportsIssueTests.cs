@@ -183,6 +183,8 @@ public class ExportsIssueTests
             await Task.Delay(20);
         }
         FileOperationService.Instance().UnLockFile(DataStorageService.Instance().ModzipPath);
+        // The package's diagram is no relation: every relation written has both ends.
+        Assert.All(System.Xml.Linq.XDocument.Load(file).Descendants().Where(e => e.Name.LocalName == "SPEC-OBJECT-REF"), e => Assert.NotEmpty(e.Value));
 
         // 导入 > ReqIF into another project.
         await NewProject("整星");
