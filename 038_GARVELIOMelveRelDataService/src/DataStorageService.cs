@@ -111,7 +111,7 @@ public class DataStorageService
             projectInstance.ProjectService.TemplateKind = tempateKind;
             this.modzipPath = Path.Combine(path, name + Global.Suffix);
             this.projectInstance.ProjectService.FilePath = this.modzipPath;
-            string prjPath = Path.Combine(new string[] { this.PrjPath + "~" + name });
+            string prjPath = Path.Combine(this.PrjPath, "~" + name);
             if (Directory.Exists(prjPath))
             {
                 DirectoryInfo dInfo = new DirectoryInfo(prjPath);

@@ -296,6 +296,8 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             // The template is imported with new ids into the project that was just created.
             ProjectMergeService.Instance().ImportProjectWithNewIds(templatefullPath,
                         DataStorageService.Instance().ProjectInstance.ProjectService.Key, true, false);
+            // The merged template is written to the project file, as CreateNewProject wrote the empty project.
+            DataStorageService.Instance().SaveProjectData();
 
             global::MelveRel.AppFrame.UI.ViewModels.ProgressService.Instance().Close();
         }
