@@ -280,7 +280,6 @@ namespace GARVELIO.MelveRel.CommonClass
         Form,//表单
         Flow,//流程
         Situation,//情景
-        Grid,//表格
         Usecase,//用例
         Match,//匹配
         呈现,//呈现
@@ -302,6 +301,7 @@ namespace GARVELIO.MelveRel.CommonClass
         关系 = Relation,
         Folder = Package,
         Map = Diagram,
+        Grid = Diagram,//视图 (UAF_GRID)
         DiagramMap = Diagram,
         图表 = Diagram,
         图集 = MapSet,

@@ -35,7 +35,7 @@ namespace GARVELIO.MelveRel.App.Tests;
 /// </summary>
 public class DiagramKindsTests
 {
-    private const string Bdd = "8ae70f22-58f5-41b8-baa8-f21e09c39781";
+    internal const string Bdd = "8ae70f22-58f5-41b8-baa8-f21e09c39781";
 
     /// <summary>The view model that the main view opens for a data item (MainViewModel.FormTypeOf), given the item.</summary>
     private static T Opened<T>(DataItem data) where T : BaseChildViewModel, new()

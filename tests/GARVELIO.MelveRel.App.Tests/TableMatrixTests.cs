@@ -26,7 +26,7 @@ namespace GARVELIO.MelveRel.App.Tests;
 public class TableMatrixTests
 {
     private const string RequirementTable = "fbdd02bf-f672-4592-a8a5-d96039b04a29";
-    private const string DependencyMatrix = "4770ebcd-12a9-47b0-9ad2-edd9ae693d2d";
+    internal const string DependencyMatrix = "4770ebcd-12a9-47b0-9ad2-edd9ae693d2d";
     private const string RelationMap = "7d4f08ae-7d6f-4698-bb22-5e25139e241b";
     private const string Gantt = "1f0c8e52-3b7a-4c55-9d0e-6a2f4b8c7d31";
 

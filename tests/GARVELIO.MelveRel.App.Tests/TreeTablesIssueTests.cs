@@ -36,15 +36,15 @@ namespace GARVELIO.MelveRel.App.Tests;
 /// </summary>
 public class TreeTablesIssueTests
 {
-    private const string RequirementTable = "fbdd02bf-f672-4592-a8a5-d96039b04a29";
-    private const string RelationMap = "7d4f08ae-7d6f-4698-bb22-5e25139e241b";
-    private const string Gantt = "1f0c8e52-3b7a-4c55-9d0e-6a2f4b8c7d31";
+    internal const string RequirementTable = "fbdd02bf-f672-4592-a8a5-d96039b04a29";
+    internal const string RelationMap = "7d4f08ae-7d6f-4698-bb22-5e25139e241b";
+    internal const string Gantt = "1f0c8e52-3b7a-4c55-9d0e-6a2f4b8c7d31";
 
-    private static MainWindow window = null!;
+    internal static MainWindow window = null!;
     private static CentralTreeViewModel Tree = null!;
 
     /// <summary>The loading steps after the licence check, the main window over the desktop lifetime, a new SysML project.</summary>
-    private static async Task<DataItem> Start()
+    internal static async Task<DataItem> Start()
     {
         var home = Path.Combine(Path.GetTempPath(), "App.Tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(home, "Documents"));
@@ -90,7 +90,7 @@ public class TreeTablesIssueTests
         Tree.CreateMenuForSingleNode(Node(data.Id))!.Items.OfType<MenuItem>().Single(m => (string?)m.Header == header);
 
     /// <summary>Right-click the owner's node, 新建元素 > group > caption; the new element.</summary>
-    private static DataItem Create(DataItem owner, string caption)
+    internal static DataItem Create(DataItem owner, string caption)
     {
         var before = SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(owner.Id, out List<DataItem>? old) ? old!.Select(d => d.Id).ToHashSet() : new HashSet<string>();
         MenuOf(owner, "新建元素").Items.OfType<MenuItem>().SelectMany(g => g.Items.OfType<MenuItem>()).First(m => (string)m.Header! == caption).Command!.Execute(null);
@@ -103,7 +103,7 @@ public class TreeTablesIssueTests
         DataCreationService.GetService<IRelationalDataCreation>(kind).CreateNew(owner.Id, source.Id, target.Id);
 
     /// <summary>The kind picked in 新建视图 (CreateDiagramViewModel), made by its creator as the dialog does.</summary>
-    private static DataItem NewView(DataItem owner, string kindId)
+    internal static DataItem NewView(DataItem owner, string kindId)
     {
         var offered = new CreateDiagramViewModel { MainData = owner }.FilterGroups.SelectMany(g => g.ToolBarButtons ?? new List<ToolBarButton>());
         Assert.Contains(offered, b => b.Id == kindId);
@@ -122,7 +122,7 @@ public class TreeTablesIssueTests
     }
 
     /// <summary>A left click on the node, as the user selects it.</summary>
-    private static void Click(string dataId)
+    internal static void Click(string dataId)
     {
         Dispatcher.UIThread.RunJobs();
         window.UpdateLayout();

@@ -418,6 +418,7 @@ namespace GARVELIO.MelveRel.App.ViewModels
         {
             if (data == null) return;
             var form = TabContainer?.FindBaseChildForm(data.Id);
+            if (form is global::MelveRel.AppFrame.UI.ViewModels.BaseChildViewModel view) view.Caption = data.Value;
             if (form != null) TabContainer.UpdateFormText(form);
         }
 

@@ -999,6 +999,10 @@ namespace GARVELIO.MelveRel.Tree.Views
                             return;
 
                         case EnumDataType.Grid:
+                        case EnumDataType.Table:
+                        case EnumDataType.Matrix:
+                        case EnumDataType.RelationMap:
+                        case EnumDataType.Gantt:
                         case EnumDataType.Usecase:
                         case EnumDataType.Match:
                         case EnumDataType.呈现:
