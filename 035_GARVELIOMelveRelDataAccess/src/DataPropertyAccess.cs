@@ -405,6 +405,9 @@ namespace GARVELIO.MelveRel.DataAccess
             switch (schemaControl.Specification)
             {
                 case "FindAll":
+                // A relation's end row shows its end; its picker offers every element of the row's type.
+                case "FindRelationSource":
+                case "FindRelationTarget":
                     return FindAll(dataItem, schemaControl.DataSourceType);
                 case "FindStereotype":
                     return FindStereotype(dataItem, schemaControl.DataSourceType);

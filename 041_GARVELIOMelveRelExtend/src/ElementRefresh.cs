@@ -314,7 +314,7 @@ namespace GARVELIO.MelveRel.Extend
         Items = 1048703,
         KnobPosition = 1048704,
         Laels = 1048705,
-        Lead_end_change = 1048706,
+        Lead_end_change = Line_ChangeTarget, // the line's target end moves to the element given
         LegendItem_Text = 1048707,
         LifeLineDisplay = 1048708,
         LifeLinePrintTitle = 1048709,
@@ -332,7 +332,7 @@ namespace GARVELIO.MelveRel.Extend
         Ownerreference = 1048720,
         PinAndAction = 1048721,
         PrependPort = 1048722,
-        PreviousElementModify = 1048723,
+        PreviousElementModify = Line_ChangeSource, // the line's source end moves to the element given
         PropertyTypeCompartment = 1048724,
         Rake = 1048725,
         ReferenceDataId = 1048726,
