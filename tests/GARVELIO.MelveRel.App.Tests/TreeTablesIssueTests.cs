@@ -44,7 +44,7 @@ public class TreeTablesIssueTests
     private static CentralTreeViewModel Tree = null!;
 
     /// <summary>The loading steps after the licence check, the main window over the desktop lifetime, a new SysML project.</summary>
-    private static async Task<DataItem> Start()
+    internal static async Task<DataItem> Start()
     {
         var home = Path.Combine(Path.GetTempPath(), "App.Tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(home, "Documents"));

@@ -1574,8 +1574,15 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
                             FileOperationService.DeleteDirectory(localPath);
                         }
 
-                        //将工程当做未保存的项目
-                        GlobalInterfaceController.Instance().MainViewOperate.SetProjectStatus(ProjectStatus.NOTSAVE);
+                        //勾选自动保存时如 文件 > 保存 保存为工程文件，否则将工程当做未保存的项目
+                        if (isSaveQualera)
+                        {
+                            SaveProject();
+                        }
+                        else
+                        {
+                            GlobalInterfaceController.Instance().MainViewOperate.SetProjectStatus(ProjectStatus.NOTSAVE);
+                        }
                     }
                     else
                     {
