@@ -8,9 +8,10 @@ namespace GARVELIO.MelveRel.DataService;
 public partial class FileOperationService
 {
     /// <summary>
-    /// 解压 MagicDraw 工程（.mdzip）到 "TempData\~name"，供导入读取；moduleName 为其中的模型文件（.model，
+    /// 解压 MagicDraw 工程（.mdzip）到 "TempData\~name.mdzip"，供导入读取；moduleName 为其中的模型文件（.model，
     /// 没有则 .mdxml）名，没有模型文件时返回 false。The current project's working folder is left alone: the
-    /// import creates its own project. isSaveProject is the import dialog's choice and does not change the unpacking.
+    /// import creates its own project, whose working folder is "TempData\~name", so the import can remove this one.
+    /// isSaveProject is the import dialog's choice and does not change the unpacking.
     /// </summary>
     public bool TryDecompressMdzip(string path, out string unzipPath, out string moduleName, bool isSaveProject)
     {
@@ -22,7 +23,7 @@ public partial class FileOperationService
             {
                 return false;
             }
-            string target = Path.Combine(tempRoot, "~" + Path.GetFileNameWithoutExtension(path));
+            string target = Path.Combine(tempRoot, "~" + Path.GetFileName(path));
             if (Directory.Exists(target))
             {
                 DeleteDirectory(target);
