@@ -257,17 +257,26 @@ public class TreeTablesIssueTests
         var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(50) };
         timer.Tick += (_, _) =>
         {
-            if (window.OwnedWindows.OfType<GARVELIO.MelveRel.PubControl.GanttChartCreateWizardView>().FirstOrDefault() is { } wizard)
+            // Once the wizard's picker lists both requirements (later on a busy machine); the wizard is closed
+            // whatever happens, so a failure fails the test instead of leaving the dialog open.
+            if (window.OwnedWindows.OfType<GARVELIO.MelveRel.PubControl.GanttChartCreateWizardView>().FirstOrDefault() is { } wizard
+                && wizard.ViewModel?.UcSelectPhasesView?.DataContext is GARVELIO.MelveRel.PubControl.ViewModels.MultiSelectionViewModel picker
+                && requirements.All(r => Flatten(picker.SingleSelectionVM.TreeDataSource ?? []).Any(n => n.DataId == r.Id)))
             {
                 timer.Stop();
-                var picker = (GARVELIO.MelveRel.PubControl.ViewModels.MultiSelectionViewModel)wizard.ViewModel!.UcSelectPhasesView.DataContext!;
-                foreach (var requirement in requirements)
+                try
                 {
-                    picker.SingleSelectionVM.SelectedEntity = Flatten(picker.SingleSelectionVM.TreeDataSource).First(n => n.DataId == requirement.Id);
-                    picker.AddCommand.Execute().Subscribe();
+                    foreach (var requirement in requirements)
+                    {
+                        picker.SingleSelectionVM.SelectedEntity = Flatten(picker.SingleSelectionVM.TreeDataSource).First(n => n.DataId == requirement.Id);
+                        picker.AddCommand.Execute().Subscribe();
+                    }
+                    Assert.True(wizard.ViewModel!.BtnFinishSaveData());
                 }
-                Assert.True(wizard.ViewModel!.BtnFinishSaveData());
-                wizard.Close(Ursa.Controls.DialogResult.OK);
+                finally
+                {
+                    wizard.Close(Ursa.Controls.DialogResult.OK);
+                }
             }
         };
         timer.Start();
