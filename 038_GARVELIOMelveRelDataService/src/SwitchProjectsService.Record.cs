@@ -30,7 +30,8 @@ public partial class SwitchProjectsService
     }
 
     /// <summary>
-    /// 另一个打开的工程成为当前工程（由调用方 ChangeProject 载入）；没有则返回 false
+    /// 另一个打开的工程成为当前工程（由调用方 ChangeProject 载入）；没有则返回 false。A current project still
+    /// listed (the save prompt asks before closing it) stays current, so that closing it drops its own entry.
     /// </summary>
     public bool FindNextProject()
     {
@@ -39,7 +40,10 @@ public partial class SwitchProjectsService
         {
             return false;
         }
-        ProjectKey = next;
+        if (!DictionaryProjects.ContainsKey(ProjectKey))
+        {
+            ProjectKey = next;
+        }
         return true;
     }
 }
