@@ -135,15 +135,10 @@ public class Issue48Tests
     [AvaloniaFact]
     public async Task The_file_exported_to_reqmanager_holds_the_requirements_and_their_relation_with_both_ends()
     {
-        int port = StandIns.FreePort();
-        string url = $"http://127.0.0.1:{port}";
-        string folder = StandIns.Copy("ReqManager");
-        File.Delete(Path.Combine(folder, "reqmanager.json"));
-        using var server = StandIns.StartServer(Path.Combine(folder, "MelveRel.ReqManager"), port, url);
+        using var server = StandIns.StartReqManager(out string url);
         try
         {
             var root = await ValidationRunTests.LoadStudioWithNewProject("Orm");
-            Directory.CreateDirectory(Path.Combine(Global.LocalConfigPath, "TempData"));
             ProductTreeServiceProxyer.RemoveSubscriber("Central");
             ProductTreeServiceProxyer.RemoveSubscriber("Diagram");
             var window = new GARVELIO.MelveRel.App.Views.MainWindow { Width = 1400, Height = 900 };

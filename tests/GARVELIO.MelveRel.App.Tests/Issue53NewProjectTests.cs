@@ -32,11 +32,7 @@ public class Issue53NewProjectTests
     [AvaloniaFact]
     public async Task A_project_from_new_imports_a_reqmanager_documents_three_requirements()
     {
-        int port = StandIns.FreePort();
-        string url = $"http://127.0.0.1:{port}";
-        string folder = StandIns.Copy("ReqManager");
-        File.Delete(Path.Combine(folder, "reqmanager.json"));
-        using var server = StandIns.StartServer(Path.Combine(folder, "MelveRel.ReqManager"), port, url);
+        using var server = StandIns.StartReqManager(out string url);
         var dir = Directory.CreateTempSubdirectory("issue53-").FullName;
         try
         {

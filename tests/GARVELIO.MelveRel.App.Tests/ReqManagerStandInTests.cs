@@ -34,12 +34,7 @@ public class ReqManagerStandInTests : IDisposable
 
     public ReqManagerStandInTests()
     {
-        int port = StandIns.FreePort();
-        url = $"http://127.0.0.1:{port}";
-        string folder = StandIns.Copy("ReqManager");
-        // A new store: the one of the build output, if it has been run there, is left behind.
-        File.Delete(Path.Combine(folder, "reqmanager.json"));
-        server = StandIns.StartServer(Path.Combine(folder, "MelveRel.ReqManager"), port, url);
+        server = StandIns.StartReqManager(out url);
         ORMProxy.Instance().token = null;
     }
 
@@ -59,7 +54,6 @@ public class ReqManagerStandInTests : IDisposable
         string folder = Directory.CreateTempSubdirectory("orm-project-").FullName;
         Assert.True(DataStorageService.Instance().CreateNewProject(name, folder, ProjectPerspective.SysML));
         archives.Add(Path.Combine(folder, name + Global.Suffix));
-        Directory.CreateDirectory(Path.Combine(Global.LocalConfigPath, "TempData"));
         return SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Key;
     }
 

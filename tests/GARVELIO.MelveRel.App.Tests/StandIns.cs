@@ -34,6 +34,17 @@ internal static class StandIns
         return port;
     }
 
+    /// <summary>stubs/ReqManager with a new store, started on a free port of this machine; url is its address.</summary>
+    public static Process StartReqManager(out string url)
+    {
+        int port = FreePort();
+        url = $"http://127.0.0.1:{port}";
+        string folder = Copy("ReqManager");
+        // A new store: the one of the build output, if it has been run there, is left behind.
+        File.Delete(Path.Combine(folder, "reqmanager.json"));
+        return StartServer(Path.Combine(folder, "MelveRel.ReqManager"), port, url);
+    }
+
     /// <summary>Starts a server stand-in's program with its arguments and waits until the port answers.</summary>
     public static Process StartServer(string program, int port, params string[] arguments)
     {
