@@ -10,7 +10,7 @@ namespace GARVELIO.MelveRel.DataService;
 public partial class SwitchProjectsService
 {
     /// <summary>
-    /// 记录当前工程的树数据（模型树、图表树、结构树），切换回来时 SwitchProjectLoadTreeData 按它重建树
+    /// 记录当前工程的树数据（模型树、图表树、结构树）的副本（载入另一工程的树会清空树自己的列表），切换回来时 SwitchProjectLoadTreeData 按它重建树
     /// </summary>
     public void RecordProject()
     {
@@ -21,11 +21,11 @@ public partial class SwitchProjectsService
         }
         var tree = ProductTreeServiceProxyer.Instance();
         entity.FullTreeDataSource = tree.GetTreeListDataSource("Central") ?? new List<MTreeNodeEntity>();
-        entity.AllDataSource = tree.GetTreeListAllDataSource("Central") ?? new List<MTreeNodeEntity>();
+        entity.AllDataSource = tree.GetTreeListAllDataSource("Central")?.ToList() ?? new List<MTreeNodeEntity>();
         entity.DiagramTreeDataSource = tree.GetTreeListDataSource("Diagram") ?? new List<MTreeNodeEntity>();
-        entity.DiagramAllTreeDataSource = tree.GetTreeListAllDataSource("Diagram") ?? new List<MTreeNodeEntity>();
+        entity.DiagramAllTreeDataSource = tree.GetTreeListAllDataSource("Diagram")?.ToList() ?? new List<MTreeNodeEntity>();
         entity.StructureTreeDataSource = tree.GetTreeListDataSource("Structure") ?? new List<MTreeNodeEntity>();
-        entity.StructureAllTreeDataSource = tree.GetTreeListAllDataSource("Structure") ?? new List<MTreeNodeEntity>();
+        entity.StructureAllTreeDataSource = tree.GetTreeListAllDataSource("Structure")?.ToList() ?? new List<MTreeNodeEntity>();
         entity.ProjectInstance = DataStorageService.Instance().ProjectInstance ?? entity.ProjectInstance;
     }
 

@@ -774,6 +774,8 @@ namespace GARVELIO.MelveRel.Reqif
                     {
                         ProductTreeServiceProxyer.Instance().AddTreeNode(newData);
                     }
+                    // What the file brought (导入 > ReqIF, 导入 > ReqManager) marks the project changed.
+                    GlobalInterfaceController.Instance().MainViewOperate?.SetProjectStatus(ProjectStatus.Changed);
 
                     ProgressService.Instance().Close();
                 }

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using GARVELIO.MelveRel.Command.BusinessDataCommand;
+using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
+using MelveRel.AppFrame.Interface;
 
 namespace GARVELIO.MelveRel.Command.WholeCommand
 {
@@ -149,6 +151,7 @@ namespace GARVELIO.MelveRel.Command.WholeCommand
                 // The position moves only after Revert returns, so an exception leaves the stack
                 // position unchanged.
                 currentPosition--;
+                GlobalInterfaceController.Instance().MainViewOperate?.SetProjectStatus(ProjectStatus.Changed);
             }
         }
 
@@ -182,6 +185,7 @@ namespace GARVELIO.MelveRel.Command.WholeCommand
             {
                 ((BusinessCommand)command).Execute();
                 currentPosition++;
+                GlobalInterfaceController.Instance().MainViewOperate?.SetProjectStatus(ProjectStatus.Changed);
             }
         }
 
@@ -239,6 +243,8 @@ namespace GARVELIO.MelveRel.Command.WholeCommand
                 WholeCommandService.Instance().MapCommands = new List<global::MelveRel.DiagramMap.Core.Interface.ICommand>();
                 BusinessCommandService.Instance().IsSubscribeCommand = false;
                 WholeCommandService.Instance().ResetUndoRedoToolTip();
+                // Every recorded edit marks the project changed (the title's *, the save prompt on close, the backup).
+                GlobalInterfaceController.Instance().MainViewOperate?.SetProjectStatus(ProjectStatus.Changed);
             }
         }
 

@@ -132,6 +132,7 @@ namespace GARVELIO.MelveRel.Doors.ViewModels
             {
                 ProductTreeServiceProxyer.Instance().AddTreeNode(item);
             }
+            GlobalInterfaceController.Instance().MainViewOperate?.SetProjectStatus(ProjectStatus.Changed);
             return true;
         }
 

@@ -35,7 +35,12 @@ public class ProjectMergeService
         {
             return null;
         }
-        ProjectInstance source = DataStorageService.Instance().ExtractOnlyProjectInstance(filePath);
+        // The import reads its own copy of the file: for the file of an open project ExtractOnlyProjectInstance
+        // hands back that project's own instance (which the import renews and moves) and unpacks into its folder.
+        string copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + Path.GetExtension(filePath));
+        File.Copy(filePath, copy);
+        ProjectInstance source = DataStorageService.Instance().ExtractOnlyProjectInstance(copy);
+        File.Delete(copy);
         if (source?.ProjectService == null)
         {
             Log.Warning("导入工程失败：{Path}", filePath);
