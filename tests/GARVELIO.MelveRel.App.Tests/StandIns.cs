@@ -45,6 +45,14 @@ internal static class StandIns
         return StartServer(Path.Combine(folder, "MelveRel.ReqManager"), port, url);
     }
 
+    /// <summary>stubs/DesignReport started on a free port of this machine; url is its address.</summary>
+    public static Process StartDesignReport(out string url)
+    {
+        int port = FreePort();
+        url = $"http://127.0.0.1:{port}";
+        return StartServer(Path.Combine(Copy("DesignReport"), "MelveRel.DesignReport"), port, url);
+    }
+
     /// <summary>Starts a server stand-in's program with its arguments and waits until the port answers.</summary>
     public static Process StartServer(string program, int port, params string[] arguments)
     {
