@@ -4,8 +4,7 @@ namespace GARVELIO.MelveRel.DataService
 {
     /// <summary>
     /// 按模型自动生成图的设置：要生成的图类型，以及不向下递归生成的包（文档API导入时给出）。
-    /// (Only the settings that the menu writes; the generation itself, MainViewOperate.AutoCreateDiagramView,
-    /// is not in this build.)
+    /// (The settings that the menu writes; MainViewOperate.AutoCreateDiagramView makes the diagrams.)
     /// </summary>
     public class AutoCreateDiagramByModel
     {

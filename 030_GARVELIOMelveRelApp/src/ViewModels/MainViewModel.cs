@@ -25,10 +25,12 @@ using GARVELIO.MelveRel.App.InterfaceImpl;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.DataInteraction.ImportXmi;
+using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Doors;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
+using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Matlab;
 using GARVELIO.MelveRel.OpenModelica;
 using GARVELIO.MelveRel.ORM;
@@ -634,9 +636,73 @@ namespace GARVELIO.MelveRel.App.ViewModels
             Log.Warning("GenerateAutoModelView: not in this build");
         }
 
+        /// <summary>
+        /// 自动生成视图 of a package: for each kind of AutoCreateDiagramByModel.AutoCreateDiagramTypes, the package's
+        /// elements that the kind's toolbox draws make an AutoCreateDiagramEntity (an 活动图 per activity, a 状态机图
+        /// per state machine it owns); each entity with nodes becomes a new diagram of the kind under its owner, opened
+        /// and showing its nodes with the lines among them. An entity without nodes makes no diagram.
+        /// </summary>
         public void AutoCreateDiagramView(DataItem data)
         {
-            Log.Warning("AutoCreateDiagramView: not in this build");
+            if (data == null) return;
+            foreach (var entity in AutoCreateDiagramByModel.Instance().AutoCreateDiagramTypes.SelectMany(o => AutoCreateDiagramEntities(data, o)))
+            {
+                if (entity.ModelDatas.Count == 0) continue;
+                var diagram = DataCreationService.GetService<IDiagramingDataCreation>(entity.EntitySchemaId).CreateNew(entity.DiagramOwnerId, "");
+                if (diagram == null) continue;
+                OpenForm(diagram);
+                FindCanvasFormBy(diagram.Id)?.DisplayElements(entity.ModelDatas, entity.LineModelDatas, true);
+            }
+        }
+
+        private static readonly Dictionary<SysMlDiagramType, string> AutoCreateDiagramKinds = new()
+        {
+            [SysMlDiagramType.需求图] = SysMLDiagramingConst.RequirementDiagram,
+            [SysMlDiagramType.用例图] = SysMLDiagramingConst.SysMLUseCaseDiagram,
+            [SysMlDiagramType.活动图] = SysMLDiagramingConst.SysMLActivityDiagram,
+            [SysMlDiagramType.状态机图] = SysMLDiagramingConst.SysMLStateMachineDiagram,
+        };
+
+        /// <summary>
+        /// The entities of a kind for a package: 需求图, its requirements and the elements that satisfy, derive, verify,
+        /// refine or trace them, with those relations; 用例图, its actors and use cases with the associations, includes
+        /// and extends among them; 活动图, per activity its nodes and flows; 状态机图, per state machine the states of its
+        /// regions and their transitions.
+        /// </summary>
+        private static List<AutoCreateDiagramEntity> AutoCreateDiagramEntities(DataItem package, SysMlDiagramType type)
+        {
+            var work = SingleApp.Instance().CurrentWork;
+            bool Of(DataItem item, string[] kinds) => kinds.Any(k => item.SchemaId.IsGeneralizationFrom(k.ToSchemaId()));
+            List<DataItem> Owned(IEnumerable<DataItem> owners, params string[] kinds) => owners
+                .SelectMany(o => work.TryGetChildDataItemsByOwner(o.Id, out List<DataItem> children) ? children : new List<DataItem>())
+                .Where(o => Of(o, kinds)).ToList();
+            AutoCreateDiagramEntity Entity(DataItem owner, List<DataItem> nodes, List<DataItem> lines) => new AutoCreateDiagramEntity
+            {
+                DiagramType = type, EntitySchemaId = AutoCreateDiagramKinds[type], DiagramOwnerId = owner.Id, ModelDatas = nodes, LineModelDatas = lines,
+            };
+            switch (type)
+            {
+                case SysMlDiagramType.需求图:
+                    var requirements = Owned(new[] { package }, "Requirement");
+                    var tracing = requirements.SelectMany(o => work.TryGetDataItemByTarget(o.Id, out var incoming) ? incoming : new List<DataItem>())
+                        .Where(o => Of(o, new[] { "Satisfy", "DeriveReqt", "Verify", "Refine", "Trace" })).Distinct().ToList();
+                    var sources = tracing.Select(o => work.TryGetDataItem(o.SourceId, out DataItem source) ? source : null)
+                        .Where(o => o != null && !requirements.Any(r => r.Id == o.Id)).GroupBy(o => o.Id).Select(g => g.First());
+                    return new List<AutoCreateDiagramEntity> { Entity(package, requirements.Concat(sources).ToList(), tracing) };
+                case SysMlDiagramType.用例图:
+                    var useCases = Owned(new[] { package }, "Actor", "UseCase");
+                    var links = useCases.SelectMany(o => work.TryGetDataItemBySource(o.Id, out var outgoing) ? outgoing : new List<DataItem>())
+                        .Where(o => Of(o, new[] { "Association", "Include", "Extend" }) && useCases.Any(u => u.Id == o.TargetId)).Distinct().ToList();
+                    return new List<AutoCreateDiagramEntity> { Entity(package, useCases, links) };
+                case SysMlDiagramType.活动图:
+                    return Owned(new[] { package }, "Activity").Select(o => Entity(o, Owned(new[] { o }, "ActivityNode"), Owned(new[] { o }, "ActivityEdge"))).ToList();
+                default:
+                    return Owned(new[] { package }, "StateMachine").Select(o =>
+                    {
+                        var regions = Owned(new[] { o }, "Region");
+                        return Entity(o, Owned(regions, "Vertex"), Owned(regions, "Transition"));
+                    }).ToList();
+            }
         }
         #endregion
 
