@@ -21,7 +21,7 @@ public static class ReportModel
 {
     /// <summary>
     /// The document's headings nested by level, each holding the body paragraphs that follow it; the root (level 0)
-    /// holds the paragraphs before the first heading and the top headings. Empty paragraphs are left out.
+    /// holds the paragraphs before the first heading and the top headings. Empty paragraphs (and those in tables) are left out.
     /// </summary>
     public static Section Read(Stream docx)
     {
@@ -33,7 +33,7 @@ public static class ReportModel
         var root = new Section();
         var open = new Stack<Section>();
         open.Push(root);
-        foreach (var paragraph in body.Descendants<Paragraph>())
+        foreach (var paragraph in body.Elements<Paragraph>())
         {
             string text = string.Concat(paragraph.Descendants<Text>().Select(o => o.Text)).Trim();
             if (text.Length == 0) continue;

@@ -107,8 +107,9 @@ public class Issue59AutoDiagramTests
 
     /// <summary>
     /// AutoCreateDiagramView on a package holding an actor and a use case with an association, an activity (initial
-    /// node, action, final node, two flows) and a state machine (two states, a transition): a 用例图 under the package,
-    /// an 活动图 under the activity and a 状态机图 under the state machine, opened with those shapes and lines; no 需求图.
+    /// node, action, final node, two flows), a state machine (two states, a transition) and a requirement that a block
+    /// of another package satisfies: a 用例图 and a 需求图 under the package, an 活动图 under the activity and a 状态机图
+    /// under the state machine, opened with those shapes and lines.
     /// </summary>
     [AvaloniaFact]
     public async Task A_packages_use_cases_activity_and_state_machine_get_their_diagrams_with_their_shapes_and_lines()
@@ -132,6 +133,9 @@ public class Issue59AutoDiagramTests
         var idle = ValidationRunTests.Create("State", region.Id);
         var busy = ValidationRunTests.Create("State", region.Id);
         Relation("Transition").CreateNew(region.Id, idle.Id, busy.Id);
+        var requirement = ValidationRunTests.Create("Requirement", package.Id);
+        var block = ValidationRunTests.Create("Block", work.ProjectMode.Key);
+        Relation("Satisfy").CreateNew(work.ProjectMode.Key, block.Id, requirement.Id);
 
         AutoCreateDiagramByModel.Instance().AutoCreateDiagramTypes = [SysMlDiagramType.需求图, SysMlDiagramType.用例图, SysMlDiagramType.活动图, SysMlDiagramType.状态机图];
         GlobalInterfaceController.Instance().MainViewOperate.AutoCreateDiagramView(package);
@@ -139,14 +143,15 @@ public class Issue59AutoDiagramTests
 
         (string Shape, int Count)[] Drawn(DataItem owner, string kind)
         {
-            var diagram = Assert.Single(Diagrams(owner.Id));
-            Assert.Equal(kind, diagram.SchemaId);
+            var diagram = Assert.Single(Diagrams(owner.Id), o => o.SchemaId == kind);
             // The shapes' own parts (their labels) have no kind.
             return Shown(diagram).Where(e => e.TypeID != "").GroupBy(e => e is ILine ? "line" : e.TypeID).Select(g => (g.Key, g.Count())).Order().ToArray();
         }
         Assert.Equal(new[] { ("Actor", 1), ("UseCase", 1), ("line", 1) }.Order(), Drawn(package, SysMLDiagramingConst.SysMLUseCaseDiagram));
         Assert.Equal(new[] { ("ActivityFinalNode", 1), ("InitialNode", 1), ("OpaqueAction", 1), ("line", 2) }.Order(), Drawn(activity, SysMLDiagramingConst.SysMLActivityDiagram));
         Assert.Equal(new[] { ("State", 2), ("line", 1) }.Order(), Drawn(machine, SysMLDiagramingConst.SysMLStateMachineDiagram));
+        Assert.Equal(new[] { ("Block", 1), ("Requirement", 1), ("line", 1) }.Order(), Drawn(package, SysMLDiagramingConst.RequirementDiagram));
+        Assert.Equal(2, Diagrams(package.Id).Count);
         FileOperationService.Instance().UnLockFile(DataStorageService.Instance().ModzipPath);
     }
 }
