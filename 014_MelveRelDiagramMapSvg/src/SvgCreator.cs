@@ -182,14 +182,15 @@ namespace MelveRel.DiagramMap.Svg {
                 var id = elemNode.GetAttribute("id");
                 var mapElemType = elemNode.GetAttribute("mapType");
                 var baseTypeID = elemNode.GetAttribute("baseTypeID");
+                // mapType as the diagrams write it (013 MapType): 1 shape, 2 line, 5 free text.
                 switch (mapElemType) {
-                    case "0":
+                    case "1":
                         this.MatchShapeSvg(elems, elemNode, id, baseTypeID);
                         break;
-                    case "1":
+                    case "2":
                         this.MatchLineSvgElem(lines, elemNode, id, baseTypeID);
                         break;
-                    case "2":
+                    case "5":
                         this.MathTextSvgElem(texts, elemNode, id, baseTypeID);
                         break;
                 }

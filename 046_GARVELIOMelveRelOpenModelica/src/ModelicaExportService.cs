@@ -1548,7 +1548,7 @@ public class ModelicaExportService
             var doc = XDocument.Parse(mainElement?.ElementInfo);
             if (doc.Root != null)
             {
-                if (doc.Root.Attribute("mapType")?.Value == "0")
+                if (doc.Root.Attribute("mapType")?.Value == "1")
                 {
                     // 通过服务获取图元信息
                     var rectStr = doc.Root.Attribute("rect")?.Value;

@@ -38,7 +38,7 @@ namespace MelveRel.DiagramMap.Svg.Tests
         [Fact]
         public void ShapeIsRenderedWithItsAttachedTextAndGradientFill()
         {
-            string shape = "<element id=\"s1\" mapType=\"0\" baseTypeID=\"2\" rect=\"10,20,100,50\">" +
+            string shape = "<element id=\"s1\" mapType=\"1\" baseTypeID=\"2\" rect=\"10,20,100,50\">" +
                 "<borderPattern isDraw=\"True\" lineWidth=\"2\" lineColor=\"4294901760\" />" +
                 "<fillPattern isFill=\"True\" fillColor1=\"4294967295\" fillColor2=\"4278190335\" fillMode=\"1\" /></element>";
             string text = "<element id=\"t1\" mapType=\"3\" attachID=\"s1\" rect=\"10,20,100,20\" text=\"List&lt;T&gt;\" fontName=\"Arial\" fontSize=\"12\" />";
@@ -66,7 +66,7 @@ namespace MelveRel.DiagramMap.Svg.Tests
         [Fact]
         public void LineIsRenderedThroughItsBendsWithEndCapMarker()
         {
-            string line = "<element id=\"l1\" mapType=\"1\" baseTypeID=\"1\" start=\"0,0\" end=\"100,100\" points=\"50,0;50,100\">" +
+            string line = "<element id=\"l1\" mapType=\"2\" baseTypeID=\"1\" start=\"0,0\" end=\"100,100\" points=\"50,0;50,100\">" +
                 "<linePattern lineWidth=\"3\" lineColor=\"4278190335\" dashStyle=\"5\" dashLength=\"4,2\" />" +
                 "<endCap capType=\"2\" width=\"10\" height=\"8\" isFill=\"True\" /></element>";
 
@@ -93,7 +93,7 @@ namespace MelveRel.DiagramMap.Svg.Tests
         [InlineData("2", "rect")]
         public void ShapeOutlineFollowsBaseTypeID(string baseTypeID, string svgElement)
         {
-            string shape = "<element id=\"s1\" mapType=\"0\" baseTypeID=\"" + baseTypeID + "\" rect=\"0,0,40,40\" />";
+            string shape = "<element id=\"s1\" mapType=\"1\" baseTypeID=\"" + baseTypeID + "\" rect=\"0,0,40,40\" />";
 
             var doc = Render((string)null, shape);
 
@@ -103,7 +103,7 @@ namespace MelveRel.DiagramMap.Svg.Tests
         [Fact]
         public void UnfilledShapeIsTransparentAndDashedBorderIsWritten()
         {
-            string shape = "<element id=\"s1\" mapType=\"0\" baseTypeID=\"2\" rect=\"0,0,40,40\">" +
+            string shape = "<element id=\"s1\" mapType=\"1\" baseTypeID=\"2\" rect=\"0,0,40,40\">" +
                 "<borderPattern isDraw=\"True\" lineWidth=\"1\" lineColor=\"4278190080\" dashStyle=\"1\" />" +
                 "<fillPattern isFill=\"False\" /></element>";
 
@@ -116,8 +116,8 @@ namespace MelveRel.DiagramMap.Svg.Tests
         [Fact]
         public void LargerShapesAreDrawnBeforeSmallerOnes()
         {
-            string small = "<element id=\"small\" mapType=\"0\" baseTypeID=\"2\" rect=\"10,10,20,20\" />";
-            string big = "<element id=\"big\" mapType=\"0\" baseTypeID=\"2\" rect=\"0,0,200,200\" />";
+            string small = "<element id=\"small\" mapType=\"1\" baseTypeID=\"2\" rect=\"10,10,20,20\" />";
+            string big = "<element id=\"big\" mapType=\"1\" baseTypeID=\"2\" rect=\"0,0,200,200\" />";
 
             var doc = Render((string)null, small, big);
 
@@ -131,7 +131,7 @@ namespace MelveRel.DiagramMap.Svg.Tests
             string dgm = "<diagram location=\"0,0\" displayWidth=\"300\" displayHeight=\"200\" showBorder=\"true\" lineWidth=\"1\" isJson=\"true\" " +
                 "caption=\"{&quot;Areas&quot;:[{&quot;Text&quot;:&quot;bdd Engine&quot;,&quot;IsMain&quot;:true,&quot;ToLeft&quot;:4,&quot;Width&quot;:60}],&quot;FontSize&quot;:9}\" captionSize=\"70,20\" />";
 
-            var doc = Render(dgm, "<element id=\"s1\" mapType=\"0\" baseTypeID=\"2\" rect=\"10,10,20,20\" />");
+            var doc = Render(dgm, "<element id=\"s1\" mapType=\"1\" baseTypeID=\"2\" rect=\"10,10,20,20\" />");
 
             var root = doc.DocumentElement;
             Assert.Equal(("310", "210"), (root.GetAttribute("width"), root.GetAttribute("height")));
@@ -150,7 +150,7 @@ namespace MelveRel.DiagramMap.Svg.Tests
                 requested = dgmID;
                 return "<?xml version=\"1.0\"?><svg xmlns=\"http://www.w3.org/2000/svg\" width=\"1\" height=\"1\"><rect x=\"0\" y=\"0\" width=\"50\" height=\"40\" /></svg>";
             };
-            string image = "<element id=\"img\" mapType=\"0\" baseTypeID=\"16\" rect=\"5,6,120,80\" imgType=\"1\" bindingDgmID=\"d2\" />";
+            string image = "<element id=\"img\" mapType=\"1\" baseTypeID=\"16\" rect=\"5,6,120,80\" imgType=\"1\" bindingDgmID=\"d2\" />";
 
             string svg = creator.CreateSvgFormatText("", null, new[] { image }, clientRun: false);
             var doc = new XmlDocument();

@@ -1300,7 +1300,7 @@ namespace MelveRel.Controls.Matrix.Views
         private void FormPen(string relationType, Color color, bool solid = true)
         {
             // Uses the same fallback key as GetPen, so a type registered here is found again when
-            // drawing.
+            // drawing; a type registered again (the legend, then a relation created in a cell) gets the new pens.
             if (System.String.IsNullOrEmpty(relationType)) relationType = "关系";
             Pen solidPen = new Pen(new Avalonia.Media.SolidColorBrush(color));
 
@@ -1309,10 +1309,10 @@ namespace MelveRel.Controls.Matrix.Views
             if (!solid)
             {
                 solidPen.DashStyle = DashStyle.Dash;
-                m_relatoinDashPens.Add(relationType, solidPen);
+                m_relatoinDashPens[relationType] = solidPen;
             }
             
-            m_relatoinSoildPens.Add(relationType, new Avalonia.Media.Pen(new Avalonia.Media.SolidColorBrush(color)));
+            m_relatoinSoildPens[relationType] = new Avalonia.Media.Pen(new Avalonia.Media.SolidColorBrush(color));
         }
 
         /// <summary>

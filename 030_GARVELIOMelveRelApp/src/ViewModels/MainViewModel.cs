@@ -38,6 +38,7 @@ using GARVELIO.MelveRel.UI.GanttChart.ViewModels;
 using GARVELIO.MelveRel.UI.GanttChart.Views;
 using GARVELIO.MelveRel.UI.ViewModels;
 using GARVELIO.MelveRel.UI.Views;
+using GARVELIO.MelveRel.Word;
 
 namespace GARVELIO.MelveRel.App.ViewModels
 {
@@ -486,10 +487,64 @@ namespace GARVELIO.MelveRel.App.ViewModels
             await ReqifService.ImportRequrimentFromReqif(file, ownerId);
         }
 
-        public Task Req_ImportFromWord(string ownerId = "")
+        /// <summary>
+        /// 导入 > Word: the picked document's headings become requirements, placed as 导入 > ReqIF places them.
+        /// </summary>
+        public async Task Req_ImportFromWord(string ownerId = "")
         {
-            Log.Warning("Req_ImportFromWord: not in this build");
-            return Task.CompletedTask;
+            var file = await PickFile("Word", "*.docx");
+            if (file == null) return;
+            if (string.IsNullOrEmpty(ownerId))
+            {
+                var focused = ProductTreeServiceProxyer.Instance().GetFocusedNodeData();
+                ownerId = focused != null && focused.SchemaId.IsGeneralizationFrom("Package".ToSchemaId()) ? focused.Id : SingleApp.Instance().CurrentWork.ProjectMode.Key;
+            }
+            ImportWordFile(file, ownerId);
+        }
+
+        /// <summary>
+        /// Each heading of the Word document (057 WordParagraphReader) becomes a requirement named by its text with
+        /// its outline number as 编号, under its parent heading's requirement, else under ownerId; the body
+        /// paragraphs under a heading make its 文本. False when the file cannot be read.
+        /// </summary>
+        public bool ImportWordFile(string file, string ownerId)
+        {
+            var paragraphs = new List<SubParagraph>();
+            try
+            {
+                WordParagraphReader.GetDocParagraphs(file, ref paragraphs);
+            }
+            catch (Exception ex)
+            {
+                Log.Warning(ex, "导入Word: {File} cannot be read", file);
+                return false;
+            }
+            var work = SingleApp.Instance().CurrentWork;
+            var requirements = new Dictionary<string, DataItem>();
+            foreach (var paragraph in paragraphs)
+            {
+                requirements.TryGetValue(paragraph.PID ?? "", out DataItem parent);
+                if (paragraph.OutlineLevel == 9)
+                {
+                    if (parent == null || string.IsNullOrEmpty(paragraph.Text)) continue;
+                    string text = parent.TryGetDataProperty("text", out DataProperty old) && !string.IsNullOrEmpty(old.Value) ? old.Value + Environment.NewLine : "";
+                    parent.TrySetDataPropertyValue("text", text + paragraph.Text);
+                    continue;
+                }
+                string owner = parent?.Id ?? ownerId;
+                var requirement = DataExtends.CreateInstance(work, "Requirement".ToSchemaId(), owner);
+                if (requirement == null || !DataExtends.TryGetPackageOwner(work, owner, out BusinessModel package)) continue;
+                requirement.Value = paragraph.Text;
+                requirement.TrySetDataPropertyValue("id", paragraph.ReqLevelName);
+                DataStorageService.Instance().AddNewData(requirement, package.Id);
+                requirements[paragraph.ID] = requirement;
+            }
+            foreach (var requirement in requirements.Values)
+            {
+                ProductTreeServiceProxyer.Instance().AddTreeNode(requirement);
+            }
+            if (requirements.Count > 0) SetProjectStatus(ProjectStatus.Changed);
+            return true;
         }
 
         /// <summary>

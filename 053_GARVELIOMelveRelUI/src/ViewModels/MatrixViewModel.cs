@@ -77,7 +77,7 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
     {
         get;
         set;
-    }
+    } = new ObservableCollection<string> { "Row to column", "Column to row", "Both" };
 
     public string SelectDirection
     {
@@ -94,15 +94,19 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
     public int SelectDirectionIndex
     {
         get => _selectDirectionIndex;
-        set => this.RaiseAndSetIfChanged(ref _selectDirectionIndex, value);
-
+        set
+        {
+            this.RaiseAndSetIfChanged(ref _selectDirectionIndex, value);
+            // The matrix counts a cell's relations in the chosen direction.
+            DerictionSelectedIndexChanged(value);
+        }
     }
 
     public ObservableCollection<string> ShowTypeSource
     {
         get;
         set;
-    }
+    } = new ObservableCollection<string> { "All", "With relations", "Winthout relations", "Columns without relations", "Row without relations" };
 
     public string SelectShowType
     {
@@ -249,7 +253,7 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
     private bool isRowTypeIncludeSubtypes = false, isColumnTypeIncludeSubtypes = false;
     private Dictionary<string, List<string>> orderCol = new Dictionary<string, List<string>>();
     private Dictionary<string, List<string>> orderRow = new Dictionary<string, List<string>>();
-    private List<string> directions;
+    private List<string> directions = new List<string> { "Row to column", "Column to row", "Both" };
     private Dictionary<string, string> _rowElementTypeDic;
     private Dictionary<string, string> _colElementTypeDic;
     /// <summary>
