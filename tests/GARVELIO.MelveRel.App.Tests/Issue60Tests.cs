@@ -160,9 +160,10 @@ public class Issue60Tests
         ((IDiagramOperate)vm).SavaSVG(file);
 
         var svg = File.ReadAllText(file);
-        Assert.Contains("id=\"" + a[0].ID + "\"", svg);
-        Assert.Contains("id=\"" + b[0].ID + "\"", svg);
-        Assert.Contains("id=\"" + line.ID + "\"", svg);
+        var doc = new System.Xml.XmlDocument();
+        doc.LoadXml(svg);
+        string Kind(string id) => doc.SelectNodes("//*")!.Cast<System.Xml.XmlElement>().Single(e => e.GetAttribute("id") == id).LocalName;
+        Assert.Equal(("rect", "rect", "polyline"), (Kind(a[0].ID), Kind(b[0].ID), Kind(line.ID)));
         Assert.Contains(">" + first.Value + "<", svg);
         Assert.Contains(">" + second.Value + "<", svg);
         window.Close();

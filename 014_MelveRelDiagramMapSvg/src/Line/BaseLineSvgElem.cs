@@ -576,9 +576,9 @@ namespace MelveRel.DiagramMap.Svg.Line
         private string GetLineStringWhenSegmentIsNull(string startMarkID, string endMarkID)
         {
             string lineStr;
-            // Line type 3 is written as a quadratic Bezier path whose control and end points come
-            // from the bends. With no bends, "Q" is followed by only the end point.
-            if (LineType == 3)
+            // Line type 4 (013 LineType.Bezier) is written as a quadratic Bezier path whose control
+            // and end points come from the bends. With no bends, "Q" is followed by only the end point.
+            if (LineType == 4)
             {
                 lineStr = GetBezierLine();
             }
@@ -698,7 +698,7 @@ namespace MelveRel.DiagramMap.Svg.Line
         private string GetBackLineStringWhenSegmentIsNull()
         {
             string lineStr;
-            if (LineType == 3)
+            if (LineType == 4)
             {
                 lineStr = GetBezierLine();
             }

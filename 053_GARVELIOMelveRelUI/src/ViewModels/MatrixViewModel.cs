@@ -266,9 +266,9 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
     /// </summary>
     private bool isReadOnly = false;
 
-    private bool _isVisibleToolBar;
+    private bool _isVisibleToolBar = true;
     private bool _isVisibleHead;
-    public bool IsPresentationVisibleHead;
+    public bool IsPresentationVisibleHead = true;
     private bool _isVisibleType;
     private bool _isVisibleRange;
     private bool _isVisibleDependencyCriteria;
