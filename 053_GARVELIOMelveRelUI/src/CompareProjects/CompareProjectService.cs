@@ -70,7 +70,7 @@ public partial class CompareProjectService
     /// <summary>
     /// 名称属性（NamedElement.name）的固定 Id：名称（DataItem.Value）的变更记在它下面，属性对比表按它显示
     /// </summary>
-    private const string NameProperty = "230275e5-7f36-2ebe-20a2-10747643f786";
+    internal const string NameProperty = "230275e5-7f36-2ebe-20a2-10747643f786";
 
     /// <summary>
     /// 对比两个工程的数据项（包、数据项、图）：只在 current 中的为新增，只在 baseProject 中的为删除，两边都有而名称、

@@ -1,9 +1,16 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
+using MelveRel.DiagramMap.Core.Interface;
+using MelveRel.DiagramMap.Core.Views;
+using GARVELIO.MelveRel.Command.WholeCommand;
+using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.UI.ProjectMerge.Editor;
 using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
@@ -16,9 +23,8 @@ using Ursa.Controls;
 namespace GARVELIO.MelveRel.DataService;
 
 /// <summary>
-/// 模型合并：源工程与目标工程各自对祖先工程对比（两路合并时祖先即目标工程），在合并窗口中显示两边的差异。
-/// (Written from the menu's calls and the merge windows; the merge window shows and selects the
-/// differences, writing the chosen ones into the target is not in this build.)
+/// 模型合并：源工程与目标工程各自对祖先工程对比（两路合并时祖先即目标工程），在合并窗口中显示两边的差异，
+/// 确定后把选定的合并结果写入当前打开的工程（目标工程）。
 /// </summary>
 public class MergeProjectService
 {
@@ -58,11 +64,12 @@ public class MergeProjectService
     }
 
     /// <summary>
-    /// source 合并到 target；isThreeWay 为 false 时以 target 为祖先（两路合并），isBranch 为 true 时源是协同服务器上的分支
+    /// source 合并到 target；isThreeWay 为 false 时以 target 为祖先（两路合并）。isBranch 为 true 时源是协同服务器上的分支，
+    /// target 是分支点的版本（祖先），合并到当前打开的工程
     /// </summary>
     public Task ProjectMergeAsync(ProjectInstance source, ProjectInstance target, bool isThreeWay, bool isBranch)
     {
-        return ProjectMergeAsync(source, target, target);
+        return isBranch ? ProjectMergeAsync(source, SingleApp.Instance().CurrentWork?.ProjectMode, target) : ProjectMergeAsync(source, target, target);
     }
 
     private async Task ProjectMergeAsync(ProjectInstance source, ProjectInstance target, ProjectInstance ancestor)
@@ -106,7 +113,158 @@ public class MergeProjectService
             TargetService = ServiceOf(target),
             AncestorService = ServiceOf(ancestor)
         };
-        await new ProjectMergeViewerView(viewModel).ShowDialog<DialogResult>(MainWindow());
+        if (await new ProjectMergeViewerView(viewModel).ShowDialog<DialogResult>(MainWindow()) == DialogResult.OK)
+        {
+            ApplyMerge(viewModel, source.ProjectService.Key);
+        }
+    }
+
+    /// <summary>
+    /// 把合并窗口选定的结果写入当前工程，作为一步可撤销的操作：未拒绝的新增元素（先父后子）建在其归属下并加树节点，
+    /// 未拒绝的删除元素连同树节点删除，每个属性的合并值与当前值不同时写入（名称、归属、类型和关系两端用修改它们的成员），
+    /// 源工程改过的图取三方合并后的图元素；最后标记工程已修改。sourceKey 为源工程根的 Id，写入时换成当前工程根的 Id。
+    /// </summary>
+    private static void ApplyMerge(ProjectMergeViewerViewModel viewModel, string sourceKey)
+    {
+        var work = SingleApp.Instance().CurrentWork;
+        string key = work.ProjectMode.ProjectService.Key;
+        string Map(string id) => id == sourceKey || id == viewModel.AncestorService.ProjectMode.ProjectService.Key ? key : id;
+        var nodes = viewModel.TreeResult.Where(o => !o.IsReject).ToList();
+        WholeCommandService.Instance().BeginTransactionCommandSet("工程合并");
+        // 新增：归属已在当前工程中的先建，直到没有可建的
+        var added = nodes.Where(o => o.DifferentType == DifferentType.Add && !work.TryGetDataItem(o.DataId, out _)
+            && viewModel.SourceService.TryGetDataItem(o.DataId, out _)).ToList();
+        List<DifferentNodeEntity> Ready() => added.Where(o => Map(o.OwnerId) == key || work.TryGetDataItem(o.OwnerId, out _)).ToList();
+        for (var ready = Ready(); ready.Count > 0; ready = Ready())
+        {
+            foreach (var node in ready)
+            {
+                added.Remove(node);
+                viewModel.SourceService.TryGetDataItem(node.DataId, out var item);
+                var copy = item is MapSetModel map ? map.Clone<MapSetModel>() : item.Clone<DataItem>();
+                copy.OwnerId = Map(copy.OwnerId);
+                if (work.TryGetPackageOwner(copy.OwnerId, out var package))
+                {
+                    DataStorageService.Instance().AddNonNewData(copy, package.Id);
+                    if (viewModel.SourceService.TryGetDataRelationBySource(copy.Id, out var relations))
+                    {
+                        relations.ForEach(o => DataStorageService.Instance().AddRelationData(o.Clone<DataRelation>(), package.Id));
+                    }
+                    ProductTreeServiceProxyer.Instance().AddTreeNode(copy, TreeOperate.Insert);
+                }
+            }
+        }
+        // 删除：父元素删除时子元素随之删除
+        foreach (var node in nodes.Where(o => o.DifferentType == DifferentType.Delete))
+        {
+            if (work.TryGetDataItem(node.DataId, out var item))
+            {
+                ProductTreeServiceProxyer.Instance().DeleteTreeNode(item, TreeOperate.TreeDelete);
+            }
+        }
+        // 属性：先类型（决定元素有哪些属性），再归属、名称和关系两端，最后其他属性
+        string[] fields = { nameof(DataItem.SchemaId), nameof(DataItem.OwnerId), CompareProjectService.NameProperty, nameof(DataItem.SourceId), nameof(DataItem.TargetId) };
+        foreach (var data in viewModel.Properties)
+        {
+            if (!work.TryGetDataItem(data.Id, out var item))
+            {
+                continue;
+            }
+            work.TryGetActualSchemaProperty(item.Id, out List<SchemaPropertyItem> schemaProperties);
+            foreach (var property in data.Properties.OrderBy(o => Array.IndexOf(fields, o.SchemaId) is var i && i < 0 ? fields.Length : i))
+            {
+                string value = Map(property.MergeRealValue) ?? string.Empty;
+                switch (property.SchemaId)
+                {
+                    case nameof(DataItem.SchemaId) when value != item.SchemaId:
+                        work.ElementTypeConversion(item, value);
+                        ProductTreeServiceProxyer.Instance().ModifyTreeNode(item);
+                        work.TryGetActualSchemaProperty(item.Id, out schemaProperties);
+                        break;
+                    case nameof(DataItem.OwnerId) when value != item.OwnerId:
+                        work.SetDataItemOwnership(item.Id, value);
+                        ProductTreeServiceProxyer.Instance().RefreshTreeNodeLocation(item);
+                        break;
+                    case CompareProjectService.NameProperty when value != (item.Value ?? string.Empty):
+                        item.Value = value;
+                        item.ReSetCaptions();
+                        ProductTreeServiceProxyer.Instance().ModifyTreeNode(item);
+                        break;
+                    case nameof(DataItem.SourceId) when value != (item.SourceId ?? string.Empty):
+                        item.SourceId = value;
+                        ProductTreeServiceProxyer.Instance().ModifyTreeNode(item);
+                        break;
+                    case nameof(DataItem.TargetId) when value != (item.TargetId ?? string.Empty):
+                        item.TargetId = value;
+                        ProductTreeServiceProxyer.Instance().ModifyTreeNode(item);
+                        break;
+                    default:
+                        var schemaProperty = schemaProperties?.Find(o => o.Id == property.SchemaId);
+                        if (!fields.Contains(property.SchemaId) && schemaProperty != null
+                            && value != (item.DataProperties.Find(o => o.SchemaId == property.SchemaId)?.Value ?? string.Empty))
+                        {
+                            var editor = MergeGirdEditorManager.Instance().GetEditorInstance(schemaProperty.Id, schemaProperty.Control.ControlType);
+                            editor.Init(item, schemaProperty, property);
+                            editor.MergeRealValue = value;
+                            editor.TrySetValue();
+                        }
+                        break;
+                }
+            }
+        }
+        // 图：源工程改过、当前工程仍有的图取三方合并的图元素
+        foreach (var modify in viewModel.SourceView.ModifyItems.Where(o => (o.ModifyState & ModifyType.MapModify) == ModifyType.MapModify))
+        {
+            if (work.TryGetMapSet(modify.Id, out var target) && viewModel.SourceService.TryGetMapSet(modify.Id, out var source)
+                && viewModel.AncestorService.TryGetMapSet(modify.Id, out var ancestor))
+            {
+                MergeShapes(ancestor, source, target);
+            }
+        }
+        WholeCommandService.Instance().EndTransactionCommandSet();
+        GlobalInterfaceController.Instance().MainViewOperate.SetProjectStatus(ProjectStatus.Changed);
+    }
+
+    /// <summary>
+    /// 图的三方合并（Diagram.MergeElement）：源工程的增删改并入目标图；目标图自己新增的图元素保留，自己删除的不再加回。
+    /// 合并结果中目标图没有的图元素加入，合并后不在的删除，取了源工程一侧的替换。
+    /// </summary>
+    private static void MergeShapes(MapSetModel ancestor, MapSetModel source, MapSetModel target)
+    {
+        var items = new Dictionary<IElement, ElementItem>();
+        IElement[] Elements(MapSetModel map) => map.ElementModels.Values.Select(o =>
+        {
+            var element = o.Transform();
+            items[element] = o;
+            return element;
+        }).ToArray();
+        var ancestorIds = ancestor.ElementModels.Keys.ToHashSet();
+        var diagram = new Diagram();
+        diagram.AddElemWhenMerge += o => !ancestorIds.Contains(o.ID);
+        diagram.DeletedElemWhenMerge += o => ancestorIds.Contains(o.ID);
+        var merged = diagram.MergeElement(Elements(ancestor), Elements(source), Elements(target)).Select(o => items[o]).ToList();
+        if (merged.Count == 0)
+        {
+            return;
+        }
+        var work = SingleApp.Instance().CurrentWork;
+        foreach (var id in target.ElementModels.Keys.Except(merged.Select(o => o.Id)).ToList())
+        {
+            work.TryRemoveElementItem(id, out _);
+        }
+        foreach (var item in merged.Where(o => !ReferenceEquals(o, target.ElementModels.GetValueOrDefault(o.Id))))
+        {
+            var copy = item.Clone<ElementItem>();
+            copy.OwnerId = target.Id;
+            if (target.ElementModels.ContainsKey(copy.Id))
+            {
+                work.TryModifyElementItem(copy);
+            }
+            else
+            {
+                work.AddNew(copy);
+            }
+        }
     }
 
     /// <summary>

@@ -285,7 +285,8 @@ namespace GARVELIO.MelveRel.UI.ProjectMerge.Editor
         }
 
         /// <summary>
-        /// Always returns true, whether or not the value was written.
+        /// Writes the chosen merge value (MergeRealValue) into MainData of the open project. Always
+        /// returns true, whether or not the value was written.
         /// </summary>
         public virtual bool TrySetValue()
         {
@@ -297,7 +298,7 @@ namespace GARVELIO.MelveRel.UI.ProjectMerge.Editor
             {
                 DataExtends.TrySetDataProperty(
                     SingleApp.Instance().CurrentWork, MainData,
-                    SchemaProperty.Id, newValue != null ? newValue.ToString() : string.Empty);
+                    SchemaProperty.Id, _mergeRealValue ?? string.Empty);
                 return true;
             }
 
