@@ -6,6 +6,13 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using GARVELIO.MelveRel.DataCreation;
+using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.Interface.DataCreation;
+using GARVELIO.MelveRel.UI.DiagramModeling;
+using GARVELIO.MelveRel.UI.Views;
+using MelveRel.DiagramMap.Core.Common;
+using MelveRel.DiagramMap.Core.Interface;
 using GARVELIO.MelveRel.App.ViewModels;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
@@ -140,5 +147,49 @@ public class Issue58MergeTests
         Assert.True(work.TryGetDataItem(engine.Id, out var merged));
         Assert.True(work.TryGetDataItem(pump.Id, out var own));
         Assert.Equal(("Motor", "Pump"), (merged.Value, own.Value));
+    }
+
+    /// <summary>
+    /// A two-way merge of a saved copy whose block diagram has a second block drawn (with the toolbox, as
+    /// ModelingDesignView draws it): after 确定 the open project's diagram holds the second block's shape and the model
+    /// the block it shows.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task Ok_in_a_merge_gives_a_changed_diagram_the_sources_added_shape()
+    {
+        var (root, _, main) = await Studio("Diagram");
+        using var _main = main;
+        var work = SingleApp.Instance().CurrentWork;
+        Assert.True(work.TryGetMapSet(DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLBDDDiagram).CreateNew(root.Id, "").Id, out MapSetModel diagram));
+        var vm = new ModelingDesignViewModel();
+        vm.InitData(diagram, false);
+        var view = new ModelingDesignView { DataContext = vm };
+        new Window { Content = view, Width = 1000, Height = 700 }.Show();
+        view.InitUI();
+        Dispatcher.UIThread.RunJobs();
+        var btn = vm.ToolBarGroups.SelectMany(g => g.ToolBarButtonExts).Single(b => b.Btn.Name == "模块").Btn;
+        IShape Draw(double x)
+        {
+            vm.CurrentCanvas.Tag = btn.Id;
+            vm.CurrentCanvas.CreatingParam = new CreateingParam(btn.MapType, "");
+            return (IShape)vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", btn.MapType, new Point(x, 150)))[0];
+        }
+        Draw(150);
+        var second = Draw(450);
+        Dispatcher.UIThread.RunJobs();
+        var source = SaveCopy("Source");
+        // The block the shape shows: the source of the relation that targets the shape (as the merge viewer's maps find it).
+        Assert.True(work.TryGetDataRelationByTarget(second.ID, out var shows));
+        Assert.True(work.TryGetDataItem(shows[0].SourceId, out var block));
+        Delete(block);
+        work.TryRemoveElementItem(second.ID, out _);
+        Assert.DoesNotContain(second.ID, diagram.ElementModels.Keys);
+
+        var (_, window) = await OpenViewer(source, null);
+        await Ok(window);
+
+        Assert.True(work.TryGetMapSet(diagram.Id, out var merged));
+        Assert.Contains(second.ID, merged.ElementModels.Keys);
+        Assert.True(work.TryGetDataItem(block.Id, out _));
     }
 }
