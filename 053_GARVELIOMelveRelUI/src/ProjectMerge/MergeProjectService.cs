@@ -227,7 +227,7 @@ public class MergeProjectService
 
     /// <summary>
     /// 图的三方合并（Diagram.MergeElement）：源工程的增删改并入目标图；目标图自己新增的图元素保留，自己删除的不再加回。
-    /// 合并结果中目标图没有的图元素加入，合并后不在的删除，取了源工程一侧的替换。
+    /// 合并结果中目标图没有的图元素加入，合并后不在的删除（MergeElement 的第二步以目标图为底，两边都有的图元素取目标图的）。
     /// </summary>
     private static void MergeShapes(MapSetModel ancestor, MapSetModel source, MapSetModel target)
     {
@@ -252,18 +252,11 @@ public class MergeProjectService
         {
             work.TryRemoveElementItem(id, out _);
         }
-        foreach (var item in merged.Where(o => !ReferenceEquals(o, target.ElementModels.GetValueOrDefault(o.Id))))
+        foreach (var item in merged.Where(o => !target.ElementModels.ContainsKey(o.Id)))
         {
             var copy = item.Clone<ElementItem>();
             copy.OwnerId = target.Id;
-            if (target.ElementModels.ContainsKey(copy.Id))
-            {
-                work.TryModifyElementItem(copy);
-            }
-            else
-            {
-                work.AddNew(copy);
-            }
+            work.AddNew(copy);
         }
     }
 
