@@ -480,13 +480,17 @@ namespace GARVELIO.MelveRel.App.ViewModels
         {
             var file = await PickFile("ReqIF", "*.reqif", "*.reqifz");
             if (file == null) return;
-            if (string.IsNullOrEmpty(ownerId))
-            {
-                // 文件 > 导入: into the package selected in the tree, else under the project's root.
-                var focused = ProductTreeServiceProxyer.Instance().GetFocusedNodeData();
-                ownerId = focused != null && focused.SchemaId.IsGeneralizationFrom("Package".ToSchemaId()) ? focused.Id : SingleApp.Instance().CurrentWork.ProjectMode.Key;
-            }
-            await ReqifService.ImportRequrimentFromReqif(file, ownerId);
+            await ReqifService.ImportRequrimentFromReqif(file, ImportOwnerId(ownerId));
+        }
+
+        /// <summary>
+        /// The owner of what 文件 > 导入 brings without one: the package selected in the tree, else the project's root.
+        /// </summary>
+        private static string ImportOwnerId(string ownerId)
+        {
+            if (!string.IsNullOrEmpty(ownerId)) return ownerId;
+            var focused = ProductTreeServiceProxyer.Instance().GetFocusedNodeData();
+            return focused != null && focused.SchemaId.IsGeneralizationFrom("Package".ToSchemaId()) ? focused.Id : SingleApp.Instance().CurrentWork.ProjectMode.Key;
         }
 
         /// <summary>
@@ -496,12 +500,7 @@ namespace GARVELIO.MelveRel.App.ViewModels
         {
             var file = await PickFile("Word", "*.docx");
             if (file == null) return;
-            if (string.IsNullOrEmpty(ownerId))
-            {
-                var focused = ProductTreeServiceProxyer.Instance().GetFocusedNodeData();
-                ownerId = focused != null && focused.SchemaId.IsGeneralizationFrom("Package".ToSchemaId()) ? focused.Id : SingleApp.Instance().CurrentWork.ProjectMode.Key;
-            }
-            ImportWordFile(file, ownerId);
+            ImportWordFile(file, ImportOwnerId(ownerId));
         }
 
         /// <summary>
