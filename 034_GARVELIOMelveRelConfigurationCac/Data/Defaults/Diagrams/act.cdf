@@ -16,26 +16,26 @@ ToolBarConfiguration:
     Name: 元素
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.act.OpaqueAction, Name: 动作, MapType: OpaqueAction, MetaClass: uml.OpaqueAction, Stereotypes: []}
-    - {Id: tb.act.CallBehaviorAction, Name: 调用行为动作, MapType: CallBehaviorAction, MetaClass: uml.CallBehaviorAction, Stereotypes: []}
-    - {Id: tb.act.AcceptEventAction, Name: 接收事件动作, MapType: AcceptEventAction, MetaClass: uml.AcceptEventAction, Stereotypes: []}
-    - {Id: tb.act.SendSignalAction, Name: 发送信号动作, MapType: SendSignalAction, MetaClass: uml.SendSignalAction, Stereotypes: []}
-    - {Id: tb.act.InitialNode, Name: 初始节点, MapType: InitialNode, MetaClass: uml.InitialNode, Stereotypes: []}
-    - {Id: tb.act.ActivityFinalNode, Name: 活动终止节点, MapType: ActivityFinalNode, MetaClass: uml.ActivityFinalNode, Stereotypes: []}
-    - {Id: tb.act.FlowFinalNode, Name: 流终止节点, MapType: FlowFinalNode, MetaClass: uml.FlowFinalNode, Stereotypes: []}
-    - {Id: tb.act.DecisionNode, Name: 判断节点, MapType: DecisionNode, MetaClass: uml.DecisionNode, Stereotypes: []}
-    - {Id: tb.act.MergeNode, Name: 合并节点, MapType: MergeNode, MetaClass: uml.MergeNode, Stereotypes: []}
-    - {Id: tb.act.ForkNode, Name: 分叉节点, MapType: ForkNode, MetaClass: uml.ForkNode, Stereotypes: []}
-    - {Id: tb.act.JoinNode, Name: 汇合节点, MapType: JoinNode, MetaClass: uml.JoinNode, Stereotypes: []}
-    - {Id: tb.act.InputPin, Name: 输入引脚, MapType: InputPin, MetaClass: uml.InputPin, Stereotypes: []}
-    - {Id: tb.act.OutputPin, Name: 输出引脚, MapType: OutputPin, MetaClass: uml.OutputPin, Stereotypes: []}
-    - {Id: tb.act.ActivityParameterNode, Name: 活动参数节点, MapType: ActivityParameterNode, MetaClass: uml.ActivityParameterNode, Stereotypes: []}
+    - {Id: tb.act.OpaqueAction, Name: 动作, MapType: OpaqueAction, MetaClass: uml.OpaqueAction, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.act.CallBehaviorAction, Name: 调用行为动作, MapType: CallBehaviorAction, MetaClass: uml.CallBehaviorAction, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.act.AcceptEventAction, Name: 接收事件动作, MapType: AcceptEventAction, MetaClass: uml.AcceptEventAction, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.act.SendSignalAction, Name: 发送信号动作, MapType: SendSignalAction, MetaClass: uml.SendSignalAction, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.act.InitialNode, Name: 初始节点, MapType: InitialNode, MetaClass: uml.InitialNode, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.act.ActivityFinalNode, Name: 活动终止节点, MapType: ActivityFinalNode, MetaClass: uml.ActivityFinalNode, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.act.FlowFinalNode, Name: 流终止节点, MapType: FlowFinalNode, MetaClass: uml.FlowFinalNode, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.act.DecisionNode, Name: 判断节点, MapType: DecisionNode, MetaClass: uml.DecisionNode, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.act.MergeNode, Name: 合并节点, MapType: MergeNode, MetaClass: uml.MergeNode, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.act.ForkNode, Name: 分叉节点, MapType: ForkNode, MetaClass: uml.ForkNode, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.act.JoinNode, Name: 汇合节点, MapType: JoinNode, MetaClass: uml.JoinNode, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.act.InputPin, Name: 输入引脚, MapType: InputPin, MetaClass: uml.InputPin, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.act.OutputPin, Name: 输出引脚, MapType: OutputPin, MetaClass: uml.OutputPin, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.act.ActivityParameterNode, Name: 活动参数节点, MapType: ActivityParameterNode, MetaClass: uml.ActivityParameterNode, Stereotypes: [], UseDefaultPropertyValue: true}
   - Id: tg.act.r
     Name: 关系
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.act.ControlFlow, Name: 控制流, MapType: ControlFlowLine, MetaClass: uml.ControlFlow, Stereotypes: []}
-    - {Id: tb.act.ObjectFlow, Name: 对象流, MapType: ObjectFlowLine, MetaClass: uml.ObjectFlow, Stereotypes: []}
+    - {Id: tb.act.ControlFlow, Name: 控制流, MapType: ControlFlowLine, MetaClass: uml.ControlFlow, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.act.ObjectFlow, Name: 对象流, MapType: ObjectFlowLine, MetaClass: uml.ObjectFlow, Stereotypes: [], UseDefaultPropertyValue: true}
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: OpaqueAction

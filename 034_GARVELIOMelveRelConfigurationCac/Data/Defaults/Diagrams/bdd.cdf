@@ -15,17 +15,17 @@ ToolBarConfiguration:
     Name: 元素
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.bdd.Block, Name: 模块, MapType: Block, MetaClass: sysml.Block, Stereotypes: []}
-    - {Id: tb.bdd.InterfaceBlock, Name: 接口模块, MapType: InterfaceBlock, MetaClass: sysml.InterfaceBlock, Stereotypes: []}
-    - {Id: tb.bdd.ValueType, Name: 值类型, MapType: ValueType, MetaClass: sysml.ValueType, Stereotypes: []}
-    - {Id: tb.bdd.ConstraintBlock, Name: 约束模块, MapType: ConstraintBlock, MetaClass: sysml.ConstraintBlock, Stereotypes: []}
-    - {Id: tb.bdd.Package, Name: 包, MapType: Package, MetaClass: uml.Package, Stereotypes: []}
+    - {Id: tb.bdd.Block, Name: 模块, MapType: Block, MetaClass: sysml.Block, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.bdd.InterfaceBlock, Name: 接口模块, MapType: InterfaceBlock, MetaClass: sysml.InterfaceBlock, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.bdd.ValueType, Name: 值类型, MapType: ValueType, MetaClass: sysml.ValueType, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.bdd.ConstraintBlock, Name: 约束模块, MapType: ConstraintBlock, MetaClass: sysml.ConstraintBlock, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.bdd.Package, Name: 包, MapType: Package, MetaClass: uml.Package, Stereotypes: [], UseDefaultPropertyValue: true}
   - Id: tg.bdd.r
     Name: 关系
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.bdd.Association, Name: 关联, MapType: AssociationLine, MetaClass: uml.Association, Stereotypes: []}
-    - {Id: tb.bdd.Dependency, Name: 依赖, MapType: DependencyLine, MetaClass: uml.Dependency, Stereotypes: []}
+    - {Id: tb.bdd.Association, Name: 关联, MapType: AssociationLine, MetaClass: uml.Association, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.bdd.Dependency, Name: 依赖, MapType: DependencyLine, MetaClass: uml.Dependency, Stereotypes: [], UseDefaultPropertyValue: true}
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: Block

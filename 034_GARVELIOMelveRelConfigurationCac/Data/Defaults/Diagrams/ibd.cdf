@@ -15,17 +15,17 @@ ToolBarConfiguration:
     Name: 元素
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.ibd.PartProperty, Name: 部件属性, MapType: PartProperty, MetaClass: sysml.PartProperty, Stereotypes: []}
-    - {Id: tb.ibd.ReferenceProperty, Name: 引用属性, MapType: ReferenceProperty, MetaClass: sysml.ReferenceProperty, Stereotypes: []}
-    - {Id: tb.ibd.ValueProperty, Name: 值属性, MapType: ValueProperty, MetaClass: sysml.ValueProperty, Stereotypes: []}
-    - {Id: tb.ibd.ProxyPort, Name: 代理端口, MapType: ProxyPort, MetaClass: sysml.ProxyPort, Stereotypes: []}
-    - {Id: tb.ibd.FullPort, Name: 完整端口, MapType: FullPort, MetaClass: sysml.FullPort, Stereotypes: []}
-    - {Id: tb.ibd.Port, Name: 端口, MapType: Port, MetaClass: uml.Port, Stereotypes: []}
+    - {Id: tb.ibd.PartProperty, Name: 部件属性, MapType: PartProperty, MetaClass: sysml.PartProperty, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.ibd.ReferenceProperty, Name: 引用属性, MapType: ReferenceProperty, MetaClass: sysml.ReferenceProperty, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.ibd.ValueProperty, Name: 值属性, MapType: ValueProperty, MetaClass: sysml.ValueProperty, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.ibd.ProxyPort, Name: 代理端口, MapType: ProxyPort, MetaClass: sysml.ProxyPort, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.ibd.FullPort, Name: 完整端口, MapType: FullPort, MetaClass: sysml.FullPort, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.ibd.Port, Name: 端口, MapType: Port, MetaClass: uml.Port, Stereotypes: [], UseDefaultPropertyValue: true}
   - Id: tg.ibd.r
     Name: 关系
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.ibd.Connector, Name: 连接器, MapType: ConnectorLine, MetaClass: uml.Connector, Stereotypes: []}
+    - {Id: tb.ibd.Connector, Name: 连接器, MapType: ConnectorLine, MetaClass: uml.Connector, Stereotypes: [], UseDefaultPropertyValue: true}
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: PartProperty

@@ -17,14 +17,14 @@ ToolBarConfiguration:
     Name: 元素
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.par.ValueProperty, Name: 值属性, MapType: ValueProperty, MetaClass: sysml.ValueProperty, Stereotypes: []}
-    - {Id: tb.par.ConstraintProperty, Name: 约束属性, MapType: ConstraintProperty, MetaClass: sysml.ConstraintProperty, Stereotypes: []}
-    - {Id: tb.par.ConstraintParameter, Name: 约束参数, MapType: ConstraintParameter, MetaClass: sysml.ConstraintParameter, Stereotypes: []}
+    - {Id: tb.par.ValueProperty, Name: 值属性, MapType: ValueProperty, MetaClass: sysml.ValueProperty, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.par.ConstraintProperty, Name: 约束属性, MapType: ConstraintProperty, MetaClass: sysml.ConstraintProperty, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.par.ConstraintParameter, Name: 约束参数, MapType: ConstraintParameter, MetaClass: sysml.ConstraintParameter, Stereotypes: [], UseDefaultPropertyValue: true}
   - Id: tg.par.r
     Name: 关系
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.par.BindingConnector, Name: 绑定连接器, MapType: BindingConnectorLine, MetaClass: sysml.BindingConnector, Stereotypes: []}
+    - {Id: tb.par.BindingConnector, Name: 绑定连接器, MapType: BindingConnectorLine, MetaClass: sysml.BindingConnector, Stereotypes: [], UseDefaultPropertyValue: true}
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: ValueProperty

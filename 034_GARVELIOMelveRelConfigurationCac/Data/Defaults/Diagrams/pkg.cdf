@@ -15,12 +15,12 @@ ToolBarConfiguration:
     Name: 元素
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.pkg.Package, Name: 包, MapType: Package, MetaClass: uml.Package, Stereotypes: []}
+    - {Id: tb.pkg.Package, Name: 包, MapType: Package, MetaClass: uml.Package, Stereotypes: [], UseDefaultPropertyValue: true}
   - Id: tg.pkg.r
     Name: 关系
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.pkg.Dependency, Name: 依赖, MapType: DependencyLine, MetaClass: uml.Dependency, Stereotypes: []}
+    - {Id: tb.pkg.Dependency, Name: 依赖, MapType: DependencyLine, MetaClass: uml.Dependency, Stereotypes: [], UseDefaultPropertyValue: true}
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: Package

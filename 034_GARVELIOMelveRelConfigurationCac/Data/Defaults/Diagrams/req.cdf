@@ -15,19 +15,19 @@ ToolBarConfiguration:
     Name: 元素
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.req.Requirement, Name: 需求, MapType: Requirement, MetaClass: sysml.Requirement, Stereotypes: []}
-    - {Id: tb.req.Block, Name: 模块, MapType: Block, MetaClass: sysml.Block, Stereotypes: []}
-    - {Id: tb.req.TestCase, Name: 测试用例, MapType: TestCase, MetaClass: sysml.TestCase, Stereotypes: []}
-    - {Id: tb.req.Package, Name: 包, MapType: Package, MetaClass: uml.Package, Stereotypes: []}
+    - {Id: tb.req.Requirement, Name: 需求, MapType: Requirement, MetaClass: sysml.Requirement, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.req.Block, Name: 模块, MapType: Block, MetaClass: sysml.Block, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.req.TestCase, Name: 测试用例, MapType: TestCase, MetaClass: sysml.TestCase, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.req.Package, Name: 包, MapType: Package, MetaClass: uml.Package, Stereotypes: [], UseDefaultPropertyValue: true}
   - Id: tg.req.r
     Name: 关系
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.req.Satisfy, Name: 满足, MapType: SatisfyLine, MetaClass: sysml.Satisfy, Stereotypes: []}
-    - {Id: tb.req.DeriveReqt, Name: 派生需求, MapType: DeriveReqtLine, MetaClass: sysml.DeriveReqt, Stereotypes: []}
-    - {Id: tb.req.Verify, Name: 验证, MapType: VerifyLine, MetaClass: sysml.Verify, Stereotypes: []}
-    - {Id: tb.req.Refine, Name: 精化, MapType: RefineLine, MetaClass: sysml.Refine, Stereotypes: []}
-    - {Id: tb.req.Trace, Name: 追踪, MapType: TraceLine, MetaClass: sysml.Trace, Stereotypes: []}
+    - {Id: tb.req.Satisfy, Name: 满足, MapType: SatisfyLine, MetaClass: sysml.Satisfy, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.req.DeriveReqt, Name: 派生需求, MapType: DeriveReqtLine, MetaClass: sysml.DeriveReqt, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.req.Verify, Name: 验证, MapType: VerifyLine, MetaClass: sysml.Verify, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.req.Refine, Name: 精化, MapType: RefineLine, MetaClass: sysml.Refine, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.req.Trace, Name: 追踪, MapType: TraceLine, MetaClass: sysml.Trace, Stereotypes: [], UseDefaultPropertyValue: true}
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: Requirement

@@ -15,8 +15,8 @@ ToolBarConfiguration:
     Name: 仿真
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.scd.SimulationConfig, Name: 仿真配置, MapType: SimulationConfig, MetaClass: uml.SimulationConfig, Stereotypes: []}
-    - {Id: tb.scd.UI, Name: 界面, MapType: UI, MetaClass: uml.UI, Stereotypes: []}
+    - {Id: tb.scd.SimulationConfig, Name: 仿真配置, MapType: SimulationConfig, MetaClass: uml.SimulationConfig, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.scd.UI, Name: 界面, MapType: UI, MetaClass: uml.UI, Stereotypes: [], UseDefaultPropertyValue: true}
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: SimulationConfig

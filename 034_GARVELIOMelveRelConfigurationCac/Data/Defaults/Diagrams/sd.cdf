@@ -15,14 +15,14 @@ ToolBarConfiguration:
     Name: 元素
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.sd.Lifeline, Name: 生命线, MapType: Lifeline, MetaClass: uml.Lifeline, Stereotypes: []}
-    - {Id: tb.sd.CombinedFragment, Name: 组合片段, MapType: CombinedFragment, MetaClass: uml.CombinedFragment, Stereotypes: []}
+    - {Id: tb.sd.Lifeline, Name: 生命线, MapType: Lifeline, MetaClass: uml.Lifeline, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.sd.CombinedFragment, Name: 组合片段, MapType: CombinedFragment, MetaClass: uml.CombinedFragment, Stereotypes: [], UseDefaultPropertyValue: true}
   - Id: tg.sd.r
     Name: 关系
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.sd.Message, Name: 消息, MapType: Message, MetaClass: uml.Message, Stereotypes: []}
-    - {Id: tb.sd.ReplyMessage, Name: 返回消息, MapType: ReplyMessage, MetaClass: uml.Message, Stereotypes: []}
+    - {Id: tb.sd.Message, Name: 消息, MapType: Message, MetaClass: uml.Message, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.sd.ReplyMessage, Name: 返回消息, MapType: ReplyMessage, MetaClass: uml.Message, Stereotypes: [], UseDefaultPropertyValue: true}
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: Lifeline

@@ -16,14 +16,14 @@ ToolBarConfiguration:
     Name: 元素
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.stm.State, Name: 状态, MapType: State, MetaClass: uml.State, Stereotypes: []}
-    - {Id: tb.stm.Pseudostate, Name: 初始状态, MapType: Pseudostate, MetaClass: uml.Pseudostate, Stereotypes: []}
-    - {Id: tb.stm.FinalState, Name: 终止状态, MapType: FinalState, MetaClass: uml.FinalState, Stereotypes: []}
+    - {Id: tb.stm.State, Name: 状态, MapType: State, MetaClass: uml.State, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.stm.Pseudostate, Name: 初始状态, MapType: Pseudostate, MetaClass: uml.Pseudostate, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.stm.FinalState, Name: 终止状态, MapType: FinalState, MetaClass: uml.FinalState, Stereotypes: [], UseDefaultPropertyValue: true}
   - Id: tg.stm.r
     Name: 关系
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.stm.Transition, Name: 转换, MapType: TransitionLine, MetaClass: uml.Transition, Stereotypes: []}
+    - {Id: tb.stm.Transition, Name: 转换, MapType: TransitionLine, MetaClass: uml.Transition, Stereotypes: [], UseDefaultPropertyValue: true}
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: State

@@ -15,16 +15,16 @@ ToolBarConfiguration:
     Name: 元素
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.uc.Actor, Name: 参与者, MapType: Actor, MetaClass: uml.Actor, Stereotypes: []}
-    - {Id: tb.uc.UseCase, Name: 用例, MapType: UseCase, MetaClass: uml.UseCase, Stereotypes: []}
-    - {Id: tb.uc.Package, Name: 包, MapType: Package, MetaClass: uml.Package, Stereotypes: []}
+    - {Id: tb.uc.Actor, Name: 参与者, MapType: Actor, MetaClass: uml.Actor, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.uc.UseCase, Name: 用例, MapType: UseCase, MetaClass: uml.UseCase, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.uc.Package, Name: 包, MapType: Package, MetaClass: uml.Package, Stereotypes: [], UseDefaultPropertyValue: true}
   - Id: tg.uc.r
     Name: 关系
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.uc.Association, Name: 关联, MapType: AssociationLine, MetaClass: uml.Association, Stereotypes: []}
-    - {Id: tb.uc.Include, Name: 包含, MapType: IncludeLine, MetaClass: uml.Include, Stereotypes: []}
-    - {Id: tb.uc.Extend, Name: 扩展, MapType: ExtendLine, MetaClass: uml.Extend, Stereotypes: []}
+    - {Id: tb.uc.Association, Name: 关联, MapType: AssociationLine, MetaClass: uml.Association, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.uc.Include, Name: 包含, MapType: IncludeLine, MetaClass: uml.Include, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.uc.Extend, Name: 扩展, MapType: ExtendLine, MetaClass: uml.Extend, Stereotypes: [], UseDefaultPropertyValue: true}
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: Actor

@@ -15,12 +15,12 @@ ToolBarConfiguration:
     Name: 界面
     IsExpanded: true
     ToolBarButtons:
-    - {Id: tb.uid.UI, Name: 界面, MapType: UI, MetaClass: uml.UI, Stereotypes: []}
-    - {Id: tb.uid.Frame, Name: 框架, MapType: Frame, MetaClass: uml.Frame, Stereotypes: []}
-    - {Id: tb.uid.Panel, Name: 面板, MapType: Panel, MetaClass: uml.Panel, Stereotypes: []}
-    - {Id: tb.uid.Label, Name: 标签, MapType: Label, MetaClass: uml.Label, Stereotypes: []}
-    - {Id: tb.uid.TextField, Name: 文本框, MapType: TextField, MetaClass: uml.TextField, Stereotypes: []}
-    - {Id: tb.uid.Button, Name: 按钮, MapType: Button, MetaClass: uml.Button, Stereotypes: []}
+    - {Id: tb.uid.UI, Name: 界面, MapType: UI, MetaClass: uml.UI, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.uid.Frame, Name: 框架, MapType: Frame, MetaClass: uml.Frame, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.uid.Panel, Name: 面板, MapType: Panel, MetaClass: uml.Panel, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.uid.Label, Name: 标签, MapType: Label, MetaClass: uml.Label, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.uid.TextField, Name: 文本框, MapType: TextField, MetaClass: uml.TextField, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.uid.Button, Name: 按钮, MapType: Button, MetaClass: uml.Button, Stereotypes: [], UseDefaultPropertyValue: true}
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: UI
