@@ -30,7 +30,7 @@ namespace GARVELIO.MelveRel.App.Tests;
 public class Issue58MergeTests
 {
     /// <summary>The studio's main window (menu, model tree) as the desktop lifetime's main window, over which the merge dialogs open.</summary>
-    private static async Task<(BusinessModel Root, CentralTreeViewModel Tree, IDisposable Main)> Studio(string name)
+    internal static async Task<(BusinessModel Root, CentralTreeViewModel Tree, IDisposable Main)> Studio(string name)
     {
         var root = await ValidationRunTests.LoadStudioWithNewProject(name);
         ProductTreeServiceProxyer.RemoveSubscriber("Central");
@@ -46,7 +46,7 @@ public class Issue58MergeTests
         return (root, tree, System.Reactive.Disposables.Disposable.Create(() => lifetime.SetValue(Application.Current, null)));
     }
 
-    private static string SaveCopy(string name)
+    internal static string SaveCopy(string name)
     {
         Assert.True(DataStorageService.Instance().SaveProjectData());
         var file = Path.Combine(Path.GetDirectoryName(DataStorageService.Instance().ModzipPath)!, name + Global.Suffix);
@@ -55,10 +55,10 @@ public class Issue58MergeTests
     }
 
     /// <summary>As the tree's 删除 removes an element with its node.</summary>
-    private static void Delete(DataItem item) => ProductTreeServiceProxyer.Instance().DeleteTreeNode(item, TreeOperate.TreeDelete);
+    internal static void Delete(DataItem item) => ProductTreeServiceProxyer.Instance().DeleteTreeNode(item, TreeOperate.TreeDelete);
 
     /// <summary>工具 > 工程合并 with the source (and ancestor) picked, 合并: the merge viewer.</summary>
-    private static async Task<(ProjectMergeViewerViewModel Viewer, Window Window)> OpenViewer(string source, string? ancestor)
+    internal static async Task<(ProjectMergeViewerViewModel Viewer, Window Window)> OpenViewer(string source, string? ancestor)
     {
         var opened = new List<Window>();
         Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
@@ -75,7 +75,7 @@ public class Issue58MergeTests
     }
 
     /// <summary>确定 in the merge viewer.</summary>
-    private static async Task Ok(Window viewer)
+    internal static async Task Ok(Window viewer)
     {
         viewer.GetVisualDescendants().OfType<Button>().Single(b => (b.Content as string) == "确定").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         await SimMenusIssueTests.Until(() => !viewer.IsVisible);

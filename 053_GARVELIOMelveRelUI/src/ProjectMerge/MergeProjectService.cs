@@ -8,6 +8,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Views;
+using GARVELIO.MelveRel.Command.BusinessDataCommand;
 using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.UI.ProjectMerge.Editor;
@@ -212,13 +213,16 @@ public class MergeProjectService
                 }
             }
         }
-        // 图：源工程改过、当前工程仍有的图取三方合并的图元素
+        // 图：源工程改过、当前工程仍有的图取三方合并的图元素；打开着的图重新打开，显示合并（及撤销、恢复合并）后的图元素
         foreach (var modify in viewModel.SourceView.ModifyItems.Where(o => (o.ModifyState & ModifyType.MapModify) == ModifyType.MapModify))
         {
             if (work.TryGetMapSet(modify.Id, out var target) && viewModel.SourceService.TryGetMapSet(modify.Id, out var source)
                 && viewModel.AncestorService.TryGetMapSet(modify.Id, out var ancestor))
             {
                 MergeShapes(ancestor, source, target);
+                var reopen = new ReopenDiagramCommand(target.Id);
+                reopen.Execute();
+                BusinessCommandService.Instance().ExecuteCommand(reopen);
             }
         }
         WholeCommandService.Instance().EndTransactionCommandSet();
@@ -258,6 +262,32 @@ public class MergeProjectService
             copy.OwnerId = target.Id;
             work.AddNew(copy);
         }
+    }
+
+    /// <summary>
+    /// 打开着的图关闭再打开（主界面的关闭、打开视图），显示数据中的图元素。作为逻辑命令记在合并这一步里，撤销、恢复时在数据命令之后执行。
+    /// </summary>
+    private class ReopenDiagramCommand : LogicCommand
+    {
+        private readonly string _id;
+
+        public ReopenDiagramCommand(string id) : base("ReopenDiagram")
+        {
+            _id = id;
+            description = "刷新合并的图";
+        }
+
+        public override void Execute()
+        {
+            var main = GlobalInterfaceController.Instance().MainViewOperate;
+            if (main.FindCanvasFormBy(_id) != null && SingleApp.Instance().CurrentWork.TryGetMapSet(_id, out var diagram))
+            {
+                main.CloseForm(diagram);
+                main.OpenForm(diagram);
+            }
+        }
+
+        public override void Revert() => Execute();
     }
 
     /// <summary>
