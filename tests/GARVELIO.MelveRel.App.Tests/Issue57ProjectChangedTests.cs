@@ -24,7 +24,7 @@ public class Issue57ProjectChangedTests
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;
 
     /// <summary>关闭 of the current project, its save prompt (if one comes) answered with the button.</summary>
-    private static async Task<bool> Close(string answer)
+    internal static async Task<bool> Close(string answer)
     {
         var close = GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true);
         await SimMenusIssueTests.Until(() => close.IsCompleted || TreeTablesIssueTests.window.OwnedWindows.Any());
@@ -35,7 +35,7 @@ public class Issue57ProjectChangedTests
     }
 
     /// <summary>文件 > 新建 of another project, as MainFuncOperateImpl.CreateProject goes on after its dialog.</summary>
-    private static string NewProject(string name)
+    internal static string NewProject(string name)
     {
         SwitchProjectsService.Instance().RecordProject();
         var folder = Directory.CreateTempSubdirectory("issue57-").FullName;

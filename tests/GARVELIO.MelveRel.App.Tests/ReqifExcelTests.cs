@@ -74,7 +74,7 @@ public class ReqifExcelTests
         return lifetime;
     }
 
-    private static async Task<T> Opened<T>(List<Window> opened) where T : Window
+    internal static async Task<T> Opened<T>(List<Window> opened) where T : Window
     {
         for (int i = 0; i < 200 && !opened.OfType<T>().Any(w => w.IsVisible); i++)
         {
@@ -84,7 +84,7 @@ public class ReqifExcelTests
         return opened.OfType<T>().Last(w => w.IsVisible);
     }
 
-    private static void Click(Window window, string caption) =>
+    internal static void Click(Window window, string caption) =>
         window.GetVisualDescendants().OfType<Button>().First(b => (b.Content as string) == caption).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
     private static DataItem Requirement(DataItem owner, string name, string id, string text)

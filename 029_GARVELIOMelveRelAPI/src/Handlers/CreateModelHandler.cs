@@ -73,6 +73,7 @@ namespace GARVELIO.MelveRel.API.Handlers
                     foreach (var stereo in request.applyStereotypes) { 
                         SingleApp.Instance().CurrentWork.TryAttachExtraStereotypes(dataItem, stereo.ToStereotypeId());
                     }
+                    CommFunc.MarkProjectChanged();
                     return await Task.FromResult(ApiResponse<DataModel>.Success(model, "success"));
                 }
                 else

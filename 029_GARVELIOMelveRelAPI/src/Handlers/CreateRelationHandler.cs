@@ -86,6 +86,7 @@ namespace GARVELIO.MelveRel.API.Handlers
                     {
                         SingleApp.Instance().CurrentWork.TryAttachExtraStereotypes(dataItem, stereo.ToStereotypeId());
                     }
+                    CommFunc.MarkProjectChanged();
                     return await Task.FromResult(ApiResponse<DataModel>.Success(model, "success"));
                 }
                 else

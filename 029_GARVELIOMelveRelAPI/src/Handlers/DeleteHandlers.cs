@@ -42,6 +42,7 @@ namespace GARVELIO.MelveRel.API.Handlers
                         WholeCommandService.Instance()
                         .EndTransactionCommandSet("");
                     });
+                    CommFunc.MarkProjectChanged();
                 }
 
                 return await Task.FromResult(ApiResponse<bool>.Success(true, "success"));

@@ -64,6 +64,7 @@ namespace GARVELIO.MelveRel.API.Handlers
                             // 在 UI 线程中执行的操作
                             ImportNestReqData(dataTable);
                         });
+                        CommFunc.MarkProjectChanged();
                         return await Task.FromResult(ApiResponse<bool>.Success(true, "success"));
                     }
                 }

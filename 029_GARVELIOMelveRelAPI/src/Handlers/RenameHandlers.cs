@@ -55,6 +55,7 @@ namespace GARVELIO.MelveRel.API.Handlers
                     }
                     WholeCommandService.Instance()
                                            .EndTransactionCommandSet("");
+                    CommFunc.MarkProjectChanged();
 
                     return await Task.FromResult(ApiResponse<bool>.Success(true, "success"));
                 }

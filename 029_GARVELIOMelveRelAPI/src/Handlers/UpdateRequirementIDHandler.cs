@@ -50,6 +50,7 @@ namespace GARVELIO.MelveRel.API.Handlers
                         // 在 UI 线程中执行的操作
                         ProductTreeServiceProxyer.Instance().RefreshTreeNodeName(dataItem);
                     });
+                    CommFunc.MarkProjectChanged();
                     return await Task.FromResult(ApiResponse<bool>.Success(true, "success"));
                 }
                 return await Task.FromResult(ApiResponse<bool>.Error("", (int)APIResponseCode.模型不存在需求控制号));

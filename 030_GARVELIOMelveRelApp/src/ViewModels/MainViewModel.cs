@@ -359,12 +359,13 @@ namespace GARVELIO.MelveRel.App.ViewModels
         }
 
         /// <summary>
-        /// Called when a project has been opened (true) or closed (false).
+        /// Called when a project has been opened (true) or closed (false). A project that becomes current
+        /// keeps its own status (a changed one stays changed); one just read from disk has none.
         /// </summary>
         public void ResetBinding(bool isOpen)
         {
             ResetBothSides(isOpen);
-            SetProjectStatus(ProjectStatus.None);
+            SetProjectStatus(isOpen ? DataStorageService.Instance().ProjectInstance?.ProjectService?.Status ?? ProjectStatus.None : ProjectStatus.None);
         }
 
         public void ResetBothSides(bool visible)

@@ -192,6 +192,8 @@ public class ImportFromExcelViewModel : SysWindow
                 // Tree nodes are added in one batch after all rows are stored, rather than once
                 // per row.
                 ProductTreeServiceProxyer.Instance().AddTreeNodes(dataItems, TreeOperate.AddNew);
+                // What the sheet brought marks the project changed.
+                if (dataItems.Count > 0) GlobalInterfaceController.Instance().MainViewOperate?.SetProjectStatus(ProjectStatus.Changed);
 
                 // The progress indicator is closed only on this path. An exception thrown inside
                 // the loop would leave it open.
