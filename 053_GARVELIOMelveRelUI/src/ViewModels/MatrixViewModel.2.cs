@@ -124,21 +124,21 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
     /// </summary>
     private void SetHideCondition()
     {
+        IsVisibleType = !GetHideState("hideType");
+        IsVisibleRange = !GetHideState("hideScope");
+        IsVisibleDependencyCriteria = !GetHideState("hideDependencyCriteria");
 
         bool flag = false;
         if (this.dataPropertyAccess != null)
         {
-            // Only a value that parses as true stops here and keeps the current visibility. A
-            // missing, empty or unparsable value goes on to the per-criterion checks below.
+            // Only a value that parses as true stops here and keeps the head hidden; its rows are
+            // set above, so 显示设置 shows them all. A missing, empty or unparsable value goes on to
+            // the head checks below.
             if (bool.TryParse(this.dataPropertyAccess.GetDataPropertyBy(MainData, "suppressCriteriaArea")?.Value, out flag) && flag == true)
             {
                 return;
             }
         }
-
-        IsVisibleType = !GetHideState("hideType");
-        IsVisibleRange = !GetHideState("hideScope");
-        IsVisibleDependencyCriteria = !GetHideState("hideDependencyCriteria");
 
         if (!IsVisibleType && !IsVisibleRange && !IsVisibleDependencyCriteria)
         {
@@ -504,12 +504,15 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
         // Rows and columns are gathered separately, each with its own scope, type keys and subtype
         // flag.
         var rowNodes = GetDatasInRange(treeList, GetRange(_rowRangeValue), GetKeysFromDic(_rowElementTypeDic), isRowTypeIncludeSubtypes);
+        // The rows and columns removed from the view (从视图删除, kept in removeRowElement/removeColumnElement) stay out.
+        rowNodes.RemoveAll(o => removeItemsRow.Contains(o.DataId));
         rowNodes.FindAll(o => o.IsModelEntity).ForEach(o =>
         {
             RecursionVirtualConfig(o, rowNodes);
         });
 
         var colNodes = GetDatasInRange(treeList, GetRange(_colRangeValue), GetKeysFromDic(_colElementTypeDic), isColumnTypeIncludeSubtypes);
+        colNodes.RemoveAll(o => removeItemsCol.Contains(o.DataId));
         colNodes.FindAll(o => o.IsModelEntity).ForEach(o =>
         {
             RecursionVirtualConfig(o, colNodes);
@@ -604,14 +607,12 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
         // With "All" the node lists are left untouched.
         if (SelectShowTypeIndex == (int)ShowTypeEnum.All) { return; }
 
-        string[] rowDataIds = rowNodes.Select(o => o.DataId).ToArray();
-        string[] colDataIds = colNodes.Select(o => o.DataId).ToArray();
-        // Source ids of relations that start at a row node, and target ids of those that end at a
-        // column node. Duplicates are harmless because only Contains is used.
-        string[] exitDataIds = dataRelations.Where(o => rowDataIds.Contains(o.SrcID)).Select(o => o.SrcID).ToArray();
-        string[] exitDataIds1 = dataRelations.Where(o => colDataIds.Contains(o.TrgID)).Select(o => o.TrgID).ToArray();
+        // Both ends of every relation: a relation counts for the row and the column it joins, whichever end each
+        // is (a 满足 runs block → requirement with blocks as rows or as columns). Duplicates are harmless because
+        // only Contains is used.
+        string[] exitDataIds = dataRelations.SelectMany(o => new[] { o.SrcID, o.TrgID }).ToArray();
+        string[] exitDataIds1 = exitDataIds;
 
-        // Left to right applies source ids to rows and target ids to columns.
         if (SelectDirectionIndex == (int)DirectionEnum.LeftToRight)
         {
             if (SelectShowTypeIndex == (int)ShowTypeEnum.OnlyShowSpecifiedEndpoints)

@@ -181,32 +181,32 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
         set => this.RaiseAndSetIfChanged(ref _isShowSet, value);
     }
 
-    private ReactiveCommand<Unit, Unit> RelationDataCommand { get; set; }
+    public ReactiveCommand<Unit, Unit> RelationDataCommand { get; set; }
 
-    private ReactiveCommand<Unit, Unit> RowElementTypeCommand { get; set; }
+    public ReactiveCommand<Unit, Unit> RowElementTypeCommand { get; set; }
 
-    private ReactiveCommand<Unit, Unit> ColElementTypeCommand { get; set; }
+    public ReactiveCommand<Unit, Unit> ColElementTypeCommand { get; set; }
 
-    private ReactiveCommand<Unit, Unit> RowRangeCommand { get; set; }
+    public ReactiveCommand<Unit, Unit> RowRangeCommand { get; set; }
 
-    private ReactiveCommand<Unit, Unit> ColRangeCommand { get; set; }
+    public ReactiveCommand<Unit, Unit> ColRangeCommand { get; set; }
 
-    private ReactiveCommand<Unit, Unit> RefreshCommand { get; set; }
+    public ReactiveCommand<Unit, Unit> RefreshCommand { get; set; }
 
     public ReactiveCommand<Unit, Unit> DoBackCommand { get; set; }
     public ReactiveCommand<Unit, Unit> DoForwardCommand { get; set; }
-    private ReactiveCommand<Unit, Unit> FixTreePositionCommand { get; set; }
+    public ReactiveCommand<Unit, Unit> FixTreePositionCommand { get; set; }
 
-    private ReactiveCommand<Unit, Unit> DeleteTreeNodeCommand { get; set; }
+    public ReactiveCommand<Unit, Unit> DeleteTreeNodeCommand { get; set; }
 
-    private ReactiveCommand<Unit, Unit> RemoveTreeNodeCommand { get; set; }
+    public ReactiveCommand<Unit, Unit> RemoveTreeNodeCommand { get; set; }
 
-    private ReactiveCommand<Unit, Unit> ChangeAxesCommand { get; set; }
+    public ReactiveCommand<Unit, Unit> ChangeAxesCommand { get; set; }
 
     private ReactiveCommand<Unit, Unit> ExportCommand { get; set; }
 
-    private ReactiveCommand<Unit, Unit> HideSetCommand { get; set; }
-    private ReactiveCommand<Unit, Unit> ShowSetCommand { get; set; }
+    public ReactiveCommand<Unit, Unit> HideSetCommand { get; set; }
+    public ReactiveCommand<Unit, Unit> ShowSetCommand { get; set; }
     private List<MatrixTreeNode> rowTreeList;
 
     private List<MatrixTreeNode> colTreeList;
@@ -278,6 +278,27 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
     private const string PopupType_Create = "1";
     private const string PopupType_Delete = "2";
     private const string PopupType_All = "0";
+
+    /// <summary>
+    /// The commands MatrixView's toolbar and its criteria "..." buttons bind, each running its handler.
+    /// </summary>
+    public MatrixViewModel()
+    {
+        RowElementTypeCommand = ReactiveCommand.Create(SelectRowElementType);
+        ColElementTypeCommand = ReactiveCommand.Create(SelectColElementType);
+        RowRangeCommand = ReactiveCommand.Create(SelectRowRange);
+        ColRangeCommand = ReactiveCommand.Create(SelectColRange);
+        RelationDataCommand = ReactiveCommand.Create(DependencyCriteriaJudgment);
+        RefreshCommand = ReactiveCommand.Create(LoadDataSource);
+        DoBackCommand = ReactiveCommand.Create(btnDoBack_ItemClick);
+        DoForwardCommand = ReactiveCommand.Create(btnDoForward_ItemClick);
+        FixTreePositionCommand = ReactiveCommand.Create(OnFixTreePosition);
+        DeleteTreeNodeCommand = ReactiveCommand.Create(OnDeleteTreeNodeCommand);
+        RemoveTreeNodeCommand = ReactiveCommand.Create(OnRemoveTreeNodeCommand);
+        ChangeAxesCommand = ReactiveCommand.Create(OnChangeAxesCommand);
+        HideSetCommand = ReactiveCommand.Create(OnHideScCommand);
+        ShowSetCommand = ReactiveCommand.Create(OnShowScCommand);
+    }
 
     public void Load()
     {
