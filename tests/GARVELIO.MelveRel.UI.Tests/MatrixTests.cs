@@ -103,7 +103,7 @@ public class MatrixTests
     }
 
     [AvaloniaFact]
-    public void Showing_only_the_specified_endpoints_keeps_the_sources_as_rows_and_the_targets_as_columns()
+    public void Showing_only_the_specified_endpoints_keeps_the_rows_and_columns_a_relation_joins_whichever_end_each_is()
     {
         var (vm, _) = OpenMatrix();
         // Show type 1 = only the specified endpoints; direction 0 = row to column; then the refresh
@@ -113,8 +113,9 @@ public class MatrixTests
         ((GARVELIO.MelveRel.Interface.ITableMatrixOperate)vm).RefreshDatas();
         Dispatcher.UIThread.RunJobs();
 
-        Assert.Equal(new[] { "A" }, Ids(vm.MelveRelMatrix.GetVerNodes()));
-        Assert.Equal(new[] { "B" }, Ids(vm.MelveRelMatrix.GetHorNodes()));
+        // A → B joins row A with column B and row B with column A; C has no relation.
+        Assert.Equal(new[] { "A", "B" }, Ids(vm.MelveRelMatrix.GetVerNodes()));
+        Assert.Equal(new[] { "A", "B" }, Ids(vm.MelveRelMatrix.GetHorNodes()));
     }
 
     [AvaloniaFact]
