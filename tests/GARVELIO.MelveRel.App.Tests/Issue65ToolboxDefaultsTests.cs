@@ -22,7 +22,7 @@ namespace GARVELIO.MelveRel.App.Tests;
 public class Issue65ToolboxDefaultsTests
 {
     /// <summary>工程选项: the kind picked in its tree, the property's value edited, then 应用.</summary>
-    private static void SetDefault(string kind, string property, string value)
+    internal static void SetDefault(string kind, string property, string value)
     {
         var vm = new ProjectOptionViewModel();
         vm.InitUIData();

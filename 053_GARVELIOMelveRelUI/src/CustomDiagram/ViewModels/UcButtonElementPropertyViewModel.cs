@@ -163,6 +163,9 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                         }
                     }
                 }
+                // Copies of the project options' values, so that GetData writes a button's own
+                // values into the button and not into the options.
+                _defaultValues = _defaultValues.ConvertAll(o => new ToolBarDefaultValue { PropertyGroup = o.PropertyGroup, PropertyId = o.PropertyId, DefaultValue = o.DefaultValue });
             }
 
             DefaultPropertyViewModel.DefaultValues = _defaultValues;
