@@ -52,7 +52,7 @@ public class SimMenusIssueTests
     }
 
     /// <summary>仿真 on the element: the simulation area builds and compiles its run (as SimulationInit does).</summary>
-    private static async Task<SimulationContainerViewModel> Compile(MainViewModel main, DataItem element)
+    internal static async Task<SimulationContainerViewModel> Compile(MainViewModel main, DataItem element)
     {
         main.ShowOperateArea(OperateAreaType.Simulation);
         var area = (SimulationContainerViewModel)SimoxController.Instance().SimulationContainer;

@@ -52,7 +52,7 @@ namespace Fuml.Elbenix.Environment
             {
                 behaviors[behavior.getXmiId() + "_" + behavior.name] = behavior;
                 if (!string.IsNullOrEmpty(behavior.name))
-                    behaviors.TryAdd(behavior.name, behavior);
+                    behaviors[behavior.name] = behavior;
             }
         }
 
