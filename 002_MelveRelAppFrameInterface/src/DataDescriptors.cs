@@ -288,9 +288,9 @@ namespace MelveRel.AppFrame.Interface
         DSM_Relation = Relation,
         DSM_Diagram = Diagram,
 
-        // Named by the parts that use them.
+        // Named by the parts that use them; SchemaData, as the criteria editors use it, is the relation kinds.
         Schema = 18,
-        SchemaData = 19,
+        SchemaData = Relation,
         AppliedStereotype = 20,
         DataView = 21
     }

@@ -123,18 +123,22 @@ namespace GARVELIO.MelveRel.DataService
                 {
                     case ExpressionType.elementExpressionSpecification:
                         item.CriterItemExpType = CriteriaItemType.Relation;
+                        item.ClassicName = "关系";
                         expressionName = call.expression.metaclass;
                         break;
                     case ExpressionType.stereotypeExpressionSpecification:
                         item.CriterItemExpType = CriteriaItemType.Relation;
+                        item.ClassicName = "关系";
                         expressionName = name;
                         break;
                     case ExpressionType.featureExpressionSpecification:
                         item.CriterItemExpType = CriteriaItemType.Property;
+                        item.ClassicName = "属性";
                         expressionName = call.expression.property?.metaclass + "_" + call.expression.property?.property;
                         break;
                     case ExpressionType.unspecifiedFeatureExpressionSpecification:
                         item.CriterItemExpType = CriteriaItemType.Property;
+                        item.ClassicName = "属性";
                         expressionName = "Tag_" + name;
                         break;
                 }

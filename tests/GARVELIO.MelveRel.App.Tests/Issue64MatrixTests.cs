@@ -33,7 +33,7 @@ public class Issue64MatrixTests
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;
 
     /// <summary>The studio with blocks b1, b2, requirements r1, r2 (in a package), r3, satisfies b1 → r1 and b2 → r2, and the matrix open in its tab.</summary>
-    private static async Task<(MatrixViewModel Vm, DataItem Matrix, DataItem Package, DataItem[] B, DataItem[] R)> Studio()
+    internal static async Task<(MatrixViewModel Vm, DataItem Matrix, DataItem Package, DataItem[] B, DataItem[] R)> Studio()
     {
         var root = await T.Start();
         var package = T.Create(root, "包");
@@ -44,7 +44,7 @@ public class Issue64MatrixTests
         return (Opened(matrix), matrix, package, b, r);
     }
 
-    private static MatrixViewModel Opened(DataItem matrix)
+    internal static MatrixViewModel Opened(DataItem matrix)
     {
         Main.OpenForm(matrix);
         Dispatcher.UIThread.RunJobs();
@@ -52,7 +52,7 @@ public class Issue64MatrixTests
     }
 
     /// <summary>The matrix's button with this tip, or the "..." beside this label, pressed.</summary>
-    private static void Press(MatrixViewModel vm, string name)
+    internal static void Press(MatrixViewModel vm, string name)
     {
         var view = vm.MelveRelMatrix.FindLogicalAncestorOfType<MatrixView>()!;
         var button = view.GetLogicalDescendants().OfType<Button>().Single(b => ToolTip.GetTip(b) as string == name
@@ -62,22 +62,22 @@ public class Issue64MatrixTests
         Dispatcher.UIThread.RunJobs();
     }
 
-    private static async Task<W> Dialog<W>() where W : Window
+    internal static async Task<W> Dialog<W>() where W : Window
     {
         await SimMenusIssueTests.Until(() => T.window.OwnedWindows.OfType<W>().Any());
         return T.window.OwnedWindows.OfType<W>().Single();
     }
 
-    private static void Click(Window dialog, string text) =>
+    internal static void Click(Window dialog, string text) =>
         dialog.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == text).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
-    /// <summary>行/列元素类型 "...": the picked kind checked, the others unchecked, 确定.</summary>
-    private static async Task PickType(MatrixViewModel vm, string label, string kind)
+    /// <summary>行/列元素类型 "...": the picked kinds checked, the others unchecked, 确定.</summary>
+    internal static async Task PickType(MatrixViewModel vm, string label, params string[] kinds)
     {
         Press(vm, label);
         var dialog = await Dialog<ElementTypeMultiSelectionView>();
         for (var level = dialog.ViewModel!.UcCheckTreeViewModel.TreeDataSource.ToList(); level.Count > 0; level = level.SelectMany(n => n.SubNodes).ToList())
-            level.Where(n => !n.VirtualNode).ToList().ForEach(n => n.IsChecked = n.Id == kind);
+            level.Where(n => !n.VirtualNode).ToList().ForEach(n => n.IsChecked = kinds.Contains(n.Id));
         Click(dialog, "确定");
         await SimMenusIssueTests.Until(() => !dialog.IsVisible);
     }
