@@ -71,7 +71,7 @@ public class ReqManagerStandInTests : IDisposable
     /// A package of two requirements sent by 导出到ReqManager's steps (the package and what it holds
     /// written by the studio's ORM ReqIF export, uploaded under the package's name); returns the file.
     /// </summary>
-    private string ExportPackage(string projectKey)
+    internal static string ExportPackage(string projectKey)
     {
         var package = DataCreationService.GetService<INonRelationalDataCreation>("c.Package").CreateNew(projectKey);
         package.Value = "整星需求";
@@ -105,7 +105,7 @@ public class ReqManagerStandInTests : IDisposable
     }
 
     /// <summary>The node of the element is selected and right-clicked, and the menu's entry chosen.</summary>
-    private static void RightClick(CentralTreeViewModel tree, string dataId, string entry)
+    internal static void RightClick(CentralTreeViewModel tree, string dataId, string entry)
     {
         var node = tree.AllDataSource.Single(o => o.DataId == dataId);
         tree.FocusedNodeEntity = node;

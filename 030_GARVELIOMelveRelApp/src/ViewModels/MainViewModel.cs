@@ -360,12 +360,14 @@ namespace GARVELIO.MelveRel.App.ViewModels
 
         /// <summary>
         /// Called when a project has been opened (true) or closed (false). A project that becomes current
-        /// keeps its own status (a changed one stays changed); one just read from disk has none.
+        /// keeps its own status (a changed one stays changed); one just read from disk has none. The closing
+        /// side resets the title only: a project that stays open (opening another from disk) keeps its status.
         /// </summary>
         public void ResetBinding(bool isOpen)
         {
             ResetBothSides(isOpen);
-            SetProjectStatus(isOpen ? DataStorageService.Instance().ProjectInstance?.ProjectService?.Status ?? ProjectStatus.None : ProjectStatus.None);
+            if (isOpen) SetProjectStatus(DataStorageService.Instance().ProjectInstance?.ProjectService?.Status ?? ProjectStatus.None);
+            else Title = ProductName;
         }
 
         public void ResetBothSides(bool visible)
@@ -626,14 +628,16 @@ namespace GARVELIO.MelveRel.App.ViewModels
 
         /// <summary>
         /// 从ReqManager刷新: the package focused in the tree reloads the items of its ReqManager
-        /// document (DocumentID).
+        /// document (DocumentID) and marks the project changed, as the ReqManager import does.
         /// </summary>
         public void UpdateORMRequirement()
         {
             var package = ProductTreeServiceProxyer.Instance().GetFocusedNodeData();
             if (package == null || !package.TryGetDataProperty(PropertyConst.DocumentID, out var document) || string.IsNullOrEmpty(document.Value)) return;
             var items = ORMService.GetReqItems(document.Value);
-            if (items != null) ORMService.RefreshReqItems(items, package.Id);
+            if (items == null) return;
+            ORMService.RefreshReqItems(items, package.Id);
+            SetProjectStatus(ProjectStatus.Changed);
         }
 
         /// <summary>

@@ -1848,19 +1848,13 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
                 {
                     string modNewPath = Path.Combine(tempPath, descriptor.FilePath ?? "");
                     ProjectInstance copyProject = SingleApp.Instance().CurrentWork.ProjectMode;
-                    // The work directory is renamed to the template file name without its suffix,
-                    // and the project's WorkDir and CompressAction are pointed at the new
-                    // location.
-                    string newDir = FileOperationService.Instance().UpdateDirectoryName(copyProject.ProjectService.WorkDir, descriptor.FilePath.Replace(Global.Suffix, ""));
+                    // The template is packed from the project's own working folder, which stays
+                    // where it is, so the open project keeps saving to its own file.
+                    string newDir = copyProject.ProjectService.WorkDir;
                     
                     if (!string.IsNullOrEmpty(newDir))
                     {
                         string prjPath = Path.Combine(newDir, copyProject.ProjectService.Key + ".bin");
-                        copyProject.ProjectService.WorkDir = newDir;
-                        copyProject.CompressAction = () =>
-                        {
-                            FileOperationService.Instance().CompressModzip(prjPath, modNewPath);
-                        };
                         // An unsaved project is written to its .bin first. The validation results
                         // and tree node names are saved before it, because both global files have
                         // to be current in the saved workspace.
