@@ -756,6 +756,7 @@ namespace GARVELIO.MelveRel.ORM
             List<ItemData> importedDatas = new List<ItemData>();
             string name = string.Empty;
             var dataItems = new List<DataItem>();
+            string storageId = DataExtends.TryGetPackageOwner(SingleApp.Instance().CurrentWork, ownerId, out BusinessModel package) ? package.Id : ownerId;
 
             string refines = CustomizationExtend.ToSchemaId("Refine");
             string derives = CustomizationExtend.ToSchemaId("Derive");
@@ -894,7 +895,7 @@ namespace GARVELIO.MelveRel.ORM
                         }
                     }
 
-                    DataStorageService.Instance().AddNewData(item, ownerId);
+                    DataStorageService.Instance().AddNewData(item, storageId);
                     dataItems.Add(item);
                 }
             }
@@ -936,7 +937,7 @@ namespace GARVELIO.MelveRel.ORM
 
                             ExtendMethodService.TrySetDataPropertyValue(item, "reqID", entity.id);
 
-                            DataStorageService.Instance().AddNewData(item, ownerId);
+                            DataStorageService.Instance().AddNewData(item, storageId);
                             dataItems.Add(item);
                         }
                     }

@@ -1912,19 +1912,19 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
     }
 
     /// <summary>
-    /// Maps the project perspective to the template perspective string. USABILITY and
-    /// MILSYSHARDWARE give "SysML"; ACQUISITION, OPERATIONAL and CAPABILITY give "UAF"; every other
-    /// perspective gives "UML".
+    /// Maps the project perspective to the template perspective string. SysML, USABILITY and
+    /// MILSYSHARDWARE give "SysML"; UAF, ACQUISITION, OPERATIONAL and CAPABILITY give "UAF"; every
+    /// other perspective gives "UML".
     /// </summary>
     private string GetProjectType()
     {
         string projectType = "SysML";
         ProjectPerspective projectPerspective = SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.ProjectPerspective;
-        if (projectPerspective == ProjectPerspective.USABILITY || projectPerspective == ProjectPerspective.MILSYSHARDWARE)
+        if (projectPerspective == ProjectPerspective.SysML || projectPerspective == ProjectPerspective.USABILITY || projectPerspective == ProjectPerspective.MILSYSHARDWARE)
         {
             projectType = "SysML";
         }
-        else if (projectPerspective == ProjectPerspective.ACQUISITION || projectPerspective == ProjectPerspective.OPERATIONAL || projectPerspective == ProjectPerspective.CAPABILITY)
+        else if (projectPerspective == ProjectPerspective.UAF || projectPerspective == ProjectPerspective.ACQUISITION || projectPerspective == ProjectPerspective.OPERATIONAL || projectPerspective == ProjectPerspective.CAPABILITY)
         {
             projectType = "UAF";
         }
