@@ -12,11 +12,11 @@ namespace GARVELIO.MelveRel.Interface
         Validation,
 
         // Named by the parts that use them.
-        BtnPolymerization = 3,
-        Help = 4,
-        MainViewMenu = 5,
-        Print = 6,
-        All = 7,
+        BtnPolymerization = CanvasButton,
+        Help = CanvasButton,
+        MainViewMenu = CanvasButton,
+        Print = CanvasButton,
+        All = CanvasButton,
         CanvasButton = 8
     }
 

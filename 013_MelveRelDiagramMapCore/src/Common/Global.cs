@@ -567,19 +567,19 @@ namespace MelveRel.DiagramMap.Core.Common
         AttachTrigger = 9,
 
         // Named by the parts that use them.
-        Draw = 10,
-        ElementMove = 11,
-        ElementPaste = 12,
-        PointMove = 13,
-        TxtElementModify = 14,
-        删除图元 = 15,
-        名称修改 = 16,
-        图元移动 = 17,
-        插入图元 = 18,
-        改变线头 = 19,
-        文本修改 = 20,
-        新建图元 = 21,
-        移动复制 = 22
+        Draw = Create,
+        ElementMove = Moving,
+        ElementPaste = Paste,
+        PointMove = UdateEndPont,
+        TxtElementModify = TextChanged,
+        删除图元 = Delete,
+        名称修改 = NameChanged,
+        图元移动 = Moving,
+        插入图元 = InsertShape,
+        改变线头 = UdateEndPont,
+        文本修改 = TextChanged,
+        新建图元 = Create,
+        移动复制 = Paste
     }
 
     /// <summary>

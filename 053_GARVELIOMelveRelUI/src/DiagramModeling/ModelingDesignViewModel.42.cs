@@ -177,7 +177,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
         MessageBarNestedVisible = false;
         ExecutionSpecificationVisible = false;
         BehaviorCreateVisible = false;
-        if (DiagramObject.BaseType == UMLDiagramType.Sequence)
+        if (DiagramObject.BaseType == UMLDiagramType.SequenceDiagram)
         {
             MessageMoveVisible = true;
             MessageBarNestedVisible = true;

@@ -401,7 +401,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                     foreach (var kv in diagramings)
                     {
                         kv.Value.RemoveAll(o => o.BaseType !=UMLDiagramType.Activity 
-                        && o.BaseType != UMLDiagramType.Interaction 
+                        && o.BaseType != UMLDiagramType.SequenceDiagram 
                         && o.BaseType != UMLDiagramType.StateMachine);
                     }
                     return diagramings;
