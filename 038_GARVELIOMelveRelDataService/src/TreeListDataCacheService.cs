@@ -60,7 +60,8 @@ public partial class TreeListDataCacheService
     public string ImportId { get; set; } = "";
 
     /// <summary>
-    /// 为工程引用的每个资源文件生成节点列表；资源在辅助资源工程中按工程Key查找，找不到的跳过
+    /// 为工程引用的每个资源文件生成节点列表；资源在辅助资源工程中按工程Key查找，找不到的跳过；
+    /// 预定义位置的资源（IsPreset）再记为当前工程的附属资源，如 UseLocalProject 所记
     /// </summary>
     public void AddRefer(List<ReferenceFile> referFiles)
     {
@@ -79,6 +80,15 @@ public partial class TreeListDataCacheService
             }
             BuildTree(project, IsTreeItem, DataItemState.Referenced, out var allNodes);
             resourceTrees[refer.Key] = allNodes;
+            if (refer.IsPreset)
+            {
+                SingleApp.Instance().CurrentWork.ProjectMode.AuxiliaryResources[refer.Key] = new ResourceObject()
+                {
+                    ResourceName = System.IO.Path.GetFileNameWithoutExtension(refer.FullPath) + Global.Suffix,
+                    ReferenceFiles = new List<ReferenceFile>(),
+                    BusinessModels = project.ProjectBusiness.Values.ToList()
+                };
+            }
         }
     }
 

@@ -73,14 +73,15 @@ public class OptionsCloseIssueTests
     public async Task The_loading_steps_make_the_profiles_folder_that_closing_the_main_window_lists()
     {
         var profiles = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Profiles");
-        if (Directory.Exists(profiles))
-        {
-            Directory.Delete(profiles, true);
-        }
+        // The shipped profiles (Issue 81) are set aside while the folder is gone, then put back.
+        var shipped = profiles + ".shipped";
+        Directory.Move(profiles, shipped);
 
         await DiagramKindsTests.NewProject();
 
         Assert.True(Directory.Exists(profiles));
+        Directory.Delete(profiles, true);
+        Directory.Move(shipped, profiles);
     }
 
     [AvaloniaFact]
