@@ -86,7 +86,7 @@ public class TreeTablesIssueTests
     }
 
     /// <summary>The node's context menu item with this header.</summary>
-    private static MenuItem MenuOf(DataItem data, string header) =>
+    internal static MenuItem MenuOf(DataItem data, string header) =>
         Tree.CreateMenuForSingleNode(Node(data.Id))!.Items.OfType<MenuItem>().Single(m => (string?)m.Header == header);
 
     /// <summary>Right-click the owner's node, 新建元素 > group > caption; the new element.</summary>

@@ -34,6 +34,8 @@ using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Matlab;
 using GARVELIO.MelveRel.OpenModelica;
 using GARVELIO.MelveRel.ORM;
+using GARVELIO.MelveRel.Property.ViewModels;
+using GARVELIO.MelveRel.Property.Views;
 using GARVELIO.MelveRel.Reqif;
 using GARVELIO.MelveRel.UI.DiagramModeling;
 using GARVELIO.MelveRel.UI.GanttChart.ViewModels;
@@ -261,8 +263,8 @@ namespace GARVELIO.MelveRel.App.ViewModels
 
         public void OpenPropertyForm(DataItem dataItem, PropertyTabType propertyTabType = default)
         {
-            ShowPropertyArea();
-            GlobalInterfaceController.Instance().PropertyOperate?.ShowProperty(dataItem);
+            new PropertyGroupView { ViewModel = new PropertyGroupViewModel { MainData = dataItem, PropertyTabType = propertyTabType } }
+                .Show((Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow);
         }
 
         public void SetProjectStatus(ProjectStatus projectStatus)

@@ -168,7 +168,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                     case MetaDataType.Boolean:
                         dataGridEditType = DataGridEditType.BoolEdit;
                         break;
-                    case MetaDataType.Element:
+                    case MetaDataType.Type:
                         dataGridEditType = DataGridEditType.ButtonEdit;
                         break;
                     default:
@@ -802,7 +802,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                     data_bool.Value = "False";
                     CreatedData = data_bool;
                     break;
-                case MetaDataType.Element:
+                case MetaDataType.Type:
                     // Element values need a user choice; cancelling gives an empty id, no value is
                     // created, and the caller gets null.
                     string instanceData_id = await SelectInstanceDataAsync(dataTypeId);
