@@ -17,6 +17,8 @@ public class EnumNameTests
     [InlineData(MetaDataType.Real, "Real")]
     [InlineData(MetaDataType.String, "String")]
     [InlineData(MetaDataType.Specification, "Specification")]
+    // Enum = Enumeration gives "Enum": InstanceTableViewModel names the Enumeration and Type editors itself.
+    [InlineData(MetaDataType.Enumeration, "Enum")]
     public void MetaDataType_EditorControlNames_AreTheKindNames(MetaDataType type, string controlType)
     {
         Assert.Equal(controlType, type.ToString());

@@ -719,33 +719,33 @@ namespace GARVELIO.MelveRel.Property.Editors
                     MetaDataType metaDataType = SingleApp.Instance().CurrentWork.GetMetaDataType(typeProp.Value);
                     switch (metaDataType)
                     {
-                        case MetaDataType.EnumerationLiteral:
+                        case MetaDataType.Boolean:
                             INonRelationalDataCreation statementCreation = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("LiteralBoolean", SchemaOrigin.System));
                             valueData = statementCreation.CreateNew(slotData.Id, "", LogicalMark.None);
                             if (valueData != null)
                                 valueData.TrySetDataPropertyValue("value", newValue?.ToString());
                             break;
-                        case MetaDataType.IntegerLiteral:
+                        case MetaDataType.Integer:
                             INonRelationalDataCreation dataCreation = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("LiteralInteger", SchemaOrigin.System));
                             valueData = dataCreation.CreateNew(slotData.Id, "", LogicalMark.None);
                             if (valueData != null)
                                 valueData.TrySetDataPropertyValue("value", newValue?.ToString());
                             break;
-                        case MetaDataType.RealLiteral:
+                        case MetaDataType.Real:
                             INonRelationalDataCreation logicCreation = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("LiteralReal", SchemaOrigin.System));
                             valueData = logicCreation.CreateNew(slotData.Id, "", LogicalMark.None);
                             if (valueData != null)
                                 valueData.TrySetDataPropertyValue("value", newValue?.ToString());
                             break;
-                        case MetaDataType.StringLiteral:
+                        case MetaDataType.String:
                             INonRelationalDataCreation histroyCreation = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("LiteralString", SchemaOrigin.System));
                             valueData = histroyCreation.CreateNew(slotData.Id, "", LogicalMark.None);
                             if (valueData != null)
                                 valueData.TrySetDataPropertyValue("value", newValue?.ToString());
                             break;
-                        case MetaDataType.InstanceSpecification:
-                        case MetaDataType.Property:
-                            // Both instance and property types get an InstanceValue child.
+                        case MetaDataType.Enumeration:
+                        case MetaDataType.Type:
+                            // Both enumeration and classifier types get an InstanceValue child.
                             // "instance" is set only when newValue is a DataItem.
                             valueData = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("InstanceValue", SchemaOrigin.System)).CreateNew(slotData.Id, "", LogicalMark.None);
                             if (valueData != null && newValue != null)

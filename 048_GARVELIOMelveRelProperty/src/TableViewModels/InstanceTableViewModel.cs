@@ -253,7 +253,7 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
 
                                 // Reached only when source, relation and slot item all resolve;
                                 // any miss falls through to the plain cell at the end.
-                                return CreateSlotCellEditor(dataItem, slotDataItem, column, metaDataItem.ToString());
+                                return CreateSlotCellEditor(dataItem, slotDataItem, column, metaDataItem switch { MetaDataType.Enumeration => "Enumeration", MetaDataType.Type => "Specification", _ => metaDataItem.ToString() });
                             }
                         }
                     }
@@ -308,7 +308,7 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                         editor.MainData = slotData;
                         //值部分的数据
                         editor.TagData = instanceData;
-                        editor.ControlType = metaDataType.ToString();
+                        editor.ControlType = metaDataType switch { MetaDataType.Enumeration => "Enumeration", MetaDataType.Type => "Specification", _ => metaDataType.ToString() };
                         // The editor is instantiated before InitDefaultValue, as in
                         // CreateSlotCellEditor.
                         editor.InstantiatedEditor();

@@ -1,0 +1,102 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using GARVELIO.MelveRel.App.ViewModels;
+using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.DataCreation;
+using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Interface.DataCreation;
+using GARVELIO.MelveRel.Property.Editors;
+using GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels;
+using GARVELIO.MelveRel.PubControl.Views;
+using GARVELIO.MelveRel.UI.ViewModels;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Interface;
+using Xunit;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+
+namespace GARVELIO.MelveRel.App.Tests;
+
+/// <summary>Issue 82: 新建视图 > 定制表格 > 实例表, with a row type picked, lists its instances; its slot cells create the values.</summary>
+public class Issue82Tests
+{
+    private const string InstanceTable = "08d914e5-1bd4-4fe7-8849-bbdd91c6b700";
+    private const string Integer = "f9739d2e-8103-52ef-ac5f-de7689090328";
+    private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;
+
+    /// <summary>Block Car (doors : Integer, color : Color (Red, Blue)), two instances of Car, and an 实例表 of the root open with Car picked as its row type.</summary>
+    private static async Task<(TableViewModel Vm, DataItem[] Cars, DataItem Doors, DataItem Color)> Studio()
+    {
+        var root = await T.Start();
+        var car = T.Create(root, "模块");
+        var doors = T.Create(car, "值属性");
+        ValidationRunTests.SetProperty(doors, "type", Integer);
+        var color = T.Create(car, "值属性");
+        var colors = T.Create(root, "枚举");
+        T.Create(colors, "枚举文字");
+        T.Create(colors, "枚举文字").Value = "Blue";
+        ValidationRunTests.SetProperty(color, "type", colors.Id);
+        var cars = new[] { 1, 2 }.Select(_ =>
+        {
+            var i = DataCreationService.GetService<INonRelationalDataCreation>("c.InstanceSpecification").CreateNew(root.Id);
+            ValidationRunTests.SetProperty(i, "classifier", car.Id);
+            return i;
+        }).ToArray();
+        // The first car's color slot, made in its 槽 tab (the table edits the features of a row that has a slot).
+        var slots = new UcSlotTabViewModel();
+        slots.Show(cars[0], false);
+        slots.SelectedPropertyData = slots.ListPropertyDatas.Single(n => n.DataId == color.Id);
+        slots.CreateSlotData();
+        var table = T.NewView(root, InstanceTable);
+        Main.OpenForm(table);
+        Dispatcher.UIThread.RunJobs();
+        var vm = Assert.IsType<TableViewModel>(Main.TabContainer.FindBaseChildForm(table.Id));
+
+        // 分类器 "...": Car added, 确定.
+        vm.ElementTypeCommand.Execute().Subscribe();
+        var pick = await Issue64MatrixTests.Dialog<ProjectTreeMultiSelectionView>();
+        var tree = pick.ViewModel!.SingleSelectionVM;
+        await SimMenusIssueTests.Until(() => tree.TreeDataSource.Count > 0);
+        tree.SelectedEntity = TreeListDataCacheService.Instance().TreeListAllDataSource.Single(n => n.DataId == car.Id);
+        pick.ViewModel.AddCommand.Execute().Subscribe();
+        Issue64MatrixTests.Click(pick, "确定");
+        await SimMenusIssueTests.Until(() => vm.BaseTable.GetAllRows().Count == 2);
+        return (vm, cars, doors, color);
+    }
+
+    /// <summary>The instance's cell of the feature, begun editing (SysTreeTableView fills the editor as a cell is edited).</summary>
+    private static TableSlotValueEditor Cell(TableViewModel vm, DataItem instance, DataItem feature)
+    {
+        var editor = (TableSlotValueEditor)vm.BaseTable.GetAllTableRows().Single(r => r.DataId == instance.Id).SysCells
+            .Single(c => c.Editor is TableSlotValueEditor e && (e.MainData.Id == feature.Id || SingleApp.Instance().CurrentWork.TryGetDataProperty(e.MainData, "definingFeature", out var f) && f.Value == feature.Id)).Editor!;
+        editor.FillEditorContent(editor.Value);
+        return editor;
+    }
+
+    [AvaloniaFact]
+    public async Task An_instance_table_lists_the_instances_of_its_row_type_with_a_column_per_feature()
+    {
+        var (vm, cars, doors, color) = await Studio();
+        Assert.Equal(cars.Select(c => c.Id).OrderBy(o => o), vm.BaseTable.GetAllRows().OrderBy(o => o));
+        Assert.Contains(vm.BaseTable.Columns, c => c.Caption.StartsWith(doors.Value));
+        Assert.Contains(vm.BaseTable.Columns, c => c.Caption.StartsWith(color.Value));
+    }
+
+    [AvaloniaFact]
+    public async Task Typing_a_number_and_picking_a_literal_in_the_slot_cells_create_the_slot_values()
+    {
+        var (vm, cars, doors, color) = await Studio();
+        ((TextBox)Cell(vm, cars[0], doors).EditControl).Text = "4";
+        var literals = (ComboBox)Cell(vm, cars[0], color).EditControl;
+        literals.SelectedItem = literals.Items.OfType<CboItemEntity>().Single(i => i.Text == "Blue");
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(cars[0].Id, out List<DataItem>? slots));
+        var values = slots!.Select(slot => SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(slot.Id, out List<DataItem>? v) ? Assert.Single(v!) : null).ToList();
+        Assert.Equal(2, values.Count);
+        Assert.Contains(values, v => SingleApp.Instance().CurrentWork.TryGetDataProperty(v!, "value", out var number) && number.Value == "4");
+        Assert.Contains(values, v => SingleApp.Instance().CurrentWork.TryGetDataProperty(v!, "instance", out var blue)
+            && SingleApp.Instance().CurrentWork.TryGetDataItem(blue.Value, out var literal) && literal!.Value == "Blue");
+    }
+}
