@@ -26,7 +26,7 @@ public class Issue82Tests
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;
 
     /// <summary>Block Car (doors : Integer, color : Color (Red, Blue)), two instances of Car, and an 实例表 of the root open with Car picked as its row type.</summary>
-    private static async Task<(TableViewModel Vm, DataItem[] Cars, DataItem Doors, DataItem Color)> Studio()
+    private static async Task<(TableViewModel Vm, DataItem Table, DataItem[] Cars, DataItem Doors, DataItem Color)> Studio()
     {
         var root = await T.Start();
         var car = T.Create(root, "模块");
@@ -62,7 +62,7 @@ public class Issue82Tests
         pick.ViewModel.AddCommand.Execute().Subscribe();
         Issue64MatrixTests.Click(pick, "确定");
         await SimMenusIssueTests.Until(() => vm.BaseTable.GetAllRows().Count == 2);
-        return (vm, cars, doors, color);
+        return (vm, table, cars, doors, color);
     }
 
     /// <summary>The instance's cell of the feature, begun editing (SysTreeTableView fills the editor as a cell is edited).</summary>
@@ -77,16 +77,19 @@ public class Issue82Tests
     [AvaloniaFact]
     public async Task An_instance_table_lists_the_instances_of_its_row_type_with_a_column_per_feature()
     {
-        var (vm, cars, doors, color) = await Studio();
+        var (vm, table, cars, doors, color) = await Studio();
         Assert.Equal(cars.Select(c => c.Id).OrderBy(o => o), vm.BaseTable.GetAllRows().OrderBy(o => o));
         Assert.Contains(vm.BaseTable.Columns, c => c.Caption.StartsWith(doors.Value));
         Assert.Contains(vm.BaseTable.Columns, c => c.Caption.StartsWith(color.Value));
+        // The row type picked is kept on the table (its 'classifier', read again as it opens).
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataProperty(table, "classifier", out var rowType)
+            && SingleApp.Instance().CurrentWork.TryGetDataProperty(cars[0], "classifier", out var car) && rowType.Value == car.Value);
     }
 
     [AvaloniaFact]
     public async Task Typing_a_number_and_picking_a_literal_in_the_slot_cells_create_the_slot_values()
     {
-        var (vm, cars, doors, color) = await Studio();
+        var (vm, _, cars, doors, color) = await Studio();
         ((TextBox)Cell(vm, cars[0], doors).EditControl).Text = "4";
         var literals = (ComboBox)Cell(vm, cars[0], color).EditControl;
         literals.SelectedItem = literals.Items.OfType<CboItemEntity>().Single(i => i.Text == "Blue");
