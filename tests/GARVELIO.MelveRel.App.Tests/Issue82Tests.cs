@@ -7,7 +7,6 @@ using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Property.Editors;
-using GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels;
 using GARVELIO.MelveRel.PubControl.Views;
 using GARVELIO.MelveRel.UI.ViewModels;
 using MelveRel.AppFrame.Core;
@@ -43,11 +42,6 @@ public class Issue82Tests
             ValidationRunTests.SetProperty(i, "classifier", car.Id);
             return i;
         }).ToArray();
-        // The first car's color slot, made in its 槽 tab (the table edits the features of a row that has a slot).
-        var slots = new UcSlotTabViewModel();
-        slots.Show(cars[0], false);
-        slots.SelectedPropertyData = slots.ListPropertyDatas.Single(n => n.DataId == color.Id);
-        slots.CreateSlotData();
         var table = T.NewView(root, InstanceTable);
         Main.OpenForm(table);
         Dispatcher.UIThread.RunJobs();

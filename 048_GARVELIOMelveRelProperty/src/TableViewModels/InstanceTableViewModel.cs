@@ -263,13 +263,17 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                         return CreateCellOfNoSlotData(dataItem, column);
                     }
                 }
+                else
+                {
+                    //没有插槽时
+                    return CreateCellOfNoSlotData(dataItem, column);
+                }
             }
             else
             {
                 //没有插槽时
                 return CreateCellOfNoSlotData(dataItem, column);
             }
-            // Also reached when the row has no slots at all, since the lookup then returns false.
             return CreateSysCellBy(dataItem, column);
         }
 
