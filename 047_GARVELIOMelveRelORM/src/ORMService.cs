@@ -1171,7 +1171,7 @@ namespace GARVELIO.MelveRel.ORM
 
         /// <summary>
         /// Rendering runs on the Avalonia UI thread, because bitmaps of views have to be produced
-        /// there. Only review tables, tables, tables with trees and physical matrices produce
+        /// there. Only diagrams, tables, tables with trees and matrices produce
         /// bytes. Every other type returns an empty array, never null.
         /// </summary>
         private static async Task<byte[]> GetImageOfDiagram(string diagramId)
@@ -1184,7 +1184,7 @@ namespace GARVELIO.MelveRel.ORM
                 {
                     switch (dataItem.GetDataType())
                     {
-                        case EnumDataType.ReviewTable:
+                        case EnumDataType.Diagram:
                             if (ProductImageService.Instance().TryGetImageOfDiagram(dataItem.Id, out var bitmap))
                             {
                                 using (MemoryStream ms = new MemoryStream())
@@ -1196,7 +1196,7 @@ namespace GARVELIO.MelveRel.ORM
                             break;
                         case EnumDataType.Table:
                         case EnumDataType.TableAndTree:
-                        case EnumDataType.PhysicalMatrix:
+                        case EnumDataType.Matrix:
                             if (ProductImageService.Instance().TryGetImageOfTableMatrix(dataItem, out var bitmap1))
                             {
                                 using (MemoryStream ms = new MemoryStream())

@@ -52,7 +52,7 @@ namespace GARVELIO.MelveRel.API.Handlers
                     var dataType = dataItem.GetDataType();
                     switch (dataType)
                     {
-                        case EnumDataType.AssembleDiagram:
+                        case EnumDataType.Diagram:
                             if (ProductImageService.Instance().TryGetImageOfDiagram(dataItem.Id, out var img))
                             {
                                 using (var memoryStream = new MemoryStream())
@@ -62,9 +62,8 @@ namespace GARVELIO.MelveRel.API.Handlers
                                 }
                             }
                             break;
-                        case EnumDataType.TechnologyMatrix:
-                        case EnumDataType.BOMMatrix:
-                        case EnumDataType.VariantMatrix:
+                        case EnumDataType.Table:
+                        case EnumDataType.Matrix:
                             if (ProductImageService.Instance().TryGetImageOfTableMatrix(dataItem, out var img1))
                             {
                                 using (var memoryStream = new MemoryStream())

@@ -123,7 +123,7 @@ namespace GARVELIO.MelveRel.Modelib.ViewModels
                         childIds.AddRange(allChildData.Select(o => o.Id));
                         foreach (var childData in allChildData)
                         {
-                            if (childData.GetDataType() == EnumDataType.MapSet)
+                            if (childData is MapSetModel)
                             {
                                 mapSetIds.Add(childData.Id);
                             }

@@ -341,7 +341,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                 {
                     DataExtends.AddNew(SingleApp.Instance().CurrentWork, ProjectExtends.TransformBusinessModel(dataItem));
                 }
-                else if (ExtendMethodService.GetDataType(dataItem) == EnumDataType.MAP_DATA_SET)
+                else if (ExtendMethodService.GetDataType(dataItem) == EnumDataType.Diagram)
                 {
                     MapSetModel mapSetModel = ProjectExtends.Transform(dataItem);
                     DataExtends.AddNew(SingleApp.Instance().CurrentWork, businessModel.Id, mapSetModel);

@@ -407,7 +407,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
             {
                 return false;
             }
-            if (dataItem.GetDataType() != EnumDataType.UMLClass && dataItem.GetDataType() != EnumDataType.UMLPackage)
+            if (dataItem.GetDataType() != EnumDataType.Element && dataItem.GetDataType() != EnumDataType.Package)
             {
                 return false;
             }
@@ -417,8 +417,8 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                 // "Order «entity»". If the property exists but no id resolves, the result is this
                 // single space and true is still returned.
                 caption = " ";
-                // The property holds ';'-separated data ids, and ids that do not resolve are
-                // skipped.
+                // The property holds ';'-separated data or schema ids, and ids that do not resolve
+                // are skipped.
                 string[] dataIds= property.Value.ToListBySplit(';');
                 foreach (var id in dataIds)
                 {
@@ -426,6 +426,8 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                     {
                         caption = caption + "«" + dataItem1.Value + "»";
                     }
+                    else if (SchemaExtends.TryGetSchemaDataBy(SingleApp.Instance().CurrentWork, id, out SchemaDataItem schema))
+                        caption = caption + "«" + schema.Name + "»";
                 }
             }
             return !string.IsNullOrEmpty( caption);

@@ -1506,6 +1506,8 @@ public class CentralTreeViewModel : BaseTree
                             {
                                 appStereotypes = $"{appStereotypes}«{prop.Value}»";
                             }
+                            else if (SchemaExtends.TryGetSchemaDataBy(SingleApp.Instance().CurrentWork, value, out SchemaDataItem schema))
+                                appStereotypes = $"{appStereotypes}«{schema.Name}»";
                         }
                         if (isShow)
                         {

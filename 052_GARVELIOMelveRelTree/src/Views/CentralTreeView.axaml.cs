@@ -799,7 +799,7 @@ namespace GARVELIO.MelveRel.Tree.Views
             if (domainItem.Value == node.Name)
             {
                 //名称未变化时恢复显示名称
-                if (domainItem.GetDataType() == EnumDataType.IndependentRelation)
+                if (domainItem.GetDataType() == EnumDataType.Relation)
                 {
                     //独立关系的值和显示名称不同
                     node.Name = domainItem.GetRelationNodeCaption();

@@ -5,6 +5,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
 using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.UI.CompareProjects;
 
@@ -167,7 +168,7 @@ public partial class CompareProjectService
             Pid = item.OwnerId == baseKey ? currentKey : item.OwnerId,
             DataId = item.Id,
             OwnerId = item.OwnerId,
-            Name = item.Value,
+            Name = item.GetDataType() == EnumDataType.Relation ? item.GetRelationNodeCaption() : item.Value,
             KindID = item.SchemaId,
             Index = item.SortIndex,
             State = item.State,

@@ -67,9 +67,9 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
         {
             foreach (SerializableDataItem item in modelibView.DataItems.FindAll(t => t.OwnerId == oldOwnerId))
             {
-                // A UILayout item is copied as a whole map set together with its element items.
+                // A diagram item is copied as a whole map set together with its element items.
                 // Its children are carried inside ElementModels, so this branch does not recurse.
-                if (item.GetDataType() == EnumDataType.UILayout)
+                if (item.GetDataType() == EnumDataType.Diagram)
                 {
                     DataItem dataItemSource = item.Transform();
                     MapSetModel mapsetModel = dataItemSource.Transform();
@@ -89,7 +89,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                 }
                 else
                 {
-                    // Non-layout items are stored through DataStorageService before their children
+                    // Other items are stored through DataStorageService before their children
                     // are copied, so each child's new owner id already exists.
                     DataItem newDataItem = item.Transform().CopyNew(newOwnerId);
                     DataStorageService.Instance().AddNewData(newDataItem, packageId);

@@ -217,7 +217,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                                 string dataItemName = dataItem.GetCaptionOfNode();
                                 // Relation items use their relation caption, because the node
                                 // caption does not describe the relation.
-                                if (dataItem.GetDataType() == EnumDataType.DTRelaiton)
+                                if (dataItem.GetDataType() == EnumDataType.Relation)
                                 {
                                     dataItemName = dataItem.GetRelationNodeCaption();
                                 }
@@ -282,7 +282,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                             else
                             {
                                 string dataItemName = dataItem.GetCaptionOfNode();
-                                if (dataItem.GetDataType() == EnumDataType.DTRelaiton)
+                                if (dataItem.GetDataType() == EnumDataType.Relation)
                                 {
                                     dataItemName = dataItem.GetRelationNodeCaption();
                                 }

@@ -84,7 +84,7 @@ public partial class UcProjectMergeTreeView : UserControl
                 var newDataItem = treeDataSource.SourceView.AddItems.Find(o => o.Id == nodeValue.DataId);
                 // Only 图集 items open a comparison; added or deleted items of other types do
                 // nothing on double-click.
-                if (newDataItem != null && newDataItem.GetDataType() == EnumDataType.图集)
+                if (newDataItem is MapSetModel)
                 {
                     modifiedElementItems = (newDataItem as MapSetModel).ElementModels.Values.ToList();
                     basicDataItem = newDataItem;
@@ -94,7 +94,7 @@ public partial class UcProjectMergeTreeView : UserControl
             if (nodeValue.DifferentType == DifferentType.删除)
             {
                 var removeDataItem = treeDataSource.SourceView.DeleteItems.Find(o => o.Id == nodeValue.DataId);
-                if (removeDataItem != null && removeDataItem.GetDataType() == EnumDataType.图集)
+                if (removeDataItem is MapSetModel)
                 {
                     basicElementItems = (removeDataItem as MapSetModel).ElementModels.Values.ToList();
                     basicDataItem = removeDataItem;
