@@ -153,7 +153,7 @@ namespace GARVELIO.MelveRel.Modelib.ViewModels
                         {
                             if (SingleApp.Instance().CurrentWork.TryGetMapSet(mapSetId, out var mapSet))
                             {
-                                var mapData = ExtendMethodService.TransformSerializable(mapSet);
+                                var mapData = ExtendMethodService.TransformSerializable((DataItem)mapSet);
                                 modelibItem.DataItems.Add(mapData);
                                 foreach (var item in mapSet.ElementModels.Values.ToList())
                                 {
