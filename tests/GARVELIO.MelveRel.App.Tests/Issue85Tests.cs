@@ -42,6 +42,7 @@ public class Issue85Tests
         var root = await T.Start();
         var diagram = T.NewView(root, SysMLDiagramingConst.SysMLBDDDiagram);
         var matrix = T.NewView(root, TableMatrixTests.DependencyMatrix);
+        Main.CloseAllView();
         var services = new ServiceCollection();
         services.AddMediatR(cfg => cfg.RegisterServicesFromAssembly(typeof(ModelController).Assembly));
         var mediator = services.BuildServiceProvider().GetRequiredService<IMediator>();
@@ -61,6 +62,7 @@ public class Issue85Tests
         var root = await T.Start();
         var diagram = T.NewView(root, SysMLDiagramingConst.SysMLBDDDiagram);
         var matrix = T.NewView(root, TableMatrixTests.DependencyMatrix);
+        Main.CloseAllView();
         ORMProxy.Instance().url = "http://127.0.0.1:" + StandIns.FreePort();
 
         Assert.False(await ORMService.SubmitProject());
