@@ -168,7 +168,7 @@ public partial class CompareProjectService
             Pid = item.OwnerId == baseKey ? currentKey : item.OwnerId,
             DataId = item.Id,
             OwnerId = item.OwnerId,
-            Name = item.GetDataType() == EnumDataType.Relation ? item.GetRelationNodeCaption() : item.Value,
+            Name = string.IsNullOrEmpty(item.SourceId) || string.IsNullOrEmpty(item.TargetId) ? item.Value : item.GetRelationNodeCaption(),
             KindID = item.SchemaId,
             Index = item.SortIndex,
             State = item.State,
