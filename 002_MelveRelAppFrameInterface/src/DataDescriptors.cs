@@ -288,8 +288,8 @@ namespace MelveRel.AppFrame.Interface
         DSM_Relation = Relation,
         DSM_Diagram = Diagram,
 
-        // Named by the parts that use them; SchemaData, as the criteria editors use it, is the relation kinds.
-        Schema = 18,
+        // Named by the parts that use them; as the criteria editors use them, Schema is the element kinds, SchemaData the relation kinds.
+        Schema = Element,
         SchemaData = Relation,
         AppliedStereotype = 20,
         DataView = 21

@@ -141,6 +141,16 @@ namespace GARVELIO.MelveRel.DataService
                         item.ClassicName = "属性";
                         expressionName = "Tag_" + name;
                         break;
+                    case ExpressionType.SequenceExpressionSpecification:
+                        // 元链导航：每一步为元类（或构造型）与其属性（或标记）
+                        item.CriterItemExpType = CriteriaItemType.propertyToOwner;
+                        item.ClassicName = "元链接至目标";
+                        item.Id = item.SchemaId = name;
+                        item.Caption = call.taggedValues?.entry?.Find(o => o.key == "name")?.value;
+                        item.MetaChainItems = call.expression.chain.Select(o => o.xsitype == PropertyType.UML_Property
+                            ? new MetaChainItem { MetaClassOrStereotypeName = o.metaclass, PropertyName = o.property }
+                            : new MetaChainItem { MetaClassOrStereotypeName = o.stereotype, PropertyName = o.tag }).ToList();
+                        break;
                 }
                 if (expressionName?.Contains('_') == true)
                 {

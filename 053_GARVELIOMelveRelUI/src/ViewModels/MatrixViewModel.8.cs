@@ -38,8 +38,8 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             }
             else
             {
-                // Any other value type yields null here.
-                datas = _relationDataValue as List<callExpressionSpecification>;
+                // Any other value type yields null here. The editor gets a copy, so 取消 leaves the matrix's own list as it was.
+                datas = Newtonsoft.Json.JsonConvert.DeserializeObject<List<callExpressionSpecification>>(Newtonsoft.Json.JsonConvert.SerializeObject(_relationDataValue as List<callExpressionSpecification>));
             }
             // This runs only for a list that exists and is empty, never for null.
             if (datas?.Count == 0)

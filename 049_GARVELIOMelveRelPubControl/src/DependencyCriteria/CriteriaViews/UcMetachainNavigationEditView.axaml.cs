@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.Threading;
 using ReactiveUI;
 using GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel;
 
@@ -91,6 +92,8 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViews
             // A cleared or empty selection is ignored, so an empty value is never written back.
             if (string.IsNullOrEmpty(newValue) || string.IsNullOrEmpty(customColumnName)) return;
             dataContext.MetachainPropertyValueChanged(customColumnName, newValue);
+            // The row's edit ends once a value is picked, so the next cell's edit builds its own box.
+            Dispatcher.UIThread.Post(() => dg_Table.CommitEdit(DataGridEditingUnit.Row, true));
         }
 
         private void DataGrid_CellEditEnding(object? sender, DataGridCellEditEndingEventArgs e)
