@@ -288,11 +288,11 @@ namespace MelveRel.AppFrame.Interface
         DSM_Relation = Relation,
         DSM_Diagram = Diagram,
 
-        // Named by the parts that use them; SchemaData, as the criteria editors use it, is the relation kinds.
+        // Named by the parts that use them; SchemaData, as the criteria editors use it, is the relation kinds; DataView, an owned view, the diagrams.
         Schema = 18,
         SchemaData = Relation,
         AppliedStereotype = 20,
-        DataView = 21
+        DataView = Diagram
     }
 
     /// <summary>

@@ -20,7 +20,7 @@ namespace MelveRel.Sim.DataService
         Child = PartOrRefProperty,
 
         // Named by the parts that use them.
-        Group = 3,
-        Value = 4
+        Group = PartOrRefProperty,
+        Value = ValueProperty
     }
 }

@@ -870,7 +870,7 @@ namespace MelveRel.Sim.UI.Services
                 foreach (DataItem item in properties)
                 {
                     //如果为属性节点
-                    if (item.SchemaId.IsGeneralizationFrom("Property", true))
+                    if (item.SchemaId.IsGeneralizationFrom("Property"))
                     {
                         if (!item.TryGetDataProperty("type", out DataProperty typeProperty))
                         {
@@ -1074,7 +1074,7 @@ namespace MelveRel.Sim.UI.Services
                 foreach (DataItem item in properties)
                 {
                     //如果为属性节点
-                    if (item.SchemaId.IsGeneralizationFrom("Property", true))
+                    if (item.SchemaId.IsGeneralizationFrom("Property"))
                     {
                         if (!item.TryGetDataProperty("type", out DataProperty typeProperty))
                         {

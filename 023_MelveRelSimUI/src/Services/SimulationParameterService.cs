@@ -591,7 +591,7 @@ namespace MelveRel.Sim.UI.Services
                             continue;
                         // Types in this metadata range, plus files and pins, become parameters of
                         // the current model. Any other type is expanded into a child model.
-                        if ((partType > MetaDataType.Task && partType < MetaDataType.Box) || partType == MetaDataType.ExistingFile || partType == MetaDataType.Pin)
+                        if ((partType > MetaDataType.None && partType < MetaDataType.Metaclass) || partType == MetaDataType.ExistingFile || partType == MetaDataType.Pin)
                         {
                             //地址类型
                             if (!curSolModel.Parameters.Exists(o => o.DataId == property.Id))
@@ -1123,7 +1123,7 @@ namespace MelveRel.Sim.UI.Services
                         //如果是泛化属性，跳过
                         if (type.Value == dataItem.Id)
                             continue;
-                        if ((partType > MetaDataType.Task && partType < MetaDataType.Box) || partType == MetaDataType.ExistingFile || partType == MetaDataType.Pin)
+                        if ((partType > MetaDataType.None && partType < MetaDataType.Metaclass) || partType == MetaDataType.ExistingFile || partType == MetaDataType.Pin)
                         {
                             //地址类型
                             if (!curSolModel.Parameters.Exists(o => o.DataId == part.Id))
