@@ -1,0 +1,81 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless.XUnit;
+using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.PubControl.Views;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Interface;
+using MelveRel.Sim.UI.ViewModels;
+using MelveRel.Sim.UserControls.ViewModels;
+using System.Reactive.Linq;
+using Xunit;
+
+namespace GARVELIO.MelveRel.App.Tests;
+
+public class Issue83Tests
+{
+    /// <summary>
+    /// Lever, a constraint block `moment = force * arm` (force 12, arm 4) with a value property weight 7 typed by
+    /// the built-in Real and on no connector: 编译仿真, 模型编译 and 开始 until moment is 48.
+    /// </summary>
+    private static async Task<(DataItem Root, DataItem Lever, DataItem Weight, SimulationContainerViewModel Area)> Lever(string name)
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject(name);
+        var main = SimMenusIssueTests.Main();
+        var lever = ValidationRunTests.Create("ConstraintBlock", root.Id);
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(lever.Id, out List<DataItem> owned));
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(owned.Single(o => o.SchemaId == "Constraint".ToSchemaId()).Id, out List<DataItem> specification));
+        ValidationRunTests.SetProperty(specification.Single(), "body", "moment = force * arm");
+        SimulationRunTests.ConstraintParameter(lever, "force", "12");
+        SimulationRunTests.ConstraintParameter(lever, "arm", "4");
+        var moment = SimulationRunTests.ConstraintParameter(lever, "moment", null);
+        var weight = ValidationRunTests.Create("ValueProperty", lever.Id);
+        weight.Value = "weight";
+        ValidationRunTests.SetProperty(weight, "type", SingleApp.Instance().CurrentWork.GetTypeValueByName("Real"));
+        var literal = ValidationRunTests.Create("LiteralReal", weight.Id);
+        ValidationRunTests.SetProperty(literal, "value", "7");
+        ValidationRunTests.SetProperty(weight, "defaultValue", literal.Id);
+        var area = await SimMenusIssueTests.Compile(main, lever);
+        await area.SimulationTool.StartPauseCommand.Execute();
+        await SimMenusIssueTests.Until(() => global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(lever.Id, moment.Id)?.RuntimeValue != null);
+        return (root, lever, weight, area);
+    }
+
+    [AvaloniaFact]
+    public async Task A_typed_value_property_on_no_connector_is_a_parameter_of_the_run()
+    {
+        var (_, lever, weight, _) = await Lever("Issue83Weight");
+
+        Assert.Equal(7d, Convert.ToDouble(global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(lever.Id, weight.Id)?.RuntimeValue));
+    }
+
+    /// <summary>The 变量 panel's 导出为新实例, the model's root picked: an instance of Lever whose slot holds weight's 7.</summary>
+    [AvaloniaFact]
+    public async Task Export_as_a_new_instance_writes_the_values_into_its_slots()
+    {
+        var (root, lever, weight, area) = await Lever("Issue83Export");
+        var opened = new List<Window>();
+        Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
+        var lifetime = typeof(Application).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Single(f => f.FieldType == typeof(IApplicationLifetime));
+        var main = new Window();
+        lifetime.SetValue(Application.Current, new ClassicDesktopStyleApplicationLifetime { MainWindow = main });
+        main.Show();
+        var variables = (UcVariableViewModel)typeof(SimulationContainerViewModel).GetField("VariableViewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(area)!;
+
+        variables.ExportNewCommand.Execute().Subscribe();
+        var pick = await ReqifExcelTests.Opened<ProjectTreeSingleSelectionView>(opened);
+        await SimMenusIssueTests.Until(() => pick.ViewModel!.TreeDataSource.Any(n => n.DataId == root.Id));
+        pick.ViewModel!.SelectedEntity = pick.ViewModel.TreeDataSource.Single(n => n.DataId == root.Id);
+        ReqifExcelTests.Click(pick, "确定");
+        DataItem? instance = null;
+        await SimMenusIssueTests.Until(() => SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(root.Id, out List<DataItem> items) && (instance = items.FirstOrDefault(o => o.SchemaId == "InstanceSpecification".ToSchemaId())) != null);
+        lifetime.SetValue(Application.Current, null);
+
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(instance!.Id, out List<DataItem> slots));
+        var slot = Assert.Single(slots, s => s.TryGetDataProperty("definingFeature", out var f) && f.Value == weight.Id);
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(slot.Id, out List<DataItem> values));
+        Assert.Equal(7d, Convert.ToDouble(Assert.Single(values).TryGetDataProperty("value", out var v) ? v.Value : null));
+    }
+}
