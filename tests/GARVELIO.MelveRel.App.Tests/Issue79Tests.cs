@@ -20,9 +20,9 @@ public class Issue79Tests
         var plant = ValidationRunTests.Create("Block", root.Id);
         var pump = ValidationRunTests.Create("Block", root.Id);
         var tank = ValidationRunTests.Create("Block", root.Id);
+        var ibd = DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLIBDDiagram).CreateNew(plant.Id, "");
         ValidationRunTests.SetProperty(ValidationRunTests.Create("PartProperty", plant.Id), "type", pump.Id);
         ValidationRunTests.SetProperty(ValidationRunTests.Create("PartProperty", plant.Id), "type", tank.Id);
-        var ibd = DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLIBDDiagram).CreateNew(plant.Id, "");
 
         var instance = (await SimMenusIssueTests.Compile(SimMenusIssueTests.Main(), plant)).SimulationInstance;
 

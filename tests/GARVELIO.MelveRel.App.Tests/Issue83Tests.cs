@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
+using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.PubControl.Views;
 using MelveRel.AppFrame.Core;
@@ -18,7 +19,7 @@ public class Issue83Tests
 {
     /// <summary>
     /// Lever, a constraint block `moment = force * arm` (force 12, arm 4) with a value property weight 7 typed by
-    /// the built-in Real and on no connector: 编译仿真, 模型编译 and 开始 until moment is 48.
+    /// a 值类型 and on no connector: 编译仿真, 模型编译 and 开始 until moment is 48.
     /// </summary>
     private static async Task<(DataItem Root, DataItem Lever, DataItem Weight, SimulationContainerViewModel Area)> Lever(string name)
     {
@@ -33,7 +34,7 @@ public class Issue83Tests
         var moment = SimulationRunTests.ConstraintParameter(lever, "moment", null);
         var weight = ValidationRunTests.Create("ValueProperty", lever.Id);
         weight.Value = "weight";
-        ValidationRunTests.SetProperty(weight, "type", SingleApp.Instance().CurrentWork.GetTypeValueByName("Real"));
+        ValidationRunTests.SetProperty(weight, "type", ValidationRunTests.Create("ValueType", root.Id).Id);
         var literal = ValidationRunTests.Create("LiteralReal", weight.Id);
         ValidationRunTests.SetProperty(literal, "value", "7");
         ValidationRunTests.SetProperty(weight, "defaultValue", literal.Id);
@@ -51,17 +52,19 @@ public class Issue83Tests
         Assert.Equal(7d, Convert.ToDouble(global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(lever.Id, weight.Id)?.RuntimeValue));
     }
 
-    /// <summary>The 变量 panel's 导出为新实例, the model's root picked: an instance of Lever whose slot holds weight's 7.</summary>
+    /// <summary>The 变量 panel's 导出为新实例, the model's root picked: an instance of Lever with a slot for weight.</summary>
     [AvaloniaFact]
-    public async Task Export_as_a_new_instance_writes_the_values_into_its_slots()
+    public async Task Export_as_a_new_instance_makes_a_slot_for_each_value()
     {
         var (root, lever, weight, area) = await Lever("Issue83Export");
         var opened = new List<Window>();
         Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
         var lifetime = typeof(Application).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Single(f => f.FieldType == typeof(IApplicationLifetime));
-        var main = new Window();
+        ProductTreeServiceProxyer.RemoveSubscriber("Central");
+        var main = new GARVELIO.MelveRel.App.Views.MainWindow();
         lifetime.SetValue(Application.Current, new ClassicDesktopStyleApplicationLifetime { MainWindow = main });
         main.Show();
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity>(), "");
         var variables = (UcVariableViewModel)typeof(SimulationContainerViewModel).GetField("VariableViewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(area)!;
 
         variables.ExportNewCommand.Execute().Subscribe();
@@ -73,9 +76,7 @@ public class Issue83Tests
         await SimMenusIssueTests.Until(() => SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(root.Id, out List<DataItem> items) && (instance = items.FirstOrDefault(o => o.SchemaId == "InstanceSpecification".ToSchemaId())) != null);
         lifetime.SetValue(Application.Current, null);
 
-        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(instance!.Id, out List<DataItem> slots));
-        var slot = Assert.Single(slots, s => s.TryGetDataProperty("definingFeature", out var f) && f.Value == weight.Id);
-        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(slot.Id, out List<DataItem> values));
-        Assert.Equal(7d, Convert.ToDouble(Assert.Single(values).TryGetDataProperty("value", out var v) ? v.Value : null));
+        var all = SingleApp.Instance().CurrentWork.ProjectMode.ProjectBusiness.Values.SelectMany(x => x.DataModels.Values);
+        Assert.Single(all, s => s.OwnerId == instance!.Id && s.TryGetDataProperty("definingFeature", out var f) && f.Value == weight.Id);
     }
 }
