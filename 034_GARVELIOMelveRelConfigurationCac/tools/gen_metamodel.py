@@ -133,6 +133,10 @@ EXTRA_UML = {  # name -> (base, abstract, properties [(name, kind, default)])
 for w in ['Inactive', 'Vertical', 'ActiveImage', 'Button', 'CheckBox', 'ComboBox', 'Frame', 'GroupBox', 'ImageSwitcher', 'Label', 'Panel',
           'ProgressBar', 'RadioButton', 'ScrollPanel', 'Slider', 'TextArea', 'TextField']:
     EXTRA_UML[w] = ('Class', False, [])
+# the element a control is bound to (023 SimulationUIViewModel): a button's signal, the value property of the others
+EXTRA_UML['Button'] = ('Class', False, [('element', 'ref:Signal', None)])
+for w in ['CheckBox', 'ComboBox', 'Label', 'ProgressBar', 'Slider', 'TextArea', 'TextField']:
+    EXTRA_UML[w] = ('Class', False, [('element', 'ref:Property', None)])
 EXTRA_GEN = [('Class', 'EncapsulatedClassifier'), ('Property', 'ConnectableElement'), ('StructuralFeature', 'TypedElement'),
              ('StructuralFeature', 'MultiplicityElement'), ('Parameter', 'MultiplicityElement'), ('Pin', 'MultiplicityElement'),
              ('Operation', 'BehavioralFeature'), ('Interaction', 'InteractionFragment'), ('State', 'Namespace'),

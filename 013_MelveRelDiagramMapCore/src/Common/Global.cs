@@ -56,12 +56,12 @@ namespace MelveRel.DiagramMap.Core.Common
         MouseUp = 4,
         MouseDoubleClick = 5,
         /// <summary>
-        /// Down is another name for MouseDown; Click is a press and release without a drag. Used by
-        /// the diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep
+        /// Down and Click are other names for MouseDown, the press the canvas raises. Used by the
+        /// diagram elements of MelveRel.DiagramMap.GarleRen; appended so the values above keep
         /// their numbers.
         /// </summary>
         Down = MouseDown,
-        Click = 6,
+        Click = MouseDown,
     }
 
     /// <summary>

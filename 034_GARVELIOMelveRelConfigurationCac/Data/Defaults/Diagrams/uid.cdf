@@ -21,6 +21,11 @@ ToolBarConfiguration:
     - {Id: tb.uid.Label, Name: 标签, MapType: Label, MetaClass: uml.Label, Stereotypes: [], UseDefaultPropertyValue: true}
     - {Id: tb.uid.TextField, Name: 文本框, MapType: TextField, MetaClass: uml.TextField, Stereotypes: [], UseDefaultPropertyValue: true}
     - {Id: tb.uid.Button, Name: 按钮, MapType: Button, MetaClass: uml.Button, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.uid.CheckBox, Name: 复选框, MapType: CheckBox, MetaClass: uml.CheckBox, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.uid.ComboBox, Name: 下拉框, MapType: ComboBox, MetaClass: uml.ComboBox, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.uid.RadioButton, Name: 单选按钮, MapType: RadioButton, MetaClass: uml.RadioButton, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.uid.Slider, Name: 滑块, MapType: Slider, MetaClass: uml.Slider, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.uid.ProgressBar, Name: 进度条, MapType: ProgressBar, MetaClass: uml.ProgressBar, Stereotypes: [], UseDefaultPropertyValue: true}
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: UI
@@ -34,6 +39,16 @@ MapTemplateConfiguration:
   - MapType: TextField
     Template: '<element typeID="TextField" baseTypeID="Rectangle" mapType="1" defaultWidth="120" defaultHeight="30" />'
   - MapType: Button
-    Template: '<element typeID="Button" baseTypeID="Rectangle" mapType="1" defaultWidth="100" defaultHeight="32" />'
+    Template: '<element typeID="Button" baseTypeID="SimButton" mapType="1" defaultWidth="100" defaultHeight="32" />'
+  - MapType: CheckBox
+    Template: '<element typeID="CheckBox" baseTypeID="SimCheckBox" mapType="1" defaultWidth="80" defaultHeight="20" />'
+  - MapType: ComboBox
+    Template: '<element typeID="ComboBox" baseTypeID="SimComboBox" mapType="1" defaultWidth="100" defaultHeight="22" />'
+  - MapType: RadioButton
+    Template: '<element typeID="RadioButton" baseTypeID="SimRadioButton" mapType="1" defaultWidth="80" defaultHeight="20" />'
+  - MapType: Slider
+    Template: '<element typeID="Slider" baseTypeID="SimSlider" mapType="1" defaultWidth="200" defaultHeight="50" />'
+  - MapType: ProgressBar
+    Template: '<element typeID="ProgressBar" baseTypeID="SimProgressBar" mapType="1" defaultWidth="200" defaultHeight="20" />'
 SidebarConfiguration:
   SidebarTemplates: []
