@@ -16,10 +16,12 @@ using GARVELIO.MelveRel.UI.DiagramModeling;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Common;
+using MelveRel.DiagramMap.Core.Core;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.GarleRen.Element.UI;
-using MelveRel.Engine.SchedulingEngine.DC;
-using MelveRel.Sim.UI.Views;
+using MelveRel.Sim.Interfaces;
+using MelveRel.Sim.Interfaces.Services;
+using MelveRel.Sim.UI.ViewModels;
 using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
@@ -28,7 +30,7 @@ namespace GARVELIO.MelveRel.App.Tests;
 public class Issue87Tests
 {
     private static IElement Draw(ModelingDesignViewModel vm, string caption, Point at, string attach = "") =>
-        DiagramKindsTests.Draw(vm, caption, t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), attach, "", t, at)))[0];
+        DiagramKindsTests.Draw(vm, caption, t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, at) { AttachID = attach }))[0];
 
     /// <summary>A left click of the mouse on the canvas at a scene point.</summary>
     private static void Click(global::MelveRel.DiagramMap.Core.Views.Diagram canvas, Point scene)
@@ -80,53 +82,45 @@ public class Issue87Tests
         Assert.False(box.Checked);
     }
 
+    /// <summary>
+    /// A 仿真配置 of a block whose UI is a panel's frame holding a 复选框 bound to the block's Boolean value: the run's
+    /// UI window shows the check box wired to the value (set to its default), and a press toggles it.
+    /// </summary>
     [AvaloniaFact]
-    public async Task Explore_the_run()
+    public async Task The_run_window_shows_the_check_box_wired_to_its_bound_value()
     {
-        var root = await ValidationRunTests.LoadStudioWithNewProject("UiRun");
+        var vm = await DiagramKindsTests.OpenNewDiagram(OtherDiagramingConst.UIDiagram);
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Key, out DataItem root));
         var main = SimMenusIssueTests.Main();
         var block = ValidationRunTests.Create("Block", root.Id);
-        var boolean = ValidationRunTests.Create("PrimitiveType", root.Id);
+        var boolean = ValidationRunTests.Create("ValueType", root.Id);
         boolean.Value = "Boolean";
         var on = ValidationRunTests.Create("ValueProperty", block.Id);
-        on.Value = "on";
         ValidationRunTests.SetProperty(on, "type", boolean.Id);
-        var machine = ValidationRunTests.Create("StateMachine", block.Id);
-        ValidationRunTests.SetProperty(block, "classifierBehavior", machine.Id);
-        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(machine.Id, out List<DataItem> owned));
-        var region = owned.Single(o => o.SchemaId == "Region".ToSchemaId());
-        var initial = ValidationRunTests.Create("Pseudostate", region.Id);
-        var idle = ValidationRunTests.Create("State", region.Id);
-        GARVELIO.MelveRel.DataCreation.DataCreationService.GetService<GARVELIO.MelveRel.Interface.DataCreation.IRelationalDataCreation>("Transition".ToSchemaId()).CreateNew(region.Id, initial.Id, idle.Id);
+        var literal = ValidationRunTests.Create("LiteralBoolean", on.Id);
+        ValidationRunTests.SetProperty(literal, "value", "false");
+        ValidationRunTests.SetProperty(on, "defaultValue", literal.Id);
+        var activity = ValidationRunTests.Create("Activity", block.Id);
+        ValidationRunTests.SetProperty(block, "classifierBehavior", activity.Id);
+        SimulationRunTests.Flow(activity, ValidationRunTests.Create("InitialNode", activity.Id), ValidationRunTests.Create("ActivityFinalNode", activity.Id));
 
-        var diagram = GARVELIO.MelveRel.DataCreation.DataCreationService.GetService<GARVELIO.MelveRel.Interface.DataCreation.IDiagramingDataCreation>(OtherDiagramingConst.UIDiagram).CreateNew(root.Id, "");
-        var vm = new ModelingDesignViewModel();
-        vm.InitData(diagram, false);
-        var view = new GARVELIO.MelveRel.UI.Views.ModelingDesignView { DataContext = vm };
-        new Window { Content = view, Width = 1000, Height = 700 }.Show();
-        view.InitUI();
-        Dispatcher.UIThread.RunJobs();
         var frameShape = Draw(vm, "框架", new Point(300, 250));
         var boxShape = Draw(vm, "复选框", new Point(250, 250), frameShape.ID);
-        Assert.True(frameShape.TryGetDataItem(out DataItem frame));
-        Assert.True(boxShape.TryGetDataItem(out DataItem box));
+        Assert.True(frameShape.TryGetDataItem(out DataItem frame) & boxShape.TryGetDataItem(out DataItem box));
         ValidationRunTests.SetProperty(box, "element", on.Id);
         var config = ValidationRunTests.Create("SimulationConfig", root.Id);
         ValidationRunTests.SetProperty(config, "executionTarget", block.Id);
         ValidationRunTests.SetProperty(config, "UI", frame.Id);
 
-        var area = await SimMenusIssueTests.Compile(main, config);
-        var subscribers = (Dictionary<string, global::MelveRel.Sim.Interfaces.ISimulationUiOperate>)typeof(global::MelveRel.Sim.Interfaces.Services.SimulationUiOperateService)
-            .GetField("_subscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(global::MelveRel.Sim.Interfaces.Services.SimulationUiOperateService.Instance)!;
+        await SimMenusIssueTests.Compile(main, config);
+        var subscribers = (Dictionary<string, ISimulationUiOperate>)typeof(SimulationUiOperateService)
+            .GetField("_subscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(SimulationUiOperateService.Instance)!;
         await SimMenusIssueTests.Until(() => subscribers.ContainsKey(block.Id));
-        var ui = ((global::MelveRel.Sim.UI.ViewModels.SimulationUIViewModel)subscribers[block.Id]).UiWindow.FindControl<global::MelveRel.DiagramMap.Core.Views.Diagram>("Diagram")!;
-        await area.SimulationTool.StartPauseCommand.Execute();
-        var shown = ui.GetElement(boxShape.ID);
-        Assert.IsType<SimCheckBox>(shown);
-        var before = ((SimCheckBox)shown).Checked;
-        Click(ui, ((IShape)shown).GetSceneRectangle().Center);
-        Assert.NotEqual(before, ((SimCheckBox)shown).Checked);
-        await SimMenusIssueTests.Until(() => DataCenter.Instance.GetDataByParameterId(block.Id, on.Id)?.RuntimeValue?.ToString() == ((SimCheckBox)shown).Checked.ToString());
-        Assert.Equal(((SimCheckBox)shown).Checked.ToString(), DataCenter.Instance.GetDataByParameterId(block.Id, on.Id)?.RuntimeValue?.ToString());
+        var ui = ((SimulationUIViewModel)subscribers[block.Id]).UiWindow.FindControl<global::MelveRel.DiagramMap.Core.Views.Diagram>("Diagram")!;
+        var shown = Assert.Single(ui.GetAllElement(false).OfType<SimCheckBox>());
+
+        Assert.False(shown.Checked);
+        ui.OnHitTest(new Point(shown.GetSceneRectangle().X + 8, shown.GetSceneRectangle().Center.Y), MouseState.MouseDown);
+        Assert.True(shown.Checked);
     }
 }

@@ -434,7 +434,7 @@ namespace MelveRel.Sim.UI.ViewModels
         {
             //图形事件绑定
             var temp = _diagram.GetAllElement(false);
-            foreach (var element in temp.FindAll(c => c.MapType == MapType.UI))
+            foreach (var element in temp.FindAll(c => c is BaseUI))
             {
                 if (element is SimButton simButton)
                 {
