@@ -248,7 +248,7 @@ namespace GARVELIO.MelveRel.App.ViewModels
         }
 
         /// <summary>
-        /// A table or matrix that is not open is opened without being shown to draw it.
+        /// A table or matrix that is not open is opened, and its view put in place (the dock presents it on a later dispatcher pass), to draw it.
         /// </summary>
         public IImage GetImageOfTableMatrix(DataItem dataItem, string fileName)
         {
@@ -256,6 +256,7 @@ namespace GARVELIO.MelveRel.App.ViewModels
             if (form == null)
             {
                 OpenForm(dataItem, false);
+                Dispatcher.UIThread.RunJobs();
                 form = FindTableMatrixFormBy(dataItem);
             }
             return form?.SavePicture(fileName);
