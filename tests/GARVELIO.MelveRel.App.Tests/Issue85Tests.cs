@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Threading;
+using Dock.Avalonia.Themes.Fluent;
 using GARVELIO.MelveRel.API.Commands;
 using GARVELIO.MelveRel.API.Controllers;
 using GARVELIO.MelveRel.App.ViewModels;
@@ -18,6 +19,7 @@ using System.Xml.Serialization;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Modelib.ViewModels;
 using GARVELIO.MelveRel.UI.DiagramModeling;
+using GARVELIO.MelveRel.UI.ViewModels;
 using MediatR;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
@@ -39,7 +41,10 @@ public class Issue85Tests
     [AvaloniaFact]
     public async Task Export_image_through_the_api_writes_a_picture_of_a_block_diagram_and_of_a_matrix()
     {
+        // The dock's theme, as App.axaml has it, so that a tab presents its view; a block and a requirement give the matrix rows and columns.
+        Application.Current!.Styles.Add(new DockFluentTheme());
         var root = await T.Start();
+        T.Create(root, "模块"); T.Create(root, "需求");
         var diagram = T.NewView(root, SysMLDiagramingConst.SysMLBDDDiagram);
         var matrix = T.NewView(root, TableMatrixTests.DependencyMatrix);
         Main.CloseAllView();
@@ -53,6 +58,8 @@ public class Issue85Tests
         Assert.Equal(1000, result.Code);
         // Each is opened and drawn to a picture (the headless platform's bitmaps hold no pixels, so no file is written here).
         Assert.All(new[] { diagram, matrix }, o => Assert.NotNull(((MainViewModel)Main).TabContainer.FindBaseChildForm(o.Id)));
+        // The matrix was in its tab, laid out, when drawn (a column tree without width throws on a real screen).
+        Assert.True(((MatrixViewModel)((MainViewModel)Main).TabContainer.FindBaseChildForm(matrix.Id)).MelveRelMatrix.HorTree.Bounds.Width > 0);
     }
 
     /// <summary>提交到ReqManager draws the project's diagram and matrix for their pictures (the upload finds no pixels headless).</summary>
