@@ -392,11 +392,13 @@ namespace MelveRel.Sim.ScriptSolver
                 _parameters.Add(param);
             }
             //主动装配链上的参数要参与计算
+            List<ContextParameter> list = DataCenter.Instance.GetData(Calculate.InstanceKey, _sceneId);
             foreach (var item in Calculate.ParaIdList)
             {
-                // Chain parameters that the data store cannot find are skipped silently. Their
-                // variables then never appear in the generated script.
-                var param = DataCenter.Instance.GetDataByParameterId(Calculate.InstanceKey, item, _attachedPart);
+                // Each is taken as GetParameterList takes it at run time (its scene's first), so the script's
+                // names are those of the values handed in. Chain parameters that the data store cannot find
+                // are skipped silently. Their variables then never appear in the generated script.
+                var param = list?.Find(o => o.Id == item && o.ActionScope == _attachedPart) ?? list?.Find(o => o.Id == item) ?? DataCenter.Instance.GetDataByParameterId(Calculate.InstanceKey, item, _attachedPart);
                 if (param != null) _parameters.Add(param);
             }
         }
