@@ -19,9 +19,9 @@ public class Issue83Tests
 {
     /// <summary>
     /// Lever, a constraint block `moment = force * arm` (force 12, arm 4) with a value property weight 7 typed by
-    /// a 值类型 and on no connector: 编译仿真, 模型编译 and 开始 until moment is 48.
+    /// a 值类型 (or the given type) and on no connector: 编译仿真, 模型编译 and 开始 until moment is 48.
     /// </summary>
-    private static async Task<(DataItem Root, DataItem Lever, DataItem Weight, SimulationContainerViewModel Area)> Lever(string name)
+    private static async Task<(DataItem Root, DataItem Lever, DataItem Weight, SimulationContainerViewModel Area)> Lever(string name, string? type = null)
     {
         var root = await ValidationRunTests.LoadStudioWithNewProject(name);
         var main = SimMenusIssueTests.Main();
@@ -34,7 +34,7 @@ public class Issue83Tests
         var moment = SimulationRunTests.ConstraintParameter(lever, "moment", null);
         var weight = ValidationRunTests.Create("ValueProperty", lever.Id);
         weight.Value = "weight";
-        ValidationRunTests.SetProperty(weight, "type", ValidationRunTests.Create("ValueType", root.Id).Id);
+        ValidationRunTests.SetProperty(weight, "type", type ?? ValidationRunTests.Create("ValueType", root.Id).Id);
         var literal = ValidationRunTests.Create("LiteralReal", weight.Id);
         ValidationRunTests.SetProperty(literal, "value", "7");
         ValidationRunTests.SetProperty(weight, "defaultValue", literal.Id);
@@ -52,11 +52,14 @@ public class Issue83Tests
         Assert.Equal(7d, Convert.ToDouble(global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(lever.Id, weight.Id)?.RuntimeValue));
     }
 
-    /// <summary>The 变量 panel's 导出为新实例, the model's root picked: an instance of Lever with a slot for weight.</summary>
+    /// <summary>
+    /// weight typed by the built-in Real (SysML): the 变量 panel's 导出为新实例, the model's root picked: an instance of
+    /// Lever whose slot for weight holds 7.
+    /// </summary>
     [AvaloniaFact]
     public async Task Export_as_a_new_instance_makes_a_slot_for_each_value()
     {
-        var (root, lever, weight, area) = await Lever("Issue83Export");
+        var (root, lever, weight, area) = await Lever("Issue83Export", "5eca90b6-09a5-0d98-49fe-b11656942fe2");
         var opened = new List<Window>();
         Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
         var lifetime = typeof(Application).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Single(f => f.FieldType == typeof(IApplicationLifetime));
@@ -77,6 +80,7 @@ public class Issue83Tests
         lifetime.SetValue(Application.Current, null);
 
         var all = SingleApp.Instance().CurrentWork.ProjectMode.ProjectBusiness.Values.SelectMany(x => x.DataModels.Values);
-        Assert.Single(all, s => s.OwnerId == instance!.Id && s.TryGetDataProperty("definingFeature", out var f) && f.Value == weight.Id);
+        var slot = Assert.Single(all, s => s.OwnerId == instance!.Id && s.TryGetDataProperty("definingFeature", out var f) && f.Value == weight.Id);
+        Assert.Contains(all, v => v.OwnerId == slot.Id && v.TryGetDataProperty("value", out var value) && value.Value == "7");
     }
 }

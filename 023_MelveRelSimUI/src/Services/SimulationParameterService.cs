@@ -2017,6 +2017,9 @@ namespace MelveRel.Sim.UI.Services
                     else
                         par.Type = ownerType.ToString();
                 }
+                // A built-in type (fixed id) not attached to the project is recorded by its kind, as GetMetaDataType knows it.
+                else
+                    par.Type = CurrentService.GetMetaDataType(type.Value).ToString();
             }
             else
             {
