@@ -82,7 +82,7 @@ public class Issue87Tests
 
     /// <summary>
     /// A 仿真配置 of a block whose UI is a panel's frame holding a 复选框 bound to the block's Boolean value: the run's
-    /// UI window shows the check box wired to the value (set to its default), and a press toggles it.
+    /// UI window shows the check box wired to the value (set to its default), and a press toggles it and the run's value.
     /// </summary>
     [AvaloniaFact]
     public async Task The_run_window_shows_the_check_box_wired_to_its_bound_value()
@@ -120,5 +120,6 @@ public class Issue87Tests
         Assert.False(shown.Checked);
         ui.OnHitTest(new Point(shown.GetSceneRectangle().X + 8, shown.GetSceneRectangle().Center.Y), MouseState.MouseDown);
         Assert.True(shown.Checked);
+        Assert.Equal("True", Convert.ToString(global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(block.Id, on.Id)?.RuntimeValue));
     }
 }
