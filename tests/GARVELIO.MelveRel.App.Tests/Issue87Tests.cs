@@ -116,6 +116,7 @@ public class Issue87Tests
         await SimMenusIssueTests.Until(() => subscribers.ContainsKey(block.Id));
         var ui = ((SimulationUIViewModel)subscribers[block.Id]).UiWindow.FindControl<global::MelveRel.DiagramMap.Core.Views.Diagram>("Diagram")!;
         var shown = Assert.Single(ui.GetAllElement(false).OfType<SimCheckBox>());
+        Assert.InRange(ui.GetElement(frameShape.ID).GetSceneRectangle().X, 0, 1);
 
         Assert.False(shown.Checked);
         ui.OnHitTest(new Point(shown.GetSceneRectangle().X + 8, shown.GetSceneRectangle().Center.Y), MouseState.MouseDown);

@@ -332,8 +332,6 @@ namespace MelveRel.Sim.UI.ViewModels
                 // off the diagram height and the window height below, so the three values must
                 // stay in step.
                 _diagram.DeleteElementOutOfRange(title as IShape);
-                _diagram.SetShapeLocation(title as IShape, PositionAllType.Top, new Point());
-                title.MoveElement(0,-30);
                 //设置diagram
                 _diagram.DisMargin = new Margin(0, 0, 0, 0);
                 _diagram.DisMargin = new Margin(0, 0, 0, 0);
@@ -357,6 +355,9 @@ namespace MelveRel.Sim.UI.ViewModels
                         }
                     }
                 }
+                // Placed once the display is the frame's size, so Top centres the frame in it.
+                _diagram.SetShapeLocation(title as IShape, PositionAllType.Top, new Point());
+                title.MoveElement(0,-30);
                 UiWindow.Height -= 30;
                 _diagram.PermissionType = PermissionType.SimulationUI;
                 var container = UiWindow.FindControl<Canvas>("ContentArea");
