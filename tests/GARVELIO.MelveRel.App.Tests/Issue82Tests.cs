@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
 using Avalonia.Threading;
 using GARVELIO.MelveRel.App.ViewModels;
 using GARVELIO.MelveRel.CommonClass;
@@ -24,8 +25,8 @@ public class Issue82Tests
     private const string Integer = "f9739d2e-8103-52ef-ac5f-de7689090328";
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;
 
-    /// <summary>Block Car (doors : Integer, color : Color (Red, Blue)), two instances of Car, and an 实例表 of the root open with Car picked as its row type.</summary>
-    private static async Task<(TableViewModel Vm, DataItem Table, DataItem[] Cars, DataItem Doors, DataItem Color)> Studio()
+    /// <summary>Block Car (doors : Integer, color : Color (Red, Blue), engine : Engine), two instances of Car and one of Engine, and an 实例表 of the root open with Car picked as its row type.</summary>
+    private static async Task<(TableViewModel Vm, DataItem Table, DataItem[] Cars, DataItem Doors, DataItem Color, DataItem Engine, DataItem E1)> Studio()
     {
         var root = await T.Start();
         var car = T.Create(root, "模块");
@@ -36,12 +37,16 @@ public class Issue82Tests
         T.Create(colors, "枚举文字");
         T.Create(colors, "枚举文字").Value = "Blue";
         ValidationRunTests.SetProperty(color, "type", colors.Id);
-        var cars = new[] { 1, 2 }.Select(_ =>
+        var engine = T.Create(car, "部件属性");
+        var engineBlock = T.Create(root, "模块");
+        ValidationRunTests.SetProperty(engine, "type", engineBlock.Id);
+        var instances = new[] { car, car, engineBlock }.Select(c =>
         {
             var i = DataCreationService.GetService<INonRelationalDataCreation>("c.InstanceSpecification").CreateNew(root.Id);
-            ValidationRunTests.SetProperty(i, "classifier", car.Id);
+            ValidationRunTests.SetProperty(i, "classifier", c.Id);
             return i;
         }).ToArray();
+        var cars = instances[..2];
         var table = T.NewView(root, InstanceTable);
         Main.OpenForm(table);
         Dispatcher.UIThread.RunJobs();
@@ -56,7 +61,7 @@ public class Issue82Tests
         pick.ViewModel.AddCommand.Execute().Subscribe();
         Issue64MatrixTests.Click(pick, "确定");
         await SimMenusIssueTests.Until(() => vm.BaseTable.GetAllRows().Count == 2);
-        return (vm, table, cars, doors, color);
+        return (vm, table, cars, doors, color, engine, instances[2]);
     }
 
     /// <summary>The instance's cell of the feature, begun editing (SysTreeTableView fills the editor as a cell is edited).</summary>
@@ -71,7 +76,7 @@ public class Issue82Tests
     [AvaloniaFact]
     public async Task An_instance_table_lists_the_instances_of_its_row_type_with_a_column_per_feature()
     {
-        var (vm, table, cars, doors, color) = await Studio();
+        var (vm, table, cars, doors, color, _, _) = await Studio();
         Assert.Equal(cars.Select(c => c.Id).OrderBy(o => o), vm.BaseTable.GetAllRows().OrderBy(o => o));
         Assert.Contains(vm.BaseTable.Columns, c => c.Caption.StartsWith(doors.Value));
         Assert.Contains(vm.BaseTable.Columns, c => c.Caption.StartsWith(color.Value));
@@ -83,15 +88,23 @@ public class Issue82Tests
     [AvaloniaFact]
     public async Task Typing_a_number_and_picking_a_literal_in_the_slot_cells_create_the_slot_values()
     {
-        var (vm, _, cars, doors, color) = await Studio();
+        var (vm, _, cars, doors, color, engine, e1) = await Studio();
         ((TextBox)Cell(vm, cars[0], doors).EditControl).Text = "4";
         var literals = (ComboBox)Cell(vm, cars[0], color).EditControl;
         literals.SelectedItem = literals.Items.OfType<CboItemEntity>().Single(i => i.Text == "Blue");
         Dispatcher.UIThread.RunJobs();
+        // The engine cell's "...": the Engine instance picked, 确定.
+        ((Grid)Cell(vm, cars[0], engine).EditControl).Children.OfType<Button>().Single().RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        var pick = await Issue64MatrixTests.Dialog<ProjectTreeSingleSelectionView>();
+        await SimMenusIssueTests.Until(() => pick.ViewModel!.TreeDataSource.Any());
+        pick.ViewModel!.SelectedEntity = pick.ViewModel.TreeDataSource.SelectMany(n => n.SubNodes).Single(n => n.DataId == e1.Id);
+        Issue64MatrixTests.Click(pick, "确定");
+        await SimMenusIssueTests.Until(() => SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(cars[0].Id, out List<DataItem>? s) && s!.Count == 3);
 
         Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(cars[0].Id, out List<DataItem>? slots));
         var values = slots!.Select(slot => SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(slot.Id, out List<DataItem>? v) ? Assert.Single(v!) : null).ToList();
-        Assert.Equal(2, values.Count);
+        Assert.Equal(3, values.Count);
+        Assert.Contains(values, v => SingleApp.Instance().CurrentWork.TryGetDataProperty(v!, "instance", out var picked) && picked.Value == e1.Id);
         Assert.Contains(values, v => SingleApp.Instance().CurrentWork.TryGetDataProperty(v!, "value", out var number) && number.Value == "4");
         Assert.Contains(values, v => SingleApp.Instance().CurrentWork.TryGetDataProperty(v!, "instance", out var blue)
             && SingleApp.Instance().CurrentWork.TryGetDataItem(blue.Value, out var literal) && literal!.Value == "Blue");

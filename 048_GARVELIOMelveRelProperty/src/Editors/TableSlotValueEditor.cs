@@ -236,10 +236,10 @@ namespace GARVELIO.MelveRel.Property.Editors
                 dialog.Title = "选择实例";
                 string id = await dialog.ShowDialog<string>((Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow);
                 // A null id means the dialog was closed without a choice, so Value keeps its
-                // previous content.
-                if (id != null)
+                // previous content; the chosen instance is handed on as its item, as the cell shows and stores it.
+                if (id != null && SingleApp.Instance().CurrentWork.TryGetDataItem(id, out DataItem picked))
                 {
-                    Value = id;
+                    Value = picked;
                 }
             }
             catch (Exception ex)
@@ -455,9 +455,8 @@ namespace GARVELIO.MelveRel.Property.Editors
                                 if (dataList?.Count > 0)
                                 {
                                     DataItem propData = dataList.First();
-                                    // newValue must be a DataItem at this point. A plain id
-                                    // string, as set by the instance picker, is not written by
-                                    // this branch.
+                                    // newValue must be a DataItem at this point (the instance picker
+                                    // and the literal box hand on items).
                                     if (newValue is DataItem valueData)
                                     {
                                         propData.TrySetDataPropertyValue("instance", valueData.Id);
