@@ -70,7 +70,7 @@ public class Issue88Tests
         Assert.Equal(caption, Name(satisfy.Id));
     }
 
-    /// <summary>A 满足 dropped on a 关系图's 范围: the 范围 box shows its caption when the relation map is opened again.</summary>
+    /// <summary>A 满足 dropped on a 关系图's 范围: the 范围 box shows its caption, also when the relation map is opened again.</summary>
     [AvaloniaFact]
     public async Task A_satisfy_dropped_on_a_relation_map_s_scope_shows_in_the_scope_box()
     {
@@ -87,6 +87,7 @@ public class Issue88Tests
 
         // What the 范围 box's drop hands on (RelationMapView.btnRange_DragDrop).
         Opened().SetRangeByNodeData(new List<MTreeNodeEntity> { Tree.AllDataSource.First(n => n.DataId == satisfy.Id) });
+        Assert.Equal(Name(satisfy.Id), Opened().Range);
         main.CloseAllView();
 
         Assert.Equal(Name(satisfy.Id) + ";", Opened().Range);

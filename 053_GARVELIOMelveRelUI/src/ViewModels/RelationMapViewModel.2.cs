@@ -188,9 +188,10 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                     if (!oldIds.Contains(nodeEntity.DataId) && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, nodeEntity.DataId, out DataItem dataItem))
                     {
                         oldIds.Add(dataItem.Id);
-                        // RangeDic holds the node caption, while Range holds the raw Value.
+                        // RangeDic holds the node caption, while Range holds the raw Value (a relation its
+                        // relation caption, as SetBtnRangeData shows it).
                         RangeDic[dataItem.Id] = dataItem.GetCaptionOfNode();
-                        oldValues.Add(dataItem.Value);
+                        oldValues.Add(dataItem.GetDataType() == EnumDataType.Relation ? dataItem.GetRelationNodeCaption() : dataItem.Value);
                     }
                 }
                 // _rangeValue and Range are parallel ';'-joined lists of ids and values, and only
