@@ -395,12 +395,21 @@ namespace MelveRel.Sim.ScriptSolver
             List<ContextParameter> list = DataCenter.Instance.GetData(Calculate.InstanceKey, _sceneId);
             foreach (var item in Calculate.ParaIdList)
             {
-                // Each is taken as GetParameterList takes it at run time (its scene's first), so the script's
-                // names are those of the values handed in. Chain parameters that the data store cannot find
-                // are skipped silently. Their variables then never appear in the generated script.
-                var param = list?.Find(o => o.Id == item && o.ActionScope == _attachedPart) ?? list?.Find(o => o.Id == item) ?? DataCenter.Instance.GetDataByParameterId(Calculate.InstanceKey, item, _attachedPart);
+                // Each is taken as GetParameterList takes it at run time, so the script's names are those of
+                // the values handed in. Chain parameters that the data store cannot find are skipped silently.
+                // Their variables then never appear in the generated script.
+                var param = FindChainParameter(list, item);
                 if (param != null) _parameters.Add(param);
             }
+        }
+        /// <summary>
+        /// A chain parameter: the scoped match of the scene is preferred, and any parameter of the scene with the
+        /// same Id is the next choice. The global data store lookup comes last.
+        /// </summary>
+        private ContextParameter FindChainParameter(List<ContextParameter> list, string id)
+        {
+            return list?.Find(o => o.Id == id && o.ActionScope == _attachedPart) ?? list?.Find(o => o.Id == id)
+                ?? DataCenter.Instance.GetDataByParameterId(Calculate.InstanceKey, id, _attachedPart);
         }
         /// <summary>
         /// 获取脚本类型对应的C#类型
@@ -548,22 +557,8 @@ namespace MelveRel.Sim.ScriptSolver
             ContextParameter tempParam;
             foreach (var item in Calculate.ParaIdList)
             {
-                tempParam = null;
-                if (list != null)
-                {
-                    // The scoped match is preferred, and any parameter with the same Id is the
-                    // next choice. The global data store lookup comes last. A duplicate key from
-                    // this Add throws and makes Run return null.
-                    tempParam = list.Find(o => o.Id == item && o.ActionScope == _attachedPart);
-                    if (tempParam == null)
-                    {
-                        tempParam = list.Find(o => o.Id == item);
-                    }
-                }
-                if (tempParam == null)
-                {
-                    tempParam = DataCenter.Instance.GetDataByParameterId(Calculate.InstanceKey, item, _attachedPart);
-                }
+                // A duplicate key from this Add throws and makes Run return null.
+                tempParam = FindChainParameter(list, item);
                 if (tempParam != null)
                 {
                     rst.Add(tempParam.ConvertName ?? tempParam.Name, tempParam.MultipleValues ?? tempParam.RuntimeValue);
