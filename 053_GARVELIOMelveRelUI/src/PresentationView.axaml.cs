@@ -21,6 +21,8 @@ namespace GARVELIO.MelveRel.UI
         {
             InitializeComponent();
             this.ViewModel = vm;
+            // Closing the window ends the presentation, so the next 演示模式 opens again.
+            Closed += (_, _) => GARVELIO.MelveRel.DataService.GlobalInterfaceController.Instance().PresentationOperate = null;
 
             // The dock container comes from the tabContainer DataContext and is set before Init
             // runs, so Init can see it. The cast gives null if that DataContext is not an

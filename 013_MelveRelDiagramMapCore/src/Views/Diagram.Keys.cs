@@ -9,9 +9,15 @@ namespace MelveRel.DiagramMap.Core.Views;
 public partial class Diagram
 {
     /// <summary>
-    /// Deletes the selected elements, as one undo step.
+    /// Deletes the selected elements, as one undo step: the start and end notices bracket it, as the
+    /// canvas's other gestures raise them, so the host records it as 删除图元.
     /// </summary>
-    public void HitDelKey() => RemoveElement(Selections);
+    public void HitDelKey()
+    {
+        OnTriggerBusinessOperStart();
+        RemoveElement(Selections);
+        OnTriggerBusinessOperEnd(TriggerBusinessOperType.Delete);
+    }
 
     public void HitSelectedAllKey() => SetSelectedAllElement();
 

@@ -343,7 +343,7 @@ namespace GARVELIO.MelveRel.App.ViewModels
             });
         }
 
-        public bool GetBottomIsCanChangeSize() => IsBottomPanelVisible;
+        public bool GetBottomIsCanChangeSize() => TabContainer?.GetActivatedForm() is IDiagramOperate;
 
         public bool GetBottomIsCanPresentation() => TabContainer?.GetActivatedForm() is ITableMatrixOperate or IDiagramOperate;
 

@@ -258,7 +258,7 @@ public class MenuGenerator
 
     private static void CreateElement(string customizationId, DataItem owner, InvokeSource source)
     {
-        WholeCommandService.Instance().BeginTransactionCommandSet("创建" + customizationId);
+        WholeCommandService.Instance().BeginTransactionCommandSet("创建" + SingleApp.Instance().CurrentWork.CustomizationMode.Customizations.Find(o => o.Id == customizationId).Caption);
         var data = DataCreationService.GetService<INonRelationalDataCreation>(customizationId).CreateNew(owner.Id, "", LogicalMark.All);
         WholeCommandService.Instance().EndTransactionCommandSet();
         Locate(data, source);
@@ -266,7 +266,7 @@ public class MenuGenerator
 
     private static void CreateDiagram(string diagramId, DataItem owner, InvokeSource source)
     {
-        WholeCommandService.Instance().BeginTransactionCommandSet("创建" + diagramId);
+        WholeCommandService.Instance().BeginTransactionCommandSet("创建" + SingleApp.Instance().CurrentWork.DiagramMode.DiagramItems.Find(o => o.Id == diagramId).Caption);
         var data = DataCreationService.GetService<IDiagramingDataCreation>(diagramId).CreateNew(owner.Id, "");
         WholeCommandService.Instance().EndTransactionCommandSet();
         Locate(data, source);
