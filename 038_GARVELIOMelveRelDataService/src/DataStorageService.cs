@@ -710,7 +710,7 @@ public class DataStorageService
         {
             SingleApp.Instance().CurrentWork.AddNew(dataItem.TransformBusinessModel());
         }
-        else if (dataItem.GetDataType() == EnumDataType.MapSet)
+        else if (dataItem is MapSetModel || dataItem.GetDataType() == EnumDataType.Diagram)
         {
             var res = dataItem.Transform();
             SingleApp.Instance().CurrentWork.AddNew(pckId, res);
@@ -736,7 +736,7 @@ public class DataStorageService
         {
             SingleApp.Instance().CurrentWork.AddNew(dataItem.TransformBusinessModel());
         }
-        else if (dataItem.GetDataType() == EnumDataType.MapSet)
+        else if (dataItem is MapSetModel || dataItem.GetDataType() == EnumDataType.Diagram)
         {
             var res = dataItem as MapSetModel ?? dataItem.Transform();
             SingleApp.Instance().CurrentWork.AddNew(pckId, res);

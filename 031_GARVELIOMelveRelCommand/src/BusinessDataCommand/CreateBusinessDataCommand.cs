@@ -31,9 +31,9 @@ namespace GARVELIO.MelveRel.Command.BusinessDataCommand
             // Cloning runs with command triggering off so the copy itself does not record a new
             // undo step.
             BusinessCommandService.Instance().IsTriggerCommand = false;
-            if (dataItem.GetDataType() == EnumDataType.Matrix)
+            if (dataItem is MapSetModel)
             {
-                // A matrix is cloned as MapSetModel so its matrix-specific fields survive the
+                // A map set (matrix, diagram) is cloned as MapSetModel so its map fields survive the
                 // copy.
                 _dataItem = (dataItem as MapSetModel).Clone<MapSetModel>();
             }
@@ -60,7 +60,7 @@ namespace GARVELIO.MelveRel.Command.BusinessDataCommand
                 // Each run re-adds a fresh clone, so the stored snapshot is never handed to the
                 // workspace and redo can repeat.
                 DataItem tmpData = null;
-                if (_dataItem.GetDataType() == EnumDataType.Matrix)
+                if (_dataItem is MapSetModel)
                 {
                     tmpData = (_dataItem as MapSetModel).Clone<MapSetModel>();
                 }
@@ -102,7 +102,7 @@ namespace GARVELIO.MelveRel.Command.BusinessDataCommand
                     SingleApp.Instance().CurrentWork.TryRemoveMapSet(_dataItem.Id, out _, out _, false);
                     break;
                 case EnumDataType.Diagram:
-                    SingleApp.Instance().CurrentWork.TryRemoveBusinessModel(_dataItem.Id, out _, out _, out _);
+                    SingleApp.Instance().CurrentWork.TryRemoveMapSet(_dataItem.Id, out _, out _, false);
                     break;
                 default:
                     SingleApp.Instance().CurrentWork.TryRemoveDataItem(_dataItem.Id, out _, out _, out _);

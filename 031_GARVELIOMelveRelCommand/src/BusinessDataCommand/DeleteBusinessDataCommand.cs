@@ -59,7 +59,7 @@ namespace GARVELIO.MelveRel.Command.BusinessDataCommand
                     SingleApp.Instance().CurrentWork.TryRemoveMapSet(_dataItem.Id, out _, out _, false);
                     break;
                 case EnumDataType.Diagram:
-                    SingleApp.Instance().CurrentWork.TryRemoveBusinessModel(_dataItem.Id, out _, out _, out _);
+                    SingleApp.Instance().CurrentWork.TryRemoveMapSet(_dataItem.Id, out _, out _, false);
                     break;
                 default:
                     SingleApp.Instance().CurrentWork.TryRemoveDataItem(_dataItem.Id, out _, out _, out _);
@@ -87,8 +87,8 @@ namespace GARVELIO.MelveRel.Command.BusinessDataCommand
             if (_dataItem != null)
             {
                 DataItem tmpDataItem = null;
-                // A matrix must be cloned as MapSetModel to keep its matrix data when re-added.
-                if (_dataItem.GetDataType() == EnumDataType.Matrix)
+                // A map set (matrix, diagram) must be cloned as MapSetModel to keep its map data when re-added.
+                if (_dataItem is MapSetModel)
                 {
                     tmpDataItem = (_dataItem as MapSetModel).Clone<MapSetModel>();
                 }
