@@ -94,7 +94,7 @@ namespace GARVELIO.MelveRel.Command.BusinessDataCommand
             // Reset on every undo so redo reopens only the views that were open at this undo.
             _openFormList = new List<string>();
             EnumDataType dataType = _dataItem.GetDataType();
-            // Matrices, diagrams and other items each have their own removal call, so the type
+            // Matrices and diagrams are removed as map sets and other items as data items, so the type
             // decides which one runs.
             switch (dataType)
             {
