@@ -26,7 +26,7 @@ public class Issue82Tests
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;
 
     /// <summary>Block Car (doors : Integer, color : Color (Red, Blue), engine : Engine), two instances of Car and one of Engine, and an 实例表 of the root open with Car picked as its row type.</summary>
-    private static async Task<(TableViewModel Vm, DataItem Table, DataItem[] Cars, DataItem Doors, DataItem Color, DataItem Engine, DataItem E1)> Studio()
+    internal static async Task<(TableViewModel Vm, DataItem Table, DataItem[] Cars, DataItem Doors, DataItem Color, DataItem Engine, DataItem E1)> Studio()
     {
         var root = await T.Start();
         var car = T.Create(root, "模块");
@@ -65,7 +65,7 @@ public class Issue82Tests
     }
 
     /// <summary>The instance's cell of the feature, begun editing (SysTreeTableView fills the editor as a cell is edited).</summary>
-    private static TableSlotValueEditor Cell(TableViewModel vm, DataItem instance, DataItem feature)
+    internal static TableSlotValueEditor Cell(TableViewModel vm, DataItem instance, DataItem feature)
     {
         var editor = (TableSlotValueEditor)vm.BaseTable.GetAllTableRows().Single(r => r.DataId == instance.Id).SysCells
             .Single(c => c.Editor is TableSlotValueEditor e && (e.MainData.Id == feature.Id || SingleApp.Instance().CurrentWork.TryGetDataProperty(e.MainData, "definingFeature", out var f) && f.Value == feature.Id)).Editor!;

@@ -27,7 +27,7 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
     public class InstanceTableViewModel : BaseTableViewModel
     {
         /// <summary>
-        /// Holds the editable columns of the row being built; TableAddRows overwrites it per item
+        /// Holds the editable columns of the row being built; GetSysRowByData overwrites it per item
         /// before that row's cells are created.
         /// </summary>
         List<TableColumnEntity> DataClassifierColumnList; 
@@ -178,9 +178,6 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                 {
                     foreach (DataItem item in result)
                     {
-                        // Must run before GetSysRowByData, because cell creation reads this
-                        // per-row list.
-                        DataClassifierColumnList = GetDataItemClassifierCanEditColumns(item);
                         SysRow row = GetSysRowByData(item);
                         list.Add(row);
                     }
@@ -197,11 +194,13 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
             };
         }
 
-        private SysRow GetSysRowByData(DataItem item, string pid = "", string tag = "")
+        public override SysRow GetSysRowByData(DataItem item, string pid = "")
         {
+            // Set first, as cell creation reads this per-row list; the base AddRow (新建) calls this too.
+            DataClassifierColumnList = GetDataItemClassifierCanEditColumns(item);
             SysRow row = new SysRow();
             row.DataId = item.Id;
-            row.Tag = tag;
+            row.Tag = "";
 
             // One cell per column in Columns order, so cells line up with the column headers.
             foreach (SysColumn col in Columns)

@@ -275,9 +275,10 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                     {
                         if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, modifyDataId, out DataItem modifyData))
                         {
-                            // An enumeration value keeps the chosen member's Id in "instance"; the
-                            // shown text is then taken from that member's Value.
+                            // An enumeration value keeps the chosen member's Id in "instance" and
+                            // its name as the item's own Value.
                             modifyData.TrySetDataPropertyValue("instance", selectedKey);
+                            modifyData.Value = selectedValue;
                             ProductTreeServiceProxyer.Instance().ModifyTreeNode(modifyData);
                         }
 
@@ -600,6 +601,8 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
 
                     if (slotValueData != null)
                     {
+                        // The slot's "value" holds the ids of its value children, as the table's editor writes it.
+                        slotData.TrySetDataPropertyValue("value", slotValueData.Id);
                         //组织属性值节点显示数据
                         List<DataItem> slotChildDatas = new List<DataItem>() { slotValueData };
                         List<SlotValueEntity> slotValues = OrganizationSlotValueEntitys(slotChildDatas);
@@ -710,6 +713,9 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                     DataItem data = await CreateNewDataByDataTypeAsync(_SelectedPropertyData.OwnerId, _SelectedPropertyData.DataId);
                     if (data != null)
                     {
+                        // The new value's id is appended to the ids already in the slot's "value".
+                        if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, _SelectedPropertyData.DataId, out DataItem slotData) && DataAccessService.GetProxy().GetService<IDataPropertyAccess>(out IDataPropertyAccess propertyAccess))
+                            slotData.TrySetDataPropertyValue("value", string.Join(";", propertyAccess.GetRealValueOfProperty(slotData, "value").ToListBySplit().Append(data.Id)));
                         List<DataItem> slotChildDatas = new List<DataItem>() { data };
                         List<SlotValueEntity> slotValues = OrganizationSlotValueEntitys(slotChildDatas);
                         ListSlotValueDatas.AddRange(slotValues);
