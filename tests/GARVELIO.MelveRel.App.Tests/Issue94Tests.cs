@@ -9,6 +9,7 @@ using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Property.Editors;
+using GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels;
 using GARVELIO.MelveRel.Property.PropertyGroups.PropertyViews;
 using GARVELIO.MelveRel.Property.Views;
 using MelveRel.AppFrame.Core;
@@ -27,6 +28,17 @@ public class Issue94Tests
     private static string? Prop(DataItem item, string name) => Work.TryGetDataProperty(item, name, out var p) ? p.Value : null;
     private static List<DataItem> Children(DataItem owner) => Work.TryGetChildDataItemsByOwner(owner.Id, out List<DataItem>? c) ? c! : new();
 
+    /// <summary>属性 on the instance: its form's 插槽 tab.</summary>
+    private static async Task<UcSlotTabView> SlotTab(DataItem instance)
+    {
+        T.MenuOf(instance, "属性").Command!.Execute(null);
+        var form = await Issue64MatrixTests.Dialog<PropertyGroupView>();
+        Dispatcher.UIThread.RunJobs();
+        form.ViewModel!.CurrentViewModel.SelectedPropertyItem = form.ViewModel.CurrentViewModel.PropertyGroups.Single(g => g.Caption == PropertyGroupConst.Slot);
+        Dispatcher.UIThread.RunJobs();
+        return form.GetVisualDescendants().OfType<UcSlotTabView>().Single();
+    }
+
     /// <summary>car1 : Car (doors : Integer, color : Color (Red, Blue)); car1's form on its 插槽 tab, the feature picked and 创建槽 pressed; the new slot.</summary>
     private static async Task<(UcSlotTabView Tab, DataItem Slot)> SlotOf(bool color)
     {
@@ -41,13 +53,7 @@ public class Issue94Tests
         ValidationRunTests.SetProperty(feature, "type", colors.Id);
         var car1 = DataCreationService.GetService<INonRelationalDataCreation>("c.InstanceSpecification").CreateNew(root.Id);
         ValidationRunTests.SetProperty(car1, "classifier", car.Id);
-
-        T.MenuOf(car1, "属性").Command!.Execute(null);
-        var form = await Issue64MatrixTests.Dialog<PropertyGroupView>();
-        Dispatcher.UIThread.RunJobs();
-        form.ViewModel!.CurrentViewModel.SelectedPropertyItem = form.ViewModel.CurrentViewModel.PropertyGroups.Single(g => g.Caption == PropertyGroupConst.Slot);
-        Dispatcher.UIThread.RunJobs();
-        var tab = form.GetVisualDescendants().OfType<UcSlotTabView>().Single();
+        var tab = await SlotTab(car1);
         var list = tab.FindControl<ListBox>("ListBox_PropertyData")!;
         list.SelectedItem = ((IEnumerable<MTreeNodeEntity>)list.ItemsSource!).Single(n => n.DataId == (color ? feature : doors).Id);
         tab.FindControl<Button>("btn_CreateSlot")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
@@ -101,5 +107,21 @@ public class Issue94Tests
         var values = Children(car3!).SelectMany(Children).ToList();
         Assert.Contains(values, v => Prop(v, "value") == "7");
         Assert.Contains(values, v => Work.TryGetDataItem(Prop(v, "instance"), out var blue) && blue!.Value == "Blue");
+    }
+
+    [AvaloniaFact]
+    public async Task A_value_typed_in_the_instance_table_shows_in_the_slot_tab()
+    {
+        var (vm, _, cars, doors, _, _, _) = await Issue82Tests.Studio();
+        ((TextBox)Issue82Tests.Cell(vm, cars[0], doors).EditControl).Text = "4";
+        var tab = await SlotTab(cars[0]);
+        var list = tab.FindControl<ListBox>("ListBox_PropertyData")!;
+        var slot = ((IEnumerable<MTreeNodeEntity>)list.ItemsSource!).Single(n => n.DataId == Children(cars[0])[0].Id);
+        // The slot picked (again) in the tab's list, as its 值 list is read.
+        string Shown() { list.SelectedItem = null; list.SelectedItem = slot; return Assert.Single((IEnumerable<SlotValueEntity>)tab.FindControl<DataGrid>("SlotValueDataGrid")!.ItemsSource!).DisplayValue; }
+        Assert.Equal("4", Shown());
+        ((TextBox)Issue82Tests.Cell(vm, cars[0], doors).EditControl).Text = "7";
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal("7", Shown());
     }
 }

@@ -429,6 +429,8 @@ namespace GARVELIO.MelveRel.Property.Editors
                                     // A null newValue is written as null rather than as the text
                                     // "null".
                                     propData.TrySetDataPropertyValue("value", newValue == null ? null : newValue.ToString());
+                                    // The item's name is the value too, as the 插槽 tab names and shows it.
+                                    propData.Value = newValue?.ToString();
                                     ProductTreeServiceProxyer.Instance().RefreshTreeNodeName(propData, MainData);
                                 }
                             }
@@ -460,6 +462,8 @@ namespace GARVELIO.MelveRel.Property.Editors
                                     if (newValue is DataItem valueData)
                                     {
                                         propData.TrySetDataPropertyValue("instance", valueData.Id);
+                                        // Named after the picked literal or instance, as the 插槽 tab names it.
+                                        propData.Value = valueData.Value;
                                         ProductTreeServiceProxyer.Instance().RefreshTreeNodeName(propData, MainData);
                                     }
 
@@ -756,6 +760,8 @@ namespace GARVELIO.MelveRel.Property.Editors
                             }
                             break;
                     }
+                    // The new value is named as the 插槽 tab names it: the text, or the picked literal's or instance's name.
+                    if (valueData != null) valueData.Value = newValue is DataItem named ? named.Value : newValue?.ToString();
                 }
                 // Success means only that a value child was created. A type that is not listed
                 // leaves valueData null and returns false.

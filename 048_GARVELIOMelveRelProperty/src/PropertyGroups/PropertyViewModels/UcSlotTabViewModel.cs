@@ -557,7 +557,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
             string displayName = data.GetCaptionOfNode();
             // Quote marks are removed so that string literals show without their quotes; the
             // instance caption is used only when the caption is then empty, as with an
-            // InstanceValue.
+            // unnamed InstanceValue.
             displayName = displayName.Replace("\"", "");
             if (string.IsNullOrEmpty(displayName) && ExtendMethodService.TryGetDataProperty(data, "instance", out DataProperty instanceProperty)
                 && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, instanceProperty.Value, out DataItem instanceData))
@@ -816,6 +816,9 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                     {
                         DataItem data_element = DataCreationService.GetService<INonRelationalDataCreation>(CustomizationExtend.ToSchemaId("InstanceValue")).CreateNew(ownerId);
                         data_element.TrySetDataPropertyValue("instance", instanceData_id);
+                        // Named after the picked instance, as an enumeration value is after its literal.
+                        if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, instanceData_id, out DataItem pickedData))
+                            data_element.Value = pickedData.Value;
                         CreatedData = data_element;
                     }
                     break;
