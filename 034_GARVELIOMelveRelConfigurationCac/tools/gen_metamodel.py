@@ -239,7 +239,7 @@ SYSML = {
     'TriggerOnNestedPort': ('Trigger', '嵌套端口触发器', None, [('onNestedPort', 'list:Port', None)]),
     'InvocationOnNestedPortAction': ('InvocationAction', '嵌套端口调用', None, [('onNestedPort', 'list:Port', None)]),
     'ORMRequirementDocument': ('Package', '需求文档', None, [('DocumentID', 'str', None), ('DocumentVersion', 'str', None)]),
-    'ORMRequirement': ('sysml:Requirement', 'ORM需求', None, []),
+    'ORMRequirement': ('Element', 'ORM需求', None, [('reqID', 'str', None)]),
     'ReqIf.Identifiable': ('Element', 'ReqIF标识', None, [('ReqIf.identifier', 'str', None), ('ReqIf.longName', 'str', None)]),
     'HierarchyElement': ('Element', '层级元素', None, []),
     'Specification': ('Comment', '规范', None, []),
@@ -412,8 +412,9 @@ SYSML_OWNERS = {
     'physicalRequirement': PKG_OWNERS + ['sysml:Requirement'], 'usabilityRequirement': PKG_OWNERS + ['sysml:Requirement'],
 }
 # stereotypes applied on top of an element of another kind (046's Modelica import marks its constraint block so,
-# 044's Simulink import its block): they get no kind of their own, since TryAttachExtraStereotypes skips a stereotype that has one
-EXTRA_ONLY = {'Modelica', 'SimulinkBlock'}
+# 044's Simulink import its block, 047's ReqManager import its requirements and links, whose server id is its reqID):
+# they get no kind of their own, since TryAttachExtraStereotypes skips a stereotype that has one
+EXTRA_ONLY = {'Modelica', 'SimulinkBlock', 'ORMRequirement'}
 # diagram kinds a kind may own (新建视图); the diagram kinds themselves ship with the diagram data
 DIAGRAMS = {
     'Package': ALL_DIAGRAMS, 'Model': ALL_DIAGRAMS, 'Profile': ALL_DIAGRAMS,

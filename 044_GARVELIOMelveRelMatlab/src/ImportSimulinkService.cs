@@ -114,6 +114,7 @@ namespace GARVELIO.MelveRel.Matlab
                     // The archive is copied only after the block exists, because the copy is keyed
                     // by the block's id.
                     FileOperationService.Instance().CopyFileToProject(FileType.Simulink, this.sourceFileName, block.Id);
+                    GlobalInterfaceController.Instance().MainViewOperate?.SetProjectStatus(ProjectStatus.Changed);
                 }
             }            
         }

@@ -155,6 +155,7 @@ namespace GARVELIO.MelveRel.OpenModelica
             var target = Path.Combine(SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.WorkDir, "Modelibs", item.Id, modelicaModel.Name + ".mo");
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             File.Copy(fileName, target, true);
+            GlobalInterfaceController.Instance().MainViewOperate?.SetProjectStatus(ProjectStatus.Changed);
         }
         /// <summary>
         /// 创建模块-约束模块

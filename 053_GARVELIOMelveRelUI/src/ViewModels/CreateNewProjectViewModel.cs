@@ -293,9 +293,11 @@ namespace GARVELIO.MelveRel.UI.ViewModels
 
             global::MelveRel.AppFrame.UI.ViewModels.ProgressService.Instance().Show("正在加载工程数据，请稍等...");
 
-            // The template is imported with new ids into the project that was just created.
-            ProjectMergeService.Instance().ImportProjectWithNewIds(templatefullPath,
+            // The template is imported with new ids into the project that was just created; its references to the
+            // shipped profiles (IsPreset) are attached to the new project as a view needing them attaches them.
+            var template = ProjectMergeService.Instance().ImportProjectWithNewIds(templatefullPath,
                         DataStorageService.Instance().ProjectInstance.ProjectService.Key, true, false);
+            template?.ProjectService.ReferFiles.FindAll(o => o.IsPreset).ForEach(o => TreeListDataCacheService.Instance().UseLocalProject(o.FullPath, true));
             // The merged template is written to the project file, as CreateNewProject wrote the empty project.
             DataStorageService.Instance().SaveProjectData();
 
