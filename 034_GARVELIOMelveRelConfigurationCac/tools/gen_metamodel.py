@@ -239,7 +239,7 @@ SYSML = {
     'TriggerOnNestedPort': ('Trigger', '嵌套端口触发器', None, [('onNestedPort', 'list:Port', None)]),
     'InvocationOnNestedPortAction': ('InvocationAction', '嵌套端口调用', None, [('onNestedPort', 'list:Port', None)]),
     'ORMRequirementDocument': ('Package', '需求文档', None, [('DocumentID', 'str', None), ('DocumentVersion', 'str', None)]),
-    'ORMRequirement': ('Element', 'ORM需求', None, [('reqID', 'str', None)]),
+    'ORMRequirement': ('DirectedRelationship', 'ORM需求', None, [('reqID', 'str', None)]),
     'ReqIf.Identifiable': ('Element', 'ReqIF标识', None, [('ReqIf.identifier', 'str', None), ('ReqIf.longName', 'str', None)]),
     'HierarchyElement': ('Element', '层级元素', None, []),
     'Specification': ('Comment', '规范', None, []),
