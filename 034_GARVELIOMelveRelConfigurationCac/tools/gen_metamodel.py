@@ -139,6 +139,7 @@ for w in UI_CONTROLS:
 EXTRA_UML['Button'] = ('Class', False, [('element', 'ref:Signal', None)])
 for w in ['CheckBox', 'ComboBox', 'Label', 'ProgressBar', 'Slider', 'TextArea', 'TextField']:
     EXTRA_UML[w] = ('Class', False, [('element', 'ref:Property', None)])
+EXTRA_UML['ComboBox'][2].append(('items', 'text', None))  # the list's items, one a line (048 HToNStartPorpertyTrigger)
 EXTRA_GEN = [('Class', 'EncapsulatedClassifier'), ('Property', 'ConnectableElement'), ('StructuralFeature', 'TypedElement'),
              ('StructuralFeature', 'MultiplicityElement'), ('Parameter', 'MultiplicityElement'), ('Pin', 'MultiplicityElement'),
              ('Operation', 'BehavioralFeature'), ('Interaction', 'InteractionFragment'), ('State', 'Namespace'),

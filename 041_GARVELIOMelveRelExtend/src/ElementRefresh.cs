@@ -311,7 +311,7 @@ namespace GARVELIO.MelveRel.Extend
         ImageDisplayMode = 1048700,
         InactiveElementDisplayText = 1048701,
         InState = 1048702,
-        Items = 1048703,
+        Items = UI_Items, // the shape takes its list's items (012 SimComboBox.UpdatePropertyValue)
         KnobPosition = 1048704,
         Laels = 1048705,
         Lead_end_change = Line_ChangeTarget, // the line's target end moves to the element given

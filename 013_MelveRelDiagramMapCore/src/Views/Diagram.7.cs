@@ -221,7 +221,8 @@ namespace MelveRel.DiagramMap.Core.Views
             }
             if (this.AllowToAttach != null)
             {
-                return this.AllowToAttach(currElem, parentElem);
+                // The host answers with its own kinds; the canvas acts on None, Move, Attach and AttachReturn.
+                return this.AllowToAttach(currElem, parentElem) switch { AttachType.OnlyAttach or AttachType.AttachAndConnection => AttachType.Attach, AttachType.NotAttach => AttachType.None, AttachType.ConnectionOnly => AttachType.Move, var answer => answer };
             }
             return AttachType.Attach;
         }
