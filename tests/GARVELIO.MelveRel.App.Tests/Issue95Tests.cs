@@ -57,10 +57,13 @@ public class Issue95Tests
         var vm = await DiagramKindsTests.OpenNewDiagram(OtherDiagramingConst.UIDiagram);
         var combo = (SimComboBox)Place(vm, "下拉框", new Point(300, 250));
 
-        // The drawn 下拉框 is focused, so the panel shows its rows; the items row takes the text as its box does on leaving it.
+        // The drawn 下拉框 is focused, so the panel shows its rows; two lines typed in the items row's box, which then loses the focus.
         var panel = (PropertyContainerViewModel)GlobalInterfaceController.Instance().PropertyOperate;
         var row = Assert.IsType<MultilineTextInputEditor>(Assert.Single(panel.PropertyTab.DataSource.Cast<GridEditor>(), r => r.Key == "items"));
-        row.Value = "Low\r\nHigh";
+        var box = ((Grid)row.EditControl).Children.OfType<TextBox>().Single();
+        box.Text = "Low" + box.NewLine + "High";
+        box.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(InputElement.LostFocusEvent));
+        Dispatcher.UIThread.RunJobs();
 
         Assert.Equal(new[] { "Low", "High" }, combo.Items);
     }

@@ -397,8 +397,8 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                     ExtendMethodService.RefreshMapElement(dataItem, MapRefreshFirstType.ImageDisplayMode, MapRefreshSecondType.None, new PropertyItem("", "", "4"));
                     break;
                 case "items":
-                    // Each CRLF-separated line becomes one item on the shape, in order.
-                    string[] lines = GeneralExtensionClass.ToListBySplit(newValue, "\r\n");
+                    // Each line (CRLF or LF, as the panel's text box breaks it) becomes one item on the shape, in order.
+                    string[] lines = GeneralExtensionClass.ToListBySplit(newValue?.Replace("\r\n", "\n"), '\n');
                     List<PropertyItem> itemList = new List<PropertyItem>();
                     foreach (string line in lines)
                     {
