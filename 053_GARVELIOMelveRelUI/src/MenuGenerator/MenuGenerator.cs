@@ -258,7 +258,8 @@ public class MenuGenerator
 
     private static void CreateElement(string customizationId, DataItem owner, InvokeSource source)
     {
-        WholeCommandService.Instance().BeginTransactionCommandSet("创建" + SingleApp.Instance().CurrentWork.CustomizationMode.Customizations.Find(o => o.Id == customizationId).Caption);
+        SingleApp.Instance().CurrentWork.TryGetCustomizationItem(customizationId, out var customization);
+        WholeCommandService.Instance().BeginTransactionCommandSet("创建" + customization.Caption);
         var data = DataCreationService.GetService<INonRelationalDataCreation>(customizationId).CreateNew(owner.Id, "", LogicalMark.All);
         WholeCommandService.Instance().EndTransactionCommandSet();
         Locate(data, source);
@@ -266,7 +267,8 @@ public class MenuGenerator
 
     private static void CreateDiagram(string diagramId, DataItem owner, InvokeSource source)
     {
-        WholeCommandService.Instance().BeginTransactionCommandSet("创建" + SingleApp.Instance().CurrentWork.DiagramMode.DiagramItems.Find(o => o.Id == diagramId).Caption);
+        SingleApp.Instance().CurrentWork.TryGetCustomDiagram(diagramId, out var diagram);
+        WholeCommandService.Instance().BeginTransactionCommandSet("创建" + diagram.Caption);
         var data = DataCreationService.GetService<IDiagramingDataCreation>(diagramId).CreateNew(owner.Id, "");
         WholeCommandService.Instance().EndTransactionCommandSet();
         Locate(data, source);
