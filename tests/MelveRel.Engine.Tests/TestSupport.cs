@@ -159,7 +159,7 @@ namespace MelveRel.Engine.Tests
     internal static class Wait
     {
         /// <summary>Polls until the condition holds or the time is up.</summary>
-        public static bool Until(Func<bool> condition, int milliseconds = 3000)
+        public static bool Until(Func<bool> condition, int milliseconds = 20000)
         {
             var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
             while (DateTime.UtcNow < end)

@@ -155,6 +155,8 @@ public class TeamCollaborationJobsTests : IDisposable
         view.Show();
 
         Click(manage.TreeShowPopupMenu(null!)!, "新建库");
+        // Each change sends the whole list at once; the second waits for the first, as a user's would.
+        await Until(() => host.Store.ModelibDatas.AccessDatas.Count == 1);
         Click(manage.TreeShowPopupMenu(manage.ModelibGroupSource.Single())!, "新建库");
         await Until(() => host.Store.ModelibDatas.AccessDatas.Count == 2);
         var library = new ModelibViewModel();
@@ -210,7 +212,8 @@ public class TeamCollaborationJobsTests : IDisposable
     /// <summary>Runs the UI jobs until the condition holds (the calls under test are async void).</summary>
     internal static async Task Until(Func<bool> condition)
     {
-        for (var i = 0; i < 200 && !condition(); i++)
+        // Up to 20 s: CI runs the test projects side by side.
+        for (var clock = System.Diagnostics.Stopwatch.StartNew(); clock.ElapsedMilliseconds < 20000 && !condition();)
         {
             // Windows are laid out (and so loaded and activated) on the render timer's tick.
             AvaloniaHeadlessPlatform.ForceRenderTimerTick();
