@@ -93,7 +93,7 @@ public class MenuGenerator
         {
             case MenuType.Create:
                 AddGroups(menu, access.GetAllCreateElements(data.SchemaId), c => c.Caption,
-                    c => CreateElement(c.Id, data, source));
+                    c => CreateElement(c, data, source));
                 break;
             case MenuType.NewPackage:
             case MenuType.ActualIndividual:
@@ -102,11 +102,11 @@ public class MenuGenerator
                 var baseId = (type == MenuType.NewPackage ? "Package" : type == MenuType.NewApplicationFile ? "AttachedFile" : "InstanceSpecification").ToSchemaId();
                 var elements = access.GetAllCreateElements(data.SchemaId)
                     .ToDictionary(kv => kv.Key, kv => kv.Value.Where(c => c.Id.IsGeneralizationFrom(baseId)).ToList());
-                AddGroups(menu, elements, c => c.Caption, c => CreateElement(c.Id, data, source));
+                AddGroups(menu, elements, c => c.Caption, c => CreateElement(c, data, source));
                 break;
             case MenuType.ClassDiagram:
                 AddGroups(menu, access.GetAllCreateDiagramings(data.SchemaId), d => d.Caption,
-                    d => CreateDiagram(d.Id, data, source));
+                    d => CreateDiagram(d, data, source));
                 break;
             case MenuType.StereoType:
                 AddStereotypes(menu, data);
@@ -256,20 +256,18 @@ public class MenuGenerator
         relationMenuView.OnShow(point);
     }
 
-    private static void CreateElement(string customizationId, DataItem owner, InvokeSource source)
+    private static void CreateElement(CustomizationItem customization, DataItem owner, InvokeSource source)
     {
-        SingleApp.Instance().CurrentWork.TryGetCustomizationItem(customizationId, out var customization);
         WholeCommandService.Instance().BeginTransactionCommandSet("创建" + customization.Caption);
-        var data = DataCreationService.GetService<INonRelationalDataCreation>(customizationId).CreateNew(owner.Id, "", LogicalMark.All);
+        var data = DataCreationService.GetService<INonRelationalDataCreation>(customization.Id).CreateNew(owner.Id, "", LogicalMark.All);
         WholeCommandService.Instance().EndTransactionCommandSet();
         Locate(data, source);
     }
 
-    private static void CreateDiagram(string diagramId, DataItem owner, InvokeSource source)
+    private static void CreateDiagram(MetaDiagram diagram, DataItem owner, InvokeSource source)
     {
-        SingleApp.Instance().CurrentWork.TryGetCustomDiagram(diagramId, out var diagram);
         WholeCommandService.Instance().BeginTransactionCommandSet("创建" + diagram.Caption);
-        var data = DataCreationService.GetService<IDiagramingDataCreation>(diagramId).CreateNew(owner.Id, "");
+        var data = DataCreationService.GetService<IDiagramingDataCreation>(diagram.Id).CreateNew(owner.Id, "");
         WholeCommandService.Instance().EndTransactionCommandSet();
         Locate(data, source);
     }
