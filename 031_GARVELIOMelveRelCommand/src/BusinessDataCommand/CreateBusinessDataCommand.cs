@@ -94,12 +94,13 @@ namespace GARVELIO.MelveRel.Command.BusinessDataCommand
             // Reset on every undo so redo reopens only the views that were open at this undo.
             _openFormList = new List<string>();
             EnumDataType dataType = _dataItem.GetDataType();
-            // Matrices and diagrams are removed as map sets and other items as data items, so the type
-            // decides which one runs.
+            // A matrix is removed as a data item (as a map set when no data item holds the id), a diagram
+            // as a map set and other items as data items, so the type decides which one runs.
             switch (dataType)
             {
                 case EnumDataType.Matrix:
-                    SingleApp.Instance().CurrentWork.TryRemoveMapSet(_dataItem.Id, out _, out _, false);
+                    if (!SingleApp.Instance().CurrentWork.TryRemoveDataItem(_dataItem.Id, out _, out _, out _))
+                        SingleApp.Instance().CurrentWork.TryRemoveMapSet(_dataItem.Id, out _, out _, false);
                     break;
                 case EnumDataType.Diagram:
                     SingleApp.Instance().CurrentWork.TryRemoveMapSet(_dataItem.Id, out _, out _, false);

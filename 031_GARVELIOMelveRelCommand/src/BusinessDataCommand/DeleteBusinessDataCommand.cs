@@ -56,7 +56,8 @@ namespace GARVELIO.MelveRel.Command.BusinessDataCommand
             switch (dataType)
             {
                 case EnumDataType.Matrix:
-                    SingleApp.Instance().CurrentWork.TryRemoveMapSet(_dataItem.Id, out _, out _, false);
+                    if (!SingleApp.Instance().CurrentWork.TryRemoveDataItem(_dataItem.Id, out _, out _, out _))
+                        SingleApp.Instance().CurrentWork.TryRemoveMapSet(_dataItem.Id, out _, out _, false);
                     break;
                 case EnumDataType.Diagram:
                     SingleApp.Instance().CurrentWork.TryRemoveMapSet(_dataItem.Id, out _, out _, false);
