@@ -40,7 +40,7 @@ public class Issue94Tests
     }
 
     /// <summary>car1 : Car (doors : Integer, color : Color (Red, Blue)); car1's form on its 插槽 tab, the feature picked and 创建槽 pressed; the new slot.</summary>
-    private static async Task<(UcSlotTabView Tab, DataItem Slot)> SlotOf(bool color)
+    internal static async Task<(UcSlotTabView Tab, DataItem Slot)> SlotOf(bool color)
     {
         var root = await T.Start();
         var car = T.Create(root, "模块");

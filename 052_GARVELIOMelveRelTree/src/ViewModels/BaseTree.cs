@@ -776,8 +776,9 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
             return;
         }
 
-        // Assumes the tree is loaded with a root at index 0; new projects are attached under it.
-        MTreeNodeEntity root = DataSource[0];
+        // New projects are attached under the root at index 0; with no tree loaded yet (新建 from a template on the
+        // welcome page) there is no root and AddLocalProjectTree attaches nothing, the tree's load lists them later.
+        MTreeNodeEntity root = DataSource.FirstOrDefault();
         List<MTreeNodeEntity> allNodes = new List<MTreeNodeEntity>();
         List<MTreeNodeEntity> profileNodes = new List<MTreeNodeEntity>();
 

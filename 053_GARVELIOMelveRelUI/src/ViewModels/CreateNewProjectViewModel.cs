@@ -297,7 +297,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             // shipped profiles (IsPreset) are attached to the new project as a view needing them attaches them.
             var template = ProjectMergeService.Instance().ImportProjectWithNewIds(templatefullPath,
                         DataStorageService.Instance().ProjectInstance.ProjectService.Key, true, false);
-            template?.ProjectService.ReferFiles.FindAll(o => o.IsPreset).ForEach(o => TreeListDataCacheService.Instance().UseLocalProject(o.FullPath, true));
+            template?.ProjectService.ReferFiles.FindAll(o => o.IsPreset).ForEach(o => TreeListDataCacheService.Instance().UseLocalProject(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Profiles", Path.GetFileName(o.FullPath)), true));
             // The merged template is written to the project file, as CreateNewProject wrote the empty project.
             DataStorageService.Instance().SaveProjectData();
 

@@ -749,6 +749,9 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                         && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, removeData.OwnerId, out DataItem ownerData))
                     {
                         ProductTreeServiceProxyer.Instance().DeleteTreeNode(removeData, TreeOperate.Modify);
+                        // The removed value's id is taken out of the slot's "value", as 新增值 appends it.
+                        if (DataAccessService.GetProxy().GetService<IDataPropertyAccess>(out IDataPropertyAccess propertyAccess))
+                            ownerData.TrySetDataPropertyValue("value", string.Join(";", propertyAccess.GetRealValueOfProperty(ownerData, "value").ToListBySplit().Where(o => o != removeData.Id)));
                         ProductTreeServiceProxyer.Instance().ModifyTreeNode(ownerData);
                     }
 
