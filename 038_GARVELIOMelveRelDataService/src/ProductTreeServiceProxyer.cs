@@ -1,3 +1,4 @@
+using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
 using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.CommonClass;
@@ -278,6 +279,8 @@ public sealed class ProductTreeServiceProxyer
                     {
                         case "Central":
                             dataList = TreeListDataCacheService.Instance().GenerateFullTreeDataSource(out allDataList);
+                            // The tree's list also holds the referenced resources' nodes (profiles), as UseLocalProject adds them, which names their items.
+                            allDataList.AddRange((SingleApp.Instance().CurrentWork?.ProjectMode?.ProjectService?.ReferFiles ?? new()).SelectMany(o => TreeListDataCacheService.Instance().GetResourceTreeBy(o.Key)));
                             break;
                         case "Diagram":
                             dataList = TreeListDataCacheService.Instance().GenerateDiagramTreeDataSource();

@@ -129,8 +129,6 @@ public partial class TreeListDataCacheService
         // selection dialogs build their trees; "Root" marks the roots of referenced projects hung beside it.
         root.Tag = null;
         allDataList.Insert(0, root);
-        // The referenced resources' nodes (profiles), as UseLocalProject adds them to the tree's list, which names their items.
-        allDataList.AddRange(project.ProjectService.ReferFiles.SelectMany(o => GetResourceTreeBy(o.Key)));
         TreeListAllDataSource = allDataList;
         return new List<MTreeNodeEntity> { root };
     }
