@@ -258,6 +258,7 @@ namespace GARVELIO.MelveRel.App.ViewModels
                 OpenForm(dataItem, false);
                 Dispatcher.UIThread.RunJobs();
                 form = FindTableMatrixFormBy(dataItem);
+                form?.RefreshDatas();
             }
             return form?.SavePicture(fileName);
         }

@@ -186,9 +186,9 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
 
                 if (rows?.Count > 0)
                 {
-                    // 创建一个字典来保存按id排序的SysRow
-                    Dictionary<string, SysRow> sortedByIdDictionary
-                        = new Dictionary<string, SysRow>();
+                    // 创建一个列表来保存按id排序的SysRow
+                    List<KeyValuePair<string, SysRow>> sortedByIdDictionary
+                        = new List<KeyValuePair<string, SysRow>>();
 
                     // 将SysRow添加到字典中, 暂时依据文本id排序
                     foreach (var row in rows)
@@ -201,21 +201,20 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                             {
                                 id = findprop.Value;
                             }
-                            // Add throws ArgumentException on a duplicate key, so two requirements
-                            // with the same "id" text, or two without an id (both keyed ""), abort
-                            // the ordering; rows whose data item cannot be found are dropped from
+                            // Requirements with the same "id" text, or without an id (keyed ""),
+                            // are all kept; rows whose data item cannot be found are dropped from
                             // the result.
-                            sortedByIdDictionary.Add(id, row);
+                            sortedByIdDictionary.Add(new KeyValuePair<string, SysRow>(id, row));
                         }
 
                     }
 
 
                     //排序
-                    var sortedById = new SortedDictionary<string, SysRow>(sortedByIdDictionary);
+                    var sortedById = sortedByIdDictionary.OrderBy(o => o.Key);
 
                     // 将排序后的SysRow添加到列表中
-                    sortedList = sortedById.Values.ToList();
+                    sortedList = sortedById.Select(o => o.Value).ToList();
                 }
 
                 // 返回排序后的列表
