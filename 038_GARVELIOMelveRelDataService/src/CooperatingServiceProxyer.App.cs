@@ -323,6 +323,8 @@ namespace GARVELIO.MelveRel.DataService
             dataView = view;
             DataStorageService.Instance().ResetProjectMode(ProjectMode.TeamProductMode);
             DataStorageService.Instance().SetProjectInstance(instance);
+            // The referenced profiles are attached as the local open attaches them (DataStorageService.OpenProject).
+            TreeListDataCacheService.Instance().AddRefer(SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.ReferFiles);
             SetTreeNodeNameDic(names);
             DataCollectorBinding();
         }

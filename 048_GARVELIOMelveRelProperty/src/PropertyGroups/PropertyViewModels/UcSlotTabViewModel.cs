@@ -242,8 +242,11 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
 
                     // The rebuild runs before the displayed value is patched, and the patch looks
                     // the row up by the slot value's ID captured above, because the rebuild does
-                    // not touch ListSlotValueDatas.
+                    // not touch ListSlotValueDatas. The slot is selected again in the rebuilt list
+                    // through the field: the setter would reload the values under the open edit.
+                    string selectedDataId = _SelectedPropertyData?.DataId;
                     GetPropertyDatasByBusData(CurrentDataItem);
+                    _SelectedPropertyData = ListPropertyDatas.ToList().Find(o => o.DataId == selectedDataId);
 
                     SlotValueEntity modifyValue = ListSlotValueDatas.ToList().Find(o => o.ID == modifyDataId);
                     if (modifyValue != null)
@@ -288,7 +291,9 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                             ProductTreeServiceProxyer.Instance().ModifyTreeNode(propertyData);
                         }
 
+                        string selectedDataId = _SelectedPropertyData?.DataId;
                         GetPropertyDatasByBusData(CurrentDataItem);
+                        _SelectedPropertyData = ListPropertyDatas.ToList().Find(o => o.DataId == selectedDataId);
 
                         SlotValueEntity ModifyValue = ListSlotValueDatas.ToList().Find(o => o.ID == modifyDataId);
                         if (ModifyValue != null && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, selectedKey, out DataItem selectedData))
@@ -407,7 +412,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                 }
             }
             // The list is replaced, not cleared and refilled, so a single property change reaches
-            // the view; SelectedPropertyData still points at a node from the old list afterwards.
+            // the view; the list box drops its selection (SelectedPropertyData) with the old list.
             ListPropertyDatas = new ObservableCollection<MTreeNodeEntity>(PropertyDatas);
         }
 
