@@ -681,7 +681,7 @@ namespace GARVELIO.MelveRel.UMLParser
 											}
 										}
 									}
-									else if (refUrlFileName.Contains("uml.xml") || refUrlFileName.Contains("UML.xmi"))
+									else if (refUrlFileName.Contains("uml.xml") || refUrlFileName.Contains("UML.xmi") || refUrlFileName.Contains("PrimitiveTypes.xmi"))
 									{
 										string[] temparr = refUrlFileName.Split('#');
 										if (!string.IsNullOrEmpty(temparr.Last()))

@@ -18,6 +18,7 @@ using GARVELIO.MelveRel.UMLSyntax.Classification;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
 using GARVELIO.MelveRel.UMLSyntax.Packages;
 using GARVELIO.MelveRel.UMLSyntax.StructuredClassifiers;
+using GARVELIO.MelveRel.UMLSyntax.Values;
 
 namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
 {
@@ -25,7 +26,8 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
     /// MagicDraw XMI 导入：由 ParseService 解析为语法模型后，新建工程并按模型树建立数据项。
     /// 同时提供表格、矩阵、关系地图的属性名在本系统（look）与 MagicDraw（draw）之间的对照。
     /// Imported are the owned elements (packaged elements, attributes, operations, nested
-    /// classifiers and comments, each under its owner, keeping its XMI id and name), then the
+    /// classifiers, an instance's slots with their values, and comments, each under its owner,
+    /// keeping its XMI id and name), then the
     /// dependencies (client → supplier) and generalizations (specific → general) whose two ends
     /// were imported. An element takes the schema of a stereotype applied to it in the file (a
     /// sysml:Block on a class gives a block) when the project has it as an element kind, else its metaclass's; an
@@ -119,6 +121,8 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
                 {
                     return false;
                 }
+                // The shipped profiles beside the program, as a template's project takes them, so the built-in types resolve.
+                Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Profiles"), "*" + Global.Suffix).ToList().ForEach(o => TreeListDataCacheService.Instance().UseLocalProject(o, true));
 
                 string rootId = SingleApp.Instance().CurrentWork.ProjectMode.Key;
                 if (!CreateRootModel(view.ModelView, rootId))
@@ -196,6 +200,14 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
                 children.AddRange(cls.ownedOperation);
                 children.AddRange(cls.nestedClassifier);
             }
+            if (owner is InstanceSpecification instance)
+            {
+                children.AddRange(instance.slot);
+            }
+            if (owner is Slot slot)
+            {
+                children.AddRange(slot.value);
+            }
             if (owner is Classifier classifier)
             {
                 relations.AddRange(classifier.generalization.Select(o => ((Element)o, ownerId)));
@@ -225,7 +237,9 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
         /// <summary>
         /// A comment takes its body lines as its value; any other element its name. The tagged values
         /// of its stereotypes (a requirement's id and text) become its properties of those names, a list
-        /// of ids (written space-separated) as the ';'-separated ids the properties hold.
+        /// of ids (written space-separated) as the ';'-separated ids the properties hold. A typed element
+        /// keeps its type's id, an instance its classifiers' ids, a slot its feature's and its values' ids, a
+        /// literal its value.
         /// </summary>
         private DataItem CreateData(Element element, string ownerId)
         {
@@ -240,6 +254,33 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
             {
                 string ids = tagged.Value.Replace(' ', ';');
                 data.TrySetXmiDataPropertyValue(tagged.Key, ids.IsGuids(out _) ? ids : tagged.Value);
+            }
+            // A property is a structural feature, which holds its own type.
+            var type = (element as StructuralFeature)?.type ?? (element as TypedElement)?.type;
+            if (data != null && type != null)
+            {
+                data.TrySetXmiDataPropertyValue("type", type.getXmiId());
+            }
+            if (data != null && element is InstanceSpecification instance)
+            {
+                data.TrySetXmiDataPropertyValue("classifier", string.Join(";", instance.classifier.Select(o => o.getXmiId())));
+            }
+            if (data != null && element is Slot slot)
+            {
+                data.TrySetXmiDataPropertyValue("definingFeature", slot.definingFeature?.getXmiId() ?? string.Empty);
+                data.TrySetXmiDataPropertyValue("value", string.Join(";", slot.value.Select(o => o.getXmiId())));
+            }
+            string literal = element switch
+            {
+                LiteralReal real => real.value.ToString(),
+                LiteralInteger integer => integer.value.ToString(),
+                LiteralBoolean boolean => boolean.value.ToString().ToLower(),
+                LiteralString text => text.value,
+                _ => null
+            };
+            if (data != null && literal != null)
+            {
+                data.TrySetXmiDataPropertyValue("value", literal);
             }
             return data;
         }
