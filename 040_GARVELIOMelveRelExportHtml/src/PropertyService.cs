@@ -4,6 +4,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using GARVELIO.MelveRel.DataAccess;
+using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;
 
 namespace GARVELIO.MelveRel.ExportHtml
@@ -82,7 +83,9 @@ namespace GARVELIO.MelveRel.ExportHtml
                 {
                     return value;
                 }
-                items.Add(new SysItem { Id = referenced.Id, Name = referenced.Value, Caption = referenced.Value });
+                // 值项（字面量、表达式等）同属性页显示其值，其他数据项显示名称
+                string caption = referenced.GetDefaultValueType().Length > 0 ? referenced.GetValueOfDefaultValue() : referenced.Value;
+                items.Add(new SysItem { Id = referenced.Id, Name = caption, Caption = caption });
             }
             return items.Count == 1 ? items[0] : items;
         }
