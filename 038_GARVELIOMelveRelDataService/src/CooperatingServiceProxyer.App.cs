@@ -38,7 +38,7 @@ namespace GARVELIO.MelveRel.DataService
             {
                 return false;
             }
-            LoadTeamProject(instance, null);
+            await LoadTeamProject(instance, null);
             return true;
         }
 
@@ -66,7 +66,7 @@ namespace GARVELIO.MelveRel.DataService
             if (service == null || string.IsNullOrEmpty(projectId)) return false;
             var result = await service.OpenTeamProject(projectId, isUsed);
             if (result?.Item1 == null) return false;
-            LoadTeamProject(result.Item1, result.Item2);
+            await LoadTeamProject(result.Item1, result.Item2);
             await RefreshLockingInfo();
             return true;
         }
@@ -96,7 +96,7 @@ namespace GARVELIO.MelveRel.DataService
                 result = await service.OpenTeamProjectByIteration(tracing.Item1);
             }
             if (result?.Item1 == null) return false;
-            LoadTeamProject(result.Item1, result.Item2);
+            await LoadTeamProject(result.Item1, result.Item2);
             return true;
         }
 
@@ -213,7 +213,7 @@ namespace GARVELIO.MelveRel.DataService
                 await global::MelveRel.AppFrame.UI.ViewModels.SysMessageBox.Show("转为团队工程失败：" + service.ErrInfo, "提示");
                 return false;
             }
-            LoadTeamProject(local, null);
+            await LoadTeamProject(local, null);
             return true;
         }
 
@@ -228,7 +228,7 @@ namespace GARVELIO.MelveRel.DataService
             var result = await service.OpenTeamProject(projectId, false);
             if (result?.Item1 == null) return false;
             DataCollectorRelease();
-            LoadTeamProject(result.Item1, result.Item2);
+            await LoadTeamProject(result.Item1, result.Item2);
             await RefreshLockingInfo();
             return true;
         }
@@ -309,7 +309,7 @@ namespace GARVELIO.MelveRel.DataService
         /// <summary>
         /// 团队工程作为当前工程载入：有本地缓存的先合并，再开始收集修改
         /// </summary>
-        private void LoadTeamProject(ProjectInstance instance, List<TreeNodeNameEntity> names)
+        private async Task LoadTeamProject(ProjectInstance instance, List<TreeNodeNameEntity> names)
         {
             var projectId = instance.ProjectService.Key;
             var view = new PendingDataView { ProjectId = projectId };
@@ -325,6 +325,11 @@ namespace GARVELIO.MelveRel.DataService
             DataStorageService.Instance().SetProjectInstance(instance);
             // The referenced profiles are attached as the local open attaches them (DataStorageService.OpenProject).
             TreeListDataCacheService.Instance().AddRefer(SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.ReferFiles);
+            // The team projects it uses (协同 > 使用协同工程, stored with IsCooperate) are attached again.
+            foreach (var refer in (await FindProjectReferFiles(projectId)).FindAll(o => o.IsCooperate))
+            {
+                await TreeListDataCacheService.Instance().CollectUsedProjects(await GetProjectInstance(refer.Key));
+            }
             SetTreeNodeNameDic(names);
             DataCollectorBinding();
         }

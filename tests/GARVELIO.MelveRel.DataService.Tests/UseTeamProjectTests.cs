@@ -10,31 +10,32 @@ namespace GARVELIO.MelveRel.DataService.Tests;
 [Collection("Singletons")]
 public class UseTeamProjectTests
 {
-    private static ProjectInstance Team(string key, int state)
+    private static ProjectInstance Team(string key, bool content)
     {
         var project = new ProjectInstance { Key = key, ProjectService = new ProjectServiceNode { Key = key, ProjectName = key } };
-        project.ProjectBusiness["b-" + key] = new BusinessModel { Id = "b-" + key, OwnerId = key, State = state };
+        project.ProjectBusiness["b-" + key] = new BusinessModel { Id = "b-" + key, OwnerId = key };
+        if (content) project.ProjectBusiness["b-" + key].DataModels["d-" + key] = new DataItem { Id = "d-" + key, OwnerId = "b-" + key };
         return project;
     }
 
     [Fact]
-    public async Task A_team_project_is_used_once_and_only_when_it_shares_a_package()
+    public async Task A_team_project_is_used_once_and_only_when_it_holds_model_content()
     {
         var current = new ProjectInstance { Key = "cur", ProjectService = new ProjectServiceNode { Key = "cur" } };
         SingleApp.Instance().CurrentWork.ChangeProject(current);
         var cache = TreeListDataCacheService.Instance();
         try
         {
-            Assert.False((await cache.CollectUsedProjects(Team("t-private", 1))).Item1);
+            Assert.False((await cache.CollectUsedProjects(Team("t-private", false))).Item1);
 
-            var shared = Team("t-shared", 2);
+            var shared = Team("t-shared", true);
             var used = await cache.CollectUsedProjects(shared);
             Assert.True(used.Item1);
             Assert.Same(shared, Assert.Single(used.Item2));
             Assert.Contains(shared, current.ReferencedProject);
 
             // Another version of the same project (same key) is refused.
-            Assert.False((await cache.CollectUsedProjects(Team("t-shared", 2))).Item1);
+            Assert.False((await cache.CollectUsedProjects(Team("t-shared", true))).Item1);
         }
         finally
         {

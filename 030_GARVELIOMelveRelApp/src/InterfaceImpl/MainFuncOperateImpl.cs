@@ -475,6 +475,8 @@ namespace GARVELIO.MelveRel.App.InterfaceImpl
                             await ProgressService.Instance().RunWithLoadingAsync("正在加载工程数据,请稍等...", () => Dispatcher.UIThread.InvokeAsync(() =>
                             {
                                 ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>(), "");
+                                // The team projects it uses, attached again on opening, hang in the tree as 使用协同工程 hangs them.
+                                ProductTreeServiceProxyer.Instance().UseTeamProject(SingleApp.Instance().CurrentWork.ProjectMode.ReferencedProject.ToArray());
                                 SwitchProjectsService.Instance().AddProject();
                             }).GetTask());
                             GlobalInterfaceController.Instance().MainViewOperate.ResetBinding(true);

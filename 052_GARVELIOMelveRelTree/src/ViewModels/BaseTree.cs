@@ -818,7 +818,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
             return;
         }
 
-        MTreeNodeEntity root = DataSource[0];
+        MTreeNodeEntity root = DataSource.FirstOrDefault();
         List<MTreeNodeEntity> allNodes = new List<MTreeNodeEntity>();
         List<MTreeNodeEntity> profileNodes = new List<MTreeNodeEntity>();
 
