@@ -66,22 +66,11 @@ public class Issue103Tests
         new MenuViewModel().SaveCommand.Execute().Subscribe();
         string path = DataStorageService.Instance().ModzipPath;
         int port = StandIns.FreePort();
-        string folder = StandIns.Copy("TeamServer");
-        File.Delete(Path.Combine(folder, "teamserver.json"));
-        // Grpc's native library, which the copy of the top folder leaves out, as beside these tests.
-        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "runtimes"), "libgrpc_csharp_ext*", SearchOption.AllDirectories))
-            File.Copy(file, Path.Combine(folder, Path.GetFileName(file)), true);
-        using var server = StandIns.StartServer(Path.Combine(folder, "MelveRel.TeamServer"), port, "127.0.0.1:" + port);
+        using var server = StandIns.StartServer(Path.Combine(TeamServerFolder(), "MelveRel.TeamServer"), port, "127.0.0.1:" + port);
         var proxy = CooperatingServiceProxyer.Instance();
         try
         {
-            var bll = (CooperationBll)CooperationProxy.GetInstance();
-            bll.ServerAddress = "127.0.0.1:" + port;
-            var login = await CooperationProxy.GetClientService(bll.ServerAddress).TryLogIn("MelveRel", "admin", "123456");
-            bll.CurrentUser = new UserModel { Id = login.MsgValue, Account = "admin", Name = "admin", CreateProjectFlag = true };
-            await CooperationProxy.GetClientService(bll.ServerAddress).TryCreateNewTeam(bll.CurrentUser.Id, new CooperationTeamModel { Name = "总体组" });
-            bll.CollaborativeSpace = Assert.Single(await bll.GetAllTeam());
-            proxy.InitService(bll);
+            var bll = await SignIn(port);
             Assert.True(await GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true));
             Assert.True(await proxy.TransferToTeamProject(new ProjectInstance { ProjectService = new ProjectServiceNode { ProjectName = "卫星", WorkDir = bll.CollaborativeSpace.SpaceId } }, path));
             string projectId = DataStorageService.Instance().ProjectInstance.ProjectService.Key;
@@ -99,5 +88,28 @@ public class Issue103Tests
             proxy.InitService(null!);
             server.Kill();
         }
+    }
+
+    /// <summary>A copy of stubs/TeamServer with a new store and Grpc's native library, which the copy of the top folder leaves out.</summary>
+    internal static string TeamServerFolder()
+    {
+        string folder = StandIns.Copy("TeamServer");
+        File.Delete(Path.Combine(folder, "teamserver.json"));
+        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "runtimes"), "libgrpc_csharp_ext*", SearchOption.AllDirectories))
+            File.Copy(file, Path.Combine(folder, Path.GetFileName(file)), true);
+        return folder;
+    }
+
+    /// <summary>Signed in to the team server at this port as admin, with a team 总体组 as the space, handed to the program's proxy.</summary>
+    internal static async Task<CooperationBll> SignIn(int port)
+    {
+        var bll = (CooperationBll)CooperationProxy.GetInstance();
+        bll.ServerAddress = "127.0.0.1:" + port;
+        var login = await CooperationProxy.GetClientService(bll.ServerAddress).TryLogIn("MelveRel", "admin", "123456");
+        bll.CurrentUser = new UserModel { Id = login.MsgValue, Account = "admin", Name = "admin", CreateProjectFlag = true };
+        await CooperationProxy.GetClientService(bll.ServerAddress).TryCreateNewTeam(bll.CurrentUser.Id, new CooperationTeamModel { Name = "总体组" });
+        bll.CollaborativeSpace = Assert.Single(await bll.GetAllTeam());
+        CooperatingServiceProxyer.Instance().InitService(bll);
+        return bll;
     }
 }

@@ -36,21 +36,11 @@ public class Issue107Tests
         new MenuViewModel().SaveCommand.Execute().Subscribe();
         string pathA = DataStorageService.Instance().ModzipPath;
         int port = StandIns.FreePort();
-        string folder = StandIns.Copy("TeamServer");
-        File.Delete(Path.Combine(folder, "teamserver.json"));
-        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "runtimes"), "libgrpc_csharp_ext*", SearchOption.AllDirectories))
-            File.Copy(file, Path.Combine(folder, Path.GetFileName(file)), true);
-        using var server = StandIns.StartServer(Path.Combine(folder, "MelveRel.TeamServer"), port, "127.0.0.1:" + port);
+        using var server = StandIns.StartServer(Path.Combine(Issue103Tests.TeamServerFolder(), "MelveRel.TeamServer"), port, "127.0.0.1:" + port);
         var proxy = CooperatingServiceProxyer.Instance();
         try
         {
-            var bll = (CooperationBll)CooperationProxy.GetInstance();
-            bll.ServerAddress = "127.0.0.1:" + port;
-            var login = await CooperationProxy.GetClientService(bll.ServerAddress).TryLogIn("MelveRel", "admin", "123456");
-            bll.CurrentUser = new UserModel { Id = login.MsgValue, Account = "admin", Name = "admin", CreateProjectFlag = true };
-            await CooperationProxy.GetClientService(bll.ServerAddress).TryCreateNewTeam(bll.CurrentUser.Id, new CooperationTeamModel { Name = "总体组" });
-            bll.CollaborativeSpace = Assert.Single(await bll.GetAllTeam());
-            proxy.InitService(bll);
+            var bll = await Issue103Tests.SignIn(port);
             var space = bll.CollaborativeSpace.SpaceId;
             Assert.True(await GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true));
             Assert.True(await proxy.TransferToTeamProject(new ProjectInstance { ProjectService = new ProjectServiceNode { ProjectName = "ProjA", WorkDir = space } }, pathA));
