@@ -78,10 +78,10 @@ public class Issue107Tests
         }
     }
 
-    /// <summary>The project of this id picked in the team project dialog, then 确定.</summary>
+    /// <summary>The project of this id picked in the team project dialog once it is open (it listens for 确定's close only then), then 确定.</summary>
     private static async Task Pick(string projectId)
     {
-        await SimMenusIssueTests.Until(() => T.window.OwnedWindows.OfType<OpenTeamProjectView>().Any(w => (w.DataContext as OpenTeamProjectViewModel)?.OnlineSource != null));
+        await SimMenusIssueTests.Until(() => T.window.OwnedWindows.OfType<OpenTeamProjectView>().Any(w => w.IsLoaded && w.DataContext is OpenTeamProjectViewModel));
         var dialog = (OpenTeamProjectViewModel)T.window.OwnedWindows.OfType<OpenTeamProjectView>().Single().DataContext!;
         dialog.SelectOnlineNode = dialog.OnlineSource.SelectMany(s => s.SubNodes).SelectMany(s => s.SubNodes).Single(n => n.Id == projectId);
         dialog.OkCommand.Execute().Subscribe();
