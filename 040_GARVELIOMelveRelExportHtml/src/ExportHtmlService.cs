@@ -4,6 +4,7 @@ using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Views;
+using MelveRel.DiagramMap.Svg;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -184,8 +185,13 @@ namespace GARVELIO.MelveRel.ExportHtml
                         if (_outputImageType != OutputImageType.Svg)
                         {
                             diagram.CopyToImage(imagePath);
-                            _nodeIdToGraphicFileNameMap[mapSetModel.Id] = relativePath;
                         }
+                        else
+                        {
+                            // 与导出为图片的 SavaSVG 一样用 SvgCreator 写出 SVG
+                            File.WriteAllText(imagePath, new SvgCreator().CreateSvgFormatText("", diagram.ExportDiagramConfig(), diagram.GetAllElementMark(), true, false));
+                        }
+                        _nodeIdToGraphicFileNameMap[mapSetModel.Id] = relativePath;
                     }
                 }
             }
