@@ -323,10 +323,15 @@ namespace GARVELIO.MelveRel.DataService
             dataView = view;
             DataStorageService.Instance().ResetProjectMode(ProjectMode.TeamProductMode);
             DataStorageService.Instance().SetProjectInstance(instance);
-            // The referenced profiles are attached as the local open attaches them (DataStorageService.OpenProject).
-            TreeListDataCacheService.Instance().AddRefer(SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.ReferFiles);
+            // The referenced profiles are attached as the local open attaches them (DataStorageService.OpenProject),
+            // with the shipped profiles attached after the upload (stored with IsPreset) that its own lack.
+            var refers = await FindProjectReferFiles(projectId);
+            var referFiles = SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.ReferFiles;
+            referFiles.AddRange(refers.FindAll(o => o.IsPreset && !referFiles.Exists(r => r.Key == o.Key))
+                .ConvertAll(o => new ReferenceFile { Key = o.Key, Caption = o.Caption, FullPath = o.FullPath, IsPreset = true }));
+            TreeListDataCacheService.Instance().AddRefer(referFiles);
             // The team projects it uses (协同 > 使用协同工程, stored with IsCooperate) are attached again.
-            foreach (var refer in (await FindProjectReferFiles(projectId)).FindAll(o => o.IsCooperate))
+            foreach (var refer in refers.FindAll(o => o.IsCooperate))
             {
                 await TreeListDataCacheService.Instance().CollectUsedProjects(await GetProjectInstance(refer.Key));
             }

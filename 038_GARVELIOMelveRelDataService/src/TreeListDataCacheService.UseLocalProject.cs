@@ -3,6 +3,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
+using MelveRel.Collaboration.Model;
 using Serilog;
 using System.Collections.Generic;
 using System.IO;
@@ -64,6 +65,19 @@ public partial class TreeListDataCacheService
             FullPath = filePath,
             IsPreset = isPreset
         });
+        // A team project keeps an attached shipped profile on the server as a reference record, which LoadTeamProject attaches again.
+        if (isPreset && DataStorageService.Instance().ProjectMode == ProjectMode.Team)
+        {
+            _ = CooperatingServiceProxyer.Instance().CreateProjectReferFile(new CooperationProjectReferFileModel()
+            {
+                Id = Guid.NewGuid().ToString(),
+                ProjectId = current.ProjectService.Key,
+                Key = instance.ProjectService.Key,
+                Caption = instance.ProjectService.ProjectName,
+                FullPath = filePath,
+                IsPreset = true
+            });
+        }
         BuildTree(instance, IsTreeItem, DataItemState.Referenced, out var allNodes);
         resourceTrees[instance.ProjectService.Key] = allNodes;
         ProductTreeServiceProxyer.Instance().UseLocalProject(new List<ProjectInstance> { instance }, isPreset);

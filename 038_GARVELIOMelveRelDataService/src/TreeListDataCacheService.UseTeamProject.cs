@@ -31,6 +31,8 @@ public partial class TreeListDataCacheService
             ReferenceFiles = new List<ReferenceFile>(),
             BusinessModels = instance.ProjectBusiness.Values.ToList()
         };
+        // The shipped profiles it references name its values' types, attached as the project's own are.
+        AddRefer(instance.ProjectService.ReferFiles.FindAll(o => o.IsPreset), false);
         used.Add(instance);
         return Task.FromResult(new Tuple<bool, List<ProjectInstance>>(true, used));
     }

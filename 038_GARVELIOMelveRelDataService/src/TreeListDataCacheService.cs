@@ -61,11 +61,14 @@ public partial class TreeListDataCacheService
 
     /// <summary>
     /// 为工程引用的每个资源文件生成节点列表；资源在辅助资源工程中按工程Key查找，找不到的跳过；
-    /// 预定义位置的资源（IsPreset）再记为当前工程的附属资源，如 UseLocalProject 所记
+    /// 预定义位置的资源（IsPreset）再记为当前工程的附属资源，如 UseLocalProject 所记；isClear 为 false 时保留已生成的
     /// </summary>
-    public void AddRefer(List<ReferenceFile> referFiles)
+    public void AddRefer(List<ReferenceFile> referFiles, bool isClear = true)
     {
-        resourceTrees.Clear();
+        if (isClear)
+        {
+            resourceTrees.Clear();
+        }
         if (referFiles == null)
         {
             return;

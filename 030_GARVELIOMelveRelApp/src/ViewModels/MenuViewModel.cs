@@ -2230,7 +2230,7 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
 
     /// <summary>
     /// Runs only for a cooperated project. After a successful update from the server, the tree is
-    /// cleared and reloaded under a loading indicator.
+    /// cleared and reloaded under a loading indicator, with the team projects it uses hung again.
     /// </summary>
     private async void Cooperation_UpdateTeamProject()
     {
@@ -2250,6 +2250,8 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
                 {
                     ProductTreeServiceProxyer.Instance().ClearTreeNode();
                     ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>());
+                    // The team projects it uses, attached again on loading, hang in the tree as 打开团队工程 hangs them.
+                    ProductTreeServiceProxyer.Instance().UseTeamProject(SingleApp.Instance().CurrentWork.ProjectMode.ReferencedProject.ToArray());
                 }).GetTask());
             }
         }
