@@ -45,6 +45,8 @@ public class Issue112Tests
             var gain = T.Create(T.Create(root!, "模块"), "值属性");
             TypeRow.Value = "5eca90b6-09a5-0d98-49fe-b11656942fe2";
 
+            // The profiles' records are stored without waiting for the answer; 更新工程 comes after them.
+            for (var i = 0; i < 100 && (await proxy.FindProjectReferFiles(root!.Id)).Count(o => o.IsPreset) < 2; i++) await Task.Delay(50);
             Assert.True(await proxy.UpdateTeamProject());
             Assert.True(Work.TryGetDataItem(gain.Id, out var loaded));
             ((IPropertyOperate)Panel).ShowProperty(loaded!);
