@@ -448,6 +448,8 @@ namespace GARVELIO.MelveRel.Property.Editors
                         ProductTreeServiceProxyer.Instance().ModifyTreeNode(other);
                     }
                 }
+                // Reported as the 空值 path does, so the owner's tree label and compartment line follow.
+                PropertyRefreshService.Instance().PropertyValueChanged(MainData, property, strValue);
                 // Multiplicity elements show values derived from their bounds, so related rows are
                 // refreshed after any change.
                 if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId("MultiplicityElement")))

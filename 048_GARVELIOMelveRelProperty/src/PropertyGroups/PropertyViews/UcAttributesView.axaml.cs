@@ -1100,12 +1100,14 @@ public partial class UcAttributesView : UserControl
         {
             var tmp = newValue.ToString();
 
+            // One undo step, as the 值规约 menu above records its edits, so the edit marks the project changed.
+            WholeCommandService.Instance().BeginTransactionCommandSet("默认值修改");
             if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, dataProperty.Value, out var dataItem))
             {
                 var oldValue = GetValueBy(dataItem);
                 // An unchanged value is not rewritten, so the legend update below does not run for
                 // a no-op edit.
-                if (oldValue == tmp) return false;
+                if (oldValue == tmp) { WholeCommandService.Instance().EndTransactionCommandSet(); return false; }
 
                 dataItem.TrySetValueSpecificationValue(tmp, false);
 
@@ -1220,6 +1222,9 @@ public partial class UcAttributesView : UserControl
                     }
                 }
             }
+            // Reported as the 空值 path does, so the owner's tree label and compartment line follow.
+            PropertyRefreshService.Instance().PropertyValueChanged(MainData, dataProperty, tmp);
+            WholeCommandService.Instance().EndTransactionCommandSet();
         }
         else
         {
