@@ -299,11 +299,16 @@ namespace GARVELIO.MelveRel.DataService
         }
 
         /// <summary>
-        /// 取被引用的团队工程
+        /// 取被引用的团队工程，并补上它存于服务器的预置定型化包引用（IsPreset），如 LoadTeamProject 为当前工程所补
         /// </summary>
-        public Task<ProjectInstance> GetProjectInstance(string projectId)
+        public async Task<ProjectInstance> GetProjectInstance(string projectId)
         {
-            return service?.LoadRefTeamProject(projectId) ?? Task.FromResult<ProjectInstance>(null);
+            var instance = await (service?.LoadRefTeamProject(projectId) ?? Task.FromResult<ProjectInstance>(null));
+            var referFiles = instance?.ProjectService?.ReferFiles;
+            if (referFiles == null) return instance;
+            referFiles.AddRange((await FindProjectReferFiles(projectId)).FindAll(o => o.IsPreset && !referFiles.Exists(r => r.Key == o.Key))
+                .ConvertAll(o => new ReferenceFile { Key = o.Key, Caption = o.Caption, FullPath = o.FullPath, IsPreset = true }));
+            return instance;
         }
 
         /// <summary>

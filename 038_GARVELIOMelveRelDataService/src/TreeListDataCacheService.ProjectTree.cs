@@ -22,12 +22,14 @@ public partial class TreeListDataCacheService
     }
 
     /// <summary>
-    /// 在模型树上挂出团队（协同）工程：与 AddLocalProjectTree 相同，节点状态为 Referenced。
+    /// 在模型树上挂出团队（协同）工程：与 AddLocalProjectTree 相同，节点状态为 Referenced；
+    /// 它引用的预置定型化包（CollectUsedProjects 所挂）的节点也放入 profileNodes，供选择框取名。
     /// </summary>
     public void AddTeamProjectTree(ProjectInstance project, MTreeNodeEntity root, List<MTreeNodeEntity> allNodes,
         List<MTreeNodeEntity> profileNodes)
     {
         AddProjectTree(project, root, allNodes, profileNodes, DataItemState.Referenced, "Central");
+        profileNodes.AddRange((project?.ProjectService?.ReferFiles ?? new()).FindAll(o => o.IsPreset).SelectMany(o => GetResourceTreeBy(o.Key)));
     }
 
     private void AddProjectTree(ProjectInstance project, MTreeNodeEntity root, List<MTreeNodeEntity> allNodes,
