@@ -121,21 +121,21 @@ public class TreeTablesIssueTests
         return vm;
     }
 
-    /// <summary>A left click on the node, as the user selects it.</summary>
-    internal static void Click(string dataId)
+    /// <summary>A left click on the node, as the user selects it (or another button, in another tree view).</summary>
+    internal static void Click(string dataId, MouseButton button = MouseButton.Left, Control? view = null)
     {
         Dispatcher.UIThread.RunJobs();
         window.UpdateLayout();
-        var item = window.GetVisualDescendants().OfType<CentralTreeView>().Single().GetVisualDescendants().OfType<TreeViewItem>()
+        var item = (view ?? window.GetVisualDescendants().OfType<CentralTreeView>().Single()).GetVisualDescendants().OfType<TreeViewItem>()
             .Single(i => (i.DataContext as MTreeNodeEntity)?.DataId == dataId);
-        var text = item.GetVisualDescendants().OfType<TextBlock>().First(t => t.Name == "DisplayText");
+        var text = item.GetVisualDescendants().OfType<TextBlock>().First();
         var point = text.TranslatePoint(new Avalonia.Point(5, 5), window)!.Value;
-        window.MouseDown(point, MouseButton.Left);
-        window.MouseUp(point, MouseButton.Left);
+        window.MouseDown(point, button);
+        window.MouseUp(point, button);
         Dispatcher.UIThread.RunJobs();
     }
 
-    private static async Task Until(Func<bool> done)
+    internal static async Task Until(Func<bool> done)
     {
         for (var i = 0; i < 100 && !done(); i++)
         {

@@ -4,7 +4,7 @@ using GARVELIO.MelveRel.Command.BusinessDataCommand;
 namespace GARVELIO.MelveRel.Tree;
 
 /// <summary>
-/// 粘贴树节点命令：把复制的数据加入工程（撤销时移除），归属由粘贴流程随后改到目标节点下
+/// 粘贴树节点命令：把复制的数据（新 Id，粘贴流程已让它归属目标节点或其所有者的副本）加入工程和树（撤销时移除）
 /// </summary>
 public class PasteTreeNodeCommand : CreateBusinessDataCommand
 {

@@ -22,8 +22,10 @@ using GARVELIO.MelveRel.PubControl.Views;
 using GARVELIO.MelveRel.ORM;
 using MelveRel.AppFrame.UI.ViewModels;
 using GARVELIO.MelveRel.Command.WholeCommand;
+using GARVELIO.MelveRel.Command.BusinessDataCommand;
 using GARVELIO.MelveRel.DataAccess;
 using Avalonia;
+using Avalonia.Threading;
 
 using ViewModelBase = GARVELIO.MelveRel.Interface.ViewModelBase;
 namespace GARVELIO.MelveRel.Tree.ViewModels;
@@ -530,21 +532,33 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
 
         if (SharedDataItemService.SharedDataItemType == SharedDataItemTypes.Copy)
         {
-            // Copying runs under a loading indicator; unlike cut, no transaction set is opened
-            // here.
-            await ProgressService.Instance().RunWithLoadingAsync("正在复制数据...", async () =>
+            // Copying runs under a loading indicator, its work on the UI thread (the commands
+            // refresh the tree and the undo button); as for cut, one paste is one transaction.
+            // Every shared item gets its new id first, so a copied child and a copied "value"
+            // target point at the copy of their owner.
+            Dictionary<string, string> newIds = SharedDataItemService.SharedDataItems.ToDictionary(o => o.Id, o => o.Id.GetNewId());
+            await ProgressService.Instance().RunWithLoadingAsync("正在复制数据...", () => Dispatcher.UIThread.InvokeAsync(() =>
             {
-                foreach (DataItem item in SharedDataItemService.SharedDataItems)
+                WholeCommandService.Instance().BeginTransactionCommandSet("粘贴");
+                foreach (DataItem shared in SharedDataItemService.SharedDataItems)
                 {
-                    string oldId = item.Id;
-                    // The result of GetNewId is discarded, so item.Id keeps the value saved in
-                    // oldId; every later check against oldId depends on whether Id changed inside
-                    // that call.
-                    item.Id.GetNewId();
-
-                    // The paste command runs before the DocumentID, reqID and ownership fix-ups
-                    // below, so those changes are made after the command has been executed.
-                    WholeCommandService.Instance().ExecuteCommand(new PasteTreeNodeCommand(target, item));
+                    // The copy, not the shared item, takes the new id and is owned by the target
+                    // (or by the copy of its owner); its properties are its own. As in
+                    // CreateBusinessDataCommand, its making and fix-ups record no undo step.
+                    BusinessCommandService.Instance().IsTriggerCommand = false;
+                    string oldId = shared.Id;
+                    DataItem item = shared is MapSetModel mapSet ? mapSet.Clone<MapSetModel>() : shared.Clone<DataItem>();
+                    item.Id = newIds[oldId];
+                    item.OwnerId = newIds.TryGetValue(shared.OwnerId, out string ownerId) ? ownerId : target.Id;
+                    foreach (DataProperty property in item.DataProperties)
+                    {
+                        property.Id = property.Id.GetNewId();
+                        property.OwnerId = item.Id;
+                        if (property.Value != null && newIds.TryGetValue(property.Value, out string valueId))
+                        {
+                            property.Value = valueId;
+                        }
+                    }
 
                     if (item.TryGetDataProperty("DocumentID", out DataProperty dataProp))
                     {
@@ -655,12 +669,16 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
                             reqIdProp.Value = string.Empty;
                         }
                     }
-                    // Ownership is set after the fix-ups, then the tree position is refreshed so
-                    // the node appears under the target.
-                    SingleApp.Instance().CurrentWork.SetDataItemOwnership(item.Id, target.Id);
-                    ProductTreeServiceProxyer.Instance().RefreshTreeNodeLocation(item);
+                    // The paste command runs after the DocumentID and reqID fix-ups above: it adds
+                    // the copy under its owner, in the data and in the tree, and ExecuteCommand
+                    // only records it for 撤销.
+                    BusinessCommandService.Instance().IsTriggerCommand = true;
+                    PasteTreeNodeCommand command = new PasteTreeNodeCommand(target, item);
+                    command.Execute();
+                    WholeCommandService.Instance().ExecuteCommand(command);
                 }
-            });
+                WholeCommandService.Instance().EndTransactionCommandSet(string.Empty);
+            }).GetTask());
         }
         else if (SharedDataItemService.SharedDataItemType == SharedDataItemTypes.Cut)
         {

@@ -612,6 +612,12 @@ namespace GARVELIO.MelveRel.Tree.Views
                     {
                         contextMenu.Close();
                     }
+                    // A node not selected becomes the focused one before its menu is built (the
+                    // tree moves its selection only after this press), so 上移/下移 are its own.
+                    if (!centralTree.SelectedItems.Contains(value))
+                    {
+                        (DataContext as CentralTreeViewModel).FocusedNodeEntity = value;
+                    }
                     if (centralTree.SelectedItems.Count == 1)
                     {
                         //树形菜单
