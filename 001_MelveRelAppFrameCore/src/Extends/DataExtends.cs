@@ -3138,7 +3138,7 @@ public static class DataExtends {
         if (dataProperty == null) {
             // The cast assumes the service is CurrentService.
             if((service as CurrentService).PropertySchemaDic.TryGetValue(propertyIdOrName, out var tmpId)) {
-                dataProperty = dataItem.DataProperties.FirstOrDefault(o => tmpId.Contains(o.SchemaId));
+                dataProperty = dataItem.DataProperties.FirstOrDefault(o => tmpId.Split(',').Contains(o.SchemaId));
             }
             //要求自己填充
             if (isAutoFill) {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 
@@ -16,6 +17,7 @@ using Avalonia.Input;
 using Avalonia.VisualTree;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.PubControl;
+using ReactiveUI;
 
 namespace GARVELIO.MelveRel.Property.Editors
 {
@@ -46,7 +48,23 @@ namespace GARVELIO.MelveRel.Property.Editors
             // write the value again.
             if (txtBox.Text != Value)
             {
-                Value = txtBox.Text;
+                string text = txtBox.Text;
+                // While the grid commits the edit (Enter, another row) the focus is in the grid, and
+                // the row triggers may rebuild its rows: the write is posted to run after the commit,
+                // and the cell the commit has drawn is told to show it. Leaving the grid (a click on
+                // the tree) writes at once, before the new selection shows another element.
+                if ((TopLevel.GetTopLevel(txtBox)?.FocusManager?.GetFocusedElement() as Visual)?.FindAncestorOfType<DataGrid>(true) != null)
+                {
+                    Dispatcher.UIThread.Post(() =>
+                    {
+                        Value = text;
+                        this.RaisePropertyChanged(nameof(DisplayValue));
+                    });
+                }
+                else
+                {
+                    Value = text;
+                }
             }
         }
 

@@ -531,6 +531,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                     {
 
                         ProductTreeServiceProxyer.Instance().ModifyTreeNode(dataItem);
+                        RefreshOwningOperation(dataItem);
                         SyncRefreshEqualRefData(dataItem, "direction", newValue);
                         // When a FlowProperty owned by a Block changes direction, every Port that
                         // references the Block gets its direction recomputed from the Block and

@@ -138,6 +138,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
         protected void UpdateElementName(DataItem dataItem)
         {
             ProductTreeServiceProxyer.Instance().ModifyTreeNode(dataItem);
+            RefreshOwningOperation(dataItem);
 
             // 刷新需求表矩阵
             GlobalInterfaceController.Instance().TableMatrixOperate?.RefreshDatas();
@@ -182,6 +183,24 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
             }
 
             SyncRefreshEqualRefData(dataItem, "name", string.Empty);
+        }
+
+        /// <summary>
+        /// A parameter shows in its owning operation's tree label and in the operation's line in
+        /// its owner's compartment, so after a parameter's edit both are refreshed, as the
+        /// isDerived trigger refreshes a feature's owner.
+        /// </summary>
+        protected void RefreshOwningOperation(DataItem dataItem)
+        {
+            if (dataItem.SchemaId.IsGeneralizationFrom(SchemaEnum.Parameter.ToSchemaId())
+                && CurrentWork.TryGetDataItem(dataItem.OwnerId, out DataItem operation) && operation.SchemaId.IsGeneralizationFrom(SchemaEnum.Operation.ToSchemaId()))
+            {
+                if (CurrentWork.TryGetDataItem(operation.OwnerId, out DataItem operationOwner))
+                {
+                    ExtendMethodService.RefreshCompartmentElement(operationOwner, ExtendMethodService.ToMapRefreshSecondType(operation.SchemaId), OperType.modify, new DataItem[] { operation });
+                }
+                ProductTreeServiceProxyer.Instance().RefreshTreeNodeName(new DataItem[] { operation });
+            }
         }
 
         /// <summary>

@@ -804,6 +804,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                         ProductTreeServiceProxyer.Instance().ModifyTreeNode(refreshItem);
                     }
                 }
+                RefreshOwningOperation(dataItem);
             }
             else if (dataItem.SchemaId.IsGeneralizationFrom("ConnectableElement".ToSchemaId()))
             {
