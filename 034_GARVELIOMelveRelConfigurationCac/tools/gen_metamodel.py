@@ -33,6 +33,8 @@ CONTROL = {
     ('NamedElement', 'name'): ", Specification: SelfName",
     ('NamedElement', 'qualifiedName'): ", IsReadOnly: true, Specification: SelfQualifiedName",
     ('Element', 'owner'): ", IsReadOnly: true, Specification: FindOwner, SpecPurpose: 2",
+    # the 构造型 popups (tree, shape, line) offer the stereotypes applicable to the element (035 FindStereotype)
+    ('Element', 'Applied Stereotype'): f", DataSourceType: {FIXED['Stereotype']!r}, Specification: FindStereotype",
 }
 # A relation keeps its ends as its SourceId/TargetId (036): these rows are worked out from them, the picker lists the
 # DataSourceType's elements, and a pick moves the line's end (048 ChangeLineSource/ChangeLineTarget).

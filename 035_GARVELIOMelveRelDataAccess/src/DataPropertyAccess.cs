@@ -709,13 +709,34 @@ namespace GARVELIO.MelveRel.DataAccess
         {
             try
             {
-                if (SingleApp.Instance().CurrentWork.TryGetApplicableStereotypesBy(dataItem.SchemaId, out var items))
+                var work = SingleApp.Instance().CurrentWork;
+                // The metamodel's stereotypes are schema data, not data items: those extending the
+                // element's metaclass or a base of it (and their derived ones) are listed as the
+                // tree's 构造型 menu picks them (053 MenuGenerator.AddStereotypes), each as an item
+                // holding the stereotype's id and name; then those of the project's profiles.
+                var items = new List<DataItem>();
+                if (work.TryGetInherentMetaClassAndStereotype(dataItem.SchemaId, out var metaClass, out var own) && metaClass != null)
                 {
-                    return items;
+                    work.TryGetInheritSchemaDataByGeneralization(metaClass.Id, out var bases);
+                    bases.Add(metaClass.Id);
+                    foreach (var extension in work.SchemaMode.SchemaRelations.Where(r => r.RelationType == "extension" && bases.Contains(r.TargetId)))
+                    {
+                        if (!work.TryGetDerivedSchemasByBaseSchema(extension.SourceId, out var ids)) continue;
+                        foreach (var stereotype in work.SchemaMode.SchemaDatas.Where(s => ids.Contains(s.Id) && !items.Exists(i => i.Id == s.Id)))
+                        {
+                            if (work.IsApplyStereotypes(dataItem, stereotype.Id) || !work.TryGetCustomizationItemBy(stereotype.Id, out _)
+                                || (!(own?.Length > 0) && extension.TargetId == metaClass.Id))
+                                items.Add(new DataItem { Id = stereotype.Id, SchemaId = datasourceType, Value = stereotype.Name });
+                        }
+                    }
+                }
+                if (work.TryGetApplicableStereotypesBy(dataItem.SchemaId, out var profiled))
+                {
+                    items.AddRange(profiled.Where(p => !items.Exists(i => i.Id == p.Id)));
                 }
                 // Callers of the dropdown lookup can receive null here, not an empty list, whether
                 // no stereotypes are found or an exception is thrown.
-                return null;
+                return items.Count > 0 ? items.OrderBy(i => i.Value).ToList() : null;
             }
             catch (Exception)
             {

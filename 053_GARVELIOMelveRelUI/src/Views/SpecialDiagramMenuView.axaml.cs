@@ -117,10 +117,11 @@ namespace GARVELIO.MelveRel.UI.Views
 		{
 			if (sender is RadioButton btn)
 			{
-				// The button's Name is bound to Btn.Id, so this matches the Enter path.
-				ViewModel.CreateDiagram(btn.Name);
+				// Hidden first: creating may wait on a modal dialog (显示元素), which the topmost popup would cover.
 				Hide();
 				Topmost = false;
+				// The button's Name is bound to Btn.Id, so this matches the Enter path.
+				ViewModel.CreateDiagram(btn.Name);
 			}
 		}
 
@@ -172,9 +173,9 @@ namespace GARVELIO.MelveRel.UI.Views
 			}
 			else if (e.Key == Key.Enter && vm.SelectItem != null)
 			{
-				vm.CreateDiagram(vm.SelectItem.Btn.Id);
 				Hide();
 				Topmost = false;
+				vm.CreateDiagram(vm.SelectItem.Btn.Id);
 				e.Handled = true;
 			}
 		}
