@@ -1961,16 +1961,18 @@ namespace MelveRel.DiagramMap.Core.Model.Line
                 End = new EndPoint(this);
                 End.ReadValueFrom(ed.Entities, isTemplate);
             }, !isTemplate);
+            // The end marks are style, which WriteValueTo also writes for a template, so a
+            // template's marks are read as well (the ⊕ of the owner-to-owned line's symbol style).
             CommonFun.ReadValueFrom(entities, "startCap", ed =>
             {
                 m_startCap = new LineCapPattern(this);
-                m_startCap.ReadValueFrom(ed.Entities, isTemplate);
-            }, !isTemplate);
+                m_startCap.ReadValueFrom(ed.Entities);
+            });
             CommonFun.ReadValueFrom(entities, "endCap", ed =>
             {
                 m_endCap = new LineCapPattern(this);
-                m_endCap.ReadValueFrom(ed.Entities, isTemplate);
-            }, !isTemplate);
+                m_endCap.ReadValueFrom(ed.Entities);
+            });
             // Setting StartEndExChange runs ExChangeStartAndEndWhenCreating when the value
             // changes.
             CommonFun.ReadValueFrom(entities, "exchange", ed => { bool.TryParse(ed.Value, out bool val); StartEndExChange = val; }, !isTemplate);
