@@ -205,6 +205,9 @@ public class ModifyPropertyCommand : BusinessCommand
                             ProductTreeServiceProxyer.Instance().RevokeRefreshTreeNodeName(_dataItem);
                             break;
                     }
+                    // A value item's owner shows that value as its 默认值 in its own tree label.
+                    if (_schemaProperty.Name == "value" && SingleApp.Instance().CurrentWork.TryGetDataItem(_dataItem.OwnerId, out var ownerItem))
+                        ProductTreeServiceProxyer.Instance().RevokeRefreshTreeNodeName(ownerItem);
 
                     // The matrix refresh, tree node update and icon update run for every property
                     // in the default branch; each checks the property name itself.

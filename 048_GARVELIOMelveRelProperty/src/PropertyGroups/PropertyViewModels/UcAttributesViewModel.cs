@@ -469,8 +469,9 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
             if (newDataItem!=null)
             {
                 // The new item goes into BaseTable, not into groupAttributes, so the grouped grid
-                // doesn't show it until the next ShowAttributes.
+                // is filled again, as the 重定义 path does, to show its row at once.
                 this.BaseTable.AddRow(newDataItem);
+                ShowAttributes(MainData, IsReadOnly);
 
                 NewDataItem = newDataItem;
             }
