@@ -178,6 +178,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                     }
                     item.ModifyElementItem();
                 }
+                this.MainData.RefreshInformationFlow();
                 WholeCommandService.Instance().EndTransactionCommandSet("");
             }
         }
@@ -213,8 +214,8 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                     target.TryGetDataProperty("type", out DataProperty targetTypeProperty) &&
                     SingleApp.Instance().CurrentWork.TryGetDataItem(sourceTypeProperty.Value, out DataItem sourceType) &&
                     SingleApp.Instance().CurrentWork.TryGetDataItem(targetTypeProperty.Value, out DataItem targetType) &&
-                    sourceType.SchemaId.IsGeneralizationFrom("Class".ToSchemaId(),true) &&
-                    targetType.SchemaId.IsGeneralizationFrom("Class".ToSchemaId(),true))
+                    sourceType.SchemaId.IsGeneralizationFrom("Class".ToSchemaId(),false,true) &&
+                    targetType.SchemaId.IsGeneralizationFrom("Class".ToSchemaId(),false,true))
                 {
                     return true;
                 }
@@ -234,8 +235,8 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                     clsTwo.TryGetDataProperty("type", out DataProperty clsPropTwo) &&
                     SingleApp.Instance().CurrentWork.TryGetDataItem(clsPropOne.Value, out DataItem typeOne) &&
                     SingleApp.Instance().CurrentWork.TryGetDataItem(clsPropTwo.Value, out DataItem typeTwo) &&
-                    typeOne.SchemaId.IsGeneralizationFrom("Class".ToSchemaId(),true) &&
-                    typeTwo.SchemaId.IsGeneralizationFrom("Class".ToSchemaId(),true))
+                    typeOne.SchemaId.IsGeneralizationFrom("Class".ToSchemaId(),false,true) &&
+                    typeTwo.SchemaId.IsGeneralizationFrom("Class".ToSchemaId(),false,true))
                 {
                     return true;
                 }
@@ -263,8 +264,8 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                     outData.TryGetDataProperty("type", out DataProperty outTypeProperty) &&
                     SingleApp.Instance().CurrentWork.TryGetDataItem(inTypeProperty.Value, out DataItem inTypeItem) &&
                     SingleApp.Instance().CurrentWork.TryGetDataItem(outTypeProperty.Value, out DataItem outTypeItem) &&
-                    inTypeItem.SchemaId.IsGeneralizationFrom("Class".ToSchemaId(),true) &&
-                    outTypeItem.SchemaId.IsGeneralizationFrom("Class".ToSchemaId(),true))
+                    inTypeItem.SchemaId.IsGeneralizationFrom("Class".ToSchemaId(),false,true) &&
+                    outTypeItem.SchemaId.IsGeneralizationFrom("Class".ToSchemaId(),false,true))
                     {
                         return true;
                     }
