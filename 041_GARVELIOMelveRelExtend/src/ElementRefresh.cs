@@ -326,7 +326,7 @@ namespace GARVELIO.MelveRel.Extend
         Minimize = 1048715,
         MinimumValue = 1048716,
         NAME = Name,
-        OPAQUE_EXPRESSION_BODY = 1048717,
+        OPAQUE_EXPRESSION_BODY = ACT_Text, // the action's body text (012 OpaqueAction.UpdatePropertyValue)
         OpaqueActionCaption = 1048718,
         OverviewImage = 1048719,
         Ownerreference = 1048720,

@@ -240,6 +240,15 @@ public class ShapeStyleTrigger : BaseStyleTrigger {
                         }
                     }
                     return true;
+                // An action's shape shows its name for 显示名称 and its body otherwise, as its element
+                // item's NameDisplayMode mark says (ExtendMethodService.GetCaptionBySituation).
+                case "NameDisplayMode":
+                    if (ele.TryGetElementItem(out var nameModeItem))
+                    {
+                        nameModeItem.Mark[StylePropertyConst.NameDisplayMode] = newValue;
+                        ExtendMethodService.RefreshCaptionOfMapElement(ele, MapRefreshFirstType.OPAQUE_EXPRESSION_BODY);
+                    }
+                    return true;
                 // Recognised so the name is claimed here, but no change is applied.
                 case "ShowInherited":
                     return true;

@@ -7,6 +7,7 @@ using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Views;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Property.Editors;
 
 namespace GARVELIO.MelveRel.Property.StyleEditors
@@ -94,6 +95,7 @@ namespace GARVELIO.MelveRel.Property.StyleEditors
                     "PenColor" => shape.BorderPattern.LineColor,
                     "AutoResizing" => shape.AutoResize,
                     "UseFixedConnectionPoints" => shape.UseFixedConnectionPoint,
+                    "NameDisplayMode" => shape.TryGetElementItem(out var item) && item.Mark.TryGetValue(StylePropertyConst.NameDisplayMode, out var mode) ? mode : null,
                     _ => null
                 },
                 ILine line => SchemaProperty.Name switch

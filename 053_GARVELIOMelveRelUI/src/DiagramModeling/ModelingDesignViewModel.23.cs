@@ -177,7 +177,9 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                             // even if creation throws.
                             WholeCommandService.Instance().BeginTransactionCommandSet("新增区域");
                             var iChild = DataCreationService.GetService<INonRelationalDataCreation>("Region".ToSchemaId());
-                            iChild.CreateNew(DataItem.Id);
+                            var region = iChild.CreateNew(DataItem.Id);
+                            // The state's shape draws the regions it is sent (State.UpdateRegion).
+                            element.RefreshMapElement(MapRefreshFirstType.ST_Region, MapRefreshSecondType.None, new PropertyItem(region.Id, OperType.Add));
                         }
                         finally
                         {
@@ -208,6 +210,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                                     if (dataItem != null)
                                     {
                                         ProductTreeServiceProxyer.Instance().DeleteTreeNode(dataItem);
+                                        element.RefreshMapElement(MapRefreshFirstType.ST_Region, MapRefreshSecondType.None, new PropertyItem(dataItem.Id, OperType.Delete));
                                     }
 
                                 }

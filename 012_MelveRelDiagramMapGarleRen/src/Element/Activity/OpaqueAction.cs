@@ -154,6 +154,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             if (item != null)
                 switch (item.OperType)
                 {
+                    case OperType.Add:
                     case OperType.New:
                     case OperType.Edit:
                         UpdateText(item);

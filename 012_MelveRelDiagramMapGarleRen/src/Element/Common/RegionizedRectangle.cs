@@ -53,7 +53,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Common
 
         protected virtual double DefaultOptimalTop { get => Bottom - MinHeight; }
 
-        public virtual bool HasRegions { get => m_firstRegion != null; }
+        public virtual bool HasRegions { get => FirstRegion != null; }
 
         public string? FirstRegionID
         {

@@ -39,7 +39,7 @@ ToolBarConfiguration:
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: OpaqueAction
-    Template: '<element typeID="OpaqueAction" baseTypeID="Action" mapType="1" defaultWidth="120" defaultHeight="60" />'
+    Template: '<element typeID="OpaqueAction" baseTypeID="OpaqueAction" mapType="1" defaultWidth="120" defaultHeight="60" />'
   - MapType: CallBehaviorAction
     Template: '<element typeID="CallBehaviorAction" baseTypeID="Action" mapType="1" defaultWidth="120" defaultHeight="60" />'
   - MapType: AcceptEventAction
