@@ -3,8 +3,10 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using ReactiveUI;
 using MelveRel.AppFrame.Interface;
+using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Views;
+using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
@@ -50,6 +52,11 @@ namespace GARVELIO.MelveRel.Property.StyleEditors
                 if (oldValue == value?.ToString())
                     return;
                 _value = value;
+                // A diagram row is one of the diagram's Mark flags, which its header is built from.
+                if (Target is MapSetModel diagram)
+                    diagram.Mark[SchemaProperty.Name] = value?.ToString();
+                // The shape and canvas commands that the triggers record form one undo step.
+                WholeCommandService.Instance().BeginTransactionCommandSet("样式修改");
                 if (Target is IElement[] elements)
                 {
                     foreach (var element in elements)
@@ -61,6 +68,7 @@ namespace GARVELIO.MelveRel.Property.StyleEditors
                 {
                     StyleTriggerServiceProxyer.Instance().RefreshMapByStyleValueChanged(Canvas, Target, SchemaProperty, value?.ToString(), oldValue);
                 }
+                WholeCommandService.Instance().EndTransactionCommandSet();
                 this.RaisePropertyChanged(nameof(DisplayValue));
             }
         }
@@ -86,7 +94,7 @@ namespace GARVELIO.MelveRel.Property.StyleEditors
             object target = Target is IElement[] elements && elements.Length > 0 ? elements[0] : Target;
             _value = target switch
             {
-                MapSetModel => GetDiagramStyleValue(Canvas, SchemaProperty.Name),
+                MapSetModel diagram => GetDiagramStyleValue(Canvas, SchemaProperty.Name) ?? (diagram.Mark.TryGetValue(SchemaProperty.Name, out var mark) ? mark : null),
                 IShape shape => SchemaProperty.Name switch
                 {
                     "FillColor1" => shape.GetFillColor1(),
@@ -95,6 +103,17 @@ namespace GARVELIO.MelveRel.Property.StyleEditors
                     "PenColor" => shape.BorderPattern.LineColor,
                     "AutoResizing" => shape.AutoResize,
                     "UseFixedConnectionPoints" => shape.UseFixedConnectionPoint,
+                    // The labels ShapeStyleTrigger sets the stereotype's visible style by.
+                    "ShowStereotypes" => shape.Stereotype.VisibleStyle switch
+                    {
+                        StereotypeVisibleStyle.HideAll => "不显示",
+                        StereotypeVisibleStyle.TextOnly => "文本",
+                        StereotypeVisibleStyle.TextAndIcon => "文本和图标",
+                        StereotypeVisibleStyle.IconOnly => "图标",
+                        StereotypeVisibleStyle.NoteAndText => "形状图和文本",
+                        StereotypeVisibleStyle.NoteOnly => "形状图",
+                        _ => null
+                    },
                     "NameDisplayMode" => shape.TryGetElementItem(out var item) && item.Mark.TryGetValue(StylePropertyConst.NameDisplayMode, out var mode) ? mode : null,
                     _ => null
                 },
