@@ -145,7 +145,8 @@ EXTRA_GEN = [('Class', 'EncapsulatedClassifier'), ('Property', 'ConnectableEleme
              ('Operation', 'BehavioralFeature'), ('Interaction', 'InteractionFragment'), ('State', 'Namespace'),
              ('Region', 'Namespace'), ('Package', 'TemplateableElement'), ('Classifier', 'Namespace'),
              ('ObjectNode', 'TypedElement'), ('ActivityGroup', 'Element'), ('ExtensionPoint', 'NamedElement'),
-             ('Association', 'Relationship'), ('Dependency', 'DirectedRelationship'), ('InformationFlow', 'DirectedRelationship')]
+             ('Association', 'Relationship'), ('Dependency', 'DirectedRelationship'), ('InformationFlow', 'DirectedRelationship'),
+             ('RedefinableTemplateSignature', 'TemplateSignature'), ('Node', 'DeploymentTarget')]
 # extra properties the code reads by name (names.txt), on the metaclass that holds them
 EXTRA_PROPS = {
     'Element': [('Applied Stereotype', 'str', None), ('Documention', 'text', None), ('To Do', 'text', None),

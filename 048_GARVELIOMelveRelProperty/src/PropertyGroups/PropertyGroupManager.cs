@@ -36,7 +36,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups
             (PropertyGroupConst.Attributes, "UcAttributesViewModel", new[] { "Classifier" }),
             (PropertyGroupConst.Slot, "UcSlotTabViewModel", new[] { "InstanceSpecification" }),
             (PropertyGroupConst.InnerElements, "UcInnerElementsViewModel", new[] { "Namespace" }),
-            (PropertyGroupConst.Connectors, "UcConnectorsViewModel", new[] { "StructuredClassifier", "Lifeline" }),
+            (PropertyGroupConst.Connectors, "UcConnectorsViewModel", new[] { "ConnectableElement", "Lifeline" }),
             (PropertyGroupConst.InternalTransitions, "UcInternalTransitionsViewModel", new[] { "State" }),
             (PropertyGroupConst.DeployedArtifacts, "UcDeployedArtifactsViewModel", new[] { "DeploymentTarget" }),
             (PropertyGroupConst.ConveyedInformation, "UcConveyedInformationViewModel", new[] { "InformationFlow" }),
