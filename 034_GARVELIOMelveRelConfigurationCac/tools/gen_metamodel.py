@@ -156,6 +156,7 @@ EXTRA_PROPS = {
     'MultiplicityElement': [('multiplicity', 'str', '1')],
     'Stereotype': [('icon', 'str', None)],
     'Pseudostate': [('kind', 'str', 'initial')],  # UML: kind = initial unless set; 055 leaves it unset
+    'CombinedFragment': [('interactionOperator', 'str', 'alt')],  # the fragment's shape draws alt unless set; 055 leaves it unset
 }
 # ReqIF stereotypes (Origin 7, ids reqif.<Name>), applied with no element kind of their own: name -> (extended metaclass, properties).
 # 文件 > 导出 > 规范 exports the packages given «Specification» ("Specification".ToStereotypeId(SchemaOrigin.ReqIF)).

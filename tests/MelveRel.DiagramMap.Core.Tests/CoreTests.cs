@@ -124,12 +124,12 @@ namespace MelveRel.DiagramMap.Core.Tests
         }
 
         [Fact]
-        public void ReadValueFrom_ReadsTheFirstMatchAndSkipsWhenNotReading()
+        public void ReadValueFrom_ReadsEveryMatchInOrderAndSkipsWhenNotReading()
         {
             var es = new EntityDefinition.Collection { new EntityDefinition("k", "first"), new EntityDefinition("k", "second") };
             string got = null;
-            CommonFun.ReadValueFrom(es, "k", ed => got = ed.Value, true);
-            Assert.Equal("first", got);
+            CommonFun.ReadValueFrom(es, "k", ed => got += ed.Value, true);
+            Assert.Equal("firstsecond", got);
 
             got = null;
             CommonFun.ReadValueFrom(es, "k", ed => got = ed.Value, false);

@@ -27,13 +27,12 @@ namespace MelveRel.DiagramMap.Core.Common
 
         #region 实体表
         /// <summary>
-        /// 取实体表中第一个名为name的实体交给action处理。isUpdateTextMeta为false（读模板时）不读取
+        /// 把实体表中每个名为name的实体依次交给action处理。isUpdateTextMeta为false（读模板时）不读取
         /// </summary>
         public static void ReadValueFrom(EntityDefinition.Collection entities, string name, Action<EntityDefinition> action, bool isUpdateTextMeta = true)
         {
             if (!isUpdateTextMeta || entities == null || action == null) return;
-            var ed = entities.FirstOrDefault(s => s.Name == name);
-            if (ed != null) action(ed);
+            foreach (var ed in entities.Where(s => s.Name == name)) action(ed);
         }
 
         /// <summary>

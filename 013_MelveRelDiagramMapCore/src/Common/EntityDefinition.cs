@@ -24,7 +24,7 @@ namespace MelveRel.DiagramMap.Core.Common
             }
 
             /// <summary>
-            /// 取第一个名为name的实体交给action处理；read为false或没有该实体时什么也不做
+            /// 把每个名为name的实体依次交给action处理；read为false或没有该实体时什么也不做
             /// </summary>
             public void ReadValueFrom(string name, Action<EntityDefinition> action, bool read = true)
             {

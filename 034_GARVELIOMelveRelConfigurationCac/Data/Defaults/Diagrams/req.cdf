@@ -17,7 +17,7 @@ ToolBarConfiguration:
     ToolBarButtons:
     - {Id: tb.req.Requirement, Name: 需求, MapType: Requirement, MetaClass: sysml.Requirement, Stereotypes: [], UseDefaultPropertyValue: true}
     - {Id: tb.req.Block, Name: 模块, MapType: Block, MetaClass: sysml.Block, Stereotypes: [], UseDefaultPropertyValue: true}
-    - {Id: tb.req.TestCase, Name: 测试用例, MapType: TestCase, MetaClass: sysml.TestCase, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.req.TestCase, Name: 测试用例, MapType: TestCase, MetaClass: sysml.TestCase, Stereotypes: [sysml.TestCase], UseDefaultPropertyValue: true}
     - {Id: tb.req.Package, Name: 包, MapType: Package, MetaClass: uml.Package, Stereotypes: [], UseDefaultPropertyValue: true}
   - Id: tg.req.r
     Name: 关系

@@ -1562,7 +1562,8 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Fragment
         }
 
         /// <summary>
-        /// The area size is the display size minus 100, plus this element's rank in area order.
+        /// The area size is the display size minus 100, plus this element's rank in order of its
+        /// own size (the visual area would ask each fragment for this again, without end).
         /// This gives each fragment or region a distinct size. For example, rank 3 gives width -
         /// 97. If the element is not in the list, IndexOf gives -1.
         /// </summary>
@@ -1581,7 +1582,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Fragment
                 }
                 if (ls.Count > 0)
                 {
-                    ls.Sort(new ElementAreaComparer());
+                    ls.Sort(new ElementAreaComparer(false));
                     var dis = ls.IndexOf(this);
                     return new Size(width - 100 + dis, height - 100 + dis);
                 }
