@@ -147,7 +147,8 @@ EXTRA_GEN = [('Class', 'EncapsulatedClassifier'), ('Property', 'ConnectableEleme
              ('Operation', 'BehavioralFeature'), ('Interaction', 'InteractionFragment'), ('State', 'Namespace'),
              ('Region', 'Namespace'), ('Package', 'TemplateableElement'), ('Classifier', 'Namespace'),
              ('ObjectNode', 'TypedElement'), ('ActivityGroup', 'Element'), ('ExtensionPoint', 'NamedElement'),
-             ('Association', 'Relationship'), ('Dependency', 'DirectedRelationship'), ('InformationFlow', 'DirectedRelationship')]
+             ('Association', 'Relationship'), ('Dependency', 'DirectedRelationship'), ('InformationFlow', 'DirectedRelationship'),
+             ('RedefinableTemplateSignature', 'TemplateSignature'), ('Node', 'DeploymentTarget')]
 # extra properties the code reads by name (names.txt), on the metaclass that holds them
 EXTRA_PROPS = {
     'Element': [('Applied Stereotype', 'str', None), ('Documention', 'text', None), ('To Do', 'text', None),
@@ -157,6 +158,7 @@ EXTRA_PROPS = {
     'MultiplicityElement': [('multiplicity', 'str', '1')],
     'Stereotype': [('icon', 'str', None)],
     'Pseudostate': [('kind', 'str', 'initial')],  # UML: kind = initial unless set; 055 leaves it unset
+    'CombinedFragment': [('interactionOperator', 'str', 'alt')],  # the fragment's shape draws alt unless set; 055 leaves it unset
 }
 # ReqIF stereotypes (Origin 7, ids reqif.<Name>), applied with no element kind of their own: name -> (extended metaclass, properties).
 # 文件 > 导出 > 规范 exports the packages given «Specification» ("Specification".ToStereotypeId(SchemaOrigin.ReqIF)).
