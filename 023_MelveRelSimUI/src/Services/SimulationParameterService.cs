@@ -1137,6 +1137,9 @@ namespace MelveRel.Sim.UI.Services
                             //判断是否已经处理该solver
                             if (solModels.Exists(o => o.DataId == part.Id && o.Pid == scope))
                                 continue;
+                            //部件已在当前作用域路径上（如两模块经关联互相引用），跳过以免无限递归
+                            if (scope.Split('@').Contains(part.Id))
+                                continue;
 
                             //找出其中类型为部件的数据项进行处理
                             if (!SingleApp.Instance().CurrentWork.TryGetDataItem(type.Value, out DataItem childPart))
