@@ -491,6 +491,21 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         }
 
         /// <summary>
+        /// Whether the item's owner chain reaches ownerId; read before ownerId is deleted.
+        /// </summary>
+        private static bool IsUnder(string id, string ownerId)
+        {
+            for (var cur = id; SingleApp.Instance().CurrentWork.TryGetDataItem(cur, out DataItem item) && !string.IsNullOrEmpty(item.OwnerId); cur = item.OwnerId)
+            {
+                if (item.OwnerId == ownerId)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
         /// 删除数据
         /// </summary>
         private void DeleteData()
@@ -510,6 +525,8 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                         {
                             addItems.Remove(entity.Id);
                         }
+                        // The items under it go with it, so they leave the added list too.
+                        addItems.RemoveAll(o => IsUnder(o, entity.Id));
 
                         sortItems.Remove(entity.Id); // 排序值移除
 

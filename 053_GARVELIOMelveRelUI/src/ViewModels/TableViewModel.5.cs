@@ -254,6 +254,8 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                     {
                         addItems.Remove(diter.Id);
                     }
+                    // So are the items under it, which the delete takes with it.
+                    addItems.RemoveAll(o => IsUnder(o, diter.Id));
                     
                     // List.Remove returns false without throwing when the id is absent.
                     sortItems.Remove(diter.Id);

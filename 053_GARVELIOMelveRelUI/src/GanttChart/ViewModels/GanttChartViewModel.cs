@@ -68,7 +68,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
         public ReactiveCommand<Unit, Unit> ShowGanttPropertyCommand { get; set; }
         public ReactiveCommand<Unit, Unit> ShowCharPropertyCommand { get; set; }
 
-        private bool _IsVisibleToolBar;
+        private bool _IsVisibleToolBar = true;
         public bool IsVisibleToolBar
         {
             get { return _IsVisibleToolBar; }

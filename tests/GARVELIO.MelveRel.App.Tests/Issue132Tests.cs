@@ -1,0 +1,117 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using GARVELIO.MelveRel.App.ViewModels;
+using GARVELIO.MelveRel.App.Views;
+using GARVELIO.MelveRel.DataCreation;
+using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.Interface.DataCreation;
+using GARVELIO.MelveRel.UI.ViewModels;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Interface;
+using MelveRel.DiagramMap.GarleRen.Element.Relation;
+using System.Reactive.Linq;
+using Xunit;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+
+namespace GARVELIO.MelveRel.App.Tests;
+
+/// <summary>Issue 132: the 需求表's delete of a parent with a child, the 甘特图's toolbar, and the 关系图's 从视图移除 kept on reopening.</summary>
+public class Issue132Tests
+{
+    private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;
+
+    private static T1 Opened<T1>(DataItem view) where T1 : class
+    {
+        Main.OpenForm(view);
+        Dispatcher.UIThread.RunJobs();
+        return Assert.IsType<T1>(Main.TabContainer.FindBaseChildForm(view.Id));
+    }
+
+    /// <summary>保存 as the menu runs it, 关闭, and 打开 of the same file.</summary>
+    private static async Task SaveCloseOpen()
+    {
+        var menu = (MenuViewModel)T.window.GetVisualDescendants().OfType<MenuView>().Single().DataContext!;
+        menu.SaveCommand.Execute().Subscribe();
+        var path = DataStorageService.Instance().ProjectInstance.ProjectService.FilePath;
+        Assert.True(await GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true));
+        ProductTreeServiceProxyer.Instance().ClearTreeNode();
+        Assert.True(DataStorageService.Instance().OpenProject(path));
+        DataStorageService.Instance().ResetProjectMode(GARVELIO.MelveRel.CommonClass.ProjectMode.Local);
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity>(), "");
+    }
+
+    /// <summary>
+    /// Pkg17 with requirements 速度, 重量, 续航, blocks 电机 and 电池, 电机 满足 速度: on its 关系图, 重量 and 续航 taken off with
+    /// 从视图移除 stay hidden after 保存, 关闭 and 打开, and the others stay shown.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task Elements_removed_from_a_relation_map_stay_hidden_after_reopening()
+    {
+        var root = await T.Start();
+        var package = T.Create(root, "包");
+        var (speed, weight, range) = (T.Create(package, "需求"), T.Create(package, "需求"), T.Create(package, "需求"));
+        var (motor, battery) = (T.Create(package, "模块"), T.Create(package, "模块"));
+        DataCreationService.GetService<IRelationalDataCreation>("c.Satisfy").CreateNew(package.Id, motor.Id, speed.Id);
+        var map = T.NewView(package, T.RelationMap);
+        var vm = Opened<RelationMapViewModel>(map);
+        HashSet<string> Shown(RelationMapViewModel m) => m.relationDiagram.GetAllElement().OfType<RelationNode>().Select(n => n.BusinessID).ToHashSet();
+        foreach (var hidden in new[] { weight, range })
+        {
+            vm.relationDiagram.SetElementSelected(vm.relationDiagram.GetAllElement().OfType<RelationNode>().Single(n => n.BusinessID == hidden.Id));
+            vm.RemoveFromViewCommand.Execute().Subscribe();
+        }
+        Main.CloseAllView();
+        await SaveCloseOpen();
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(map.Id, out var reopened));
+        var shown = Shown(Opened<RelationMapViewModel>(reopened!));
+
+        Assert.Superset(new HashSet<string> { package.Id, speed.Id, motor.Id, battery.Id }, shown);
+        Assert.DoesNotContain(weight.Id, shown);
+        Assert.DoesNotContain(range.Id, shown);
+    }
+
+    /// <summary>
+    /// A 需求表 of Pkg17: 末尾新建 a requirement, 新建子级 under it, then 从模型删除 of the parent: neither comes back after
+    /// 刷新 or after 保存, 关闭 and 打开.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_requirement_deleted_from_a_table_does_not_bring_back_its_child()
+    {
+        var root = await T.Start();
+        var package = T.Create(root, "包");
+        T.Create(package, "需求");
+        var table = T.NewView(package, T.RequirementTable);
+        var vm = Opened<TableViewModel>(table);
+        List<string> Rows(TableViewModel m) => m.BaseTable.GetAllTableRows().Select(r => r.DataId).ToList();
+        void New(string group)
+        {
+            var menu = vm.GetCreateContextMenu().Items.OfType<MenuItem>().Single(m => (string?)m.Header == group);
+            menu.Items.OfType<MenuItem>().Single().Command!.Execute(menu.Items.OfType<MenuItem>().Single().CommandParameter);
+            Dispatcher.UIThread.RunJobs();
+        }
+        await SimMenusIssueTests.Until(() => Rows(vm).Count == 1);
+        var before = Rows(vm);
+        New("末尾新建");
+        var parent = Assert.Single(Rows(vm).Except(before));
+        vm.BaseTable.SelectedRow = vm.BaseTable.GetAllTableRows().Single(r => r.DataId == parent);
+        New("新建子级");
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(parent, out List<DataItem> children));
+        var child = Assert.Single(children).Id;
+        vm.BaseTable.SelectedRow = vm.BaseTable.GetAllTableRows().Single(r => r.DataId == parent);
+        var menu = new ContextMenu();
+        vm.FillDataItemMenu(menu, false);
+        menu.Items.OfType<MenuItem>().Single(m => (string?)m.Header == "从模型删除").Command!.Execute(null);
+        await vm.RefreshCommand.Execute();
+        Dispatcher.UIThread.RunJobs();
+        Assert.DoesNotContain(Rows(vm), r => r == parent || r == child);
+
+        Main.CloseAllView();
+        await SaveCloseOpen();
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(table.Id, out var reopened));
+        Assert.DoesNotContain(Rows(Opened<TableViewModel>(reopened!)), r => r == parent || r == child);
+    }
+}
