@@ -105,13 +105,15 @@ public class Issue132Tests
         var menu = new ContextMenu();
         vm.FillDataItemMenu(menu, false);
         menu.Items.OfType<MenuItem>().Single(m => (string?)m.Header == "从模型删除").Command!.Execute(null);
-        await vm.RefreshCommand.Execute();
-        Dispatcher.UIThread.RunJobs();
+        await await vm.RefreshCommand.Execute();
+        await SimMenusIssueTests.Until(() => Rows(vm).Count >= 1);
         Assert.DoesNotContain(Rows(vm), r => r == parent || r == child);
 
         Main.CloseAllView();
         await SaveCloseOpen();
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(table.Id, out var reopened));
-        Assert.DoesNotContain(Rows(Opened<TableViewModel>(reopened!)), r => r == parent || r == child);
+        var again = Opened<TableViewModel>(reopened!);
+        await SimMenusIssueTests.Until(() => Rows(again).Count >= 1);
+        Assert.DoesNotContain(Rows(again), r => r == parent || r == child);
     }
 }
