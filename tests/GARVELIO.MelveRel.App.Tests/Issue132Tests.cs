@@ -8,6 +8,8 @@ using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataCreation;
+using GARVELIO.MelveRel.UI.GanttChart.ViewModels;
+using GARVELIO.MelveRel.UI.GanttChart.Views;
 using GARVELIO.MelveRel.UI.ViewModels;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
@@ -115,5 +117,48 @@ public class Issue132Tests
         var again = Opened<TableViewModel>(reopened!);
         await SimMenusIssueTests.Until(() => Rows(again).Count >= 1);
         Assert.DoesNotContain(Rows(again), r => r == parent || r == child);
+    }
+
+    /// <summary>
+    /// A 甘特图 made by its wizard with rows 速度 and 续航 shows its toolbar, whose 刷新 keeps both rows.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_gantt_chart_shows_its_toolbar()
+    {
+        var root = await T.Start();
+        var requirements = new[] { T.Create(root, "需求"), T.Create(root, "需求") };
+        // The wizard (GanttChartCreateWizardView): both requirements added on its second page, then 完成.
+        IEnumerable<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity> All(IEnumerable<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity>? nodes) => nodes?.SelectMany(n => All(n.SubNodes).Prepend(n)) ?? [];
+        var timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(50) };
+        timer.Tick += (_, _) =>
+        {
+            if (T.window.OwnedWindows.OfType<GARVELIO.MelveRel.PubControl.GanttChartCreateWizardView>().FirstOrDefault() is { } wizard
+                && wizard.ViewModel?.UcSelectPhasesView?.DataContext is GARVELIO.MelveRel.PubControl.ViewModels.MultiSelectionViewModel picker
+                && requirements.All(r => All(picker.SingleSelectionVM.TreeDataSource).Any(n => n.DataId == r.Id)))
+            {
+                timer.Stop();
+                foreach (var requirement in requirements)
+                {
+                    picker.SingleSelectionVM.SelectedEntity = All(picker.SingleSelectionVM.TreeDataSource).First(n => n.DataId == requirement.Id);
+                    picker.AddCommand.Execute().Subscribe();
+                }
+                wizard.ViewModel!.BtnFinishSaveData();
+                wizard.Close(Ursa.Controls.DialogResult.OK);
+            }
+        };
+        timer.Start();
+        var gantt = T.NewView(root, T.Gantt);
+        var vm = new GanttChartViewModel();
+        vm.InitData(gantt, false);
+        var view = new GanttChartView { DataContext = vm };
+        new Window { Content = view, Width = 900, Height = 600 }.Show();
+        view.InitUI();
+        Dispatcher.UIThread.RunJobs();
+
+        var refresh = view.GetVisualDescendants().OfType<Button>().Single(b => ToolTip.GetTip(b) as string == "刷新");
+        Assert.True(refresh.IsEffectivelyVisible);
+        refresh.Command!.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(requirements.Select(r => r.Id).Order(), vm.MelveRelGanttPliot.TableGrid.GetAllRows().Select(r => r.ID).Distinct().Order());
     }
 }

@@ -320,6 +320,14 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
         #region 生命周期及回调
 
         /// <summary>
+        /// The toolbar's commands exist before the view binds them.
+        /// </summary>
+        public GanttChartViewModel()
+        {
+            InitGanttCommand();
+        }
+
+        /// <summary>
         /// The order matters. InitGanttEvent and FillConditionData use MelveRelGanttPliot, so the
         /// control must be assigned before Load is called. InitData must also have run first,
         /// because mainData and BaseGanttChart are read everywhere here.
