@@ -68,7 +68,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
         public ReactiveCommand<Unit, Unit> ShowGanttPropertyCommand { get; set; }
         public ReactiveCommand<Unit, Unit> ShowCharPropertyCommand { get; set; }
 
-        private bool _IsVisibleToolBar;
+        private bool _IsVisibleToolBar = true;
         public bool IsVisibleToolBar
         {
             get { return _IsVisibleToolBar; }
@@ -318,6 +318,14 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
         #endregion
 
         #region 生命周期及回调
+
+        /// <summary>
+        /// The toolbar's commands exist before the view binds them.
+        /// </summary>
+        public GanttChartViewModel()
+        {
+            InitGanttCommand();
+        }
 
         /// <summary>
         /// The order matters. InitGanttEvent and FillConditionData use MelveRelGanttPliot, so the
