@@ -67,7 +67,7 @@ public class Issue129Tests
 
     /// <summary>
     /// Two 动作 on an 活动图: 正文 "run pump" set in the docked panel shows on the first at once, "fill tank" typed on the
-    /// second (F2's box) on it; a tree rename changes neither; the first's 样式 NameDisplayMode 显示名称 shows its name;
+    /// second (F2's box) on it and in its 正文; a tree rename changes neither; the first's 样式 NameDisplayMode 显示名称 shows its name;
     /// 保存, 打开: both shapes keep what they showed.
     /// </summary>
     [AvaloniaFact]
@@ -87,6 +87,8 @@ public class Issue129Tests
         vm.CurrentCanvas.ParentCanvas.Children.OfType<EditableTextBox>().Single().Text = "fill tank";
         vm.CurrentCanvas.TextEditor.Close(true);
         Assert.Equal("fill tank", Shown(vm, fill.ID));
+        Assert.True(fill.TryGetDataItem(out DataItem filled));
+        Assert.Equal("fill tank", filled.TryGetDataProperty("body", out var typed) ? typed.Value : null);
 
         action.Value = "Pump";
         Dispatcher.UIThread.RunJobs();

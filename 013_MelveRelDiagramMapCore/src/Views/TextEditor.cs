@@ -69,7 +69,9 @@ namespace MelveRel.DiagramMap.Core.Views
             m_box.LostFocus += OnLostFocus;
             m_box.AddHandler(InputElement.KeyDownEvent, OnKeyDown, Avalonia.Interactivity.RoutingStrategies.Tunnel);
             host.Children.Add(m_box);
-            m_box.Editor.Focus();
+            // The editor can take the focus only once the box is laid out (its template applied).
+            var box = m_box;
+            box.Loaded += (_, _) => box.Editor.TextArea.Focus();
             if (!string.IsNullOrEmpty(pressedKey))
                 m_box.Editor.CaretOffset = m_box.Editor.Text?.Length ?? 0;
             else
@@ -94,6 +96,8 @@ namespace MelveRel.DiagramMap.Core.Views
             if (commit && meta != null && text != m_originalText)
             {
                 m_dgm.SetElementText(meta, text, text);
+                // The host stores typed text in the model from the diagram's TextChanged event.
+                if (meta.Text == text) m_dgm.OnTextChanged(meta);
             }
             m_dgm.Invalidate();
         }

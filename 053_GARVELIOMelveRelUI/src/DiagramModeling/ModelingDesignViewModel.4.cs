@@ -135,8 +135,9 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                             }
                         }
                     }
-                    else if (metaText.TextType == TextType.Attach && metaText.AttachElem.TryGetDataItem(out var element)&& metaText.AttachElem.TryGetElementItem(out var ele) && element.SchemaId.IsGeneralizationFrom("OpaqueAction".ToSchemaId()))
+                    else if (metaText.TextType == TextType.Constraint && metaText.AttachElem.TryGetDataItem(out var element)&& metaText.AttachElem.TryGetElementItem(out var ele) && element.SchemaId.IsGeneralizationFrom("OpaqueAction".ToSchemaId()))
                     {
+                        // The action's body text is its Constraint text (012 OpaqueAction.CreateTextElement).
                         // In the name-display mode the attached text is the action's name. In any
                         // other mode, including when the mark is missing, it is written into the
                         // body property.
