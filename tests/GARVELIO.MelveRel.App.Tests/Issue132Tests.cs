@@ -1,4 +1,6 @@
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
@@ -120,7 +122,9 @@ public class Issue132Tests
     }
 
     /// <summary>
-    /// A 甘特图 made by its wizard with rows 速度 and 续航 shows its toolbar, whose 刷新 keeps both rows.
+    /// A 甘特图 made by its wizard with rows 速度 and 续航 shows its toolbar, whose 刷新 keeps both rows; 新建元素 offers a
+    /// menu, the right-click menu's 从视图删除 takes one row off and 显示设置区域 shows the settings, both kept after
+    /// 保存, 关闭 and 打开.
     /// </summary>
     [AvaloniaFact]
     public async Task A_gantt_chart_shows_its_toolbar()
@@ -148,17 +152,53 @@ public class Issue132Tests
         };
         timer.Start();
         var gantt = T.NewView(root, T.Gantt);
-        var vm = new GanttChartViewModel();
-        vm.InitData(gantt, false);
-        var view = new GanttChartView { DataContext = vm };
-        new Window { Content = view, Width = 900, Height = 600 }.Show();
-        view.InitUI();
-        Dispatcher.UIThread.RunJobs();
+        (GanttChartViewModel, GanttChartView, Window) Show(DataItem chart)
+        {
+            var vm = new GanttChartViewModel();
+            vm.InitData(chart, false);
+            var view = new GanttChartView { DataContext = vm };
+            var window = new Window { Content = view, Width = 900, Height = 600 };
+            window.Show();
+            view.InitUI();
+            Dispatcher.UIThread.RunJobs();
+            return (vm, view, window);
+        }
+        var (vm, view, window) = Show(gantt);
+        Button Tool(GanttChartView v, string tip) => v.GetVisualDescendants().OfType<Button>().Single(b => ToolTip.GetTip(b) as string == tip);
+        IEnumerable<string> Rows(GanttChartViewModel m) => m.MelveRelGanttPliot.TableGrid.GetAllRows().Select(r => r.ID).Distinct().Order();
 
-        var refresh = view.GetVisualDescendants().OfType<Button>().Single(b => ToolTip.GetTip(b) as string == "刷新");
+        var refresh = Tool(view, "刷新");
         Assert.True(refresh.IsEffectivelyVisible);
         refresh.Command!.Execute(null);
         Dispatcher.UIThread.RunJobs();
-        Assert.Equal(requirements.Select(r => r.Id).Order(), vm.MelveRelGanttPliot.TableGrid.GetAllRows().Select(r => r.ID).Distinct().Order());
+        Assert.Equal(requirements.Select(r => r.Id).Order(), Rows(vm));
+
+        Assert.True(Tool(view, "新建元素").IsEffectivelyEnabled);
+        Assert.Contains(vm.GetCreateContextMenu().Items.OfType<MenuItem>(), m => (string?)m.Header == "需求");
+        var show = Tool(view, "显示设置区域");
+        Assert.True(show.IsEffectivelyEnabled);
+        show.Command!.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(vm.IsVisibleHead);
+        // A right-click on the first row selects it and opens the view's menu.
+        var at = vm.MelveRelGanttPliot.TableGrid.TranslatePoint(new Avalonia.Point(30, 75), window)!.Value;
+        window.MouseDown(at, Avalonia.Input.MouseButton.Right);
+        window.MouseUp(at, Avalonia.Input.MouseButton.Right);
+        Dispatcher.UIThread.RunJobs();
+        var removed = Assert.Single(vm.MelveRelGanttPliot.TableGrid.GetAllRows(), r => r.IsSelected).ID;
+        var remove = vm.MelveRelGanttPliot.ContextMenu!.Items.OfType<MenuItem>().Single(m => (string?)m.Header == "从视图删除");
+        Assert.True(vm.MelveRelGanttPliot.ContextMenu.IsOpen && remove.IsEffectivelyVisible && remove.IsEffectivelyEnabled);
+        remove.Command!.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        var kept = requirements.Select(r => r.Id).Where(id => id != removed).ToList();
+        Assert.Equal(kept, vm.BaseGanttChart.EntryData); // the rows it rebuilds from (the table's AllRows keeps old rows)
+
+        window.Close();
+        Main.CloseAllView();
+        await SaveCloseOpen();
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(gantt.Id, out var reopened));
+        var (again, _, _) = Show(reopened!);
+        Assert.Equal(kept, Rows(again));
+        Assert.True(again.IsVisibleHead);
     }
 }

@@ -82,14 +82,14 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
             set => this.RaiseAndSetIfChanged(ref _IsVisibleHead, value);
         }
 
-        private bool _IsShowSet;
+        private bool _IsShowSet = true;
         public bool IsShowSet
         {
             get { return _IsShowSet; }
             set => this.RaiseAndSetIfChanged(ref _IsShowSet, value);
         }
 
-        private bool _IsNewNodeEnable;
+        private bool _IsNewNodeEnable = true;
         public bool IsNewNodeEnable
         {
             get => _IsNewNodeEnable;
@@ -110,7 +110,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
             set => this.RaiseAndSetIfChanged(ref _IsVisibleAddExistBtn, value);
         }
 
-        private bool _IsVisibleRemoveBtn;
+        private bool _IsVisibleRemoveBtn = true;
         public bool IsVisibleRemoveBtn
         {
             get => _IsVisibleRemoveBtn;
@@ -438,7 +438,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
             // A row with no parent id is a top-level entry. Removing it drops the id from
             // "entryData" and the chart stops listing it. A child row is not dropped; its
             // "parentId/childId" pair goes into HiddenEntryData and is written to
-            // "removeRowElement".
+            // "removedElements".
             if (string.IsNullOrEmpty(MelveRelGanttPliot.TableGrid.GetSElectedRow().PID))//顶层 即XY轴
             {
                 if (!string.IsNullOrEmpty(selectId))
@@ -462,7 +462,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                     // only under this parent and still shows under any other parent.
                     BaseGanttChart.HiddenEntryData.Add(pid + "/" + selectId);
                     MelveRelGanttPliot.DeletedRow(selectId);
-                    GetPropertyInfo("removeRowElement", string.Join(";", BaseGanttChart.HiddenEntryData));
+                    GetPropertyInfo("removedElements", string.Join(";", BaseGanttChart.HiddenEntryData));
                     BusinessCommandService.Instance()
                         .ExecuteCommand(new MatrixRemoveFormViewCommand(mainData, pid, true));
                     selectId = string.Empty;
@@ -493,9 +493,8 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
         {
             IsVisibleHead = isVisible;
             IsShowSet = !isVisible;
-            // The stored flag is the opposite of the head visibility: "showOptionsArea" true means
-            // the head is hidden, and FillConditionData reads it back the same way.
-            RefreshProperty("showOptionsArea", (!isVisible).ToString());
+            // The stored flag is the head visibility, as FillConditionData reads it back.
+            RefreshProperty("showOptionsArea", isVisible.ToString());
         }
 
         private void OpenPropertyForm()
@@ -1248,8 +1247,6 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
         private void SetEntryData()
         {
             BaseGanttChart.EntryData = GetProperty("entryData")?.Split(';').ToList();
-            // The hidden list is read from "removedElements", while OnRemoveTreeNode writes it to
-            // "removeRowElement". The two keys do not match.
             BaseGanttChart.HiddenEntryData = GetProperty("removedElements")?.Split(';').ToList();
         }
 
