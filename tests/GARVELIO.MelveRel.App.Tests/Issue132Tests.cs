@@ -122,8 +122,8 @@ public class Issue132Tests
     }
 
     /// <summary>
-    /// A 甘特图 made by its wizard with rows 速度 and 续航 shows its toolbar, whose 刷新 keeps both rows; 新建元素 offers a
-    /// menu, the right-click menu's 从视图删除 takes one row off and 显示设置区域 shows the settings, both kept after
+    /// A 甘特图 made by its wizard with rows 速度 and 续航 shows its toolbar, whose 刷新 keeps both rows; 新建元素's 需求
+    /// adds a third, the right-click menu's 从视图删除 takes one row off and 显示设置区域 shows the settings, both kept after
     /// 保存, 关闭 and 打开.
     /// </summary>
     [AvaloniaFact]
@@ -174,7 +174,12 @@ public class Issue132Tests
         Assert.Equal(requirements.Select(r => r.Id).Order(), Rows(vm));
 
         Assert.True(Tool(view, "新建元素").IsEffectivelyEnabled);
-        Assert.Contains(vm.GetCreateContextMenu().Items.OfType<MenuItem>(), m => (string?)m.Header == "需求");
+        var create = vm.GetCreateContextMenu().Items.OfType<MenuItem>().First(m => (string?)m.Header == "需求");
+        create.Command!.Execute(create.CommandParameter);
+        Dispatcher.UIThread.RunJobs();
+        var entries = vm.BaseGanttChart.EntryData.ToList();
+        Assert.Equal(3, entries.Count);
+        Assert.Equal(entries.Order(), Rows(vm));
         var show = Tool(view, "显示设置区域");
         Assert.True(show.IsEffectivelyEnabled);
         show.Command!.Execute(null);
@@ -190,7 +195,7 @@ public class Issue132Tests
         Assert.True(vm.MelveRelGanttPliot.ContextMenu.IsOpen && remove.IsEffectivelyVisible && remove.IsEffectivelyEnabled);
         remove.Command!.Execute(null);
         Dispatcher.UIThread.RunJobs();
-        var kept = requirements.Select(r => r.Id).Where(id => id != removed).ToList();
+        var kept = entries.Where(id => id != removed).ToList();
         Assert.Equal(kept, vm.BaseGanttChart.EntryData); // the rows it rebuilds from (the table's AllRows keeps old rows)
 
         window.Close();
@@ -198,7 +203,7 @@ public class Issue132Tests
         await SaveCloseOpen();
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(gantt.Id, out var reopened));
         var (again, _, _) = Show(reopened!);
-        Assert.Equal(kept, Rows(again));
+        Assert.Equal(kept.Order(), Rows(again));
         Assert.True(again.IsVisibleHead);
     }
 }

@@ -6,6 +6,7 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using System.Reactive;
 using GARVELIO.MelveRel.DataAccess;
+using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
@@ -232,6 +233,15 @@ public class BaseGanttChartViewModel : ViewModelBase
         if (SingleApp.Instance().CurrentWork.TryGetCustomizationItem(CustomizationExtend.ToSchemaId("ActualStrategicPhase"), out var cus))
         {
             CreateNewGanttEleOfForm(schemaId, excepts, cus);
+        }
+        // Without strategic phases (a plain 甘特图) the picked kind is made at once under the chart's owner and
+        // becomes a row, as ServicesRoadmapViewModel does.
+        else if (DataCreationService.GetService<INonRelationalDataCreation>(schemaId).CreateNew(MainData.OwnerId, "", LogicalMark.NonidentificationOr) is { } dataItem)
+        {
+            EntryData.Add(dataItem.Id);
+            SetMainDataPropertyInfo("entryData", string.Join(";", EntryData));
+            BusinessCommandService.Instance().ExecuteCommand(new MatrixRefreshDataCommand(MainData));
+            RefreshDataSource();
         }
         WholeCommandService.Instance().EndTransactionCommandSet("");
     }
