@@ -123,7 +123,7 @@ public class Issue132Tests
 
     /// <summary>
     /// A 甘特图 made by its wizard with rows 速度 and 续航 shows its toolbar, whose 刷新 keeps both rows; 新建元素's 需求
-    /// adds a third, the right-click menu's 从视图删除 takes one row off and 显示设置区域 shows the settings, both kept after
+    /// adds a third, 从视图删除 takes the clicked row off and 显示设置区域 shows the settings, both kept after
     /// 保存, 关闭 and 打开.
     /// </summary>
     [AvaloniaFact]
@@ -185,14 +185,14 @@ public class Issue132Tests
         show.Command!.Execute(null);
         Dispatcher.UIThread.RunJobs();
         Assert.True(vm.IsVisibleHead);
-        // A right-click on the first row selects it and opens the view's menu.
+        // A click on the first row selects it for the toolbar's 从视图删除.
         var at = vm.MelveRelGanttPliot.TableGrid.TranslatePoint(new Avalonia.Point(30, 75), window)!.Value;
-        window.MouseDown(at, Avalonia.Input.MouseButton.Right);
-        window.MouseUp(at, Avalonia.Input.MouseButton.Right);
+        window.MouseDown(at, Avalonia.Input.MouseButton.Left);
+        window.MouseUp(at, Avalonia.Input.MouseButton.Left);
         Dispatcher.UIThread.RunJobs();
         var removed = Assert.Single(vm.MelveRelGanttPliot.TableGrid.GetAllRows(), r => r.IsSelected).ID;
-        var remove = vm.MelveRelGanttPliot.ContextMenu!.Items.OfType<MenuItem>().Single(m => (string?)m.Header == "从视图删除");
-        Assert.True(vm.MelveRelGanttPliot.ContextMenu.IsOpen && remove.IsEffectivelyVisible && remove.IsEffectivelyEnabled);
+        var remove = Tool(view, "从视图删除");
+        Assert.True(remove.IsEffectivelyVisible && remove.IsEffectivelyEnabled);
         remove.Command!.Execute(null);
         Dispatcher.UIThread.RunJobs();
         var kept = entries.Where(id => id != removed).ToList();
