@@ -30,6 +30,7 @@ namespace GARVELIO.MelveRel.App.Tests;
 public class Issue121Tests
 {
     private const string Ibd = "59bad1d0-8b27-4b15-bd9e-2104e6183179";
+    private const string SysmlReal = "5eca90b6-09a5-0d98-49fe-b11656942fe2";
 
     /// <summary>属性 on the element's tree node, then the group of this caption picked: the form and the group's view model.</summary>
     private static async Task<(PropertyGroupView Form, VM Group)> Open<VM>(DataItem item, string caption) where VM : BasePropertyItemViewModel
@@ -54,16 +55,15 @@ public class Issue121Tests
 
     private static IEnumerable<MTreeNodeEntity> Flatten(IEnumerable<MTreeNodeEntity> nodes) => nodes.SelectMany(n => new[] { n }.Concat(Flatten(n.SubNodes)));
 
-    /// <summary>Pump's 模板参数 › 创建 with one block, then another: both rows are listed again after the form is reopened and after
+    /// <summary>Pump's 模板参数 › 创建 with Real (of the shipped SysML profile, not yet used by the project), then a block: both rows are listed again after the form is reopened and after
     /// 保存/打开; 删除 with no row selected keeps both, with one selected removes it.</summary>
     [AvaloniaFact]
     public async Task A_blocks_template_parameters_are_listed_again_and_one_is_deleted()
     {
         var root = await T.Start();
         var pump = T.Create(root, "模块");
-        var parts = new[] { T.Create(root, "模块"), T.Create(root, "模块") };
         var (form, group) = await Open<UcTemplateParameterViewModel>(pump, PropertyGroupConst.TemplateParameter);
-        foreach (var pick in parts.Select(p => p.Id))
+        foreach (var pick in new[] { SysmlReal, T.Create(root, "模块").Id })
         {
             var count = group.BaseTable.GetAllRows().Count;
             Click(form, "创建");
@@ -88,6 +88,8 @@ public class Issue121Tests
         ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>(), "");
         (form, group) = await Open<UcTemplateParameterViewModel>(pump, PropertyGroupConst.TemplateParameter);
         Assert.Equal(rows, group.BaseTable.GetAllRows());
+        // 类型 (after the row number and 名称) of the first row.
+        Assert.Equal("Real", Assert.Single(group.BaseTable.GetAllTableRows()[0].SysCells[2].Editor!.DisplayValue).Text);
 
         Click(form, "删除");
         Assert.Equal(rows, group.BaseTable.GetAllRows());
