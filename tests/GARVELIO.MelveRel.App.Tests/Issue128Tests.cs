@@ -60,7 +60,15 @@ public class Issue128Tests
         return Open(diagram);
     }
 
-    /// <summary>REQ1 (a 需求图) and BDD2 dropped from the tree onto BDD1: each draws a frame shape named after it, kept after 保存/打开.</summary>
+    /// <summary>The frame's name label holds the diagram's name and is laid out inside the frame (a label without a place is not painted).</summary>
+    private static void AssertNameShown(IElement frame, DataItem diagram)
+    {
+        var label = ((ITextOper)frame).TextMeta;
+        Assert.Equal(diagram.Value, label.Text);
+        Assert.True(label.GetSceneRectangle() is { Width: > 0 } r && ((IShape)frame).GetSceneRectangle().Contains(r));
+    }
+
+    /// <summary>REQ1 (a 需求图) and BDD2 dropped from the tree onto BDD1: each draws a frame shape showing its name, kept after 保存/打开.</summary>
     [AvaloniaFact]
     public async Task A_diagram_dropped_from_the_tree_draws_a_frame_shape()
     {
@@ -73,11 +81,12 @@ public class Issue128Tests
         {
             var frame = Drop(vm, diagram, 200 + 300 * i);
             Assert.Equal("10625", frame.TypeID);
-            Assert.Equal(diagram.Value, frame.Text);
+            AssertNameShown(frame, diagram);
         }
         vm = await Reopen(bdd1);
-        Assert.Equal(dropped.Select(d => d.Id), vm.CurrentCanvas.GetAllElement().Where(e => e.TypeID == "10625")
-            .Select(e => e.TryGetDataItem(out DataItem shown) ? shown.Id : null));
+        var frames = vm.CurrentCanvas.GetAllElement().Where(e => e.TypeID == "10625").ToList();
+        Assert.Equal(dropped.Select(d => d.Id), frames.Select(e => e.TryGetDataItem(out DataItem shown) ? shown.Id : null));
+        foreach (var (frame, diagram) in frames.Zip(dropped)) AssertNameShown(frame, diagram);
         await GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true);
     }
 

@@ -791,6 +791,8 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
             {
                 case StereotypeVisibleStyle.DoNotDisplay://当没有构造型时的大小
                     return GetMainTextRectWhenDoNotDisplay(dgm, ps);
+                // The frame of a diagram dropped on a canvas shows its stereotype as an icon.
+                case StereotypeVisibleStyle.Stereotype_Icon:
                 case StereotypeVisibleStyle.Icon:
                     return GetMainTextRectWhenIcon(dgm, ps);
                 case StereotypeVisibleStyle.IconAndText:
