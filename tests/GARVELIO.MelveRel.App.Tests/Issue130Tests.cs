@@ -132,4 +132,29 @@ public class Issue130Tests
         Assert.Equal("False", Row(vm, vm.CurrentMapsetModel, "ShowDiagramName").Value?.ToString());
         await GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true);
     }
+
+    /// <summary>A's ShowStereotypes 文本 draws «block» (the Block template's stereotype), 不显示 hides it; 保存, 打开: 文本 is kept.</summary>
+    [AvaloniaFact]
+    public async Task ShowStereotypes_text_shows_block_on_a_block_and_hide_takes_it_off()
+    {
+        var (vm, a, _) = await Studio();
+        Row(vm, a, "ShowStereotypes").Value = "文本";
+        Assert.Equal("«block»", a.Stereotype.FriendName);
+        Assert.NotEqual(ExtendClass.EmptySize, a.Stereotype.GetSize());
+        Row(vm, a, "ShowStereotypes").Value = "不显示";
+        Assert.Equal(ExtendClass.EmptySize, a.Stereotype.GetSize());
+        Row(vm, a, "ShowStereotypes").Value = "文本";
+
+        var diagram = vm.CurrentMapsetModel;
+        new MenuViewModel().SaveCommand.Execute().Subscribe();
+        string path = DataStorageService.Instance().ModzipPath;
+        Assert.True(await GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true));
+        ProductTreeServiceProxyer.Instance().ClearTreeNode();
+        Assert.True(DataStorageService.Instance().OpenProject(path));
+        ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>(), "");
+        a = (IShape)Open(diagram).CurrentCanvas.GetElement(a.ID);
+        Assert.Equal("«block»", a.Stereotype.FriendName);
+        Assert.NotEqual(ExtendClass.EmptySize, a.Stereotype.GetSize());
+        await GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true);
+    }
 }

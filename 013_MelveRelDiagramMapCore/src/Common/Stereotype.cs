@@ -265,7 +265,7 @@ namespace MelveRel.DiagramMap.Core.Common
             // Splits on commas, so a name that contains a comma loads back as several names. This
             // assignment also skips the cache reset and the owner notification done by the Names
             // setter.
-            CommonFun.ReadValueFrom(entities, "name", (EntityDefinition ed) => { m_names = ed.Value.Split(','); }, !isTemplate);
+            CommonFun.ReadValueFrom(entities, "name", (EntityDefinition ed) => { m_names = ed.Value.Split(','); }, true);
             // When parsing fails, TryParse sets num to 0, so the initial 5 never survives.
             CommonFun.ReadValueFrom(entities, "visibleType", (EntityDefinition ed) => { int num = 5; int.TryParse(ed.Value, out num); m_visible = (StereotypeVisibleStyle)num; }, !isTemplate);
             this.FontPattern.ReadValueFrom(entities, isTemplate);

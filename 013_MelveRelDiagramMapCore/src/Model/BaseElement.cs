@@ -1076,13 +1076,15 @@ namespace MelveRel.DiagramMap.Core.Model
                 bool.TryParse(ed.Value, out allowMove);
                 AllowMove = allowMove;
             }, !isTemplate);
+            // A template's stereotype names are read too: the shape of a kind tied to a stereotype
+            // (e.g. Block's «block») takes them from its template (Diagram.SetElementStyleByTemplate).
             CommonFun.ReadValueFrom(entities, "stereotype", (ed) =>
             {
                 if (Stereotype != null)
                 {
                     Stereotype.ReadValueFrom(ed.Entities, isTemplate);
                 }
-            }, !isTemplate);
+            }, true);
             CommonFun.ReadValueFrom(entities, "version", (ed) => {Version = ed.Value; },true);
             CommonFun.ReadValueFrom(entities, "image", (ed) => {m_image =  CommonFun.ToImage( ed.Value); },!isTemplate);
             string m_imgFileName  = string.Empty;

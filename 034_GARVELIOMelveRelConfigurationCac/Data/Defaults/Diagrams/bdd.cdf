@@ -30,7 +30,7 @@ ToolBarConfiguration:
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: Block
-    Template: '<element typeID="Block" baseTypeID="BaseMetaClass" mapType="1" defaultWidth="160" defaultHeight="100" />'
+    Template: '<element typeID="Block" baseTypeID="BaseMetaClass" mapType="1" defaultWidth="160" defaultHeight="100"><stereotype name="block" /></element>'
   - MapType: InterfaceBlock
     Template: '<element typeID="InterfaceBlock" baseTypeID="BaseMetaClass" mapType="1" defaultWidth="160" defaultHeight="100" />'
   - MapType: ValueType

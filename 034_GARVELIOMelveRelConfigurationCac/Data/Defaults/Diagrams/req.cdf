@@ -33,7 +33,7 @@ MapTemplateConfiguration:
   - MapType: Requirement
     Template: '<element typeID="Requirement" baseTypeID="BaseMetaClass" mapType="1" defaultWidth="180" defaultHeight="100" />'
   - MapType: Block
-    Template: '<element typeID="Block" baseTypeID="BaseMetaClass" mapType="1" defaultWidth="160" defaultHeight="100" />'
+    Template: '<element typeID="Block" baseTypeID="BaseMetaClass" mapType="1" defaultWidth="160" defaultHeight="100"><stereotype name="block" /></element>'
   - MapType: TestCase
     Template: '<element typeID="TestCase" baseTypeID="BaseMetaClass" mapType="1" defaultWidth="140" defaultHeight="70" />'
   - MapType: Package
