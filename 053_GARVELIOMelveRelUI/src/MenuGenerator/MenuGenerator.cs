@@ -157,23 +157,10 @@ public class MenuGenerator
     private static void AddStereotypes(MenuItem menu, DataItem data)
     {
         var work = SingleApp.Instance().CurrentWork;
-        if (!work.TryGetInherentMetaClassAndStereotype(data.SchemaId, out var metaClass, out var own) || metaClass == null) return;
-        work.TryGetInheritSchemaDataByGeneralization(metaClass.Id, out var bases);
-        bases.Add(metaClass.Id);
-        var stereotypes = new Dictionary<string, string>();
-        foreach (var extension in work.SchemaMode.SchemaRelations.Where(r => r.RelationType == "extension" && bases.Contains(r.TargetId)))
-        {
-            if (!work.TryGetDerivedSchemasByBaseSchema(extension.SourceId, out var ids)) continue;
-            foreach (var stereotype in work.SchemaMode.SchemaDatas.Where(s => ids.Contains(s.Id)))
-            {
-                if (work.IsApplyStereotypes(data, stereotype.Id) || !work.TryGetCustomizationItemBy(stereotype.Id, out _)
-                    || (!(own?.Length > 0) && extension.TargetId == metaClass.Id))
-                    stereotypes.TryAdd(stereotype.Id, stereotype.Name);
-            }
-        }
-        if (work.TryGetApplicableStereotypesBy(data.SchemaId, out var profiled))
-            profiled.ForEach(p => stereotypes.TryAdd(p.Id, p.Value));
-        foreach (var stereotype in stereotypes.OrderBy(s => s.Value))
+        // 与属性表的构造型下拉同一查找（035 DataPropertyAccess FindStereotype），已按名称排序
+        if (!DataAccessService.GetProxy().GetService<IDataPropertyAccess>(out var access)) return;
+        var found = access.GetFillDataOfPropertyControl(data, new SchemaControl { Specification = "FindStereotype" });
+        foreach (var stereotype in (found ?? new List<DataItem>()).Select(s => new KeyValuePair<string, string>(s.Id, s.Value)))
         {
             var applied = work.IsApplyStereotypes(data, stereotype.Key);
             menu.Items.Add(new MenuItem

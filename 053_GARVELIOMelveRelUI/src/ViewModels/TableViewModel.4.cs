@@ -491,21 +491,6 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         }
 
         /// <summary>
-        /// Whether the item's owner chain reaches ownerId; read before ownerId is deleted.
-        /// </summary>
-        private static bool IsUnder(string id, string ownerId)
-        {
-            for (var cur = id; SingleApp.Instance().CurrentWork.TryGetDataItem(cur, out DataItem item) && !string.IsNullOrEmpty(item.OwnerId); cur = item.OwnerId)
-            {
-                if (item.OwnerId == ownerId)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        /// <summary>
         /// 删除数据
         /// </summary>
         private void DeleteData()
@@ -526,7 +511,8 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                             addItems.Remove(entity.Id);
                         }
                         // The items under it go with it, so they leave the added list too.
-                        addItems.RemoveAll(o => IsUnder(o, entity.Id));
+                        if (SingleApp.Instance().CurrentWork.TryGetAllDataItemsByOwner(entity.Id, out List<DataItem> under))
+                            addItems.RemoveAll(o => under.Exists(u => u.Id == o));
 
                         sortItems.Remove(entity.Id); // 排序值移除
 

@@ -255,7 +255,8 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                         addItems.Remove(diter.Id);
                     }
                     // So are the items under it, which the delete takes with it.
-                    addItems.RemoveAll(o => IsUnder(o, diter.Id));
+                    if (SingleApp.Instance().CurrentWork.TryGetAllDataItemsByOwner(diter.Id, out List<DataItem> under))
+                        addItems.RemoveAll(o => under.Exists(u => u.Id == o));
                     
                     // List.Remove returns false without throwing when the id is absent.
                     sortItems.Remove(diter.Id);
