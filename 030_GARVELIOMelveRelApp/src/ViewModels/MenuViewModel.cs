@@ -2492,6 +2492,7 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
                     if (SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Status == ProjectStatus.NOTSAVE)
                     {
                         DataStorageService.Instance().SaveProjectData(true);
+                        GlobalInterfaceController.Instance().MainViewOperate.SetProjectStatus(ProjectStatus.SAVED);
                     }
                     SingleApp.PauseEventTrigger();
                     // Event triggers are paused only while the simulation area opens and
@@ -2535,7 +2536,9 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
             {
                 // The diagram kind is chosen by the fixed key passed to GetService; the new
                 // diagram is created under the selected package.
+                WholeCommandService.Instance().BeginTransactionCommandSet("创建仿真配置图");
                 DataCreationService.GetService<IDiagramingDataCreation>("779b26a0-b399-4a12-b147-cf56ed74bec9").CreateNew(result);
+                WholeCommandService.Instance().EndTransactionCommandSet();
             }
         }
         catch (Exception e)
@@ -2565,7 +2568,9 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
             if (result != null)
             {
                 // Same as the configuration diagram, but with a different creation key.
+                WholeCommandService.Instance().BeginTransactionCommandSet("创建图形面板图");
                 DataCreationService.GetService<IDiagramingDataCreation>("1daba5e8-e793-4de3-853c-5bcdd199e7dd").CreateNew(result);
+                WholeCommandService.Instance().EndTransactionCommandSet();
             }
         }
         catch (Exception e)

@@ -52,9 +52,12 @@ namespace GARVELIO.MelveRel.Property.StyleEditors
                 if (oldValue == value?.ToString())
                     return;
                 _value = value;
-                // A diagram row is one of the diagram's Mark flags, which its header is built from.
+                // A diagram row is one of the diagram's Mark flags, which its header is built from; no command records it, so it marks the project changed itself.
                 if (Target is MapSetModel diagram)
+                {
                     diagram.Mark[SchemaProperty.Name] = value?.ToString();
+                    GlobalInterfaceController.Instance().MainViewOperate?.SetProjectStatus(ProjectStatus.Changed);
+                }
                 // The shape and canvas commands that the triggers record form one undo step.
                 WholeCommandService.Instance().BeginTransactionCommandSet("样式修改");
                 if (Target is IElement[] elements)
