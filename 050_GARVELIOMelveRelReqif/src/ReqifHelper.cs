@@ -737,6 +737,7 @@ namespace GARVELIO.MelveRel.Reqif
                         if (!string.IsNullOrEmpty(schemaId) && relationDic.ContainsKey(schemaId))
                         {
                             ReqifDataModel reqifDataModel = new ReqifDataModel();
+                            reqifDataModel.dataId = item.Attributes["IDENTIFIER"]?.Value;
                             reqifDataModel.Type = relationDic[schemaId];
                             if (reqifDataModel != null)
                             {

@@ -688,6 +688,10 @@ namespace GARVELIO.MelveRel.Reqif
                                             if (DataExtends.TryGetPackageOwner(SingleApp.Instance().CurrentWork, owner, out packageDataItem))
                                             {
                                                 //需求和线关系都会有的操作
+                                                // The new element takes the id from the file, so a later
+                                                // import of the same file updates it instead of
+                                                // duplicating it.
+                                                newData.Id = e.dataId;
                                                 newData.Value = e.Name;
 
                                                 //线关系的两端：文件中的源、目标需求
@@ -700,10 +704,6 @@ namespace GARVELIO.MelveRel.Reqif
                                                 //只有需求会有的操作
                                                 if (isReqif)
                                                 {
-                                                    // The new requirement takes the id from the file, so
-                                                    // a later import of the same file updates it instead
-                                                    // of duplicating it.
-                                                    newData.Id = e.dataId;
                                                     newData.TrySetDataPropertyValue("id", e.ID);
                                                     newData.TrySetDataPropertyValue("text", e.Text);
 
