@@ -35,6 +35,9 @@ CONTROL = {
     ('Element', 'owner'): ", IsReadOnly: true, Specification: FindOwner, SpecPurpose: 2",
     # the 构造型 popups (tree, shape, line) offer the stereotypes applicable to the element (035 FindStereotype)
     ('Element', 'Applied Stereotype'): f", DataSourceType: {FIXED['Stereotype']!r}, Specification: FindStereotype",
+    # a behavior's and an operation's parameters are the Parameters it owns (the validation rules, the XMI export read them)
+    ('Behavior', 'ownedParameter'): ", Specification: FindChildren, SpecPurpose: 2",
+    ('BehavioralFeature', 'ownedParameter'): ", Specification: FindChildren, SpecPurpose: 2",
 }
 # A relation keeps its ends as its SourceId/TargetId (036): these rows are worked out from them, the picker lists the
 # DataSourceType's elements, and a pick moves the line's end (048 ChangeLineSource/ChangeLineTarget).

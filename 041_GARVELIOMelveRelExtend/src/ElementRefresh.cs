@@ -243,7 +243,7 @@ namespace GARVELIO.MelveRel.Extend
         ArrowDirection = 1048632,
         AttachText = 1048633,
         Custom_DataProperty_None = 1048634,
-        DISPLAY = 1048635,
+        DISPLAY = Stereotype, // the shape's stereotype names (013 BaseElement.UpdateStereotype)
         Entry = 1048636,
         InteractionFragment = 1048637,
         IS_EXTENSION_POINT = 1048638,

@@ -552,6 +552,12 @@ namespace GARVELIO.MelveRel.Extend
                         // This goes through the IElement overload, so the new caption is applied
                         // to the shape but not written back to the store here.
                         map.RefreshMapElement(MapRefreshFirstType.Caption, MapRefreshSecondType.None, new PropertyItem(dataItem.Id, newvalue, topmap));
+                        // An action's shape draws that caption (its name under 显示名称, else its body)
+                        // as its body text, as the NameDisplayMode style row refreshes it.
+                        if (dataItem.IsGeneralizationFrom("OpaqueAction", SchemaOrigin.StudioMvp))
+                        {
+                            map.RefreshMapElement(MapRefreshFirstType.OPAQUE_EXPRESSION_BODY, MapRefreshSecondType.None, new PropertyItem("", title, topmap));
+                        }
                     }
                 }
             }

@@ -105,6 +105,11 @@ namespace GARVELIO.MelveRel.Extend
                     {
                         name = currentService.TryGetKeyword(stereotype, out string keyword) ? keyword : stereotype.Value;
                     }
+                    // A stereotype of the metamodel (e.g. Block, Modelica) is schema data, no data item.
+                    else if (SchemaExtends.TryGetSchemaDataBy(currentService, stereotypeId, out SchemaDataItem schema))
+                    {
+                        name = currentService.TryGetKeyword(new DataItem { Id = schema.Id }, out string keyword) ? keyword : schema.Name;
+                    }
                     if (name != null)
                     {
                         stereotypes.Add(new PropertyItem(stereotypeId, name, name));

@@ -321,10 +321,11 @@ namespace GARVELIO.MelveRel.Command.WholeCommand
                     {
                         ElementItem eleItem = null;
                         ExtendMethodService.TryGetElementItem(element, out eleItem);
-                        // OpaqueAction refreshes its action caption and its name together.
+                        // An OpaqueAction shows its caption (its name or its body, as its NameDisplayMode
+                        // says) as its body text, as the NameDisplayMode style row refreshes it.
                         if (element is OpaqueAction)
                         {
-                            ExtendMethodService.RefreshCaptionOfMapElement(element, MapRefreshFirstType.OpaqueActionCaption | MapRefreshFirstType.Name);
+                            ExtendMethodService.RefreshCaptionOfMapElement(element, MapRefreshFirstType.OPAQUE_EXPRESSION_BODY);
                         }
                         else
                         {

@@ -9,6 +9,7 @@ BaseType: ClassDiagram
 MetaType: DiagramObject
 Version: "3.0"
 Stereotypes: ['588a8c23-b572-b5bc-6133-e8f8e2faf29d']
+RequiredResources: [UML_Standard_Profile.garvelio, SysML_Profile.garvelio]
 ToolBarConfiguration:
   ToolBarGroups:
   - Id: tg.req.e
