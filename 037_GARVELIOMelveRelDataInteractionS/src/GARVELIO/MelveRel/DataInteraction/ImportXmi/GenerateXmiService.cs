@@ -25,7 +25,7 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
     /// <summary>
     /// MagicDraw XMI 导入：由 ParseService 解析为语法模型后，新建工程并按模型树建立数据项。
     /// 同时提供表格、矩阵、关系地图的属性名在本系统（look）与 MagicDraw（draw）之间的对照。
-    /// Imported are the owned elements (packaged elements, attributes, operations, nested
+    /// Imported are the owned elements (packaged elements, attributes, operations with their parameters, nested
     /// classifiers, an instance's slots with their values, and comments, each under its owner,
     /// keeping its XMI id and name), then the
     /// dependencies (client → supplier) and generalizations (specific → general) whose two ends
@@ -89,10 +89,11 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
         /// </summary>
         public async Task<bool> ImportMagicDrawXmiFile(string filePath, string xmlString = "")
         {
-            XmiDataView view = await Task.Run(() => string.IsNullOrEmpty(xmlString)
+            Func<XmiDataView> parse = () => string.IsNullOrEmpty(xmlString)
                 ? new ParseService().GetStructure(filePath, XMICategory.MagicDraw, XMIFileType.XmiFile)
-                : new ParseService().GetStructureByxmiString(xmlString, XMICategory.MagicDraw, XMIFileType.XmiFile));
-            return ImportXmiDataView(view, filePath);
+                : new ParseService().GetStructureByxmiString(xmlString, XMICategory.MagicDraw, XMIFileType.XmiFile);
+            XmiDataView view = await Task.Run(parse);
+            return ImportXmiDataView(view, filePath, parse);
         }
 
         /// <summary>
@@ -101,11 +102,16 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
         /// </summary>
         public async Task<bool> ImportMagicDrawMdzip(string localPath, string mdzipFilePath)
         {
-            XmiDataView view = await Task.Run(() => new ParseService().GetStructure(localPath, XMICategory.MagicDraw, XMIFileType.Mdzip));
-            return ImportXmiDataView(view, mdzipFilePath);
+            Func<XmiDataView> parse = () => new ParseService().GetStructure(localPath, XMICategory.MagicDraw, XMIFileType.Mdzip);
+            XmiDataView view = await Task.Run(parse);
+            return ImportXmiDataView(view, mdzipFilePath, parse);
         }
 
-        private bool ImportXmiDataView(XmiDataView view, string sourcePath)
+        /// <summary>
+        /// The view parsed before the new project names its kind; parse gives it again once the project holds the
+        /// shipped profiles, through which the parser names the built-in types.
+        /// </summary>
+        private bool ImportXmiDataView(XmiDataView view, string sourcePath, Func<XmiDataView> parse)
         {
             if (view?.ModelView == null)
             {
@@ -123,6 +129,7 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
                 }
                 // The shipped profiles beside the program, as a template's project takes them, so the built-in types resolve.
                 Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Profiles"), "*" + Global.Suffix).ToList().ForEach(o => TreeListDataCacheService.Instance().UseLocalProject(o, true));
+                view = parse();
 
                 string rootId = SingleApp.Instance().CurrentWork.ProjectMode.Key;
                 if (!CreateRootModel(view.ModelView, rootId))
@@ -208,6 +215,10 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
             {
                 children.AddRange(slot.value);
             }
+            if (owner is Operation operation)
+            {
+                children.AddRange(operation.ownedParameter);
+            }
             if (owner is Classifier classifier)
             {
                 relations.AddRange(classifier.generalization.Select(o => ((Element)o, ownerId)));
@@ -235,7 +246,7 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
         private Dictionary<string, List<AdditionalStereotypeNode>> stereotypes = new();
 
         /// <summary>
-        /// A comment takes its body lines as its value; any other element its name. The tagged values
+        /// A comment takes its body lines as its value; any other element its name (an operation, no NamedElement, its own). The tagged values
         /// of its stereotypes (a requirement's id and text) become its properties of those names, a list
         /// of ids (written space-separated) as the ';'-separated ids the properties hold. A typed element
         /// keeps its type's id, an instance its classifiers' ids, a slot its feature's and its values' ids, a
@@ -248,7 +259,7 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
             {
                 return null;
             }
-            string value = element is Comment comment ? string.Join(Environment.NewLine, comment.body) : (element as NamedElement)?.name ?? string.Empty;
+            string value = element is Comment comment ? string.Join(Environment.NewLine, comment.body) : (element as NamedElement)?.name ?? (element as Operation)?.name ?? string.Empty;
             DataItem data = AddData(schemaId, ownerId, element.getXmiId(), value, null, null);
             foreach (var tagged in data == null ? Enumerable.Empty<KeyValuePair<string, string>>() : applied.SelectMany(o => o.PropertyDic ?? new Dictionary<string, string>()))
             {
