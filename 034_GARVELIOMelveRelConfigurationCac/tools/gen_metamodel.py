@@ -437,6 +437,9 @@ DIAGRAMS = {
 # what the 新建元素 menu of a relation kind offers (SuggestedOwnedTypes; it reads no PossibleOwners for relations)
 SUGGESTED = {'Transition': ['Trigger']}
 
+# the name a stereotype is shown by on a shape («block», as the Block shape template writes it; Keyword)
+KEYWORDS = {'Block': 'block'}
+
 # the kinds a relation drawn on a diagram may start and end at (TypesForSource, TypesForTarget); the diagram checks both ends
 ENDS = {
     'Association': ('Classifier', 'Classifier'), 'Generalization': ('Classifier', 'Classifier'),
@@ -633,6 +636,8 @@ def main():
             out += f"\n  TypesForSource: [{q(sid(ends[0]))}]\n  TypesForTarget: [{q(sid(ends[1]))}]"
         if owners:
             out += '\n  PossibleOwners: [' + ', '.join(q(sid(o)) for o in owners) + ']'
+        if KEYWORDS.get(name):
+            out += f"\n  Keyword: {q(KEYWORDS[name])}"
         if SUGGESTED.get(name):
             out += '\n  SuggestedOwnedTypes: [' + ', '.join(q(sid(o)) for o in SUGGESTED[name]) + ']'
         if diagrams:

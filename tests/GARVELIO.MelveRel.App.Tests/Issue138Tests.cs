@@ -42,12 +42,14 @@ public class Issue138Tests
         ValidationRunTests.SetProperty(mass, "type", UmlReal);
         var start = T.Create(engine, "操作");
         start.Value = "start";
+        DataItem parameter = null!;
         foreach (var (name, type) in new[] { ("speed", UmlReal), ("torque", SysmlInteger) })
         {
-            var parameter = T.Create(start, "参数");
+            parameter = T.Create(start, "参数");
             parameter.Value = name;
             ValidationRunTests.SetProperty(parameter, "type", type);
         }
+        ValidationRunTests.SetProperty(parameter, "direction", "out");
         var stop = T.Create(engine, "操作");
         stop.Value = "stop";
         var dir = Directory.CreateTempSubdirectory("issue138-").FullName;
@@ -68,6 +70,7 @@ public class Issue138Tests
         Assert.Equal(UmlReal, Prop(mass.Id, "type"));
         Assert.Equal("start(speed:Real[1],torque:Integer[1])", Label(start));
         Assert.Equal("stop()", Label(stop));
+        Assert.Equal("out", Prop(parameter.Id, "direction"));
         DataStorageService.Instance().CloseProject();
     }
 }

@@ -48,7 +48,7 @@ public class Issue139Tests
 
     /// <summary>
     /// Block A (ShowStereotypes 文本), its shape's 构造型 with Modelica ticked and 应用: the shape draws «Modelica» beside its
-    /// block stereotype; Modelica unticked: the shape no longer draws it.
+    /// «block»; Modelica unticked: the shape no longer draws it.
     /// </summary>
     [AvaloniaFact]
     public async Task A_stereotype_ticked_in_a_shapes_stereotype_window_is_drawn_on_it_and_taken_off_when_unticked()
@@ -66,7 +66,7 @@ public class Issue139Tests
         }
         Apply("Block", "Modelica");
         Assert.Contains("«Modelica»", a.Stereotype.FriendName);
-        Assert.Contains("«Block»", a.Stereotype.FriendName);
+        Assert.Contains("«block»", a.Stereotype.FriendName);
         Apply("Block");
         Assert.DoesNotContain("Modelica", a.Stereotype.FriendName);
     }

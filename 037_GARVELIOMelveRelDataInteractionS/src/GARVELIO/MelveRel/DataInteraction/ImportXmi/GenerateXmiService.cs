@@ -249,7 +249,7 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
         /// A comment takes its body lines as its value; any other element its name (an operation, no NamedElement, its own). The tagged values
         /// of its stereotypes (a requirement's id and text) become its properties of those names, a list
         /// of ids (written space-separated) as the ';'-separated ids the properties hold. A typed element
-        /// keeps its type's id, an instance its classifiers' ids, a slot its feature's and its values' ids, a
+        /// keeps its type's id, a parameter its direction, an instance its classifiers' ids, a slot its feature's and its values' ids, a
         /// literal its value.
         /// </summary>
         private DataItem CreateData(Element element, string ownerId)
@@ -271,6 +271,10 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
             if (data != null && type != null)
             {
                 data.TrySetXmiDataPropertyValue("type", type.getXmiId());
+            }
+            if (data != null && element is Parameter parameter)
+            {
+                data.TrySetXmiDataPropertyValue("direction", parameter.direction.ToString().TrimEnd('_'));
             }
             if (data != null && element is InstanceSpecification instance)
             {
