@@ -492,10 +492,14 @@ namespace MelveRel.Sim.UI.Services
                 // A solver with a Pid attaches under the entry whose DataId matches that Pid. If
                 // none exists, pid becomes null and the root has no parent.
                 var pid = string.IsNullOrEmpty(solver.Pid) ? "" : lst.Find(o => o.DataId == solver.Pid)?.Id;
-                var ins = string.IsNullOrEmpty(solver.Pid) ? instance : instance.SubInstances.Find(o => o.Context.Id == solver.DataId);
+                // A part's instance is looked up at any depth under the instance (a part of a part, or a
+                // part reached through an association end, sits below its direct sub-instances).
+                Func<SimulationInstance, SimulationInstance> findIns = null;
+                findIns = i => i.SubInstances.Find(o => o.Context.Id == solver.DataId) ?? i.SubInstances.Select(findIns).FirstOrDefault(o => o != null);
+                var ins = string.IsNullOrEmpty(solver.Pid) ? instance : findIns(instance);
                
-                // When no sub-instance has the solver's DataId as its context, the solver is shown
-                // under the instance itself.
+                // When no instance under the instance has the solver's DataId as its context, the
+                // solver is shown under the instance itself.
                 if (ins == null)
                 {
                     ins = instance;

@@ -1137,8 +1137,8 @@ namespace MelveRel.Sim.UI.Services
                             //判断是否已经处理该solver
                             if (solModels.Exists(o => o.DataId == part.Id && o.Pid == scope))
                                 continue;
-                            //部件已在当前作用域路径上（如两模块经关联互相引用），跳过以免无限递归
-                            if (scope.Split('@').Contains(part.Id))
+                            //部件的类型已在遍历路径上（仿真的模块或作用域路径上部件的类型，如两模块经关联互相引用），跳过以免重复遍历
+                            if (scope.Split('@').Any(id => id == type.Value || SingleApp.Instance().CurrentWork.TryGetDataItem(id, out DataItem onPath) && ExtendMethodService.TryGetDataProperty(onPath, "type", out DataProperty onPathType) && onPathType.Value == type.Value))
                                 continue;
 
                             //找出其中类型为部件的数据项进行处理
