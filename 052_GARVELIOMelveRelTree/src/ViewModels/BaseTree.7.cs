@@ -543,11 +543,13 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
                 foreach (DataItem shared in SharedDataItemService.SharedDataItems)
                 {
                     // The copy, not the shared item, takes the new id and is owned by the target
-                    // (or by the copy of its owner); its properties are its own. As in
-                    // CreateBusinessDataCommand, its making and fix-ups record no undo step.
+                    // (or by the copy of its owner); its properties are its own, and CopyNew gives it
+                    // its own sort index; a copied diagram's map (its MapSetInfo and its elements'
+                    // ids, entered in newIds) is its own too. As in CreateBusinessDataCommand, its
+                    // making and fix-ups record no undo step.
                     BusinessCommandService.Instance().IsTriggerCommand = false;
                     string oldId = shared.Id;
-                    DataItem item = shared is MapSetModel mapSet ? mapSet.Clone<MapSetModel>() : shared.Clone<DataItem>();
+                    DataItem item = shared is MapSetModel mapSet ? mapSet.CopyNew(target.Id, ref newIds, newIds[oldId]) : shared.CopyNew();
                     item.Id = newIds[oldId];
                     item.OwnerId = newIds.TryGetValue(shared.OwnerId, out string ownerId) ? ownerId : target.Id;
                     foreach (DataProperty property in item.DataProperties)
@@ -676,6 +678,15 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
                     PasteTreeNodeCommand command = new PasteTreeNodeCommand(target, item);
                     command.Execute();
                     WholeCommandService.Instance().ExecuteCommand(command);
+                    // Each shape of a copied diagram shows the copy of the item its original showed
+                    // (the item itself when not copied), recorded for 撤销 with the paste.
+                    foreach (string elementId in (shared as MapSetModel)?.ElementModels.Keys ?? Enumerable.Empty<string>())
+                    {
+                        if (DataExtends.TryGetDataRelationByTarget(SingleApp.Instance().CurrentWork, elementId, out List<DataRelation> relations))
+                        {
+                            DataExtends.AddNew(SingleApp.Instance().CurrentWork, item.Id, new DataRelation { SourceId = newIds.GetValueOrKey(relations[0].SourceId), TargetId = newIds[elementId] });
+                        }
+                    }
                 }
                 WholeCommandService.Instance().EndTransactionCommandSet(string.Empty);
             }).GetTask());

@@ -643,6 +643,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                         {  // 获得选择的数据 
                             if (_BaseTable != null)
                             {
+                                _BaseTable.CreateTableDataPId = string.Empty; //责任人需求任务管理表清空
                                 _BaseTable.AddRow(selectedData); // 直接添加 自动刷新
                                 addEntitys.Add(selectedData);
                             }
