@@ -684,7 +684,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
                     {
                         if (DataExtends.TryGetDataRelationByTarget(SingleApp.Instance().CurrentWork, elementId, out List<DataRelation> relations))
                         {
-                            DataExtends.AddNew(SingleApp.Instance().CurrentWork, item.Id, new DataRelation { SourceId = newIds.GetValueOrKey(relations[0].SourceId), TargetId = newIds[elementId] });
+                            DataExtends.AddNew(SingleApp.Instance().CurrentWork, item.Id, relations[0].CopyNew().Replace(newIds));
                         }
                     }
                 }
