@@ -12,6 +12,7 @@ using MelveRel.AppFrame.Interface;
 using System.Collections.Generic;
 using MelveRel.AppFrame.Core.Extends;
 using GARVELIO.MelveRel.DataAccess;
+using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;
 
 namespace GARVELIO.MelveRel.API.Handlers
@@ -58,7 +59,7 @@ namespace GARVELIO.MelveRel.API.Handlers
                             {
                                 if (DataAccessService.GetProxy().GetService<IDataPropertyAccess>(out IDataPropertyAccess propertyAccessService))
                                 {
-                                    dicResult[schemaPropertyItem.NameAs] = propertyAccessService.GetSimpleDisplayValueOfProperty(model, modeProperty.SchemaId);
+                                    dicResult[schemaPropertyItem.NameAs] = SingleApp.Instance().CurrentWork.TryGetDataItem(modeProperty.Value, out DataItem valueItem) && valueItem.GetDefaultValueType().Length > 0 ? valueItem.GetValueOfDefaultValue() : propertyAccessService.GetSimpleDisplayValueOfProperty(model, modeProperty.SchemaId);
                                 }
                             }
                         }

@@ -903,7 +903,7 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
                         newrow["key"] = SchemaProperty.NameAs;
                         if (DataAccessService.GetProxy().GetService<IDataPropertyAccess>(out var dataPropertyAccess))
                         {
-                            newrow["value"] = dataPropertyAccess.GetSimpleDisplayValueOfProperty(dataItem, propertyItem.SchemaId);
+                            newrow["value"] = SingleApp.Instance().CurrentWork.TryGetDataItem(propertyItem.Value, out DataItem valueItem) && valueItem.GetDefaultValueType().Length > 0 ? valueItem.GetValueOfDefaultValue() : dataPropertyAccess.GetSimpleDisplayValueOfProperty(dataItem, propertyItem.SchemaId);
                         }
                         table.Rows.Add(newrow);
                     }

@@ -143,7 +143,7 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
             }
             if (DataAccessService.GetProxy().GetService<IDataPropertyAccess>(out var dataPropertyAccess))
             {
-                return dataPropertyAccess.GetSimpleDisplayValueOfProperty(dataItem, propertySchemaId);
+                return SingleApp.Instance().CurrentWork.TryGetDataItem(dataPropertyAccess.GetDataPropertyBy(dataItem, propertySchemaId)?.Value, out DataItem valueItem) && valueItem.GetDefaultValueType().Length > 0 ? valueItem.GetValueOfDefaultValue() : dataPropertyAccess.GetSimpleDisplayValueOfProperty(dataItem, propertySchemaId);
             }
             return string.Empty;
         }
