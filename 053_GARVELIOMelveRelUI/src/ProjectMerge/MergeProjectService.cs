@@ -188,7 +188,6 @@ public class MergeProjectService
                         break;
                     case CompareProjectService.NameProperty when value != (item.Value ?? string.Empty):
                         item.Value = value;
-                        item.ReSetCaptions();
                         ProductTreeServiceProxyer.Instance().ModifyTreeNode(item);
                         break;
                     case nameof(DataItem.SourceId) when value != (item.SourceId ?? string.Empty):
