@@ -24,11 +24,8 @@ PROFILES = [
      [('Boolean', 'fe2432d6-8260-091a-1efa-f466da8450c2'), ('Integer', '4a3fac80-36b0-fa96-538a-c11c0d16562b'),
       ('Real', '5eca90b6-09a5-0d98-49fe-b11656942fe2'), ('String', 'b232c542-51dd-0319-d6c7-acaef07e9b71')],
      # VerdictKind in the library package, under the id a test case's return parameter is typed by (036 TestCaseCreation,
-     # 056 TestcaseVerdict), with its literals
-     [('ce0cf63e-256f-4a6a-995b-d0f3ac55e2c2', 'c.Enumeration', 'VerdictKind', '65107d95-ed63-8cb0-b0ac-6b28bbfd8efb')]
-     + [('65107d95-ed63-8cb0-b0ac-6b28bbfd8efb', 'c.EnumerationLiteral', n, i) for n, i in
-        [('pass', 'c0ed7fd1-3066-40a4-8fce-17a977edd336'), ('fail', 'f42efb80-eaf7-4aad-97eb-8676269c8db1'),
-         ('inconclusive', '0714b6c8-7ab6-41a5-94d5-f12511344230'), ('error', '45a7b33f-7514-4344-a21d-fe8f5103e270')]]),
+     # 056 TestcaseVerdict), which read its id only
+     [('ce0cf63e-256f-4a6a-995b-d0f3ac55e2c2', 'c.Enumeration', 'VerdictKind', '65107d95-ed63-8cb0-b0ac-6b28bbfd8efb')]),
 ]
 
 

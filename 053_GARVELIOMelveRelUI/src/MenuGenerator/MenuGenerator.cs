@@ -13,6 +13,7 @@ using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface.DataAccess;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Language;
@@ -182,6 +183,9 @@ public class MenuGenerator
                         SingleApp.RefreshPropertyDataAction?.Invoke(data, property, oldValue);
                     WholeCommandService.Instance().EndTransactionCommandSet();
                     ProductTreeServiceProxyer.Instance().ModifyTreeNode(data);
+                    // 如图元的构造型窗口（048 AToGStartPorpertyTrigger "Applied Stereotype"）重画显示它的图元
+                    data.TryGetDisplayStereotypes(out var shown);
+                    data.RefreshMapElement(MapRefreshFirstType.DISPLAY, MapRefreshSecondType.NONE, shown.ToArray());
                 }),
             });
         }
