@@ -181,11 +181,11 @@ public class MenuGenerator
                     BusinessCommandService.Instance().IsTriggerCommand = true;
                     if (property != null && property.Value != oldValue)
                         SingleApp.RefreshPropertyDataAction?.Invoke(data, property, oldValue);
-                    WholeCommandService.Instance().EndTransactionCommandSet();
-                    ProductTreeServiceProxyer.Instance().ModifyTreeNode(data);
-                    // 如图元的构造型窗口（048 AToGStartPorpertyTrigger "Applied Stereotype"）重画显示它的图元
+                    // 如图元的构造型窗口（048 AToGStartPorpertyTrigger "Applied Stereotype"）在事务内重画显示它的图元
                     data.TryGetDisplayStereotypes(out var shown);
                     data.RefreshMapElement(MapRefreshFirstType.DISPLAY, MapRefreshSecondType.NONE, shown.ToArray());
+                    WholeCommandService.Instance().EndTransactionCommandSet();
+                    ProductTreeServiceProxyer.Instance().ModifyTreeNode(data);
                 }),
             });
         }
