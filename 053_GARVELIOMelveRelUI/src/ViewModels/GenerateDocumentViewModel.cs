@@ -294,7 +294,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         }
 
         /// <summary>
-        /// 保存模板：模板目录外的模板文档复制到模板目录（以模板名称命名），配置以同名.xml保存在文档旁
+        /// 保存模板：模板目录外的模板文档复制到模板目录（保留原文件名），配置以同名.xml保存在文档旁
         /// </summary>
         public static string SaveTemplate(TemplateDocConfig config)
         {
@@ -302,7 +302,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             string docPath = config.DocumentFilePath;
             if (!string.Equals(Path.GetDirectoryName(Path.GetFullPath(docPath)), Path.GetFullPath(TemplateDirectory), StringComparison.OrdinalIgnoreCase))
             {
-                string name = string.IsNullOrEmpty(config.TemplateName) ? Path.GetFileNameWithoutExtension(docPath) : config.TemplateName;
+                string name = Path.GetFileNameWithoutExtension(docPath);
                 docPath = Path.Combine(TemplateDirectory, string.Join("_", name.Split(Path.GetInvalidFileNameChars())) + ".docx");
                 File.Copy(config.DocumentFilePath, docPath, true);
             }

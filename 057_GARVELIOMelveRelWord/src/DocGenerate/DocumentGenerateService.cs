@@ -340,7 +340,8 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
                 Paragraph resultPara = new Paragraph();
 
                 // Text is split on the platform newline and empty lines are dropped. Each
-                // remaining line becomes its own run inside one new paragraph.
+                // remaining line becomes its own run inside one new paragraph, after a break
+                // from the line before.
                 List<string>? txts = txt.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                 foreach (var item in txts)
@@ -377,6 +378,7 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
 
                     var run = new Run();
                     run.PrependChild(runProperties);
+                    if (resultPara.HasChildren) run.AppendChild(new Break());
                     var Text = new Text(item);
                     run.AppendChild(Text);
                     resultPara.AppendChild(run);

@@ -174,7 +174,7 @@ namespace GARVELIO.MelveRel.UI.ConfigCustomTemplate.ViewModels
                 var viewModel = new ElementTypeSingleSelectionViewModel();
                 var window = new ElementTypeSingleSelectionView(viewModel) { Title = "选择内容数据类型" };
                 var node = await window.ShowDialog<MTreeNodeEntity>(GetOwner());
-                schemaId = node?.DataId;
+                schemaId = node?.Id;
             }
 
             if (!string.IsNullOrEmpty(schemaId))

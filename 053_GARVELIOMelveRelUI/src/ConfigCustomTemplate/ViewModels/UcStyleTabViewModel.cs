@@ -30,13 +30,16 @@ namespace GARVELIO.MelveRel.UI.ConfigCustomTemplate.ViewModels
             }
         }
 
+        /// <summary>
+        /// 字号按磅显示，按半磅（生成文档时所读）存入规则
+        /// </summary>
         public int SelectedFontSize
         {
             get => _selectedFontSize;
             set
             {
                 this.RaiseAndSetIfChanged(ref _selectedFontSize, value);
-                if (_rule != null) _rule.FontSize = value;
+                if (_rule != null) _rule.FontSize = value * 2;
             }
         }
 
@@ -68,7 +71,7 @@ namespace GARVELIO.MelveRel.UI.ConfigCustomTemplate.ViewModels
         {
             _rule = null;
             SelectedFont = rule.RunFont;
-            SelectedFontSize = rule.FontSize;
+            SelectedFontSize = rule.FontSize / 2;
             SelectedFontColor = rule.FontColor;
             _rule = rule;
         }
