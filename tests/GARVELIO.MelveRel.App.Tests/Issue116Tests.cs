@@ -81,7 +81,7 @@ public class Issue116Tests
     }
 
     /// <summary>协同 > 新建团队工程 (SysML) of this name; its root package.</summary>
-    private static async Task<DataItem> Create(string name)
+    internal static async Task<DataItem> Create(string name)
     {
         var create = GlobalInterfaceController.Instance().MainFuncOperate.CreateTeamProject();
         await SimMenusIssueTests.Until(() => T.window.OwnedWindows.OfType<CreateTeamProjectView>().Any(w => w.IsLoaded && ((CreateTeamProjectViewModel)w.DataContext!).SelectProjectSpace != null));

@@ -202,8 +202,16 @@ namespace GARVELIO.MelveRel.Modelib.ViewModels
         }
         #endregion
 
-        private void ModelibSet()
+        private async void ModelibSet()
         {
+            var windowService = CommonServiceProvider.GetService<IWindowService>();
+            var vm = new ModelibConfigViewModel();
+            vm.InitData();
+            // The library is loaded again from the configured server only when the dialog returns true.
+            if (await windowService.ShowWindow<bool>(vm))
+            {
+                await InitModelibData();
+            }
         }
 
         private async void AdminLogin()

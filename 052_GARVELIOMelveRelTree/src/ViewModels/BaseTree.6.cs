@@ -307,6 +307,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
          {
              CurrentDataProperties = data;
          });
+        PreMessage(data, entity, contextMenu, menuSimulation);
         return contextMenu;
     }
 
