@@ -300,8 +300,8 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
             int count = 0;
             for (int i = index; i < currentAllEntities.Count; ++i)
             {
-                // 整体去重
-                if (lstDataSource.Exists(o => o.DataId == currentAllEntities[i].DataId))
+                // 整体去重: the SysML profile's nodes come both from its resource tree and from the model tree.
+                if (lstDataSource.Exists(o => o.DataId == currentAllEntities[i].DataId) || temp.Exists(o => o.DataId == currentAllEntities[i].DataId))
                 {
                     continue;
                 }

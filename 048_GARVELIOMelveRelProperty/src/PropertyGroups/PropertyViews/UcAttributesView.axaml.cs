@@ -276,7 +276,8 @@ public partial class UcAttributesView : UserControl
 
     /// <summary>
     /// A name edit is written both to the row model and to the item's Value, with null stored as
-    /// "".
+    /// "". The Value is written as the tree's F2 rename writes it, in one 撤销 step that relabels
+    /// the tree node and the shapes; an unchanged name writes nothing.
     /// </summary>
     private void Itxt_LostFocus(object sender, RoutedEventArgs e)
     {
@@ -290,7 +291,11 @@ public partial class UcAttributesView : UserControl
                     if (textBox.Name == "txt_Name")
                     {
                         selectModel.AttributeDataName = newValue ?? string.Empty;
+                        if (dataItem.Value == (newValue ?? string.Empty)) return;
+                        WholeCommandService.Instance().BeginTransactionCommandSet("修改名称");
                         dataItem.Value = string.IsNullOrEmpty(newValue) ? string.Empty : newValue;
+                        ProductTreeServiceProxyer.Instance().ModifyTreeNode(dataItem);
+                        WholeCommandService.Instance().EndTransactionCommandSet();
                     }
             }
     }
