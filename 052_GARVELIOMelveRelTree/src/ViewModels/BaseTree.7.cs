@@ -688,6 +688,15 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
                         }
                     }
                 }
+                // A copy's node was named before the copies its properties name (默认值) existed;
+                // named again now, as ModifyTreeNode renames, with no undo step of its own.
+                foreach (string copyId in newIds.Values)
+                {
+                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, copyId, out DataItem copy))
+                    {
+                        ProductTreeServiceProxyer.Instance().ModifyTreeNode(copy);
+                    }
+                }
                 WholeCommandService.Instance().EndTransactionCommandSet(string.Empty);
             }).GetTask());
         }

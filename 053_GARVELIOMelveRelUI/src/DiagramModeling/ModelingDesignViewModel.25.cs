@@ -624,11 +624,19 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     // The root is copied with new identity under the package owner, and its
                     // children are copied recursively below.
                     DataItem copyItem = dItem.Transform().CopyNew(vm.Id);
-                    DataExtends.AddNew(SingleApp.Instance().CurrentWork, vm.Id, copyItem);
 
                     eles.Add(copyItem);
                     tempDictionary[dItem.Id] = copyItem.Id;
                     CreateSubDataItem(modelibView, dItem.Id, copyItem.Id, vm.Id, eles, tempDictionary);
+
+                    // A copy's property naming a copied item (默认值, Active Hyperlink) names its copy;
+                    // only then is each copy stored, parent first, so the undo step it records holds it so.
+                    foreach (DataItem copy in eles)
+                    {
+                        copy.DataProperties?.ForEach(p => { if (p.Value != null && tempDictionary.TryGetValue(p.Value, out string newId)) p.Value = newId; });
+                        if (copy is MapSetModel mapSet) SingleApp.Instance().CurrentWork.AddNew(vm.Id, mapSet);
+                        else DataStorageService.Instance().AddNewData(copy, vm.Id);
+                    }
 
                     foreach (SerializableDataItem relationMap in modelibView.DataRelations)
                     {

@@ -61,7 +61,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
         /// <summary>
         /// Copies every item owned by oldOwnerId so that it is owned by newOwnerId, going down the
         /// owner tree. dic collects old id to new id for everything copied. allDataItem receives
-        /// each new top-level copy. The recursion only ends if the owner chain has no cycle.
+        /// each copy, parent first, for the caller to store. The recursion only ends if the owner chain has no cycle.
         /// </summary>
         private void CreateSubDataItem(SerializableModelibView modelibView, string oldOwnerId, string newOwnerId, string packageId, List<DataItem> allDataItem, Dictionary<string, string> dic)
         {
@@ -83,16 +83,14 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     // The layout's own id is added after the merge, so it wins over any entry
                     // newMap may hold for the same key.
                     dic.Merge(newMap);
-                    SingleApp.Instance().CurrentWork.AddNew(packageId, newMapsetModel);
                     allDataItem.Add(newMapsetModel);
                     dic[item.Id] = newMapsetModel.Id;
                 }
                 else
                 {
-                    // Other items are stored through DataStorageService before their children
-                    // are copied, so each child's new owner id already exists.
+                    // Other items are copied before their children, so each child takes its
+                    // owner's new id.
                     DataItem newDataItem = item.Transform().CopyNew(newOwnerId);
-                    DataStorageService.Instance().AddNewData(newDataItem, packageId);
                     allDataItem.Add(newDataItem);
                     dic[item.Id] = newDataItem.Id;
                     CreateSubDataItem(modelibView, item.Id, newDataItem.Id, packageId, allDataItem, dic);
