@@ -69,4 +69,15 @@ public static class CommonMethod
 
     return path;
   }
+
+  /// <summary>
+  /// The pickers also list the built-in types of the shipped SysML profile (e.g. Real) before the project uses it;
+  /// a picked one's profile is attached as a diagram needing it attaches it, so the type resolves.
+  /// </summary>
+  public static void UseProfileOf(string dataID)
+  {
+    var preset = SingleApp.Instance().ResourceManager.AuxiliaryResourcesService.AuxiliaryProjects.Find(o => o.ProjectBusiness.Values.Any(b => b.DataModels.ContainsKey(dataID)));
+    if (preset != null && !DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, dataID, out _))
+      TreeListDataCacheService.Instance().UseLocalProject(preset.ProjectService.FilePath, true);
+  }
 }

@@ -256,13 +256,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                 // parameter creation; End is reached even when the chosen element cannot be
                 // resolved, so the transaction is always closed once opened.
                 WholeCommandService.Instance().BeginTransactionCommandSet("创建模型参数");
-                // The picker also lists the built-in types of the shipped SysML profile (e.g. Real) before the project
-                // uses it; a picked one's profile is attached as a diagram needing it attaches it, so the type resolves.
-                var preset = SingleApp.Instance().ResourceManager.AuxiliaryResourcesService.AuxiliaryProjects.Find(o => o.ProjectBusiness.Values.Any(b => b.DataModels.ContainsKey(result)));
-                if (preset != null && !DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, result, out _))
-                {
-                    TreeListDataCacheService.Instance().UseLocalProject(preset.ProjectService.FilePath, true);
-                }
+                CommonMethod.UseProfileOf(result);
                 if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, result, out var dataItem) 
                     && DataAccessService.GetProxy().GetService<IDataItemAccess>(out var dataItemAccess))
                 {

@@ -215,6 +215,7 @@ public partial class UcAttributesView : UserControl
                         ?.MainWindow);
                     if (result != null)
                     {
+                        CommonMethod.UseProfileOf(result);
                         if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, result, out var resultData))
                         {
                             switch (currentColName)
@@ -537,7 +538,11 @@ public partial class UcAttributesView : UserControl
         multView.Title = "选择元素";
         var result = await multView.ShowDialog<string>(
             (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow);
-        if (result != null) TrySetValue(result);
+        if (result != null)
+        {
+            CommonMethod.UseProfileOf(result);
+            TrySetValue(result);
+        }
     }
 
     /// <summary>
