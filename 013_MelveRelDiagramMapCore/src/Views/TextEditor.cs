@@ -70,12 +70,16 @@ namespace MelveRel.DiagramMap.Core.Views
             m_box.AddHandler(InputElement.KeyDownEvent, OnKeyDown, Avalonia.Interactivity.RoutingStrategies.Tunnel);
             host.Children.Add(m_box);
             // The editor can take the focus only once the box is laid out (its template applied).
+            // The selection and the caret, like the focus, wait for it.
             var box = m_box;
-            box.Loaded += (_, _) => box.Editor.TextArea.Focus();
-            if (!string.IsNullOrEmpty(pressedKey))
-                m_box.Editor.CaretOffset = m_box.Editor.Text?.Length ?? 0;
-            else
-                m_box.Editor.SelectAll();
+            box.Loaded += (_, _) =>
+            {
+                box.Editor.TextArea.Focus();
+                if (!string.IsNullOrEmpty(pressedKey))
+                    box.Editor.CaretOffset = box.Editor.Text?.Length ?? 0;
+                else
+                    box.Editor.SelectAll();
+            };
         }
 
         /// <summary>
@@ -95,9 +99,19 @@ namespace MelveRel.DiagramMap.Core.Views
             string text = box.Text ?? string.Empty;
             if (commit && meta != null && text != m_originalText)
             {
-                m_dgm.SetElementText(meta, text, text);
-                // The host stores typed text in the model from the diagram's TextChanged event.
-                if (meta.Text == text) m_dgm.OnTextChanged(meta);
+                // One undo step. A typed name reaches the host through NameChanging/NameChanged, which check
+                // and store it: a shape's main text names its shape, a label names itself. A constraint text
+                // (an action's body) is text, not a name.
+                m_dgm.OnTriggerBusinessOperStart();
+                if (meta.TextType != TextMetaType.Constraint)
+                    m_dgm.TriggerNameChanged(meta.IsMainText ? meta.Parent : meta, text, true);
+                else
+                {
+                    m_dgm.SetElementText(meta, text, text);
+                    // The host stores typed text in the model from the diagram's TextChanged event.
+                    if (meta.Text == text) m_dgm.OnTextChanged(meta);
+                }
+                m_dgm.OnTriggerBusinessOperEnd(TriggerBusinessOperType.名称修改);
             }
             m_dgm.Invalidate();
         }
