@@ -21,12 +21,13 @@ namespace GARVELIO.MelveRel.App.Tests;
 /// <summary>Issue 150: a name typed in the 特性 form relabels the tree in one 撤销 step; the 类型 picker lists each element once.</summary>
 public class Issue150Tests
 {
-    /// <summary>A 模块定义图 (it brings in the SysML library), Pump › 属性 › 特性 with its value property head: the cell of this column begun, its editor.</summary>
-    private static async Task<(DataItem Head, Control Editor)> Edit(string column)
+    /// <summary>Pump › 属性 › 特性 with its value property head, after a 模块定义图 (it brings in the SysML library) or with none:
+    /// the cell of this column begun; head and the grid.</summary>
+    internal static async Task<(DataItem Head, DataGrid Grid)> Begin(string column, bool diagram)
     {
         Application.Current!.Styles.Add(new StyleInclude(new Uri("avares://GARVELIO.MelveRel.App.Tests/")) { Source = new Uri("avares://Avalonia.Controls.DataGrid/Themes/Fluent.xaml") });
         var root = await T.Start();
-        T.NewView(root, DiagramKindsTests.Bdd);
+        if (diagram) T.NewView(root, DiagramKindsTests.Bdd);
         var pump = T.Create(root, "模块");
         var head = T.Create(pump, "值属性");
         head.Value = "head";
@@ -40,6 +41,13 @@ public class Issue150Tests
         grid.CurrentColumn = grid.Columns.Single(c => (string)c.Header! == column);
         Assert.True(grid.BeginEdit());
         Dispatcher.UIThread.RunJobs();
+        return (head, grid);
+    }
+
+    /// <summary>After a 模块定义图: the cell of this column begun, its editor.</summary>
+    private static async Task<(DataItem Head, Control Editor)> Edit(string column)
+    {
+        var (head, grid) = await Begin(column, true);
         return (head, grid.GetVisualDescendants().OfType<Control>().First(c => c is TextBox { Name: "txt_Name" } || c is Button { Content: "..." }));
     }
 

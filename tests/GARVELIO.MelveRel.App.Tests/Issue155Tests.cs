@@ -2,50 +2,23 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using GARVELIO.MelveRel.App.ViewModels;
-using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
-using GARVELIO.MelveRel.Property.Views;
-using GARVELIO.MelveRel.Property.PropertyGroups.PropertyViews;
 using GARVELIO.MelveRel.PubControl.Views;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 155: the 特性 form's 类型 and 元素值 pickers set a type of the shipped SysML library before any diagram brings it in.</summary>
+/// <summary>Issue 155 (Pump's head in a project with no diagram, so it does not use the SysML library yet): the 特性 form's 类型 and 元素值 pickers set a type of the shipped SysML library before any diagram brings it in.</summary>
 public class Issue155Tests
 {
     private const string SysmlReal = "5eca90b6-09a5-0d98-49fe-b11656942fe2";
-
-    /// <summary>A SysML project with no diagram (so it does not use the SysML library yet), Anvil › 属性 › 特性 with its value
-    /// property mass: the cell of this column begun; mass and the grid.</summary>
-    private static async Task<(DataItem Mass, DataGrid Grid)> Edit(string column)
-    {
-        Application.Current!.Styles.Add(new StyleInclude(new Uri("avares://GARVELIO.MelveRel.App.Tests/")) { Source = new Uri("avares://Avalonia.Controls.DataGrid/Themes/Fluent.xaml") });
-        var root = await T.Start();
-        var anvil = T.Create(root, "模块");
-        var mass = T.Create(anvil, "值属性");
-        mass.Value = "mass";
-        T.MenuOf(anvil, "属性").Command!.Execute(null);
-        var form = await Issue64MatrixTests.Dialog<PropertyGroupView>();
-        Dispatcher.UIThread.RunJobs();
-        form.ViewModel!.CurrentViewModel.SelectedPropertyItem = form.ViewModel.CurrentViewModel.PropertyGroups.Single(g => g.Caption == PropertyGroupConst.Attributes);
-        Dispatcher.UIThread.RunJobs();
-        var grid = form.GetVisualDescendants().OfType<UcAttributesView>().Single().FindControl<DataGrid>("dataGrid_Attribute")!;
-        grid.SelectedIndex = 0;
-        grid.CurrentColumn = grid.Columns.Single(c => (string)c.Header! == column);
-        Assert.True(grid.BeginEdit());
-        Dispatcher.UIThread.RunJobs();
-        return (mass, grid);
-    }
 
     /// <summary>The cell editor's button of this text clicked, then Real picked in the picker it opens and 确定.</summary>
     private static async Task PickReal(DataGrid grid, string button)
@@ -59,31 +32,31 @@ public class Issue155Tests
 
     private static string Label(DataItem item) => ProductTreeServiceProxyer.Instance().GetTreeListAllDataSource("Central").Single(o => o.DataId == item.Id).Name;
 
-    /// <summary>mass's 类型 "..." › Real › 确定: the tree reads mass : Real[1] at once, and mass keeps Real after 保存/关闭/打开.</summary>
+    /// <summary>head's 类型 "..." › Real › 确定: the tree reads head : Real[1] at once, and head keeps Real after 保存/关闭/打开.</summary>
     [AvaloniaFact]
     public async Task Real_picked_as_the_type_before_any_diagram_is_set_and_kept()
     {
-        var (mass, grid) = await Edit("类型");
+        var (head, grid) = await Issue150Tests.Begin("类型", false);
         await PickReal(grid, "...");
-        string? Type() => ExtendMethodService.TryGetDataProperty(mass, "type", out var type) ? type.Value : null;
+        string? Type() => ExtendMethodService.TryGetDataProperty(head, "type", out var type) ? type.Value : null;
         await SimMenusIssueTests.Until(() => Type() == SysmlReal);
-        Assert.Equal("mass : Real[1]", Label(mass));
+        Assert.Equal("head : Real[1]", Label(head));
 
         new MenuViewModel().SaveCommand.Execute().Subscribe();
         string path = DataStorageService.Instance().ModzipPath;
         Assert.True(await GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true));
         ProductTreeServiceProxyer.Instance().ClearTreeNode();
         Assert.True(DataStorageService.Instance().OpenProject(path));
-        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(mass.Id, out mass));
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(head.Id, out head));
         Assert.Equal(SysmlReal, Type());
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(SysmlReal, out _));
     }
 
-    /// <summary>mass's 默认值 › 值规约 › 元素值, its "..." › Real › 确定: the tree reads mass's default value Real.</summary>
+    /// <summary>head's 默认值 › 值规约 › 元素值, its "..." › Real › 确定: the tree reads head's default value Real.</summary>
     [AvaloniaFact]
     public async Task Real_picked_as_an_element_value_before_any_diagram_is_shown()
     {
-        var (mass, grid) = await Edit("默认值");
+        var (head, grid) = await Issue150Tests.Begin("默认值", false);
         ContextMenu? menu = null;
         using (ContextMenu.OpenedEvent.AddClassHandler<ContextMenu>((m, _) => menu = m))
             grid.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == ">").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
@@ -91,7 +64,7 @@ public class Issue155Tests
         menu.Close();
         Dispatcher.UIThread.RunJobs();
         await PickReal(grid, "...");
-        await SimMenusIssueTests.Until(() => Label(mass).EndsWith("= Real"));
-        Assert.EndsWith("= Real", Label(mass));
+        await SimMenusIssueTests.Until(() => Label(head).EndsWith("= Real"));
+        Assert.EndsWith("= Real", Label(head));
     }
 }
