@@ -39,6 +39,7 @@ namespace GARVELIO.MelveRel.DataService
                 return false;
             }
             await LoadTeamProject(instance, null);
+            SwitchProjectsService.Instance().AddProject();
             return true;
         }
 
@@ -214,6 +215,7 @@ namespace GARVELIO.MelveRel.DataService
                 return false;
             }
             await LoadTeamProject(local, null);
+            SwitchProjectsService.Instance().AddProject();
             return true;
         }
 
