@@ -39,13 +39,7 @@ public class Issue156Tests
         var (a, b) = (Draw(150), Draw(450));
         void Rename(IShape shape)
         {
-            var at = vm.CurrentCanvas.TranslatePoint(vm.CurrentCanvas.GetDiagramPtByScenePt(shape.GetSceneRectangle().Center), T.window)!.Value;
-            T.window.MouseMove(at);
-            T.window.MouseDown(at, MouseButton.Left);
-            T.window.MouseUp(at, MouseButton.Left);
-            T.window.KeyPressQwerty(PhysicalKey.F2, RawInputModifiers.None);
-            AvaloniaHeadlessPlatform.ForceRenderTimerTick();
-            Dispatcher.UIThread.RunJobs();
+            F2(vm, shape);
             T.window.KeyTextInput("Hub");
             T.window.KeyPressQwerty(PhysicalKey.Enter, RawInputModifiers.None);
             Dispatcher.UIThread.RunJobs();
@@ -62,5 +56,17 @@ public class Issue156Tests
 
         Rename(b);
         Assert.Equal("模块1", ((ITextOper)b).TextMeta.Text);
+    }
+
+    /// <summary>The shape clicked and F2 pressed: its in-place box open.</summary>
+    internal static void F2(ModelingDesignViewModel vm, IElement shape)
+    {
+        var at = vm.CurrentCanvas.TranslatePoint(vm.CurrentCanvas.GetDiagramPtByScenePt(((IShape)shape).GetSceneRectangle().Center), T.window)!.Value;
+        T.window.MouseMove(at);
+        T.window.MouseDown(at, MouseButton.Left);
+        T.window.MouseUp(at, MouseButton.Left);
+        T.window.KeyPressQwerty(PhysicalKey.F2, RawInputModifiers.None);
+        AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+        Dispatcher.UIThread.RunJobs();
     }
 }

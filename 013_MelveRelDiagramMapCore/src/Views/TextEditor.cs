@@ -47,7 +47,9 @@ namespace MelveRel.DiagramMap.Core.Views
             Rect rc = GeoToolkit.GetRect(m_dgm.GetDiagramPtsByScenePts(scenePs));
 
             m_meta = txtMeta;
-            m_originalText = txtMeta.Text ?? string.Empty;
+            // The box opens on the name that Close writes back (a property's text shows name : Type[1]).
+            var named = txtMeta.TextType != TextMetaType.Constraint ? (txtMeta.IsMainText ? txtMeta.Parent : txtMeta) : null;
+            m_originalText = !string.IsNullOrEmpty(named?.Name) ? named.Name : txtMeta.Text ?? string.Empty;
             m_box = new EditableTextBox
             {
                 Text = string.IsNullOrEmpty(pressedKey) ? m_originalText : pressedKey,

@@ -97,8 +97,9 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
             GlobalInterfaceController.Instance().PropertyOperate.ShowProperty(mapData);
         }
         /// <summary>
-        /// Handles a name typed as "name:type" (ASCII or full-width colon). It returns only the
-        /// part before the first colon, after linking or creating the type. If there is no colon,
+        /// Handles a name typed as "name:type" or "name : type" (ASCII or full-width colon). It returns
+        /// only the part before the first colon, its trailing spaces dropped, after linking or creating
+        /// the type named by the trimmed text after the colon. If there is no colon,
         /// or the element is neither a Property nor a CallBehaviorAction, it returns the input
         /// unchanged.
         /// </summary>
@@ -130,7 +131,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
             {
                 return inputName;
             }
-            var lastStr = inputName.Substring(index + 1);
+            var lastStr = inputName.Substring(index + 1).Trim();
             if (((DataProperty)dataItem).SchemaId.IsGeneralizationFrom("Property".ToSchemaId(), false))
             {
                 if (SingleApp.Instance().CurrentWork.TryGetDataItem(((DataProperty)dataItem).OwnerId, out var dataTypeItem) && SingleApp.Instance().CurrentWork.TryGetActualSchemaProperty(((DataProperty)dataItem).Id, out var typePropItems))
@@ -158,7 +159,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                                 
                                     DataService.ProductTreeServiceProxyer.Instance().ModifyTreeNode(classItem);
                                 }
-                                return inputName.Substring(0,index); 
+                                return inputName.Substring(0,index).TrimEnd(); 
                             }
                             else
                             {
@@ -205,7 +206,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                         // Reached both when an existing type matched and after a new one was
                         // created, so the type is always set here.
                         dataItem.TrySetDataPropertyValue("type", targetId);
-                        return inputName.Substring(0,index);
+                        return inputName.Substring(0,index).TrimEnd();
                     }
                 }
             }
@@ -233,7 +234,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                             
                                 DataService.ProductTreeServiceProxyer.Instance().ModifyTreeNode(behaviorItem);
                             }
-                            return inputName.Substring(0,index);
+                            return inputName.Substring(0,index).TrimEnd();
                         }
                         var behaviorAction = DataCreationService.GetService<INonRelationalDataCreation>("Activity".ToSchemaId()).CreateNew(activeId, lastStr,LogicalMark.LogicDelete);
                         if (DataAccessService.GetProxy().GetService<IDataItemAccess>(out var dataItemAccess))
@@ -249,7 +250,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     // and no change triggers fire.
                     if (dataItem.TryGetDataProperty("behavior", out var typeProp) && typeProp.Value == targetId)
                     {
-                        return inputName.Substring(0,index);
+                        return inputName.Substring(0,index).TrimEnd();
                     }
                     else if(SingleApp.Instance().CurrentWork.TryGetSchemaPropertyBy(typeProp.SchemaId, out var schemaPropertyItem))
                     {
@@ -259,7 +260,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                         // behaviour Id.
                         PropertyTriggerServiceProxyer.Instance().RefreshDataByPropertyValueChanged(dataItem, schemaPropertyItem, targetId,typeProp.Value);
                     }
-                    return inputName.Substring(0,index);
+                    return inputName.Substring(0,index).TrimEnd();
                 }
             }
             return inputName;
