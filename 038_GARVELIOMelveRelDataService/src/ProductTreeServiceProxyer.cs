@@ -279,8 +279,19 @@ public sealed class ProductTreeServiceProxyer
                     {
                         case "Central":
                             dataList = TreeListDataCacheService.Instance().GenerateFullTreeDataSource(out allDataList);
-                            // The tree's list also holds the referenced resources' nodes (profiles), as UseLocalProject adds them, which names their items.
-                            allDataList.AddRange((SingleApp.Instance().CurrentWork?.ProjectMode?.ProjectService?.ReferFiles ?? new()).SelectMany(o => TreeListDataCacheService.Instance().GetResourceTreeBy(o.Key)));
+                            // The tree's list also holds the referenced resources' nodes (profiles) and project nodes, as UseLocalProject adds them,
+                            // which names their items; a used project's node hangs under the model root, a profile's is shown by 显示辅助资源.
+                            var refers = SingleApp.Instance().CurrentWork?.ProjectMode?.ProjectService?.ReferFiles ?? new();
+                            allDataList.AddRange(refers.SelectMany(o => TreeListDataCacheService.Instance().GetResourceTreeBy(o.Key)));
+                            foreach (var root in refers.Select(o => TreeListDataCacheService.Instance().GetResourceRootBy(o.Key)).Where(o => o != null))
+                            {
+                                root.Pid = root.ParentId = dataList[0].Id;
+                                allDataList.Add(root);
+                                if (root.State != (int)DataItemState.Internal)
+                                {
+                                    dataList[0].SubNodes.TryAddProfile(root);
+                                }
+                            }
                             break;
                         case "Diagram":
                             dataList = TreeListDataCacheService.Instance().GenerateDiagramTreeDataSource();

@@ -57,5 +57,6 @@ public partial class TreeListDataCacheService
         profileNodes.Add(projectNode);
         profileNodes.AddRange(nodes);
         resourceTrees[project.ProjectService.Key] = nodes;
+        resourceRoots[project.ProjectService.Key] = projectNode;
     }
 }

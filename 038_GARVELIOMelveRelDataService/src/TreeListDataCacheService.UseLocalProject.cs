@@ -17,7 +17,7 @@ public partial class TreeListDataCacheService
     /// 使用本地工程：把工程文件（.garvelio/.modzip）作为引用加入当前工程，记入引用文件列表，并在各树上挂出它的节点。
     /// 预定义位置（Profiles、ModelLibraries）的工程按辅助资源载入，记为当前工程的附属资源（资源名为“文件名.garvelio”）；
     /// 其它位置的工程复制到当前工程的 Reference 目录（随工程保存，打开工程时由 LoadReferencedProjectData 载入），记为被引用工程。
-    /// isSilent 为 false（用户在对话框里选择）时，未选择、已引入、无法打开都弹出提示；为 true（建图时自动载入所需资源）时只记日志。
+    /// isSilent 为 false（用户在对话框里选择）时，未选择、已引入、无法打开都弹出提示，引入后工程标为未保存；为 true（建图时自动载入所需资源）时只记日志。
     /// </summary>
     public void UseLocalProject(string filePath, bool isPreset, bool isSilent = true)
     {
@@ -81,6 +81,10 @@ public partial class TreeListDataCacheService
         BuildTree(instance, IsTreeItem, DataItemState.Referenced, out var allNodes);
         resourceTrees[instance.ProjectService.Key] = allNodes;
         ProductTreeServiceProxyer.Instance().UseLocalProject(new List<ProjectInstance> { instance }, isPreset);
+        if (!isSilent)
+        {
+            GlobalInterfaceController.Instance().MainViewOperate.SetProjectStatus(ProjectStatus.NOTSAVE);
+        }
     }
 
     /// <summary>

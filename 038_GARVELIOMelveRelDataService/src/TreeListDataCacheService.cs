@@ -27,6 +27,11 @@ public partial class TreeListDataCacheService
     /// </summary>
     private readonly Dictionary<string, List<MTreeNodeEntity>> resourceTrees = new Dictionary<string, List<MTreeNodeEntity>>();
 
+    /// <summary>
+    /// 引用资源的工程节点（AddProjectTree 所生成），按引用文件的Key存放
+    /// </summary>
+    private readonly Dictionary<string, MTreeNodeEntity> resourceRoots = new Dictionary<string, MTreeNodeEntity>();
+
     TreeListDataCacheService()
     {
     }
@@ -60,7 +65,7 @@ public partial class TreeListDataCacheService
     public string ImportId { get; set; } = "";
 
     /// <summary>
-    /// 为工程引用的每个资源文件生成节点列表；资源在辅助资源工程中按工程Key查找，找不到的跳过；
+    /// 为工程引用的每个资源文件生成节点列表和工程节点；资源在辅助资源工程、再在被引用工程中按工程Key查找，找不到的跳过；
     /// 预定义位置的资源（IsPreset）再记为当前工程的附属资源，如 UseLocalProject 所记；isClear 为 false 时保留已生成的
     /// </summary>
     public void AddRefer(List<ReferenceFile> referFiles, bool isClear = true)
@@ -68,6 +73,7 @@ public partial class TreeListDataCacheService
         if (isClear)
         {
             resourceTrees.Clear();
+            resourceRoots.Clear();
         }
         if (referFiles == null)
         {
@@ -76,13 +82,15 @@ public partial class TreeListDataCacheService
         var auxiliaryProjects = (SingleApp.Instance().ResourceManager as _IResourceManagerService)?.AuxiliaryResourcesService?.AuxiliaryProjects;
         foreach (var refer in referFiles)
         {
-            var project = auxiliaryProjects?.Find(o => o.ProjectService?.Key == refer.Key);
+            var project = auxiliaryProjects?.Find(o => o.ProjectService?.Key == refer.Key)
+                ?? SingleApp.Instance().CurrentWork.ProjectMode.ReferencedProject.Find(o => o.ProjectService?.Key == refer.Key);
             if (project == null)
             {
                 continue;
             }
-            BuildTree(project, IsTreeItem, DataItemState.Referenced, out var allNodes);
-            resourceTrees[refer.Key] = allNodes;
+            // The model root is not made yet: LoadTreeData hangs the project's node under it.
+            AddProjectTree(project, new MTreeNodeEntity(), new List<MTreeNodeEntity>(), new List<MTreeNodeEntity>(),
+                refer.IsPreset ? DataItemState.Internal : DataItemState.Referenced, "Central");
             if (refer.IsPreset)
             {
                 SingleApp.Instance().CurrentWork.ProjectMode.AuxiliaryResources[refer.Key] = new ResourceObject()
@@ -101,6 +109,14 @@ public partial class TreeListDataCacheService
     public List<MTreeNodeEntity> GetResourceTreeBy(string key)
     {
         return resourceTrees.TryGetValue(key, out var nodes) ? nodes : new List<MTreeNodeEntity>();
+    }
+
+    /// <summary>
+    /// 引用资源的工程节点；未载入的资源返回 null
+    /// </summary>
+    public MTreeNodeEntity GetResourceRootBy(string key)
+    {
+        return resourceRoots.TryGetValue(key, out var root) ? root : null;
     }
 
     /// <summary>

@@ -85,7 +85,7 @@ public class CentralTreeTests
     }
 
     [AvaloniaFact]
-    public void A_used_local_project_is_hung_in_the_tree_as_a_referenced_root_before_the_project()
+    public void A_used_local_project_is_hung_in_the_tree_as_a_referenced_root_under_the_project()
     {
         var tree = OpenProject();
         var library = new ProjectInstance { Key = "lib", ProjectService = new ProjectServiceNode { Key = "lib", ProjectName = "Lib", WorkDir = Path.GetTempPath() } };
@@ -95,8 +95,8 @@ public class CentralTreeTests
 
         tree.UseLocalProject(new List<ProjectInstance> { library }, false);
 
-        Assert.Equal(new[] { "lib", "p1" }, tree.DataSource.Select(o => o.DataId));
-        var libRoot = tree.DataSource[0];
+        Assert.Equal(new[] { "p1" }, tree.DataSource.Select(o => o.DataId));
+        var libRoot = tree.DataSource[0].SubNodes[0];
         Assert.Equal((int)DataItemState.Referenced, libRoot.State);
         Assert.True(libRoot.Style.HasFlag(TreeNodeStyle.Bold));
         Assert.Equal("x", Assert.Single(libRoot.SubNodes).DataId);

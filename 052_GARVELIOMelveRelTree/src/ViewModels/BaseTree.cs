@@ -795,7 +795,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
         {
             foreach (var item in allNodes.Where(o => o.Tag == "Root").ToList())
             {
-                DataSource.TryAddProfile(item);
+                root.SubNodes.TryAddProfile(item);
             }
         }
         else
@@ -805,7 +805,7 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
             {
                 foreach (var item in allNodes.Where(o => o.Tag == "Root").ToList())
                 {
-                    DataSource.TryAddProfile(item);
+                    root.SubNodes.TryAddProfile(item);
                 }
             }
         }
