@@ -94,6 +94,7 @@ namespace GARVELIO.MelveRel.Extend
                 new CompartmentType((int)MapRefreshSecondType.Operation, "操作", "Operation", "Class"),
                 new CompartmentType((int)MapRefreshSecondType.EnumerationLiteral, "枚举文字", "EnumerationLiteral", "Enumeration"),
                 new CompartmentType((int)MapRefreshSecondType.Constraints, "约束", "Constraint", "Class"),
+                new CompartmentType((int)MapRefreshSecondType.TaggedValue, "标签值", "ElementTaggedValue", "Class"),
                 new CompartmentType((int)MapRefreshSecondType.PartProeprty, "组成", "PartProperty", "Block"),
                 new CompartmentType((int)MapRefreshSecondType.RefProperty, "引用", "ReferenceProperty", "Block"),
                 new CompartmentType((int)MapRefreshSecondType.ConstraintProperty, "约束属性", "ConstraintProperty", "Block"),

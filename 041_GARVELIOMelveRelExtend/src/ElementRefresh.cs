@@ -177,7 +177,7 @@ namespace GARVELIO.MelveRel.Extend
         Name = Caption,
 
         // Commands named by the data-creation part, in a range of their own from 0x100000.
-        ChangePropertyValue = 0x100000,
+        ChangePropertyValue = Compartment,
         EvenEqual = 0x100001,
         LINE_TEXT = 0x100002,
         PROXY_PORT = 0x100003,
@@ -218,7 +218,7 @@ namespace GARVELIO.MelveRel.Extend
         Replace = 1048609,
         Attribute = 1048610,
         ModelElementPolygonDisplay = 1048611,
-        AddMembersAttachText = 1048612,
+        AddMembersAttachText = Compartment,
         ATTRIBUTE = Attribute,
         Check = 1048613,
         Interrupt = 1048614,
@@ -348,7 +348,7 @@ namespace GARVELIO.MelveRel.Extend
         StateInvariant = 1048736,
         SubordinateComponent = 1048737,
         TagContent = 1048738,
-        TaggedValueBottom = 1048739,
+        TaggedValueBottom = Compartment,
         TargetDirection = 1048740,
         TargetSymbol = 1048741,
         Template = 1048742,
@@ -414,7 +414,7 @@ namespace GARVELIO.MelveRel.Extend
         多重性 = Multiplicity,
 
         // Second-level types named by the data-creation part, from 2001.
-        ChangeStereotypeRequirementId = 2001,
+        ChangeStereotypeRequirementId = TaggedValue,
         DIRECTION = 2002,
         LINE_STYLE = 2003,
         REFRESH_NAME = 2004,
@@ -439,7 +439,7 @@ namespace GARVELIO.MelveRel.Extend
         LocalReferto = 262152,
         NAVIGABLE_ROLE = 262153,
         Common = 262154,
-        TaggedValue_Text = 262155,
+        TaggedValue_Text = TaggedValue,
         ArrowDirection = 262156,
         Change = 262157,
         ClassifierName = 262158,
@@ -453,7 +453,7 @@ namespace GARVELIO.MelveRel.Extend
         Base = 262166,
         DisplayAllPorts = 262167,
         ELementExtendAttribute = 262168,
-        InstanceSlotText = 262169,
+        InstanceSlotText = Slot,
         Namespace = 262170,
         NavigableEnds = 262171,
         Nothing = 262172,
@@ -461,7 +461,7 @@ namespace GARVELIO.MelveRel.Extend
         PropertyA = 262174,
         PropertyChange = 262175,
         SymbolAttribute = 262176,
-        TaggedValueSetting = 262177,
+        TaggedValueSetting = TaggedValue,
         ValidationResult = 262178
     }
 }

@@ -31,7 +31,7 @@ public class Issue123Tests
     private static PropertyContainerViewModel Panel => (PropertyContainerViewModel)GlobalInterfaceController.Instance().PropertyOperate;
 
     /// <summary>The part dragged from the model tree onto the open diagram at the point.</summary>
-    private static IElement Drop(ModelingDesignViewModel vm, DataItem part, Point at)
+    internal static IElement Drop(ModelingDesignViewModel vm, DataItem part, Point at)
     {
         var data = new DataObject();
         data.Set(DataFormats.Text, System.Text.Json.JsonSerializer.Serialize(new List<MTreeNodeEntity> { new() { DataId = part.Id, KindID = part.SchemaId, Name = part.Value } }));
