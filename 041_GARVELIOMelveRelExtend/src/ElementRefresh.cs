@@ -176,7 +176,7 @@ namespace GARVELIO.MelveRel.Extend
         ReplyMessage = Seq_Reply,
         Name = Caption,
 
-        // Commands named by the data-creation part, in a range of their own from 0x100000.
+        // Commands named by the data-creation part: a property value goes to a compartment, the rest in a range of their own from 0x100001.
         ChangePropertyValue = Compartment,
         EvenEqual = 0x100001,
         LINE_TEXT = 0x100002,
@@ -413,7 +413,7 @@ namespace GARVELIO.MelveRel.Extend
         Normal = None,
         多重性 = Multiplicity,
 
-        // Second-level types named by the data-creation part, from 2001.
+        // Second-level types named by the data-creation part: a requirement's id is a tagged value, the rest from 2002.
         ChangeStereotypeRequirementId = TaggedValue,
         DIRECTION = 2002,
         LINE_STYLE = 2003,
