@@ -25,7 +25,7 @@ public class Issue82Tests
     private const string Integer = "f9739d2e-8103-52ef-ac5f-de7689090328";
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;
 
-    /// <summary>Block Car (doors : Integer, color : Color (Red, Blue), engine : Engine), two instances of Car and one of Engine, and an 实例表 of the root open with Car picked as its row type.</summary>
+    /// <summary>Block Car (doors : Integer, color : Color (Red, Blue), engine : Engine), two instances of Car and one of Engine, and an 实例表 of the root open with Car picked as its row type and 刷新 clicked.</summary>
     internal static async Task<(TableViewModel Vm, DataItem Table, DataItem[] Cars, DataItem Doors, DataItem Color, DataItem Engine, DataItem E1)> Studio()
     {
         var root = await T.Start();
@@ -60,6 +60,8 @@ public class Issue82Tests
         tree.SelectedEntity = TreeListDataCacheService.Instance().TreeListAllDataSource.Single(n => n.DataId == car.Id);
         pick.ViewModel.AddCommand.Execute().Subscribe();
         Issue64MatrixTests.Click(pick, "确定");
+        // 刷新: the table is regenerated for the row type (the load begun as it opened may have run before the pick).
+        vm.RefreshCommand.Execute().Subscribe();
         await SimMenusIssueTests.Until(() => vm.BaseTable.GetAllRows().Count == 2);
         return (vm, table, cars, doors, color, engine, instances[2]);
     }
