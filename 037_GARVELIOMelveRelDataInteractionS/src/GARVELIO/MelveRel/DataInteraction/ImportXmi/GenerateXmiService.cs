@@ -26,7 +26,7 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
     /// MagicDraw XMI 导入：由 ParseService 解析为语法模型后，新建工程并按模型树建立数据项。
     /// 同时提供表格、矩阵、关系地图的属性名在本系统（look）与 MagicDraw（draw）之间的对照。
     /// Imported are the owned elements (packaged elements, attributes, operations with their parameters, nested
-    /// classifiers, an instance's slots with their values, and comments, each under its owner,
+    /// classifiers, a property's default value, an instance's slots with their values, and comments, each under its owner,
     /// keeping its XMI id and name), then the
     /// dependencies (client → supplier) and generalizations (specific → general) whose two ends
     /// were imported. An element takes the schema of a stereotype applied to it in the file (a
@@ -215,6 +215,10 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
             {
                 children.AddRange(slot.value);
             }
+            if (owner is Property property && property.defaultValue != null)
+            {
+                children.Add(property.defaultValue);
+            }
             if (owner is Operation operation)
             {
                 children.AddRange(operation.ownedParameter);
@@ -250,7 +254,7 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
         /// of its stereotypes (a requirement's id and text) become its properties of those names, a list
         /// of ids (written space-separated) as the ';'-separated ids the properties hold. A typed element
         /// keeps its type's id, a parameter its direction, an instance its classifiers' ids, a slot its feature's and its values' ids, a
-        /// literal its value.
+        /// property its default value's id, a literal its value.
         /// </summary>
         private DataItem CreateData(Element element, string ownerId)
         {
@@ -284,6 +288,10 @@ namespace GARVELIO.MelveRel.DataInteraction.ImportXmi
             {
                 data.TrySetXmiDataPropertyValue("definingFeature", slot.definingFeature?.getXmiId() ?? string.Empty);
                 data.TrySetXmiDataPropertyValue("value", string.Join(";", slot.value.Select(o => o.getXmiId())));
+            }
+            if (data != null && element is Property property && property.defaultValue != null)
+            {
+                data.TrySetXmiDataPropertyValue("defaultValue", property.defaultValue.getXmiId());
             }
             string literal = element switch
             {
