@@ -21,7 +21,7 @@ public class Issue155Tests
     private const string SysmlReal = "5eca90b6-09a5-0d98-49fe-b11656942fe2";
 
     /// <summary>The cell editor's button of this text clicked, then Real picked in the picker it opens and 确定.</summary>
-    private static async Task PickReal(DataGrid grid, string button)
+    internal static async Task PickReal(DataGrid grid, string button)
     {
         grid.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == button && b.IsVisible).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         var dialog = await Issue64MatrixTests.Dialog<ProjectTreeSingleSelectionView>();

@@ -216,6 +216,7 @@ public partial class UcAttributesView : UserControl
                     if (result != null)
                     {
                         CommonMethod.UseProfileOf(result);
+                        WholeCommandService.Instance().BeginTransactionCommandSet("修改类型");
                         if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, result, out var resultData))
                         {
                             switch (currentColName)
@@ -237,6 +238,7 @@ public partial class UcAttributesView : UserControl
                         // The tree node is refreshed whenever a result came back, even if the id
                         // did not resolve to an item.
                         ProductTreeServiceProxyer.Instance().ModifyTreeNode(MainData);
+                        WholeCommandService.Instance().EndTransactionCommandSet();
                     }
                 }
             }
