@@ -66,7 +66,7 @@ public partial class TreeListDataCacheService
 
     /// <summary>
     /// 为工程引用的每个资源文件生成节点列表和工程节点；资源在辅助资源工程、再在被引用工程中按工程Key查找，找不到的跳过；
-    /// 预定义位置的资源（IsPreset）再记为当前工程的附属资源，如 UseLocalProject 所记；isClear 为 false 时保留已生成的
+    /// 预定义位置的资源（IsPreset）再记为当前工程的附属资源，如 UseLocalProject 所记；isClear 为 true 时先清空再预生成辅助资源的节点列表（引用的资源再覆盖之），为 false 时保留已生成的
     /// </summary>
     public void AddRefer(List<ReferenceFile> referFiles, bool isClear = true)
     {
@@ -74,6 +74,7 @@ public partial class TreeListDataCacheService
         {
             resourceTrees.Clear();
             resourceRoots.Clear();
+            PreloadAuxiliaryResource();
         }
         if (referFiles == null)
         {
