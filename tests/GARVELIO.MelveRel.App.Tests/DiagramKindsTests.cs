@@ -120,11 +120,7 @@ public class DiagramKindsTests
         Draw(vm, caption, _ => Array.Empty<IElement>());
         foreach (var end in new[] { source, target })
         {
-            // A row of the shape (id=, text=, a property) takes no line end, so the shape's name is clicked where a row sits at its centre.
-            var point = end.GetSceneRectangle().Center;
-            var texts = (end as ITextOper)?.GetAllTextMeta() ?? new List<ITextMeta>();
-            if (texts.Any(t => !t.IsMainText && t.GetSceneRectangle().Contains(point))) point = texts.First(t => t.IsMainText).GetSceneRectangle().Center;
-            var at = canvas.TranslatePoint(canvas.GetDiagramPtByScenePt(point), window)!.Value;
+            var at = canvas.TranslatePoint(canvas.GetDiagramPtByScenePt(end.GetSceneRectangle().Center), window)!.Value;
             window.MouseMove(at);
             AvaloniaHeadlessPlatform.ForceRenderTimerTick();
             Dispatcher.UIThread.RunJobs();

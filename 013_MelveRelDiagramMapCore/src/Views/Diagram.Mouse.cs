@@ -301,11 +301,13 @@ public partial class Diagram
     /// <summary>
     /// Creation ends on release: a left release creates the element at the pointer (a line needs
     /// one release for its start and one for its end), a right release cancels. Creating resets
-    /// the creation mode itself (ClearCreateParam).
+    /// the creation mode itself (ClearCreateParam). A line end released on a shape's row that
+    /// refuses the line goes to the shape, as while the pointer moves.
     /// </summary>
     private void ReleaseWhenCreating(PointerReleasedEventArgs e)
     {
         m_moveHitTest = OnHitTest(GetScenePtByDiagramPt(m_movePoint), MouseState.MouseUp);
+        if (m_creatingElem is ILine line && m_moveHitTest?.Element != null) ShowConnLineSrcElemEffect(line, m_moveHitTest.Element, line.Start.IsEmpty);
         CreatingElementWhenMouseUp(e);
     }
 
