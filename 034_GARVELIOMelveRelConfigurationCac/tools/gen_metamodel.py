@@ -47,9 +47,10 @@ for (owner, src, tgt) in [('DirectedRelationship', 'source', 'target'), ('Depend
                           ('ActivityEdge', 'source', 'target'), ('Transition', 'source', 'target')]:
     CONTROL[(owner, src)] = ", Specification: FindRelationSource, SpecPurpose: 2"
     CONTROL[(owner, tgt)] = ", Specification: FindRelationTarget, SpecPurpose: 2"
-# Editors other than the plain ones: a constraint's specification and a default value are typed as text (048 SpecificationEditor).
+# Editors other than the plain ones: a constraint's specification and a default value are typed as text (048 SpecificationEditor);
+# an instance's classifier is picked from the tree (048 MultiElementSelectEditor).
 EDITOR = {('Constraint', 'specification'): 'DragdropSpeicificationEdit', ('Property', 'defaultValue'): 'DragdropSpeicificationEdit',
-          ('Parameter', 'defaultValue'): 'DragdropSpeicificationEdit'}
+          ('Parameter', 'defaultValue'): 'DragdropSpeicificationEdit', ('InstanceSpecification', 'classifier'): 'TreestyleMultiSelectEdit'}
 # 055 fields of Element that the code reads under other names (Sync Element, Active Hyperlink, Applied Stereotype).
 DROP_055 = {('Element', 'SyncElement'), ('Element', 'TaggedValue'), ('Element', 'AppliedStereotype'), ('Element', 'ActiveHyperlink')}
 # 055 fields named otherwise than the property the code reads (event is a C# keyword in 055)
