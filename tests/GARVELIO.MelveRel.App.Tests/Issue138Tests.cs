@@ -28,6 +28,19 @@ public class Issue138Tests
     private static string? Prop(string id, string name) => Work.TryGetDataItem(id, out var item) && Work.TryGetDataProperty(item, name, out var p) ? p.Value : null;
     private static string Label(DataItem item) => ProductTreeServiceProxyer.Instance().GetTreeListAllDataSource("Central").Single(o => o.DataId == item.Id).Name;
 
+    /// <summary>导入MagicDraw模型: the file picked in the dialog, then 导入.</summary>
+    internal static async Task ImportMdzip(string file)
+    {
+        var window = (MainWindow)((IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).MainWindow!;
+        var menu = (MenuViewModel)window.GetVisualDescendants().OfType<MenuView>().Single().DataContext!;
+        var import = menu.ImportMdzipCommand.Execute().ToTask();
+        await SimMenusIssueTests.Until(() => window.OwnedWindows.OfType<ImportModelView>().Any());
+        var dialog = window.OwnedWindows.OfType<ImportModelView>().Single();
+        dialog.FindControl<TextBox>("txt_OpenFileName")!.Text = file;
+        dialog.GetVisualDescendants().OfType<Button>().Single(b => (b.Content as string) == "导入").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        await import;
+    }
+
     /// <summary>
     /// Engine (mass : Real, start(speed : Real, torque : Integer), stop()) in a project with a 模块定义图, 导出MagicDraw模型; then,
     /// from a new project with no diagram, 导入MagicDraw模型 of that file: mass keeps Real, start its name and typed parameters, stop its name.
@@ -56,15 +69,7 @@ public class Issue138Tests
         Assert.True(await new ExportModelViewModel { IsExportMdzip = true, ExportFileName = "E18", SavePath = dir }.ExportModeDataAsync());
 
         await T.Start();
-        var window = (MainWindow)((IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).MainWindow!;
-        var menu = (MenuViewModel)window.GetVisualDescendants().OfType<MenuView>().Single().DataContext!;
-        // 导入MagicDraw模型: the file picked in the dialog, then 导入.
-        var import = menu.ImportMdzipCommand.Execute().ToTask();
-        await SimMenusIssueTests.Until(() => window.OwnedWindows.OfType<ImportModelView>().Any());
-        var dialog = window.OwnedWindows.OfType<ImportModelView>().Single();
-        dialog.FindControl<TextBox>("txt_OpenFileName")!.Text = Path.Combine(dir, "E18.mdzip");
-        dialog.GetVisualDescendants().OfType<Button>().Single(b => (b.Content as string) == "导入").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        await import;
+        await ImportMdzip(Path.Combine(dir, "E18.mdzip"));
 
         Assert.Equal(Path.Combine(dir, "E18" + Global.Suffix), DataStorageService.Instance().ModzipPath);
         Assert.Equal(UmlReal, Prop(mass.Id, "type"));

@@ -31,7 +31,13 @@ public class Issue150Tests
         var pump = T.Create(root, "模块");
         var head = T.Create(pump, "值属性");
         head.Value = "head";
-        T.MenuOf(pump, "属性").Command!.Execute(null);
+        return (head, await Form(pump, column));
+    }
+
+    /// <summary>The block's 属性 › 特性 form opened, its first row's cell of this column begun.</summary>
+    internal static async Task<DataGrid> Form(DataItem block, string column)
+    {
+        T.MenuOf(block, "属性").Command!.Execute(null);
         var form = await Issue64MatrixTests.Dialog<PropertyGroupView>();
         Dispatcher.UIThread.RunJobs();
         form.ViewModel!.CurrentViewModel.SelectedPropertyItem = form.ViewModel.CurrentViewModel.PropertyGroups.Single(g => g.Caption == PropertyGroupConst.Attributes);
@@ -41,7 +47,7 @@ public class Issue150Tests
         grid.CurrentColumn = grid.Columns.Single(c => (string)c.Header! == column);
         Assert.True(grid.BeginEdit());
         Dispatcher.UIThread.RunJobs();
-        return (head, grid);
+        return grid;
     }
 
     /// <summary>After a 模块定义图: the cell of this column begun, its editor.</summary>

@@ -1,18 +1,11 @@
-using System.Reactive.Threading.Tasks;
 using Avalonia;
-using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
-using Avalonia.Interactivity;
 using Avalonia.Threading;
-using Avalonia.VisualTree;
 using GARVELIO.MelveRel.App.ViewModels;
-using GARVELIO.MelveRel.App.Views;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.ViewModels;
-using GARVELIO.MelveRel.PubControl.Views;
 using GARVELIO.MelveRel.UI.ViewModels;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
@@ -55,14 +48,7 @@ public class Issue167Tests
         Assert.True(await new ExportModelViewModel { IsExportMdzip = true, ExportFileName = "Crane23", SavePath = dir }.ExportModeDataAsync());
 
         await T.Start();
-        var window = (MainWindow)((IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).MainWindow!;
-        var menu = (MenuViewModel)window.GetVisualDescendants().OfType<MenuView>().Single().DataContext!;
-        var import = menu.ImportMdzipCommand.Execute().ToTask();
-        await SimMenusIssueTests.Until(() => window.OwnedWindows.OfType<ImportModelView>().Any());
-        var dialog = window.OwnedWindows.OfType<ImportModelView>().Single();
-        dialog.FindControl<TextBox>("txt_OpenFileName")!.Text = Path.Combine(dir, "Crane23.mdzip");
-        dialog.GetVisualDescendants().OfType<Button>().Single(b => (b.Content as string) == "导入").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        await import;
+        await Issue138Tests.ImportMdzip(Path.Combine(dir, "Crane23.mdzip"));
 
         Assert.Equal("load : Real[1] = 3.5", Label(load));
         Assert.Equal("grip : Real[1]", Label(grip));
