@@ -27,6 +27,7 @@ ToolBarConfiguration:
     ToolBarButtons:
     - {Id: tb.bdd.Association, Name: 关联, MapType: AssociationLine, MetaClass: uml.Association, Stereotypes: [], UseDefaultPropertyValue: true}
     - {Id: tb.bdd.Dependency, Name: 依赖, MapType: DependencyLine, MetaClass: uml.Dependency, Stereotypes: [], UseDefaultPropertyValue: true}
+    - {Id: tb.bdd.Generalization, Name: 泛化, MapType: GeneralizationLine, MetaClass: '991a286f-3462-5d5c-400c-218e7883355f', Stereotypes: [], UseDefaultPropertyValue: true}
 MapTemplateConfiguration:
   MapTemplates:
   - MapType: Block
@@ -43,5 +44,7 @@ MapTemplateConfiguration:
     Template: '<element typeID="AssociationLine" baseTypeID="AssociatedModuleLine" mapType="2" />'
   - MapType: DependencyLine
     Template: '<element typeID="DependencyLine" baseTypeID="LineMeta" mapType="2" />'
+  - MapType: GeneralizationLine
+    Template: '<element typeID="GeneralizationLine" baseTypeID="LineMeta" mapType="2" />'
 SidebarConfiguration:
   SidebarTemplates: []
