@@ -39,14 +39,14 @@ public class Issue124Tests
     private static string Label(DataItem item) => ProductTreeServiceProxyer.Instance().GetTreeListAllDataSource("Central").Single(o => o.DataId == item.Id).Name;
 
     /// <summary>The item's line in the compartment of its owner's shape on the open diagram.</summary>
-    private static string Line(DataItem diagram, string shapeId, DataItem item)
+    internal static string Line(DataItem diagram, string shapeId, DataItem item)
     {
         var shape = (ShapeMeta)((ModelingDesignViewModel)Main.FindCanvasFormBy(diagram.Id)).CurrentCanvas.GetAllElement().Single(e => e.ID == shapeId);
         return TextParser.ToBody(shape.GetAllTextMeta().Single(t => t.BusinessID == item.Id).FormatDescribe).Text;
     }
 
-    /// <summary>The item clicked in the tree; in the docked grid the row's value cell edited, the text typed and Enter; the grid.</summary>
-    private static DataGrid Enter(DataItem item, string key, string text)
+    /// <summary>The item clicked in the tree; in the docked grid the row's value cell edited, the text typed and Enter (or the key given); the grid.</summary>
+    internal static DataGrid Enter(DataItem item, string key, string text, Key press = Key.Enter)
     {
         T.Click(item.Id);
         var grid = T.window.GetVisualDescendants().OfType<PropertyView>().Single().FindControl<DataGrid>("dataGrid")!;
@@ -56,15 +56,17 @@ public class Issue124Tests
         Dispatcher.UIThread.RunJobs();
         Assert.True(grid.BeginEdit());
         Dispatcher.UIThread.RunJobs();
-        var box = grid.GetVisualDescendants().OfType<TextBox>().Single(b => b.IsFocused);
+        // The box focused as a click in it does, where its editor does not focus it itself (默认值).
+        var box = grid.GetVisualDescendants().OfType<TextBox>().Single();
+        box.Focus();
         box.Text = text;
-        box.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Enter });
+        box.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = press });
         Dispatcher.UIThread.RunJobs();
         return grid;
     }
 
     /// <summary>A new SysML project, a 模块定义图 open with a block drawn on it; the diagram, the shape and its block.</summary>
-    private static async Task<(DataItem Diagram, IElement Shape, DataItem Block)> Studio()
+    internal static async Task<(DataItem Diagram, IElement Shape, DataItem Block)> Studio()
     {
         Application.Current!.Styles.Add(new Dock.Avalonia.Themes.Fluent.DockFluentTheme());
         Application.Current!.Styles.Add(new StyleInclude(new Uri("avares://GARVELIO.MelveRel.App.Tests/")) { Source = new Uri("avares://Avalonia.Controls.DataGrid/Themes/Fluent.xaml") });

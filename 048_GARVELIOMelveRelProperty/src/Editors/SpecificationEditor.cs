@@ -485,12 +485,13 @@ namespace GARVELIO.MelveRel.Property.Editors
         }
 
         /// <summary>
-        /// Enter commits the text and sets the flag, so the LostFocus that follows does not commit
-        /// the same text again.
+        /// Enter or Tab commits the text and sets the flag, so the LostFocus that follows does not
+        /// commit the same text again. After Tab that write would run inside the docked grid's own
+        /// commit, and the rows it rebuilds would leave the grid filling a cell that is gone.
         /// </summary>
         private void TextBox_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Avalonia.Input.Key.Enter)
+            if (e.Key == Avalonia.Input.Key.Enter || e.Key == Avalonia.Input.Key.Tab)
             {
                 textBoxEnter = true;
                 Value = (sender as TextBox).Text;
@@ -498,8 +499,8 @@ namespace GARVELIO.MelveRel.Property.Editors
         }
 
         /// <summary>
-        /// A focus loss right after Enter only clears the flag. Any other focus loss commits the
-        /// current text.
+        /// A focus loss right after Enter or Tab only clears the flag. Any other focus loss commits
+        /// the current text.
         /// </summary>
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
