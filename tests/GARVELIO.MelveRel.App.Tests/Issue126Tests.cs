@@ -18,7 +18,7 @@ namespace GARVELIO.MelveRel.App.Tests;
 public class Issue126Tests
 {
     /// <summary>A 值属性 `name : Real` with a 默认值, as the property panel makes it.</summary>
-    private static DataItem Value(DataItem owner, string name, string value)
+    internal static DataItem Value(DataItem owner, string name, string value)
     {
         var property = ValidationRunTests.Create("ValueProperty", owner.Id);
         property.Value = name;

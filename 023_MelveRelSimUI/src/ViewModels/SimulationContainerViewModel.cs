@@ -1247,6 +1247,7 @@ public class SimulationContainerViewModel : BaseChildViewModel, ISimulationConta
                     if (SingleApp.Instance().CurrentWork.TryGetDataItem(root.DataId, out var block))
                     {
                         CreateNewInstanceAndSlotBy(block, root, lst, result);
+                        GlobalInterfaceController.Instance().MainViewOperate?.SetProjectStatus(ProjectStatus.Changed);
                     }
                 }
             }
@@ -1309,6 +1310,7 @@ public class SimulationContainerViewModel : BaseChildViewModel, ISimulationConta
                     if (root is not null)
                     {
                         UpdateInstanceSpe(result, root.Id, lst, new List<string>());
+                        GlobalInterfaceController.Instance().MainViewOperate?.SetProjectStatus(ProjectStatus.Changed);
                     }
                 }
             }
@@ -1318,6 +1320,7 @@ public class SimulationContainerViewModel : BaseChildViewModel, ISimulationConta
                 if (instanceNode is not null)
                 {
                     UpdateInstanceSpe(instanceNode.InstanceId, instanceNode.Id, lst, new List<string>());
+                    GlobalInterfaceController.Instance().MainViewOperate?.SetProjectStatus(ProjectStatus.Changed);
                 }
             }
 
