@@ -86,7 +86,7 @@ public static class CopyExtends
         {
             // Replace changes every occurrence, so any other text in ElementInfo equal to the old
             // owner id is rewritten as well.
-            newele.ElementInfo = newele.ElementInfo.Replace(ele.OwnerId, newOwnerId);
+            newele.ElementInfo = newele.ElementInfo.Replace(ele.OwnerId, string.IsNullOrEmpty(newOwnerId) ? ele.OwnerId : newOwnerId);
         }
         else
         {
@@ -96,7 +96,7 @@ public static class CopyExtends
             // place.
             int inxop = newele.ElementInfo.IndexOf("diagramID=\"") + "diagramID=\"".Length;
             var oldownerId = newele.ElementInfo.Substring(inxop, newele.ElementInfo.IndexOf('\"', inxop) - inxop);
-            newele.ElementInfo = newele.ElementInfo.Replace(oldownerId, newOwnerId);
+            newele.ElementInfo = newele.ElementInfo.Replace(oldownerId, string.IsNullOrEmpty(newOwnerId) ? oldownerId : newOwnerId);
         }
         if (string.IsNullOrEmpty(newOwnerId))
         {
@@ -227,9 +227,9 @@ public static class CopyExtends
         }
         if (!string.IsNullOrEmpty(bm.OwnerId))
         {
-            // An empty owner in the copy maps the old owner to an empty string, so the lookup
-            // below can clear OwnerId.
-            oldAndNewIds[bm.OwnerId] = string.IsNullOrEmpty(newOwnerId) ? "" : newOwnerId;
+            // The old owner maps to the copy's owner, which is the original owner when no new
+            // owner is given.
+            oldAndNewIds[bm.OwnerId] = nbusiness.OwnerId;
         }
         oldAndNewIds[bm.Id] = nbusiness.Id;
 
