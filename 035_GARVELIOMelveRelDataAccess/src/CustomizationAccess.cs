@@ -864,7 +864,7 @@ namespace GARVELIO.MelveRel.DataAccess
             }
 
             //取父类属性分组
-            if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out var dataItem, out _))
+            if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out var dataItem, out _) && dataItem != null)
             {
                 // Groups of the inherent metaclass or stereotype are appended unless schemaId is
                 // that type itself; a parent group whose TitleBarName already exists is skipped,
@@ -947,7 +947,7 @@ namespace GARVELIO.MelveRel.DataAccess
 
             // 查找父类规则
             if (result == null && SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out var dataItem, out _)
-                && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(dataItem.Id, out var itemTarget) && itemTarget.QuickCreateByDrag != null)
+                && dataItem != null && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(dataItem.Id, out var itemTarget) && itemTarget.QuickCreateByDrag != null)
             {
                 TryMatchingDragRule(itemTarget.QuickCreateByDrag, targetDiagram, out result);
             }
@@ -1006,7 +1006,7 @@ namespace GARVELIO.MelveRel.DataAccess
 
             // 查找父类规则
             if (result == null && SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out var dataItem, out _)
-                && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(dataItem.Id, out var itemTarget) && itemTarget.QuickCreateByDrag != null)
+                && dataItem != null && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(dataItem.Id, out var itemTarget) && itemTarget.QuickCreateByDrag != null)
             {
                 TryMatchingDragRule(itemTarget.QuickCreateByDrag, targetElement, out result);
             }
@@ -1054,7 +1054,7 @@ namespace GARVELIO.MelveRel.DataAccess
                 }
                 while (parentSmartOidItems.Count > 0 && string.IsNullOrEmpty(displayMsg));
                 if (string.IsNullOrEmpty(displayMsg) && SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out var dataItem, out _)
-                    && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(dataItem.Id, out var itemTarget) && !string.IsNullOrEmpty(itemTarget.NodeDisplayFormat))
+                    && dataItem != null && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(dataItem.Id, out var itemTarget) && !string.IsNullOrEmpty(itemTarget.NodeDisplayFormat))
                 {
                     return itemTarget.NodeDisplayFormat;
                 }
@@ -1080,7 +1080,7 @@ namespace GARVELIO.MelveRel.DataAccess
                 // Map format looks only at the node and its inherent metaclass or stereotype, not
                 // at intermediate generalization parents.
                 if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out var dataItem, out _)
-                    && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(dataItem.Id, out var customization1) && !string.IsNullOrEmpty(customization1.MapDisplayFormat))
+                    && dataItem != null && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(dataItem.Id, out var customization1) && !string.IsNullOrEmpty(customization1.MapDisplayFormat))
                 {
                     return customization1.MapDisplayFormat;
                 }
@@ -1103,7 +1103,7 @@ namespace GARVELIO.MelveRel.DataAccess
                 }
                 // Text format uses the same two-step lookup as the map format.
                 if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out var dataItem, out _)
-                    && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(dataItem.Id, out var customization1) && !string.IsNullOrEmpty(customization1.TextDisplayFormat))
+                    && dataItem != null && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(dataItem.Id, out var customization1) && !string.IsNullOrEmpty(customization1.TextDisplayFormat))
                 {
                     return customization1.TextDisplayFormat;
                 }

@@ -140,7 +140,7 @@ namespace GARVELIO.MelveRel.DataCreation
                 {
                     // A first stereotype takes precedence over the metaclass when looking up the
                     // default property set.
-                    string key = inherentMetaClass.Id;
+                    string key = inherentMetaClass?.Id;
                     if (inherentStereotypes != null && inherentStereotypes.Length > 0)
                     {
                         key = inherentStereotypes[0].Id;

@@ -144,7 +144,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                 {
                     //关联数据的Elementid
                     mDShape.elementID=((DataProperty)data)?.Id;
-                    if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, ((DataProperty)data)?.SchemaId, out var metaClazz, out var stereotypes))
+                    if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, ((DataProperty)data)?.SchemaId, out var metaClazz, out var stereotypes) && metaClazz != null)
                     {
                         mDShape.elementClass = metaClazz.Name;
 

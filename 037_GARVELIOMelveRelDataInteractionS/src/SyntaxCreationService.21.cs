@@ -26,7 +26,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             if (duration.TryGetDataItem(out DataItem dataItem))
             {
                 line.elementID = dataItem.Id;
-                if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, dataItem.SchemaId, out SchemaDataItem? schemaClass, out SchemaDataItem[]? schemaStereotype))
+                if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, dataItem.SchemaId, out SchemaDataItem? schemaClass, out SchemaDataItem[]? schemaStereotype) && schemaClass != null)
                 {
                     line.elementClass = schemaClass.Name;
                 }
@@ -369,7 +369,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
 
         public void SetTableMatrixMapStereotypeNodes(DataItem data)
         {
-            if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, data.SchemaId, out SchemaDataItem metaClass, out SchemaDataItem[] stereotypes))
+            if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, data.SchemaId, out SchemaDataItem metaClass, out SchemaDataItem[] stereotypes) && metaClass != null)
             {
                 foreach (SchemaDataItem stereotype in stereotypes)
                 {

@@ -361,7 +361,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
         private PackageableElement CreatePackageElement(DataItem item)
         {
             PackageableElement returnValue = null;
-            if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(item.SchemaId, out SchemaDataItem metaclass, out SchemaDataItem[] stereotypes))
+            if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(item.SchemaId, out SchemaDataItem metaclass, out SchemaDataItem[] stereotypes) && metaclass != null)
             {
                 switch (metaclass.Name)
                 {

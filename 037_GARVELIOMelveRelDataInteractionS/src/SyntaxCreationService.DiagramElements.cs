@@ -145,7 +145,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                 if (ExtendMethodService.TryGetDataItem(line, out var data))
                 {
                     mdLine.elementID = ((DataProperty)data).Id;
-                    if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, ((DataProperty)data).SchemaId, out var metaClazz, out var stereotypes))
+                    if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, ((DataProperty)data).SchemaId, out var metaClazz, out var stereotypes) && metaClazz != null)
                     {
                         mdLine.elementClass = GetSpecClassName(metaClazz.Name, data);
                     }

@@ -42,7 +42,7 @@ public partial class SyntaxCreationService
             if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(
                     dataItem.SchemaId, out var umlClass, out var stereotypes))
             {
-                if (umlClass.Name == "Lifeline")
+                if (umlClass?.Name == "Lifeline")
                 {
                     // Only elements whose metaclass is Lifeline are marked SequenceLifeline. Child
                     // shapes of other elements get their own LifeLineLine in

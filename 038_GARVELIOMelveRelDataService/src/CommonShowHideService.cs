@@ -262,7 +262,7 @@ namespace GARVELIO.MelveRel.DataService
                     return typeId;
                 }
                 ///找继承的元类型
-                if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, schemaId, out SchemaDataItem metaClass, out SchemaDataItem[] steroTypes))
+                if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, schemaId, out SchemaDataItem metaClass, out SchemaDataItem[] steroTypes) && metaClass != null)
                 {
                     SymbolStylesItem symbol = ProjectOptionsCacheService.Instance().ProjectOptions.SymbolStylesItems.Find(o => o.Id == metaClass.Id);
                     if (symbol != null)

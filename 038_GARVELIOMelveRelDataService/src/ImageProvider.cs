@@ -310,7 +310,7 @@ namespace GARVELIO.MelveRel.DataService
 
             // Falls back to the icon of the inherent metaclass's customization item, and returns
             // null when neither lookup finds an entry.
-            if (image == null && SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out SchemaDataItem metaClass, out SchemaDataItem[] applicableStereotypes))
+            if (image == null && SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out SchemaDataItem metaClass, out SchemaDataItem[] applicableStereotypes) && metaClass != null)
             {
                 if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(metaClass.Id, out CustomizationItem customizationItem))
                 {
@@ -344,7 +344,7 @@ namespace GARVELIO.MelveRel.DataService
 
             // The fallback uses schemaId rather than the combined key, so the data-specific icon
             // is tried first and the type icon second.
-            if (image == null && SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out SchemaDataItem metaClass, out SchemaDataItem[] applicableStereotypes))
+            if (image == null && SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out SchemaDataItem metaClass, out SchemaDataItem[] applicableStereotypes) && metaClass != null)
             {
                 if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(metaClass.Id, out CustomizationItem customizationItem))
                 {
@@ -543,7 +543,7 @@ namespace GARVELIO.MelveRel.DataService
                 // its own. The base icon is looked up by kind while the cache key comes from
                 // GetImageKey, so nodes of one kind with different keys each get their own cached
                 // copy.
-                if(!this.svgDic.ContainsKey(schemaId) && SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out SchemaDataItem metaClass, out SchemaDataItem[] applicableStereotypes))
+                if(!this.svgDic.ContainsKey(schemaId) && SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out SchemaDataItem metaClass, out SchemaDataItem[] applicableStereotypes) && metaClass != null)
                 {
                     if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(metaClass.Id, out CustomizationItem customizationItem))
                     {
@@ -611,7 +611,7 @@ namespace GARVELIO.MelveRel.DataService
 
             if (markImage != null)
             {
-                if (!this.svgDic.ContainsKey(schemaId) && SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out SchemaDataItem metaClass, out SchemaDataItem[] applicableStereotypes))
+                if (!this.svgDic.ContainsKey(schemaId) && SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out SchemaDataItem metaClass, out SchemaDataItem[] applicableStereotypes) && metaClass != null)
                 {
                     if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(metaClass.Id, out CustomizationItem customizationItem))
                     {

@@ -730,7 +730,7 @@ namespace GARVELIO.MelveRel.DataService
                         };
                         // The type is the metaclass name, overridden below by "Table" or "Matrix"
                         // for those data types.
-                        if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, dataItem.SchemaId, out var metaClass, out var stereotypes))
+                        if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, dataItem.SchemaId, out var metaClass, out var stereotypes) && metaClass != null)
                         {
                             dataModel.Type = metaClass.Name;
                         }

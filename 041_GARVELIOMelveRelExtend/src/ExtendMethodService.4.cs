@@ -501,7 +501,7 @@ namespace GARVELIO.MelveRel.Extend
         {
             // Chinese mode returns the metaclass's NameAs, and the other mode returns its Name. An
             // unknown schema gives an empty string.
-            if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(currentService, dataItem.SchemaId, out var metaClass, out var _))
+            if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(currentService, dataItem.SchemaId, out var metaClass, out var _) && metaClass != null)
             {
                 if (!isChinese)
                 {

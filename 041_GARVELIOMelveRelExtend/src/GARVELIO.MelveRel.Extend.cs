@@ -434,7 +434,7 @@ namespace GARVELIO.MelveRel.Extend
 				}
 
 				// 继承自类构造型
-				if (CustomizationExtend.TryGetCustomizationItemBy(SingleApp.Instance().CurrentWork, mainMetaClass!.Id, out var mainCust))
+				if (mainMetaClass != null && CustomizationExtend.TryGetCustomizationItemBy(SingleApp.Instance().CurrentWork, mainMetaClass!.Id, out var mainCust))
 				{
 					// 列表遍历
 					foreach (var item in CompartmentTypeDefinition.Instance().GetIteratorBy(""))

@@ -523,7 +523,7 @@ namespace GARVELIO.MelveRel.UMLParser
                             // The metaclass picks the library. PrimitiveType goes to
                             // PrimitiveTypes.xmi. Anything else, including a failed lookup that
                             // leaves the name empty, goes to UML.xmi.
-                            if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, ((DataProperty)yseOrgin).SchemaId, out var containerMetaClass, out var mataStereotypes))
+                            if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, ((DataProperty)yseOrgin).SchemaId, out var containerMetaClass, out var mataStereotypes) && containerMetaClass != null)
                             {
                                 containerMetaClassName = containerMetaClass.Name;
                             }
@@ -579,7 +579,7 @@ namespace GARVELIO.MelveRel.UMLParser
                     else if (tagT.StartsWith($"UML_Standard_Profile::"))
                     {
                         var containerMetaClassName = string.Empty;
-                        if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, ((DataProperty)yseOrgin).SchemaId, out var containerMetaClass, out var mataStereotypes))
+                        if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, ((DataProperty)yseOrgin).SchemaId, out var containerMetaClass, out var mataStereotypes) && containerMetaClass != null)
                         {
                             containerMetaClassName = containerMetaClass.Name;
                         }

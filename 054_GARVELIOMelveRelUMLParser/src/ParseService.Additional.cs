@@ -108,7 +108,7 @@ namespace GARVELIO.MelveRel.UMLParser
                                         {
                                             string type = string.Empty;
 
-                                            if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(di.SchemaId, out SchemaDataItem schema, out SchemaDataItem[] _))
+                                            if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(di.SchemaId, out SchemaDataItem schema, out SchemaDataItem[] _) && schema != null)
                                             {
                                                 type = schema.Name;
                                             }

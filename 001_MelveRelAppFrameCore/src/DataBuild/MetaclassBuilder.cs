@@ -25,7 +25,7 @@ namespace MelveRel.AppFrame.Core.DataBuild
 
         public override void Assemble(ref DataItem dm)
         {
-            if(CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, dm.SchemaId,out SchemaDataItem metaClass, out SchemaDataItem[] stereotypes))
+            if(CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, dm.SchemaId,out SchemaDataItem metaClass, out SchemaDataItem[] stereotypes) && metaClass != null)
             {
                 List<string> idList = new List<string>();
 
@@ -134,7 +134,7 @@ namespace MelveRel.AppFrame.Core.DataBuild
             // stereotypes are applied.
             if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, schemaId, out SchemaDataItem metaClass, out SchemaDataItem[] stereotypes))
             {
-                if (CustomizationExtend.TryGetCustomizationItemBy(SingleApp.Instance().CurrentWork, metaClass.Id, out CustomizationItem customization))
+                if (metaClass != null && CustomizationExtend.TryGetCustomizationItemBy(SingleApp.Instance().CurrentWork, metaClass.Id, out CustomizationItem customization))
                 {
                     return sourceOrTarget ? customization.TypesForSource : customization.TypesForTarget;
                 }

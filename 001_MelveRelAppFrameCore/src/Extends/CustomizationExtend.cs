@@ -596,7 +596,7 @@ namespace MelveRel.AppFrame.Core.Extends
         {
             if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out SchemaDataItem? schemaDataItem, out SchemaDataItem[]? schemaDataItems))
             {
-                if (schemaDataItem.Id.IsGeneralizationFrom(ToSchemaId("Package")))
+                if (schemaDataItem != null && schemaDataItem.Id.IsGeneralizationFrom(ToSchemaId("Package")))
                 {
                     return true;
                 }
@@ -803,7 +803,7 @@ namespace MelveRel.AppFrame.Core.Extends
                 //需求是图元，直接匹配第一个元类型                
                 if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(sourceId, out SchemaDataItem? metaClassDataItem, out SchemaDataItem[]? stereotypeDataItems))
                 {
-                    if (targetId == metaClassDataItem.Id)
+                    if (metaClassDataItem != null && targetId == metaClassDataItem.Id)
                     {
                         flag = true;
                     }

@@ -3035,7 +3035,7 @@ public static class DataExtends {
         if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(service, schemaId,out var metaClass,out var stereotypes)) {
             // The cast assumes the service is CurrentService; another type causes a
             // NullReferenceException.
-            if ((service as CurrentService).GeneralizationRelations.ContainsKey(metaClass.Id)) {
+            if (metaClass != null && (service as CurrentService).GeneralizationRelations.ContainsKey(metaClass.Id)) {
                 if ((service as CurrentService).GeneralizationRelations[metaClass.Id].Contains(service.SchemaMode.SchemaDatas.Find(o=>o.Name=="Diagram")?.Id)) {
                     if (MetaDiagramExtend.TryGetCustomDiagram(service, schemaId, out var dia)) {
                         if (dia.MetaType == "DiagramTable") {

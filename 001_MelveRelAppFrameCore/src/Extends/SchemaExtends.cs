@@ -491,7 +491,10 @@ namespace MelveRel.AppFrame.Core.Extends
                 }
 
 
-                MetaclassBuilder.Instance().AssembleSchemaProperty(sdi.Id, ref spis);
+                if (sdi != null)
+                {
+                    MetaclassBuilder.Instance().AssembleSchemaProperty(sdi.Id, ref spis);
+                }
                 StereotypeBuilder.Instance().AssembleSchemaProperty(stersValue, ref spis);
                 ExtendedModelBuilder.Instance().AssembleSchemaProperty(schemaId, ref spis);
             }

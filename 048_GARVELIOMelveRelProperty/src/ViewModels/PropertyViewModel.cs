@@ -831,7 +831,7 @@ namespace GARVELIO.MelveRel.Property.ViewModels
                 //获取当前状态对象的父类、同构/异构的标准属性定义
                 SchemaDataItem parentSchema;
                 SchemaDataItem[] schemas;
-                if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, data.SchemaId, out parentSchema, out schemas))
+                if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, data.SchemaId, out parentSchema, out schemas) && parentSchema != null)
                 {
                     dicApplyPropertyDataDic = customizationAccess.GetStandardAndExpertConfig(parentSchema.Id);
                 }

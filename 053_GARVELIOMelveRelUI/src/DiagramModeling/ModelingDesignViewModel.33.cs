@@ -114,7 +114,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, GARVELIO.Melv
                 {
                     // The Generalization is accepted only when the source's metaclass specializes
                     // the target's metaclass; if either lookup fails, the check below refuses it.
-                    if (sourceMetaData.Id.IsGeneralizationFrom(targetMetaData.Id))
+                    if (sourceMetaData != null && targetMetaData != null && sourceMetaData.Id.IsGeneralizationFrom(targetMetaData.Id))
                     {
                         return true;
                     }

@@ -80,7 +80,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                         out targetDataSchema,
                         out targetDataStereotypeSchema
                     )
-                    && sourceDataSchema.Id == targetDataSchema.Id
+                    && sourceDataSchema != null && sourceDataSchema.Id == targetDataSchema?.Id
                 )
                 {
                     return true;

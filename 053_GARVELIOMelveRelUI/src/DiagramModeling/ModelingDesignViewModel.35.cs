@@ -196,7 +196,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
             {
                 return mapType;
             }
-            else if (CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out SchemaDataItem metaClassItem, out SchemaDataItem[] stereotypeItems))
+            else if (CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out SchemaDataItem metaClassItem, out SchemaDataItem[] stereotypeItems) && metaClassItem != null)
             {
                 SymbolStylesItem ssi = ProjectOptionsCacheService.Instance().ProjectOptions.SymbolStylesItems.Find(o => o.Id == metaClassItem.Id);
                 if (ssi is not null)

@@ -253,7 +253,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     data.SchemaId,
                     out SchemaDataItem metaClass, out SchemaDataItem[] stereotypes))
                 {
-                    string defaultPropertyByKey = metaClass.Id;
+                    string defaultPropertyByKey = metaClass?.Id;
                     if (stereotypes?.Length > 0)
                     {
                         // The first stereotype, when present, replaces the metaclass as the lookup

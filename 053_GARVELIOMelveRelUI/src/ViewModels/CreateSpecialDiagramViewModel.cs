@@ -508,7 +508,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                 {
                     // A stereotype's defaults take precedence over the metaclass; when there are
                     // several stereotypes, only the first one is used.
-                    string key = metaClass.Id;
+                    string key = metaClass?.Id;
                     if (stereotypes != null && stereotypes.Length > 0)
                     {
                         key = stereotypes[0].Id;

@@ -286,7 +286,7 @@ namespace GARVELIO.MelveRel.UI.CompareProjects.ViewModels
             {
                 SchemaDataItem inheritedsdi;
                 SchemaDataItem[] cousinDataItem;
-                if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, data.SchemaId!, out inheritedsdi, out cousinDataItem))
+                if (CustomizationExtend.TryGetInherentMetaClassAndStereotype(SingleApp.Instance().CurrentWork, data.SchemaId!, out inheritedsdi, out cousinDataItem) && inheritedsdi != null)
                 {
                     dataDic = customizationAccess.GetStandardAndExpertConfig(inheritedsdi.Id);
                 }

@@ -294,7 +294,7 @@ namespace GARVELIO.MelveRel.UI.ProjectMerge.ViewModels
             // metaclass or stereotype is used.
             if (dataDic.Count == 0)//从其继承的元类型节点中去找配置的相应的属性
             {
-                if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(data.SchemaId,out SchemaDataItem metaClassAndStereotype,out SchemaDataItem[] schemaAssociation))
+                if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(data.SchemaId,out SchemaDataItem metaClassAndStereotype,out SchemaDataItem[] schemaAssociation) && metaClassAndStereotype != null)
                 {
                     dataDic = customizationAccess.GetStandardAndExpertConfig(metaClassAndStereotype.Id);
                 }
