@@ -2764,8 +2764,8 @@ public static class DataExtends {
     /// <param name="elements"></param>
     /// <param name="relations"></param>
     public static bool TryRemoveElementsBy(this BusinessModel model, string id, out List<ElementItem> elements, out List<DataRelation> relations) {
-        // Removes only "ref" relations and their elements. Always returns false, whatever it
-        // removed.
+        // Removes only "ref" relations and their elements. Returns true when any "ref" relation
+        // was removed.
         elements = new List<ElementItem>();
         relations = new List<DataRelation>();
         BusinessModel pkg = model;
@@ -2774,6 +2774,7 @@ public static class DataExtends {
             if (model.DataModels.ContainsKey(id)) {
                 if (model.TryRemoveDataRelations(id, out var relationsTmp,"ref")) {
                     relations.AddRange(relationsTmp);
+                    isOk = true;
                 }
 
                 foreach (var item in relations) {
