@@ -209,11 +209,12 @@ namespace MelveRel.AppFrame.Core.Extends
             SchemaRelationItem sriExtension = service.SchemaMode.SchemaRelations.Find(o => o.SourceId == sourceId && o.RelationType == "extension");
             // Each step follows only the first generalization found (Find, not FindAll). With
             // several bases, only one branch is searched for the extension. A generalization cycle
-            // without an extension keeps this loop running with no exit.
+            // without an extension ends the loop once a schema is reached again.
+            HashSet<string> visited = new HashSet<string> { sourceId };
             while (sriExtension == null)
             {
                 SchemaRelationItem sriGeneralization = service.SchemaMode.SchemaRelations.Find(o => o.SourceId == sourceId && o.RelationType == "generalization");
-                if (sriGeneralization != null)
+                if (sriGeneralization != null && visited.Add(sriGeneralization.TargetId))
                 {
                     sourceId = sriGeneralization.TargetId;
                     sriExtension = service.SchemaMode.SchemaRelations.Find(o => o.SourceId == sourceId && o.RelationType == "extension");
