@@ -118,8 +118,9 @@ namespace MelveRel.AppFrame.Core
                         redoDeque.RemoveHead();
 
                     }
-                    // A new step does not clear undoStack, so earlier undone steps remain
+                    // A new step clears undoStack, so earlier undone steps are no longer
                     // available to Redo.
+                    undoStack.Clear();
                     redoDeque.AddTail(recorder);
                     lst.Clear();
                 }
