@@ -11,8 +11,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
     {
 
         /// <summary>
-        /// Keyed by project name after loading and also by instance Key while reading, so one
-        /// project can appear under two keys.
+        /// Keyed by project name, both after loading and while reading.
         /// </summary>
         private Dictionary<string, ProjectInstance> dics = null;
         public AuxiliaryResourcesService(string resourceDir) : base(resourceDir)
@@ -36,8 +35,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
         }
 
         /// <summary>
-        /// Builds a fresh list on every read, so changes to the list do not reach the service, and
-        /// a project stored under two keys is listed twice.
+        /// Builds a fresh list on every read, so changes to the list do not reach the service.
         /// </summary>
         public List<ProjectInstance> AuxiliaryProjects
         {
@@ -125,7 +123,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
                 {
                     // Points the project at the archive rather than the extracted folder.
                     instance.ProjectService.FilePath = zipPath;
-                    dics[instance.Key] = instance;
+                    dics[instance.ProjectService.ProjectName] = instance;
                 }
                 return instance;
             }
