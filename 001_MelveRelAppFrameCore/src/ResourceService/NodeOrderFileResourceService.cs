@@ -75,6 +75,10 @@ namespace MelveRel.AppFrame.Core.ResourceService
         internal Dictionary<string,int> GetOrderDic(string key)
         {
             Dictionary<string, int> dics = new Dictionary<string, int>();
+            if (OrderMode == null)
+            {
+                return dics;
+            }
             var item = OrderMode.NodeOrderModes.Find(o => o.Name == key);
             if(item != null)
             {
