@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
 
 namespace MelveRel.AppFrame.Core.ResourceService
@@ -34,11 +35,12 @@ namespace MelveRel.AppFrame.Core.ResourceService
         /// <summary>
         /// 用于获取所有的插件实例
         /// </summary>
-        [ImportMany(typeof(IPlugin))]
+        [ImportMany(typeof(IPlugin), AllowRecomposition = true)]
         public IEnumerable<IPlugin> Plugins { get; set; }
         public PluginManager()
         {
             PluginDescriptions = new List<PluginDescription>();
+            Plugins = new List<IPlugin>();
         }
         /// <summary>
         /// Requires InitPlugins to have built the container first, otherwise the container field is
@@ -48,7 +50,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
         {
             var catalog = new DirectoryCatalog(path);
             var batch = new CompositionBatch();
-            batch.AddPart(catalog);
+            this.catalog.Catalogs.Add(catalog);
             container.Compose(batch);
             // Re-satisfies the Plugins import so it reflects the newly composed parts.
             container.SatisfyImportsOnce(this);
@@ -56,10 +58,18 @@ namespace MelveRel.AppFrame.Core.ResourceService
         public void UnloadPlugin(string path)
         {
             // The path is used as the contract name of the export to look up.
-            var export = container.GetExport<IPlugin>(path);
+            var export = container.GetExports<IPlugin>(path);
             if(export != null)
             {
-                container.ReleaseExport(export);
+                container.ReleaseExports(export);
+            }
+            string fullPath = Path.GetFullPath(path);
+            foreach (var directoryCatalog in catalog.Catalogs.OfType<DirectoryCatalog>().ToList())
+            {
+                if (string.Equals(directoryCatalog.FullPath, fullPath, StringComparison.OrdinalIgnoreCase))
+                {
+                    catalog.Catalogs.Remove(directoryCatalog);
+                }
             }
         }
 
