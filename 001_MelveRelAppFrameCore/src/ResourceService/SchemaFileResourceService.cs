@@ -132,24 +132,20 @@ namespace MelveRel.AppFrame.Core.ResourceService
         internal SchemaModelItem GetFullShcemaModel()
         {
             SchemaModelItem mode = new SchemaModelItem();
+            bool first = true;
 
             foreach (var key in dics.Values)
             {
-                if(mode.SchemaDatas.Count == 0)
+                if(first)
                 {
-                    // Takes the first item's lists by reference, so the appends below also change
-                    // that stored item; calling this again appends everything another time.
-                    mode.SchemaDatas = key.SchemaDatas;
-                    mode.SchemaRelations = key.SchemaRelations;
+                    // Takes the first item's header values; all lists are copied below.
+                    first = false;
                     mode.Version = key.Version;
                     mode.Name = key.Name;
                     mode.NameAs = key.NameAs;
                 }
-                else
-                {
-                    mode.SchemaDatas.AddRange(key.SchemaDatas);
-                    mode.SchemaRelations.AddRange(key.SchemaRelations);
-                }
+                mode.SchemaDatas.AddRange(key.SchemaDatas);
+                mode.SchemaRelations.AddRange(key.SchemaRelations);
             }
 
             return mode;
