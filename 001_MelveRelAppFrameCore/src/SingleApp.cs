@@ -220,9 +220,8 @@ namespace MelveRel.AppFrame.Core
                     case "Value":
                     case "SchemaId":
                     case "SortIndex":
-                        // SchemaId is accepted here, but only Value and SortIndex are written into
-                        // the snapshots. For a SchemaId change, the old and new copies both carry
-                        // the current schema.
+                        // The changed Value, SchemaId or SortIndex is written into the old and new
+                        // snapshots.
                         if (sender is DataItem)
                         {
                             if (Instance().CurrentWork.TryGetDataItem((sender as DataItem).Id, out var di))
@@ -233,6 +232,11 @@ namespace MelveRel.AppFrame.Core
                                 {
                                     _oldDataItem.Value = (e.OldValue ?? "").ToString();
                                     _newDataItem.Value = (e.NewValue ?? "").ToString();
+                                }
+                                else if (e.ObjectName == "SchemaId")
+                                {
+                                    _oldDataItem.SchemaId = (e.OldValue ?? "").ToString();
+                                    _newDataItem.SchemaId = (e.NewValue ?? "").ToString();
                                 }
                                 else if (e.ObjectName == "SortIndex")
                                 {
@@ -255,19 +259,19 @@ namespace MelveRel.AppFrame.Core
                                 var _oldDataItem = di.Transform();
                                 var _newDataItem = di.Transform();
                                 // When the matching property is found, the old value is written
-                                // onto the item copy itself, not onto the property. The loop only
-                                // decides whether to write it, and stops at the first matching Id.
+                                // onto that property of the item copy. The loop stops at the
+                                // first matching Id.
                                 for (int i = 0; i < _oldDataItem.DataProperties.Count; i++)
                                 {
                                     if (_oldDataItem.DataProperties[i].Id == (sender as DataProperty).Id)
                                     {
                                         if (e.ObjectName == "Value")
                                         {
-                                            _oldDataItem.Value = (e.OldValue ?? "").ToString();
+                                            _oldDataItem.DataProperties[i].Value = (e.OldValue ?? "").ToString();
                                         }
                                         else if (e.ObjectName == "SortIndex")
                                         {
-                                            _oldDataItem.SortIndex = e.OldValue == null ? 0 : int.Parse(e.OldValue.ToString());
+                                            _oldDataItem.DataProperties[i].SortIndex = e.OldValue == null ? 0 : int.Parse(e.OldValue.ToString());
                                         }
                                         break;
                                     }
@@ -281,11 +285,11 @@ namespace MelveRel.AppFrame.Core
                                     {
                                         if (e.ObjectName == "Value")
                                         {
-                                            _newDataItem.Value = (e.NewValue ?? "").ToString();
+                                            _newDataItem.DataProperties[i].Value = (e.NewValue ?? "").ToString();
                                         }
                                         else if (e.ObjectName == "SortIndex")
                                         {
-                                            _newDataItem.SortIndex = e.NewValue == null ? 0 : int.Parse(e.NewValue.ToString());
+                                            _newDataItem.DataProperties[i].SortIndex = e.NewValue == null ? 0 : int.Parse(e.NewValue.ToString());
                                         }
                                         break;
                                     }
