@@ -175,7 +175,7 @@ namespace MelveRel.AppFrame.Core
             }
 
             /// <summary>
-            /// FileMode.Create truncates the target before writing; the header is written first
+            /// Records are built in memory and the target is replaced only once all are written; the header is written first
             /// with Number set to the record count so Open() knows how many records to read back.
             /// </summary>
             public Boolean Store(String dbFileName = "")
@@ -185,7 +185,7 @@ namespace MelveRel.AppFrame.Core
 
                 if (!String.IsNullOrEmpty(fileName))
                 {
-                    FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write);
+                    MemoryStream fs = new MemoryStream();
 
                     // Extension is taken from the lower-cased name, for example "A.AST" gives
                     // ".ast".
@@ -203,6 +203,7 @@ namespace MelveRel.AppFrame.Core
                         this.InnerPairs[key].Append(fs);
                     }
 
+                    File.WriteAllBytes(fileName, fs.ToArray());
                     fs.Close();fs.Dispose();
                     return true;
                 }
@@ -380,10 +381,11 @@ namespace MelveRel.AppFrame.Core
                     stream.Write(kbuffer, 0, kbuffer.Length);
 
                     //3. 写序列化数据
-                    Byte[] vlenBuffer = BitConverter.GetBytes((Int64)this.ValueContexts.Length);
+                    Byte[] vbuffer = this.ValueContexts ?? new Byte[] { };
+                    Byte[] vlenBuffer = BitConverter.GetBytes((Int64)vbuffer.Length);
                     stream.Write(vlenBuffer, 0, vlenBuffer.Length);
 
-                    stream.Write(this.ValueContexts, 0, this.ValueContexts.Length);
+                    stream.Write(vbuffer, 0, vbuffer.Length);
 
                     stream.Flush();
                 }

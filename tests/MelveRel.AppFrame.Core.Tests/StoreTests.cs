@@ -34,10 +34,26 @@ public class StoreTests
     }
 
     [Fact]
+    public void A_store_holding_an_empty_record_is_saved_again_after_reopening()
+    {
+        var path = Path.Combine(TestSupport.NewDir(), "data.ast");
+        var store = StoreFactory.OpenOrCreateBin(path);
+        store.Set("kept", "value");
+        store.Set("empty", double.NaN); // not serializable as JSON, so stored with no data
+        Assert.True(store.Store());
+
+        Assert.True(StoreFactory.OpenOrCreateBin(path).Store());
+
+        Assert.True(StoreFactory.OpenOrCreateBin(path).Get<string>("kept", out var kept));
+        Assert.Equal("value", kept);
+    }
+
+    [Fact]
     public void A_file_of_another_format_is_not_opened()
     {
         var path = Path.Combine(TestSupport.NewDir(), "other.ast");
         File.WriteAllBytes(path, new byte[] { 3, 65, 66, 67, 3, 88, 89, 90, 0, 0, 0, 0, 0, 0, 0, 0, 1 });
         Assert.Throws<StoreFileFormatMismatchException>(() => StoreFactory.OpenOrCreateBin(path));
     }
+
 }
