@@ -231,6 +231,10 @@ namespace MelveRel.AppFrame.Core
                         {
                             actionStore();
                         }
+                        catch (System.Exception ex)
+                        {
+                            Log.Error("", ex);
+                        }
                         finally
                         {
                             IsSaving = false;
@@ -250,6 +254,8 @@ namespace MelveRel.AppFrame.Core
         {
             System.Action actionStore = () =>
             {
+                var old_workDir = instance.ProjectService.WorkDir;
+                var old_fullName = instance.ProjectService.FullName;
                 var workDirName = new FileInfo(prjPath).DirectoryName;
 
                 /*
@@ -291,8 +297,9 @@ namespace MelveRel.AppFrame.Core
                     instance.ProjectService.ProjectFiles.Add(bm.Id + "#" + bm.Version);
 
                 store.Set("SYDEVIK-20150326-QUALERA30-PROJECT", instance.ProjectService);
-                instance.ProjectService.WorkDir = workDirName; /* [2] 结束 */
-                instance.ProjectService.FullName = prjPath;
+                instance.ProjectService.Status = old_status;
+                instance.ProjectService.WorkDir = old_workDir; /* [2] 结束 */
+                instance.ProjectService.FullName = old_fullName;
 
                 foreach (var bm in instance.ProjectBusiness.Values)
                     store.Set(bm.Id, bm);

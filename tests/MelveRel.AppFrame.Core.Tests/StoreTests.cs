@@ -56,4 +56,21 @@ public class StoreTests
         Assert.Throws<StoreFileFormatMismatchException>(() => StoreFactory.OpenOrCreateBin(path));
     }
 
+    [Fact]
+    public void Backing_up_an_edited_project_leaves_it_edited_and_at_its_own_path()
+    {
+        var dir = TestSupport.NewDir();
+        var path = Path.Combine(dir, "plan.ast");
+        var project = new ProjectInstance { Key = "k1" };
+        project.ProjectService = new ProjectServiceNode { Key = "k1", ProjectName = "plan", Status = ProjectStatus.Edited, WorkDir = dir, FullName = path };
+        project.ProjectBusiness["b1"] = new BusinessModel { Id = "b1", Value = "Model", Version = "1" };
+        var backup = Path.Combine(TestSupport.NewDir(), "plan--backup.wrpbak");
+        var done = new ManualResetEventSlim();
+
+        project.Backup(backup, done.Set);
+
+        Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+        Assert.True(File.Exists(backup));
+        Assert.Equal((ProjectStatus.Edited, dir, path), (project.ProjectService.Status, project.ProjectService.WorkDir, project.ProjectService.FullName));
+    }
 }
