@@ -182,8 +182,10 @@ public class AvaDockContainerViewModel : RootDock, IDockContainer
         var layout = _factory?.CreateLayout();
         if (layout is not null)
         {
+            DocumentDock = (_factory as AvaDockFactory).CurrentDocumentDock;
             _factory?.InitLayout(layout);
             Layout = layout;
+            mainDock = (_factory as AvaDockFactory).MainLayout;
         }
     }
     //事件
@@ -332,7 +334,7 @@ public class AvaDockContainerViewModel : RootDock, IDockContainer
             baseForm.Id = baseForm.ID;
             baseForm.Title = GetTitle(baseForm.Caption);
             SetContent(baseForm);
-            Tabs.Add(baseForm);
+            _factory.AddDockable(_documentDock, baseForm);
             _documentDock.ActiveDockable = baseForm;
 
         }
