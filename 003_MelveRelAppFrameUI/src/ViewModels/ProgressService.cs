@@ -3,6 +3,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using System;
+using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 
 namespace MelveRel.AppFrame.UI.ViewModels
@@ -41,12 +42,22 @@ namespace MelveRel.AppFrame.UI.ViewModels
         }
         public async Task RunWithLoadingAsync(string caption,Func<Task> task)
         {
-            // The plain task reports true when it finishes. Any exception it throws becomes false.
+            // The plain task reports true when it finishes. Any exception it throws is rethrown after the dialog closes.
+            ExceptionDispatchInfo error = null;
             await RunWithLoadingAsync(caption, async () =>
             {
-                await task();
+                try
+                {
+                    await task();
+                }
+                catch (Exception ex)
+                {
+                    error = ExceptionDispatchInfo.Capture(ex);
+                    throw;
+                }
                 return true;
             });
+            error?.Throw();
         }
         public async Task<bool> RunWithLoadingAsync(string caption, Func<Task<bool>> task)
         {
