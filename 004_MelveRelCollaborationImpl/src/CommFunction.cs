@@ -82,9 +82,9 @@ namespace MelveRel.Collaboration.Impl
                         {
                             if (IPArray.Contains(ip))
                             {
-                                // A missing gateway property would throw here, and the catch then
-                                // returns an empty list.
-                                if (((string[])mo["DefaultIPGateway"]).Length != 0)
+                                // Adapters without a default gateway are skipped.
+                                var gateways = mo["DefaultIPGateway"] as string[];
+                                if (gateways != null && gateways.Length != 0)
                                 {
                                     var macAddress = mo["MacAddress"].ToString().Replace(":", "").Replace("-", "");
                                     // The length check needs more than 6 hex digits once
