@@ -52,7 +52,7 @@ namespace MelveRel.Collaboration.Impl
             }
             catch (Exception ex)
             {
-                throw new Exception(ex.Message);
+                System.Diagnostics.Debug.WriteLine(ex);
             }
             finally
             {
@@ -78,7 +78,7 @@ namespace MelveRel.Collaboration.Impl
             }
             catch (Exception ex)
             {
-                throw new Exception(ex.Message);
+                System.Diagnostics.Debug.WriteLine(ex);
             }
         }
         private void TextBox_AttachedToVisualTree(object sender, VisualTreeAttachmentEventArgs e)
