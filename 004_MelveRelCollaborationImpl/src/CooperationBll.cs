@@ -157,8 +157,8 @@ namespace MelveRel.Collaboration.Impl
             try
             {
                 this.ErrInfo = string.Empty;
-                // The progress window is closed only on success; on a failed result or an
-                // exception it is left open.
+                // The progress window is closed on success, on a failed result and on an
+                // exception.
                 ProgressService.Instance().Show("正在组织工程数据,请稍等...", "");
                 var service = CooperationProxy.GetClientService(CooperationProxy.GetInstance().ServerAddress);
                 if (service != null)
@@ -166,6 +166,7 @@ namespace MelveRel.Collaboration.Impl
                     var result = await service.GetProjectInstanceByIteration(this.CurrentUser.Id, IterationId);
                     if (result.Flag != ResultFlag.Success)
                     {
+                        ProgressService.Instance().Close();
                         // The message box is not awaited, so null is returned while the box is
                         // still showing.
                         SysMessageBox.Show($"{result.MsgValue}\r\n打开版本工程失败，请重新操作");
@@ -177,6 +178,7 @@ namespace MelveRel.Collaboration.Impl
             }
             catch (Exception ex)
             {
+                ProgressService.Instance().Close();
                 await SysMessageBox.Show(ex.Message);
             }
             return null;
@@ -1144,14 +1146,23 @@ namespace MelveRel.Collaboration.Impl
                         var TimeoutObject = new System.Threading.ManualResetEvent(false);
                         IPEndPoint ipEndPoint = new IPEndPoint(address, port);
                         TimeoutObject.Reset();
+                        bool connected = false;
                         socket.BeginConnect(ipEndPoint, (asyncResult) =>
                         {
+                            try
+                            {
+                                socket.EndConnect(asyncResult);
+                                connected = true;
+                            }
+                            catch
+                            {
+                            }
                             TimeoutObject.Set();
                         }, socket);
-                        // WaitOne returns true once the connect callback runs, whether the
-                        // connection succeeded or was refused, because EndConnect is never called.
+                        // WaitOne returns true once the connect callback runs; EndConnect tells
+                        // whether the connection succeeded or was refused.
                         // A server that does not answer within 1000 ms is reported as unreachable.
-                        if (TimeoutObject.WaitOne(1000, false))
+                        if (TimeoutObject.WaitOne(1000, false) && connected)
                         {
                             this.ErrInfo = string.Empty;
                             return true;
@@ -1581,8 +1592,8 @@ namespace MelveRel.Collaboration.Impl
                 BranchCompareView view = new BranchCompareView(viewModel);
                 if (await view.ShowDialog<Ursa.Controls.DialogResult>((Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow) == Ursa.Controls.DialogResult.OK)
                 {
-                    // The progress window is closed only after a successful fetch; a failed result
-                    // or an exception leaves it open.
+                    // The progress window is closed after the fetch, whether it succeeds, fails
+                    // or throws.
                     ProgressService.Instance().Show("正在组织工程数据,请稍等...", "");
                     var service = CooperationProxy.GetClientService(CooperationProxy.GetInstance().ServerAddress);
                     if (service != null)
@@ -1590,6 +1601,7 @@ namespace MelveRel.Collaboration.Impl
                         var result = await service.GetProjectInstanceByIteration(CurrentUser.Id, viewModel.IterationId);
                         if (result.Flag != ResultFlag.Success)
                         {
+                            ProgressService.Instance().Close();
                             SysMessageBox.Show($"{result.MsgValue}\r\n打开版本工程失败，请重新操作");
                             return null;
                         }
@@ -1600,6 +1612,7 @@ namespace MelveRel.Collaboration.Impl
             }
             catch (Exception ex)
             {
+                ProgressService.Instance().Close();
                 SysMessageBox.Show(ex.Message);
             }
             return null;

@@ -119,5 +119,18 @@ namespace MelveRel.Collaboration.Tests
                 listener.Stop();
             }
         }
+
+        [Fact]
+        public void CheckServerConnect_RefusedPortIsUnreachable()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var bll = new CooperationBll { ServerAddress = $"127.0.0.1:{port}" };
+
+            Assert.False(bll.CheckServerConnect());
+            Assert.Equal($"服务器地址127.0.0.1:{port}连接不成功", bll.ErrInfo);
+        }
     }
 }
