@@ -547,8 +547,6 @@ public partial class CooperationAdminConfigViewModel:SysWindow
         set
         {
             this.RaiseAndSetIfChanged(ref selectProject, value);
-            // Changing the selected project also rebuilds the grid from the tree selection.
-            RefreshProjectManageGrid();
         }
     }
 
@@ -755,7 +753,7 @@ public partial class CooperationAdminConfigViewModel:SysWindow
         var main = (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)
             ?.MainWindow;
         var result = await view.ShowDialog<bool>(main);
-        if (result)
+        if (result && SelectProject != null)
         {
             var temp = allProjects.Find(o => o.ObjectID == SelectProject.ID);
             if (null != temp)
