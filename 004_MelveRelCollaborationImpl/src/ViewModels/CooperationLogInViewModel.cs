@@ -160,7 +160,7 @@ namespace MelveRel.Collaboration.Impl.ViewModels
                         Id = result.MsgValue,
                         Account = account.Trim(),
                         Name = user?.Name,
-                        CreateProjectFlag = user.CreateProjectFlag,
+                        CreateProjectFlag = user?.CreateProjectFlag ?? default,
                         RealId = user?.ID
                     };
                     CooperationProxy.GetInstance().ServerAddress = selectedAddress;
@@ -168,8 +168,8 @@ namespace MelveRel.Collaboration.Impl.ViewModels
                         new CooperationUserOnlineModel
                         {
                             ID = result.MsgValue,
-                            Account = user.AccName,
-                            Name = user.Name,
+                            Account = user?.AccName ?? account.Trim(),
+                            Name = user?.Name,
                             IP = GetLocalIP(),
                             MAC = StringUtils.GetLocalMachineMac(),
                             ConnectTime = DateTime.Now
@@ -187,6 +187,7 @@ namespace MelveRel.Collaboration.Impl.ViewModels
                         LocalConfiger.Instance().CooperationServerConfig.RememberAccountAndPassword = false;
                         LocalConfiger.Instance().CooperationServerConfig.Account = string.Empty;
                         LocalConfiger.Instance().CooperationServerConfig.Password = string.Empty;
+                        LocalConfiger.Instance().WriteConfig();
                     }
 
                     CloseWindow(true);
