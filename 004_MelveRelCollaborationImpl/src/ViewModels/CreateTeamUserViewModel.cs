@@ -85,7 +85,7 @@ namespace MelveRel.Collaboration.Impl.ViewModels
             if (client != null)
             {
                 var relationResult = await client.TryGetAllTeamUserRelations(CooperationProxy.GetInstance().CurrentUser.Id);
-                TeamUserRelations = relationResult?.Target.FindAll(a => a.Account == this.CurrentUser.AccName);
+                TeamUserRelations = relationResult?.Target?.FindAll(a => a.Account == this.CurrentUser.AccName);
             }
         }
 
@@ -138,6 +138,7 @@ namespace MelveRel.Collaboration.Impl.ViewModels
                         var crEUser = await client.TryCreateNewUser(CooperationProxy.GetInstance().CurrentUser.Id, user);
                         if (crEUser.Flag != ResultFlag.成功)
                         {
+                            user.ID = null;
                             ErrorInfo = crEUser.MsgValue;
                             return;
                         }
