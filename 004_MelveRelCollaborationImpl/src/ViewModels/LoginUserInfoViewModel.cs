@@ -238,6 +238,7 @@ namespace MelveRel.Collaboration.Impl.ViewModels
                     target);
                 if (result.Flag == ResultFlag.成功)
                 {
+                    CurrentUser.Password = target.Password;
                     ClearPsd();
                     ErrInfo = "修改成功";
                 }
