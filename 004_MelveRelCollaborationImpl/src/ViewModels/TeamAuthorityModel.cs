@@ -98,6 +98,10 @@ namespace MelveRel.Collaboration.Impl.ViewModels
 
             // spacePermission is set by InitData, so saving before that load completes finds it
             // null.
+            if (spacePermission == null)
+            {
+                return;
+            }
             spacePermission.PermissionType = saveType;
 
             var ser = CooperationProxy.GetClientService(CooperationProxy.GetInstance().ServerAddress);
@@ -138,11 +142,12 @@ namespace MelveRel.Collaboration.Impl.ViewModels
             {
                 var res = await ser.TryGetSpacePermission(CooperationProxy.GetInstance().CurrentUser.Id, SpaceNode.Id);
 
-                // A failed result is reported but not returned on; its Target is still read, and a
-                // null Target is treated as a missing record.
+                // A failed result is reported and no model is returned; on success a null Target
+                // is treated as a missing record.
                 if (res.Flag != ResultFlag.Success)
                 {
                     SysMessageBox.Show(res.MsgValue, "提示");
+                    return null;
                 }
 
                 model = res.Target;
@@ -173,6 +178,10 @@ namespace MelveRel.Collaboration.Impl.ViewModels
         public async void InitData()
         {
             spacePermission = await GetData();
+            if (spacePermission == null)
+            {
+                return;
+            }
 
             //权限设置： 1.查看 2.编辑 4.配置 8.删除
             if ((spacePermission.PermissionType & 1) == 1)
