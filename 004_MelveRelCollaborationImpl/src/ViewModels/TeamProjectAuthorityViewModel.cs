@@ -384,10 +384,11 @@ namespace MelveRel.Collaboration.Impl.ViewModels
 
                     if (newPermission.PermissionType != tmp.PermissionType)
                     {
-                        // The update sends the loaded record with the new mask, so its ID and
+                        // The update sends a copy of the loaded record with the new mask, so its ID and
                         // other stored fields are kept.
-                        tmp.PermissionType = newPermission.PermissionType;
-                        updateList.Add(tmp);
+                        var upd = new CooperationPermissionModel(tmp);
+                        upd.PermissionType = newPermission.PermissionType;
+                        updateList.Add(upd);
                         continue;
                     }
                 }
