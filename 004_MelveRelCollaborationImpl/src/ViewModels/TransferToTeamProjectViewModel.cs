@@ -208,8 +208,8 @@ namespace MelveRel.Collaboration.Impl.ViewModels
                 //设置工程空间
                 if (CooperationProxy.GetInstance().CollaborativeSpace == null)
                 {
-                    // The selection is copied only when the proxy has no space yet. Otherwise
-                    // duplicates are checked in the space the proxy already holds.
+                    // The selection is copied only when the proxy has no space yet. Duplicates
+                    // are always checked in the selected space.
                     CooperationProxy.GetInstance().CollaborativeSpace = SelectProjectSpace;
                 }
                 var projectResult = await CooperationProxy.GetClientService(CooperationProxy.GetInstance().ServerAddress).TryGetAllProjects(CooperationProxy.GetInstance().CurrentUser.Id);
@@ -220,7 +220,7 @@ namespace MelveRel.Collaboration.Impl.ViewModels
                 }
                 // Plain string equality is used, so "Abc" and "abc" count as different names. Only
                 // projects whose CollaborativeSpace equals the space id are compared.
-                if (projectResult?.Target.FindAll(a => a.CollaborativeSpace == CooperationProxy.GetInstance().CollaborativeSpace.SpaceId).FirstOrDefault(o => o.ProjectName == name) != null)
+                if (projectResult?.Target.FindAll(a => a.CollaborativeSpace == SelectProjectSpace.SpaceId).FirstOrDefault(o => o.ProjectName == name) != null)
                 {
                     return false;
                 }
