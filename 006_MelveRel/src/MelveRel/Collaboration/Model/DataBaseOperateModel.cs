@@ -6,6 +6,7 @@ namespace MelveRel.Collaboration.Model
     /// <summary>
     /// 数据库操作实体类
     /// </summary>
+    [MessagePackObject]
     public class DataBaseOperateModel
     {
         /// <summary>
