@@ -361,12 +361,12 @@ namespace MelveRel.Controls.GanttChart.Common
             return null;
         }
 
-        internal GanttRow GetGanttRow(double coordX)
+        internal GanttRow GetGanttRow(double coordY)
         {
-            double x = Owner.CoordXToLogicX(coordX);
+            double y = Owner.CoordYToLogicY(coordY);
             foreach (var data in ScreenRows)
             {
-                if (x>= data.Rect.Y && x <= data.Rect.Bottom)
+                if (y>= data.Rect.Y && y <= data.Rect.Bottom)
                     return data;
             }
 
