@@ -159,9 +159,9 @@ namespace MelveRel.Controls.GanttChart
                 if (m_displayYear != value)
                 {
                     m_displayYear = value;
-                    // Only repaints; row rects keep their old header offset until
-                    // SetRowRectAndScroll runs again.
-                    InvalidateVisual();
+                    // Showing or hiding a header row changes the header height, so all row rects
+                    // are recomputed.
+                    SetRowRectAndScroll(OperType.Load);
                 }
             }
         }
@@ -279,14 +279,14 @@ namespace MelveRel.Controls.GanttChart
 
         /// <summary>
         /// Builds the row order depth-first: each parent comes before its children. Collapsed bars
-        /// keep their whole subtree out of the list. Only bars whose PID is null count as roots
-        /// here.
+        /// keep their whole subtree out of the list. Bars whose PID is empty or matches no bar
+        /// count as roots here.
         /// </summary>
         internal List<GanttBar> GetExpandBars()
         {
             List<GanttBar> list = new List<GanttBar>();
 
-            foreach (var item in AllBars.Where(s => s.PID == null))
+            foreach (var item in AllBars.Where(s => string.IsNullOrEmpty(s.PID) || !AllBars.Any(p => p.ID == s.PID)))
             {
                 list.Add(item);
                 if (item.IsExpand)
@@ -398,6 +398,10 @@ namespace MelveRel.Controls.GanttChart
 
         private Point m_movePoint = new Point(0, 0);
 
+        // Header cells end at this coordinate: the viewport's right edge on screen, the drawn
+        // width in an image.
+        private double m_headerWidth = 0;
+
         public Cursor CursorHand = new Cursor(StandardCursorType.Hand);      // 普通光标
         public Cursor SizeWestEast = new Cursor(StandardCursorType.SizeWestEast);  // 左右
         public Cursor CursorSizeAll = new Cursor(StandardCursorType.SizeAll);   // 十字
@@ -444,6 +448,7 @@ namespace MelveRel.Controls.GanttChart
             {
                 width = Width;
             }
+            m_headerWidth = isSysDraw && View != null ? View.Viewport.Width : width;
             
 
             DrawBack(g, width);
@@ -458,6 +463,7 @@ namespace MelveRel.Controls.GanttChart
             Size size = GetDrawSize(false);
             Rect rc = new Rect(0, 0, size.Width, size.Height);
             g.FillRectangle(Brushes.White, rc);
+            m_headerWidth = size.Width;
 
             DrawBack(g, size.Width);
             DrawHeader(g, size.Width);
@@ -543,7 +549,7 @@ namespace MelveRel.Controls.GanttChart
         {
             DateTime start = CoordXToDateTime(0);
 
-            DateTime end = GetMinDateTime(View.Viewport.Width);
+            DateTime end = GetMinDateTime(m_headerWidth);
                 
             for(int i = start.Year; i <= end.Year; i++)
             {
@@ -559,12 +565,13 @@ namespace MelveRel.Controls.GanttChart
             DateTime dt = DateTime.Parse(i + "-01-01");
             DateTime dtStart = CoordXToDateTime(0);
             // The year cell is clamped to the visible part: it starts no earlier than the left
-            // edge, and ends no later than the viewport's right edge or StopTime.
+            // edge, and ends no later than the header width (the viewport's right edge on screen)
+            // or StopTime.
             dt = dt > dtStart ? dt : dtStart;               // 如果本年开始比起始时间小，取起始时间
             startX = TimeToLogicX(dt);
 
             DateTime dtNext = DateTime.Parse((i + 1) + "-01-01");
-            DateTime dtStop = CoordXToDateTime(View.Viewport.Width);
+            DateTime dtStop = CoordXToDateTime(m_headerWidth);
             dtNext = dtNext < dtStop ? dtNext : dtStop;     // 如果下一年比结束时间小，取结束时间
 
             if (dtNext > StopTime)
@@ -626,7 +633,7 @@ namespace MelveRel.Controls.GanttChart
         private void DrawMonth(DrawingContext graphics, double y, double width)
         {
             DateTime start = CoordXToDateTime(0);
-            DateTime end = GetMinDateTime(View.Viewport.Width);
+            DateTime end = GetMinDateTime(m_headerWidth);
 
             DateTime dt = start;
 
@@ -661,7 +668,7 @@ namespace MelveRel.Controls.GanttChart
             double startX, stopX;
 
             // Cell runs from the first of dt's month to the first of the next month. It is clamped
-            // to the left edge, the viewport's right edge and StopTime.
+            // to the left edge, the header width (the viewport's right edge on screen) and StopTime.
             DateTime dtStart = DateTime.Parse(dt.Year + "-" + dt.Month + "-01");
             DateTime first = CoordXToDateTime(0);
             dtStart = dtStart > first ? dtStart : first;
@@ -669,7 +676,7 @@ namespace MelveRel.Controls.GanttChart
 
             DateTime dtNext = dt.AddMonths(1);
             dtNext = DateTime.Parse(dtNext.Year + "-" + dtNext.Month + "-" + "01");
-            DateTime dtStop = CoordXToDateTime(View.Viewport.Width);
+            DateTime dtStop = CoordXToDateTime(m_headerWidth);
             dtNext = dtNext < dtStop ? dtNext : dtStop;
             if (dtNext > StopTime)
                 dtNext = StopTime;
@@ -726,7 +733,7 @@ namespace MelveRel.Controls.GanttChart
         private void DrawDays(DrawingContext graphics, double y, double width)
         {
             DateTime start = CoordXToDateTime(0);
-            DateTime end = GetMinDateTime(View.Viewport.Width);
+            DateTime end = GetMinDateTime(m_headerWidth);
 
             // One header cell per started day. Example: a span of 2.58 days gives 3 cells.
             int days = (int)Math.Ceiling((end - start).TotalDays);
@@ -1300,9 +1307,9 @@ namespace MelveRel.Controls.GanttChart
 
         private void MouseSelectedRow(GanttBarItem bar)
         {
-            // Selection is single: every visible row is cleared, then only the owner row of the
+            // Selection is single: every row is cleared, then only the owner row of the
             // item is selected.
-            foreach (var item in VisibleBars)
+            foreach (var item in AllBars)
             {
                 item.IsSelected = false;
             }
@@ -1829,6 +1836,8 @@ namespace MelveRel.Controls.GanttChart
                 pBar.Bars.Add(bar);
 
                 AllBars.Insert(index + 1, bar);
+                VisibleBars.Clear();
+                SetRowRectAndScroll(OperType.Load);
             }
         }
 

@@ -63,6 +63,18 @@ public class GanttChartTests
     }
 
     [AvaloniaFact]
+    public void A_bar_with_an_empty_parent_id_is_shown_as_a_root_row()
+    {
+        var (_, pliot) = ShowLoaded();
+        var bar = new GanttBar("q", "q", "", "other");
+        bar.Items.Add(new GanttBarItem("q", "q", "other", Start.AddDays(2), Start.AddDays(3)));
+
+        pliot.AddBars(new[] { bar });
+
+        Assert.Equal(pliot.MapBar.Param.RowHeight + pliot.MapBar.Param.HeaderRowHeight * 3, pliot.MapBar.Height);
+    }
+
+    [AvaloniaFact]
     public void Selecting_a_row_in_either_half_selects_it_in_the_other()
     {
         var (window, pliot) = ShowLoaded();
