@@ -1262,7 +1262,9 @@ namespace MelveRel.Controls.GanttChart
         protected override void OnPointerPressed(PointerPressedEventArgs e)
         {
             Focus();
-            m_downPoint = e.GetPosition(this);
+            // The map is drawn scaled by ZoomLevel, so the pointer is divided by it for hit testing.
+            var downPos = e.GetPosition(this);
+            m_downPoint = new Point(downPos.X / ZoomLevel, downPos.Y / ZoomLevel);
             m_downHitTest = OnHitTest(m_downPoint);
 
             // A press on a bar or row goes to MouseDownBar. A press on empty space or on the
@@ -1350,7 +1352,8 @@ namespace MelveRel.Controls.GanttChart
             // Read-only also turns off header hover highlighting, cursor changes and dragging.
             if (ReadOnly) return;
 
-            m_movePoint = e.GetPosition(this);
+            var movePos = e.GetPosition(this);
+            m_movePoint = new Point(movePos.X / ZoomLevel, movePos.Y / ZoomLevel);
             Rect rcHeader = GetHeaderRect(Width);
             // Header cells highlight under the mouse, so a move over the header needs a repaint.
             if (rcHeader.Contains(m_movePoint))

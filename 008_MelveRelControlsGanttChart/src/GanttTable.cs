@@ -117,7 +117,7 @@ public partial class GanttTable : UserControl
     private void OnDraw(DrawingContext g, bool isSysDraw)
     {
         // The scale applies to every drawing step below, background included. Pointer positions
-        // used for hit testing are not scaled.
+        // used for hit testing are divided by the same zoom level.
         var zoomMatrix = Matrix.CreateScale(ZoomLevel, ZoomLevel);
         g.PushTransform(zoomMatrix);
 
@@ -471,7 +471,8 @@ public partial class GanttTable : UserControl
     {
         this.Focus();
 
-        m_downPoint = e.GetPosition(this);
+        var downPos = e.GetPosition(this);
+        m_downPoint = new Point(downPos.X / ZoomLevel, downPos.Y / ZoomLevel);
         m_downHitTest = OnHitTest(m_downPoint);
 
         // Editors are hidden only when the press hits something. A press on empty space leaves an
@@ -561,7 +562,8 @@ public partial class GanttTable : UserControl
     }
     protected override void OnPointerMoved(PointerEventArgs e)
     {
-        m_movePoint = e.GetPosition(this);
+        var movePos = e.GetPosition(this);
+        m_movePoint = new Point(movePos.X / ZoomLevel, movePos.Y / ZoomLevel);
         m_moveHitTest = OnHitTest(m_movePoint);
 
         var point = e.GetCurrentPoint(this);
@@ -1153,6 +1155,7 @@ public partial class GanttTable : UserControl
     private void AddRootRow(GanttRow[] rows)
     {
         Table.Rows.Clear();
+        Table.AllRows.Clear();
         var nullPRows = new List<GanttRow>();
         for (int i = 0; i < rows.Length; i++)
         {
@@ -1210,6 +1213,10 @@ public partial class GanttTable : UserControl
         else
         {
             row.Parent.Rows.Remove(row);
+        }
+        foreach (var item in rows)
+        {
+            Table.AllRows.Remove(item);
         }
 
         Table.VisibleRows.Clear();

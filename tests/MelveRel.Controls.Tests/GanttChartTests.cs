@@ -110,6 +110,16 @@ public class GanttChartTests
     }
 
     [AvaloniaFact]
+    public void Deleting_a_child_row_drops_it_from_all_rows()
+    {
+        var (_, pliot) = ShowLoaded();
+
+        pliot.DeletedRow("c");
+
+        Assert.Equal(new[] { "p" }, pliot.TableGrid.GetAllRows().Select(r => r.ID));
+    }
+
+    [AvaloniaFact]
     public void Cell_editor_writes_the_typed_value_back_and_reports_the_cell()
     {
         var (_, pliot) = ShowLoaded();
