@@ -71,7 +71,7 @@ public partial class MainWindow : Window
                 row1.AddValue(name1, rowStartDate, rowEndDate, 0.2f, "hello world");
                 list.Add(row1);
                 // PID points at the parent row's ID, which links child bars to their parent.
-                var bar1 = new GanttBar(row1.ID, parentID, row.ID, name1);
+                var bar1 = new GanttBar(row1.ID, chid1, row.ID, name1);
                 var barItem1 = new GanttBarItem(row1.ID, chid1, "测试项", rowStartDate, rowEndDate, rowStartDate.AddDays(2));
                 // Starts 2 days after the first item ends and runs 8 days, with a milestone 4 days
                 // after rowEndDate.
