@@ -460,10 +460,11 @@ namespace MelveRel.Controls.Matrix.Views
             // Width is rounded up to whole pixels, e.g. a measured 57.2 becomes 58.
             node.NameLength = (int)Math.Ceiling(fontSzie.Width);
             tree.AllNodes.Add(node);
-            // A node is attached to a parent only when that parent is among VisibleNodes.
-            // Otherwise the node is added to AllNodes only and is not placed in any Nodes list.
-            var parent = tree.VisibleNodes.FirstOrDefault(s => s.ID == node.PID);
-            parent?.Nodes.Add(node);
+            // A node is attached to its parent found among AllNodes. Otherwise it is added to the
+            // tree's root Nodes list.
+            var parent = tree.AllNodes.FirstOrDefault(s => s != node && s.ID == node.PID);
+            if (parent != null) parent.Nodes.Add(node);
+            else tree.Nodes.Add(node);
             ResetTreeNodeParam(tree);
             tree.InvalidateVisual();
         }
@@ -530,6 +531,7 @@ namespace MelveRel.Controls.Matrix.Views
             ectx.FillRectangle(Brushes.White, rect);
             ectx.DrawImage(mainImage, rect);
             ectx.DrawRectangle(backBoder, rect);
+            ectx.Dispose();
             return image;
         }
 

@@ -1331,8 +1331,10 @@ namespace MelveRel.Controls.Matrix.Views
 
             Avalonia.Media.Imaging.RenderTargetBitmap bitmap =
                 new Avalonia.Media.Imaging.RenderTargetBitmap(new PixelSize((int)rc.Width, (int)rc.Height));
-            DrawingContext context = bitmap.CreateDrawingContext();
-            Draw(context, currScreen);
+            using (DrawingContext context = bitmap.CreateDrawingContext())
+            {
+                Draw(context, currScreen);
+            }
             return bitmap;
         }
         /// <summary>
