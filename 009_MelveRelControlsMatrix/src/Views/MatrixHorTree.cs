@@ -82,11 +82,11 @@ namespace MelveRel.Controls.Matrix.Views
 
                 RotateTransform rt = new RotateTransform(-90, x, y);
 
-                graphics.PushTransform(rt.Value);
+                var pushedState = graphics.PushTransform(rt.Value);
 
                 graphics.DrawImage(node.Image, rect);
 
-                graphics.PushTransform(rt.Value.Invert());
+                pushedState.Dispose();
             }
         }
 
@@ -105,7 +105,7 @@ namespace MelveRel.Controls.Matrix.Views
 
                 RotateTransform rt = new RotateTransform(-90, x, y);
 
-                context.PushTransform(rt.Value);
+                var pushedState = context.PushTransform(rt.Value);
 
                 Point pos = new Point(x, y);
 
@@ -120,7 +120,7 @@ namespace MelveRel.Controls.Matrix.Views
 
                 context.DrawText(node.FormattedText, pos);
 
-                context.PushTransform(rt.Value.Invert());
+                pushedState.Dispose();
             }
         }
 
