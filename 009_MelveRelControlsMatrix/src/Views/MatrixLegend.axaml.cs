@@ -165,8 +165,10 @@ namespace MelveRel.Controls.Matrix.Views
             var rt = Rect;
             // Pixel size is the legend width and height truncated to whole pixels.
             var image = new RenderTargetBitmap(new PixelSize((int)rt.Width, (int)rt.Height));
-            var context = image.CreateDrawingContext();
-            Render(context);
+            using (var context = image.CreateDrawingContext())
+            {
+                Render(context);
+            }
             return image;
         }
 
