@@ -165,7 +165,7 @@ namespace MelveRel.Controls.Matrix.Views
                             if (!node.IsLeaf)
                             {
                                 var nd = node.Nodes[node.Nodes.Count - 1];
-                                var expand = new Rect(node.Rect.X, node.Rect.Y, nd.Rect.Right - node.Rect.X, node.Rect.Width);
+                                var expand = new Rect(node.Rect.X, node.Rect.Y, nd.Rect.Right - node.Rect.X, node.Rect.Height);
                                 graphics.FillRectangle(MatrixControl.Param.SelectedCellBrush, expand);
                             }
                         }
