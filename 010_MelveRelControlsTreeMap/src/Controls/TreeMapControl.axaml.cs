@@ -30,8 +30,8 @@ public partial class TreeMapControl : UserControl
     {
         InitializeComponent();
         // The control creates its own view model; a DataContext set by a host replaces it.
-        DataContext = new TreeMapViewModel();
         this.DataContextChanged += OnDataContextChanged;
+        DataContext = new TreeMapViewModel();
 
         // Subscribe to Loaded event to access controls via FindControl
         this.Loaded += OnLoaded;
@@ -227,7 +227,7 @@ public partial class TreeMapControl : UserControl
                 // by reference, so this must be the same instance that sits in the view model's
                 // tree.
                 data.Set("TreeNode", _draggedNode);
-                data.Set("IsSourceTree", true);
+                data.Set("IsSourceTree", sender == _sourceTreeView);
                 // _isDragging stays true after this call, so further moves in the same press start
                 // no second drag. It is cleared only on release or on the next press.
                 DragDrop.DoDragDrop(e, data, DragDropEffects.Copy);
@@ -335,7 +335,7 @@ public partial class TreeMapControl : UserControl
 
             // OnDrop does not repeat the leaf check; it maps to whatever node GetItemAtPoint
             // returns.
-            if (!isSourceTree && sourceNode != null) // 目标树（右侧）
+            if (!isSourceTree && sourceNode != null && e.Data.Get("IsSourceTree") is true) // 目标树（右侧）
             {
                 if (sender is TreeView targetTreeView)
                 {
