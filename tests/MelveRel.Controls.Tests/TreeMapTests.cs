@@ -31,6 +31,26 @@ public class TreeMapTests
     }
 
     [Fact]
+    public async Task Deleting_with_both_ends_selected_keeps_their_other_links()
+    {
+        var vm = new TreeMapViewModel();
+        var source = vm.SourceNodes[0].Children[0];
+        var target = vm.TargetNodes[0].Children[0];
+        var otherTarget = vm.TargetNodes[0].Children[1];
+        vm.SelectedSourceNode = source;
+        vm.SelectedTargetNode = target;
+        await vm.CreateMappingCommand.Execute();
+        vm.SelectedTargetNode = otherTarget;
+        await vm.CreateMappingCommand.Execute();
+
+        vm.SelectedTargetNode = target;
+        await vm.DeleteMappingCommand.Execute();
+
+        var left = Assert.Single(vm.Mappings);
+        Assert.Same(otherTarget, left.TargetNode);
+    }
+
+    [Fact]
     public void Cloned_trees_are_separate_and_paths_run_from_the_root()
     {
         var root = TreeMapService.CreateSampleTree("R", depth: 3, childrenPerNode: 2);

@@ -170,10 +170,11 @@ public class TreeMapViewModel : ViewModelBase
     /// </summary>
     private void DeleteMapping()
     {
-        // Uses OR: selecting only a source deletes all its links, and with a null selection only
-        // the other side's links match.
-        var mappingsToDelete = Mappings.Where(m => 
-            m.SourceNode == SelectedSourceNode || m.TargetNode == SelectedTargetNode).ToList();
+        // With both ends selected only the mapping between them is deleted; with one end selected
+        // all its links are, and with no selection nothing matches.
+        var mappingsToDelete = Mappings.Where(m => SelectedSourceNode != null && SelectedTargetNode != null
+            ? m.SourceNode == SelectedSourceNode && m.TargetNode == SelectedTargetNode
+            : m.SourceNode == SelectedSourceNode || m.TargetNode == SelectedTargetNode).ToList();
 
         foreach (var mapping in mappingsToDelete)
         {
