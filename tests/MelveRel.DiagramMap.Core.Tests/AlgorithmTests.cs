@@ -55,6 +55,22 @@ namespace MelveRel.DiagramMap.Core.Tests
         }
 
         [Fact]
+        public void LayoutAndRoute_LineWithAnOpenEndOnAFixedTopPort_LaysOutAndAnchorsAboveThePort()
+        {
+            var a = Module("a", 0, 0, fixedPos: true);
+            var pa = Port(a, "pa", borderNo: 0);
+            pa.X = 42;
+            pa.Y = -8;
+
+            var routed = new DiagramEngine().LayoutAndRoute(new List<WARModule> { a },
+                new List<WARLine> { new WARLine { Id = "open", Source = pa } });
+
+            Assert.Empty(routed);
+            Assert.Equal(SideType.Top, pa.Side);
+            Assert.Equal((50.0, -28.0), (pa.Position.X, pa.Position.Y));
+        }
+
+        [Fact]
         public void ResizeIfNeeded_GrowsToFitPortsOnASideButNeverShrinks()
         {
             var m = Module("m", 0, 0, w: 20, h: 200);

@@ -250,10 +250,10 @@ namespace MelveRel.Algorithm
             switch (side)
             {
                 case SideType.Top:
-                    port.Position = new WPoint(centerX, port.Bottom - 20);
+                    port.Position = new WPoint(centerX, port.Y - 20);
                     break;
                 case SideType.Bottom:
-                    port.Position = new WPoint(centerX, port.Y + 20);
+                    port.Position = new WPoint(centerX, port.Bottom + 20);
                     break;
                 case SideType.Left:
                     port.Position = new WPoint(port.X - 20, centerY);
@@ -279,9 +279,9 @@ namespace MelveRel.Algorithm
                 WARLine line = port.Lines.Count < 1 ? null : port.Lines.First();
 
                 var portValue = 0.0;
-                // An unconnected port on the default side gets 10000 so it sorts after every
-                // connected port.
-                if (side == DefaultSideForUnconnected && line == null)
+                // An unconnected port, or one whose first line has an open end, gets 10000 so it
+                // sorts after every connected port.
+                if (line == null || line.Source == null || line.Target == null)
                 {
                     portValue = 10000;
                 }
