@@ -36,9 +36,9 @@ namespace MelveRel.DiagramMap.GarleRen.Business.Import
 
             if (Location.X < dgm.DisMargin.ToLeft)
             {
-                // Only a location left of the margin is moved, by a further -ToLeft. For example,
-                // X 5 with ToLeft 20 gives X -15.
-                Location = new(Location.X - dgm.DisMargin.ToLeft, Location.Y);
+                // Only a location left of the margin is moved, inward by ToLeft. For example,
+                // X 5 with ToLeft 20 gives X 25.
+                Location = new(Location.X + dgm.DisMargin.ToLeft, Location.Y);
             }
 
             var center = Center;
