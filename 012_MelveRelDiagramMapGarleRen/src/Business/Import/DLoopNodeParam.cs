@@ -75,9 +75,10 @@ public class DLoopNodeParam : BaseShapeParam<LoopNode>
             points2[1] = points2[1].WithX(leftOfRegion);
             points2[2] = points2[2].WithX(leftOfRegion);
             points2[3] = points2[3].WithX(left);
-            // The test region starts where setup ends. If no setup region was created, points1 is
-            // empty and this index throws.
-            points2[0] = points2[0].WithY(points1[2].Y);
+            // The test region starts where setup ends. If no setup region was created, the test
+            // region keeps its own top.
+            if (points1.Length > 0)
+                points2[0] = points2[0].WithY(points1[2].Y);
             points2[1] = points2[1].WithY(points2[0].Y);
             points2[2] = points2[2].WithY(points2[1].Y + this.TestHeight);
             points2[3] = points2[3].WithY(points2[2].Y);
@@ -93,7 +94,8 @@ public class DLoopNodeParam : BaseShapeParam<LoopNode>
             scenePos3[3] = scenePos3[3].WithX(left);
             // The body region starts at the bottom of the test region. For example, setup at 0
             // with height 30 and test height 40 make the body start at 70.
-            scenePos3[0] = scenePos3[0].WithY(points2[2].Y);
+            if (points2.Length > 0)
+                scenePos3[0] = scenePos3[0].WithY(points2[2].Y);
             scenePos3[1] = scenePos3[1].WithY(scenePos3[0].Y);
             scenePos3[2] = scenePos3[2].WithY(scenePos3[1].Y + this.BodyHeight);
             scenePos3[3] = scenePos3[3].WithY(scenePos3[2].Y);
