@@ -96,8 +96,9 @@ public class DVerSwimlaneParam : BaseShapeParam<VerticalSwimlane>
             var scenePoints = swimlane.GetScenePos();
             scenePoints[1] = scenePoints[1].WithX(scenePoints[0].X + this.Size.Width);
             scenePoints[2] = scenePoints[2].WithX(scenePoints[1].X);
-            scenePoints[2] = scenePoints[2].WithY(scenePoints[2].Y + this.Size.Height);
-            scenePoints[3] = scenePoints[3].WithX(scenePoints[2].X);
+            scenePoints[2] = scenePoints[2].WithY(scenePoints[0].Y + this.Size.Height);
+            scenePoints[3] = scenePoints[3].WithX(scenePoints[0].X).WithY(scenePoints[2].Y);
+            swimlane.Diagram.UpdateBorderPoints(swimlane, scenePoints);
             return true;
         }
 
