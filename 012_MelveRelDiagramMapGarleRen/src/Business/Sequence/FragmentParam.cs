@@ -59,7 +59,8 @@ namespace MelveRel.DiagramMap.GarleRen.Business.Sequence
             rectangle = SetFrameRectY(dgm, lifelines, rectangle);
             if (rectangle != ExtendClass.EmptyRect)
             {
-                this.Size = rectangle.Size;
+                if (rectangle.Width != 0 && rectangle.Height != 0)
+                    this.Size = rectangle.Size;
                 this.Center = rectangle.Center;
             }
         }
@@ -86,7 +87,9 @@ namespace MelveRel.DiagramMap.GarleRen.Business.Sequence
                 // The frame is widened if a message reaches past the lifelines on either side.
                 if (rectangle.X > rc.X)
                 {
+                    var right = rectangle.Right;
                     rectangle = rectangle.WithX(rc.X - MIN_HORIZONTAL_OFFSET_TO_LIFELINE);
+                    rectangle = rectangle.WithWidth(right - rectangle.X);
                 }
                 if (rectangle.Right < rc.Right)
                 {

@@ -74,7 +74,8 @@ namespace MelveRel.DiagramMap.GarleRen.Business.Sequence
             {// 设置最终结果
                 // Only applied when a rectangle was computed, so a caller-set Size and Center stay
                 // otherwise.
-                Size = rc.Size;
+                if (rc.Width != 0 && rc.Height != 0)
+                    Size = rc.Size;
                 Center = rc.Center;
             }
         }
@@ -144,8 +145,8 @@ namespace MelveRel.DiagramMap.GarleRen.Business.Sequence
                     }
                 }
             }
-            // Zero X or height falls back to 50, so even without lifelines a 0 by 50 frame at X 50
-            // results.
+            // Zero X or height falls back to 50, so even without lifelines the frame is placed at
+            // X 50; its zero width keeps the default size.
             if (0 == rc.X)
             {
                 rc = rc.WithX(50);
