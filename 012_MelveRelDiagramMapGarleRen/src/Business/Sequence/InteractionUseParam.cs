@@ -52,7 +52,7 @@ namespace MelveRel.DiagramMap.GarleRen.Business.Sequence
             }
             else
             {
-                return [];
+                return [.. ((IDiagramFun)dgm).GetAllElement<Lifeline>(false).Cast<Lifeline>()];
             }
         }
 
