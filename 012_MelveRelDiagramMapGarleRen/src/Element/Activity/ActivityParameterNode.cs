@@ -83,6 +83,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             base.CreatedElement(dgm);
             // The name text cannot be dragged away from the node; this is repeated after loading.
             dgm.UpdateValue(this.TextMeta, nameof(IShape.AllowMove), false, false);
+            this.ApplyPendingParamState(dgm);
         }
 
         public override Point CorrectMovedDeltaPoint(IDiagram dgm, MovedElement movEle, Point deltaPoint)
@@ -110,6 +111,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
         {
             base.LoadCompleted(dgm);
             this.TextMeta.AllowMove = false;
+            this.ApplyPendingParamState(dgm);
         }
 
         protected override void UpdatePropertyValue(IDiagram? dgm, ITextMeta?[] textMetas, BusinessUpdateContent content)
@@ -169,14 +171,23 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             var txtState = textMetas.FirstOrDefault(s => s is AttachText && s.Index == 1);
             if (txtState == null)
             {
-                // Without a diagram and without a state text, the value is only kept in
-                // m_paramState.
+                // Without a diagram and without a state text, the value is kept in
+                // m_paramState until a diagram is available.
                 this.m_paramState = text;
             }
             else
             {
                 txtState.SetText(text);
             }
+        }
+
+        private void ApplyPendingParamState(IDiagram dgm)
+        {
+            if (this.m_paramState == null)
+                return;
+            var text = this.m_paramState;
+            this.m_paramState = null;
+            this.UpdateParamStateWhenHaveDgm(dgm, text);
         }
 
         public override Size GetOptimalSize(OptimalSizeType type = OptimalSizeType.Default, Double cwidth = 0)
