@@ -327,9 +327,9 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             {
                 foreach (var clauseEntity in clausesEntity.Entities)
                 {
-                    // Only child entities not named "clause" are read, although WriteClauses
-                    // writes every child under that name.
-                    if (clauseEntity.Name != "clause")
+                    // Only child entities named "clause" are read, matching the name WriteClauses
+                    // writes every child under.
+                    if (clauseEntity.Name == "clause")
                     {
                         Clause clause = Clause.Read(clauseEntity, isTemplate);
                         if (clause != null)
