@@ -186,9 +186,9 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
 		protected override Rect GetTagValueTextMetaRectangle(IDiagram dgm, ITextMeta txtElem, Rect rc)
 		{
 			Point[] refPs;
-			// Tag values go below an existing tag-value text if there is one; otherwise they
+			// Tag values go below the preceding tag-value text if there is one; otherwise they
 			// follow the constraint placement.
-			ITextMeta refText = GetAllTextMeta().FirstOrDefault(s => s.TextType == TextMetaType.TagValue);
+			ITextMeta refText = GetAllTextMeta().TakeWhile(s => s != txtElem).LastOrDefault(s => s.TextType == TextMetaType.TagValue);
 			if (refText != null)
 			{
 				refPs = refText.GetScenePos();
