@@ -225,15 +225,17 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             if (FirstSublane != null)
                 return LastSublane;
             
-            // The early returns on a null sub-lane leave the command set open without
-            // EndCommandSet.
+            // The early returns on a null sub-lane close the command set before returning.
             Diagram.BeginCommandSet();
             // Bottom is taken before the lane grows, so the growth can be passed to ReviseLine as
             // a Y offset.
             double distance = Bottom;
             var subLane = DoCreateSublane(typeId);
             if (subLane == null)
+            {
+                Diagram.EndCommandSet();
                 return null;
+            }
             
             // Two sub-lanes are made: the first takes over the shapes already attached to this
             // lane, and the second is a new empty lane added below it.
@@ -241,7 +243,10 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             
             var subLaneExpand = DoCreateSublane(typeId, false);
             if (subLaneExpand == null)
+            {
+                Diagram.EndCommandSet();
                 return null;
+            }
             
             // Header widths are aligned before the later lanes are re-stacked, so the stacking
             // uses the final sub-lane geometry.
@@ -990,12 +995,11 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
                 if (firstSibling is not null && firstSibling.ParentLane is not null
                                              && firstSibling != lastSublane)
                 {
-                    //最顶部泳道的左边为原点参考系，移动后剩下泳道完成重新排列
-                    double delta = firstSibling.ParentLane.Left - firstSibling.Left;
-                    // Both axes move by the X difference. This moves the first sub-lane to the
-                    // parent's left edge, and it also shifts the lane vertically by the same
-                    // amount.
-                    firstSibling.MoveElement(delta, delta);
+                    //最顶部泳道的上边为原点参考系，移动后剩下泳道完成重新排列
+                    double delta = firstSibling.ParentLane.Top - firstSibling.Top;
+                    // Only Y moves: the first sub-lane is aligned with the parent's top edge,
+                    // and its X stays at the header divider.
+                    firstSibling.MoveElement(0, delta);
                     firstSibling.RelocateSubsequentSiblings(lastSublane);
                 }
 

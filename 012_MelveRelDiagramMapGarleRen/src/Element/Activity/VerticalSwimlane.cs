@@ -525,13 +525,21 @@ public class VerticalSwimlane : LinkedRectangle<VerticalSwimlane>
         // The first sublane's ID is written to FirstSublaneId before the shape is created, so the
         // chain head resolves as soon as it exists.
         VerticalSwimlane? firstSublane = DoCreateSublane(typeId, true);
-        if (firstSublane == null) return null;
+        if (firstSublane == null)
+        {
+            Diagram.EndCommandSet();
+            return null;
+        }
 
         // This must run before the second sublane exists so that it receives nothing.
         MoveAttachedShapeToSublane(firstSublane);
 
         VerticalSwimlane? lastSublane = DoCreateSublane(typeId);
-        if (lastSublane == null) return null;
+        if (lastSublane == null)
+        {
+            Diagram.EndCommandSet();
+            return null;
+        }
 
         UpdateHeadHeight();
 
