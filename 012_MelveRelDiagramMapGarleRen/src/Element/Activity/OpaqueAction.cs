@@ -90,7 +90,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             var size = base.Size.Empty();
 
             if (textElem != null)
-                size = textElem.CalculateTextSize(0);
+                size = textElem.CalculateTextSize(width);
 
             // A nonzero textWidth replaces the measured width; the measured height stays.
             if (textWidth != 0)
