@@ -425,14 +425,14 @@ public class SendEventAction : Rectangle, IRotate
         else if (!FacingRight && ep.BorderNo == 1) return crossPt;
 
         // This rebuilds a five-point outline with the tip as an extra vertex. It moves the corner
-        // out by DefaultExtension, not Extension, so subclasses that override Extension can have a
+        // by DefaultExtension, not Extension, so subclasses that override Extension can have a
         // correction outline that differs from the drawn one.
         var ps = this.GetScenePos();
         var listp = ps.ToList();
         if (FacingRight)
         {
             var midPoint = new Point(ps[1].X, (ps[1].Y + ps[2].Y) / 2);
-            listp[1] = new Point(listp[1].X + DefaultExtension, listp[1].Y);
+            listp[1] = new Point(listp[1].X - DefaultExtension, listp[1].Y);
             listp[2] = new Point(listp[1].X, listp[2].Y);
             listp.Insert(2, midPoint);
         } else
