@@ -139,12 +139,12 @@ public class SingleTextRectangle : Rectangle
     public override void LoadCompleted(IDiagram dgm)
     {
         base.LoadCompleted(dgm);
-        // After loading, the marker ID is written again on the first text that already has it.
+        // After loading, the marker ID is written again on the text whose id was saved.
         // This goes through the diagram's UpdateValue only when a saved "idReadonlyText" id
         // exists.
         if (!string.IsNullOrEmpty(m_textElemId))
         {
-            var t = GetACTText();
+            var t = GetAllTextMeta().FirstOrDefault(s => s.ID == m_textElemId);
             if (t != null)
             {
                 Diagram!.UpdateValue(t, nameof(ITextMeta.UpdateTypeID), 524304);
