@@ -1589,7 +1589,7 @@ public class VerticalSwimlane : LinkedRectangle<VerticalSwimlane>
         {
             VerticalSwimlane current = queue.Dequeue();
 
-            if (current.FirstSublane == null)
+            if (current.ParentLane == null)
             {
                 if (current.HasNext && current.Next != null)
                     queue.Enqueue(current.Next);
@@ -2575,7 +2575,7 @@ public class VerticalSwimlane : LinkedRectangle<VerticalSwimlane>
                     if (scenePs[2].Y != bottom)
                     {
                         scenePs[2] = scenePs[2].WithY(bottom);
-                        scenePs[3] = scenePs[2].WithY(bottom);
+                        scenePs[3] = scenePs[3].WithY(bottom);
                         Diagram.UpdateBorderPoints(verSw, scenePs);
                     }
                     else
@@ -2599,7 +2599,7 @@ public class VerticalSwimlane : LinkedRectangle<VerticalSwimlane>
                     if (scenePs[1].X != right)
                     {
                         scenePs[1] = scenePs[1].WithX(right);
-                        scenePs[2] = scenePs[1].WithX(right);
+                        scenePs[2] = scenePs[2].WithX(right);
                         Diagram.UpdateBorderPoints(horSw, scenePs);
                     }
                     else
@@ -3167,7 +3167,7 @@ public class VerticalSwimlane : LinkedRectangle<VerticalSwimlane>
     /// After a space change, every lane is stretched to the box around all the lanes: along the
     /// right edge for horizontal lanes, along the bottom for vertical ones.
     /// </summary>
-    public virtual void IncOrDecSpaceCompletedNotfiyParent(IElement[] eles, IElement childElem)
+    public override void IncOrDecSpaceCompletedNotfiyParent(IElement[] eles, IElement childElem)
     {
         base.IncOrDecSpaceCompletedNotfiyParent(eles, childElem);
         //同级横向泳道的所有子元素形成的最小矩形，必须在纵向泳道的右侧
