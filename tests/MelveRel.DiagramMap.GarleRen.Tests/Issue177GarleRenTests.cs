@@ -3,7 +3,10 @@ using Avalonia;
 using Avalonia.Headless.XUnit;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Core;
+using MelveRel.DiagramMap.Core.Model.Line;
+using MelveRel.DiagramMap.Core.Model.Shape;
 using MelveRel.DiagramMap.GarleRen.Element.Activity;
+using MelveRel.DiagramMap.GarleRen.Element.BDD;
 using Xunit;
 
 namespace MelveRel.DiagramMap.GarleRen.Tests
@@ -28,5 +31,22 @@ namespace MelveRel.DiagramMap.GarleRen.Tests
             Assert.Equal("b1", Assert.Single(loaded.Clauses).BusinessId);
         }
 
+        [AvaloniaFact]
+        public void CreatingAnAssociatedModuleLineAddsTheModule()
+        {
+            var dgm = SequenceTests.OpenDiagram();
+            var types = CustomizationCache.ElementTypeSet;
+            if (types.GetElementType("10060") == null)
+            {
+                types.AddElement(new ElementType("BDD", "Module", "10060", typeof(Rectangle)));
+                types.AddElement(new ElementType("BDD", "ModuleRelation", "10622", typeof(LineMeta)));
+            }
+            var a = dgm.CreateShapeElement(new ShapeCreatingParam(null, "a", "a", typeof(Rectangle), new Point(100, 200)))[0];
+            var b = dgm.CreateShapeElement(new ShapeCreatingParam(null, "b", "b", typeof(Rectangle), new Point(500, 200)))[0];
+
+            dgm.CreateLineElement(new LineCreatingParam(null, "l", "l", typeof(AssociatedModuleLine), a.ID, b.ID));
+
+            Assert.Single(dgm.GetAllElement(false), e => e.TypeID == "10060");
+        }
     }
 }

@@ -27,12 +27,12 @@ namespace MelveRel.DiagramMap.GarleRen.Element.BDD
         }
 
         /// <summary>
-        /// Despite the name, the related module and its relation line are built only when the
-        /// cascade type is Delete; every other type gets an empty list.
+        /// The related module and its relation line are built only when the cascade type is
+        /// Create; every other type gets an empty list.
         /// </summary>
         public override List<IElement> GetCascadeElements(IElement[] eles, MovedElement movElem, CascadeElemOperType type)
         {
-            if (type == CascadeElemOperType.Delete)
+            if (type == CascadeElemOperType.Created)
             {
                 var scenePs = GetScenePos();
                 List<IElement> elems = new List<IElement>();
