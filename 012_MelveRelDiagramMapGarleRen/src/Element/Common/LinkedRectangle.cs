@@ -152,7 +152,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Common
             {
                 // Captured before NextId changes, because afterwards Next would already resolve to
                 // the new shape.
-                var oldNext = this.Next;
+                var oldNext = this.Next == next ? next.Next : this.Next;
                 if (NextId != next.ID)
                 {
                     ((IDiagramFun)Diagram).UpdateValue(this, "NextId", next.ID);
@@ -183,10 +183,14 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Common
         {
             if (prev is not null)
             {
-                var oldPrev = this.Prev;
+                var oldPrev = this.Prev == prev ? prev.Prev : this.Prev;
 
                 if (PrevId != prev.ID)
+                {
                     ((IDiagramFun)Diagram).UpdateValue(this, "PrevId", prev.ID);
+                    if (Next == prev)
+                        ((IDiagramFun)Diagram).UpdateValue(this, "NextId", null);
+                }
 
                 var oldPrevID = oldPrev is null ? string.Empty : oldPrev.ID;
                 ((IDiagramFun)Diagram).UpdateValue(prev, new string[] { "PrevId","NextId" }, new object[] { oldPrevID,this.ID });
