@@ -272,7 +272,7 @@ public class Region : LinkedRectangle<Region>
     {
         // The divider is temporarily drawn with a dashed pattern, and the previous dash style is
         // restored afterwards so the other borders keep their own style.
-        if (m_showSeparator || HasPrev)
+        if (m_showSeparator)
         {
             LineDashStyle oldState = BorderPattern.DashStyle;
             BorderPattern.DashStyle = LineDashStyle.DashLine;
