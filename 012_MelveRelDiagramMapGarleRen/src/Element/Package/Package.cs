@@ -445,10 +445,9 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Package
                 // Only a single item with text "1" turns the caption-in-tab on. Any other content
                 // turns it off.
                 bool v = content.Items.Count == 1 && content.Items[0].Text == "1";
-                // With no diagram, the field is written directly and is always false, whatever the
-                // update content says.
+                // With no diagram, the field is written directly from the update content.
                 if(dgm == null)
-                    m_showCaptionInTab = false;
+                    m_showCaptionInTab = v;
                 else
                     dgm.UpdateValue(this, "ShowCaptionInTab", v, false);
             }
