@@ -737,11 +737,8 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation
         public virtual List<Activation> GetIntersectedActivations(Rect rect, params Activation[] excluded)
         {
             List<Activation> list = new List<Activation>();
-            if (IsNested)
-            {
-                if (ParentActivation != null) list = ParentActivation.NestedActivations;
-                else if(this.Lifeline != null) list = this.Lifeline.GetActivations();
-            }
+            if (IsNested && ParentActivation != null) list = ParentActivation.NestedActivations;
+            else if(this.Lifeline != null) list = this.Lifeline.GetActivations();
             if (list.IsNotEmpty()) return list.Except(excluded).Where((Activation s) => s.IsIntersectedWith(rect)).SortByLocation();
             return new List<Activation>();
         }
@@ -1177,7 +1174,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation
                     {
                         Activation intersected;
                         if (nested.IsDeleted() || nested.IsDeleting()) continue;
-                        if ((intersected = GetIntersectedActivation()) != null)
+                        if ((intersected = nested.GetIntersectedActivations().FirstOrDefault((Activation a) => a != this)) != null)
                             nested.MergeSibling(ref intersected);
                     }
                 }
