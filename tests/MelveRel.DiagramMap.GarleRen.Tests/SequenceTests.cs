@@ -7,7 +7,9 @@ using MelveRel.DiagramMap.Core.Core;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Views;
 using MelveRel.DiagramMap.GarleRen.Business.Sequence;
+using MelveRel.DiagramMap.GarleRen.Element.Sequence;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation;
+using MelveRel.DiagramMap.GarleRen.Element.Sequence.Fragment;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline;
 using MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.StraightMsg;
 using Xunit;
@@ -69,6 +71,22 @@ namespace MelveRel.DiagramMap.GarleRen.Tests
             Assert.NotNull(first);
             Assert.NotNull(second);
             Assert.Equal(first.Right + 128, second.Center.X, 3);
+        }
+
+        [AvaloniaFact]
+        public void RenamingALoopFragmentToACustomLabelKeepsTheLabel()
+        {
+            var dgm = OpenDiagram();
+            DiagramManager.Register(dgm);
+            var frag = (Fragment)dgm.CreateShapeElement(new ShapeCreatingParam(null, "f", "f", typeof(Fragment), new Point(300, 300)))[0];
+            frag.UpdataElementByBusiness(new BusinessUpdateContent((int)SeqUpateType.Seq_FragmentName,
+                new PropertyItem(null, "name", "loop", OperType.Set)));
+            Assert.Equal(FragmentType.Loop, frag.FragmentType);
+
+            frag.UpdataElementByBusiness(new BusinessUpdateContent((int)SeqUpateType.Seq_FragmentName,
+                new PropertyItem(null, "name", "retry", OperType.Set)));
+
+            Assert.Equal("retry", frag.FragmentName);
         }
     }
 }

@@ -659,6 +659,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Fragment
                 if (this.FragmentType != type)
                 {
                     dgm.UpdateValue(this, "FragmentType", type);
+                    dgm.UpdateValue(this, "FragmentName", fName);
                 }
 
                 // With more than one region, the last region follows the type. For alt it becomes
@@ -1355,7 +1356,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Fragment
         {
             if (message.Start.AttachElem == this || message.End.AttachElem == this)
             {
-                if (message.Start.AttachElem == this)
+                if (message.Start.AttachElem == this || message.End.AttachElem == this)
                 {
                     var upPoint = message.GetUpperPoint(this);
                     if (upPoint.Y < Top)
