@@ -343,7 +343,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Message
             var messages = activation.GetUppermostMessages(excluded?.ToArray());
             //返回纵向位置最上面的消息的纵坐标。
             if (messages.IsNotEmpty())
-                return (int)messages.Min(m => m.GetUpperPoint(activation)).Y;
+                return (int)messages.Min(m => m.GetUpperPoint(activation).Y);
             return 0;
         }
     }
