@@ -122,14 +122,16 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.StraightMsg
                     // myIndex is at least 1 here because the count is above 1 and this reply is
                     // last.
                     Message lastMsg = barTouchMsgs[myIndex - 1];
-                    // This assumes the end is attached to an activation; any other end element
-                    // gives null and throws.
-                    List<Message> msgsOnTrgBar = (End.AttachElem as Activation.Activation).GetMessages().SortByLocation();
+                    // Only an end attached to an activation has messages to compare against.
+                    if (!(End.AttachElem is Activation.Activation trgBar))
+                        return;
+                    List<Message> msgsOnTrgBar = trgBar.GetMessages().SortByLocation();
                     if (msgsOnTrgBar.Count > 1)
                     {
                         int preIndex = msgsOnTrgBar.IndexOf(this);
-                        // preIndex - 1 is -1, and throws, if this reply is first on the target
-                        // bar.
+                        // Nothing precedes this reply when it is first on the target bar.
+                        if (preIndex < 1)
+                            return;
                         Message lastMsgOnTrgBar = msgsOnTrgBar[preIndex - 1];
                         if (lastMsg == lastMsgOnTrgBar && lastMsg.MessageSort == MessageSort.SynchCall)
                         {
