@@ -298,6 +298,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Movement
                         .Filter(m => m.Start.AttachElem == srcEp && m.GetUpperPoint(srcEp).Y >= minY);
                     if (siblings.IsNotEmpty())
                     {
+                        DoAddMessages(siblings);
                         foreach (Message.Message sibling in siblings)
                             InitTargetEndpoint(sibling);
                     }
