@@ -305,15 +305,15 @@ public class DurationConstraint : LineMeta
         entities.Write("width", Width.ToString(), false);
     }
     /// <summary>
-    /// Picks source or target of the message by SrcIsSrc for both endpoints, so the end endpoint
-    /// also follows the start side.
+    /// Picks source or target of the message by SrcIsSrc for the start endpoint and by TrgIsSrc
+    /// for the end endpoint.
     /// </summary>
     public Lifeline.Lifeline? GetConnLifeline(bool isStart)
     {
         var ep = isStart ? Start : End;
         if (ep!.AttachElem is Message.Message msg)
         {
-            var ele = SrcIsSrc ? msg.GetSourceElement() : msg.GetTargetElement();
+            var ele = (isStart ? SrcIsSrc : TrgIsSrc) ? msg.GetSourceElement() : msg.GetTargetElement();
             if (ele is Activation.Activation srcElem)
                 return srcElem.Lifeline;
             if (ele is Lifeline.Lifeline srcLl)
