@@ -371,6 +371,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.OtherMap
             {
                 Diagram.UpdateValue(this, nameof(MsgID), m_attachMsg.ID, false);
 
+                SetLocMsgEndPonit(m_attachMsg);
                 SetBorderPoints(m_attachMsg);
             }
         }
