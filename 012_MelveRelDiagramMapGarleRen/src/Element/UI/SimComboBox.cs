@@ -215,7 +215,8 @@ public class SimComboBox : BaseUI
             new Rect(ptArr[3].X, ptArr[3].Y, width, height));
         // If the list would run past the bottom of the display, it is placed above the element
         // instead.
-        if (rc.Bottom > dgm.DisplayHeight) rc = rc.WithY(ptArr[0].Y - height);
+        if (rc.Bottom > dgm.DisplayHeight)
+            rc = dgm.GetDiagramRectangle(new Rect(ptArr[0].X, ptArr[0].Y - height, width, height));
 
         var rco = rc;
 
@@ -271,7 +272,7 @@ public class SimComboBox : BaseUI
     private void DawMaxListBox(DrawingContext context, IDiagram dgm, Rect rc)
     {
         SetVscrollLocation(rc);
-        for (var i = 0; i < Items.Length; ++i)
+        for (var i = 0; i < Math.Min(Items.Length, m_visItemCount); ++i)
         {
             //绘制区间填充
             var y = rc.Y + m_itemHeight * i;
@@ -291,7 +292,7 @@ public class SimComboBox : BaseUI
     /// <summary>获取格式化文本</summary>
     private FormattedText GetFormattedText(string text)
     {
-        if (!string.IsNullOrEmpty(text))
+        if (!string.IsNullOrEmpty(text) && TextMeta != null)
         {
             #region Create the initial formatted text string.
 
@@ -309,8 +310,8 @@ public class SimComboBox : BaseUI
 
             #region 文字排版
 
-            // Alignment is centred, but the text is positioned at the row's left X.
-            ftxt.TextAlignment = TextAlignment.Center;
+            // Alignment is left, and the text is positioned at the row's left X.
+            ftxt.TextAlignment = TextAlignment.Left;
 
             #endregion 文字排版
 
@@ -354,12 +355,15 @@ public class SimComboBox : BaseUI
     {
         var ptArr = GetScenePos(false);
         var width = Convert.ToInt32(ptArr[1].X - ptArr[0].X); //条目的宽度
-        // Same geometry as DrawListBox, but in scene coordinates and without moving the list above
-        // the element, so hit tests use the position below the element.
+        // Same geometry as DrawListBox, but in scene coordinates, so hit tests use the position
+        // where the list is drawn.
         var height = Math.Min(m_visItemCount, Items.Length) * m_itemHeight;
 
         //获取当前的屏幕界面坐标点
-        return new Rect(ptArr[3].X, ptArr[3].Y, width, height);
+        var rc = new Rect(ptArr[3].X, ptArr[3].Y, width, height);
+        if (dgm.GetDiagramRectangle(rc).Bottom > dgm.DisplayHeight)
+            rc = rc.WithY(ptArr[0].Y - height);
+        return rc;
     }
 
     /// <summary>获取文本元数据区域</summary>
