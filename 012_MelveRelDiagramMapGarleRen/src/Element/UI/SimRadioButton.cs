@@ -35,16 +35,16 @@ namespace MelveRel.DiagramMap.GarleRen.Element.UI
         /// </summary>
         protected override void OnCheckedChanged()
         {
-            if (Diagram != null && !string.IsNullOrEmpty(AttachID))
+            if (Diagram != null)
             {
-                var shp = (Diagram.GetElement(AttachID)) as IShape;
+                var shp = string.IsNullOrEmpty(AttachID) ? null : (Diagram.GetElement(AttachID)) as IShape;
                 if (shp != null)
                 {
                     this.SetOtherRadioCheckWhenAttachIsNotNull(Diagram, shp);
                 }
                 else
                 {
-                    // The attach ID is set but no shape matches it, so the scope becomes every
+                    // The attach ID is empty or no shape matches it, so the scope becomes every
                     // unattached radio button on the diagram.
                     this.SetOtherRadioCheckWhenAttachIstNull(Diagram);
                 }
