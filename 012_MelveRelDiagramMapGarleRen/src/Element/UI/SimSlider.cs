@@ -487,6 +487,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.UI
             if (sliderRect.Contains(pt))
             {
                 m_down = true;
+                m_value = Convert.ToSingle(Value);
             }
             else
             {
@@ -515,7 +516,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.UI
         {
             // Commits the dragged value. m_down is not cleared here, so a later release without a
             // new press commits m_value again.
-            if (m_down)
+            if (m_down && m_mouseButton == MouseButton.Left)
             {
                 Value = m_value;
             }
