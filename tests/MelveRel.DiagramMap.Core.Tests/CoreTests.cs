@@ -209,6 +209,18 @@ namespace MelveRel.DiagramMap.Core.Tests
         }
 
         [Fact]
+        public void DoMergeAndRevisePoint_KeepsTheBendsWhenTheShortcutCornerIsBlocked()
+        {
+            var grid = new int[4, 5];
+            grid[0, 0] = 1; // the corner of the shortcut down-left route is an obstacle
+            var nodes = new List<AGraphNode> { new AGraphNode(0, 4), new AGraphNode(3, 4), new AGraphNode(3, 0) };
+
+            new AStar().DoMergeAndRevisePoint(nodes, grid);
+
+            Assert.All(nodes, n => Assert.Equal(0, grid[n.Row, n.Column]));
+        }
+
+        [Fact]
         public void PriorityQueue_DequeuesLowestCostFirst()
         {
             var q = new PriorityQueue<AGraphNode>();

@@ -341,6 +341,8 @@ namespace MelveRel.DiagramMap.Core.Algorithm
                 if (grid[i , node3.Column] == 1)
                     return false;
             }
+            if (grid[node1.Row, node3.Column] == 1)
+                return false;
 
             return true;
         }
@@ -368,6 +370,8 @@ namespace MelveRel.DiagramMap.Core.Algorithm
                 if (grid[node3.Row, i] == 1)
                     return false;
             }
+            if (grid[node3.Row, node1.Column] == 1)
+                return false;
 
             return true;
         }
