@@ -141,7 +141,6 @@ namespace MelveRel.DiagramMap.Core.Algorithm
 
             Port p1 = sp1 as Port;
             Port p2 = sp2 as Port;
-            if (p1 == null || p2 == null) return;
 
             bool reset1, reset2;
             IShape parent1, parent2;
@@ -262,12 +261,12 @@ namespace MelveRel.DiagramMap.Core.Algorithm
                 int bottom = rect.Bottom % step == 0 ? Convert.ToInt32(rect.Bottom / step) - 1 : Convert.ToInt32(rect.Bottom / step);
                 if (rect != ExtendClass.EmptyRect)
                 {
-                    for (int i = top; i <= bottom; i++)//行
+                    for (int i = Math.Max(top, 0); i <= Math.Min(bottom, grid.GetLength(0) - 1); i++)//行
                     {
-                        // Only -1 is clamped to 0, which arises from a shape edge at 0.
+                        // Rows and columns are kept inside the grid; -1 arises from a shape edge at 0.
                         if (i == -1)
                             i = 0;
-                        for (int j = left; j <= right; j++)//列
+                        for (int j = Math.Max(left, 0); j <= Math.Min(right, grid.GetLength(1) - 1); j++)//列
                         {
                             if (j == -1)
                                 j = 0;
