@@ -200,7 +200,7 @@ namespace MelveRel.DiagramMap.Core.Algorithm
 
             double k2 = y2 / x2;
             double b2 = intersection.Y - k2 * intersection.X;
-            return (k1 * p1.X + b1) == (k2 * intersection.X + b2);
+            return k1 == k2 && b1 == b2;
         }
 
         private static TangentData ResolveAcuteAngle(Avalonia.Point intersection, Avalonia.Point linePoint1, Avalonia.Point linePoint2, float radius)
