@@ -169,7 +169,7 @@ namespace MelveRel.DiagramMap.Core.Algorithm.Layout
             else if (degree > 0 && degree < 90)             // 第四象限
             {  }
             else if (degree == 90)                          // 竖直
-                y += node.Bound.Height / 2.0;
+                x -= node.Bound.Width / 2.0;
             else if (degree > 90 && degree < 180)           // 第三象限
                 x -= node.Bound.Width;
             else if (degree == 180)
@@ -185,7 +185,7 @@ namespace MelveRel.DiagramMap.Core.Algorithm.Layout
             else if (degree == 270)                         // 竖直
             {
                 x -= node.Bound.Width / 2.0;
-                y -= node.Bound.Height / 2.0;
+                y -= node.Bound.Height;
             }
             else                                            // 第一象限
                 y -= node.Bound.Height;
