@@ -107,13 +107,13 @@ namespace MelveRel.DiagramMap.Core.Algorithm.Layout
                     maxHeight = height1;
 
                 // A row wraps after the shape whose right side passes the row width, and the next
-                // row starts below the tallest shape seen so far.
+                // row starts below the tallest shape of the finished row.
                 if (x + width1 / 2 >= width)
                 {
                     height1 = 0;
-                    // maxHeight is never reset, so each later row drops by the tallest shape seen
-                    // in all rows so far.
+                    // maxHeight is reset per row, so each row drops only by its own tallest shape.
                     startY += maxHeight + m_verInterval;
+                    maxHeight = 0;
                     x = startX;
                 }
             }
