@@ -60,8 +60,16 @@ public class TreeLayouter
           ReviseArray(array);
 
           // Throws when there is no root or a node is reached twice from one root. The throw
-          // happens after BeginCommandSet, with no matching EndCommandSet on that path.
-          Verify(array, rootIndexes);
+          // happens after BeginCommandSet, so the command set is ended before it is rethrown.
+          try
+          {
+               Verify(array, rootIndexes);
+          }
+          catch
+          {
+               m_canvas.EndCommandSet();
+               throw;
+          }
 
           // 构建树
           var trees = FormTree(rootIndexes, array, shapes);
@@ -220,8 +228,8 @@ public class TreeLayouter
                return 0;
           }
 
-          // existIdxs is shared by all branches and never shrunk, so an index reached through one
-          // branch counts as a cycle in a sibling branch as well.
+          // Each branch gets its own copy of existIdxs, so only indexes on the current path
+          // count as a cycle.
           existIdxs.Insert(0, rowIdx);
           levelCount++;
 
@@ -232,7 +240,7 @@ public class TreeLayouter
           int maxValue = 0;
           foreach (var idx in rowIndexes)
           {
-               int tmpLvl = CalcuNodeLevel(array, idx, levelCount, existIdxs, rowIdx);
+               int tmpLvl = CalcuNodeLevel(array, idx, levelCount, new List<int>(existIdxs), rowIdx);
                if (maxValue < tmpLvl)
                {
                     maxValue = tmpLvl;
