@@ -65,6 +65,7 @@ namespace MelveRel.DiagramMap.Core.Common {
         /// The keys written here must match the ones ReadValueFrom looks up.
         /// </summary>
         public void WriteValueTo( EntityDefinition.Collection entities, bool isTemplate = false ) {
+            entities.Add( new EntityDefinition( "category", this.Category ) );
             entities.Add( new EntityDefinition( "name", this.Name ) );
             entities.Add( new EntityDefinition( "typeID", this.TypeID ) );
 
@@ -91,6 +92,12 @@ namespace MelveRel.DiagramMap.Core.Common {
                     // A name that does not resolve leaves the current Type unchanged rather than
                     // clearing it.
                     var type =Type.GetType( ed.Value);
+                    if ( type == null )
+                        foreach ( var asm in AppDomain.CurrentDomain.GetAssemblies( ) ) {
+                            type = asm.GetType( ed.Value );
+                            if ( type != null )
+                                break;
+                        }
                     if ( type != null )
                         Type = type;
                 },
