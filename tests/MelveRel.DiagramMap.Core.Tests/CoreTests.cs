@@ -85,6 +85,16 @@ namespace MelveRel.DiagramMap.Core.Tests
             Assert.Equal(new Point(ConstantDefine.ShrinkLength, 0), GeoToolkit.GetShrinkPointBy(new Point(0, 0), new Point(100, 0), true));
             Assert.Equal(new Point(100 - ConstantDefine.ShrinkLength, 0), GeoToolkit.GetShrinkPointBy(new Point(0, 0), new Point(100, 0), false));
         }
+
+        [Fact]
+        public void BezierFetchPoints_ThreeEvenlySpacedPointsOnALineGiveTheStraightRun()
+        {
+            var ps = Bezier.FetchPoints(new Bezier(), new[] { new Point(0, 0), new Point(10, 0), new Point(20, 0) });
+
+            Assert.NotEmpty(ps);
+            Assert.Equal(new Point(20, 0), ps[^1]);
+            Assert.All(ps, p => Assert.Equal(0, p.Y));
+        }
     }
 
     public class EntityDefinitionTests

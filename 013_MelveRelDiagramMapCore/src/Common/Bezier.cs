@@ -41,6 +41,7 @@ namespace MelveRel.DiagramMap.Core.Common
         {
             // Closed-form arc length of the curve from 0 to t, the integral of the speed given by
             // Sqrt.
+            if (A == 0) return t * Math.Sqrt(C);
             var v1 = Math.Sqrt(C + t * (B + (A * t)));
             var v2 = (2 * A * t * v1 + B * (v1 - Math.Sqrt(C)));
             var v3 = Math.Log(B + 2 * Math.Sqrt(A) * Math.Sqrt(C));
