@@ -325,8 +325,8 @@ namespace MelveRel.DiagramMap.Core.Common
         public FillPattern Clone()
         {
             // Setters run on the new object first, which build its brush as a side effect; legend
-            // fields are copied directly afterwards, so the new object may still cache a gradient
-            // brush while its legend is on.
+            // fields are copied directly afterwards, then the cached brushes are cleared so they
+            // are rebuilt from the copied fields.
             FillPattern fp = new FillPattern(m_owner);
             fp.IsFill = IsFill;
             fp.FillColor1 = FillColor1;
@@ -335,6 +335,7 @@ namespace MelveRel.DiagramMap.Core.Common
             fp.m_usingLegend = m_usingLegend;
             fp.m_legendFillColor = m_legendFillColor;
             fp.m_backColor = m_backColor;
+            fp.DisposeBackBrush();
             return fp;
         }
 
