@@ -305,6 +305,8 @@ namespace MelveRel.DiagramMap.Core.Common
             fp.FontColor = this.FontColor;
             fp.FontSize = this.FontSize;
             fp.FontStyle = this.FontStyle;
+            fp.IsUnderline = this.IsUnderline;
+            fp.IsBold = this.IsBold;
 
             // Legend fields are copied straight into the fields so the clone does not trigger
             // DisposeBrush or notifications.
@@ -345,6 +347,7 @@ namespace MelveRel.DiagramMap.Core.Common
         public void ReadValueFrom(EntityDefinition.Collection entities, bool isTemplate = false)
         {
             Dispose();
+            DisposeBrush();
 
             CommonFun.ReadValueFrom(entities , "fontName" , 
                 (EntityDefinition ed)=>{
