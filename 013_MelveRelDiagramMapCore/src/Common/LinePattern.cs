@@ -309,11 +309,15 @@ namespace MelveRel.DiagramMap.Core.Common
         }
 
         /// <summary>
-        /// Only the owner carries over; all other settings return to the constructor defaults.
+        /// The owner and all settings carry over; the cached pens and brush are rebuilt on use.
         /// </summary>
         public LinePattern Clone()
         {
-            return new LinePattern(Owner);
+            LinePattern clone = (LinePattern)MemberwiseClone();
+            clone.m_pen = null;
+            clone.m_brush = null;
+            clone.m_backPen = null;
+            return clone;
         }
 
         #region IReadWriteEntity 成员
