@@ -190,6 +190,28 @@ namespace MelveRel.DiagramMap.Core.Tests
             Assert.Equal(StandardPointType.Start, StandardPointType.LineInputEndPoint);
             Assert.Equal(StandardPointType.End, StandardPointType.LineOutputEndPoint);
         }
+
+        [Fact]
+        public void TextAreaIconRectSurvivesSaveAndLoadUnderACommaDecimalCulture()
+        {
+            var saved = System.Globalization.CultureInfo.CurrentCulture;
+            var comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = comma;
+                var json = Newtonsoft.Json.JsonConvert.SerializeObject(new TextArea("name", true) { IconRect = new Rect(1.5, 2.25, 16.5, 16) });
+
+                var back = Newtonsoft.Json.JsonConvert.DeserializeObject<TextArea>(json);
+
+                Assert.Equal(new Rect(1.5, 2.25, 16.5, 16), back.IconRect);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = saved;
+            }
+        }
     }
 
     public class AStarTests

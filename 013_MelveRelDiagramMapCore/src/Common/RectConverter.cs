@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using Avalonia;
 
@@ -11,9 +12,9 @@ namespace MelveRel.DiagramMap.Core.Common
     {
         public override void WriteJson(JsonWriter writer, Rect value, JsonSerializer serializer)
         {
-            // Written as "x,y,w,h" using the current culture; where the decimal separator is a
-            // comma the output will not split back into four parts.
-            writer.WriteValue(value.X.ToString() + "," + value.Y.ToString() + "," + value.Width.ToString() + "," + value.Height.ToString());
+            // Written as "x,y,w,h" using the invariant culture so the output always splits
+            // back into four parts.
+            writer.WriteValue(value.X.ToString(CultureInfo.InvariantCulture) + "," + value.Y.ToString(CultureInfo.InvariantCulture) + "," + value.Width.ToString(CultureInfo.InvariantCulture) + "," + value.Height.ToString(CultureInfo.InvariantCulture));
         }
 
         public override Rect ReadJson(JsonReader reader, Type objectType, Rect existingValue, bool hasExistingValue, JsonSerializer serializer)
@@ -29,10 +30,10 @@ namespace MelveRel.DiagramMap.Core.Common
                     if (arr.Length == 4)
                     {
                         double x, y, w, h;
-                        double.TryParse(arr[0], out x);
-                        double.TryParse(arr[1], out y);
-                        double.TryParse(arr[2], out w);
-                        double.TryParse(arr[3], out h);
+                        double.TryParse(arr[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out x);
+                        double.TryParse(arr[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out y);
+                        double.TryParse(arr[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out w);
+                        double.TryParse(arr[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out h);
                         Rect rect = new Rect(x, y, w, h);
                         return rect;
                     }
