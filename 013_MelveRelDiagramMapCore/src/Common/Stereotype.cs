@@ -292,9 +292,10 @@ namespace MelveRel.DiagramMap.Core.Common
         /// <param name="names"></param>
         public void SetStereotype(string[] names)
         {
-            // Sets the field directly: no cache reset, no notification, and null is kept as null
-            // instead of becoming an empty array.
+            // Sets the field directly and drops the cached friend name: no rendering reset, no
+            // notification, and null is kept as null instead of becoming an empty array.
             m_names = names;
+            m_friendName = null;
         }
         /// <summary>
         /// 设置渲染文本为空
