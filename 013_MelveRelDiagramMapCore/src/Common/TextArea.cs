@@ -48,6 +48,10 @@ namespace MelveRel.DiagramMap.Core.Common
         private Brush m_brush = null;
         private Pen m_pen = null;
         private FormattedText m_formattedText = null;
+        private Color m_brushColor;
+        private string m_ftText = null;
+        private bool m_ftBold = false;
+        private FontStyle m_ftStyle = FontStyle.Normal;
 
         #endregion
 
@@ -75,10 +79,13 @@ namespace MelveRel.DiagramMap.Core.Common
         {
             get
             {
-                // The brush is made from FontColor on first use and kept after that.
-                if (m_brush == null)
+                // The brush is made from FontColor on first use and remade when FontColor changes.
+                if (m_brush == null || m_brushColor != FontColor)
                 {
                     m_brush = new SolidColorBrush(FontColor);
+                    m_brushColor = FontColor;
+                    m_pen = null;
+                    m_formattedText = null;
                 }
                 return m_brush;
             }
@@ -88,7 +95,7 @@ namespace MelveRel.DiagramMap.Core.Common
         {
             get
             {
-                if (m_pen == null) m_pen = new Pen(TextBrush);
+                if (m_pen == null || m_brushColor != FontColor) m_pen = new Pen(TextBrush);
                 return m_pen;
             }
         }
@@ -103,8 +110,10 @@ namespace MelveRel.DiagramMap.Core.Common
         {
             // A width of 0 means no limit, so the text is never trimmed.
             double w = width == 0 ? double.PositiveInfinity : width;
-            // Text, font and brush are set once, on the first call with non-empty Text. Later
-            // calls only change the width limit, and empty Text with no cached text returns null.
+            // Text, font and brush are set on the first call with non-empty Text and again when they
+            // change. Other calls only change the width limit, and empty Text with no cached text returns null.
+            if (m_formattedText != null && (m_ftText != Text || m_ftBold != IsBold || m_ftStyle != FontStyle || m_brushColor != FontColor))
+                m_formattedText = null;
             if (m_formattedText == null && !string.IsNullOrEmpty(Text))
             {
                 var familyName = parser.FontName;
@@ -125,6 +134,9 @@ namespace MelveRel.DiagramMap.Core.Common
                     Trimming = TextTrimming.CharacterEllipsis
                 };
                 m_formattedText = formattedText;
+                m_ftText = Text;
+                m_ftBold = IsBold;
+                m_ftStyle = FontStyle;
             }
             else
             {
