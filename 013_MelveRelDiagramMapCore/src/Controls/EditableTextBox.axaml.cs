@@ -161,6 +161,11 @@ namespace MelveRel.DiagramMap.Core.Controls
         /// 标志位：是否正在更新高度，用于防止递归更新
         /// </summary>
         private bool _heightUpdatePending = false;
+
+        /// <summary>
+        /// 类处理器只注册一次，由所有实例共享
+        /// </summary>
+        private static bool _classHandlersRegistered = false;
         
         /// <summary>
         /// 是否正在更新布局，用于防止在更新期间保存状态
@@ -181,12 +186,15 @@ namespace MelveRel.DiagramMap.Core.Controls
             TextEditor.SizeChanged += OnTextEditorSizeChanged;
 
             // 监听属性变化
+            if (!_classHandlersRegistered)
+            {
+            _classHandlersRegistered = true;
             TextProperty.Changed.AddClassHandler<EditableTextBox>((sender, e) =>
             {
-                // A null Text leaves the editor's current text unchanged, because only string
-                // values are copied.
-                if (sender.TextEditor != null && e.NewValue is string text)
+                // A null Text clears the editor.
+                if (sender.TextEditor != null)
                 {
+                    var text = e.NewValue as string ?? string.Empty;
                     // Writing the editor text raises the editor's TextChanged, which writes Text
                     // back. This check stops that round trip from repeating.
                     if (sender.TextEditor.Text != text)
@@ -263,6 +271,7 @@ namespace MelveRel.DiagramMap.Core.Controls
                     }
                 }
             });
+            }
 
             // 应用初始属性
             if (TextEditor != null)
@@ -445,9 +454,9 @@ namespace MelveRel.DiagramMap.Core.Controls
 
                     // 计算总文本高度
                     double totalTextHeight;
-                    // A single line uses the default line height, so an empty or one-line box is
-                    // exactly one row tall before the MinLines floor.
-                    if (lineCount == 1)
+                    // An unwrapped single line uses the default line height, so an empty or one-line
+                    // box is exactly one row tall before the MinLines floor.
+                    if (lineCount == 1 && !TextEditor.WordWrap)
                     {
                         // 单行时使用行高
                         totalTextHeight = lineHeight;
@@ -552,7 +561,7 @@ namespace MelveRel.DiagramMap.Core.Controls
                                 }
                                 
                                 double totalTextHeight2;
-                                if (totalLines == 1)
+                                if (totalLines == 1 && !TextEditor.WordWrap)
                                 {
                                     totalTextHeight2 = lineHeight2;
                                 }
@@ -609,7 +618,7 @@ namespace MelveRel.DiagramMap.Core.Controls
                             }
 
                             // 如果有意外的滚动偏移，滚动回文档开始
-                            if (TextEditor.VerticalOffset > 0)
+                            if (TextEditor.VerticalOffset > 0 && (doc == null || doc.LineCount <= MaxLines))
                             {
                                 TextEditor.ScrollToHome();
                             }
