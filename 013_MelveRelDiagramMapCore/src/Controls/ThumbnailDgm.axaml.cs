@@ -520,7 +520,7 @@ public partial class ThumbnailDgm : UserControl
             var movPt = e.GetPosition(this);
             var deltaX = (movPt.X - m_downPoint.X);
             var deltaY = (movPt.Y - m_downPoint.Y);
-            if (deltaX == 0 && deltaY == 0) return;
+            if (deltaX != 0 || deltaY != 0)
             if (m_downHitTest.Code == ThumbnailHitTestCode.LeftTopPt || m_downHitTest.Code == ThumbnailHitTestCode.RightTopPt
                                 || m_downHitTest.Code == ThumbnailHitTestCode.RightBottomPt || m_downHitTest.Code == ThumbnailHitTestCode.LeftBottomPt)
             {
@@ -600,7 +600,9 @@ public partial class ThumbnailDgm : UserControl
 
         // GetThumbnail sets m_ratio as a side effect. Every scaling below relies on it, so it must
         // run first.
+        var oldThumbnail = m_thumbnailImage;
         m_thumbnailImage = GetThumbnail(image);
+        if (oldThumbnail != null) oldThumbnail.Dispose();
         if (m_thumbnailImage == null) return;
         m_maxRect = new Rect(0, 0, image.Size.Width * m_ratio, image.Size.Height * m_ratio);
         // SetImage disposes the passed bitmap; callers must not use it afterwards.
