@@ -83,6 +83,8 @@ namespace MelveRel.DiagramMap.Core.Core
                 IElement[] eles = cmd.GetOperElement();
                 foreach (var ele in eles)
                 {
+                    if (ele == null)
+                        continue;
                     if (Diagram != null)
                     {
                         IElement operEle = Diagram.GetElement(ele.ID);
