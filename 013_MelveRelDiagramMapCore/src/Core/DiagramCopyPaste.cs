@@ -60,7 +60,7 @@ namespace MelveRel.DiagramMap.Core.Core
             //填充文本
             FillTextToList(copyableShapes.ToArray(), lines.ToArray(), texts);
             //添加到复制列表中
-            AddToCopyMapElemList(shapes);
+            AddToCopyMapElemList(copyableShapes);
             AddToCopyMapElemList(lines);
             AddToCopyMapElemList(texts);
         }
@@ -493,14 +493,14 @@ namespace MelveRel.DiagramMap.Core.Core
             {
                 KeyValuePair<string, CopyMapElementInfo> kv = m_cpyMapElems.FirstOrDefault(s => s.Key == shape.AttachID);
                 // A parent that is in the copy map gives its clone's ID. A parent that was not
-                // copied leaves the child unattached.
+                // copied keeps its ID, and ResetPointCoord settles reattachment.
                 if (kv.Key != null)
                 {
                     shape.AttachID = kv.Value.CopiedElem.ID;
                 }
                 else
                 {
-                    shape.AttachID = null;
+                    //父对象未被复制，保留原附属ID，由ResetPointCoord处理
                 }
             }
         }
