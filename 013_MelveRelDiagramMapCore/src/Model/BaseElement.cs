@@ -1415,6 +1415,8 @@ namespace MelveRel.DiagramMap.Core.Model
         {
             foreach (IEndPoint ep in line.EndPoints)
             {
+                if (ep.Line == line)
+                    continue;
                 ep.Line.ClearEndPointPosition();
                 ClearEndPointPosition(ep.Line);
             }
@@ -2964,7 +2966,7 @@ namespace MelveRel.DiagramMap.Core.Model
                     this.Diagram.UpdateValue(tm, tm.FontPattern, "IsBold", b, false);
                 b = (fontStyle & AvaloniaFontStyle.Underline) == AvaloniaFontStyle.Underline;
                 if (b != tm.FontPattern.IsUnderline)
-                    this.Diagram.UpdateValue(tm, tm.FontPattern, "Underline", b, false);
+                    this.Diagram.UpdateValue(tm, tm.FontPattern, "IsUnderline", b, false);
                 FontStyle fs = FontStyle.Normal;
                 if ((fontStyle & AvaloniaFontStyle.Italic) == AvaloniaFontStyle.Italic)
                     fs = FontStyle.Italic;
