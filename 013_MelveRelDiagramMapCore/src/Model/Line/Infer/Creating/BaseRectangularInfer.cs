@@ -438,11 +438,11 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating
                     if (parallelLine.EndPoint.Y == 10000)
                     {
                         Point ptd = new Point(parallelLine.EndPoint.X, pts[2].Y + 20);
-                        Point eptd = new Point(ptd.X, -10000);
+                        Point eptd = new Point(-10000, ptd.Y);
                         return new RayLine(2, ptd, eptd);
                     }
                     Point ptu = new Point(parallelLine.EndPoint.X, pts[1].Y - 20);
-                    Point eptu = new Point(ptu.X, -10000);
+                    Point eptu = new Point(-10000, ptu.Y);
                     return new RayLine(0, ptu, eptu);
                 case 2:
                     if (parallelLine.EndPoint.X == 10000)
@@ -461,11 +461,11 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating
                     {
                         Point ptd = new Point(parallelLine.EndPoint.X, pts[3].Y + 20);
                         
-                        Point eptd = new Point(ptd.X, 10000);
+                        Point eptd = new Point(10000, ptd.Y);
                         return new RayLine(2, ptd, eptd);
                     }
                     Point ptu2 = new Point(parallelLine.EndPoint.X, pts[0].Y - 20);
-                    Point eptu2 = new Point(ptu2.X, 10000);
+                    Point eptu2 = new Point(10000, ptu2.Y);
                     return new RayLine(0, ptu2, eptu2);
             }
             return RayLine.Empty;
