@@ -312,8 +312,8 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating
             else
             {
                 double x = (inferPoint_1.X + rayLine.StartPoint.X) / 2.0;
-                inferPoint_2 = new Point(x, rayLine.StartPoint.Y);
-                inferPoint_3 = new Point(x, inferPoint_1.Y);
+                inferPoint_2 = new Point(x, inferPoint_1.Y);
+                inferPoint_3 = new Point(x, rayLine.StartPoint.Y);
             }
 
             return new Point[] { inferPoint_1, inferPoint_2, inferPoint_3, rayLine.StartPoint };
@@ -1499,6 +1499,8 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating
                         }
                     }
                 }
+
+                if (rayLines.Count > 0) break;
             }
 
             if (trgOutLine != null)
@@ -2512,11 +2514,11 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating
                 if (lastP.Y == lastPre.Y)
                 {
                     double pfY = revisePoint.Y;
-                    // The offset here moves away from lastP, the opposite direction from the other
+                    // The offset here moves toward lastP, the same direction as the other
                     // branches.
-                    if (pfY > lastP.Y) pfY += 20;
+                    if (pfY > lastP.Y) pfY -= 20;
                     else
-                        pfY -= 20;
+                        pfY += 20;
 
                     Point pf1 = new Point(lastP.X, pfY);
                     Point pf2 = new Point(revisePoint.X, pfY);
