@@ -519,7 +519,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Creating.Implement
                     else
                     {
                         var start1 = new Point(parallelLine.EndPoint.X, pts[1].Y - 20);
-                        var end1 = new Point(start1.X, -10000);
+                        var end1 = new Point(-10000, start1.Y);
                         return new RayLine(0, start1, end1);
                     }
 
