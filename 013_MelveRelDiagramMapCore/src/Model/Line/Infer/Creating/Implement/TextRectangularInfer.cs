@@ -31,13 +31,14 @@ public class TextRectangularInfer : BaseRectangularInfer
     }
 
     /// <summary>
-    /// Same choice of reference point as the straight variant, but without a null check on the
-    /// other end.
+    /// Same choice of reference point as the straight variant; gives an empty point when the
+    /// other end does not exist.
     /// </summary>
     public override Point GetCrossPoint(IDiagram dgm, IEndPoint ep, bool realValue = true)
     {
         Point otherPt = ExtendClass.EmptyPoint;
         var   otherEp = ep.GetOtherEndPoint();
+        if (otherEp == null) return ExtendClass.EmptyPoint;
         if (otherEp.AttachElem == null)
         {
             otherPt = otherEp.GetCrossPoint(false, false);
