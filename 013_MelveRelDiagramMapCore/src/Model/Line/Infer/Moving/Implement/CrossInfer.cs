@@ -107,9 +107,9 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Moving.Implement
                 else
                     newpts =new Point[] { crospts[1], ray.StartPoint };
 
-                // Reverse here is the LINQ extension and its result is discarded, so newpts keeps
-                // the order set above.
-                if (!rayIsSrc) newpts.Reverse();
+                // For a source ray the order set above is reversed in place, so the points run
+                // from the ray origin to the shape edge.
+                if (rayIsSrc) Array.Reverse(newpts);
                 return newpts;
             }
 
@@ -218,10 +218,10 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Moving.Implement
             Point pt1, pt2;
             switch (paraLine.BorderNo)
             {
-                // Inside each case the inner test compares BorderNo again, so only one of its
-                // branches can run, since BorderNo is already fixed by the case.
+                // Inside each case the inner test reads the parallel line's end sign to tell
+                // which side the detour came from.
                 case 0:
-                    if (paraLine.BorderNo == 3)
+                    if (paraLine.EndPoint.X > 0)
                     {
                         pt1 = new Point(shapesize[0].X - m_interval, shapesize[3].Y + m_interval);
                         pt2 = new Point(10000, pt1.Y);
@@ -233,7 +233,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Moving.Implement
                     }
                     break;
                 case 2:
-                    if (paraLine.BorderNo == 3)
+                    if (paraLine.EndPoint.X > 0)
                     {
                         pt1 = new Point(shapesize[0].X - m_interval, shapesize[0].Y - m_interval);
                         pt2 = new Point(10000, pt1.Y);
@@ -246,7 +246,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Moving.Implement
 
                     break;
                 case 1:
-                    if (paraLine.BorderNo == 0)
+                    if (paraLine.EndPoint.Y > 0)
                     {
                         pt1 = new Point(shapesize[0].X - m_interval, shapesize[0].Y - m_interval);
                         pt2 = new Point(pt1.X, 10000);
@@ -258,7 +258,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Moving.Implement
                     }
                     break;
                 case 3:
-                    if (paraLine.BorderNo == 0)
+                    if (paraLine.EndPoint.Y > 0)
                     {
                         pt1 = new Point(shapesize[1].X + m_interval, shapesize[0].Y - m_interval);
                         pt2 = new Point(pt1.X, 10000);
