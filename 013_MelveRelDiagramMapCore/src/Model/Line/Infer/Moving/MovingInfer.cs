@@ -2572,8 +2572,7 @@ public class MovingInfer
     /// <summary>
     /// Works from the port's side: the far end's ray, an outer line, and optional parallel or
     /// opposite lines form a chain. The last line must cross currShape's outline exactly twice, and
-    /// the nearer crossing ends the route. The list is reversed for source connections so it runs
-    /// from currShape.
+    /// the nearer crossing ends the route. The list is reversed so it runs from currShape.
     /// </summary>
     private bool RayLineLineWithCurrShapeEdge(IShape currShape, Port otherPort, List<ElementCoordsRec> res,
         Func<RayLine, List<RayLine>> GetRayLines)
@@ -2607,7 +2606,7 @@ public class MovingInfer
                 {
                     var list = rayLines.Select(s => s.StartPoint).ToList();
                     list.Add(cp);
-                    if (rec.IsSrcConn) list.Reverse();
+                    list.Reverse();
                     infos.Add(list.ToArray());
                 }
             }
