@@ -179,8 +179,8 @@ namespace MelveRel.DiagramMap.Svg.Line
                 string[] temp = strStartPoint.Split(',');
                 if (temp.Length == 2)
                 {
-                    double.TryParse(temp[0], out double x);
-                    double.TryParse(temp[1], out double y);
+                    double.TryParse(temp[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x);
+                    double.TryParse(temp[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y);
                     StartPoint = new Point(x, y);
                 }
             }
@@ -197,8 +197,8 @@ namespace MelveRel.DiagramMap.Svg.Line
                 string[] temp = strEndPoint.Split(',');
                 if (temp.Length == 2)
                 {
-                    double.TryParse(temp[0], out double x);
-                    double.TryParse(temp[1], out double y);
+                    double.TryParse(temp[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x);
+                    double.TryParse(temp[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y);
                     EndPoint = new Point(x, y);
                 }
             }
@@ -221,8 +221,8 @@ namespace MelveRel.DiagramMap.Svg.Line
                     string[] temp = point.Split(',');
                     if (temp.Length == 2)
                     {
-                        double.TryParse(temp[0], out double x);
-                        double.TryParse(temp[1], out double y);
+                        double.TryParse(temp[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x);
+                        double.TryParse(temp[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y);
                         points.Add(new Point(x, y));
                     }
                 }

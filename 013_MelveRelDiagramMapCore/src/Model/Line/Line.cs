@@ -241,9 +241,9 @@ namespace MelveRel.DiagramMap.Core.Model.Line
         {
             get
             {
-                // Built once on first use and cached. Nothing is built unless the line also
-                // implements ITextOper, so the text is not drawn otherwise.
-                if (m_startFormattedText == null && !string.IsNullOrEmpty(StartFixText))
+                // Rebuilt on each read, so text and font changes are picked up. Nothing is built
+                // unless the line also implements ITextOper, so the text is not drawn otherwise.
+                if (!string.IsNullOrEmpty(StartFixText))
                 {
                     ITextOper ti = this as ITextOper;
                     if (ti != null)
@@ -268,7 +268,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
         {
             get
             {
-                if (m_endFormattedText == null && !string.IsNullOrEmpty(EndFixText))
+                if (!string.IsNullOrEmpty(EndFixText))
                 {
                     ITextOper ti = this as ITextOper;
                     if (ti != null)
@@ -861,7 +861,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
                 pts[pts.Length - 1] = GetRevisePoint(ep.BorderNo, tmpPt, pts[pts.Length - 1]);
                 var p = ep.AttachElem as IShape;
                 if (p != null)
-                    needSetForkMaker = IsCrosssPoint(p, pts[0], pts[pts.Length - 1]);
+                    needSetForkMaker = IsCrosssPoint(p, pts[pts.Length - 1], tmpPt);
             }
             // When the adjusted leg passes through the shape (two or more border crossings), the
             // end moves to the opposite side: (BorderNo + 2) % 4, for example 1 becomes 3. Ends
@@ -1242,8 +1242,6 @@ namespace MelveRel.DiagramMap.Core.Model.Line
                 {
                     break;
                 }
-
-                sumer += v;
                 if (1 * (sumer + v) / total >= percent)
                 {
                     //i联系pts[i]=>pts[i+1]的一段
@@ -1799,12 +1797,12 @@ namespace MelveRel.DiagramMap.Core.Model.Line
         {
             var src = GetSourceElement();
             var trg = GetTargetElement();
-            if (src != null && trg != null)
+            if (src != null && trg != null && LineTypeOper is RectangularOper rectOper)
             {
                 ClearPoints(false);
                 // The first and last inferred points are the two ends and the rest become bends.
                 // An empty result leaves the line with no bends, because ClearPoints already ran.
-                var pts = ((RectangularOper)LineTypeOper).Infer.GetTrgElementTempCrossPoint(src, trg, End.GetCrossPoint(), false);
+                var pts = rectOper.Infer.GetTrgElementTempCrossPoint(src, trg, End.GetCrossPoint(), false);
                 if (pts.Length == 0) return;
                 var list = new List<Avalonia.Point>(pts.Length - 2);
                 for (int i = 1; i < pts.Length - 1; i++)
@@ -1886,9 +1884,9 @@ namespace MelveRel.DiagramMap.Core.Model.Line
             if (!isTemplate)
             {
                 var p = Start.GetCrossPoint();
-                entities.Add(new EntityDefinition("start", p.X.ToString() + "," + p.Y.ToString()));
+                entities.Add(new EntityDefinition("start", p.X.ToString(CultureInfo.InvariantCulture) + "," + p.Y.ToString(CultureInfo.InvariantCulture)));
                 p = End.GetCrossPoint();
-                entities.Add(new EntityDefinition("end", p.X.ToString() + "," + p.Y.ToString()));
+                entities.Add(new EntityDefinition("end", p.X.ToString(CultureInfo.InvariantCulture) + "," + p.Y.ToString(CultureInfo.InvariantCulture)));
             }
             if (!isTemplate)
             {
@@ -1927,8 +1925,8 @@ namespace MelveRel.DiagramMap.Core.Model.Line
                         {
                             // Coordinates are rounded to whole units on load, so fractional bends
                             // do not survive a save and load.
-                            int x = Convert.ToInt32(Convert.ToDouble(tmp[0]));
-                            int y = Convert.ToInt32(Convert.ToDouble(tmp[1]));
+                            int x = Convert.ToInt32(Convert.ToDouble(tmp[0], CultureInfo.InvariantCulture));
+                            int y = Convert.ToInt32(Convert.ToDouble(tmp[1], CultureInfo.InvariantCulture));
                             ps.Add(new Avalonia.Point(x, y));
                         }
                     }
@@ -1992,7 +1990,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
             {
                 foreach (var p in pts)
                 {
-                    pointString = pointString + p.X.ToString() + "," + p.Y.ToString() + ";";
+                    pointString = pointString + p.X.ToString(CultureInfo.InvariantCulture) + "," + p.Y.ToString(CultureInfo.InvariantCulture) + ";";
                 }
                 if (pointString != null)
                     pointString = pointString.Substring(0, pointString.Length - 1);
