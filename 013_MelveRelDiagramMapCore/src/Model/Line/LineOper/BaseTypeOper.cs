@@ -49,12 +49,14 @@ namespace MelveRel.DiagramMap.Core.Model.Line.LineOper
                     else if (item.SegmentType == SegmentType.Angle && item.AngleParam != null)
                     {
                         double radius = item.AngleParam.Radius;
-                        Rect rect = new(item.AngleParam.CenterPt.X - radius, item.AngleParam.CenterPt.Y - radius, radius * 2, radius * 2);
+                        Rect rect = dgm.GetDiagramRectangle(new Rect(item.AngleParam.CenterPt.X - radius, item.AngleParam.CenterPt.Y - radius, radius * 2, radius * 2));
+                        Point start = dgm.GetDiagramPtByScenePt(item.Start);
+                        Point end = dgm.GetDiagramPtByScenePt(item.End);
                         // A positive sweep angle draws clockwise, zero or negative draws
                         // counter-clockwise.
                         if (this.Line.LinePattern.UsingLegend)
-                            graphics.DrawArc(this.Line.LinePattern.BackPen, item.Start, item.End, rect.Size / 2, false, item.AngleParam.SweepAngle > 0 ? SweepDirection.Clockwise : SweepDirection.CounterClockwise);
-                        graphics.DrawArc(this.Line.LinePattern.Pen, item.Start, item.End, rect.Size / 2, false, item.AngleParam.SweepAngle > 0 ? SweepDirection.Clockwise : SweepDirection.CounterClockwise);
+                            graphics.DrawArc(this.Line.LinePattern.BackPen, start, end, rect.Size / 2, false, item.AngleParam.SweepAngle > 0 ? SweepDirection.Clockwise : SweepDirection.CounterClockwise);
+                        graphics.DrawArc(this.Line.LinePattern.Pen, start, end, rect.Size / 2, false, item.AngleParam.SweepAngle > 0 ? SweepDirection.Clockwise : SweepDirection.CounterClockwise);
                     }
                 }
             }
@@ -119,8 +121,8 @@ namespace MelveRel.DiagramMap.Core.Model.Line.LineOper
                 Point start = dgm.GetDiagramPtByScenePt(seg.Start);
                 Point end = dgm.GetDiagramPtByScenePt(seg.End);
                 if (this.Line.LinePattern.UsingLegend)
-                    graphics.DrawArc(this.Line.LinePattern.BackPen, start, end, rect.Size / 2, false, SweepDirection.Clockwise);
-                graphics.DrawArc(this.Line.LinePattern.Pen, start, end, rect.Size / 2, false, SweepDirection.Clockwise);
+                    graphics.DrawArc(this.Line.LinePattern.BackPen, start, end, rect.Size / 2, false, sweepAngle > 0 ? SweepDirection.Clockwise : SweepDirection.CounterClockwise);
+                graphics.DrawArc(this.Line.LinePattern.Pen, start, end, rect.Size / 2, false, sweepAngle > 0 ? SweepDirection.Clockwise : SweepDirection.CounterClockwise);
             }
         }
 
