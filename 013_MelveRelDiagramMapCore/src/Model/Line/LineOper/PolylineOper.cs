@@ -38,7 +38,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line.LineOper
                     pts.Reverse();
 
                 Point[] screenPts = pts.ToArray();
-                this.Line.TempPsWhenCreating = dgm.GetDiagramPtsByScenePts(screenPts);
+                this.Line.TempPsWhenCreating = dgm.GetScenePtsByDiagramPts(screenPts);
                 context.DrawLines(this.Line.LinePattern.Pen, screenPts);
                 ((MelveRel.DiagramMap.Core.Model.Line.Line)(object)this.Line).DrawStartCap(context, this.Line.LinePattern.Pen, screenPts);
                 ((MelveRel.DiagramMap.Core.Model.Line.Line)(object)this.Line).DrawEndCap(context, this.Line.LinePattern.Pen, screenPts);
