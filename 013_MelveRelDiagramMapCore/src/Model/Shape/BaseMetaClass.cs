@@ -543,7 +543,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
             double x;
             if (txtElem.HorAlign == StringAlignment.Far) x = ps[1].X - size.Width - (IsActiveState ? m_dis : 0) - GetMainTextToRightDis(txtElem.UpdateTypeID);
             else if (txtElem.HorAlign == StringAlignment.Near) x = ps[0].X + 1 + (IsActiveState ? m_dis : 0) + GetMainTextToLeftDis(txtElem.UpdateTypeID);
-            else x = (ps[0].X + ps[1].X) / 2 - size.Width;
+            else x = (ps[0].X + ps[1].X) / 2 - size.Width / 2;
             // Text that overflows the bottom is clipped when wrapping is allowed and hidden
             // otherwise.
             if (y + size.Height > ps[2].Y)
@@ -2382,7 +2382,8 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
         #region void SetCompartVisible(bool vis)
         public void SetCompartVisible(bool vis)
         {
-            VisibleCompartment(Diagram, Compartments.ToArray());
+            if (vis) VisibleCompartment(Diagram, Compartments.ToArray());
+            else HideCompartment(Diagram, Compartments.ToArray());
         }
         #endregion
 
