@@ -40,11 +40,13 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
         {
             get
             {
-                // The left mark is formatted only once, on first use. Font changes or a new
-                // LeftMark made after that are not picked up by this cached text.
-                if (m_leftFormattedText == null)
+                // The left mark is formatted on first use and formatted again whenever the
+                // LeftMark or the font it was built from has changed.
+                var font = TextMeta.FontPattern;
+                var key = (this.LeftMark, font.FontName, font.FontStyle, font.IsBold, font.FontSize, font.FontBrush);
+                if (m_leftFormattedText == null || !Equals(m_leftKey, key))
                 {
-                    var font = TextMeta.FontPattern;
+                    m_leftKey = key;
                     var weight = font.IsBold ? FontWeight.Bold : FontWeight.Normal;
                     var typeFace = new Typeface(font.FontName, font.FontStyle, weight);
                     m_leftFormattedText = new FormattedText(this.LeftMark, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, typeFace, font.FontSize, font.FontBrush)
@@ -64,11 +66,13 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
         {
             get
             {
-                // The right mark is formatted once, like the left, so later changes to RightMark
-                // or the font do not reach this cache.
-                if (m_rightFormattedText == null)
+                // The right mark is cached like the left, and formatted again when RightMark
+                // or the font changes.
+                var font = TextMeta.FontPattern;
+                var key = (this.RightMark, font.FontName, font.FontStyle, font.IsBold, font.FontSize, font.FontBrush);
+                if (m_rightFormattedText == null || !Equals(m_rightKey, key))
                 {
-                    var font = TextMeta.FontPattern;
+                    m_rightKey = key;
                     var weight = font.IsBold ? FontWeight.Bold : FontWeight.Normal;
                     var typeFace = new Typeface(font.FontName, font.FontStyle, weight);
                     m_rightFormattedText = new FormattedText(this.RightMark, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, typeFace, font.FontSize, font.FontBrush)
@@ -82,6 +86,8 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
         }
         private FormattedText m_leftFormattedText = null;
         private FormattedText m_rightFormattedText = null;
+        private object m_leftKey = null;
+        private object m_rightKey = null;
 
         #endregion 属性
 
