@@ -86,7 +86,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
             var ps = GetBorderPoints(screenPs);
             // The four vertices are the midpoints of the bounding box edges: top, right, bottom
             // and left, in that order.
-            Avalonia.Media.Geometry border = new PolylineGeometry(ps, this.FillPattern.IsFill);
+            Avalonia.Media.Geometry border = new PolylineGeometry(ps, true);
             context.DrawGeometry(brush, pen, border);
 
             // In branch mode a smaller diamond is drawn inside in black. Each vertex moves a
@@ -103,7 +103,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
                 ps[1] = new Avalonia.Point(ps[1].X - 0.25 * w, ps[1].Y);
                 ps[2] = new Avalonia.Point(ps[2].X, ps[2].Y - 0.25 * h);
                 ps[3] = new Avalonia.Point(ps[3].X + 0.25 * w, ps[3].Y);
-                border = new PolylineGeometry(ps, this.FillPattern.IsFill);
+                border = new PolylineGeometry(ps, true);
                 context.DrawGeometry(Brushes.Black, BorderPattern.Pen, border);
             }
         }
@@ -117,7 +117,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
         protected override void DrawBorder(DrawingContext context, IDiagram dgm, Avalonia.Point[] screenPs)
         {
             var ps = GetBorderPoints(screenPs);
-            Avalonia.Media.Geometry border = new PolylineGeometry(ps, this.FillPattern.IsFill);
+            Avalonia.Media.Geometry border = new PolylineGeometry(ps, true);
             context.DrawGeometry(null, this.BorderPattern.Pen, border);
         }
         private Avalonia.Point[] GetBorderPoints(Avalonia.Point[] screenPs)
