@@ -45,7 +45,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
             Point[] ps = GetScenePos();
             if (txtElem.TextType == TextMetaType.Main)
             {
-                return base.GetTextMetaRectangle(dgm, txtElem);
+                return GetMainTextRectangle(dgm, txtElem, ps);
             }
             else if (txtElem.TextType == TextMetaType.Constraint)
             {
