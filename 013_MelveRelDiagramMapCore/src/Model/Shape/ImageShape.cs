@@ -97,7 +97,7 @@ public class ImageShape : Rectangle
         {
             var w = 1.0 * Image.Size.Width / maxSize.Width;
             var h = 1.0 * Image.Size.Height / maxSize.Height;
-            s = Math.Max(w, h);
+            s = 1.0 / Math.Max(w, h);
         }
         return s;
     }
