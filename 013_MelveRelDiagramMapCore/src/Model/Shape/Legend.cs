@@ -341,9 +341,9 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
             var items = GetAttachElement<LegendItem>();
             var createItem = items.FirstOrDefault((s) => s.BusinessID == item.BusinessID);
             // An item with a matching BusinessID already on the legend only gets its name and text
-            // updated, so repeated adds do not create duplicates. A null BusinessID on the legend
-            // always creates a new item.
-            if (createItem == null || BusinessID == null)
+            // updated, so repeated adds do not create duplicates. A null BusinessID on the incoming
+            // item always creates a new item.
+            if (createItem == null || item.BusinessID == null)
             {
                 ShapeCreatingParam param = new ShapeCreatingParam(null, item.Name, item.Text, item.TypeID, new Point(x, y))
                 {
