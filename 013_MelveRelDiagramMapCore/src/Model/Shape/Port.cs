@@ -1563,7 +1563,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
             if (content.UpdateType == 262144)
             {
                 Compartment c = Compartments.FirstOrDefault(s => s.TypeID == 262145);
-                if (c != null && c.Visible)
+                if (c != null && c.Visible && dgm != null)
                 {
                     dgm.UpdateValue(this, c, "VisibleName", false);
                 }
