@@ -276,13 +276,12 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
         }
         public override void Draw(DrawingContext context, IDiagram dgm)
         {
-            // A stereotype hides the plain shape only with the three image styles. With no
-            // stereotype the shape is not drawn.
+            // A stereotype hides the plain shape only with the three image styles.
             Avalonia.Point[] ps = GetScenePos(false);
             if (ExtendClass.IsEmpty<Point>(ps))
                 return;
             var screenPs = dgm.GetDiagramPtsByScenePts(ps);
-            if((Stereotype != null && Stereotype.VisibleStyle != StereotypeVisibleStyle.ShapeImage &&  Stereotype.VisibleStyle != StereotypeVisibleStyle.ShapeImageAndText  && Stereotype.VisibleStyle != StereotypeVisibleStyle.OnlyShapeImage))
+            if(Stereotype == null || (Stereotype.VisibleStyle != StereotypeVisibleStyle.ShapeImage &&  Stereotype.VisibleStyle != StereotypeVisibleStyle.ShapeImageAndText  && Stereotype.VisibleStyle != StereotypeVisibleStyle.OnlyShapeImage))
             DrawShape(context, dgm, screenPs);
             DrawStereotype(context, dgm, screenPs);
             if (TipsFrameType != TipsFrameType.None)
@@ -951,7 +950,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
         }
         /// <summary>
         /// With triggerBusiness the attach ID and border are recorded through the diagram.
-        /// Otherwise the field and points are set silently, without clearing the cached AttachElem.
+        /// Otherwise the field and points are set silently, and the cached AttachElem is cleared.
         /// </summary>
         public void SetAttachID(string attachID, Avalonia.Point[] borderPoints, bool triggerBusiness)
         {
@@ -969,6 +968,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
             else
             {
                 m_attachID = attachID;
+                m_attachElem = null;
                 if (!ExtendClass.IsEmpty<Point>(borderPoints))
                     AddBorderPoint(borderPoints, false);
             }
