@@ -651,6 +651,9 @@ namespace MelveRel.DiagramMap.Core.Model.Text
             if (Parent is ITextOper item)
             {
                 Point cet = GetCenterPoint();
+                // With text and an icon, the border extends 17 to the right for the icon strip.
+                if (Icon != null && !string.IsNullOrEmpty(FullText))
+                    cet = new Point(cet.X - 17 / 2.0, cet.Y);
                 // An empty standard point comes back when the parent is not a line, and in that
                 // case the offsets are measured from it.
                 Point stdp = GetStandardPoint(dgm);
