@@ -1,9 +1,12 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using Avalonia;
+using Avalonia.Headless.XUnit;
 using MelveRel.DiagramMap.Core.Algorithm;
 using MelveRel.DiagramMap.Core.Common;
+using MelveRel.DiagramMap.Core.Model.Text;
 using Xunit;
 
 namespace MelveRel.DiagramMap.Core.Tests
@@ -158,6 +161,29 @@ namespace MelveRel.DiagramMap.Core.Tests
 
             Assert.Equal(("b1", "t1", "name", "text", OperType.Delete), (back.BusinessID, back.TypeID, back.Name, back.Text, back.OperType));
             Assert.Equal(("2", "3", true, 7), (back.FixedText, back.ImgageTypeID, back.IsFormatDescrible, back.SelfUpdateTypeID));
+        }
+
+        [AvaloniaFact]
+        public void RotatedLabelKeepsItsRotatePointThroughSaveAndLoadUnderACommaDecimalCulture()
+        {
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            var saved = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = comma;
+                var label = new TextMeta { IsRotate = true, RotateAngle = 90, RotatePoint = new Point(10.5, 20.25) };
+                var es = new EntityDefinition.Collection();
+                label.WriteValueTo(es);
+                var back = new TextMeta();
+                back.ReadValueFrom(es);
+
+                Assert.Equal(new Point(10.5, 20.25), back.RotatePoint);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = saved;
+            }
         }
     }
 

@@ -272,17 +272,18 @@ namespace MelveRel.DiagramMap.Core.Model.Text
                 Point drawPt = IsRotate && RotatePoint != ExtendClass.EmptyPoint ? Diagram.GetDiagramPtByScenePt(RotatePoint) : GetPointByAlign(diagramRc, new Size(fTextMeta.Width, fTextMeta.Height));
 
                 RotateTransform rotateTransform = null;
+                IDisposable rotateState = null;
                 if (IsRotate)
                 {
                     // The rotation pivots on the draw point, so the text turns about its own
                     // top-left corner by RotateAngle degrees.
                     rotateTransform = new RotateTransform(RotateAngle, drawPt.X, drawPt.Y);
-                    context.PushTransform(rotateTransform.Value);
+                    rotateState = context.PushTransform(rotateTransform.Value);
                 }
                 context.DrawText(fTextMeta, drawPt);
                 if (IsRotate && rotateTransform != null)
                 {
-                    context.PushTransform(rotateTransform.Value.Invert());
+                    rotateState?.Dispose();
                 }
 
                 if (FontPattern.IsUnderline)
@@ -1026,8 +1027,8 @@ namespace MelveRel.DiagramMap.Core.Model.Text
             {
                 entities.Add(new Common.EntityDefinition("isRotate", IsRotate.ToString()));
                 entities.Add(new Common.EntityDefinition("rotateAngle", RotateAngle.ToString()));
-                // The rotation point is saved as "x,y" using the current culture's number format.
-                entities.Add(new Common.EntityDefinition("rotatePoint", RotatePoint.X.ToString() + "," + RotatePoint.Y.ToString()));
+                // The rotation point is saved as "x,y" using the invariant number format.
+                entities.Add(new Common.EntityDefinition("rotatePoint", RotatePoint.X.ToString(CultureInfo.InvariantCulture) + "," + RotatePoint.Y.ToString(CultureInfo.InvariantCulture)));
             }
         }
 
@@ -1149,8 +1150,8 @@ namespace MelveRel.DiagramMap.Core.Model.Text
             {
                 // Expects "x,y". A value without a comma throws on values[1].
                 string[] values = ed.Value.Split(',');
-                double.TryParse(values[0], out double x);
-                double.TryParse(values[1], out double y);
+                double.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x);
+                double.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y);
                 RotatePoint = new Point(x, y);
             }, !isTemplate);
         }
