@@ -70,11 +70,15 @@ namespace MelveRel.DiagramMap.Core.Views
                 Stereotype.WriteValueTo(stereEntities.Entities, isTemplate);
             }
 
-            // The version entity is added only when Version is empty. A diagram that already has a
-            // Version writes no version key here.
+            // When Version is empty the version entity is written as "3.0". A diagram that already
+            // has a Version writes that value.
             if (string.IsNullOrEmpty(Version))
             {
                 entities.Add(new EntityDefinition("version", "3.0"));
+            }
+            else
+            {
+                entities.Add(new EntityDefinition("version", Version));
             }
 
             if (Canvas != null && Canvas.TextMeta != null)
