@@ -375,7 +375,7 @@ namespace MelveRel.DiagramMap.Core.Views
             // Multiple selections, ports and attached text are always treated as a plain move,
             // with no attach handling.
             if (dragShape == null || m_movElems.Count > 1 || dragShape is IPort || dragShape is AttachText) return AttachType.Move;
-            if (m_trgMovElem == null || m_trgMovElem == dragShape)
+            if (m_trgMovElem == null || m_trgMovElem.Element == dragShape)
             {
                 return DragUpWhenTrgElemIsNull(dragShape);
             }
@@ -407,14 +407,14 @@ namespace MelveRel.DiagramMap.Core.Views
                             //======业务步骤2：允许单独存在于画面中；
                             if (dragShape.Parent is IShape parentElement)
                             {
-                                if (!OnAllowAttachIDChanged(dragShape, dragShape.AttachID, null))
-                                    return AttachType.None;
                                 //附属有几种情况：独立文字、独立图形，这两者都允许直接变为顶层图形；
                                 //附属对象为锚点情况：AttachID在ConnResuableComponent.cs内部已经处理好了，在此要与GetPredefinedAttachID方法对应处理；
                                 Rect parentRect = parentElement.GetSceneRectangle();
                                 Rect mvElemRect = GeoToolkit.GetRect(mvElem.NewPoints.ToArray());
                                 if (!parentRect.Contains(mvElemRect))
                                 {
+                                    if (!OnAllowAttachIDChanged(dragShape, dragShape.AttachID, null))
+                                        return AttachType.None;
                                     //设置文字的附着对象为顶层图形
                                     UpdateValue(dragShape, "AttachID", null, false);
                                 }
