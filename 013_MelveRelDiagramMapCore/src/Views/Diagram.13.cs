@@ -202,7 +202,7 @@ namespace MelveRel.DiagramMap.Core.Views
             if (m_downHitTest == null) return;
             // The drop is processed only when there is a single moved element with exactly one
             // dragged point.
-            if (m_movElems.Count != 1 && !(m_movElems[0].MovedPoints.Count == 1)) return;
+            if (m_movElems.Count != 1 || m_movElems[0].MovedPoints.Count != 1) return;
             if (m_downHitTest.Element is IShape) ModifyShapePoint(m_movElems[0]);
             else ModifyLinePoint(m_movElems[0]);
         }
@@ -308,7 +308,7 @@ namespace MelveRel.DiagramMap.Core.Views
         {
             // A segment drag needs exactly two moved points, which are the two ends of the dragged
             // segment.
-            if (m_movElems.Count != 1 && !(m_movElems[0].MovedPoints.Count == 2)) return;
+            if (m_movElems.Count != 1 || m_movElems[0].MovedPoints.Count != 2) return;
             ModifyLineSegment(m_movElems[0]);
             ExpandDiagram();
         }
@@ -406,7 +406,7 @@ namespace MelveRel.DiagramMap.Core.Views
                     bool isMove = oriMoveElems.FirstOrDefault(s => s == shape) != null;
                     // Only lines that allow inference while a shape moves are passed on. The
                     // others keep their current points.
-                    var ep = oldLines.Where(s => s.ConnElem == shape && s.Line.AllowInferWhenMoveShape).ToList();
+                    var ep = l.Where(s => s.ConnElem == shape && s.Line.AllowInferWhenMoveShape).ToList();
                     m_infer.PointInfer(shape, pts, ep, isMove);
                 }
             }
