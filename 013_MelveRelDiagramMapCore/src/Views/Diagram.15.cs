@@ -610,7 +610,7 @@ namespace MelveRel.DiagramMap.Core.Views {
       AvPoint secPt = ps[1];
       // The second point follows the moved first point on whichever axis keeps the first segment
       // straight.
-      if (newFirPt.X == secPt.X) {
+      if (ps[0].X == secPt.X) {
         secPt = new AvPoint(newFirPt.X, secPt.Y);
       }
       else {
