@@ -53,9 +53,9 @@ namespace MelveRel.DiagramMap.Core.Views
             var lastOriPt = movEle.OrignalPoints[movEle.OrignalPoints.Length - 2];
 
             oriPt = new Point(oriPt.X + deltaPt.X, oriPt.Y + deltaPt.Y);
-            // Orientation is judged after the end point has moved. The neighbour takes the end's X
-            // when the two still match, and its Y otherwise.
-            if (GeoToolkit.ValueIsEqual(oriPt.X, lastOriPt.X,1))
+            // Orientation is judged from the original end point. The neighbour takes the end's X
+            // when the last segment was vertical, and its Y otherwise.
+            if (GeoToolkit.ValueIsEqual(movEle.OrignalPoints[movEle.OrignalPoints.Length - 1].X, lastOriPt.X,1))
             {
                 lastOriPt = new Point(oriPt.X, lastOriPt.Y);
             }
@@ -373,11 +373,11 @@ namespace MelveRel.DiagramMap.Core.Views
 
             movOriPt = new Point(movOriPt.X + deltaPt.X, movOriPt.Y + deltaPt.Y);
  
-            // Orientation is judged against the already moved point. If the previous neighbour
-            // still shares its X, it takes the new X and the next neighbour takes the new Y;
+            // Orientation is judged against the point before it moved. If the previous neighbour
+            // shared its X, it takes the new X and the next neighbour takes the new Y;
             // otherwise it is the other way round. Either way both adjoining segments stay
             // horizontal or vertical.
-            if(GeoToolkit.ValueIsEqual(movOriFir.X, movOriPt.X,1))
+            if(GeoToolkit.ValueIsEqual(movOriFir.X, two_ptArr[movIdx].X,1))
             {
                 movOriFir = new Point(movOriPt.X, movOriFir.Y);
                 movOriSec = new Point(movOriSec.X, movOriPt.Y);
