@@ -75,7 +75,7 @@ namespace MelveRel.DiagramMap.Core.Views
                 // The delete runs inside a command set, so it undoes as one step.
                 BeginCommandSet();
 
-                ICommand restUndo = new DeleteCommand(this, triggerBusiness, eles);
+                ICommand restUndo = new DeleteCommand(this, triggerBusiness, adjEles);
                 this.ExecuteCommand(restUndo);
 
                 EndCommandSet();
