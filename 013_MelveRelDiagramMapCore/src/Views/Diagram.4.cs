@@ -638,8 +638,9 @@ namespace MelveRel.DiagramMap.Core.Views
         {
             IElement[] elems = GetAllElement(true).ToArray();
             if (elems.Length == 0) return;
-            // An empty size means the control's own Width and Height are used.
-            if (size == ExtendClass.EmptySize) size = new Size(base.Width, base.Height);
+            // An empty size means the control's own Width and Height are used, or its laid-out
+            // size when they are not set.
+            if (size == ExtendClass.EmptySize) size = new Size(Double.IsNaN(base.Width) ? base.Bounds.Width : base.Width, Double.IsNaN(base.Height) ? base.Bounds.Height : base.Height);
             var maxPt = this.GetMaxEdgeValue(elems); Double diagramW = size.Width, diagramH = size.Height;
             // If a visible-size provider is set, its size replaces the size passed in or the
             // control size.
