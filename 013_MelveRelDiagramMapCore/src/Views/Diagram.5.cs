@@ -84,9 +84,8 @@ namespace MelveRel.DiagramMap.Core.Views
             if(ele1.Text != ele2.Text)
                 return false;
 
-            // object.Equals on the two position arrays, so the result depends on how those arrays
-            // compare.
-            if (!object.Equals(ele1.GetScenePos(false), ele2.GetScenePos(false)))
+            // The two position arrays are compared point by point.
+            if (!ele1.GetScenePos(false).SequenceEqual(ele2.GetScenePos(false)))
                 return false;
 
             // The type-specific checks run only when both elements have that type. A line compared
