@@ -52,9 +52,6 @@ namespace MelveRel.DiagramMap.Core.Views
                 ShapeCreatingParam param = new ShapeCreatingParam(null, null, null, "17", "17", new Point(x, y)) { InitProperty = dic };
                 var shs = CreateShapeElement(param);
                 if (shs.IsNotEmpty()) dgmTable = shs[0] as DgmTable;
-                // This line runs even when shs is empty, so an empty result from
-                // CreateShapeElement reaches the indexer.
-                dgmTable = shs[0] as DgmTable;
                 if (dgmTable != null)
                 {
                     dgmTable.ResetBorderPoints(this);
@@ -229,7 +226,7 @@ namespace MelveRel.DiagramMap.Core.Views
         {
             // A total of zero, or no lines, means there is nothing to animate. MoveCount must also
             // be non-zero, or the division below throws.
-            if (lines.IsEmpty() || simInfo.TotalMilliseconds == 0) return;
+            if (lines.IsEmpty() || simInfo.TotalMilliseconds == 0 || simInfo.MoveCount == 0) return;
             var lineInfos = new List<LineInfo>(lines.Count);
             foreach (var l in lines)
             {
@@ -396,11 +393,11 @@ namespace MelveRel.DiagramMap.Core.Views
         /// <summary>
         /// 刷新所有线的算法参数，使其相交线的表现行为一致
         /// </summary>
-        public Task ReFormSvgParam()
+        public async Task ReFormSvgParam()
         {
-            // The work is started fire-and-forget, and the returned task completes immediately, so
-            // callers cannot await the reset.
-            Task.Run(() =>
+            // The work runs on the UI thread, and the returned task completes when the reset is
+            // done, so callers can await it.
+            await Dispatcher.UIThread.InvokeAsync(() =>
             {
                 foreach (var ele in this.GetAllElement())
                 {
@@ -412,7 +409,6 @@ namespace MelveRel.DiagramMap.Core.Views
                     TriggerBusinessStore(ele, false);
                 }
             });
-            return Task.CompletedTask;
         }
 
         /// <summary>
