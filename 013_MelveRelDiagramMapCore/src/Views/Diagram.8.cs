@@ -367,10 +367,10 @@ namespace MelveRel.DiagramMap.Core.Views
         /// </summary>
         private void FormKeyPointArcSegment(ILine line)
         {
-            // Corners are read from the diagram positions, while the segments were built from the
-            // scene positions. The equality match on P1 below only finds segments when both give
+            // Corners are read from the scene positions, the same ones the segments were built
+            // from. The equality match on P1 below only finds segments when both give
             // the same points.
-            var lnP = line.GetDiagramPos();
+            var lnP = line.GetScenePos();
             if (lnP.Length < 3) return;
             for (int i = 0; i <= lnP.Length - 3; i++)
             {
