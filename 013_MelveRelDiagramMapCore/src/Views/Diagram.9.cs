@@ -144,8 +144,8 @@ namespace MelveRel.DiagramMap.Core.Views
             {
                 newX = 0;
             }
-            // The Y offset is measured from the main shape's top edge, mainPs[0], not its bottom.
-            var newY = mainPs[0].Y + (m_interval * 2);
+            // The Y offset is measured from the main shape's bottom edge, mainPs[2], not its top.
+            var newY = mainPs[2].Y + (m_interval * 2);
 
             return new Point(newX, newY);
         }
