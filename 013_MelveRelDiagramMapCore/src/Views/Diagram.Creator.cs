@@ -73,7 +73,7 @@ namespace MelveRel.DiagramMap.Core.Views
             // The new line is created from the existing one under the target type, with an empty
             // ID and the last argument false.
             ILine refactoLine = CreateElement(string.Empty, line, trgTypeID, false) as ILine;
-            if (refactoLine == null) return;
+            if (refactoLine == null) { EndCommandSet(); return; }
             RemoveElement(line);
             // This runs after the old line is removed and before the command set closes, so any
             // template changes belong to the same undo step.
@@ -616,7 +616,7 @@ namespace MelveRel.DiagramMap.Core.Views
                     if (TempLineTargetClicked != null)
                     {
                         IElement? ele = line.GetSourceElement();
-                        if (ele != null) TempLineTargetClicked(ele, line, m_downPoint, true);
+                        if (ele != null) TempLineTargetClicked(ele, line, GetScenePtByDiagramPt(m_downPoint), true);
                     }
                 }
             }
