@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
@@ -90,6 +91,33 @@ namespace MelveRel.DiagramMap.Core.Tests
             window.MouseUp(p, MouseButton.Left);
 
             Assert.Same(rect, reported);
+        }
+
+        class CascadingRectangle : Model.Shape.Rectangle
+        {
+            public IElement Companion;
+
+            public override List<IElement> GetCascadeElements(IElement[] eles, MovedElement movElem, CascadeElemOperType type)
+            {
+                if (type == CascadeElemOperType.Delete && Companion != null) return new List<IElement> { Companion };
+                return base.GetCascadeElements(eles, movElem, type);
+            }
+        }
+
+        [AvaloniaFact]
+        public void DeletingAShapeAlsoDeletesTheElementsItCascadesToInTurn()
+        {
+            var (window, dgm, rect) = Open();
+            var middle = (CascadingRectangle)dgm.CreateShapeElement(new ShapeCreatingParam(null, "m", "m", typeof(CascadingRectangle), new Point(450, 150)))[0];
+            var owner = (CascadingRectangle)dgm.CreateShapeElement(new ShapeCreatingParam(null, "o", "o", typeof(CascadingRectangle), new Point(450, 350)))[0];
+            owner.Companion = middle;
+            middle.Companion = rect;
+
+            dgm.RemoveElement(owner);
+
+            Assert.DoesNotContain(owner, dgm.GetAllElement());
+            Assert.DoesNotContain(middle, dgm.GetAllElement());
+            Assert.DoesNotContain(rect, dgm.GetAllElement());
         }
     }
 }

@@ -41,7 +41,7 @@ namespace MelveRel.DiagramMap.Core.Views
                 }
                 else
                 {
-                    Point ctPt = GetCrossPointWithShape(eleID!, endPt, ps!, isSrc);
+                    Point ctPt = GetCrossPointWithShape(eleID!, endPt, ps ?? Array.Empty<Point>(), isSrc);
                     return ctPt;
                 }
             }
@@ -231,7 +231,7 @@ namespace MelveRel.DiagramMap.Core.Views
 
             //级联子对象
             List<IElement> descEles;
-            foreach (IElement ele in allEles.Where(s => s != null))
+            foreach (IElement ele in allEles.Where(s => s != null).ToList())
             {
                 // Iterating the snapshot from the first pass, descendants added during this loop
                 // are not themselves expanded.
