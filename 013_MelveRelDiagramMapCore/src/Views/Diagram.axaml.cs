@@ -729,7 +729,7 @@ public partial class Diagram : IDisposable
 
     public void ImportElements(string xmlFileName)
     {
-        var xmlPath = "/root/elements/element";
+        var xmlPath = "/root/elements";
         EntityDefinition.Collection template = Import(xmlFileName, xmlPath);
         ImportElements(template);
     }
