@@ -150,7 +150,7 @@ namespace MelveRel.DiagramMap.Core.Views
                     PropertyName = pyCmd.PropertyNames[i],
                     CmdID = pyCmd.CmdID
                 };
-                string str = "p+" + JsonConvert.SerializeObject(pyCmd);
+                string str = "p+" + JsonConvert.SerializeObject(record);
                 m_sw?.WriteLine(str);
             }
         }
