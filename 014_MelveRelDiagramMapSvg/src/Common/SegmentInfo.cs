@@ -42,7 +42,7 @@ namespace MelveRel.DiagramMap.Svg.Common
                 return t.Start == this.Start &&
                    t.End == this.End &&
                    this.SegmentType == t.SegmentType &&
-                   this.AngleParam == t.AngleParam;
+                   object.Equals(this.AngleParam, t.AngleParam);
             }
             else
             {
