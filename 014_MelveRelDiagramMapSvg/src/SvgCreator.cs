@@ -10,6 +10,7 @@ using MelveRel.DiagramMap.Svg.Common;
 using MelveRel.DiagramMap.Svg.Line;
 using MelveRel.DiagramMap.Svg.Shape;
 using MelveRel.DiagramMap.Svg.Text;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg {
     public class SvgCreator {
@@ -270,8 +271,8 @@ namespace MelveRel.DiagramMap.Svg {
             if (this.Left > 0) this.Left = 0;
             if (this.Top > 0) this.Top = 0;
             var size = this.GetVisibleDgmSize();
-            string viewBox = "viewBox=\"" + (-this.Location.X).ToString() + "," + (-this.Location.Y).ToString() + "," + size.Width.ToString() + "," + size.Height.ToString() + "\" ";
-            header += "<svg id=\"svg\" " + "width=\"" + size.Width.ToString() + "\" " + "height=\"" + size.Height.ToString() + "\" " + viewBox + " version=\"1.1\" xmlns=\"http://www.w3.org/2000/svg\" >\n";
+            string viewBox = "viewBox=\"" + (-this.Location.X).ToString(CultureInfo.InvariantCulture) + "," + (-this.Location.Y).ToString(CultureInfo.InvariantCulture) + "," + size.Width.ToString(CultureInfo.InvariantCulture) + "," + size.Height.ToString(CultureInfo.InvariantCulture) + "\" ";
+            header += "<svg id=\"svg\" " + "width=\"" + size.Width.ToString(CultureInfo.InvariantCulture) + "\" " + "height=\"" + size.Height.ToString(CultureInfo.InvariantCulture) + "\" " + viewBox + " version=\"1.1\" xmlns=\"http://www.w3.org/2000/svg\" >\n";
             string end = "</svg>";
             return header + eleString + end;
         }

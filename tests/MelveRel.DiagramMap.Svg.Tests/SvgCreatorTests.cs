@@ -101,6 +101,25 @@ namespace MelveRel.DiagramMap.Svg.Tests
         }
 
         [Fact]
+        public void DiamondPointsUseDecimalPointsWhateverTheCulture()
+        {
+            var culture = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+            culture.NumberFormat.NumberDecimalSeparator = ",";
+            var saved = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+            try
+            {
+                var diamond = ById(Render((string)null, "<element id=\"d1\" mapType=\"1\" baseTypeID=\"5\" rect=\"0,0,101,61\" />"), "d1");
+
+                Assert.Equal("50.5,0 101,30.5 50.5,61 0,30.5", diamond.GetAttribute("points"));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = saved;
+            }
+        }
+
+        [Fact]
         public void UnfilledShapeIsTransparentAndDashedBorderIsWritten()
         {
             string shape = "<element id=\"s1\" mapType=\"1\" baseTypeID=\"2\" rect=\"0,0,40,40\">" +

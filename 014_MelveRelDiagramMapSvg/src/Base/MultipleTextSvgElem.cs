@@ -9,6 +9,7 @@ using MelveRel.DiagramMap.Svg.Common;
 using MelveRel.DiagramMap.Svg.Line;
 using MelveRel.DiagramMap.Svg.Shape;
 using MelveRel.DiagramMap.Svg.Text;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Base
 {
@@ -339,7 +340,7 @@ namespace MelveRel.DiagramMap.Svg.Base
         /// </summary>
         protected string GetLineSvgFormat(Point start, Point end)
         {
-            return "<line x1=\"" + start.X.ToString() + "\" y1=\"" + start.Y.ToString() + "\" x2=\"" + end.X.ToString() + "\" y2=\"" + end.Y.ToString() + "\" ";
+            return "<line x1=\"" + start.X.ToString(CultureInfo.InvariantCulture) + "\" y1=\"" + start.Y.ToString(CultureInfo.InvariantCulture) + "\" x2=\"" + end.X.ToString(CultureInfo.InvariantCulture) + "\" y2=\"" + end.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
         }
 
         /// <summary>
@@ -347,7 +348,7 @@ namespace MelveRel.DiagramMap.Svg.Base
         /// </summary>
         protected string GetPolylineSvgFormat(Point[] ps)
         {
-            string points = string.Join(" ", ps.Select(p => p.X.ToString() + "," + p.Y.ToString()));
+            string points = string.Join(" ", ps.Select(p => p.X.ToString(CultureInfo.InvariantCulture) + "," + p.Y.ToString(CultureInfo.InvariantCulture)));
             return "<polyline points=\"" + points + "\" ";
         }
 

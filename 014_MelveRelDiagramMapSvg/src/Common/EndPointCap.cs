@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 
 using Avalonia.Media;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Common
 {
@@ -55,9 +56,9 @@ namespace MelveRel.DiagramMap.Svg.Common
 
             double refX = m_isStart ? 0 : m_width;
             string marker = "  <marker id=\"" + id + "\" markerUnits=\"userSpaceOnUse\" orient=\"auto\" overflow=\"visible\"" +
-                " markerWidth=\"" + m_width.ToString() + "\" markerHeight=\"" + m_height.ToString() + "\"" +
-                " viewBox=\"0 0 " + m_width.ToString() + " " + m_height.ToString() + "\"" +
-                " refX=\"" + refX.ToString() + "\" refY=\"" + (m_height / 2).ToString() + "\">\n";
+                " markerWidth=\"" + m_width.ToString(CultureInfo.InvariantCulture) + "\" markerHeight=\"" + m_height.ToString(CultureInfo.InvariantCulture) + "\"" +
+                " viewBox=\"0 0 " + m_width.ToString(CultureInfo.InvariantCulture) + " " + m_height.ToString(CultureInfo.InvariantCulture) + "\"" +
+                " refX=\"" + refX.ToString(CultureInfo.InvariantCulture) + "\" refY=\"" + (m_height / 2).ToString(CultureInfo.InvariantCulture) + "\">\n";
             marker += "    " + shape + "\n";
             marker += "  </marker>\n";
             return marker;
@@ -76,18 +77,18 @@ namespace MelveRel.DiagramMap.Svg.Common
             switch (m_capType)
             {
                 case CapType.Arrow:
-                    return "<path d=\"M" + back.ToString() + "," + "0 L" + tip.ToString() + "," + (h / 2).ToString() + " L" + back.ToString() + "," + h.ToString() + "\" fill=\"none\" " + stroke + "/>";
+                    return "<path d=\"M" + back.ToString(CultureInfo.InvariantCulture) + "," + "0 L" + tip.ToString(CultureInfo.InvariantCulture) + "," + (h / 2).ToString(CultureInfo.InvariantCulture) + " L" + back.ToString(CultureInfo.InvariantCulture) + "," + h.ToString(CultureInfo.InvariantCulture) + "\" fill=\"none\" " + stroke + "/>";
                 case CapType.Triangle:
-                    return "<path d=\"M" + back.ToString() + "," + "0 L" + tip.ToString() + "," + (h / 2).ToString() + " L" + back.ToString() + "," + h.ToString() + " Z\" " + fill + stroke + "/>";
+                    return "<path d=\"M" + back.ToString(CultureInfo.InvariantCulture) + "," + "0 L" + tip.ToString(CultureInfo.InvariantCulture) + "," + (h / 2).ToString(CultureInfo.InvariantCulture) + " L" + back.ToString(CultureInfo.InvariantCulture) + "," + h.ToString(CultureInfo.InvariantCulture) + " Z\" " + fill + stroke + "/>";
                 case CapType.Rhombus:
-                    return "<path d=\"M0," + (h / 2).ToString() + " L" + (w / 2).ToString() + ",0 L" + w.ToString() + "," + (h / 2).ToString() + " L" + (w / 2).ToString() + "," + h.ToString() + " Z\" " + fill + stroke + "/>";
+                    return "<path d=\"M0," + (h / 2).ToString(CultureInfo.InvariantCulture) + " L" + (w / 2).ToString(CultureInfo.InvariantCulture) + ",0 L" + w.ToString(CultureInfo.InvariantCulture) + "," + (h / 2).ToString(CultureInfo.InvariantCulture) + " L" + (w / 2).ToString(CultureInfo.InvariantCulture) + "," + h.ToString(CultureInfo.InvariantCulture) + " Z\" " + fill + stroke + "/>";
                 case CapType.Circle:
                     return GetCircleString(fill + stroke);
                 case CapType.CirclePlus:
                     {
                         double r = Math.Min(w, h) / 2;
-                        string plus = "<path d=\"M" + (w / 2 - r).ToString() + "," + (h / 2).ToString() + " L" + (w / 2 + r).ToString() + "," + (h / 2).ToString() +
-                            " M" + (w / 2).ToString() + "," + (h / 2 - r).ToString() + " L" + (w / 2).ToString() + "," + (h / 2 + r).ToString() + "\" fill=\"none\" " + stroke + "/>";
+                        string plus = "<path d=\"M" + (w / 2 - r).ToString(CultureInfo.InvariantCulture) + "," + (h / 2).ToString(CultureInfo.InvariantCulture) + " L" + (w / 2 + r).ToString(CultureInfo.InvariantCulture) + "," + (h / 2).ToString(CultureInfo.InvariantCulture) +
+                            " M" + (w / 2).ToString(CultureInfo.InvariantCulture) + "," + (h / 2 - r).ToString(CultureInfo.InvariantCulture) + " L" + (w / 2).ToString(CultureInfo.InvariantCulture) + "," + (h / 2 + r).ToString(CultureInfo.InvariantCulture) + "\" fill=\"none\" " + stroke + "/>";
                         return GetCircleString("fill=\"rgb(255,255,255)\" " + stroke) + plus;
                     }
                 default:
@@ -98,7 +99,7 @@ namespace MelveRel.DiagramMap.Svg.Common
         private string GetCircleString(string style)
         {
             double r = Math.Min(m_width, m_height) / 2;
-            return "<circle cx=\"" + (m_width / 2).ToString() + "\" cy=\"" + (m_height / 2).ToString() + "\" r=\"" + r.ToString() + "\" " + style + "/>";
+            return "<circle cx=\"" + (m_width / 2).ToString(CultureInfo.InvariantCulture) + "\" cy=\"" + (m_height / 2).ToString(CultureInfo.InvariantCulture) + "\" r=\"" + r.ToString(CultureInfo.InvariantCulture) + "\" " + style + "/>";
         }
 
         private static string GetColorString(Color c)

@@ -6,6 +6,7 @@ using Avalonia;
 using Avalonia.Media;
 using MelveRel.DiagramMap.Svg.Base;
 using MelveRel.DiagramMap.Svg.Common;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Line
 {
@@ -622,7 +623,7 @@ namespace MelveRel.DiagramMap.Svg.Line
                     // radius is always 5 and the large-arc flag is always 1.
                     if (segmentInfo.Start.X < segmentInfo.End.X) arcType = '1'; else arcType = '0';
 
-                    str += "<path d=\"M" + segmentInfo.Start.X.ToString() + " " + segmentInfo.Start.Y.ToString() + " A5 5 0 1 " + arcType.ToString() + " " + segmentInfo.End.X.ToString() + " " + segmentInfo.End.Y.ToString() + "\" ";
+                    str += "<path d=\"M" + segmentInfo.Start.X.ToString(CultureInfo.InvariantCulture) + " " + segmentInfo.Start.Y.ToString(CultureInfo.InvariantCulture) + " A5 5 0 1 " + arcType.ToString() + " " + segmentInfo.End.X.ToString(CultureInfo.InvariantCulture) + " " + segmentInfo.End.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
                 }
                 else if (segmentInfo.SegmentType == SegmentType.Angle)
                 {
@@ -668,9 +669,9 @@ namespace MelveRel.DiagramMap.Svg.Line
                     int radius = Convert.ToInt32(segmentInfo.AngleParam.Radius);
                     // Builds "A r r 0 0" + flag, which runs the large-arc flag and the sweep flag
                     // together into digits such as "01".
-                    str += "<path d=\"M" + segmentInfo.Start.X.ToString() + " " + segmentInfo.Start.Y.ToString()
-                        + " A" + radius.ToString() + " " + radius.ToString() + " 0 0"
-                        + str2 + " " + segmentInfo.End.X.ToString() + " " + segmentInfo.End.Y.ToString() + "\" ";
+                    str += "<path d=\"M" + segmentInfo.Start.X.ToString(CultureInfo.InvariantCulture) + " " + segmentInfo.Start.Y.ToString(CultureInfo.InvariantCulture)
+                        + " A" + radius.ToString(CultureInfo.InvariantCulture) + " " + radius.ToString(CultureInfo.InvariantCulture) + " 0 0"
+                        + str2 + " " + segmentInfo.End.X.ToString(CultureInfo.InvariantCulture) + " " + segmentInfo.End.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
                 }
 
                 str += GetBorderStyle();
@@ -736,7 +737,7 @@ namespace MelveRel.DiagramMap.Svg.Line
                     char arcType;
                     if (segmentInfo.Start.X < segmentInfo.End.X) arcType = '1'; else arcType = '0';
 
-                    str += "<path d=\"M" + segmentInfo.Start.X.ToString() + " " + segmentInfo.Start.Y.ToString() + " A5 5 0 1 " + arcType.ToString() + " " + segmentInfo.End.X.ToString() + " " + segmentInfo.End.Y.ToString() + "\" ";
+                    str += "<path d=\"M" + segmentInfo.Start.X.ToString(CultureInfo.InvariantCulture) + " " + segmentInfo.Start.Y.ToString(CultureInfo.InvariantCulture) + " A5 5 0 1 " + arcType.ToString() + " " + segmentInfo.End.X.ToString(CultureInfo.InvariantCulture) + " " + segmentInfo.End.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
                 }
                 else if (segmentInfo.SegmentType == SegmentType.Angle)
                 {
@@ -778,9 +779,9 @@ namespace MelveRel.DiagramMap.Svg.Line
                     }
 
                     int radius = Convert.ToInt32(segmentInfo.AngleParam.Radius);
-                    str += "<path d=\"M" + segmentInfo.Start.X.ToString() + " " + segmentInfo.Start.Y.ToString()
-                        + " A" + radius.ToString() + " " + radius.ToString() + " 0 0"
-                        + str2 + " " + segmentInfo.End.X.ToString() + " " + segmentInfo.End.Y.ToString() + "\" ";
+                    str += "<path d=\"M" + segmentInfo.Start.X.ToString(CultureInfo.InvariantCulture) + " " + segmentInfo.Start.Y.ToString(CultureInfo.InvariantCulture)
+                        + " A" + radius.ToString(CultureInfo.InvariantCulture) + " " + radius.ToString(CultureInfo.InvariantCulture) + " 0 0"
+                        + str2 + " " + segmentInfo.End.X.ToString(CultureInfo.InvariantCulture) + " " + segmentInfo.End.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
                 }
 
                 str = str + " fill=\"none\" " + GetLineSizeString(5) + GetLineColorString(BackColor) + GetBelongIDString(ID) + "selected=\"0\" />";
@@ -815,7 +816,7 @@ namespace MelveRel.DiagramMap.Svg.Line
         /// <returns></returns>
         protected virtual string GetStartPointString()
         {
-            return StartPoint.X.ToString() + "," + StartPoint.Y.ToString() + " ";
+            return StartPoint.X.ToString(CultureInfo.InvariantCulture) + "," + StartPoint.Y.ToString(CultureInfo.InvariantCulture) + " ";
         }
 
         /// <summary>
@@ -824,7 +825,7 @@ namespace MelveRel.DiagramMap.Svg.Line
         /// <returns></returns>
         protected virtual string GetEndPointString()
         {
-            return (EndPoint.X.ToString() + "," + EndPoint.Y.ToString());
+            return (EndPoint.X.ToString(CultureInfo.InvariantCulture) + "," + EndPoint.Y.ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -837,7 +838,7 @@ namespace MelveRel.DiagramMap.Svg.Line
 
             foreach (var item in ps)
             {
-                str += item.X.ToString() + "," + item.Y.ToString() + " ";
+                str += item.X.ToString(CultureInfo.InvariantCulture) + "," + item.Y.ToString(CultureInfo.InvariantCulture) + " ";
             }
 
             return str;

@@ -1,4 +1,5 @@
 using Avalonia;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -15,7 +16,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             double y = Location.Y + r;
 
             string value = "<circle ";
-            value = value + "cx=\"" + x.ToString() + "\" cy=\"" + y.ToString() + "\" r=\"" + r.ToString() + "\" ";
+            value = value + "cx=\"" + x.ToString(CultureInfo.InvariantCulture) + "\" cy=\"" + y.ToString(CultureInfo.InvariantCulture) + "\" r=\"" + r.ToString(CultureInfo.InvariantCulture) + "\" ";
 
             return value;
         }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Avalonia;
 
 namespace MelveRel.DiagramMap.Svg.Shape
@@ -16,10 +17,10 @@ namespace MelveRel.DiagramMap.Svg.Shape
             Point point4 = new Point(point2.X, Location.Y + Height);
             Point point5 = new Point(Location.X, point3.Y);
 
-            value = value + point2.X.ToString() + "," + point2.Y.ToString() + " " +
-                point3.X.ToString() + "," + point3.Y.ToString() + " " +
-                point4.X.ToString() + "," + point4.Y.ToString() + " " +
-                point5.X.ToString() + "," + point5.Y.ToString() + "\" ";
+            value = value + point2.X.ToString(CultureInfo.InvariantCulture) + "," + point2.Y.ToString(CultureInfo.InvariantCulture) + " " +
+                point3.X.ToString(CultureInfo.InvariantCulture) + "," + point3.Y.ToString(CultureInfo.InvariantCulture) + " " +
+                point4.X.ToString(CultureInfo.InvariantCulture) + "," + point4.Y.ToString(CultureInfo.InvariantCulture) + " " +
+                point5.X.ToString(CultureInfo.InvariantCulture) + "," + point5.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
 
             return value;
         }

@@ -3,6 +3,7 @@ using Avalonia;
 using Avalonia.Media;
 using System;
 using static MelveRel.DiagramMap.Svg.Base.ExtendClass;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -59,7 +60,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
 
             double x = Location.X + Width / 2;
             double y = Location.Y + Height / 2;
-            value = value + "cx=\"" + x.ToString() + "\" cy=\"" + y.ToString() + "\"" + " rx=\"" + (Width / 2).ToString() + "\"" + " ry=\"" + (Height / 2).ToString() + "\" ";
+            value = value + "cx=\"" + x.ToString(CultureInfo.InvariantCulture) + "\" cy=\"" + y.ToString(CultureInfo.InvariantCulture) + "\"" + " rx=\"" + (Width / 2).ToString(CultureInfo.InvariantCulture) + "\"" + " ry=\"" + (Height / 2).ToString(CultureInfo.InvariantCulture) + "\" ";
             return value;
         }
 

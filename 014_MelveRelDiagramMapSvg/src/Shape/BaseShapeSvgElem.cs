@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using static MelveRel.DiagramMap.Svg.Base.ExtendClass;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -745,19 +746,19 @@ namespace MelveRel.DiagramMap.Svg.Shape
 
         protected virtual string GetLocationString(Point point)
         {
-            return "x=\"" + point.X.ToString() + "\" y=\"" + point.Y.ToString() + "\" ";
+            return "x=\"" + point.X.ToString(CultureInfo.InvariantCulture) + "\" y=\"" + point.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
         }
 
         protected virtual string GetWidthHeightString(double w, double h)
         {
-            return "width=\"" + w.ToString() + "\" height=\"" + h.ToString() + "\" ";
+            return "width=\"" + w.ToString(CultureInfo.InvariantCulture) + "\" height=\"" + h.ToString(CultureInfo.InvariantCulture) + "\" ";
         }
 
         protected virtual string GetRadiusString()
         {
             if (Radius != 0)
             {
-                return "rx=\"" + Radius.ToString() + "\" ry=\"" + Radius.ToString() + "\" ";
+                return "rx=\"" + Radius.ToString(CultureInfo.InvariantCulture) + "\" ry=\"" + Radius.ToString(CultureInfo.InvariantCulture) + "\" ";
             }
             else
             {
@@ -869,8 +870,8 @@ namespace MelveRel.DiagramMap.Svg.Shape
             }
 
             string svgStr = "<image href=\"" + System.Security.SecurityElement.Escape(xlinkHref) +
-                "\" x=\"" + ImgRc.X.ToString() + "\" y=\"" + ImgRc.Y.ToString() + "\"" +
-                " width=\"" + ImgRc.Width.ToString() + "\" height=\"" + ImgRc.Height.ToString() + "\" />";
+                "\" x=\"" + ImgRc.X.ToString(CultureInfo.InvariantCulture) + "\" y=\"" + ImgRc.Y.ToString(CultureInfo.InvariantCulture) + "\"" +
+                " width=\"" + ImgRc.Width.ToString(CultureInfo.InvariantCulture) + "\" height=\"" + ImgRc.Height.ToString(CultureInfo.InvariantCulture) + "\" />";
 
             if (string.IsNullOrEmpty(svgStr)) return null; else return "\n" + svgStr;
         }
@@ -904,8 +905,8 @@ namespace MelveRel.DiagramMap.Svg.Shape
 
             // Escaping keeps characters such as & and quotes from breaking the href attribute.
             string svgStr = "<image href=\"" + System.Security.SecurityElement.Escape(xlinkHref) +
-                "\" x=\"" + ImgRc.X.ToString() + "\" y=\"" + ImgRc.Y.ToString() + "\"" +
-                " width=\"" + ImgRc.Width.ToString() + "\" height=\"" + ImgRc.Height.ToString() + "\" />";
+                "\" x=\"" + ImgRc.X.ToString(CultureInfo.InvariantCulture) + "\" y=\"" + ImgRc.Y.ToString(CultureInfo.InvariantCulture) + "\"" +
+                " width=\"" + ImgRc.Width.ToString(CultureInfo.InvariantCulture) + "\" height=\"" + ImgRc.Height.ToString(CultureInfo.InvariantCulture) + "\" />";
 
             if (string.IsNullOrEmpty(svgStr)) return null; else return "\n" + svgStr;
         }
@@ -941,7 +942,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             double x = p.X;
             double y = p.Y;
             string circleStr = "<circle ";
-            circleStr = circleStr + "cx=\"" + x.ToString() + "\" cy=\"" + y.ToString() + "\" r=\"" + r.ToString() + "\" ";
+            circleStr = circleStr + "cx=\"" + x.ToString(CultureInfo.InvariantCulture) + "\" cy=\"" + y.ToString(CultureInfo.InvariantCulture) + "\" r=\"" + r.ToString(CultureInfo.InvariantCulture) + "\" ";
 
             return circleStr;
         }
@@ -955,9 +956,9 @@ namespace MelveRel.DiagramMap.Svg.Shape
             for (int index = 0; index < ps.Length; index++)
             {
                 if (index == ps.Length - 1)
-                    value = value + ps[index].X.ToString() + "," + ps[index].Y.ToString() + "\" ";
+                    value = value + ps[index].X.ToString(CultureInfo.InvariantCulture) + "," + ps[index].Y.ToString(CultureInfo.InvariantCulture) + "\" ";
                 else
-                    value = value + ps[index].X.ToString() + "," + ps[index].Y.ToString() + " ";
+                    value = value + ps[index].X.ToString(CultureInfo.InvariantCulture) + "," + ps[index].Y.ToString(CultureInfo.InvariantCulture) + " ";
             }
 
             return "<polygon points = \"" + value;
@@ -965,8 +966,8 @@ namespace MelveRel.DiagramMap.Svg.Shape
 
         protected string GetRectSvgFormat(Rect rc)
         {
-            return "<rect x=\"" + rc.X.ToString() + "\" y=\"" + rc.Y.ToString() + "\"" +
-                "  width=\"" + rc.Width.ToString() + "\" height=\"" + rc.Height.ToString() + "\" ";
+            return "<rect x=\"" + rc.X.ToString(CultureInfo.InvariantCulture) + "\" y=\"" + rc.Y.ToString(CultureInfo.InvariantCulture) + "\"" +
+                "  width=\"" + rc.Width.ToString(CultureInfo.InvariantCulture) + "\" height=\"" + rc.Height.ToString(CultureInfo.InvariantCulture) + "\" ";
         }
 
         #endregion

@@ -1,6 +1,7 @@
 using MelveRel.DiagramMap.Svg.Common;
 using Avalonia;
 using System;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -62,9 +63,9 @@ namespace MelveRel.DiagramMap.Svg.Shape
             var pt6 = new Point(pts[3].X, pts[0].Y + delta); // 6
             var pt7 = new Point(pts[1].X - delta, pts[1].Y + delta); 
             
-            string path = "<path d=\"M" + pt6.X.ToString() + "," + pt6.Y.ToString() + " " + pt7.X.ToString() + "," + pt7.Y.ToString() 
-                     +" " + pt4.X.ToString() + "," + pt4.Y.ToString() 
-                     + " M" + pt7.X.ToString() + "," + pt7.Y.ToString() + " " + pt2.X.ToString() + "," + pt2.Y.ToString() + "\" fill=\"none\" " + GetBorderStyle() + GetBelongIDString(ID) + "/>";
+            string path = "<path d=\"M" + pt6.X.ToString(CultureInfo.InvariantCulture) + "," + pt6.Y.ToString(CultureInfo.InvariantCulture) + " " + pt7.X.ToString(CultureInfo.InvariantCulture) + "," + pt7.Y.ToString(CultureInfo.InvariantCulture) 
+                     +" " + pt4.X.ToString(CultureInfo.InvariantCulture) + "," + pt4.Y.ToString(CultureInfo.InvariantCulture) 
+                     + " M" + pt7.X.ToString(CultureInfo.InvariantCulture) + "," + pt7.Y.ToString(CultureInfo.InvariantCulture) + " " + pt2.X.ToString(CultureInfo.InvariantCulture) + "," + pt2.Y.ToString(CultureInfo.InvariantCulture) + "\" fill=\"none\" " + GetBorderStyle() + GetBelongIDString(ID) + "/>";
 
             return path;
         }

@@ -1,6 +1,7 @@
 using MelveRel.DiagramMap.Svg.Common;
 using Avalonia;
 using Newtonsoft.Json;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -37,7 +38,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             double y = Location.Y + r;
 
             string str = "<circle ";
-            str = str + "cx=\"" + x.ToString() + "\" cy=\"" + y.ToString() + "\" r=\"" + r.ToString() + "\" ";
+            str = str + "cx=\"" + x.ToString(CultureInfo.InvariantCulture) + "\" cy=\"" + y.ToString(CultureInfo.InvariantCulture) + "\" r=\"" + r.ToString(CultureInfo.InvariantCulture) + "\" ";
 
             // The circle tag is left open so that the caller can append style attributes and close
             // it.
@@ -50,7 +51,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             string text = IsDeepth ? "H*":"H";
             Point pt = new Point(Location.X + Width / 2 , Location.Y +Height / 2);
            
-            string str = "<text x=\"" + pt.X.ToString() + "\" y=\"" + pt.Y.ToString() + "\" font-family=\"Tahoma\" fill=\"rgb(51,51,51)\" font-size=\"9pt\" text-anchor=\"middle\" dominant-baseline=\"middle\" >" + text + "</text>";
+            string str = "<text x=\"" + pt.X.ToString(CultureInfo.InvariantCulture) + "\" y=\"" + pt.Y.ToString(CultureInfo.InvariantCulture) + "\" font-family=\"Tahoma\" fill=\"rgb(51,51,51)\" font-size=\"9pt\" text-anchor=\"middle\" dominant-baseline=\"middle\" >" + text + "</text>";
           return str;
         }
     }

@@ -1,6 +1,7 @@
 using MelveRel.DiagramMap.Svg.Common;
 using MelveRel.DiagramMap.Svg.Text;
 using Avalonia;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -20,9 +21,9 @@ namespace MelveRel.DiagramMap.Svg.Shape
             Point pt5 = new Point(pt1.X, pt4.Y);
 
             // The tag is left open so that the base can append the style and close it.
-            string strRc = "<polyline points=\"" + pt1.X.ToString() + "," + pt1.Y.ToString() + " " + pt2.X.ToString() + "," + pt2.Y.ToString() + " "
-                                    + pt3.X.ToString() + "," + pt3.Y.ToString() + " " + pt4.X.ToString() + ","
-                                    + pt4.Y.ToString() + " " + pt5.X.ToString() + "," + pt5.Y.ToString() + " " + pt1.X.ToString() + "," + pt1.Y.ToString() + "\" ";
+            string strRc = "<polyline points=\"" + pt1.X.ToString(CultureInfo.InvariantCulture) + "," + pt1.Y.ToString(CultureInfo.InvariantCulture) + " " + pt2.X.ToString(CultureInfo.InvariantCulture) + "," + pt2.Y.ToString(CultureInfo.InvariantCulture) + " "
+                                    + pt3.X.ToString(CultureInfo.InvariantCulture) + "," + pt3.Y.ToString(CultureInfo.InvariantCulture) + " " + pt4.X.ToString(CultureInfo.InvariantCulture) + ","
+                                    + pt4.Y.ToString(CultureInfo.InvariantCulture) + " " + pt5.X.ToString(CultureInfo.InvariantCulture) + "," + pt5.Y.ToString(CultureInfo.InvariantCulture) + " " + pt1.X.ToString(CultureInfo.InvariantCulture) + "," + pt1.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
             return strRc;
         }
 
@@ -37,8 +38,8 @@ namespace MelveRel.DiagramMap.Svg.Shape
             Point pt2 = new Point(pt1.X, Location.Y + m_triangleLen);
             Point pt3 = new Point(Location.X + Width, pt2.Y);
 
-            string strRc = "<path d=\"M" + pt1.X.ToString() + "," + pt1.Y.ToString() + " L" + pt2.X.ToString()
-            + "," + pt2.Y.ToString() + " L" + pt3.X.ToString() + "," + pt3.Y.ToString()
+            string strRc = "<path d=\"M" + pt1.X.ToString(CultureInfo.InvariantCulture) + "," + pt1.Y.ToString(CultureInfo.InvariantCulture) + " L" + pt2.X.ToString(CultureInfo.InvariantCulture)
+            + "," + pt2.Y.ToString(CultureInfo.InvariantCulture) + " L" + pt3.X.ToString(CultureInfo.InvariantCulture) + "," + pt3.Y.ToString(CultureInfo.InvariantCulture)
             + "\" fill=\"none\" " + GetBorderStyle() + GetBelongIDString(ID) + "/>";
 
             return strRc;

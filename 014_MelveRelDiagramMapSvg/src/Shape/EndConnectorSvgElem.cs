@@ -1,6 +1,7 @@
 using MelveRel.DiagramMap.Svg.Common;
 using MelveRel.DiagramMap.Svg.Shape;
 using Avalonia;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -19,9 +20,9 @@ namespace MelveRel.DiagramMap.Svg.Shape
 
             // Two separate subpaths, using M to move between them, give two diagonals that do not
             // meet at their ends.
-            string str = "<path d=\"M" + pt1.X.ToString() + "," + pt1.Y.ToString() + " L" + pt2.X.ToString()
-           + "," + pt2.Y.ToString() + " M" + pt3.X.ToString() + "," + pt3.Y.ToString() + " L" + pt4.X.ToString()
-           + "," + pt4.Y.ToString() + "\" " + GetBorderStyle() + " />";
+            string str = "<path d=\"M" + pt1.X.ToString(CultureInfo.InvariantCulture) + "," + pt1.Y.ToString(CultureInfo.InvariantCulture) + " L" + pt2.X.ToString(CultureInfo.InvariantCulture)
+           + "," + pt2.Y.ToString(CultureInfo.InvariantCulture) + " M" + pt3.X.ToString(CultureInfo.InvariantCulture) + "," + pt3.Y.ToString(CultureInfo.InvariantCulture) + " L" + pt4.X.ToString(CultureInfo.InvariantCulture)
+           + "," + pt4.Y.ToString(CultureInfo.InvariantCulture) + "\" " + GetBorderStyle() + " />";
            
             return str;
         }

@@ -1,6 +1,7 @@
 using MelveRel.DiagramMap.Svg.Common;
 using Avalonia;
 using Avalonia.Media;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -18,7 +19,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             double y = Location.Y + r;
            
             string str = "<circle ";
-            str = str + "cx=\"" + x.ToString() + "\" cy=\"" + y.ToString() + "\" r=\"" + r.ToString() + "\" ";
+            str = str + "cx=\"" + x.ToString(CultureInfo.InvariantCulture) + "\" cy=\"" + y.ToString(CultureInfo.InvariantCulture) + "\" r=\"" + r.ToString(CultureInfo.InvariantCulture) + "\" ";
 
             return str;
         }

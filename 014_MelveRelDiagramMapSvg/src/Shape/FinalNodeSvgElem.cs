@@ -1,5 +1,6 @@
 using MelveRel.DiagramMap.Svg.Shape;
 using Avalonia;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -22,7 +23,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             var fillColor = Avalonia.Media.Colors.Black;
 
             string str = "<circle ";
-            str = str + "cx=\"" + x.ToString() + "\" cy=\"" + y.ToString() + "\" r=\"" + r.ToString() + "\" ";
+            str = str + "cx=\"" + x.ToString(CultureInfo.InvariantCulture) + "\" cy=\"" + y.ToString(CultureInfo.InvariantCulture) + "\" r=\"" + r.ToString(CultureInfo.InvariantCulture) + "\" ";
             str = str + "fill=\"rgb(" + fillColor.R.ToString() + "," + fillColor.G.ToString() + "," + fillColor.B.ToString() + ")\" ";
             str = str + "stroke-width=\"" + BorderSize.ToString() + "\" ";
             str = str + "stroke=\"rgb(" + BorderColor.R.ToString() + "," + BorderColor.G.ToString() + "," + BorderColor.B.ToString() + ")\" " + GetBelongIDString(ID) + "/>";

@@ -5,6 +5,7 @@ using Avalonia;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -82,9 +83,9 @@ namespace MelveRel.DiagramMap.Svg.Shape
             Point pt3 = new Point(pt1.X - m_len, pt1.Y + m_refHeight);
             Point pt4 = new Point(Location.X, pt3.Y);
 
-            string strRc = "<polyline points=\"" + pt1.X.ToString() + "," + pt1.Y.ToString() + " " + pt2.X.ToString() + "," + pt2.Y.ToString() + " "
-                                    + pt3.X.ToString() + "," + pt3.Y.ToString() + " " + pt4.X.ToString() + ","
-                                    + pt4.Y.ToString() + "\" fill=\"none\" " + GetBorderStyle() + GetBelongIDString(ID) + "/>";
+            string strRc = "<polyline points=\"" + pt1.X.ToString(CultureInfo.InvariantCulture) + "," + pt1.Y.ToString(CultureInfo.InvariantCulture) + " " + pt2.X.ToString(CultureInfo.InvariantCulture) + "," + pt2.Y.ToString(CultureInfo.InvariantCulture) + " "
+                                    + pt3.X.ToString(CultureInfo.InvariantCulture) + "," + pt3.Y.ToString(CultureInfo.InvariantCulture) + " " + pt4.X.ToString(CultureInfo.InvariantCulture) + ","
+                                    + pt4.Y.ToString(CultureInfo.InvariantCulture) + "\" fill=\"none\" " + GetBorderStyle() + GetBelongIDString(ID) + "/>";
 
             string str = null;
             if (m_ps !=null)

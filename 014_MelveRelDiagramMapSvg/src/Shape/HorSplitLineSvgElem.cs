@@ -2,6 +2,7 @@ using MelveRel.DiagramMap.Svg.Common;
 using MelveRel.DiagramMap.Svg.Shape;
 using Avalonia;
 using System;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -26,7 +27,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             Point pt1 = new Point(Location.X, Location.Y + Height / 2);
             Point pt2 = new Point(Location.X + Width, pt1.Y);
 
-            string strRc = "<line x1=\"" + pt1.X.ToString() + "\" x2=\"" + pt2.X.ToString() + "\" y1=\"" + pt1.Y.ToString() + "\" y2=\"" + pt2.Y.ToString() + "\" ";
+            string strRc = "<line x1=\"" + pt1.X.ToString(CultureInfo.InvariantCulture) + "\" x2=\"" + pt2.X.ToString(CultureInfo.InvariantCulture) + "\" y1=\"" + pt1.Y.ToString(CultureInfo.InvariantCulture) + "\" y2=\"" + pt2.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
             return strRc;
         }
     }

@@ -4,6 +4,7 @@ using MelveRel.DiagramMap.Svg.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -79,7 +80,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
                 }
                 string str = string.Empty;
                 if(!string.IsNullOrEmpty(dataUri))
-                    str = "<image href=\"" + dataUri + "\" x=\"" + Location.X.ToString() + "\" y=\"" + Location.Y.ToString() + "\" width=\"" + Width.ToString() + "\" height=\"" + Height.ToString() + "\" />";
+                    str = "<image href=\"" + dataUri + "\" x=\"" + Location.X.ToString(CultureInfo.InvariantCulture) + "\" y=\"" + Location.Y.ToString(CultureInfo.InvariantCulture) + "\" width=\"" + Width.ToString(CultureInfo.InvariantCulture) + "\" height=\"" + Height.ToString(CultureInfo.InvariantCulture) + "\" />";
                 if (string.IsNullOrEmpty(str))
                     return null;
                 else return "\n" + str;
@@ -162,7 +163,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             if (tagEnd <= 0) return svgText;
 
             // Set viewBox string
-            string ViewBox = string.Format("{0} {1} {2} {3}"
+            string ViewBox = string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}"
                     , vbRc.X, vbRc.Y, vbRc.Width, vbRc.Height);
 
             string svgTag = svgText.Substring(0, tagEnd + 1);
@@ -245,7 +246,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
 
         private string WrapSvgContent(string content, double x, double y,double width, double height)
         {
-            return $"<svg x=\"{x}\" y=\"{y}\" width=\"{width}\" height=\"{height}\" overflow=\"hidden\">\r\n{content}\r\n</svg>";
+            return FormattableString.Invariant($"<svg x=\"{x}\" y=\"{y}\" width=\"{width}\" height=\"{height}\" overflow=\"hidden\">\r\n{content}\r\n</svg>");
         }
 
         protected override string FormOtherNode(out string defs)

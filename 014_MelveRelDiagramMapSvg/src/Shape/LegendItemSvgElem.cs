@@ -1,6 +1,7 @@
 using MelveRel.DiagramMap.Svg.Common;
 using MelveRel.DiagramMap.Svg.Shape;
 using Avalonia;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -68,7 +69,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
 
             // Both rectangles are 12 high and centred in the 20-unit row, with a top offset of (20
             // - 12) / 2 = 4.
-            string str = "<rect x=\"" + x.ToString() + "\" y=\"" + (Location.Y + (m_itemHeigth - m_shortLength) / 2).ToString() + "\" ";
+            string str = "<rect x=\"" + x.ToString(CultureInfo.InvariantCulture) + "\" y=\"" + (Location.Y + (m_itemHeigth - m_shortLength) / 2).ToString(CultureInfo.InvariantCulture) + "\" ";
             if(m_representAs == 0)
                 str = str + "width=\"" + m_shortLength.ToString() + "\" " + "height=\"" + m_shortLength.ToString() + "\" ";
             else
@@ -92,13 +93,13 @@ namespace MelveRel.DiagramMap.Svg.Shape
             double x1 = x0 + m_shortLength;
             double x2 = x0 + m_longLength;
        
-            string str = "<line x1=\"" + x0.ToString() + "\" y1=\"" + y.ToString() + "\" ";
+            string str = "<line x1=\"" + x0.ToString(CultureInfo.InvariantCulture) + "\" y1=\"" + y.ToString(CultureInfo.InvariantCulture) + "\" ";
             // Type 2 draws a 12-unit line and type 3 a 65-unit line.
             if (m_representAs == 2)
-                str = str + "x2=\"" + x1.ToString() + "\" y2=\"" + y.ToString() + "\" ";
+                str = str + "x2=\"" + x1.ToString(CultureInfo.InvariantCulture) + "\" y2=\"" + y.ToString(CultureInfo.InvariantCulture) + "\" ";
 
             else
-                str = str + "x2=\"" + x2.ToString() + "\" y2=\"" + y.ToString() + "\" ";
+                str = str + "x2=\"" + x2.ToString(CultureInfo.InvariantCulture) + "\" y2=\"" + y.ToString(CultureInfo.InvariantCulture) + "\" ";
 
             return str;
         }

@@ -3,6 +3,7 @@ using MelveRel.DiagramMap.Svg.Common;
 using MelveRel.DiagramMap.Svg.Text;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -127,7 +128,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             // (10,50) to (110,50).
             Avalonia.Point sPt = new Avalonia.Point(Location.X, Location.Y + toTop);
             Avalonia.Point ePt = new Avalonia.Point(Location.X + Width, sPt.Y);
-            string str = "<line x1=\"" + sPt.X.ToString() + "\" y1=\"" + sPt.Y.ToString() + "\" x2=\"" + ePt.X.ToString() + "\" y2=\"" + ePt.Y.ToString() + "\" " + GetBorderStyle() + GetBelongIDString(ID) + "/>";
+            string str = "<line x1=\"" + sPt.X.ToString(CultureInfo.InvariantCulture) + "\" y1=\"" + sPt.Y.ToString(CultureInfo.InvariantCulture) + "\" x2=\"" + ePt.X.ToString(CultureInfo.InvariantCulture) + "\" y2=\"" + ePt.Y.ToString(CultureInfo.InvariantCulture) + "\" " + GetBorderStyle() + GetBelongIDString(ID) + "/>";
             return str;
         }
     }

@@ -1,6 +1,7 @@
 using MelveRel.DiagramMap.Svg.Base;
 using Avalonia;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -44,7 +45,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             plist.Add(points[3]);
             for (int i = 0; i < plist.Count; i++)
             {
-                str += (plist[i].X.ToString() + "," + plist[i].Y.ToString()) + (i == plist.Count ? null : " ");
+                str += (plist[i].X.ToString(CultureInfo.InvariantCulture) + "," + plist[i].Y.ToString(CultureInfo.InvariantCulture)) + (i == plist.Count ? null : " ");
             }
             // Removes the trailing space before closing the points attribute. The polygon tag is
             // left open so style can be appended after it.

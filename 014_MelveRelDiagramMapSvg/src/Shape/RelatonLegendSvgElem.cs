@@ -4,6 +4,7 @@ using MelveRel.DiagramMap.Svg.Text;
 using Avalonia.Media;
 using Avalonia;
 using System.Xml;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -100,8 +101,8 @@ namespace MelveRel.DiagramMap.Svg.Shape
             Point ePt = GetPoints(endStr);
 
             // Colour is written as rgb(r,g,b), so any alpha is dropped.
-            string str = "<line x1=\"" + sPt.X.ToString() + "\" y1=\"" + sPt.Y.ToString() + "\" x2=\""
-                                      + ePt.X.ToString() + "\" y2=\"" + ePt.Y.ToString() + "\"  fill=\"none\" stroke-width=\""
+            string str = "<line x1=\"" + sPt.X.ToString(CultureInfo.InvariantCulture) + "\" y1=\"" + sPt.Y.ToString(CultureInfo.InvariantCulture) + "\" x2=\""
+                                      + ePt.X.ToString(CultureInfo.InvariantCulture) + "\" y2=\"" + ePt.Y.ToString(CultureInfo.InvariantCulture) + "\"  fill=\"none\" stroke-width=\""
                                       + lineWidth.ToString() + "\" stroke=\"rgb(" + lineColor.R.ToString() + "," + lineColor.G.ToString() + "," + lineColor.B.ToString() + ")\" />\n";
             return str;
 

@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Media;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -39,11 +40,11 @@ namespace MelveRel.DiagramMap.Svg.Shape
             {
                 if (index == pts.Length - 1)
                 {
-                    svgPoints += pts[index].X.ToString() + "," + pts[index].Y.ToString() + "\" ";
+                    svgPoints += pts[index].X.ToString(CultureInfo.InvariantCulture) + "," + pts[index].Y.ToString(CultureInfo.InvariantCulture) + "\" ";
                 }
                 else
                 {
-                    svgPoints += pts[index].X.ToString() + "," + pts[index].Y.ToString() + " ";
+                    svgPoints += pts[index].X.ToString(CultureInfo.InvariantCulture) + "," + pts[index].Y.ToString(CultureInfo.InvariantCulture) + " ";
                 }
             }
             return svgShape + svgPoints;

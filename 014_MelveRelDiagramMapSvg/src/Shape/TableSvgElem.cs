@@ -4,6 +4,7 @@ using MelveRel.DiagramMap.Svg.Common;
 using MelveRel.DiagramMap.Svg.Text;
 using System;
 using System.Xml;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -108,7 +109,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
                 Point startPt = new Point(Location.X + nameWidth, Location.Y);
                 Point endPt = new Point(startPt.X, startPt.Y + Height);
 
-                string nodeStr = "<line x1=\"" + startPt.X.ToString() + "\" x2=\"" + endPt.X.ToString() + "\" y1=\"" + startPt.Y.ToString() + "\" y2=\"" + endPt.Y.ToString() + "\" ";
+                string nodeStr = "<line x1=\"" + startPt.X.ToString(CultureInfo.InvariantCulture) + "\" x2=\"" + endPt.X.ToString(CultureInfo.InvariantCulture) + "\" y1=\"" + startPt.Y.ToString(CultureInfo.InvariantCulture) + "\" y2=\"" + endPt.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
                 nodeStr += GetBorderStyle() + GetBelongIDString(ID) + "/>\n";
 
                 // 以下是其后分层线
@@ -117,8 +118,8 @@ namespace MelveRel.DiagramMap.Svg.Shape
                     startPt = new Point(Location.X, Location.Y + (index + 1) * eachHeight);
                     endPt = new Point(Location.X + Width, startPt.Y);
 
-                    nodeStr += "<line x1=\"" + startPt.X.ToString() + "\" x2=\"" + endPt.X.ToString() + "\" y1=\"" +
-                        startPt.Y.ToString() + "\" y2=\"" + endPt.Y.ToString() + "\" ";
+                    nodeStr += "<line x1=\"" + startPt.X.ToString(CultureInfo.InvariantCulture) + "\" x2=\"" + endPt.X.ToString(CultureInfo.InvariantCulture) + "\" y1=\"" +
+                        startPt.Y.ToString(CultureInfo.InvariantCulture) + "\" y2=\"" + endPt.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
                     nodeStr += GetBorderStyle() + GetBelongIDString(ID) + "/>\n";
                 }
                 return nodeStr;

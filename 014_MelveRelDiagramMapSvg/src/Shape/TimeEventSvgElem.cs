@@ -1,4 +1,5 @@
 using Avalonia;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -29,11 +30,11 @@ namespace MelveRel.DiagramMap.Svg.Shape
             {
                 if (index == pts.Length - 1)
                 {
-                    svgPoints += pts[index].X.ToString() + "," + pts[index].Y.ToString() + "\" ";
+                    svgPoints += pts[index].X.ToString(CultureInfo.InvariantCulture) + "," + pts[index].Y.ToString(CultureInfo.InvariantCulture) + "\" ";
                 }
                 else
                 {
-                    svgPoints += pts[index].X.ToString() + "," + pts[index].Y.ToString() + " ";
+                    svgPoints += pts[index].X.ToString(CultureInfo.InvariantCulture) + "," + pts[index].Y.ToString(CultureInfo.InvariantCulture) + " ";
                 }
             }
             return svgShape + svgPoints;

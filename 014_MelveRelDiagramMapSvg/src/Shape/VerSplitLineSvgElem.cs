@@ -1,5 +1,6 @@
 using Avalonia;
 using MelveRel.DiagramMap.Svg.Common;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Shape
 {
@@ -21,7 +22,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             var startPt = new Point(Location.X + Width / 2d, Location.Y);
             var endPt = new Point(startPt.X, startPt.Y + Height);
 
-            string result = "<line x1=\"" + startPt.X.ToString() + "\" x2=\"" + endPt.X.ToString() + "\" y1=\"" + startPt.Y.ToString() + "\" y2=\"" + endPt.Y.ToString() + "\" ";
+            string result = "<line x1=\"" + startPt.X.ToString(CultureInfo.InvariantCulture) + "\" x2=\"" + endPt.X.ToString(CultureInfo.InvariantCulture) + "\" y1=\"" + startPt.Y.ToString(CultureInfo.InvariantCulture) + "\" y2=\"" + endPt.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
 
             return result;
         }

@@ -1,5 +1,6 @@
 using Avalonia;
 using System.Net;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Text
 {
@@ -34,7 +35,7 @@ namespace MelveRel.DiagramMap.Svg.Text
             var style = (m_alignStyle == TextAlignStyle.Right ? GetSpecialStyleString(styleName) : GetStyleString(styleName)) + "\n";
 
 
-            var content = "<foreignObject x = \"" + Location.X + "\" y = \"" + Location.Y + "\" width = \"" + Width + "\" height = \"" + Height + "\" >\n" +
+            var content = "<foreignObject x = \"" + Location.X.ToString(CultureInfo.InvariantCulture) + "\" y = \"" + Location.Y.ToString(CultureInfo.InvariantCulture) + "\" width = \"" + Width.ToString(CultureInfo.InvariantCulture) + "\" height = \"" + Height.ToString(CultureInfo.InvariantCulture) + "\" >\n" +
                 "<div class=\"" + styleName + "\" xmlns=\"http://www.w3.org/1999/xhtml\">\n" + WebUtility.HtmlEncode(Text) + "\n</div>\n</foreignObject>";
 
 
@@ -48,7 +49,7 @@ namespace MelveRel.DiagramMap.Svg.Text
             var fSize = FontSize;
 
             style += "." + styleName + " {\n" +
-                            "font:" + fSize + "px " + FontName + ";\n" +
+                            "font:" + fSize.ToString(CultureInfo.InvariantCulture) + "px " + FontName + ";\n" +
                             "overflow-wrap: break-word;\n" +
                             "word-break: break-all;\n" +
                             "white-space: normal;\n" +
@@ -71,7 +72,7 @@ namespace MelveRel.DiagramMap.Svg.Text
             style +=
                 "." + styleName + " {\n" +
                 "color:" + FontColor.ToString().TrimStart('#') + ";\n" +
-                        "font:" + fSize + "px " + FontName + ";\n" +
+                        "font:" + fSize.ToString(CultureInfo.InvariantCulture) + "px " + FontName + ";\n" +
                         "overflow:hidden;\n" +
                         alignStyle +
                         "margin: 0!important;\n"+
@@ -98,7 +99,7 @@ namespace MelveRel.DiagramMap.Svg.Text
             style +=
                 "." + styleName + " {\n" +
                 "color:" + FontColor.ToString().TrimStart('#') + ";\n" +
-                        "font:" + fSize + "px " + FontName + ";\n" +
+                        "font:" + fSize.ToString(CultureInfo.InvariantCulture) + "px " + FontName + ";\n" +
                         "overflow:hidden;\n";
             // Left and None add no text-align property and fall back to the browser default.
             if (m_alignStyle == TextAlignStyle.Center)

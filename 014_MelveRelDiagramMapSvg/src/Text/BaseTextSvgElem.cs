@@ -3,6 +3,7 @@ using Avalonia.Media;
 using MelveRel.DiagramMap.Svg.Base;
 using MelveRel.DiagramMap.Svg.Common;
 using System;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Text
 {
@@ -307,7 +308,7 @@ namespace MelveRel.DiagramMap.Svg.Text
                 // Backslashes become forward slashes so the href uses URL separators.
                 string strPath = ConvertPathToURLPath(IconFileName).Replace("\\", "/");
                 // 使用href属性而不是xlink:href属性以与svg2.0规范保持一致
-                string imgUrl = "<image href=\"" + strPath + "\" x=\"" + ImgRc.X.ToString() + "\" y=\"" + ImgRc.Y.ToString() + "\" width=\"" + ImgRc.Width.ToString() + "\" height=\"" + ImgRc.Height.ToString() + "\" />";
+                string imgUrl = "<image href=\"" + strPath + "\" x=\"" + ImgRc.X.ToString(CultureInfo.InvariantCulture) + "\" y=\"" + ImgRc.Y.ToString(CultureInfo.InvariantCulture) + "\" width=\"" + ImgRc.Width.ToString(CultureInfo.InvariantCulture) + "\" height=\"" + ImgRc.Height.ToString(CultureInfo.InvariantCulture) + "\" />";
                 // The icon image is written after the text element, so in SVG painting order it is
                 // drawn on top of the text.
                 def = def + "\n" + imgUrl;
@@ -341,7 +342,7 @@ namespace MelveRel.DiagramMap.Svg.Text
                 // "x,y,width,height" together with its own id and the attach id; later lines only
                 // point back to the owner through ID.
                 if (IsFirstCompartText)
-                    attachInfo += "rect=\"" + CompartTextRc.X.ToString() + "," + CompartTextRc.Y.ToString() + "," + CompartTextRc.Width.ToString() + "," + CompartTextRc.Height.ToString() + "\" " + GetIDString() + "attachid=\"" + AttachID + "\"";
+                    attachInfo += "rect=\"" + CompartTextRc.X.ToString(CultureInfo.InvariantCulture) + "," + CompartTextRc.Y.ToString(CultureInfo.InvariantCulture) + "," + CompartTextRc.Width.ToString(CultureInfo.InvariantCulture) + "," + CompartTextRc.Height.ToString(CultureInfo.InvariantCulture) + "\" " + GetIDString() + "attachid=\"" + AttachID + "\"";
                 else
                     attachInfo += GetBelongIDString(ID);
             }
@@ -382,7 +383,7 @@ namespace MelveRel.DiagramMap.Svg.Text
                     y = location.Y + height / 2.0;
                 }
             }
-            return "x=\"" + x.ToString() + "\" y=\"" + y.ToString() + "\" ";
+            return "x=\"" + x.ToString(CultureInfo.InvariantCulture) + "\" y=\"" + y.ToString(CultureInfo.InvariantCulture) + "\" ";
         }
 
         protected virtual string GetTextString()
@@ -419,7 +420,7 @@ namespace MelveRel.DiagramMap.Svg.Text
             string svgText = null;
             for (int i = 0; i < stes.Length; i++)
             {
-                svgText += "<tspan x=\"" + x.ToString() + "\" y=\"" + (y + singleHeihgt * i).ToString() + "\">" + stes[i] + "</tspan>";
+                svgText += "<tspan x=\"" + x.ToString(CultureInfo.InvariantCulture) + "\" y=\"" + (y + singleHeihgt * i).ToString(CultureInfo.InvariantCulture) + "\">" + stes[i] + "</tspan>";
             }
             return svgText;
         }
@@ -520,7 +521,7 @@ namespace MelveRel.DiagramMap.Svg.Text
         {
             // The size written is always 3 less than FontSize. For example, 12 gives "9pt" and 0
             // gives "-3pt".
-            return "font-size=\"" + (FontSize- 3).ToString() + "pt\" ";
+            return "font-size=\"" + (FontSize- 3).ToString(CultureInfo.InvariantCulture) + "pt\" ";
         }
 
         /// <summary>
@@ -555,7 +556,7 @@ namespace MelveRel.DiagramMap.Svg.Text
             {
                 // In an SVG transform list the rightmost step applies first, so the text is
                 // rotated about RotatePoint before it is shifted by DeltePtWhenRotate.
-                return "transform=\"translate(" + DeltePtWhenRotate.X.ToString() + "," + DeltePtWhenRotate.Y.ToString() + ") rotate(" + RotateAngle.ToString() + "," + RotatePoint.X.ToString() + "," + RotatePoint.Y.ToString() + ")\" "; 
+                return "transform=\"translate(" + DeltePtWhenRotate.X.ToString(CultureInfo.InvariantCulture) + "," + DeltePtWhenRotate.Y.ToString(CultureInfo.InvariantCulture) + ") rotate(" + RotateAngle.ToString(CultureInfo.InvariantCulture) + "," + RotatePoint.X.ToString(CultureInfo.InvariantCulture) + "," + RotatePoint.Y.ToString(CultureInfo.InvariantCulture) + ")\" "; 
             }
             return string.Empty;
         }

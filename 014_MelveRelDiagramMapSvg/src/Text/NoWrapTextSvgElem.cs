@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Media;
+using System.Globalization;
 
 namespace MelveRel.DiagramMap.Svg.Text
 {
@@ -25,8 +26,8 @@ namespace MelveRel.DiagramMap.Svg.Text
         {
             var style = "<style>\n" +
             "." + styleName + " {\n" +
-                    "font:" + FontSize + "px " + FontName + ";\n" +
-                    "width:" + Width + ";\n" +
+                    "font:" + FontSize.ToString(CultureInfo.InvariantCulture) + "px " + FontName + ";\n" +
+                    "width:" + Width.ToString(CultureInfo.InvariantCulture) + ";\n" +
                     "display:block;\n" +
                     "overflow:hidden;\n" +
                     "white-space: nowrap;\n" +
