@@ -2,6 +2,7 @@ using MelveRel.DiagramMap.Svg.Base;
 using MelveRel.DiagramMap.Svg.Common;
 using MelveRel.DiagramMap.Svg.Text;
 using System.Linq;
+using System.Globalization;
 using Avalonia;
 
 namespace MelveRel.DiagramMap.Svg.Shape
@@ -65,7 +66,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
                 double cx = Location.X + r;
                 double cy = Location.Y + r;
                 string str = "<circle ";
-                str += "cx=\"" + cx.ToString() + "\" cy=\"" + cy.ToString() + "\" r=\"" + r.ToString() + "\" ";
+                str += "cx=\"" + cx.ToString(CultureInfo.InvariantCulture) + "\" cy=\"" + cy.ToString(CultureInfo.InvariantCulture) + "\" r=\"" + r.ToString(CultureInfo.InvariantCulture) + "\" ";
                 // The circle tag is left open so the caller can append style and close it.
                 return str;
             }
@@ -149,12 +150,12 @@ namespace MelveRel.DiagramMap.Svg.Shape
             double locatePt = loc.Y + sz.Height / 2;
             Point sPt = new Point(loc.X, locatePt);
             Point ePt = new Point(loc.X + sz.Width, locatePt);
-            string pathStr = "<path d=\"M" + sPt.X.ToString() + "," + sPt.Y.ToString() + " L" + ePt.X.ToString() + "," + ePt.Y.ToString() + " ";
+            string pathStr = "<path d=\"M" + sPt.X.ToString(CultureInfo.InvariantCulture) + "," + sPt.Y.ToString(CultureInfo.InvariantCulture) + " L" + ePt.X.ToString(CultureInfo.InvariantCulture) + "," + ePt.Y.ToString(CultureInfo.InvariantCulture) + " ";
             double edge = sz.Width * 0.25;
             Point p1 = new Point(sPt.X + edge, sPt.Y - edge);
             Point p2 = sPt;
             Point p3 = new Point(p1.X, sPt.Y + edge);
-            pathStr += "M" + p1.X.ToString() + "," + p1.Y.ToString() + " L" + p2.X.ToString() + "," + p2.Y.ToString() + " L" + p3.X.ToString() + "," + p3.Y.ToString();
+            pathStr += "M" + p1.X.ToString(CultureInfo.InvariantCulture) + "," + p1.Y.ToString(CultureInfo.InvariantCulture) + " L" + p2.X.ToString(CultureInfo.InvariantCulture) + "," + p2.Y.ToString(CultureInfo.InvariantCulture) + " L" + p3.X.ToString(CultureInfo.InvariantCulture) + "," + p3.Y.ToString(CultureInfo.InvariantCulture);
             pathStr += "\" fill=\"none\" " + GetBorderStyle() + GetBelongIDString(ID) + "/>";
             return pathStr;
         }
@@ -164,14 +165,14 @@ namespace MelveRel.DiagramMap.Svg.Shape
             double locatePt = loc.Y + sz.Height / 2;
             Point sPt = new Point(loc.X, locatePt);
             Point ePt = new Point(loc.X + sz.Width, locatePt);
-            string pathStr = "<path d=\"M" + sPt.X.ToString() + "," + sPt.Y.ToString() + " L" + ePt.X.ToString() + "," + ePt.Y.ToString() + " ";
+            string pathStr = "<path d=\"M" + sPt.X.ToString(CultureInfo.InvariantCulture) + "," + sPt.Y.ToString(CultureInfo.InvariantCulture) + " L" + ePt.X.ToString(CultureInfo.InvariantCulture) + "," + ePt.Y.ToString(CultureInfo.InvariantCulture) + " ";
 
             double edge = sz.Width * 0.25;
 
             Point p1 = new Point(ePt.X - edge, sPt.Y - edge);
             Point p2 = ePt;
             Point p3 = new Point(p1.X, sPt.Y + edge);
-            pathStr += "M" + p1.X.ToString() + "," + p1.Y.ToString() + " L" + p2.X.ToString() + "," + p2.Y.ToString() + " L" + p3.X.ToString() + "," + p3.Y.ToString();
+            pathStr += "M" + p1.X.ToString(CultureInfo.InvariantCulture) + "," + p1.Y.ToString(CultureInfo.InvariantCulture) + " L" + p2.X.ToString(CultureInfo.InvariantCulture) + "," + p2.Y.ToString(CultureInfo.InvariantCulture) + " L" + p3.X.ToString(CultureInfo.InvariantCulture) + "," + p3.Y.ToString(CultureInfo.InvariantCulture);
             pathStr += "\" fill=\"none\" " + GetBorderStyle() + GetBelongIDString(ID) + "/>"; ;
 
             return pathStr;
@@ -182,7 +183,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             double locatePt = loc.X + sz.Width / 2;
             Point sPt = new Point(locatePt, loc.Y);
             Point ePt = new Point(locatePt, loc.Y + sz.Height);
-            string pathStr = "<path d=\"M" + sPt.X.ToString() + "," + sPt.Y.ToString() + " L" + ePt.X.ToString() + "," + ePt.Y.ToString() + " ";
+            string pathStr = "<path d=\"M" + sPt.X.ToString(CultureInfo.InvariantCulture) + "," + sPt.Y.ToString(CultureInfo.InvariantCulture) + " L" + ePt.X.ToString(CultureInfo.InvariantCulture) + "," + ePt.Y.ToString(CultureInfo.InvariantCulture) + " ";
 
             // Barb size uses the width here as well, even though the arrow is vertical.
             double edge = sz.Width * 0.25;
@@ -190,7 +191,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             Point p1 = new Point(sPt.X - edge, sPt.Y + edge);
             Point p2 = sPt;
             Point p3 = new Point(locatePt + edge, p1.Y);
-            pathStr += "M" + p1.X.ToString() + "," + p1.Y.ToString() + " L" + p2.X.ToString() + "," + p2.Y.ToString() + " L" + p3.X.ToString() + "," + p3.Y.ToString();
+            pathStr += "M" + p1.X.ToString(CultureInfo.InvariantCulture) + "," + p1.Y.ToString(CultureInfo.InvariantCulture) + " L" + p2.X.ToString(CultureInfo.InvariantCulture) + "," + p2.Y.ToString(CultureInfo.InvariantCulture) + " L" + p3.X.ToString(CultureInfo.InvariantCulture) + "," + p3.Y.ToString(CultureInfo.InvariantCulture);
             pathStr += "\" fill=\"none\" " + GetBorderStyle() + GetBelongIDString(ID) + "/>"; ;
 
             return pathStr;
@@ -201,14 +202,14 @@ namespace MelveRel.DiagramMap.Svg.Shape
             double locatePt = loc.X + sz.Width / 2;
             Point sPt = new Point(locatePt, loc.Y);
             Point ePt = new Point(locatePt, loc.Y + sz.Height);
-            string pathStr = "<path d=\"M" + sPt.X.ToString() + "," + sPt.Y.ToString() + " L" + ePt.X.ToString() + "," + ePt.Y.ToString() + " ";
+            string pathStr = "<path d=\"M" + sPt.X.ToString(CultureInfo.InvariantCulture) + "," + sPt.Y.ToString(CultureInfo.InvariantCulture) + " L" + ePt.X.ToString(CultureInfo.InvariantCulture) + "," + ePt.Y.ToString(CultureInfo.InvariantCulture) + " ";
 
             double edge = sz.Width * 0.25;
 
             Point p1 = new Point(sPt.X - edge, ePt.Y - edge);
             Point p2 = ePt;
             Point p3 = new Point(locatePt + edge, p1.Y);
-            pathStr += "M" + p1.X.ToString() + "," + p1.Y.ToString() + " L" + p2.X.ToString() + "," + p2.Y.ToString() + " L" + p3.X.ToString() + "," + p3.Y.ToString();
+            pathStr += "M" + p1.X.ToString(CultureInfo.InvariantCulture) + "," + p1.Y.ToString(CultureInfo.InvariantCulture) + " L" + p2.X.ToString(CultureInfo.InvariantCulture) + "," + p2.Y.ToString(CultureInfo.InvariantCulture) + " L" + p3.X.ToString(CultureInfo.InvariantCulture) + "," + p3.Y.ToString(CultureInfo.InvariantCulture);
             pathStr += "\" fill=\"none\" " + GetBorderStyle() + GetBelongIDString(ID) + "/>"; ;
 
             return pathStr;
@@ -309,7 +310,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
 
             // Arc flags "1 0" draw the half that bulges toward the shape, so it meets the stub
             // end.
-            str += "<path d=\"M" + (circlePt.X - m_radius).ToString() + " " + circlePt.Y.ToString() + " A" + m_radius.ToString() + " " + m_radius.ToString() + " 0 1 0 " + (circlePt.X + m_radius).ToString() + " " + circlePt.Y.ToString() + "\" " + GetBorderStyle() + " fill=\"none\" />";
+            str += "<path d=\"M" + (circlePt.X - m_radius).ToString(CultureInfo.InvariantCulture) + " " + circlePt.Y.ToString(CultureInfo.InvariantCulture) + " A" + m_radius.ToString(CultureInfo.InvariantCulture) + " " + m_radius.ToString(CultureInfo.InvariantCulture) + " 0 1 0 " + (circlePt.X + m_radius).ToString(CultureInfo.InvariantCulture) + " " + circlePt.Y.ToString(CultureInfo.InvariantCulture) + "\" " + GetBorderStyle() + " fill=\"none\" />";
             return str;
         }
 
@@ -333,7 +334,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             string str = GetLineSvgFormat(sPt, ePt) + GetBorderStyle() + "/>\n";
             // The vertical chord makes the half circle open away from the side, as on the other
             // borders.
-            str += "<path d=\"M" + circlePt.X.ToString() + " " + (circlePt.Y - m_radius).ToString() + " A" + m_radius.ToString() + " " + m_radius.ToString() + " 0 1 0 " + circlePt.X.ToString() + " " + (circlePt.Y + m_radius).ToString() + "\" " + GetBorderStyle() + " fill=\"none\" />";
+            str += "<path d=\"M" + circlePt.X.ToString(CultureInfo.InvariantCulture) + " " + (circlePt.Y - m_radius).ToString(CultureInfo.InvariantCulture) + " A" + m_radius.ToString(CultureInfo.InvariantCulture) + " " + m_radius.ToString(CultureInfo.InvariantCulture) + " 0 1 0 " + circlePt.X.ToString(CultureInfo.InvariantCulture) + " " + (circlePt.Y + m_radius).ToString(CultureInfo.InvariantCulture) + "\" " + GetBorderStyle() + " fill=\"none\" />";
             return str;
         }
 
@@ -356,7 +357,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
 
             string str = GetLineSvgFormat(sPt, ePt) + GetBorderStyle() + "/>\n";
             // Sweep flag 1 flips the arc so it again faces the shape, which here lies above.
-            str += "<path d=\"M" + (circlePt.X - m_radius).ToString() + " " + circlePt.Y.ToString() + " A" + m_radius.ToString() + " " + m_radius.ToString() + " 0 1 1 " + (circlePt.X + m_radius).ToString() + " " + circlePt.Y.ToString() + "\" " + GetBorderStyle() + " fill=\"none\" />";
+            str += "<path d=\"M" + (circlePt.X - m_radius).ToString(CultureInfo.InvariantCulture) + " " + circlePt.Y.ToString(CultureInfo.InvariantCulture) + " A" + m_radius.ToString(CultureInfo.InvariantCulture) + " " + m_radius.ToString(CultureInfo.InvariantCulture) + " 0 1 1 " + (circlePt.X + m_radius).ToString(CultureInfo.InvariantCulture) + " " + circlePt.Y.ToString(CultureInfo.InvariantCulture) + "\" " + GetBorderStyle() + " fill=\"none\" />";
             return str;
         }
 
@@ -378,7 +379,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             }
 
             string str = GetLineSvgFormat(sPt, ePt) + GetBorderStyle() + "/>\n";
-            str += "<path d=\"M" + circlePt.X.ToString() + " " + (circlePt.Y - m_radius).ToString() + " A" + m_radius.ToString() + " " + m_radius.ToString() + " 0 1 1 " + circlePt.X.ToString() + " " + (circlePt.Y + m_radius).ToString() + "\" " + GetBorderStyle() + " fill=\"none\" />";
+            str += "<path d=\"M" + circlePt.X.ToString(CultureInfo.InvariantCulture) + " " + (circlePt.Y - m_radius).ToString(CultureInfo.InvariantCulture) + " A" + m_radius.ToString(CultureInfo.InvariantCulture) + " " + m_radius.ToString(CultureInfo.InvariantCulture) + " 0 1 1 " + circlePt.X.ToString(CultureInfo.InvariantCulture) + " " + (circlePt.Y + m_radius).ToString(CultureInfo.InvariantCulture) + "\" " + GetBorderStyle() + " fill=\"none\" />";
             return str;
         }
 
