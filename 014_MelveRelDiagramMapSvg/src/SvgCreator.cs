@@ -125,9 +125,9 @@ namespace MelveRel.DiagramMap.Svg {
                 if (width == 0) width = 1000;
                 this.DisplaySize = new Size(width, height);
                 var strShowBorder = dgmNode.GetAttribute("showBorder");
-                bool.TryParse(strShowBorder, out m_showBorder);
+                if (bool.TryParse(strShowBorder, out var showBorder)) m_showBorder = showBorder;
                 var lineWidth = dgmNode.GetAttribute("lineWidth");
-                int.TryParse(lineWidth, out m_lineWidth);
+                if (int.TryParse(lineWidth, out var lineWidthValue)) m_lineWidth = lineWidthValue;
                 var strLineColor = dgmNode.GetAttribute("lineColor");
                 if (!string.IsNullOrEmpty(strLineColor)) {
                     this.LineColor = CommonFun.ColorConverter(strLineColor, Colors.Black);

@@ -18,8 +18,9 @@ namespace MelveRel.DiagramMap.Svg.Shape
         {
             string showSlinestr = Node.GetAttribute("showSplitLine");
             // bool.TryParse writes false on a missing or unparsable value, so the default of true
-            // is replaced whenever this runs.
-            bool.TryParse(showSlinestr, out m_showSplitLine);
+            // is kept unless parsing succeeds.
+            if (bool.TryParse(showSlinestr, out bool showSplitLine))
+                m_showSplitLine = showSplitLine;
 
             // regionType becomes the label text in lower case. A missing attribute gives an empty
             // label.
