@@ -21,9 +21,9 @@ namespace MelveRel.DiagramMap.Svg.Shape
         protected override void AnalysisMainBodyOther()
         {
             string strFacingRight = Node.GetAttribute("facingRight");
-            // On a missing or unparsable attribute TryParse writes false, so the shape then faces
-            // left rather than keeping the default true.
-            bool.TryParse(strFacingRight, out m_facingRight);
+            // On a missing or unparsable attribute the shape keeps the default and faces right.
+            if (bool.TryParse(strFacingRight, out bool facingRight))
+                m_facingRight = facingRight;
         }
 
         /// <summary>
