@@ -174,13 +174,17 @@ namespace MelveRel.Engine.CalculateEngine
                             steps[j].Execute(null);
                         }
                         stepIndex = j + 1;
-                        // A Pause or Stop during a step only breaks out of the inner loop. The
-                        // outer slot loop still pushes the remaining slots and runs their steps,
-                        // starting again from startIndex.
+                        // A Pause or Stop during a step breaks out of the inner loop, and the
+                        // outer slot loop then stops without pushing the remaining slots.
                         if (!isExecuting)
                         {
                             break;
                         }
+                    }
+
+                    if (!isExecuting)
+                    {
+                        break;
                     }
 
                     if (i + 1 < executeNum)
@@ -923,6 +927,8 @@ namespace MelveRel.Engine.CalculateEngine
 
         public void Unsubscribe()
         {
+            NotificationEventHub.ParameterChanged -= NotificationEventHub_ParameterChanged;
+            NotificationEventHub.RemoveSpecificEvents(NotificationEventHub_ParameterChanged);
         }
     }
 }
