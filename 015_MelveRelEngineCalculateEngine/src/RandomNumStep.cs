@@ -28,7 +28,7 @@ public class RandomNumStep : IStep {
                     mean = value;
                 }
                 if (Parameter.Mark.TryGetValue("standardDeviation", out valueObj) && double.TryParse(valueObj.ToString(), out value)) {
-                    distributionta = value;
+                    distributionta = value * value;
                 }
                 // Each run draws a fresh value and stores it under this instance, data id and
                 // scope.

@@ -107,5 +107,27 @@ namespace MelveRel.Engine.Tests
             var value = (double)Value("r");
             Assert.InRange(value, 5d, 6d);
         }
+
+        [Fact]
+        public void A_normal_parameter_draws_values_with_the_configured_standard_deviation()
+        {
+            AddParameter(Instance, "ctx_root", "n", Scope, 0d);
+            var step = new RandomNumStep
+            {
+                InstanceKey = Instance,
+                Parameter = new SolutionParameter { DataId = "n", ActionScope = Scope, ParameterKind = 2, Mark = new Dictionary<string, object> { { "mean", "100" }, { "standardDeviation", "10" } } }
+            };
+
+            var values = new List<double>();
+            for (int i = 0; i < 2000; i++)
+            {
+                step.Execute();
+                values.Add((double)Value("n"));
+            }
+
+            var mean = values.Average();
+            var deviation = Math.Sqrt(values.Sum(v => (v - mean) * (v - mean)) / (values.Count - 1));
+            Assert.InRange(deviation, 8d, 12d);
+        }
     }
 }
