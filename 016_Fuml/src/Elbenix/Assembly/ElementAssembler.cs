@@ -513,9 +513,11 @@ namespace Fuml.Elbenix.Assembly
                 while (deferred.Count != 0)
                 {
                     int i = 0;
+                    int count = deferred.Count;
                     while (i < deferred.Count)
                     {
                         Generalization generalization = deferred[i];
+                        int start = i;
                         foreach (Generalization other in deferred)
                         {
                             // Two entries sharing the same specific may match repeatedly. For
@@ -528,10 +530,19 @@ namespace Fuml.Elbenix.Assembly
                         }
                         // Adding to the specific element first lets its own specializations see
                         // the inherited features once they are processed later in this loop.
-                        generalization.specific.addGeneralization(generalization);
-                        // Removing shifts later entries down by one, so the same index i now names
-                        // the next candidate without incrementing.
-                        deferred.Remove(generalization);
+                        if (i == start)
+                        {
+                            generalization.specific.addGeneralization(generalization);
+                            // Removing shifts later entries down by one, so the same index i now names
+                            // the next candidate without incrementing.
+                            deferred.Remove(generalization);
+                        }
+                    }
+                    // Generalizations in a cycle never become ready, so the first is added anyway.
+                    if (deferred.Count == count)
+                    {
+                        deferred[0].specific.addGeneralization(deferred[0]);
+                        deferred.RemoveAt(0);
                     }
                 }
             }
@@ -724,8 +735,8 @@ namespace Fuml.Elbenix.Assembly
         {
             try
             {
-                // Any failure while resolving references is swallowed, so one bad reference
-                // silently stops the remaining ones on this node.
+                // Any failure while resolving references is passed to the caller, and the
+                // remaining ones on this node are not resolved.
                 if (references != null)
                 {
                     foreach (IXmiReference ref_ in references)
@@ -734,8 +745,10 @@ namespace Fuml.Elbenix.Assembly
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Console.WriteLine(ex.Message);
+                throw;
             }
 
         }
