@@ -81,6 +81,8 @@ namespace Fuml.Elbenix.Repository.Model
                             // Signal waiters are keyed by signal id and port, e.g. signal "S1" on
                             // port "p" gives "S1@p"; a null port gives "S1@", the key
                             // FireSignalEvent falls back to.
+                            lock (signalDics)
+                            {
                             signalDics.TryGetValue(signalId + "@" + aea.trigger[0].port, out ConcurrentBag<TriggerEventTask> taskBag);
                             if (taskBag == null)
                             {
@@ -90,6 +92,7 @@ namespace Fuml.Elbenix.Repository.Model
                             // twice makes it fire twice when the signal arrives.
                             taskBag.Add(new TriggerEventTask(aeaa, activations, ActivityContext));
                             signalDics[signalId + "@" + aea.trigger[0].port] = taskBag;
+                            }
                             // The activation is parked as waiting and not ready until the matching
                             // signal clears it.
                             aeaa.IsReadyRun = false;
@@ -356,7 +359,13 @@ namespace Fuml.Elbenix.Repository.Model
                 {
                     key = id + "@";
                 }
-                if (signalDics.TryGetValue(key, out ConcurrentBag<TriggerEventTask> taskBag))
+                ConcurrentBag<TriggerEventTask> taskBag;
+                bool found;
+                lock (signalDics)
+                {
+                    found = signalDics.TryRemove(key, out taskBag);
+                }
+                if (found)
                 {
                     foreach (var task in taskBag)
                     {
@@ -376,7 +385,6 @@ namespace Fuml.Elbenix.Repository.Model
                             task.ActivityNodeActivation.AutoRun(task.ActivityNodeActivationList);
                         }
                     }
-                    signalDics.TryRemove(key, out _);
                 }
             }
         }
