@@ -78,9 +78,9 @@ namespace MelveRel.Engine.Scxml2.Env
             {
                 if (errCtx is IDictionaryEnumerator)
                 {
-                    var entry = ((KeyValuePair<EnterableState, List<EnterableState>>)errCtx);
-                    EnterableState err1 = entry.Key;
-                    List<EnterableState> err1Children = entry.Value;
+                    var entry = (IDictionaryEnumerator)errCtx;
+                    EnterableState err1 = (EnterableState)entry.Key;
+                    List<EnterableState> err1Children = (List<EnterableState>)entry.Value;
 
                     buffer.Append($"{LogUtils.GetTTPath(err1)} : [");
                     // Joins child paths with ", " and no trailing separator, e.g. "[a, b]"; an
