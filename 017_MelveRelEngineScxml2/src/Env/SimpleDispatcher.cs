@@ -74,9 +74,10 @@ public class SimpleDispatcher : IEventDispatcher
 				ISCXMLIOProcessor iOProcessor = ioProcessors[type];
 				if (delay > 0)
 				{
-					EventBuilder eventBuilder = new EventBuilder(@event, 1).GetEventBuilderBySendId(id).GetEventBuilderByData(data)
+					string sendId = ((!string.IsNullOrEmpty(id)) ? id : ("send_" + id + "_" + Guid.NewGuid()));
+					EventBuilder eventBuilder = new EventBuilder(@event, 1).GetEventBuilderBySendId(sendId).GetEventBuilderByData(data)
 						.GetEventBuilderByOriginType(type);
-					CreateTimer(new DelayedEventTask(id, eventBuilder.Build(), iOProcessor, ctx), delay);
+					CreateTimer(new DelayedEventTask(sendId, eventBuilder.Build(), iOProcessor, ctx), delay);
 					return;
 				}
 				try
@@ -351,7 +352,7 @@ public class SimpleDispatcher : IEventDispatcher
 					string sendId = ((!string.IsNullOrEmpty(id)) ? id : ("send_" + id + "_" + Guid.NewGuid()));
 					EventBuilder eventBuilder = new EventBuilder(@event, 1).GetEventBuilderBySendId(sendId).GetEventBuilderByData(data)
 						.GetEventBuilderByOriginType(type);
-					CreateTimer(new DelayedEventTask(id, eventBuilder.Build(), iOProcessor, ctx), delay);
+					CreateTimer(new DelayedEventTask(sendId, eventBuilder.Build(), iOProcessor, ctx), delay);
 					return;
 				}
 				try
@@ -394,7 +395,7 @@ public class SimpleDispatcher : IEventDispatcher
 				ISCXMLIOProcessor iOProcessor2 = ioProcessors[type];
 				string sendId2 = ((!string.IsNullOrEmpty(id)) ? id : ("send_" + id + "_" + Guid.NewGuid()));
 				EventBuilder eventBuilder2 = new EventBuilder(@event, 2).GetEventBuilderBySendId(sendId2).GetEventBuilderByData(data);
-				CreateTimer(new DelayedEventTask(id, eventBuilder2.Build(), iOProcessor2, ctx), 500L);
+				CreateTimer(new DelayedEventTask(sendId2, eventBuilder2.Build(), iOProcessor2, context), 500L);
 				return;
 			}
 			if (type.Equals("Activity", StringComparison.OrdinalIgnoreCase) || type.Equals("Interaction", StringComparison.OrdinalIgnoreCase) || type.Equals("Statemachine", StringComparison.OrdinalIgnoreCase))
@@ -508,21 +509,21 @@ public class SimpleDispatcher : IEventDispatcher
 	}
 
 	/// <summary>
-	/// Schedules a task under its Id. Re-scheduling an existing Id only moves the due time of the
-	/// timer already stored and keeps that timer's original task. Ids are the dictionary key, so a
-	/// null Id throws here.
+	/// Schedules a task under its Id. Re-scheduling an existing Id replaces the timer already
+	/// stored, together with its task. Ids are the dictionary key, so a null Id throws here.
 	/// </summary>
 	private void CreateTimer(DelayedEventTask eventTask, long dueTime)
 	{
-		if (timers.TryGetValue(eventTask.Id, out var value))
+		if (timers.TryRemove(eventTask.Id, out var old))
 		{
-			value.Change(dueTime, -1L);
-			return;
+			old.Change(-1, -1);
+			old.Dispose();
 		}
 		Timer timer = null;
-		// The timer fires at once (due 0, no period) and only hands a duration request of dueTime
-		// to the scheduling queue. The actual wait is measured by the scheduler, which then runs
-		// TimerCallBack. The int casts truncate delays above int.MaxValue ms.
+		// The timer fires at once (due 0, no period) once stored, and only hands a duration request
+		// of dueTime to the scheduling queue. The actual wait is measured by the scheduler, which
+		// then runs TimerCallBack only if this timer is still stored under the Id. The int casts
+		// truncate delays above int.MaxValue ms.
 		timer = new Timer(delegate
 		{
 			string instanceId = "";
@@ -535,16 +536,20 @@ public class SimpleDispatcher : IEventDispatcher
 					MaxValue = (int)dueTime,
 					CallBack = delegate(int value)
 					{
-						TimerCallBack(eventTask);
+						if (timers.TryGetValue(eventTask.Id, out var current) && current == timer)
+						{
+							TimerCallBack(eventTask);
+						}
 					}
 				}
 			};
 			SchedulingMQ.SendMessage(instanceId, msg);
-		}, eventTask, 0, -1);
+		}, eventTask, -1, -1);
 		GC.KeepAlive(timer);
 		// TryAdd keeps the first entry if two calls race on the same Id; the losing timer is not
 		// stored and can't be cancelled through Cancel.
 		timers.TryAdd(eventTask.Id, timer);
+		timer.Change(0L, -1L);
 	}
 	
 	/// <summary>
@@ -602,7 +607,7 @@ public class SimpleDispatcher : IEventDispatcher
 		};
 		var dire = state as DelayedEventTask;
 		// The owning state has been left. The timer is stopped but kept in the dictionary, so a
-		// later schedule with the same id re-arms it.
+		// later schedule with the same id replaces it.
 		if (!checkChanged(dire.Context, dire.Id))
 		{
 		    if (timers.TryGetValue(dire.Id, out Timer value))
