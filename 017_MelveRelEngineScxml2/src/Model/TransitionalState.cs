@@ -39,7 +39,7 @@ namespace MelveRel.Engine.Scxml2.Model
         /// <summary>
         ///     Updates the descendants ancestors.
         /// </summary>
-        protected internal void UpdateDescendantsAncestors()
+        protected internal override void UpdateDescendantsAncestors()
         {
             // The base update runs first, so this state's ancestors are refreshed before its
             // history and child states refresh theirs.
