@@ -15,13 +15,33 @@ namespace MelveRel.Engine.Scxml2
 
         private const string methodNameOfCurrentProjectDirectory = "GetCurrentProjectWorkDirectory";
 
+        private static Type FindHelperType()
+        {
+            var type = Type.GetType(clsName);
+            if (type != null)
+            {
+                return type;
+            }
+
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                type = assembly.GetType(clsName);
+                if (type != null)
+                {
+                    return type;
+                }
+            }
+
+            return null;
+        }
+
         public static string GetWorkProjectFullName()
         {
             try
             {
-                // Type.GetType returns null when the class cannot be loaded; Activator then
+                // The lookup returns null when no loaded assembly holds the class; Activator then
                 // throws, and that is logged and ends in a null result.
-                var type = Type.GetType(clsName);
+                var type = FindHelperType();
 
                 var obj = Activator.CreateInstance(type);
                 if (obj != null)
@@ -52,7 +72,7 @@ namespace MelveRel.Engine.Scxml2
         {
             try
             {
-                var type = Type.GetType(clsName);
+                var type = FindHelperType();
 
                 var obj = Activator.CreateInstance(type);
                 if (obj != null)
