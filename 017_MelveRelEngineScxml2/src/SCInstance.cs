@@ -143,6 +143,8 @@ namespace MelveRel.Engine.Scxml2
             // lazily on next access.
             this.SystemContext = null;
             this.GlobalContext = null;
+            this.StateConfiguration = new StateConfiguration();
+            this.CurrentStatus = new Status(this.StateConfiguration);
             this.Contexts.Clear();
             this.Histories.Clear();
             this.IsInitialized = true;
@@ -353,7 +355,7 @@ namespace MelveRel.Engine.Scxml2
                     if (parent == null)
                     {
                         // create a child context for each first-level state containing the global context for name lookup inheritance purposes
-                        ctx = Evaluator.NewContext(GlobalContext);
+                        ctx = Evaluator.NewContext(GetGlobalContext());
                     }
                     else
                     {

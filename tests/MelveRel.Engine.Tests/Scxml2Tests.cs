@@ -37,5 +37,26 @@ namespace MelveRel.Engine.Tests
             Assert.True(run.Wait(5000));
             Assert.True(executor.GetStatus().IsFinal);
         }
+
+        [Fact]
+        public void A_machine_that_reached_its_final_state_starts_again_from_its_initial_state()
+        {
+            var executor = new SCXMLExecutor("sm1", "Lamp", new MemoryStream(Encoding.UTF8.GetBytes(Machine)),
+                new JobContext { InstanceId = "scxml-rerun", ContextId = "ctx" });
+            var run = Task.Run(() => executor.Go());
+            SpinWait.SpinUntil(() => { try { return Active(executor).Contains("Idle"); } catch { return false; } }, 5000);
+            executor.TriggerEvents(new TriggerEvent("start", TriggerEvent.SIGNAL_EVENT, null));
+            executor.TriggerEvents(new TriggerEvent("stop", TriggerEvent.SIGNAL_EVENT, null));
+            Assert.True(run.Wait(5000));
+            Assert.True(executor.GetStatus().IsFinal);
+
+            var rerun = Task.Run(() => executor.Go());
+            SpinWait.SpinUntil(() => { try { return Active(executor).Contains("Idle"); } catch { return false; } }, 5000);
+            Assert.Equal(new[] { "Idle" }, Active(executor));
+
+            executor.TriggerEvents(new TriggerEvent("start", TriggerEvent.SIGNAL_EVENT, null));
+            executor.TriggerEvents(new TriggerEvent("stop", TriggerEvent.SIGNAL_EVENT, null));
+            Assert.True(rerun.Wait(5000));
+        }
     }
 }
