@@ -741,7 +741,7 @@ namespace MelveRel.Engine.Scxml2
             this.exctx.ScInstance.IsPending = false;
             
             this.exctx.GetSCXMLExecutor()._isPauseEvent = false;
-            ((this.exctx.GetEventDispatcher() as SimpleDispatcher)).ClearTimer();
+            (this.exctx.GetEventDispatcher() as SimpleDispatcher)?.ClearTimer();
             this.exctx.Stop();
             this.exctx.Reset();
             Steps = new ConcurrentQueue<StepRecond>();
