@@ -156,10 +156,12 @@ namespace MelveRel.Engine.Scxml2.Semantics
                         parentCount.Add(parent, new List<EnterableState>());
                     }
                     var children = parentCount[parent];
-                    children.Add(child);
+                    if (!children.Contains(child))
+                        children.Add(child);
                     child = parent;
                 }
-                topLevel.Add(child);
+                if (!topLevel.Contains(child))
+                    topLevel.Add(child);
             }
             // With more than one root entry, the per-parent checks are skipped.
             if (topLevel.Count > 1)
@@ -470,7 +472,7 @@ namespace MelveRel.Engine.Scxml2.Semantics
                         }
                         // If every selected transition was split off, the method returns at once,
                         // without the sleep or the invoke start below.
-                        if (s.Count == step.TransitSimpleTransitions.Count) return;
+                        if (s.Count == step.TransitSimpleTransitions.Count) { temp = false; return; }
                         step.TransitSimpleTransitions.RemoveAll(x => x.Parent.Parent != null && x.Parent.Parent.IsPending);
                     }
                     if (step.TransitSimpleTransitions.Count == 0)
@@ -999,11 +1001,11 @@ namespace MelveRel.Engine.Scxml2.Semantics
             }
             entries.Clear();
 
-            // Reached on a pause, or when a current state is pending and es is the last entry
+            // Reached when es is the last entry state and there is a pause or a pending current
             // state. On a pause, eventless transitions are reselected and parked as an OnExit
-            // record carrying es. A pending top-level es parks its own exit. Either way, later
-            // entry states are not entered here.
-            if (exctx.GetSCXMLExecutor().IsPause || (exctx.ScInstance.CurrentStatus.GetStates().Find(x => x.IsPending) != null && idx == entryStates.Count - 1))
+            // record carrying es. A pending top-level es parks its own exit. A pause before the
+            // last entry state is parked by the pause check of the next entry state.
+            if (idx == entryStates.Count - 1 && (exctx.GetSCXMLExecutor().IsPause || exctx.ScInstance.CurrentStatus.GetStates().Find(x => x.IsPending) != null))
             {
                 if (exctx.GetSCXMLExecutor().IsPause)
                 {
