@@ -15,6 +15,8 @@ namespace MelveRel.Engine.SequenceEngine
 
         private bool flag = true;
 
+        private int nextIndex = 0;
+
         /// <summary>
         /// Orders the interaction's messages and turns each one into activations. A message whose
         /// start opens a duration constraint gets its constraint step queued right after it.
@@ -94,18 +96,19 @@ namespace MelveRel.Engine.SequenceEngine
         public void Start()
         {
             RunningState = RunningStates.Started;
-            for (int i = 0; i < activations.Count; i++)
+            for (int i = nextIndex; i < activations.Count; i++)
             {
                 activations[i].Execute();
+                nextIndex = i + 1;
                 // The pause flag is checked only after an activation finishes, so Pause takes
                 // effect between steps and never inside one.
                 if (flag==false)
                 {
-                    break;
+                    return;
                 }
             }
-            // Stopped and the End notice are sent even when the loop left early because of a
-            // pause.
+            // Stopped and the End notice are sent only once every activation has run.
+            nextIndex = 0;
             this.RunningState = RunningStates.Stopped;
 
             ExecuteMessageEventArg eventArg = new ExecuteMessageEventArg()
@@ -128,8 +131,7 @@ namespace MelveRel.Engine.SequenceEngine
         }
 
         /// <summary>
-        /// Continue restarts from index zero, so activations that already ran before the pause are
-        /// executed again.
+        /// Continue resumes from the first activation that had not yet run before the pause.
         /// </summary>
         public void Continue()
         {
@@ -144,6 +146,7 @@ namespace MelveRel.Engine.SequenceEngine
         public void Stop()
         {
             activations.Clear();
+            nextIndex = 0;
         }
 
         public void Unsubscribe()

@@ -55,5 +55,37 @@ namespace MelveRel.Engine.Tests
             Assert.Equal(4, message.InputParameters["x"]);
             Assert.Equal(RunningStates.Stopped, engine.RunningState);
         }
+
+        [Fact]
+        public void A_paused_run_continues_after_the_last_message_sent_and_reports_its_end_once()
+        {
+            Signal NewSignal(string name)
+            {
+                var signal = new Signal();
+                signal.setXmiId(name);
+                signal.setName(name);
+                return signal;
+            }
+            var interaction = new Interaction();
+            interaction.setXmiId("seq");
+            interaction.message.Add(NewMessage("m1", 1, MessageSort.asynchSignal, NewSignal("A")));
+            interaction.message.Add(NewMessage("m2", 2, MessageSort.asynchSignal, NewSignal("B")));
+            var events = new List<string>();
+            var engine = new SequenceExecuteEngine { ExecuteContext = new JobContext { InstanceId = "i", ContextId = "ctx" }, ContextData = interaction };
+            NotificationEventHub.SignalTrigger += (i, e) =>
+            {
+                events.Add("signal " + e.Message.Name);
+                if (e.Message.Name == "A")
+                    engine.Pause();
+            };
+            NotificationEventHub.ExecuteStop += (i, e) => events.Add("end " + e.Sender);
+
+            engine.Build();
+            engine.Start();
+            Assert.Equal(new[] { "signal A" }, events);
+
+            engine.Continue();
+            Assert.Equal(new[] { "signal A", "signal B", "end seq" }, events);
+        }
     }
 }
