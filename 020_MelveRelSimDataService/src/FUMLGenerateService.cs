@@ -731,11 +731,12 @@ namespace MelveRel.Sim.DataService
                     {
                         InputPin pin = new InputPin();
                         SetBaseData(pin, childItem);
-                        actionNode.argument.addValue(pin);
-                        // Every input pin is also set as the target, so the last input pin ends up
-                        // as the target. The XMI writer emits only the target, not the argument
-                        // list.
-                        actionNode.setTarget(pin);
+                        // The input pin named by the "target" property (without one, the first
+                        // input pin) becomes the target and the others become arguments. The XMI
+                        // writer emits the target and then the argument list.
+                        bool isTarget = ExtendMethodService.TryGetDataProperty(dataItem, "target", out var targetPg) ? targetPg.Value == childItem.Id : actionNode.target == null;
+                        if (isTarget) actionNode.setTarget(pin);
+                        else actionNode.addArgument(pin);
                     }
                     else if (childItem.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("OutputPin")))
                     {
@@ -1418,11 +1419,11 @@ namespace MelveRel.Sim.DataService
                 XmlElement elementComment = xmlDoc.CreateElement("ownedComment");
                 // Comments are written with type, id and body only, not through FillBaseAttribute,
                 // because they have no name or visibility.
-                XmlAttribute attTypeForCom = xmlDoc.CreateAttribute("xmi", "type", "XMI");
+                XmlAttribute attTypeForCom = xmlDoc.CreateAttribute("xmi", "type", "http://www.omg.org/spec/XMI/20131001");
                 attTypeForCom.Value = "uml:" + comment.GetType().Name;
                 elementComment.SetAttributeNode(attTypeForCom);
 
-                XmlAttribute attIDForCom = xmlDoc.CreateAttribute("xmi", "id", "XMI");
+                XmlAttribute attIDForCom = xmlDoc.CreateAttribute("xmi", "id", "http://www.omg.org/spec/XMI/20131001");
                 attIDForCom.Value = comment.getXmiId();
                 elementComment.SetAttributeNode(attIDForCom);
 
@@ -1445,7 +1446,7 @@ namespace MelveRel.Sim.DataService
                 foreach(var method in op.method)
                 {
                     XmlElement elementMethod = xmlDoc.CreateElement("method");
-                    XmlAttribute attIDref = xmlDoc.CreateAttribute("xmi", "idref", "XMI");
+                    XmlAttribute attIDref = xmlDoc.CreateAttribute("xmi", "idref", "http://www.omg.org/spec/XMI/20131001");
                     attIDref.Value = method.getXmiId();
                     elementMethod.SetAttributeNode(attIDref);
                     umlOpRoot.AppendChild(elementMethod);
@@ -1595,6 +1596,12 @@ namespace MelveRel.Sim.DataService
                     XmlElement target = doc.CreateElement("target");
                     FillBaseAttribute(target, coa.target, doc);
                     parent.AppendChild(target);
+                }
+                foreach (var input in coa.argument)
+                {
+                    XmlElement argument = doc.CreateElement("argument");
+                    FillBaseAttribute(argument, input, doc);
+                    parent.AppendChild(argument);
                 }
             }
             else if (activityNode is CreateObjectAction coea)
@@ -1921,11 +1928,11 @@ namespace MelveRel.Sim.DataService
         {
             // A null element leaves the XML element without any attributes.
             if (node == null) return;
-            XmlAttribute attType = doc.CreateAttribute("xmi", "type", "XMI");
+            XmlAttribute attType = doc.CreateAttribute("xmi", "type", "http://www.omg.org/spec/XMI/20131001");
             attType.Value = "uml:" + node.GetType().Name;
             ele.SetAttributeNode(attType);
 
-            XmlAttribute attID = doc.CreateAttribute("xmi", "id", "XMI");
+            XmlAttribute attID = doc.CreateAttribute("xmi", "id", "http://www.omg.org/spec/XMI/20131001");
             attID.Value = node.getXmiId();
             ele.SetAttributeNode(attID);
 
