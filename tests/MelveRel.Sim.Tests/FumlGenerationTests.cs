@@ -2,6 +2,7 @@ using System.Xml.Linq;
 using Fuml;
 using Fuml.Elbenix.Environment;
 using Fuml.Syntax.Activities;
+using MelveRel.AppFrame.Interface;
 using MelveRel.Engine.SchedulingEngine;
 using MelveRel.Engine.SchedulingEngine.Interfaces;
 using MelveRel.Engine.SchedulingEngine.MQ;
@@ -46,5 +47,25 @@ public class FumlGenerationTests
         var behavior = (Activity)EnvironmentManager.GetEnvironment(context).findBehavior("act_Drive");
         Assert.Equal(2, behavior.node.Count);
         Assert.Contains("act:Completed", ends);
+    }
+
+    [Fact]
+    public void An_activity_that_calls_itself_is_written_once_with_its_call()
+    {
+        UseScratchHome();
+        const string p = "fuml-self-";
+        Schemas(p, "Activity", "CallBehaviorAction");
+        var activity = Item("self", p + "Activity", "Countdown", "business");
+        var call = Item("again", p + "CallBehaviorAction", "again", "self");
+        call.DataProperties.Add(new DataProperty { Id = "again-behavior", OwnerId = "again", SchemaId = "behavior", Value = "self" });
+        Load(activity, call);
+
+        var xmi = FumlXmiService.Instance;
+        xmi.Dispose();
+        xmi.GenerateFumlFile(activity);
+        var doc = XDocument.Load(xmi.GetXmiStream());
+
+        var written = doc.Descendants("packagedElement").Single();
+        Assert.Equal("self", written.Elements("node").Single().Attribute("behavior")?.Value);
     }
 }

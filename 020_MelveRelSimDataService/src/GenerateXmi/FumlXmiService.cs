@@ -381,10 +381,12 @@ public class FumlXmiService
             // attached only once. The object returned may then be one that is not attached, and
             // references use only its id.
             var firstOrDefault = cls.ownedBehavior.FirstOrDefault(c => c.getXmiId() == activity.getXmiId());
-            if (firstOrDefault == null) cls.addOwnedBehavior(activity);
+            if (firstOrDefault != null) return activity;
+            cls.addOwnedBehavior(activity);
         }
         else
         {
+            if (_model.packagedElement.Find(c => c.getXmiId() == activity.getXmiId()) != null) return activity;
             AddPackageElement(activity);
         }
 
@@ -1647,7 +1649,7 @@ public class FumlXmiService
             }
             else
             {
-                property.setUpperValue(new LiteralInteger { value = 0 });
+                property.setUpperValue(new LiteralUnlimitedNatural { value = new UnlimitedNatural(0) });
             }
 
             property.multiplicityElement.upperValue.setXmiId(upperValue.Value);
@@ -2011,10 +2013,17 @@ public class FumlXmiService
                 classNode.Add(activityNode);
                 // Behaviors owned by a class are written with separate body and language elements.
                 // Packaged OpaqueBehaviors instead have their language folded into the body.
-                var body = new XElement("body") { Value = opaqueBehavior.body.GetValue(0) };
-                activityNode.Add(body);
-                var language = new XElement("language") { Value = opaqueBehavior.language.GetValue(0) };
-                activityNode.Add(language);
+                if (opaqueBehavior.body.Count > 0)
+                {
+                    var body = new XElement("body") { Value = opaqueBehavior.body.GetValue(0) };
+                    activityNode.Add(body);
+                }
+
+                if (opaqueBehavior.language.Count > 0)
+                {
+                    var language = new XElement("language") { Value = opaqueBehavior.language.GetValue(0) };
+                    activityNode.Add(language);
+                }
             }
         }
 
@@ -2034,7 +2043,7 @@ public class FumlXmiService
         {
             var commentNode = new XElement("ownedComment");
             commentNode.SetAttributeValue(_xmi + "type", "uml:" + comment.GetType().Name);
-            commentNode.SetAttributeValue(_xmi + "id", _model.getXmiId());
+            commentNode.SetAttributeValue(_xmi + "id", comment.getXmiId());
             commentNode.SetAttributeValue("body", comment.body);
             activityNode.Add(commentNode);
         }
@@ -2217,6 +2226,13 @@ public class FumlXmiService
                 {
                     var xElement = new XElement("result");
                     SetXmlAttribute(xElement, output);
+                    parent.Add(xElement);
+                }
+
+                foreach (var input in callOperationAction.argument)
+                {
+                    var xElement = new XElement("argument");
+                    SetXmlAttribute(xElement, input);
                     parent.Add(xElement);
                 }
 
@@ -2629,7 +2645,7 @@ public class FumlXmiService
         else
             xElement.SetAttributeValue("name".ToLower(), node.name);
 
-        xElement.SetAttributeValue("visibility".ToLower(), node.visibility);
+        xElement.SetAttributeValue("visibility".ToLower(), node.visibility.ToString().TrimEnd('_'));
 
         // Every element that passes through here gets lowerValue/upperValue children when it is a
         // pin, structural feature or parameter.
@@ -2677,7 +2693,7 @@ public class FumlXmiService
         {
             var specNode = new XElement("specification",
                 new XAttribute(_xmi + "type", "uml:" + constraint.specification.GetType().Name),
-                new XAttribute(_xmi + "id", constraint.getXmiId()),
+                new XAttribute(_xmi + "id", constraint.specification.getXmiId()),
                 new XAttribute("max", constraint.specification.max),
                 new XAttribute("min", constraint.specification.min)
             );
