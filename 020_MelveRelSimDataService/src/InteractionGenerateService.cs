@@ -201,10 +201,10 @@ namespace MelveRel.Sim.DataService
             {
                 foreach (var item in children)
                 {
-                    // Owned parameters are read from children with the Property schema and
+                    // Owned parameters are read from children with the Parameter schema and
                     // converted with CreateParameter, so direction and default value come from the
                     // Parameter properties.
-                    if (item.SchemaId.IsGeneralizationFrom("Property".ToSchemaId(SchemaOrigin.FML)))
+                    if (item.SchemaId.IsGeneralizationFrom("Parameter".ToSchemaId(SchemaOrigin.FML)))
                     {
                         operation.addOwnedParameter(CreateParameter(item));
                     }
