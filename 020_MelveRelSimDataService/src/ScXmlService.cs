@@ -31,6 +31,8 @@ public class ScXmlService
 
     private XDocument Document { get; set; } = null!;
 
+    private readonly List<Tuple<XElement, XElement>> _pendingJoinStates = new List<Tuple<XElement, XElement>>();
+
     /// <summary>
     /// One shared instance is created on first access and reused for every generation, so its
     /// fields carry over between calls.
@@ -57,7 +59,9 @@ public class ScXmlService
         XDocument doc = new XDocument(
             new XElement(_aw + "scxml")
         );
+        _pendingJoinStates.Clear();
         CreateStateMachine(doc.Root!);
+        foreach (Tuple<XElement, XElement> pending in _pendingJoinStates) pending.Item1.Parent?.Add(pending.Item2);
         return doc;
     }
 
@@ -280,7 +284,8 @@ public class ScXmlService
             // and joined with "&&" onto the guard of the final line, so "x>1" followed by "y<2"
             // gives "x>1&&y<2".
             if (type == "Choice")
-                GetChoice(target, dataLine, elements, GetConditionString(line));
+                GetChoice(target, dataLine, elements,
+                    string.Join("&&", new[] { condition, GetConditionString(line) }.Where(c => !string.IsNullOrEmpty(c))));
             else
             {
                 //先获取连线结构
@@ -291,10 +296,10 @@ public class ScXmlService
                         GetCondition(line));
                     elements.Add(input);
                     //获取事件
-                    List<object> xAttributes = lineTag.FindAll(c => c.GetType() == typeof(XAttribute));
+                    List<object> xAttributes = lineTag.FindAll(c => c is XAttribute);
                     input.Add(xAttributes);
                     //获取行为
-                    List<object> xElements = lineTag.FindAll(c => c.GetType() == typeof(XElement));
+                    List<object> xElements = lineTag.FindAll(c => c is XElement);
                     input.Add(xElements);
                 }
                 else
@@ -304,10 +309,10 @@ public class ScXmlService
                         GetCondition(cond));
                     elements.Add(input);
                     //获取事件
-                    List<object> xAttributes = lineTag.FindAll(c => c.GetType() == typeof(XAttribute));
+                    List<object> xAttributes = lineTag.FindAll(c => c is XAttribute);
                     input.Add(xAttributes);
                     //获取行为
-                    List<object> xElements = lineTag.FindAll(c => c.GetType() == typeof(XElement));
+                    List<object> xElements = lineTag.FindAll(c => c is XElement);
                     input.Add(xElements);
                 }
             }
@@ -355,11 +360,13 @@ public class ScXmlService
                     new XAttribute("id", $"{target.Id}@@{data.Id}@@{data.Value}"));
                 // The helper state is added to the source's parent so that it sits beside the
                 // source rather than inside it. When the source element has no parent yet, the
-                // helper state is not attached anywhere.
-                parentElement.Parent?.Add(state);
+                // helper state is attached once the whole machine has been generated.
+                if (parentElement.Parent != null) parentElement.Parent.Add(state);
+                else _pendingJoinStates.Add(Tuple.Create(parentElement, state));
                 //后续生成逻辑
                 //获取后续节点输出条件
                 Tuple<DataItem, DataItem> targetData = GetTargetData(target);
+                if (targetData == null) continue;
                 XElement input = new XElement(_aw + "transition",
                     new XAttribute("target", targetData.Item1.Id + "@@" + targetData.Item1.Value));
                 //获取连线
@@ -603,6 +610,7 @@ public class ScXmlService
             }
 
             Tuple<DataItem, DataItem> data1 = GetTargetData(item);
+            if (data1 == null) continue;
             DataItem target = data1.Item1;
             DataItem line = data1.Item2;
             // Each exit connection point becomes a transition that waits for the ".Sending" event
@@ -611,7 +619,7 @@ public class ScXmlService
             XElement send = new XElement(_aw + "transition",
                 new XAttribute("event", mset.OwnerId + "@@" + item.Value + ".Sending"),
                 new XAttribute("target", target.Id + "@@" + target.Value));
-            GetTransitionLine(send, line);
+            send.Add(GetTransitionLine(line).FindAll(c => c is XElement));
             state.Add(send);
         }
 
@@ -637,7 +645,7 @@ public class ScXmlService
     {
         XElement state = new XElement(_aw + "state", new XAttribute("id", data.Id + "@@" + data.Value));
         GetTransition(data, state);
-        IEnumerable<XNode> descendants = state.DescendantNodes();
+        IEnumerable<XNode> descendants = state.Descendants();
         foreach (XNode node in descendants)
         {
             XElement element = (XElement)node;
@@ -885,7 +893,7 @@ public class ScXmlService
         List<Tuple<DataItem, DataItem>> datas = GetAllTargetDataBySource(data);
         // Returns the first outgoing transition, or null when there is none. Callers dereference
         // it directly.
-        return datas.FirstOrDefault()!;
+        return datas?.FirstOrDefault()!;
     }
 
 
@@ -951,10 +959,10 @@ public class ScXmlService
 
     private void TriggerToEntry(DataItem line, DataItem triggerEvent, XElement element)
     {
-        // This searches the whole subtree, so the first onentry found, possibly inside a nested
-        // state, receives the delayed send. A new onentry is created on the element only when none
+        // This searches only the element's own children, so the element's own onentry receives
+        // the delayed send. A new onentry is created on the element only when none
         // exists.
-        XElement onentry = element.Descendants().FirstOrDefault(c => c.Name.LocalName == "onentry")!;
+        XElement onentry = element.Elements().FirstOrDefault(c => c.Name.LocalName == "onentry")!;
         if (triggerEvent.SchemaId.IsGeneralizationFrom("SignalEvent".ToSchemaId()))
         {
         }
@@ -1057,7 +1065,9 @@ public class ScXmlService
     private string GetConditionString(DataItem data)
     {
         DataProperty dpCondition = DataPropertyAccess.GetDataPropertyBy(data, "guard");
-        return dpCondition.Value;
+        DataExtends.TryGetDataItem(CurrentService, dpCondition.Value, out DataItem valueSpecification);
+        valueSpecification.TryGetDisplayValueOfValueSpecification("specification", out string value, out ValueCategory category);
+        return value;
     }
 
     #endregion

@@ -186,6 +186,38 @@ public class SimulationRunTests
     }
 
     /// <summary>
+    /// 编译仿真 on a state machine writes it as SCXML: a fork whose outgoing transition runs an opaque behaviour
+    /// gives a fork state whose transitions and their behaviour are all marked as derived.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_fork_whose_transition_runs_an_opaque_behaviour_is_written_as_scxml()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("ForkScxml");
+        var machine = ValidationRunTests.Create("StateMachine", root.Id);
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(machine.Id, out List<DataItem> owned));
+        var region = owned.Single(o => o.SchemaId == "Region".ToSchemaId());
+        var initial = ValidationRunTests.Create("Pseudostate", region.Id);
+        ValidationRunTests.SetProperty(initial, "kind", "initial");
+        var fork = ValidationRunTests.Create("Pseudostate", region.Id);
+        ValidationRunTests.SetProperty(fork, "kind", "fork");
+        var left = ValidationRunTests.Create("State", region.Id);
+        var right = ValidationRunTests.Create("State", region.Id);
+        var transitions = DataCreationService.GetService<IRelationalDataCreation>("Transition".ToSchemaId());
+        transitions.CreateNew(region.Id, initial.Id, fork.Id);
+        var toLeft = transitions.CreateNew(region.Id, fork.Id, left.Id);
+        transitions.CreateNew(region.Id, fork.Id, right.Id);
+        ValidationRunTests.SetProperty(ValidationRunTests.Create("OpaqueBehavior", toLeft.Id), "body", "x = 1;");
+
+        ScXmlService.Instnace.GenerateScxml(machine.Id);
+
+        var scxml = (System.Xml.Linq.XDocument)typeof(ScXmlService).GetProperty("Document", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(ScXmlService.Instnace)!;
+        var forkState = scxml.Descendants().Single(e => (string?)e.Attribute("id") == fork.Id + "@@" + fork.Value);
+        Assert.Equal(2, forkState.Elements().Count(e => e.Name.LocalName == "transition"));
+        Assert.All(forkState.Descendants(), e => Assert.Equal("true", (string?)e.Attribute("isderive")));
+        Assert.Contains(forkState.Descendants(), e => e.Name.LocalName == "content" && e.Value.Contains("x = 1;"));
+    }
+
+    /// <summary>
     /// 仿真配置图 opens the picker of a mounting place (packages, as its menu sets it up); the picker's tree
     /// starts at the model's root, which can be picked.
     /// </summary>
