@@ -27,6 +27,8 @@ namespace MelveRel.Sim.ScriptSolver
         private string _sceneId = string.Empty;
         private Dictionary<string, object> _inputParameters;
         private CSharpEngine engine = null;//C#执行引擎
+        private string _rawScript = null;
+        private string _strippedScript = null;
         public required CalculationModel Calculate { get; set; }
 
         public bool Build()
@@ -589,9 +591,9 @@ namespace MelveRel.Sim.ScriptSolver
                     }
                     if (rstUpdate.Item1&& rstUpdate.Item2)
                     {
-                        // Sentinel and infinite doubles, which come from null inputs in the
+                        // Sentinel numbers and infinite doubles, which come from null inputs in the
                         // generated script, are reported as null rather than as huge numbers.
-                        if (dic.Value is double tempDouble && (tempDouble == double.MaxValue|| tempDouble == double.MinValue || double.IsInfinity(tempDouble)))
+                        if ((dic.Value is double tempDouble && (tempDouble == double.MaxValue|| tempDouble == double.MinValue || double.IsInfinity(tempDouble))) || (dic.Value is int tempInt && tempInt == int.MaxValue))
                         {
                             rst[param.Id] = null;
                         }
@@ -602,7 +604,7 @@ namespace MelveRel.Sim.ScriptSolver
                     }
                     else if (!rstUpdate.Item1)
                     {
-                        if (dic.Value is double tempDouble && (tempDouble == double.MaxValue|| tempDouble == double.MinValue || double.IsInfinity(tempDouble)))
+                        if ((dic.Value is double tempDouble && (tempDouble == double.MaxValue|| tempDouble == double.MinValue || double.IsInfinity(tempDouble))) || (dic.Value is int tempInt && tempInt == int.MaxValue))
                         {
                             rst[param.Name] = null;
                         }
@@ -641,14 +643,19 @@ namespace MelveRel.Sim.ScriptSolver
         /// <param name="simplifyParameters"></param>
         private void CompleteAssignment(string startId, string startScope, object newValue, List<SimplifyParameter> simplifyParameters)
         {
+            CompleteAssignment(startId, startScope, newValue, simplifyParameters, new HashSet<(string, string)>());
+        }
+
+        private void CompleteAssignment(string startId, string startScope, object newValue, List<SimplifyParameter> simplifyParameters, HashSet<(string, string)> visited)
+        {
+            if (!visited.Add((startScope, startId))) return;
             var chains = Calculate.AssignmentChain.FindAll(o => o.SourceId == startId && o.SourceScope == startScope);
             foreach (var chain in chains)
             {
                 simplifyParameters.Add(new SimplifyParameter(chain.TargetScope, chain.TargetId, newValue));
-                // The recursion follows each chain target as a new source. A cycle in
-                // AssignmentChain never terminates and overflows the stack. A target reached by
-                // two paths is added twice.
-                CompleteAssignment(chain.TargetId, chain.TargetScope, newValue, simplifyParameters);      
+                // The recursion follows each chain target as a new source. A source already
+                // visited is not followed again. A target reached by two paths is added twice.
+                CompleteAssignment(chain.TargetId, chain.TargetScope, newValue, simplifyParameters, visited);      
             }
         }
 
@@ -678,6 +685,8 @@ namespace MelveRel.Sim.ScriptSolver
         private IEnumerable<string> GetGlobalVariable()
         {
             string content = Calculate.Script;
+            if (_rawScript != null && content == _strippedScript) content = _rawScript;
+            _rawScript = content;
             List<string> list = new List<string>();
             foreach (var item in ScriptUnits.CsharpAccessModifiers)
             {
@@ -715,6 +724,7 @@ namespace MelveRel.Sim.ScriptSolver
             // sees the statement body. Swapping the two calls would leave the declarations inside
             // the parsed expression.
             Calculate.Script=content.Trim();
+            _strippedScript = Calculate.Script;
             return list;
         }
         //替换双引号为单引号
