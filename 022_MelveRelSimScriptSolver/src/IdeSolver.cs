@@ -73,7 +73,9 @@ public class IdeSolver : ISolver
             {
                 dataItem = instanceDataItem;
             }
-            // If the "type" lookup fails, dataItem is null here and the dereference throws.
+            // If the "type" lookup fails, no project path is set and Build fails.
+            if (dataItem == null)
+                return;
             _ideProjectPath = FileOperationService.Instance().GetFilePathBy(FileType.Model, dataItem!.Id, ".ide");
 
 
