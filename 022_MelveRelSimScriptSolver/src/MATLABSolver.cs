@@ -7,6 +7,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -141,14 +142,14 @@ namespace MelveRel.Sim.ScriptSolver
                                 item.RuntimeValue = 0;
                                 value = 0;
                             }
-                            texts.AppendLine($"{item.Name}={value};");
+                            texts.AppendLine($"{item.Name}={value.ToString(CultureInfo.InvariantCulture)};");
                             break;
                         }
                     case "int":
                     case "integer":
                         {
                             var value = Convert.ToDouble(item.RuntimeValue);
-                            texts.AppendLine($"{item.Name}={value};");
+                            texts.AppendLine($"{item.Name}={value.ToString(CultureInfo.InvariantCulture)};");
                             break;
                         }
                     case "string":
@@ -160,9 +161,9 @@ namespace MelveRel.Sim.ScriptSolver
                         }
                     case "boolean":
                         {
-                            // Only the exact lowercase text "true" becomes 1; "True", a bool true
-                            // printed as "True", or null all become 0.
-                            int value = item.RuntimeValue?.ToString() == "true" ? 1 : 0;
+                            // The text "true" in any letter case becomes 1, including a bool true
+                            // printed as "True"; anything else, or null, becomes 0.
+                            int value = string.Equals(item.RuntimeValue?.ToString(), "true", StringComparison.OrdinalIgnoreCase) ? 1 : 0;
                             texts.AppendLine($"{item.Name}={value};");
                         }
                         break;
@@ -269,7 +270,7 @@ namespace MelveRel.Sim.ScriptSolver
                 sb.AppendLine($"[datasetOut, retIndex] = find(inputDataSet, 'Name', '{item.Name}');");
                 // A null input is sent as 0. If no inport has this name, retIndex is empty and the
                 // setElement call fails in MATLAB.
-                sb.AppendLine($"inputDataSet = inputDataSet.setElement(retIndex, timeseries({item.RuntimeValue ?? 0}, 0, 'name', '{item.Name}'));");
+                sb.AppendLine($"inputDataSet = inputDataSet.setElement(retIndex, timeseries({Convert.ToString(item.RuntimeValue ?? 0, CultureInfo.InvariantCulture)}, 0, 'name', '{item.Name}'));");
             }
             sb.AppendLine($"set_param('{typeProperty.Value}', 'LoadExternalInput', 'on');");
             sb.AppendLine($"set_param('{typeProperty.Value}', 'ExternalInput', 'inputDataSet');");
@@ -281,7 +282,7 @@ namespace MelveRel.Sim.ScriptSolver
                 // Only the final sample is kept: the last page of a 3-D signal, otherwise the last
                 // element. For example, Data of [1;2;5] gives 5.
                 sb.AppendLine($"if ndims({item.Name})>2");
-                sb.AppendLine($"{item.Name} = {item.Name}(:, :, length({item.Name}));");
+                sb.AppendLine($"{item.Name} = {item.Name}(:, :, size({item.Name}, 3));");
                 sb.AppendLine($"else");
                 sb.AppendLine($" {item.Name} = {item.Name}(length({item.Name}));");
                 sb.AppendLine($"end");
