@@ -70,8 +70,8 @@ public class ExternalFunctionProvider
                 {
                     if (imp.TryGetDisplayValueOfValueSpecification("defaultValue", out value, out category))
                     {
-                        // Add throws if two value properties share a name.
-                        dic.Add(imp.Value, imp.Id);
+                        // If two value properties share a name, the later one is kept.
+                        dic[imp.Value] = imp.Id;
                     }
                 }
 
