@@ -175,13 +175,14 @@ internal class SequenceGenerator : ISequenceGenerator
         var ownerId = GetOwnerByElement(ele);
 
         // Relationship kinds are created between the model items of the two attached ends; if an
-        // end has no item, line1 or line2 stays null and reading Id throws.
+        // end has no item, nothing is created.
         if (SingleApp.Instance().CurrentWork.IsRelationShip(customItem.CustomizationTarget[0]))
         {
             if (ele is ILine line)
             {
                 line.Start.AttachElem.TryGetDataItem(out var line1);
                 line.End.AttachElem.TryGetDataItem(out var line2);
+                if (line1 is null || line2 is null) return;
                 item = DataCreationService.GetService<IRelationalDataCreation>(customItem.Id).CreateNew(ownerId, line1.Id, line2.Id);
             }
         }
@@ -191,6 +192,7 @@ internal class SequenceGenerator : ISequenceGenerator
             {
                 line.Start.AttachElem.TryGetDataItem(out var line1);
                 line.End.AttachElem.TryGetDataItem(out var line2);
+                if (line1 is null || line2 is null) return;
                 item = DataCreationService.GetService<IRelationalDataCreation>(customItem.Id).CreateNew(ownerId, line1.Id, line2.Id);
             }
         }
@@ -361,14 +363,16 @@ internal class SequenceGenerator : ISequenceGenerator
                 break;
             case MessageType.SchedulerEnd:
                 var owner = GetOwner(arg2.Message.Sender);
+                if (owner == null || !_partLiftKeyValue.TryGetValue(owner.Id, out var endLifelineId))
+                    break;
                 var messageToSelfParam = new MessageToSelfParam
                 {
                     TypeID = "10632",
-                    SrcID = _partLiftKeyValue[owner.Id],
+                    SrcID = endLifelineId,
                     Text = arg2.Message.Content.ToString()
                 };
                 // The end-of-run note is drawn as a message to self on the sender owner's
-                // lifeline; the indexer throws if that owner never got a lifeline.
+                // lifeline; nothing is drawn if that owner never got a lifeline.
                 ElementCreator.CreateElement<MelveRel.DiagramMap.GarleRen.Element.Sequence.Message.Message>(_currentDiagram, messageToSelfParam);
                 break;
             case MessageType.Statistics:
@@ -440,7 +444,7 @@ internal class SequenceGenerator : ISequenceGenerator
         var userOwner = GetOwner(arg2.Receiver);
         var classOwner = GetClassOwner(arg2.Sender);
         //用户来激活对象方法 是自己的情况
-        if (userOwner.Id == classOwner?.Id)
+        if (userOwner != null && userOwner.Id == classOwner?.Id)
         {
             var messageToSelfParam = new MessageToSelfParam
             {
@@ -506,12 +510,12 @@ internal class SequenceGenerator : ISequenceGenerator
     private void AddPartLifeByActivity(ListenMessage arg2)
     {
         var owner = GetOwner(arg2.Sender);
-        if (_partLiftKeyValue.ContainsKey(owner.Id))
+        if (_partLiftKeyValue.ContainsKey(owner.Id) || _partLiftKeyValue.ContainsKey(arg2.Sender))
         {
             return;
         }
         var id = Guid.NewGuid().ToString();
-        // The entry is keyed by the sender id while the duplicate check above uses the owner id;
+        // The entry is keyed by the sender id while the duplicate check above also covers the owner id;
         // the caller then looks up by sender id, so the key here must stay the sender.
         _partLiftKeyValue.Add(arg2.Sender, id);
         var param = new LifelineParam
@@ -531,13 +535,15 @@ internal class SequenceGenerator : ISequenceGenerator
             return;
         }
         var owner = GetOwner(arg2.Sender);
+        if (owner == null || !_partLiftKeyValue.TryGetValue(owner.Id, out var lifelineId))
+            return;
         // Example: triggers on a signal event for signal S and a relative time event with when = 5
         // give the text "S;after(5)".
         string eventValue = string.Join(";", GetEventValues(dataItem));
         var messageToSelfParam = new MessageToSelfParam
         {
             TypeID = "10632",
-            SrcID = _partLiftKeyValue[owner.Id],
+            SrcID = lifelineId,
             Text = eventValue,
             Tag = parts[0]
         };
