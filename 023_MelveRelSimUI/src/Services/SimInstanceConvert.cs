@@ -166,10 +166,14 @@ namespace MelveRel.Sim.UI.Services
                 paramDic[$"{simInstance.Element.Id}_{instance.Context.Id}_{instance.Element.Id}"] = CreateParameterTree(instance);
             }
 
-            // Overwritten on every Convert call, including recursive ones, so the result holds the
+            // Merged per key on every Convert call, including recursive ones, so each key holds the
             // chain of whichever instance's Convert finished last. For a top-level call that is
-            // the top instance, since its call completes after its children.
-            transportDic = ObtainTransportChain(instance);
+            // the top instance, since its call completes after its children; keys from other
+            // top-level runs are kept.
+            foreach (var kv in ObtainTransportChain(instance))
+            {
+                transportDic[kv.Key] = kv.Value;
+            }
         }
 
         /// <summary>
@@ -546,10 +550,13 @@ namespace MelveRel.Sim.UI.Services
                         InstanceId = simInstance.Element.Id
                     };
                 }
-                // Roots are de-duplicated by DataId. When an existing DataId matches, root.Id is
-                // not in the list, and the parameters below attach to an Id that is not present.
-                if (!lst.Exists(o => o.DataId == root.DataId))
+                // Roots are de-duplicated by DataId. When an existing DataId matches, the existing
+                // root is reused, and the parameters below attach to it.
+                var existingRoot = lst.Find(o => o.DataId == root.DataId);
+                if (existingRoot == null)
                     lst.Add(root);
+                else
+                    root = existingRoot;
                 foreach (var item in solver.Parameters)
                 {
                     if (item.ParameterKind == 5)
