@@ -56,6 +56,26 @@ public class SimulationRunTests
         Assert.NotNull(instance.MapSetModel);
     }
 
+    /// <summary>
+    /// 编译仿真 on a block whose part is typed by a second block, which has a part typed by the first, builds the
+    /// simulation instance: the second block's part under the first, the first's under it, and no further.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task Two_blocks_whose_parts_are_typed_by_each_other_give_a_simulation_instance()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("PartCycle");
+        var car = ValidationRunTests.Create("Block", root.Id);
+        var trailer = ValidationRunTests.Create("Block", root.Id);
+        ValidationRunTests.SetProperty(ValidationRunTests.Create("PartProperty", car.Id), "type", trailer.Id);
+        ValidationRunTests.SetProperty(ValidationRunTests.Create("PartProperty", trailer.Id), "type", car.Id);
+
+        var instance = new SimInstanceService().GenerateSimInstance(car, true);
+
+        var part = Assert.Single(instance!.SubInstances);
+        Assert.Equal(trailer.Id, part.Element.Id);
+        Assert.Equal(car.Id, Assert.Single(part.SubInstances).Element.Id);
+    }
+
     /// <summary>A constraint parameter of the block, with a real default value when one is given.</summary>
     internal static DataItem ConstraintParameter(DataItem block, string name, string? value)
     {

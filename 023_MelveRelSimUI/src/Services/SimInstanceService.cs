@@ -37,6 +37,11 @@ namespace MelveRel.Sim.UI.Services
         /// </summary>
         private Dictionary<string, string> contextMapping = new Dictionary<string, string>();
 
+        /// <summary>
+        /// 正在判断求解类别的元素
+        /// </summary>
+        private HashSet<string> parameterKindVisiting = new HashSet<string>();
+
         public SimInstanceService()
         {
             DataAccessService.GetProxy().GetService<IDataItemAccess>(out this.dataItemAccess);
@@ -57,6 +62,7 @@ namespace MelveRel.Sim.UI.Services
             if (isStartPoint)
             {
                 existInstanceList.Clear();
+                contextMapping = new Dictionary<string, string>();
             }
 
             SimulationInstance? _simInstance = null;
@@ -110,8 +116,8 @@ namespace MelveRel.Sim.UI.Services
 
             if( _simInstance != null)
             {
-                // All roots share the one mapping dictionary of this service. It is never cleared,
-                // so entries from earlier builds carry over.
+                // All roots of one build share the mapping dictionary of this service. A start
+                // point begins a new dictionary, so entries from earlier builds do not carry over.
                 _simInstance.ContextMapping = contextMapping;
             }
 
@@ -1105,10 +1111,10 @@ namespace MelveRel.Sim.UI.Services
                                 if (ins.SchemaId.IsGeneralizationFrom("Class"))
                                 {
                                     //判断映射关系中是否存在
-                                    if( contextMapping.ContainsKey(item.Id))
+                                    if( existInstanceList.Exists(o => o == item.Id + "_" + insSlotData.Id))
                                     {
-                                        // A property already mapped was reached through another
-                                        // path, so it is not built again.
+                                        // A property already mapped to this slot instance was
+                                        // reached through another path, so it is not built again.
                                         continue;
                                     }
                                     //如果属性对应实例
@@ -1118,6 +1124,7 @@ namespace MelveRel.Sim.UI.Services
                                         // a loop, so it is skipped.
                                         continue;
                                     }
+                                    existInstanceList.Add(item.Id + "_" + insSlotData.Id);
                                     contextMapping[item.Id] = insSlotData.Id;
                                     root.SubInstances.Add( CreateSimInstanceByClassifierWithInstanceSpe(rootInstance, ins, insSlotData, item, ownerType == ExecutionType.ParametricSolveMaster ? ExecutionType.ParametricSolveMaster : root.Type) );
                                 }
@@ -1129,9 +1136,10 @@ namespace MelveRel.Sim.UI.Services
                                 {
                                     // Properties with no slot in the instance specification fall
                                     // back to plain class building. Constraint blocks are left out
-                                    // here, and a null result from the cycle check can be added to
+                                    // here, and a null result from the cycle check is not added to
                                     // SubInstances.
-                                    root.SubInstances.Add(CreateSimInstanceByClass(getClassData, item, ownerType == ExecutionType.ParametricSolveMaster ? ExecutionType.ParametricSolveMaster : root.Type));
+                                    SimulationInstance? classIns = CreateSimInstanceByClass(getClassData, item, ownerType == ExecutionType.ParametricSolveMaster ? ExecutionType.ParametricSolveMaster : root.Type);
+                                    if (classIns != null) root.SubInstances.Add(classIns);
                                 }
                             }                            
                         }
@@ -1162,7 +1170,7 @@ namespace MelveRel.Sim.UI.Services
             foreach ( var _data in ownDatas)
             {
                 SimulationInstance _Instance = CreateSimInstanceByInstanceSpe(_data);
-                _root.SubInstances.Add(_Instance);
+                if (_Instance != null) _root.SubInstances.Add(_Instance);
             }
             return _root;
         }
@@ -1248,14 +1256,23 @@ namespace MelveRel.Sim.UI.Services
                         {
                             if (currentService.TryGetDataItem(type.Value, out DataItem ctypeData))
                             {
-                                if (ctypeData.Id == data.Id)
+                                if (ctypeData.Id == data.Id || parameterKindVisiting.Contains(ctypeData.Id))
                                 {
-                                    // A part typed by its own class is skipped so the recursion
-                                    // does not loop on a trivial self-reference. Longer type
-                                    // cycles are not detected.
+                                    // A part typed by its own class, or by a class already being
+                                    // examined higher up, is skipped so the recursion does not
+                                    // loop on type cycles.
                                     continue;
                                 }
-                                ParametricKind isCBKind = GetParameterSolvingKind(ctypeData, out isInherit);
+                                ParametricKind isCBKind;
+                                parameterKindVisiting.Add(data.Id);
+                                try
+                                {
+                                    isCBKind = GetParameterSolvingKind(ctypeData, out isInherit);
+                                }
+                                finally
+                                {
+                                    parameterKindVisiting.Remove(data.Id);
+                                }
                                 if (isCBKind != ParametricKind.None)
                                 {
                                     // isInherit is true when the parametric part was found among
