@@ -76,6 +76,51 @@ public class SimulationRunTests
         Assert.Equal(car.Id, Assert.Single(part.SubInstances).Element.Id);
     }
 
+    /// <summary>
+    /// 编译仿真 on an instance of a block whose in-and-out flow property has two values in its slot builds the
+    /// simulation instance, with the two slots on that parameter.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task An_instance_with_two_values_for_an_inout_flow_property_gives_a_simulation_instance()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("InOutSlots");
+        var pump = ValidationRunTests.Create("Block", root.Id);
+        var number = ValidationRunTests.Create("ValueType", root.Id);
+        var flow = ValidationRunTests.Create("FlowProperty", pump.Id);
+        ValidationRunTests.SetProperty(flow, "type", number.Id);
+        var p1 = ValidationRunTests.Create("InstanceSpecification", root.Id);
+        ValidationRunTests.SetProperty(p1, "classifier", pump.Id);
+        // As 导出到已有实例 adds a slot to an instance.
+        var slot = SingleApp.Instance().CurrentWork.CreateInstance("Slot".ToSchemaId(), p1.Id);
+        slot.TrySetDataPropertyValue("definingFeature", flow.Id);
+        SingleApp.Instance().CurrentWork.AddNew(root.Id, slot);
+        foreach (var value in new[] { "1", "2" })
+            ValidationRunTests.SetProperty(ValidationRunTests.Create("LiteralReal", slot.Id), "value", value);
+
+        var instance = new SimInstanceService().GenerateSimInstance(p1, true);
+
+        var parameter = instance!.SolutionModels.SelectMany(m => m.Parameters).Single(p => p.DataId == flow.Id);
+        Assert.Equal(("1,2", 2), (parameter.Value, parameter.MultipleSlots));
+    }
+
+    /// <summary>
+    /// 编译仿真 on a state machine whose first region is empty and whose second holds a state with a script takes
+    /// that script into the run.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task A_state_machine_whose_first_region_is_empty_takes_the_script_of_its_second_region()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("Regions");
+        var machine = ValidationRunTests.Create("StateMachine", root.Id);
+        DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLStateMachineDiagram).CreateNew(machine.Id, "");
+        var busy = ValidationRunTests.Create("State", ValidationRunTests.Create("Region", machine.Id).Id);
+        ValidationRunTests.SetProperty(ValidationRunTests.Create("OpaqueBehavior", busy.Id), "body", "x = 1;");
+
+        var instance = new SimInstanceService().GenerateSimInstance(machine, true);
+
+        Assert.Contains(instance!.SolutionModels, m => m.ScriptExpress == "x = 1;");
+    }
+
     /// <summary>A constraint parameter of the block, with a real default value when one is given.</summary>
     internal static DataItem ConstraintParameter(DataItem block, string name, string? value)
     {

@@ -511,7 +511,7 @@ namespace MelveRel.Sim.UI.Services
                     {
                         // A "*" input collects many values into one, so its siblings keep their
                         // own counts.
-                        if (par.Multiplicity != "*")
+                        if (par.Multiplicity != "*" && item.MultipleSlots != par.MultipleSlots)
                         {
                             item.MultipleSlots = par.MultipleSlots;
                             action(item, curSolver);
@@ -1325,8 +1325,8 @@ namespace MelveRel.Sim.UI.Services
                         // lets callers skip parts typed by a general class of the current one.
                         if (item.TargetId == classB)
                             return true;
-                        else 
-                            action(item.TargetId);
+                        else if (action(item.TargetId))
+                            return true;
                     }
                 }
                 return false;
@@ -1923,7 +1923,7 @@ namespace MelveRel.Sim.UI.Services
             ExtendMethodService.TryGetDataProperty(exp, "body", out DataProperty body);
             ExtendMethodService.TryGetDataProperty(exp, "language", out DataProperty language);
             // Item1 is the script body, Item2 the language.
-            return new Tuple<string, string>(body.Value, language.Value);
+            return new Tuple<string, string>(body.Value, language?.Value);
         }
 
         /// <summary>
@@ -2263,7 +2263,8 @@ namespace MelveRel.Sim.UI.Services
                     string[] ids = method.Value.Split(';');
                     foreach(string id in ids)
                     {
-                        SingleApp.Instance().CurrentWork.TryGetDataItem(id, out DataItem ins);
+                        if (!SingleApp.Instance().CurrentWork.TryGetDataItem(id, out DataItem ins))
+                            continue;
                         if (!ins.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("OpaqueBehavior")))
                             continue;
                         SolutionModel solver = GetSolverByOpaqueAction(ins, item, dataItem, context);
@@ -2360,7 +2361,7 @@ namespace MelveRel.Sim.UI.Services
             foreach (var i in regions)
             {
                 if (!SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(i.Id, out List<DataItem> child))
-                    return;
+                    continue;
                 foreach (DataItem t in child)
                 {
                     if (t.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Transition")))
@@ -2369,14 +2370,16 @@ namespace MelveRel.Sim.UI.Services
                         if (ExtendMethodService.TryGetDataProperty(t, "guard", out DataProperty guard))
                         {
                             ExtendMethodService.TryGetDataProperty(t, "language", out DataProperty language);
-                            CurrentService.TryGetDataItem(guard.Value, out DataItem guardItem);
-                            guardItem.TryGetDisplayValueOfValueSpecification("specification", out string txt, out ValueCategory valueCategory);
-                            // The state machine's top element is passed down, so nested states
-                            // share one owning solver key.
-                            SolutionModel model = CreateSolver(language?.Value, txt, t, stateMachineItem);
-                            GetSolverParameters(txt, t, model);
-                            model.ExpressType = ScriptExpressType.Expression;
-                            scriptSolvers.Add(model);
+                            if (CurrentService.TryGetDataItem(guard.Value, out DataItem guardItem))
+                            {
+                                guardItem.TryGetDisplayValueOfValueSpecification("specification", out string txt, out ValueCategory valueCategory);
+                                // The state machine's top element is passed down, so nested states
+                                // share one owning solver key.
+                                SolutionModel model = CreateSolver(language?.Value, txt, t, stateMachineItem);
+                                GetSolverParameters(txt, t, model);
+                                model.ExpressType = ScriptExpressType.Expression;
+                                scriptSolvers.Add(model);
+                            }
                         }
                         //触发脚本
                         else if (ExtendMethodService.TryGetDataProperty(t, "trigger", out DataProperty trigger))
@@ -2411,7 +2414,7 @@ namespace MelveRel.Sim.UI.Services
                                 if (ExtendMethodService.TryGetDataProperty(behaviorItem, "body", out DataProperty body))
                                 {
                                     ExtendMethodService.TryGetDataProperty(behaviorItem, "language", out DataProperty language);
-                                    SolutionModel model = CreateSolver(language.Value, body.Value, behaviorItem, stateMachineItem);
+                                    SolutionModel model = CreateSolver(language?.Value, body.Value, behaviorItem, stateMachineItem);
                                     if (string.IsNullOrWhiteSpace(body.Value))
                                         continue;
                                     GetSolverParameters(body.Value, t, model);
@@ -2473,13 +2476,13 @@ namespace MelveRel.Sim.UI.Services
             solver.ExpressType = ScriptExpressType.General;
             // SESL is the language when the behavior has no "language" property.
             solver.Language = "SESL";
+            if (ExtendMethodService.TryGetDataProperty(dataItem, "language", out DataProperty language))
+                solver.Language = language.Value;
             if (ExtendMethodService.TryGetDataProperty(dataItem, "body", out DataProperty body))
             {
                 solver.ScriptExpress = body.Value;
                 GetSolverParameters(body.Value, dataItem, solver);
             }
-            if (ExtendMethodService.TryGetDataProperty(dataItem, "language", out DataProperty language))
-                solver.Language = language.Value;
             if (SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(dataItem.Id, out List<DataItem> ownedParameters))
                 foreach (DataItem item in ownedParameters)
                     if (item.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("Parameter")))
@@ -2501,10 +2504,11 @@ namespace MelveRel.Sim.UI.Services
         {
             ExtendMethodService.TryGetDataProperty(opaqueAction, "body", out DataProperty body);
             ExtendMethodService.TryGetDataProperty(opaqueAction, "language", out DataProperty language);
-            SolutionModel activityActionData = CreateSolver(language.Value, body.Value, opaqueAction, behavior);
-            string[] parameters = CollaborationParameters.GetVariableParameters(body.Value);
+            string script = body?.Value ?? string.Empty;
+            SolutionModel activityActionData = CreateSolver(language?.Value, script, opaqueAction, behavior);
+            string[] parameters = CollaborationParameters.GetVariableParameters(script);
 
-            GetSolverParameters(body.Value, nodeItem, activityActionData);
+            GetSolverParameters(script, nodeItem, activityActionData);
 
             // Directions come from the script analysis; only non-input parameters are followed
             // outward to the context.
