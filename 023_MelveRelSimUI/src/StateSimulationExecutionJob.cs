@@ -252,9 +252,9 @@ namespace MelveRel.Sim.UI
                     continue;
                 if (!data.SchemaId.IsGeneralizationFrom("State".ToSchemaId()))
                     continue;
-                // The return value is ignored, so dataList is used as returned even when the
-                // lookup fails.
-                DataExtends.TryGetChildDataItemsByOwner(SingleApp.Instance().CurrentWork, data.Id, out var dataList);
+                // A state whose child lookup fails is skipped.
+                if (!DataExtends.TryGetChildDataItemsByOwner(SingleApp.Instance().CurrentWork, data.Id, out var dataList))
+                    continue;
                 foreach (var childData in dataList)
                 {
                     if (!childData.TryGetDataProperty("event", out var dataProperty))
