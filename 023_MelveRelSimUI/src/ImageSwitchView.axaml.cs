@@ -3,11 +3,12 @@ using MelveRel.Engine.SchedulingEngine.MQ;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Markup.Xaml;
+using Avalonia.ReactiveUI;
 using MelveRel.Sim.UI.ViewModels;
 
 namespace MelveRel.Sim.UI;
 
-public partial class ImageSwitchView : UserControl
+public partial class ImageSwitchView : ReactiveUserControl<ImageSwitchViewModel>
 {
     public ImageSwitchView()
     {

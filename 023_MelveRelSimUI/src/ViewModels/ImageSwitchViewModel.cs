@@ -7,6 +7,7 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using ReactiveUI;
 using System.Collections.Generic;
+using System.Reactive.Disposables;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 
@@ -42,6 +43,19 @@ namespace MelveRel.Sim.UI.ViewModels
             NotificationEventHub.ExecuteExit -= NotificationEventHub_ExecuteExit;
             NotificationEventHub.ExecuteEntry += NotificationEventHub_ExecuteEntry;
             NotificationEventHub.ExecuteExit += NotificationEventHub_ExecuteExit;
+
+            this.WhenActivated((CompositeDisposable disposables) =>
+            {
+                NotificationEventHub.ExecuteEntry -= NotificationEventHub_ExecuteEntry;
+                NotificationEventHub.ExecuteExit -= NotificationEventHub_ExecuteExit;
+                NotificationEventHub.ExecuteEntry += NotificationEventHub_ExecuteEntry;
+                NotificationEventHub.ExecuteExit += NotificationEventHub_ExecuteExit;
+                disposables.Add(Disposable.Create(() =>
+                {
+                    NotificationEventHub.ExecuteEntry -= NotificationEventHub_ExecuteEntry;
+                    NotificationEventHub.ExecuteExit -= NotificationEventHub_ExecuteExit;
+                }));
+            });
         }
 
         public void InitData(DataItem dataItem)
@@ -141,17 +155,17 @@ namespace MelveRel.Sim.UI.ViewModels
             //这里存储的是该应用的图片
             if (_initialImage != null)
             {
-                // Like InitData, this writes the field without notification; unlike InitData, it
-                // replaces whatever is shown, down to null when there are no linked pictures.
-                _imageSource = _initialImage;
+                // Unlike InitData, this raises change notification and replaces whatever is shown,
+                // down to null when there are no linked pictures.
+                ImageSource = _initialImage;
             }
             else if (_activeModels.Count > 0)
             {
-                _imageSource = _activeModels[0].Img;
+                ImageSource = _activeModels[0].Img;
             }
             else
             {
-                _imageSource = null;
+                ImageSource = null;
             }
         }
 
