@@ -839,6 +839,8 @@ public class SimulationContainerViewModel : BaseChildViewModel, ISimulationConta
         InMemoryRepositoryManage.Clear();
         DataCenter.Instance.Clear();
         JobManager.Clear();
+        DataCenter.Instance.SetContextMapping(simInstance.ContextMapping);
+        SimConvertService.Instance().SetSimInstance(simInstance);
         SimulationInstance = simInstance;
         if (simInstance.Type == ExecutionType.AggregationSimulation)
         {
@@ -1003,8 +1005,9 @@ public class SimulationContainerViewModel : BaseChildViewModel, ISimulationConta
             if (SessionViewModel is not null && sessions is not null)
             {
                 SessionViewModel.InitData(sessions);
-                SessionViewModel.SetFocusedSession(sessions.First()
-                    .DataId); // 默认选中 html 树的第一节点,  设置该属性 会自动触发 OperateAreaControl.SelectedSessionChanged 事件
+                if (sessions.Count > 0)
+                    SessionViewModel.SetFocusedSession(sessions.First()
+                        .DataId); // 默认选中 html 树的第一节点,  设置该属性 会自动触发 OperateAreaControl.SelectedSessionChanged 事件
             }
         }
         else
@@ -1668,6 +1671,7 @@ public class SimulationContainerViewModel : BaseChildViewModel, ISimulationConta
                             var simValue =
                                 DataCenter.Instance.GetDataByParameterId(
                                     item.InstanceId, id, item.AttachedPart);
+                            if (simValue is null) continue;
                             if (item.IsMultiSlots && item.Value.Contains(","))
                             {
                                 CreateNewSlot(dataItem, instance.Id, (object[])simValue.AlternateValues);
