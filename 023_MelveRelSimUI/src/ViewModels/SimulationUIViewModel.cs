@@ -223,7 +223,10 @@ namespace MelveRel.Sim.UI.ViewModels
                         if (childItem.TryGetDataProperty("associatedElement", out var associatedElement))
                         {
                             DataItem targetItem;
-                            _currentService.TryGetDataItem(associatedElement.Value!, out targetItem);
+                            if (!_currentService.TryGetDataItem(associatedElement.Value!, out targetItem))
+                            {
+                                continue;
+                            }
                             if (childItem.TryGetDataProperty("Image", out var image))
                             {
                                 ElementImage elementImage = new() { Element = element.Value, ModelId = targetItem.Id!, ActiveId = childItem.Id! };
@@ -470,7 +473,10 @@ namespace MelveRel.Sim.UI.ViewModels
                     }
 
                     DataItem dataTypeItem;
-                    _currentService.TryGetDataItem(type.Value, out dataTypeItem);
+                    if (!_currentService.TryGetDataItem(type.Value, out dataTypeItem))
+                    {
+                        continue;
+                    }
                     if (dataTypeItem.Value != "Boolean")
                     {
                         continue;
