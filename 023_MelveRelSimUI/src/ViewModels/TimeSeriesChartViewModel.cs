@@ -79,8 +79,8 @@ namespace MelveRel.Sim.UI.ViewModels
         }
         public void Start()
         {
-            // With an external clock, every ExternalTimeChanged event calls TryUpdateValueAsync
-            // and so can start another polling loop; otherwise one loop is started here and its
+            // With an external clock, an ExternalTimeChanged event calls TryUpdateValueAsync
+            // when no polling loop is running; otherwise one loop is started here and its
             // task is not awaited.
             if (SimulationTime.UsedTimeKind == ClockMode.ExternalClock)
                 NotificationEventHub.ExternalTimeChanged += NotificationEventHub_ExternalTimeChanged;
@@ -170,10 +170,12 @@ namespace MelveRel.Sim.UI.ViewModels
             if (dataItem.TryGetDataProperty("plotStyle", out var plotStyle))
             {
                 // Only "Split" gives fully smoothed curves (1); any other plotStyle gives straight
-                // segments (0). The value must be set before AddSeries reads it, but series are
-                // created earlier in this method, so they keep the value set before this step.
+                // segments (0). Series created earlier in this method are updated with the value
+                // here.
                 lineSmoothness = plotStyle.Value == "Split"
                                                     ? 1 : 0;
+                foreach (var line in Series.OfType<LineSeries<ObservablePoint>>())
+                    line.LineSmoothness = lineSmoothness;
             }
             //设置X轴标签名
             AddXAxis(GetTimeUnit());
@@ -233,7 +235,8 @@ namespace MelveRel.Sim.UI.ViewModels
 
         private void NotificationEventHub_ExternalTimeChanged(double obj)
         {
-            TryUpdateValueAsync();
+            if (!_isReading)
+                TryUpdateValueAsync();
         }
         private async Task TryUpdateValueAsync()
         {
@@ -353,7 +356,7 @@ namespace MelveRel.Sim.UI.ViewModels
             await writer.WriteLineAsync("名称,X,Y");
             foreach (var seriesModel in _seriesModels)
             {
-                foreach (var point in seriesModel.Values)
+                foreach (var point in seriesModel.Values.ToList())
                     await writer.WriteLineAsync($"{seriesModel.Data.Value},{point.X},{point.Y}");
             }
         }
