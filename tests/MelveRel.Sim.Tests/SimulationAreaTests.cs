@@ -1,4 +1,9 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using BelreVan.ScriptExcute;
 using GARVELIO.MelveRel.UI.DiagramModeling;
 using MelveRel.Sim.DataService;
 using MelveRel.Sim.UI.ViewModels;
@@ -24,5 +29,21 @@ public class SimulationAreaTests
         var vm = Assert.IsType<SimulationContainerViewModel>(view.DataContext);
         Assert.NotNull(SimulationDiagramService.Instance.SimulationInitHandel);
         Assert.Same(vm, SimoxController.Instance().SimulationContainer);
+    }
+
+    /// <summary>
+    /// A script's question (CustomizeFunctions.ConditionalSelection) asked on the UI thread opens a 是/否 box
+    /// and returns the answer.
+    /// </summary>
+    [AvaloniaFact]
+    public void A_script_question_asked_on_the_ui_thread_gets_the_users_answer()
+    {
+        _ = new SimulationContainerView();
+        using var answer = Window.WindowOpenedEvent.AddClassHandler<Window>((box, _) => Dispatcher.UIThread.Post(() =>
+            box.GetVisualDescendants().OfType<Button>().Single(b => (string?)b.Content == "是").RaiseEvent(new RoutedEventArgs(Button.ClickEvent))));
+        // Without a box the question would wait for ever; a job that throws ends the wait.
+        using var noBox = DispatcherTimer.RunOnce(() => Dispatcher.UIThread.Post(() => throw new TimeoutException("no question box")), TimeSpan.FromSeconds(10));
+
+        Assert.True(CustomizeFunctions.ConditionalSelection("继续？"));
     }
 }

@@ -49,6 +49,11 @@ public partial class SimulationContainerView : BaseChildView
                 Dispatcher.UIThread.Post(() => 
                 {
                     CustomizeFunctions_Logger_Output(guard);
+                    MessageBox.ShowAsync(guard, "提问", MessageBoxIcon.Question, MessageBoxButton.YesNo).ContinueWith(t =>
+                    {
+                        result = t.Result == MessageBoxResult.Yes;
+                        cts.Cancel();
+                    });
                 }, DispatcherPriority.Default);
                 Dispatcher.UIThread.MainLoop(cts.Token);
 
