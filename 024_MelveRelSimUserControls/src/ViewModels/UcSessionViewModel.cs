@@ -214,7 +214,7 @@ namespace MelveRel.Sim.UserControls.ViewModels
             _starting = false;
             // A session matches only when instance, context and data keys all agree; events for
             // unknown sessions change nothing but the root and the flag.
-            var session = _sessions.FirstOrDefault(c => c.InstanceId == info.InstanceKey &&  c.ContextId == info.ContextKey &&  c.DataId == info.Key);
+            var session = _sessions?.FirstOrDefault(c => c.InstanceId == info.InstanceKey &&  c.ContextId == info.ContextKey &&  c.DataId == info.Key);
             if (session != null)
             {
                 session.Caption = session.Name + "(结束)";
@@ -240,7 +240,7 @@ namespace MelveRel.Sim.UserControls.ViewModels
 
             }
             _starting = true;
-            var session = _sessions.FirstOrDefault(c => c.InstanceId == info.InstanceKey && c.ContextId == info.ContextKey && c.DataId == info.Key);
+            var session = _sessions?.FirstOrDefault(c => c.InstanceId == info.InstanceKey && c.ContextId == info.ContextKey && c.DataId == info.Key);
             if (session != null)
             {
                 session.Caption =  session.Name+ "(运行中)";
