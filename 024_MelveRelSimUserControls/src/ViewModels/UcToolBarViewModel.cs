@@ -6,6 +6,7 @@ using Avalonia;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
+using Avalonia.Threading;
 using ReactiveUI;
 using System;
 using System.Linq;
@@ -174,7 +175,8 @@ namespace MelveRel.Sim.UserControls.ViewModels
 					// RunTime is treated as milliseconds. Hours use TotalHours so runs past a day
 					// keep counting: 90061001 ms gives 25:01:01,001.
 					TimeSpan timeSpan = TimeSpan.FromMilliseconds(SimulationTime.RunTime);
-					SimTime = $"时间：{(int)timeSpan.TotalHours:00}:{timeSpan.Minutes:00}:{timeSpan.Seconds:00},{timeSpan.Milliseconds:000}";
+					string text = $"时间：{(int)timeSpan.TotalHours:00}:{timeSpan.Minutes:00}:{timeSpan.Seconds:00},{timeSpan.Milliseconds:000}";
+					Dispatcher.UIThread.Post(() => SimTime = text);
 				}
 			};
 
