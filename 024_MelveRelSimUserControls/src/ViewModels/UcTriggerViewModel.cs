@@ -111,7 +111,7 @@ namespace MelveRel.Sim.UserControls.ViewModels
                     {
                         SchedulingMQ.SendMessage(instanceId, new SignalMessageEventArg()
                         {
-                            Sender = CurrentSession.ContextId,
+                            Sender = CurrentSession.DataId,
                             Context = CurrentSession.ContextId,
                             Message = new SignalMessage()
                             {
