@@ -89,6 +89,8 @@ namespace MelveRel.Sim.UserControls.ViewModels
 
     public void Dispose()
     {
+      NotificationEventHub.ParameterChanged -= NotificationEventHub_ParameterChanged;
+      NotificationEventHub.ExecuteValidate -= NotificationEventHub_ExecuteValidate;
       _messageBusSubscription?.Dispose();
     }
 
@@ -426,6 +428,7 @@ namespace MelveRel.Sim.UserControls.ViewModels
     /// <param name="datas"></param>
     private void NotificationEventHub_ParameterChanged(string instanceId, List<SceneData> datas)
     {
+      if (_propertyDic == null) return;
       foreach (var item in datas)
       {
         if (_propertyDic.TryGetValue(instanceId + "_" + item.SceneId, out var dataSource))
@@ -437,6 +440,7 @@ namespace MelveRel.Sim.UserControls.ViewModels
             var modelDatas = dataSource.FindAll(o => o.DataId.StartsWith(par.Id) && (o.AttachedPart == par.ActionScope || o.AttachedPart == "All" || par.ActionScope == "All") && o.InstanceId == instanceId);
             foreach (var data in modelDatas)
             {
+              if (data.DataId != par.Id && !data.DataId.StartsWith(par.Id + "_")) continue;
               if (data.IsMultiValues)
               {
                 data.Value = ProcessMultiValues(par, dataSource);
@@ -448,7 +452,8 @@ namespace MelveRel.Sim.UserControls.ViewModels
                 // marks the summary row, which shows the whole list, e.g. "[1.5, 2]".
                 if (data.Index > 0)
                 {
-                  data.Value = multipleValues[data.Index - 1];
+                  if (data.Index <= multipleValues.Count)
+                    data.Value = multipleValues[data.Index - 1];
                 }
                 else
                 {
