@@ -52,7 +52,7 @@ namespace BelreVan.ScriptExcute.CSharpScript
             //组装编译参数
             _options = CompilerParameters(ref usingList);
 
-            var scriptLines = code.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            var scriptLines = code.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             // Every line that starts with "using" is dropped from the body, including a using
             // statement or a variable whose name begins with "using", since the script is pasted
             // inside a class body where directives aren't allowed.
@@ -125,9 +125,6 @@ namespace BelreVan.ScriptExcute.CSharpScript
         //组装compilerParameters
         private CompilerParameters CompilerParameters(ref List<string> usingList)
         {
-            // compile just once, just once per the eval function result
-            if (_options != null) return _options;//强制编译一次
-
             _options = new CompilerParameters() { GenerateInMemory = true, GenerateExecutable = false };
             _options.ReferencedAssemblies.Add("system.dll");
             _options.ReferencedAssemblies.Add("System.Core.dll");
