@@ -154,6 +154,14 @@ namespace BelreVan.ScriptExcute.CSharpScript
                         {
                             sb.AppendLine("            var " + item.Text + " = " + obj.ToString().ToLower() + ";");
                         }
+                        else if (obj is double)
+                        {
+                            sb.AppendLine("            var " + item.Text + " = " + ((double)obj).ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "d;");
+                        }
+                        else if (obj == null)
+                        {
+                            sb.AppendLine("            object " + item.Text + " = null;");
+                        }
                         else
                         {
                             sb.AppendLine(string.Format("            var {0} = {1};", item.Text, obj));
@@ -164,16 +172,23 @@ namespace BelreVan.ScriptExcute.CSharpScript
                 }
             }
 
+            if (needDeclare)
+            {
+                sb.AppendLine("            try {");
+            }
+
             sb.AppendLine("            " + body.Body.TrimStart("\r\n".ToCharArray()).TrimEnd("\r\n".ToCharArray()));
 
 
             //将声明出来的变量重新赋值进去
             if (needDeclare)
             {
+                sb.AppendLine("            } finally {");
                 foreach (var item in originalKeys)
                 {
                     sb.AppendLine("            @vars[\"" + item + "\"] = " + item + ";");
                 }
+                sb.AppendLine("            }");
             }
 
             sb.AppendLine("        }");
