@@ -26,9 +26,9 @@ namespace BelreVan.ScriptExcute.CSharpScript
             // field is only set here.
             assembly = System.Reflection.Assembly.LoadFile(curPath);
             // Keeps the native library path for ActionInvoke, and every call goes to this one
-            // library until LoadAssembly is called again. The same character-set trim applies, so
-            // a path whose first characters fall in that set loses them too.
-            dllFullPathName = dllPathName.TrimStart("file://".ToCharArray());
+            // library until LoadAssembly is called again. A leading "file://" prefix is removed,
+            // together with any slashes that follow it; other paths are kept as given.
+            dllFullPathName = dllPathName.StartsWith("file://", StringComparison.Ordinal) ? dllPathName.Substring(7).TrimStart('/') : dllPathName;
         }
 
         /// <summary>
