@@ -59,17 +59,41 @@ namespace BelreVan.ScriptExcute
                     var c = cs[i];
                     switch (c.Type)
                     {
-                        //挨着等号左边向左看，一次性全部参数都是传出
-                        //将其向左的参数全部设置为传出
+                        //挨着等号左边向左看，一次性全部赋值目标参数都是传出
+                        //将其向左以逗号相连的目标参数设置为传出，下标中的参数不算
                         case ComponentType.Binary:
                             if (c.Text == "=")
                             {
-                                for (int j = 0; j < i; j++)
+                                int depth = 0;
+                                bool afterTarget = false;
+                                for (int j = i - 1; j >= 0; j--)
                                 {
                                     var ca = cs[j];
-                                    if (ca.Type == ComponentType.Variable)
+                                    if (depth == 0 && afterTarget)
+                                    {
+                                        if (ca.Text != ",")
+                                            break;
+                                        afterTarget = false;
+                                        continue;
+                                    }
+                                    if (ca.Text == "]" || ca.Text == ")")
+                                    {
+                                        depth++;
+                                    }
+                                    else if (ca.Text == "[" || ca.Text == "(")
+                                    {
+                                        depth--;
+                                        if (depth < 0)
+                                            break;
+                                    }
+                                    else if (depth == 0 && ca.Type == ComponentType.Variable)
                                     {
                                         AddItem(ca.Text, 2, true);
+                                        afterTarget = true;
+                                    }
+                                    else if (depth == 0)
+                                    {
+                                        break;
                                     }
                                 }
                             }
