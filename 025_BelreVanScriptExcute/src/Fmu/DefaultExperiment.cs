@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Linq;
 
 namespace BelreVan.ScriptExcute.Fmu
@@ -11,15 +12,15 @@ namespace BelreVan.ScriptExcute.Fmu
     {
         /// <summary>
         /// An absent element or attribute falls back to start 0, stop 1, tolerance 0 and step 0.01.
-        /// The order of start and stop is not checked. Numbers use the current culture, so "0.5"
-        /// can fail or misparse under a comma-decimal locale.
+        /// The order of start and stop is not checked. Numbers use the invariant culture, as the
+        /// XML writes them.
         /// </summary>
         internal DefaultExperiment(XElement element)
         {
-            this.StartTime = string.IsNullOrWhiteSpace(element?.Attribute("startTime")?.Value) ? 0 : Convert.ToDouble(element?.Attribute("startTime")?.Value);
-            this.StopTime = string.IsNullOrWhiteSpace(element?.Attribute("stopTime")?.Value) ? 1 : Convert.ToDouble(element?.Attribute("stopTime")?.Value);
-            this.Tolerance = string.IsNullOrWhiteSpace(element?.Attribute("tolerance")?.Value) ? 0 : Convert.ToDouble(element?.Attribute("tolerance")?.Value);
-            this.StepSize = string.IsNullOrWhiteSpace(element?.Attribute("stepSize")?.Value) ? 0.01 : Convert.ToDouble(element?.Attribute("stepSize")?.Value);
+            this.StartTime = string.IsNullOrWhiteSpace(element?.Attribute("startTime")?.Value) ? 0 : Convert.ToDouble(element?.Attribute("startTime")?.Value, CultureInfo.InvariantCulture);
+            this.StopTime = string.IsNullOrWhiteSpace(element?.Attribute("stopTime")?.Value) ? 1 : Convert.ToDouble(element?.Attribute("stopTime")?.Value, CultureInfo.InvariantCulture);
+            this.Tolerance = string.IsNullOrWhiteSpace(element?.Attribute("tolerance")?.Value) ? 0 : Convert.ToDouble(element?.Attribute("tolerance")?.Value, CultureInfo.InvariantCulture);
+            this.StepSize = string.IsNullOrWhiteSpace(element?.Attribute("stepSize")?.Value) ? 0.01 : Convert.ToDouble(element?.Attribute("stepSize")?.Value, CultureInfo.InvariantCulture);
         }
 
         public double StartTime { get; private set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -13,7 +14,7 @@ namespace BelreVan.ScriptExcute.Fmu
     public class Fmi2Real
     {
         /// <summary>
-        /// Numbers go through Convert, which uses the current culture's format. Non-blank text that
+        /// Numbers go through Convert with the invariant culture's format. Non-blank text that
         /// does not parse throws FormatException and stops the whole element.
         /// </summary>
         internal Fmi2Real(XElement element)
@@ -26,22 +27,22 @@ namespace BelreVan.ScriptExcute.Fmu
             // "true" or "false" in any case are accepted; "1" or "0" throw.
             RelativeQuantity = Convert.ToBoolean(element.Attribute("relativeQuantity")?.Value);
             // A blank nominal becomes 0, so 0 cannot be told apart from "not given".
-            Nominal = string.IsNullOrWhiteSpace(element.Attribute("nominal")?.Value) ? 0 : Convert.ToDouble(element.Attribute("nominal")?.Value);
+            Nominal = string.IsNullOrWhiteSpace(element.Attribute("nominal")?.Value) ? 0 : Convert.ToDouble(element.Attribute("nominal")?.Value, CultureInfo.InvariantCulture);
             // The && short-circuits, so Convert.ToBoolean only sees non-blank text; missing or
             // blank gives false.
             Unbounded = !string.IsNullOrWhiteSpace(element.Attribute("unbounded")?.Value) && Convert.ToBoolean(element.Attribute("unbounded")?.Value);
             DeclaredType = element.Attribute("declaredType")?.Value;
             // Parsed as a double even though it refers to another variable; blank gives 0.0.
-            Derivative = string.IsNullOrWhiteSpace(element.Attribute("derivative")?.Value) ? 0.0 : Convert.ToDouble(element.Attribute("derivative")?.Value);
+            Derivative = string.IsNullOrWhiteSpace(element.Attribute("derivative")?.Value) ? 0.0 : Convert.ToDouble(element.Attribute("derivative")?.Value, CultureInfo.InvariantCulture);
             Reinit = !string.IsNullOrWhiteSpace(element.Attribute("reinit")?.Value) && Convert.ToBoolean(element.Attribute("reinit")?.Value);
 
             // The constructor always assigns Min and Max, so the double.MinValue/MaxValue
             // initializers below never survive. An absent min becomes int.MinValue = -2147483648,
             // and an absent max becomes int.MaxValue = 2147483647.
-            Min = string.IsNullOrWhiteSpace(element.Attribute("min")?.Value) ? int.MinValue : Convert.ToDouble(element.Attribute("min")?.Value);
-            Max = string.IsNullOrWhiteSpace(element.Attribute("max")?.Value) ? int.MaxValue : Convert.ToDouble(element.Attribute("max")?.Value);
+            Min = string.IsNullOrWhiteSpace(element.Attribute("min")?.Value) ? int.MinValue : Convert.ToDouble(element.Attribute("min")?.Value, CultureInfo.InvariantCulture);
+            Max = string.IsNullOrWhiteSpace(element.Attribute("max")?.Value) ? int.MaxValue : Convert.ToDouble(element.Attribute("max")?.Value, CultureInfo.InvariantCulture);
             // A blank start becomes 0.
-            Start = string.IsNullOrWhiteSpace(element.Attribute("start")?.Value) ? 0 : Convert.ToDouble(element.Attribute("start")?.Value);
+            Start = string.IsNullOrWhiteSpace(element.Attribute("start")?.Value) ? 0 : Convert.ToDouble(element.Attribute("start")?.Value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
