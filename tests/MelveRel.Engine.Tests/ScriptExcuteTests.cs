@@ -1,4 +1,5 @@
 using BelreVan.ScriptExcute;
+using BelreVan.ScriptExcute.Fmu;
 using BelreVan.ScriptExcute.SESL;
 using Xunit;
 
@@ -46,6 +47,27 @@ namespace MelveRel.Engine.Tests
             Assert.Equal(new Dictionary<string, int> { { "y", 3 }, { "x", 1 } }, CollaborationParameters.GetParametersDirection("y = x + y"));
             Assert.Equal(0, CollaborationParameters.GetExpressType("y = x >= 1"));
             Assert.Equal(1, CollaborationParameters.GetExpressType("x >= 1"));
+        }
+
+        [Fact]
+        public void A_model_description_loads_units_without_a_base_unit_and_every_display_unit()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            File.WriteAllText(path, "<fmiModelDescription fmiVersion=\"2.0\" modelName=\"m\"><CoSimulation modelIdentifier=\"m\"/>"
+                + "<UnitDefinitions><Unit name=\"1\"/><Unit name=\"rad/s\"><BaseUnit s=\"-1\" rad=\"1\"/>"
+                + "<DisplayUnit name=\"deg/s\" factor=\"57.2957795130823\"/><DisplayUnit name=\"rpm\" factor=\"9.54929658551372\"/></Unit></UnitDefinitions>"
+                + "<ModelVariables/><ModelStructure/></fmiModelDescription>");
+            try
+            {
+                var model = AnalyzingFmuDescription.LoadFmiFile(path);
+
+                Assert.Null(model.UnitDefinitions[0].BaseUnits);
+                Assert.Equal(new[] { "deg/s", "rpm" }, model.UnitDefinitions[1].DisplayUnits.Select(d => d.Name));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         [Fact]

@@ -15,8 +15,8 @@ namespace BelreVan.ScriptExcute.Fmu
     public class Unit
     {
         /// <summary>
-        /// A BaseUnit child is required, because BaseUnit dereferences the element it receives.
-        /// DisplayUnit entries are collected only from the children of the first DisplayUnit
+        /// A missing BaseUnit child leaves BaseUnits null.
+        /// DisplayUnit entries are collected from every DisplayUnit child
         /// element.
         /// </summary>
         internal Unit(XElement element)
@@ -24,11 +24,11 @@ namespace BelreVan.ScriptExcute.Fmu
             this.Name = element.Attribute("name")?.Value;
 
             XElement baseUnitElement = element.Element("BaseUnit");
-            this.BaseUnits = new BaseUnit(baseUnitElement);
+            this.BaseUnits = baseUnitElement == null ? null : new BaseUnit(baseUnitElement);
 
             XElement displayUnitElement = element.Element("DisplayUnit");
             if (displayUnitElement == null) return;
-            foreach (XElement eElement in displayUnitElement.Elements())
+            foreach (XElement eElement in element.Elements("DisplayUnit"))
             {
                 this.DisplayUnits.Add(new DisplayUnit(eElement));
             }
