@@ -238,7 +238,7 @@ namespace BelreVan.ScriptExcute.InternalExtendScript
         }
 
         /// <summary>
-        /// Rewrites the first ConvertToJson(...) call only when its arguments contain no ')'
+        /// Rewrites each ConvertToJson(...) call only when its arguments contain no ')'
         /// character. Each argument becomes an entry keyed by the last dotted segment of the
         /// original name. For example, "a.b.speed" becomes {"speed",x1}. Arguments that are not
         /// generated names are dropped. Splitting uses ',' with no trimming, so "x1, x2" fails to
@@ -250,21 +250,23 @@ namespace BelreVan.ScriptExcute.InternalExtendScript
             Match match = Regex.Match(script, pattern);
             if (match.Success)
             {
-                string converted = "ConvertToJson(new Dictionary<string, object>(){";
-                string[] arguments = match.Groups[1].Value.Split(',');
-                foreach (string argument in arguments)
+                // Each ConvertToJson call in the script gets the body built from its own arguments.
+                script = Regex.Replace(script, pattern, m =>
                 {
-                    ContextParameter parameter = parameters.FirstOrDefault(c => c.ConvertName == argument);
-                    if (parameter != null)
+                    string converted = "ConvertToJson(new Dictionary<string, object>(){";
+                    string[] arguments = m.Groups[1].Value.Split(',');
+                    foreach (string argument in arguments)
                     {
-                        string[] nameParts = parameter.Name.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-                        converted = converted + "{\"" + nameParts.Last() + "\"," + argument + "},";
+                        ContextParameter parameter = parameters.FirstOrDefault(c => c.ConvertName == argument);
+                        if (parameter != null)
+                        {
+                            string[] nameParts = parameter.Name.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+                            converted = converted + "{\"" + nameParts.Last() + "\"," + argument + "},";
+                        }
                     }
-                }
-                converted += "})";
-                // The pattern is replaced everywhere, so every ConvertToJson call in the script
-                // gets the body built from the first match.
-                script = Regex.Replace(script, pattern, converted);
+                    converted += "})";
+                    return converted;
+                });
             }
         }
 
