@@ -21,6 +21,17 @@ namespace MelveRel.Engine.Tests
         }
 
         [Fact]
+        public void A_variable_in_a_condition_before_an_assignment_is_read_as_its_value()
+        {
+            var vars = new Dictionary<string, object> { { "a", 3 }, { "b", 0 }, { "c", 0 }, { "s", "x" } };
+            var engine = new SLEngine(new DefaultSLTranslate("if (a > 1) b = 2;\nif (@a > 2) c = 1;\ns += \"y\";"));
+
+            Assert.True(engine.TryRun(vars, out _));
+
+            Assert.Equal(new object[] { 2, 1, "xy" }, new[] { vars["b"], vars["c"], vars["s"] });
+        }
+
+        [Fact]
         public void Conditions_are_evaluated_directly_or_compiled_when_they_are_no_plain_expression()
         {
             var vars = new Dictionary<string, object> { { "x", 3 }, { "y", -2.5 }, { "mode", "auto" } };

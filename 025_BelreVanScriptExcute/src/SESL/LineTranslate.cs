@@ -479,7 +479,7 @@ namespace BelreVan.ScriptExcute.SESL
                                             s=s.Remove(0,components[j].Text.Length);
                                         }
                                         int n= s.IndexOf("=");
-                                        if(n>0)
+                                        if(n>0 && s.Substring(0, n).TrimEnd('+', '-', '*', '/', '%', '&', '|', '^').TrimEnd() == components[i].Text)
                                         {
                                             if ("=" != s.Substring(n + 1, 1) && "!" != s.Substring(n - 1, 1) && ">" != s.Substring(n - 1, 1) && "<" != s.Substring(n - 1, 1))
                                             {
@@ -539,7 +539,7 @@ namespace BelreVan.ScriptExcute.SESL
                                             s = s.Remove(0, components[j].Text.Length);
                                         }
                                         int n = s.IndexOf("=");
-                                        if (n > 0)
+                                        if (n > 0 && s.Substring(0, n).TrimEnd('+', '-', '*', '/', '%', '&', '|', '^').TrimEnd() == components[i].Text)
                                         {
                                             if ("=" != s.Substring(n + 1, 1) && "!" != s.Substring(n - 1, 1) && ">" != s.Substring(n - 1, 1) && "<" != s.Substring(n - 1, 1))
                                             {
