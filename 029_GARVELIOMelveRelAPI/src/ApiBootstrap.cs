@@ -155,7 +155,7 @@ namespace GARVELIO.MelveRel.API
         {
             if (string.IsNullOrEmpty(apiKey))
                 return apiKey;
-            CurrentClientKey = apiKey;
+            CurrentClientKey = apiKey.StartsWith("Bearer ") ? apiKey.Substring("Bearer ".Length) : apiKey;
             if (!apiKey.StartsWith("Bearer "))
             {
                 apiKey = "Bearer " + apiKey;
