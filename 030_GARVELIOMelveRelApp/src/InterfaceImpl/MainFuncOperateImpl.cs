@@ -238,8 +238,8 @@ namespace GARVELIO.MelveRel.App.InterfaceImpl
         async Task<bool> IMainFuncOperate.CloseProject(bool onlyClose = false,bool isTeam=false)
         {
             SimulationDiagramService.Instance.ClearSimulationInfo?.Invoke();
-            // Only Cancel stops the close and returns false. Yes, No and None all go on, so any
-            // other way of dismissing the dialog still closes the project.
+            // Only Cancel stops the close and returns false. Yes, No and None all go on; dismissing
+            // the dialog counts as Cancel.
             if (await AskBeforeCloseProject() == UrsaMessageBoxResult.Cancel)
             {
                 return false;
@@ -647,10 +647,9 @@ namespace GARVELIO.MelveRel.App.InterfaceImpl
                         return UrsaMessageBoxResult.No;
                     case UrsaMessageBoxResult.Cancel:
                         return UrsaMessageBoxResult.Cancel;
-                    // Any other dialog result returns None without closing anything. CloseProject
-                    // then carries on as if the user had confirmed.
+                    // Any other dialog result is treated as Cancel and closes nothing.
                     default:
-                        return UrsaMessageBoxResult.None;
+                        return UrsaMessageBoxResult.Cancel;
                 }
             }
             DataStorageService.Instance().CloseProject();
