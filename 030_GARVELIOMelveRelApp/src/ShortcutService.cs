@@ -18,9 +18,8 @@ namespace GARVELIO.MelveRel.App
         /// </summary>
         public static void InitShort()
         {
-            // Key.json is looked up in the working directory, which need not be the executable's
-            // folder.
-            var MelveRelExecutePath = System.IO.Directory.GetCurrentDirectory();
+            // Key.json is looked up in the executable's folder.
+            var MelveRelExecutePath = System.AppDomain.CurrentDomain.BaseDirectory;
 
             //初始化快捷命令
             KeyBindingLibraryInitializer.Initialize(System.IO.Path.Combine(MelveRelExecutePath, "Key.json"));
@@ -127,10 +126,10 @@ namespace GARVELIO.MelveRel.App
                 if (selectedItems == null || selectedItems.Count <= 0)
                     return;
 
-                bool canCopy = false;
+                bool canCopy = true;
                 foreach (DataItem selectItem in selectedItems)
                 {
-                    canCopy = ProductTreeServiceProxyer.Instance().IsAllowCopy(selectItem);
+                    canCopy &= ProductTreeServiceProxyer.Instance().IsAllowCopy(selectItem);
                 }
                 if (canCopy)
                 {

@@ -363,16 +363,16 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
             })
         });
 
-        // Copy, cut and delete start disabled and turn on as soon as any one selected node allows
-        // them; cut follows copy.
-        copyMenu.IsEnabled = false;
+        // Copy copies the whole selection, so it is on only when every selected node allows it.
+        // Cut and delete start disabled and turn on as soon as any one selected node allows them;
+        // cut asks whether the node may be copied.
+        copyMenu.IsEnabled = entities.All(o => IsAllowCopy(o.TransfromDataItem()));
         disCutMenu.IsEnabled = false;
         delMenu.IsEnabled = false;
         foreach (var item in entities)
         {
-            if (!copyMenu.IsEnabled && IsAllowCopy(item.TransfromDataItem()))
+            if (!disCutMenu.IsEnabled && IsAllowCopy(item.TransfromDataItem()))
             {
-                copyMenu.IsEnabled = true;
                 disCutMenu.IsEnabled = true;
             }
             if (!delMenu.IsEnabled && IsAllowDelete(item))
