@@ -25,8 +25,9 @@ namespace GARVELIO.MelveRel.Command.BusinessDataCommand
             BusinessCommandService.Instance().IsTriggerCommand = false;
             // On success, _mapSetModel is replaced by the instance found in the current work. The
             // element is added only when that map set exists.
-            if (global::MelveRel.AppFrame.Core.Extends.DataExtends.TryGetMapSet(global::MelveRel.AppFrame.Core.SingleApp.Instance().CurrentWork, _mapSetModel.Id, out _mapSetModel))
+            if (global::MelveRel.AppFrame.Core.Extends.DataExtends.TryGetMapSet(global::MelveRel.AppFrame.Core.SingleApp.Instance().CurrentWork, _mapSetModel.Id, out MapSetModel foundMapSet))
             {
+                 _mapSetModel = foundMapSet;
                  // A fresh clone is added on each Execute, so the stored item can be replayed
                  // repeatedly.
                  var eleItem = global::MelveRel.AppFrame.Core.Extends.CopyExtends.Clone(_elementItem);

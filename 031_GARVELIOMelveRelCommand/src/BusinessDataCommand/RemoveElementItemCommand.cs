@@ -38,10 +38,11 @@ public class RemoveElementItemCommand : BusinessCommand
     public override void Revert()
     {
         BusinessCommandService.Instance().IsTriggerCommand = false;
-        // The map set must still exist in the current workspace; if not, nothing is restored. The
-        // lookup overwrites the stored model with the workspace's instance.
-        if (SingleApp.Instance().CurrentWork.TryGetMapSet(_mapSetModel.Id, out _mapSetModel))
+        // The map set must still exist in the current workspace; if not, nothing is restored. On
+        // success the stored model is replaced by the workspace's instance.
+        if (SingleApp.Instance().CurrentWork.TryGetMapSet(_mapSetModel.Id, out MapSetModel foundMapSet))
         {
+            _mapSetModel = foundMapSet;
             foreach (var item in _elementItems)
             {
                 // A fresh copy is added each time, so the kept items are never put into the
