@@ -34,6 +34,21 @@ public class HistoryTests
     }
 
     [Fact]
+    public void A_group_begun_after_clearing_inside_a_group_is_recorded()
+    {
+        var hist = new BusinessHistoryOper { IsSubscribeCommand = true };
+
+        hist.BeginAggregatingCommands();
+        hist.Clear();
+        hist.BeginAggregatingCommands();
+        hist.AddCommand(new Step("A", new List<string>()));
+        hist.EndAggregatingCommands();
+
+        Assert.IsType<AggregatedBusinessCommand>(Assert.Single(hist.Commands));
+        Assert.Equal(0, hist.M_AggIndex);
+    }
+
+    [Fact]
     public void Outside_a_group_a_command_is_kept_only_while_subscribed()
     {
         var hist = new BusinessHistoryOper();

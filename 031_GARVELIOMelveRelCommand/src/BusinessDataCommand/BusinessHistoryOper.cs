@@ -219,6 +219,7 @@ public class BusinessHistoryOper
             commands.Clear();
         }
         aggregatingCommands = false;
+        m_aggIndex = 0;
         // With position -1, Undo and Redo find nothing to apply.
         currentPosition = -1;
     }
