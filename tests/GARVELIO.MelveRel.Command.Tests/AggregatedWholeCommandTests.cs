@@ -44,7 +44,7 @@ public class AggregatedWholeCommandTests
     }
 
     [Fact]
-    public void WholeCommand_runs_its_data_commands_in_list_order_for_undo_too()
+    public void WholeCommand_undoes_its_data_commands_in_reverse_order()
     {
         var log = new List<string>();
         var cmd = new GARVELIO.MelveRel.Command.WholeCommand.WholeCommand(
@@ -54,7 +54,7 @@ public class AggregatedWholeCommandTests
         cmd.Execute();
         cmd.Revert();
 
-        Assert.Equal(new[] { "do A", "do B", "undo A", "undo B" }, log);
+        Assert.Equal(new[] { "do A", "do B", "undo B", "undo A" }, log);
         Assert.Equal("whole", cmd.Description);
     }
 }

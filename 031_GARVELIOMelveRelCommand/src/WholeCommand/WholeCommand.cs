@@ -68,17 +68,17 @@ namespace GARVELIO.MelveRel.Command.WholeCommand
         }
 
         /// <summary>
-        /// Data commands are reverted first and in their original order. Diagram commands are then
-        /// undone from last to first.
+        /// Data commands are reverted first, from last to first. Diagram commands are then undone
+        /// from last to first.
         /// </summary>
         public override void Revert()
         {
-            // 先撤销数据层命令
+            // 先倒序撤销数据层命令
             if (_dataCommands?.Count > 0)
             {
-                foreach (var dataCommand in _dataCommands)
+                for (int i = _dataCommands.Count - 1; i >= 0; i--)
                 {
-                    ((BusinessCommand)dataCommand).Revert();
+                    ((BusinessCommand)_dataCommands[i]).Revert();
                 }
             }
             if (_mapCommands?.Count > 0)
