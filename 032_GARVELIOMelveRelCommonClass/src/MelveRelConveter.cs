@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Color = Avalonia.Media.Color;
 
 namespace GARVELIO.MelveRel.CommonClass
@@ -67,7 +68,25 @@ namespace GARVELIO.MelveRel.CommonClass
     {
         public override void WriteJson(JsonWriter writer, IDashStyle value, JsonSerializer serializer)
         {
-            writer.WriteValue(value);
+            if (value == null)
+            {
+                writer.WriteNull();
+                return;
+            }
+            writer.WriteValue(GetCode(value));
+        }
+
+        private static int GetCode(IDashStyle value)
+        {
+            var known = new IDashStyle[] { DashStyle.Dash, new DashStyle(new[] { 1.0, 2.0 }, 0), DashStyle.DashDot, DashStyle.DashDotDot, new Avalonia.Media.Immutable.ImmutableDashStyle(new[] { 10.0, 5.0 }, 1) };
+            for (int i = 0; i < known.Length; i++)
+            {
+                if (value.Offset == known[i].Offset && (value.Dashes ?? Array.Empty<double>()).SequenceEqual(known[i].Dashes ?? Array.Empty<double>()))
+                {
+                    return i + 1;
+                }
+            }
+            return 0;
         }
 
         public override IDashStyle ReadJson(JsonReader reader, Type objectType, IDashStyle existingValue, bool hasExistingValue, JsonSerializer serializer)
