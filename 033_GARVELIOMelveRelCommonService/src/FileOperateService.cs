@@ -119,10 +119,21 @@ namespace GARVELIO.MelveRel.CommonService
         {
             var filters = new List<FilePickerFileType>();
 
-            // This overload splits on ';' before '|', so each item is read as "name|pattern" and
-            // carries a single pattern, e.g. "Text|*.txt;Xml|*.xml" gives two filters.
+            // This overload splits on ';' before '|', so each item is read as "name|pattern", e.g.
+            // "Text|*.txt;Xml|*.xml" gives two filters; an item with no '|' adds its pattern to the
+            // filter before it, e.g. "Text|*.txt;*.log" gives one filter with two patterns.
             foreach (var item in filter.Split(';', StringSplitOptions.RemoveEmptyEntries))
             {
+                if (!item.Contains('|'))
+                {
+                    if (filters.Count > 0 && !string.IsNullOrWhiteSpace(item))
+                    {
+                        var last = filters[filters.Count - 1];
+                        last.Patterns = last.Patterns.Append(item.Trim()).ToArray();
+                    }
+                    continue;
+                }
+
                 var parts = item.Split('|', StringSplitOptions.RemoveEmptyEntries);
                 var name = parts[0];
 
