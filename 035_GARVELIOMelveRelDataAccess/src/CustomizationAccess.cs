@@ -298,9 +298,9 @@ namespace GARVELIO.MelveRel.DataAccess
                                 continue;
                             }
                         }
-                        // HiddenTypes is dereferenced without a null check here, while the
-                        // outgoing method guards it in the same branch.
-                        if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(incomingRelation, out var relation) && !perspective.HiddenTypes.Contains(relation.Id))
+                        // A null HiddenTypes is treated as nothing hidden, as in the outgoing
+                        // method.
+                        if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(incomingRelation, out var relation) && (perspective.HiddenTypes == null || !perspective.HiddenTypes.Contains(relation.Id)))
                         {
                             category = relation.Category;
                             if (string.IsNullOrEmpty(relation.Category))
@@ -323,7 +323,7 @@ namespace GARVELIO.MelveRel.DataAccess
                 {
                     foreach (var incomingRelation in incomingRelations)
                     {
-                        if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(incomingRelation, out var relation) && !perspective.HiddenTypes.Contains(relation.Id))
+                        if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(incomingRelation, out var relation) && (perspective.HiddenTypes == null || !perspective.HiddenTypes.Contains(relation.Id)))
                         {
                             category = relation.Category;
                             if (string.IsNullOrEmpty(relation.Category))
@@ -382,8 +382,7 @@ namespace GARVELIO.MelveRel.DataAccess
                         }
                         if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(outgoingRelation, out var relation))
                         {
-                            // A null HiddenTypes is treated as nothing hidden in this branch only;
-                            // the branch below still assumes a non-null list.
+                            // A null HiddenTypes is treated as nothing hidden.
                             if (perspective.HiddenTypes == null || !perspective.HiddenTypes.Contains(relation.Id))
                             {
                                 category = relation.Category;
@@ -407,7 +406,7 @@ namespace GARVELIO.MelveRel.DataAccess
                 {
                     foreach (var outgoingRelation in outgoingRelations)
                     {
-                        if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(outgoingRelation, out var relation) && !perspective.HiddenTypes.Contains(relation.Id))
+                        if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(outgoingRelation, out var relation) && (perspective.HiddenTypes == null || !perspective.HiddenTypes.Contains(relation.Id)))
                         {
                             category = relation.Category;
                             if (string.IsNullOrEmpty(relation.Category))
