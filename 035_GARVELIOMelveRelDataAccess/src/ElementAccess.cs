@@ -49,9 +49,9 @@ namespace GARVELIO.MelveRel.DataAccess
 
         ElementItem? IElementAccess.GetEndElementByLine(ElementItem line, bool isSource = true)
         {
-            // The guard passes when either marker is present, but only the marker chosen by
-            // isSource is searched for below.
-            if (line.ElementInfo.Contains("sEndPoint attachID=") || line.ElementInfo.Contains("eEndPoint attachID="))
+            // The guard passes only when the marker chosen by isSource is present, and only that
+            // marker is searched for below.
+            if (line.ElementInfo.Contains(isSource ? "sEndPoint attachID=\"" : "eEndPoint attachID=\""))
             {
                 // The attach id is read as the text between the quote after the chosen end marker
                 // and the next quote; for sEndPoint attachID="A1" this yields A1.
@@ -62,7 +62,7 @@ namespace GARVELIO.MelveRel.DataAccess
                     return element;
                 }
             }
-            // Null when the connector carries neither end marker or the attached id does not
+            // Null when the connector lacks the chosen end marker or the attached id does not
             // resolve to a shape.
             return null;
         }
@@ -143,7 +143,7 @@ namespace GARVELIO.MelveRel.DataAccess
                         if (direction == 0)
                         {
                             int s = item.ElementInfo.IndexOf("sEndPoint attachID=\"") + "sEndPoint attachID=\"".Length;
-                            string sId = item.ElementInfo.Substring(s, item.ElementInfo.IndexOf('"', s) - s);
+                            string? sId = s < "sEndPoint attachID=\"".Length ? null : item.ElementInfo.Substring(s, item.ElementInfo.IndexOf('"', s) - s);
                             if (sId == element.Id)
                             {
                                 elements.Add(item);
@@ -160,12 +160,12 @@ namespace GARVELIO.MelveRel.DataAccess
                         }
                         else
                         {
-                            // Both ends are parsed here, so a connector that carries only one of
-                            // the two markers falls outside the per-direction paths above.
+                            // Both ends are parsed here; a missing marker leaves its id unset, so
+                            // only the end that is present can match.
                             int s = item.ElementInfo.IndexOf("sEndPoint attachID=\"") + "sEndPoint attachID=\"".Length;
-                            string sId = item.ElementInfo.Substring(s, item.ElementInfo.IndexOf('"', s) - s);
+                            string? sId = s < "sEndPoint attachID=\"".Length ? null : item.ElementInfo.Substring(s, item.ElementInfo.IndexOf('"', s) - s);
                             int e = item.ElementInfo.IndexOf("eEndPoint attachID=\"") + "eEndPoint attachID=\"".Length;
-                            string eId = item.ElementInfo.Substring(e, item.ElementInfo.IndexOf('"', e) - e);
+                            string? eId = e < "eEndPoint attachID=\"".Length ? null : item.ElementInfo.Substring(e, item.ElementInfo.IndexOf('"', e) - e);
                             if (sId == element.Id || eId == element.Id)
                             {
                                 elements.Add(item);
