@@ -233,7 +233,7 @@ namespace GARVELIO.MelveRel.DataCreation
 
                         FillDefaultPropertyBy(cascadeItem);
 
-                        AddNewData(cascadeItem, data.OwnerId);
+                        AddNewData(cascadeItem, mountId);
 
                         ProductTreeServiceProxyer.Instance().AddTreeNode(cascadeItem, TreeOperate.AddNew);
                         if (createRule.MappingProperties != null)
