@@ -163,4 +163,27 @@ public class DataCreationServiceTests
         Assert.Equal("Engine", first.Value);
         Assert.Equal("Engine1", second.Value);
     }
+
+    [Fact]
+    public void An_association_class_made_by_a_tool_button_without_extra_stereotypes_is_stored()
+    {
+        var p = Load("acb-", new[] { ("Block", new string[0]), ("Association", new string[0]), ("AssociationClass", new[] { "Association" }) });
+        var customizations = new CustomizationMode();
+        customizations.Customizations.Add(new CustomizationItem { Id = "c:acb-AssociationClass", Caption = "AssociationClass", CustomizationTarget = new[] { p + "AssociationClass" } });
+        SingleApp.Instance().CurrentWork.ChangeCustomization(customizations);
+        var business = new BusinessModel { Id = "acb-business" };
+        business.DataModels["acb-pkg"] = new DataItem { Id = "acb-pkg", SchemaId = p + "Block", Value = "pkg", OwnerId = business.Id };
+        business.DataModels["acb-a"] = new DataItem { Id = "acb-a", SchemaId = p + "Block", Value = "A", OwnerId = "acb-pkg" };
+        business.DataModels["acb-b"] = new DataItem { Id = "acb-b", SchemaId = p + "Block", Value = "B", OwnerId = "acb-pkg" };
+        var project = new ProjectInstance { ProjectService = new ProjectServiceNode { Key = "acb-project" } };
+        project.ProjectBusiness[business.Id] = business;
+        SingleApp.Instance().CurrentWork.ChangeProject(project);
+
+        // No extra stereotypes: the params array is empty, not null.
+        var created = DataCreationService.GetService<IRelationalDataCreation>("c:acb-AssociationClass")
+            .CreateNewByToolbutton("acb-pkg", "acb-a", "acb-b", new ToolBarButton());
+
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(created.Id, out var stored));
+        Assert.Equal(("c:acb-AssociationClass", "acb-a", "acb-b"), (stored.SchemaId, stored.SourceId, stored.TargetId));
+    }
 }

@@ -29,7 +29,7 @@ namespace GARVELIO.MelveRel.DataCreation.Relational
             if (additionalSters != null)
             {
                 SingleApp.Instance().CurrentWork.TryAttachExtraStereotypes(data, additionalSters);
-                if (CustomizationExtend.TryGetCustomizationItemBy(SingleApp.Instance().CurrentWork, additionalSters[0], out CustomizationItem stereotypeitem))
+                if (additionalSters.Length > 0 && CustomizationExtend.TryGetCustomizationItemBy(SingleApp.Instance().CurrentWork, additionalSters[0], out CustomizationItem stereotypeitem))
                 {
                     // When the first extra stereotype resolves to a customization item, the new
                     // element takes that item's schema. GetIncrementName and the later schema
