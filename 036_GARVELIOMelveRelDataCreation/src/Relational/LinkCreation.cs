@@ -338,7 +338,7 @@ namespace GARVELIO.MelveRel.DataCreation.Relational
                                                     { //移除不在插槽中的属性
                                                         ProductTreeServiceProxyer.Instance().DeleteTreeNode(slotDataItem);
                                                     }
-                                                    else if (item1.SourceId == propertyDataItem.Id)
+                                                    else if (item1.SourceId == dataProperty.Id)
                                                     {
                                                         // A slot for this property already exists on the
                                                         // instance, so it is reused and no second one is
@@ -357,9 +357,9 @@ namespace GARVELIO.MelveRel.DataCreation.Relational
                                         // The createRef value records the association and the
                                         // link, so later reselections can tell which slots belong
                                         // to which link.
-                                        var item2 = GetSlotDataItem(ownerChilderenId, propertyDataItem.Id, propertyDataItem.Value, deleteInstach + ";" + dataItem.Id);
-                                        ChangerLinkSlotValue(dataItem, item2, propertyDataItem);
-                                        temp[propertyDataItem.Id] = item2.Id;
+                                        var item2 = GetSlotDataItem(ownerChilderenId, dataProperty.Id, dataProperty.Value, deleteInstach + ";" + dataItem.Id);
+                                        ChangerLinkSlotValue(dataItem, item2, dataProperty);
+                                        temp[dataProperty.Id] = item2.Id;
                                         ProductTreeServiceProxyer.Instance().RefreshTreeNodeName(new DataItem[] { item2 });
                                     }
                                 }
