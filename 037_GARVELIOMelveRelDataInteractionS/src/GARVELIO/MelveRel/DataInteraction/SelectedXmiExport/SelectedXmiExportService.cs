@@ -179,12 +179,12 @@ public class SelectedXmiExportService
             {
                 ModelView = project, AdditionalStereotypeNodes = SyntaxCreationService.Instance().StereotypeNodes
             };
-            // The diagrams are queued with Post, which does not wait for them to run, while
-            // GenerateXmiFile below runs straight away.
+            // The diagrams are converted with Invoke, which waits for them to run before
+            // GenerateXmiFile below writes the file.
             foreach (var mapset in _mapSets)
             {
                 // 生成树节点上建模的图
-                Dispatcher.UIThread.Post(() =>
+                Dispatcher.UIThread.Invoke(() =>
                 {
                     var diagram = SyntaxCreationService.Instance().ConvertToDiagram(mapset);
                     xmiView.OwnedDiagrams.Add(diagram);
@@ -1077,7 +1077,10 @@ public class SelectedXmiExportService
         }
 
         //onPort  
-        sendSignalAction.setOnPort(CreatePort(dataItem));
+        if (ExtendMethodService.TryGetDataProperty(dataItem, "onPort", out _))
+        {
+            sendSignalAction.setOnPort(CreatePort(dataItem));
+        }
         //输入、输出参数
         (List<InputPin> input, List<OutputPin> _) = CreatePins(dataItem);
         sendSignalAction.setArgument(input);
@@ -1093,8 +1096,10 @@ public class SelectedXmiExportService
         if (ExtendMethodService.TryGetDataProperty(dataItem, "onPort", out var onPortProperty))
         {
             DataItem? onPort;
-            DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, onPortProperty.Value, out onPort);
-            SetBaseAttribute(port, onPort);
+            if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, onPortProperty.Value, out onPort))
+            {
+                SetBaseAttribute(port, onPort);
+            }
             //aggregation  共享聚集
             if (ExtendMethodService.TryGetDataProperty(dataItem, "aggregation", out var aggregationProperty))
             {
@@ -1980,7 +1985,10 @@ public class SelectedXmiExportService
         Trigger trigger = new Trigger();
         SetBaseAttribute(trigger, dataItem);
         //触发器的触发端口
-        trigger.addPort(CreatePort(dataItem));
+        if (ExtendMethodService.TryGetDataProperty(dataItem, "onPort", out _))
+        {
+            trigger.addPort(CreatePort(dataItem));
+        }
         //发生事件
         if (!GARVELIO.MelveRel.DataAccess.DataAccessService.GetProxy().GetService<IDataItemAccess>(out var da))
         {
