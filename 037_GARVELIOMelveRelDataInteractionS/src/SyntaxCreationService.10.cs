@@ -667,7 +667,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                         Dependency supplierDependency = CreateDependency(supplierItemData, true);
                         if (IsNotNullNodeElement(supplierDependency))
                         {
-                            element.addClientDependency(supplierDependency); // 添加供应者依赖
+                            element.addSupplierDependency(supplierDependency); // 添加供应者依赖
                         }
                     }
                 }
