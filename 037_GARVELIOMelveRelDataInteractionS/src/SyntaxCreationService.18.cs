@@ -259,7 +259,7 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                         else
                         {
 
-                            mDText.geometry += (geoInfo[1].StringToInt() - 5) + ',';
+                            mDText.geometry += (geoInfo[1].StringToInt() - 5) + ",";
                         }
                         mDText.geometry += !string.IsNullOrEmpty(mDText.text) ? (mDText.text.Length * 12) + "," : "0,";
                         mDText.geometry += (node.Attributes["fontSize"].Value.StringToInt() + 3) + "";

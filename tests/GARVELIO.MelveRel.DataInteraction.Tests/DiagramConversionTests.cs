@@ -65,4 +65,25 @@ public class DiagramConversionTests
         Assert.Equal(new[] { "DiagramFrame", "State", null }, views.Select(o => o.elementClass));
         Assert.Equal(new[] { "S", "T" }, views.Skip(1).Select(o => o.id));
     }
+
+    [Fact]
+    public void A_label_without_a_y_offset_sits_five_above_its_shape_with_its_size_after_it()
+    {
+        ModelFixture.Schemas(("dc3-Class", "Class", new string[0]));
+        ModelFixture.Load();
+        var mapSet = new MapSetModel { Id = "map3", Value = "Labels", SchemaId = "none", OwnerId = "business" };
+        foreach (var map in new[]
+        {
+            Map("A", "x1", "2", "<element typeID=\"x1\" baseTypeID=\"2\" rect=\"10,20,100,50\"/>"),
+            Map("T", "", "", "<element text=\"Start\" fontSize=\"12\" LenX=\"10\"/>", "A"),
+        })
+        {
+            mapSet.ElementModels[map.Id] = map;
+        }
+
+        var shape = SyntaxCreationService.Instance().ConvertToDiagram(mapSet).mdOwnedViews.mdElement.Single(o => o.id == "A");
+
+        var label = Assert.IsType<MDTextElement>(Assert.Single(shape.mdOwnedViews.mdElement));
+        Assert.Equal(("Start", "20,15,60,15"), (label.text, label.geometry));
+    }
 }
