@@ -85,7 +85,7 @@ public partial class SyntaxCreationService
       // zeroed before each count. It grows by one for every partition in the subtree that has
       // child partitions, including this one.
       SwimNestNum = 0;
-      GetSwimHeaderHeight(parition, true, SwimNestNum);
+      GetSwimHeaderHeight(parition, false, SwimNestNum);
       var Width=headHeight.StringToInt();
       if (SwimNestNum > 0)
       {
