@@ -69,7 +69,14 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                                         }
                                         else
                                         {
-                                            dataCriterias = JsonConvert.DeserializeObject(dataSpec.Value, typeof(List<callExpressionSpecification>)) as List<callExpressionSpecification>;
+                                            try
+                                            {
+                                                dataCriterias = JsonConvert.DeserializeObject(dataSpec.Value, typeof(List<callExpressionSpecification>)) as List<callExpressionSpecification>;
+                                            }
+                                            catch (Exception ex)
+                                            {
+                                                Console.WriteLine(ex.Message);
+                                            }
                                         }
 
 
@@ -151,7 +158,14 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                                         }
                                         else
                                         {
-                                            dataCriterias = JsonConvert.DeserializeObject(dataSpec.Value, typeof(List<callExpressionSpecification>)) as List<callExpressionSpecification>;
+                                            try
+                                            {
+                                                dataCriterias = JsonConvert.DeserializeObject(dataSpec.Value, typeof(List<callExpressionSpecification>)) as List<callExpressionSpecification>;
+                                            }
+                                            catch (Exception ex)
+                                            {
+                                                Console.WriteLine(ex.Message);
+                                            }
                                         }
 
                                         if (dataCriterias != null && dataCriterias.Count() > 0)
