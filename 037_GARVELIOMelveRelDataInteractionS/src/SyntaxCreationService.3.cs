@@ -163,7 +163,7 @@ public partial class SyntaxCreationService
     {
         // Any schema not derived from ActivityFinalNode is built as a flow final node, including
         // schemas that derive from neither.
-        if (CustomizationExtend.IsGeneralizationFrom(dataItem.SchemaId, "ActivityFinalNode".ToSchemaId(), false, false))
+        if (CustomizationExtend.IsGeneralizationFrom(dataItem.SchemaId, "ActivityFinalNode".ToSchemaId(), false, true))
         {
             return CreateActivityFinalNode(dataItem, isSimple);
         }
