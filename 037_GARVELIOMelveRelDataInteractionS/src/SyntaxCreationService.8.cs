@@ -288,9 +288,9 @@ public partial class SyntaxCreationService
             return CreateTemplateBinding(dataItem, isSimple);
         }
 
-        // Anything not matched above is built as a Generalization, and always with isSimple set to
-        // true, whatever the caller passed in.
-        return CreateGeneralization(dataItem, true);
+        // Anything not matched above is built as a Generalization, with the isSimple value the
+        // caller passed in.
+        return CreateGeneralization(dataItem, isSimple);
     }
 
     private TEMPDirectedRelationship CreateTempDirectedRelationship(DataItem dataItem, bool isSimple = false)
