@@ -91,9 +91,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             //如果是Namespace的不完整类型，调用CreateTempNamespace方法完成其创建
             if (((DataProperty)dataItem).SchemaId.IsGeneralizationFrom("Namespace".ToSchemaId()))
             {
-                // This branch passes true instead of isSimple, so a namespace reached through this
-                // method is always built with core attributes only, whatever the caller asked for.
-                return CreateTempNamespace(dataItem, true);
+                // This branch passes isSimple through, so a namespace reached through this
+                // method is built with the attributes the caller asked for.
+                return CreateTempNamespace(dataItem, isSimple);
             }
             //如果是PackageableElement的不完整类型，调用CreatePackageableElement方法完成其创建
             if (((DataProperty)dataItem).SchemaId.IsGeneralizationFrom("PackageableElement".ToSchemaId()))
