@@ -644,9 +644,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             {
                 if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, valueText, out DataItem featuringClassifierDataItem))
                 {
-                    // The featuring classifier is built through CreateDataType, so the value
-                    // passed to setFeaturingClassifier always comes from the DataType factory.
-                    DataType featuringClassifier = CreateDataType(featuringClassifierDataItem, true);
+                    // The featuring classifier is built through CreateClassifier, so the value
+                    // passed to setFeaturingClassifier comes from the Classifier factory.
+                    Classifier featuringClassifier = CreateClassifier(featuringClassifierDataItem, true);
                     if (IsNotNullNodeElement(featuringClassifier))
                     {
                         feature.setFeaturingClassifier(featuringClassifier);
