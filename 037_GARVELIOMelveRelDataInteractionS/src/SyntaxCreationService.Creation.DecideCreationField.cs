@@ -426,11 +426,11 @@ public partial class SyntaxCreationService
     {
         FillChildItemsForVariableAction(action, dataItem);
 
-        // The value is built as a ValuePin, so its nested value specification is read as well.
+        // The value is built as an input pin of its recorded kind.
         if (dataItem.TryGetDataProperty("value", out var valueProperty)
             && SingleApp.Instance().CurrentWork.TryGetDataItem(valueProperty.Value, out var value))
         {
-            var childNode = CreateValuePin(value);
+            var childNode = CreateInputPin(value);
             if (IsNotNullNodeElement(childNode)) action.setValue(childNode);
         }
     }
