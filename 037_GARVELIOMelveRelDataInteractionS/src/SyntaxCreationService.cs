@@ -32,17 +32,16 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
         #region Actions
 
         /// <summary>
-        /// Builds a CallOperationAction. With isSimple true, only the id and stereotype nodes are
+        /// Builds a CallOperationAction. With isSimple true, only the base attributes are
         /// set and the id is recorded as simple-created. Otherwise the operation and the target pin
         /// are resolved from the current work.
         /// </summary>
         private CallOperationAction CreateCallOperationAction(DataItem dataItem, bool isSimple = false)
         {
             var data = new CallOperationAction();
-            // The id is set directly rather than through SetBaseAttribute. Stereotype nodes are
-            // set up before any early return, so they happen on both simple and full builds.
-            data.setXmiId(dataItem.Id);
-            SetStereotypeNodes(dataItem);
+            // Base attributes are set through SetBaseAttribute before any early return, so they
+            // are applied on both simple and full builds.
+            SetBaseAttribute(data, dataItem);
 
             // The simple path records the id and returns before DecideIsFullCreatedData is
             // reached, so a simple call never takes part in the full-build check.
