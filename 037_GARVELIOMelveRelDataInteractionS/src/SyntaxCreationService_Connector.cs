@@ -82,7 +82,7 @@ public partial class SyntaxCreationService
         }
         // The kind is set only when the stored text parses as a ConnectorKind name or number;
         // otherwise the node keeps its default kind.
-        if (ExtendMethodService.TryGetDataProperty(dataItem, "end", out var endKindDataProperty) &&
+        if (ExtendMethodService.TryGetDataProperty(dataItem, "kind", out var endKindDataProperty) &&
             Enum.TryParse(endKindDataProperty.Value, out ConnectorKind connectorKind)) {
             node.setKind(connectorKind);
         }
