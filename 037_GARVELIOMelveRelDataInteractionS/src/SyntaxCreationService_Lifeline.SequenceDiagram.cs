@@ -74,10 +74,10 @@ public partial class SyntaxCreationService
                         }
 
                         //整体宽度
-                        var width = int.Parse(rects[1].Split(' ')[0]) - int.Parse(rects[0].Split(' ')[0]);
+                        var width = Convert.ToInt32(Math.Round(double.Parse(rects[1].Split(' ')[0]) - double.Parse(rects[0].Split(' ')[0])));
                         geometry.Add("" + width);
                         //高
-                        var height = int.Parse(rects[2].Split(' ')[1]) - int.Parse(rects[1].Split(' ')[1]);
+                        var height = Convert.ToInt32(Math.Round(double.Parse(rects[2].Split(' ')[1]) - double.Parse(rects[1].Split(' ')[1])));
                         geometry.Add("" + height);
                         lifeLine.geometry = string.Join(",", geometry);
                     }
@@ -94,7 +94,7 @@ public partial class SyntaxCreationService
             var tailEle = new MDShapeElement
             {
                 id = System.Guid.NewGuid().ToString(),
-                elementID = dataItem.Id,
+                elementID = dataItem?.Id,
                 elementClass = "LifeLineLine"
             };
             if (xmlNode != null)
@@ -114,7 +114,7 @@ public partial class SyntaxCreationService
                         var width = 0;
                         geometry.Add("" + width);
                         //高
-                        var height = int.Parse(rects[5].Split(' ')[1]) - int.Parse(rects[4].Split(' ')[1]);
+                        var height = Convert.ToInt32(Math.Round(double.Parse(rects[5].Split(' ')[1]) - double.Parse(rects[4].Split(' ')[1])));
                         geometry.Add("" + height);
                         tailEle.geometry = string.Join(",", geometry);
                     }
@@ -209,6 +209,7 @@ public partial class SyntaxCreationService
                         }
 
                         subEle.geometry = string.Join(",", geometry);
+                        cle.Tag = subEle.id;
 
                         //找到生命线拆分条的 管理元素（父元素）
                         var parEle = MDExportElements.Find(o => o.id == lifeEle.Tag?.ToString());

@@ -86,4 +86,20 @@ public class DiagramConversionTests
         var label = Assert.IsType<MDTextElement>(Assert.Single(shape.mdOwnedViews.mdElement));
         Assert.Equal(("Start", "20,15,60,15"), (label.text, label.geometry));
     }
+
+    [Fact]
+    public void A_lifeline_at_fractional_coordinates_keeps_its_box_and_its_line()
+    {
+        ModelFixture.Schemas(("dc4-Class", "Class", new string[0]));
+        ModelFixture.Load();
+        var mapSet = new MapSetModel { Id = "map4", Value = "Sequence", SchemaId = "none", OwnerId = "business" };
+        var lifeline = Map("L", "x203", "203", "<element typeID=\"x203\" baseTypeID=\"203\" rect=\"10.5 20,110.5 20,110.5 60,10.5 60,60.5 60,60.5 300.25\"/>");
+        mapSet.ElementModels[lifeline.Id] = lifeline;
+
+        var view = SyntaxCreationService.Instance().ConvertToDiagram(mapSet).mdOwnedViews.mdElement.Single(o => o.id == "L");
+
+        Assert.Equal("11,20,100,40", view.geometry);
+        var line = Assert.Single(view.mdOwnedViews.mdElement);
+        Assert.Equal(("LifeLineLine", "61,60,0,240"), (line.elementClass, line.geometry));
+    }
 }
