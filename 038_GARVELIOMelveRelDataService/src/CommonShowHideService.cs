@@ -378,11 +378,11 @@ namespace GARVELIO.MelveRel.DataService
                         // relationMaps may stay null when the data has no outgoing relations. The
                         // duplicate-line check below then never skips.
                         SingleApp.Instance().CurrentWork.TryGetDataRelationBySource(data.Id, out List<DataRelation> relationMaps);
-                        // An unresolved line type ends the whole method, not just this item. Later
-                        // items, incoming links and owner lines are then not drawn.
+                        // An unresolved line type skips just this item. Later items, incoming
+                        // links and owner lines are still drawn.
                         if (string.IsNullOrEmpty(shupTypeId))
                         {
-                            return;
+                            continue;
                         }
                         ///查看指向的数据是否已经显示图素
                         if (SingleApp.Instance().CurrentWork.TryGetDataItem(data.TargetId, out DataItem targetData))
@@ -562,8 +562,8 @@ namespace GARVELIO.MelveRel.DataService
                         SingleApp.Instance().CurrentWork.TryGetDataRelationBySource(data.Id, out List<DataRelation> relationMaps);
                         if (string.IsNullOrEmpty(shupTypeId))
                         {
-                            // As in the outgoing pass, an unresolved type stops the whole method.
-                            return;
+                            // As in the outgoing pass, an unresolved type skips just this item.
+                            continue;
                         }
                         ///查看指向的数据是否已经显示图素
                         if (SingleApp.Instance().CurrentWork.TryGetDataItem(data.SourceId, out DataItem targetData))
@@ -609,7 +609,7 @@ namespace GARVELIO.MelveRel.DataService
 
                                 }
                                 ///如果是挂在左右的图素，左右挂载父数据与指向不一致则不显示
-                                if (!string.IsNullOrEmpty(attachFlag) && SingleApp.Instance().CurrentWork.TryGetDataRelationByTarget((map as IShape).AttachID, out List<DataRelation> sources) && attachFlag != sources[0].SourceId)
+                                if (!string.IsNullOrEmpty(attachFlag) && SingleApp.Instance().CurrentWork.TryGetDataRelationByTarget((sourceMap as IShape).AttachID, out List<DataRelation> sources) && attachFlag != sources[0].SourceId)
                                 {
                                     continue;
                                 }
