@@ -107,6 +107,14 @@ namespace GARVELIO.MelveRel.DataService
                 dataView.AddMapsetModels.TryAddUpdate(data as MapSetModel);
                 return;
             }
+            //恢复删除的数据
+            if (dataView.DeleteDataItems.IsContain(data.Id))
+            {
+                // Adding back an item that is still waiting to be deleted only cancels the
+                // pending delete, as for diagrams.
+                dataView.DeleteDataItems.TryRemove(data);
+                return;
+            }
             // When the new item's schema derives from Package, and its owner and that owner's
             // business model can both be found, the owning package is also queued as modified.
             dataView.AddDataItems.TryAddUpdate(data);

@@ -13,6 +13,7 @@ using GARVELIO.MelveRel.Modelib;
 using GARVELIO.MelveRel.Modelib.ViewModels;
 using GARVELIO.MelveRel.Modelib.Views;
 using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
 using MelveRel.Collaboration.Impl;
@@ -95,6 +96,40 @@ public class TeamCollaborationJobsTests : IDisposable
         proxy.InitService(null!);
         lifetime.SetValue(Application.Current, null);
         main.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task AnElementDeletedAndAddedBackBeforeTheSubmitStaysInTheProject()
+    {
+        // The delete and the add check the model against the shipped metamodel, as loaded at start.
+        await Studio.Load();
+        var bll = await SignInAsAdmin();
+        bll.CollaborativeSpace = await MakeTeam();
+        var project = NewProject();
+        project.ProjectBusiness["pkg-1"].DataModels["blk-1"] = new DataItem { Id = "blk-1", OwnerId = "pkg-1", SchemaId = "Block", Value = "电源" };
+        Assert.True(await bll.CreateTeamProject(project), bll.ErrInfo);
+        var proxy = CooperatingServiceProxyer.Instance();
+        proxy.InitService(bll);
+        using var main = new MainWindowScope();
+        try
+        {
+            Assert.True(await proxy.OpenTeamProject("prj-1", true));
+            // 删除, then 撤销 of it, before the submit.
+            var work = SingleApp.Instance().CurrentWork;
+            Assert.True(work.TryRemoveDataItem("blk-1", out var removed, out _, out _));
+            work.AddNew("pkg-1", removed);
+
+            var submit = proxy.SubmitTeamProject();
+            main.Closed(await main.Owned<ChangeSpecificationView>(), true);
+            Assert.True(await submit);
+
+            Assert.True(await proxy.OpenTeamProject("prj-1", true));
+            Assert.Contains("blk-1", DataStorageService.Instance().ProjectInstance.ProjectBusiness["pkg-1"].DataModels.Keys);
+        }
+        finally
+        {
+            proxy.InitService(null!);
+        }
     }
 
     [Fact]
