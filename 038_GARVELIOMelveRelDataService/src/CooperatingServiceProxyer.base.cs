@@ -339,9 +339,7 @@ namespace GARVELIO.MelveRel.DataService
                     }
                 }
             }
-            // Modified mapset models are looked up in DataModels, not in MapModels like the
-            // deleted ones below, so a mapset id that appears only in MapModels is not restored
-            // here.
+            // Modified mapset models are looked up in MapModels, like the deleted ones below.
             foreach (var modDatas in view.ModifyMapsetModels)
             {
                 modList.AddRange(modDatas.Value);
@@ -352,10 +350,10 @@ namespace GARVELIO.MelveRel.DataService
                     {
                         foreach (var item in modDatas.Value)
                         {
-                            var data = findModel.DataModels.Values.FirstOrDefault(o => o.Id == item.Id);
+                            var data = findModel.MapModels.Values.FirstOrDefault(o => o.Id == item.Id);
                             if (data != null)
                             {
-                                DataStorageService.Instance().ProjectInstance.ProjectBusiness[findModel.Id].DataModels[item.Id] = data;
+                                DataStorageService.Instance().ProjectInstance.ProjectBusiness[findModel.Id].MapModels[item.Id] = data;
                             }
                         }
                     }
