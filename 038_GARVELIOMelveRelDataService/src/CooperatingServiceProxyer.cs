@@ -72,7 +72,7 @@ namespace GARVELIO.MelveRel.DataService
                             // A child whose owner is missing is attached to the package only if no
                             // pending list contains that owner. Children of other pending items
                             // keep their owner.
-                            if (!dataView.AddDataItems.ContainsKey(data.OwnerId) || instance.Transform().TryGetDataItem(data.OwnerId, out owner))
+                            if (!dataView.AddDataItems.ContainsKey(data.OwnerId) && !instance.Transform().TryGetDataItem(data.OwnerId, out owner))
                             {
                                 bool isFindDataItem = false;  
                                 foreach (var addMap in dataView.AddDataItems)
