@@ -182,8 +182,8 @@ namespace GARVELIO.MelveRel.DataService {
 
     public class MTreeEntityNameCompare : IComparer<MTreeNodeEntity> {
         public int Compare(MTreeNodeEntity x, MTreeNodeEntity y) {
-            // Throws when x.Name is null; a null y.Name sorts first.
-            return x.Name.CompareTo(y.Name);
+            // A null name sorts first.
+            return string.Compare(x.Name, y.Name);
         }
     }
 }
