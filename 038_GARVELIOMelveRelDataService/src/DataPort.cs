@@ -294,7 +294,7 @@ namespace GARVELIO.MelveRel.DataService
             // This writes name, type and direction as positional entries, matching the positional
             // reading in Parsing, so it can be read back. Default is written without quotes, so a
             // default containing spaces would be split apart when parsed again.
-            stringBuilder.Append($"% variable: {Name} {this.DataTypes.ToString().ToLower()} {this.Directions.ToString().ToLower()} ");
+            stringBuilder.Append($"% variable: \"{Name}\" {this.DataTypes.ToString().ToLower()} {this.Directions.ToString().ToLower()} ");
             if (!string.IsNullOrEmpty(Value))
             {
                 stringBuilder.Append($"default = {this.Value.Trim()} ");
