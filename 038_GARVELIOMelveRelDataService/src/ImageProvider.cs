@@ -419,9 +419,9 @@ namespace GARVELIO.MelveRel.DataService
                     // refers to.
                     if (dataItem.SchemaId.IsGeneralizationFrom("ElementTaggedValue".ToSchemaId()) && SingleApp.Instance().CurrentWork.TryGetDataItem(dataProperty.Value, out var value))
                     {
-                        // The indexer is used here, so the referenced element's schema id must
-                        // already be in the tree list.
-                        image = TreeImageList[value.SchemaId];
+                        // Looks up the referenced element's icon by schema id, then by its
+                        // customization item; image stays null when neither is listed.
+                        image = GetImageBySchemaId(value.SchemaId);
                     }
                 }
             }
@@ -430,9 +430,9 @@ namespace GARVELIO.MelveRel.DataService
                 if (SingleApp.Instance().CurrentWork.TryGetActualMetaClassAndStereotype(node.DataId, out var kind, out var metaClassID, out string appliedStereotypes)
                     && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(metaClassID, out var customizationItem))
                 {
-                    // The indexer is used here, so the customization item id must already be in
-                    // the tree list.
-                    image = TreeImageList[customizationItem.Id];
+                    // When the customization item id is not in the tree list, image stays null
+                    // and the fallbacks below apply.
+                    TreeImageList.TryGetValue(customizationItem.Id, out image);
                 }
             }
             // 如果是附件
