@@ -352,7 +352,7 @@ namespace GARVELIO.MelveRel.DataService
                                 {
                                     data.OwnerId = packageIdStr;
                                     var dataItem = data.Transform();
-                                    dicGuids.Add(currentElement.Id, data.Id);
+                                    dicGuids[currentElement.Id] = data.Id;
                                     if (!DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, dataItem.Id, out var dataTmp))
                                     {
                                         DataStorageService.Instance().AddNewData(dataItem, packageId);
@@ -413,6 +413,10 @@ namespace GARVELIO.MelveRel.DataService
                     if (DataExtends.TryGetPackageOwner(SingleApp.Instance().CurrentWork, ownerID, out BusinessModel bm))
                     {
                         DataExtends.AddNew(SingleApp.Instance().CurrentWork, bm.Id, newConstraintBlock);
+                    }
+                    else
+                    {
+                        return false;
                     }
 
                     var sloverModel = SloverModel.ParsingMFile(filePath);
