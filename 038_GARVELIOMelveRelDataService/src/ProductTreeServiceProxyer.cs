@@ -268,9 +268,8 @@ public sealed class ProductTreeServiceProxyer
             // the matching one.
             List<MTreeNodeEntity>? dataList = null;
             List<MTreeNodeEntity>? allDataList = null;
-            // dataList and allDataList are declared outside the loop and are not reset per key, so
-            // a key other than the three handled here reloads with the previous tree's lists.
-            // Diagram also reuses the allDataList left by an earlier Central or Structure pass.
+            // A key other than the three handled here is skipped.
+            // Diagram reuses the allDataList left by an earlier Central or Structure pass.
             foreach (var key in dics.Keys)
             {
                 if (string.IsNullOrEmpty(treeKey) || key == treeKey)
@@ -300,6 +299,9 @@ public sealed class ProductTreeServiceProxyer
                             dataList =
                                 TreeListDataCacheService.Instance().GenerateStructureTreeDataSource(out allDataList);
                             break;
+                        default:
+                            dataList = null;
+                            break;
                     }
 
                     if (dataList != null)
@@ -323,9 +325,9 @@ public sealed class ProductTreeServiceProxyer
             List<MTreeNodeEntity>? allDataList = null;
             foreach (var key in dics.Keys)
             {
-                // allDataList is reset on each pass but dataList is not, so an unrecognised key is
-                // loaded with the previous tree's dataList and an empty all-list.
+                // Both lists are reset on each pass, so an unrecognised key is not loaded.
                 allDataList = new List<MTreeNodeEntity>();
+                dataList = null;
                 if (string.IsNullOrEmpty(treeKey) || key == treeKey)
                 {
                     switch (key)
