@@ -32,8 +32,8 @@ public class SimulinkService
     public void ExportSimulinkToMdl(DataItem dataItem, string fullName)
     {
         string content = CreateMdl(dataItem);
-        // ASCII encoding turns non-ASCII characters in names into '?'.
-        File.WriteAllText(fullName, content, Encoding.ASCII);
+        // UTF-8 without a byte order mark keeps non-ASCII characters in names intact.
+        File.WriteAllText(fullName, content, new UTF8Encoding(false));
     }
     
     private string CreateMdl(DataItem dataItem)
@@ -125,12 +125,12 @@ public class SimulinkService
             if (childDataItem.SchemaId.IsGeneralizationFrom("FlowPort".ToSchemaId(), false))
             {
                 DataProperty portDirectionProperty;
-                childDataItem.TryGetDataProperty("direction", out portDirectionProperty);
+                bool hasDirection = childDataItem.TryGetDataProperty("direction", out portDirectionProperty);
                 // Directions are matched case-insensitively; any value other than "in" or "out"
                 // counts toward neither.
-                if (portDirectionProperty.Value.ToLower() == "in")
+                if (hasDirection && portDirectionProperty.Value.ToLower() == "in")
                     portNumIn += 1;
-                else if (portDirectionProperty.Value.ToLower() == "out")
+                else if (hasDirection && portDirectionProperty.Value.ToLower() == "out")
                     portNumOut += 1;
             }
 
@@ -138,19 +138,18 @@ public class SimulinkService
             if (childDataItem.TryGetDataProperty("type", out flowPropertyTypeDP))
             {
                 DataItem flowPropertyTypeDataItem;
-                CurrentService.TryGetDataItem(flowPropertyTypeDP.Value, out flowPropertyTypeDataItem);
-
-                List<DataItem> flowPropertyTypeChildDataItems;
-                // Children are looked up by the property's Id, not by the resolved type item.
-                CurrentService.TryGetChildDataItemsByOwner(flowPropertyTypeDP.Id, out flowPropertyTypeChildDataItems);
+                List<DataItem> flowPropertyTypeChildDataItems = new();
+                // Children are looked up by the resolved type item.
+                if (CurrentService.TryGetDataItem(flowPropertyTypeDP.Value, out flowPropertyTypeDataItem))
+                    CurrentService.TryGetChildDataItemsByOwner(flowPropertyTypeDataItem.Id, out flowPropertyTypeChildDataItems);
                 DataItem flowPropertyTypeChildDataItem = flowPropertyTypeChildDataItems.FirstOrDefault(c => c.SchemaId.IsGeneralizationFrom("FlowProperty".ToSchemaId(), false));
                 if (flowPropertyTypeChildDataItem != null)
                 {
                     DataProperty portDirectionProperty;
-                    flowPropertyTypeChildDataItem.TryGetDataProperty("direction", out portDirectionProperty);
-                    if (portDirectionProperty.Value.ToLower() == "in")
+                    bool hasDirection = flowPropertyTypeChildDataItem.TryGetDataProperty("direction", out portDirectionProperty);
+                    if (hasDirection && portDirectionProperty.Value.ToLower() == "in")
                         portNumIn += 1;
-                    else if (portDirectionProperty.Value.ToLower() == "out")
+                    else if (hasDirection && portDirectionProperty.Value.ToLower() == "out")
                         portNumOut += 1;
                 }
             }
