@@ -106,10 +106,17 @@ namespace GARVELIO.MelveRel.DataService
                     string body = stringBuilder.ToString().TrimEnd("\r\n".ToCharArray());
                     if (body.Length >= 3)
                     {
-                        // Drops the last three characters, which is meant to be a closing "end"
-                        // line. With "x = 1\r\nend" the body becomes "x = 1\r\n". A body shorter
-                        // than three characters leaves Body null.
-                        sloverModel.Body = body.Substring(0, body.Length - 3);
+                        // Drops a closing "end" line when the body ends with one, otherwise keeps
+                        // the body whole. With "x = 1\r\nend" the body becomes "x = 1\r\n". A body
+                        // shorter than three characters leaves Body null.
+                        if (body == "end" || body.EndsWith("\nend", StringComparison.Ordinal))
+                        {
+                            sloverModel.Body = body.Substring(0, body.Length - 3);
+                        }
+                        else
+                        {
+                            sloverModel.Body = body;
+                        }
                     }
                 }
                 return sloverModel;
