@@ -148,6 +148,7 @@ public class TreeOperateService
             List<DataItem> newDataList = new List<DataItem>();//记录新增加的Relation,Port, Property, Behavior, region, ValueSpecification , Parameter, ReturnParameter
 
             List<DataRelation> relations = new List<DataRelation>();
+            HashSet<string> handledPkgIds = new HashSet<string>();
 
             List<DataItem> relationList = new List<DataItem>();
             List<DataItem> refreshDatas  = new List<DataItem>();
@@ -201,9 +202,9 @@ public class TreeOperateService
                     }
                     else
                     {
-                        // Items left out of dic, such as MapUnits or items skipped by the filter,
+                        // Items with no new copy, such as MapUnits or items skipped by the filter,
                         // are not added. The walk still goes on into their children.
-                        if (dic.ContainsKey(item.Id))
+                        if (dic.ContainsKey(item.Id) && newDataList.Exists(o => o.Id == dic[item.Id]))
                         {
                             var curNewData = newDataList.Find(o => o.Id == dic[item.Id]);
                             curNewData.OwnerId = parentNode?.DataId;
@@ -250,8 +251,8 @@ public class TreeOperateService
                                         ProductTreeServiceProxyer.Instance().AddTreeNode(curNewData, TreeOperate.Insert);
                                     }
                                     // The node just inserted becomes the parent for the recursion.
-                                    // It stays null if the tree does not show this item.
-                                    curParent = ExtendMethodService.FindNodeBy(DataSource,curNewData.Id);
+                                    // If the tree does not show this item, a stand-in node carrying its id is used.
+                                    curParent = ExtendMethodService.FindNodeBy(DataSource,curNewData.Id) ?? new MTreeNodeEntity() { DataId = curNewData.Id };
                                 }
                             }
                         }
@@ -290,7 +291,7 @@ public class TreeOperateService
                     {
                         continue;
                     }
-                    if (DataExtends.TryGetPackageOwner(SingleApp.Instance().CurrentWork, sharedData.Id, out var pkgData))
+                    if (DataExtends.TryGetPackageOwner(SingleApp.Instance().CurrentWork, sharedData.Id, out var pkgData) && handledPkgIds.Add(pkgData.Id))
                     {
                         List<DataRelation> relationLst = pkgData.Relations.Values.ToList();
                         // Relations are kept only when both their source and target are inside the
@@ -480,7 +481,7 @@ public class TreeOperateService
                                 refreshDatas.Add(uboundData);
                             }
                             ProductTreeServiceProxyer.Instance().AddTreeNode(newData, TreeOperate.Insert);
-                            par = ExtendMethodService.FindNodeBy(DataSource, newData.Id);
+                            par = ExtendMethodService.FindNodeBy(DataSource, newData.Id) ?? new MTreeNodeEntity() { DataId = newData.Id };
                         }
                     }
                 }
