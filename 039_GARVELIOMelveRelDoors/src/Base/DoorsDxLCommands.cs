@@ -317,7 +317,7 @@ namespace GARVELIO.MelveRel.Doors.Base
                             }}
                         }}
                         else if( ht == deleteObject){{
-                            print ""absNo:"" h.absNo ""\n"";
+                            cout << ""absNo:"" h.absNo ""\n"";
                         }}
                         cout << ""$End\n"";
                     }}
@@ -429,7 +429,7 @@ namespace GARVELIO.MelveRel.Doors.Base
                         if(!null(it)){{
                             Folder f;
                             string err = convertProjectToFolder(p, f);
-                            if(!null(err)){{
+                            if(null(err)){{
                                 delete (it);
                                 purge (it);
                                 current = f;
@@ -554,8 +554,8 @@ namespace GARVELIO.MelveRel.Doors.Base
                     current = f;
                     Module m = create (modName, modDescription, """", 1);
                     if(!null(m)){{
-                        close (m);
                         cout << uniqueID (m);
+                        close (m);
                     }}
                 }}
             }}

@@ -595,7 +595,7 @@ public class DoorsOperator : IDoorsOperator
                             }}
                         }}
                         else if( ht == deleteObject){{
-                            print ""absNo:"" h.absNo ""\n"";
+                            cout << ""absNo:"" h.absNo ""\n"";
                         }}
                         cout << ""$End\n"";
                     }}
@@ -747,7 +747,7 @@ public class DoorsOperator : IDoorsOperator
                             }}
                         }}
                         else if( ht == deleteObject){{
-                            print ""absNo:"" h.absNo ""\n"";
+                            cout << ""absNo:"" h.absNo ""\n"";
                         }}
                         cout << ""$End\n"";
                     }}
