@@ -584,7 +584,8 @@ namespace GARVELIO.MelveRel.Doors.Base
                         for o in all m do {{
                             int oLevel = level(o);
                             string oNum = number(o);
-                            string oId = identifier(o);
+                            int oAbsNo = o.""Absolute Number"";
+                            string oId = oAbsNo """";
                             put(arry, oNum, 0, oLevel);
                             put(arry, oId, 1, oLevel);
                         }}

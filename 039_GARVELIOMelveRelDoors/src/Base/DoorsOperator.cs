@@ -799,7 +799,7 @@ public class DoorsOperator : IDoorsOperator
                         if(!null(it)){{
                             Folder f;
                             string err = convertProjectToFolder(p, f);
-                            if(!null(err)){{
+                            if(null(err)){{
                                 delete (it);
                                 purge (it);
                                 current = f;
@@ -995,8 +995,8 @@ public class DoorsOperator : IDoorsOperator
                     current = f;
                     Module m = create (modName, modDescription, """", 1);
                     if(!null(m)){{
-                        close (m);
                         cout << uniqueID (m);
+                        close (m);
                     }}
                 }}
             }}
@@ -1066,7 +1066,7 @@ public class DoorsOperator : IDoorsOperator
 
     /// <summary>
     /// Appends a new object after the last object in the module. Index 1 of arry holds, for each
-    /// level from 0 to 10, the identifier of the last object seen at that level; it is used to find
+    /// level from 0 to 10, the absolute number of the last object seen at that level; it is used to find
     /// where a shallower object goes.
     /// </summary>
     public bool AppendObject(string modId, int level, string strHeading, string strShorText, string strContext)
@@ -1095,7 +1095,8 @@ public class DoorsOperator : IDoorsOperator
                         for o in all m do {{
                             int oLevel = level(o);
                             string oNum = number(o);
-                            string oId = identifier(o);
+                            int oAbsNo = o.""Absolute Number"";
+                            string oId = oAbsNo """";
                             put(arry, oNum, 0, oLevel);
                             put(arry, oId, 1, oLevel);
                         }}
