@@ -377,8 +377,8 @@ public class XMLOper
         {
             return string.Empty;
         }
-        // Only ids with at least one record after the cutoff and at least one at or before it
-        // survive this loop, because later records are removed and emptied ids are dropped.
+        // Only ids with at least one record after the cutoff survive this loop. Each keeps its
+        // latest record at or before the cutoff and its latest record after it.
         List<string> idsToRemove = new List<string>();
         foreach (var id in groupedModifications.Keys)
         {
@@ -390,11 +390,17 @@ public class XMLOper
             var records = groupedModifications[id];
             // Walks backwards so RemoveAt does not shift the next unvisited record into the
             // current index.
+            var keptAfter = false;
+            var keptBefore = false;
             for (var i = records.Count - 1; i >= 0; i--)
             {
                 if (records[i].Datetime > resultMoldDatetime)
                 {
-                    records.RemoveAt(i);
+                    if (keptAfter) records.RemoveAt(i); else keptAfter = true;
+                }
+                else
+                {
+                    if (keptBefore) records.RemoveAt(i); else keptBefore = true;
                 }
             }
             if (records.Count == 0)
