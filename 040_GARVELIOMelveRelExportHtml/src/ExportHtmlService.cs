@@ -81,6 +81,7 @@ namespace GARVELIO.MelveRel.ExportHtml
                 // Both maps must start empty, or entries from an earlier export into another
                 // folder would skip writing files here.
                 _schemaIdToIconFileNameMap.Clear();
+                allItems.Clear();
 
                 //创建并填充图元Map<NodeId,图片路径>
                 GenerateAllGraphicsAndGetMap();
