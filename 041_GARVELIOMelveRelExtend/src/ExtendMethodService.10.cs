@@ -26,8 +26,13 @@ namespace GARVELIO.MelveRel.Extend
             // The local function is declared as null first so that the lambda can call itself when
             // it walks further up the generalization chain.
             Func<string, bool> GetIsInittiedFrom = null;
+            HashSet<string> visitedIds = new HashSet<string>();
             GetIsInittiedFrom = (sourceId) =>
             {
+                if (!visitedIds.Add(sourceId))
+                {
+                    return false;
+                }
                 // The items found by source id are the relationships that start at sourceId. If
                 // there are none, this branch of the walk ends with false.
                 if (SingleApp.Instance().CurrentWork.TryGetDataItemBySource(sourceId, out List<DataItem> generalizationDatas))

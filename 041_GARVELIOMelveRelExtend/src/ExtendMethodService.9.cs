@@ -730,9 +730,14 @@ namespace GARVELIO.MelveRel.Extend
             // The recursive walk follows Generalization relations whose source is the current id
             // and returns true as soon as one reaches dataItemB. This holds directly or through
             // any chain of parents. For example, A→B gives true, and A→C→B gives true through the
-            // recursive call.
+            // recursive call. Each id is walked once, so a cycle of generalizations ends the walk.
+            HashSet<string> visitedIds = new HashSet<string>();
             action = sourceId =>
             {
+                if (!visitedIds.Add(sourceId))
+                {
+                    return false;
+                }
                 if (currentService.TryGetDataItemBySource(sourceId, out List<DataItem>? relations))
                 {
                     foreach (var relation in relations)

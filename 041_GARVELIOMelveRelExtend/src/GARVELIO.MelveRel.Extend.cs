@@ -536,10 +536,13 @@ namespace GARVELIO.MelveRel.Extend
 			Func<string, bool> func = null;
 			// The lambda calls itself through func, so func must be assigned before it is invoked.
 			// The walk follows Generalization links depth first from dataItemA and returns true on
-			// the first target equal to dataItemB. A cycle of generalizations would recurse
-			// without end.
+			// the first target equal to dataItemB. Each id is walked once, so a cycle of
+			// generalizations ends the walk.
+			HashSet<string> visitedIds = new HashSet<string>();
 			func = new((sourceId) =>
 			{
+				if (!visitedIds.Add(sourceId))
+					return false;
 				if (DataExtends.TryGetDataItemBySource(SingleApp.Instance().CurrentWork, sourceId, out var items))
 				{
 					foreach (var item in items)

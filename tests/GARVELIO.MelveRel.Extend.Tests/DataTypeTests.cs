@@ -27,4 +27,25 @@ public class DataTypeTests
         Assert.Equal(EnumDataType.Diagram, diagram.GetDataType());
         Assert.Equal(EnumDataType.Unkown, ((DataItem)null!).GetDataType());
     }
+
+    [Fact]
+    public void A_cyclic_generalization_chain_that_misses_the_target_ends_the_inheritance_walk()
+    {
+        Schemas(("cy-Class", "Class", []), ("cy-Generalization", "Generalization", []));
+        var a = Item("cy-a", "cy-Class", "A");
+        var b = Item("cy-b", "cy-Class", "B");
+        var other = Item("cy-x", "cy-Class", "X");
+        var ab = Item("cy-ab", "cy-Generalization");
+        ab.SourceId = "cy-a";
+        ab.TargetId = "cy-b";
+        var ba = Item("cy-ba", "cy-Generalization");
+        ba.SourceId = "cy-b";
+        ba.TargetId = "cy-a";
+        Load(a, b, other, ab, ba);
+
+        Assert.True(a.IsInheritedFrom(b));
+        Assert.False(a.IsInheritedFrom(other));
+        Assert.True("cy-a".IsInheritedFrom("cy-b"));
+        Assert.False("cy-a".IsInheritedFrom("cy-x"));
+    }
 }

@@ -1310,8 +1310,11 @@ namespace MelveRel.Sim.UI.Services
         private bool IsGenerateFrom(string classA, string classB)
         {
             Func<string, bool> action = null;
+            HashSet<string> visitedIds = new HashSet<string>();
             action = (dataId) =>
             {
+                if (!visitedIds.Add(dataId))
+                    return false;
                 //判断dataId是否可以泛化到classB，classA是否可以泛化到dataId
                 if(SingleApp.Instance().CurrentWork.TryGetDataItemBySource(dataId,out List<DataItem> outList))
                 {

@@ -159,9 +159,12 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
     {
         Func<string, bool> action = null!;
         // The lambda is declared first and assigned afterwards so it can call itself recursively.
-        // Nothing tracks visited ids, so it relies on the generalization graph having no cycles.
+        // Each id is walked once, so a cycle of generalizations ends the walk.
+        HashSet<string> visitedIds = new HashSet<string>();
         action = (sourceId) =>
         {
+            if (!visitedIds.Add(sourceId))
+                return false;
             if (SingleApp.Instance().CurrentWork.TryGetDataItemBySource(sourceId, out List<DataItem> proGeneralization))
             {
                 foreach (var item in proGeneralization)
