@@ -301,6 +301,8 @@ namespace GARVELIO.MelveRel.Extend
                         {
                             termValue = term.Value.Replace("$1", "");
                         }
+                        if (string.IsNullOrEmpty(termValue))
+                            continue;
                         // Indexer assignment means a term whose key repeats replaces the earlier
                         // one instead of throwing.
                         verifyMatchDic[termValue] = term;
@@ -344,8 +346,7 @@ namespace GARVELIO.MelveRel.Extend
                         }
                         C.Add(newItemKey);
                         // Every pass removes at least one character from A: a matched key is
-                        // non-empty here unless a term value is empty or exactly "$1", which would
-                        // make an empty key that always matches and never shortens A.
+                        // non-empty here because empty term keys are left out of the dictionary.
                         A = A.Substring(newItemKey.Length); // 移除已匹配的前缀
                         matched = true;
                         break;
@@ -577,14 +578,15 @@ namespace GARVELIO.MelveRel.Extend
             if (elementNode == null)
             {
                 var diagramNode = xml.Descendants("diagram").Attributes("diagramID").FirstOrDefault();
-                diagramNode.Value = diagramId;
+                if (diagramNode != null)
+                    diagramNode.Value = diagramId;
             }
             else
             {
-                var attributes = elementNode.Attributes("diagramID");
+                var attributes = elementNode.Attributes("diagramID").FirstOrDefault();
                 if (attributes != null)
                 {
-                    attributes.FirstOrDefault().Value = diagramId;
+                    attributes.Value = diagramId;
                 }
             }
             // Only the first top-level node is returned, so any XML declaration is dropped.
