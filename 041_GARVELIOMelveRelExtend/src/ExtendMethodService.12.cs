@@ -260,7 +260,7 @@ namespace GARVELIO.MelveRel.Extend
                                 }
                             }
                         }
-                        else return;
+                        else continue;
                         nodes.RemoveAll(o => o == null);
                         if (!string.IsNullOrEmpty(exceptId))
                         {
