@@ -112,7 +112,7 @@ namespace GARVELIO.MelveRel.Extend
                     {
                         if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, _min.Value, out DataItem start))
                         {
-                            // The nested call also overwrites realValue and category. realValue is
+                            // The nested call also overwrites realValue and category. Both are
                             // reset after both bounds are read.
                             start.TryGetValueOfValueSpecification(out min, out realValue, out category);
                         }
@@ -143,6 +143,7 @@ namespace GARVELIO.MelveRel.Extend
                 // realValue is always the joined text, so values read by the nested calls are
                 // discarded here.
                 realValue = displayValue;
+                category = ValueCategory.Interval;
             }
             else if (valueSpe.SchemaId.IsGeneralizationFrom("Expression".ToSchemaId(default(SchemaOrigin)), true, false))
             {
