@@ -173,8 +173,8 @@ namespace GARVELIO.MelveRel.Extend
                 // diagram line, not through the message's own SourceId and TargetId, so both ends
                 // go through the same resolution as any other flow end.
                 var lifeLines = GetLifeLinesOfMessage(attachedLine);
-                sourceId = checkEndId(lifeLines.Item1.Id);
-                targetId = checkEndId(lifeLines.Item2.Id);
+                sourceId = lifeLines?.Item1 != null ? checkEndId(lifeLines.Item1.Id) : null;
+                targetId = lifeLines?.Item2 != null ? checkEndId(lifeLines.Item2.Id) : null;
             }
             else
             {
@@ -211,6 +211,10 @@ namespace GARVELIO.MelveRel.Extend
                 {
                     return null;
                 }
+            }
+            if (glineLine == null)
+            {
+                return new Tuple<DataItem, DataItem>(sourceLifeline, targetLifeline);
             }
             var sourceElement = glineLine.GetSourceElement();
             var targetElement = glineLine.GetTargetElement();

@@ -48,4 +48,15 @@ public class DataTypeTests
         Assert.True("cy-a".IsInheritedFrom("cy-b"));
         Assert.False("cy-a".IsInheritedFrom("cy-x"));
     }
+
+    [Fact]
+    public void A_message_shown_on_no_diagram_has_no_lifeline_ends()
+    {
+        Schemas(("msg-Message", "Message", []));
+        var message = Item("msg-1", "msg-Message", "ping");
+        Load(message);
+
+        Assert.True(message.GetItemFlowEndsBy(out var sourceId, out var targetId));
+        Assert.Equal(((string)null, (string)null), (sourceId, targetId));
+    }
 }

@@ -225,7 +225,8 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                 // Message: the lifelines' "represents" items are followed to their "type", which
                 // must derive from Class on both sides.
                 Tuple<DataItem, DataItem> linelifeItem = dataItem.GetLifeLinesOfMessage();
-                if (SingleApp.Instance().CurrentWork.TryGetDataItem(linelifeItem.Item1.Id, out DataItem lineOne) &&
+                if (linelifeItem?.Item1 != null && linelifeItem.Item2 != null &&
+                    SingleApp.Instance().CurrentWork.TryGetDataItem(linelifeItem.Item1.Id, out DataItem lineOne) &&
                     SingleApp.Instance().CurrentWork.TryGetDataItem(linelifeItem.Item2.Id, out DataItem lineTwo) &&
                     lineOne.TryGetDataProperty("represents", out DataProperty proOne) &&
                     lineTwo.TryGetDataProperty("represents", out DataProperty proTwo) &&
