@@ -44,9 +44,9 @@ public static partial class ExtendMethodService
             bool isShowDirectionOfReturn = isAttachText && isShowDirection;
             foreach (DataItem parameter in parameters)
             {
-                // Parameters without a direction property are skipped as well as the return
-                // parameter, so only parameters that carry a direction reach the list.
-                if (TryGetDataProperty(parameter, "direction", out var direction) && direction.Value != "return")
+                // Only the return parameter is skipped; parameters without a direction property
+                // keep the default direction and reach the list.
+                if (!TryGetDataProperty(parameter, "direction", out var direction) || direction.Value != "return")
                 {
                     pramasText += $"{GetCaptionOfParameter(parameter, isShowDirectionOfReturn, isAttachText, isMapCaption)},";
                 }
