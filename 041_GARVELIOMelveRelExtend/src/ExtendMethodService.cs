@@ -4,6 +4,7 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Common;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataAccess;
 using GARVELIO.MelveRel.Interface.DataAccess;
@@ -102,8 +103,9 @@ namespace GARVELIO.MelveRel.Extend
         /// <returns></returns>
         public static BusinessModel DeepCopy(this BusinessModel business)
         {
-            // The new model shares the same DataProperties, DataModels and MapModels lists as the
-            // source, so changes to those lists show in both.
+            // The new model gets its own copies of the DataProperties, DataModels and MapModels
+            // lists, and its own copies of the properties, so changes to them do not show in the
+            // source.
             BusinessModel cloneItem = new BusinessModel()
             {
                 Id = business.Id,
@@ -112,9 +114,9 @@ namespace GARVELIO.MelveRel.Extend
                 Value = business.Value,
                 Version = business.Version,
                 SortIndex = business.SortIndex,
-                DataProperties = business.DataProperties,
-                DataModels = business.DataModels,
-                MapModels = business.MapModels,
+                DataProperties = business.ShallowCopy().DataProperties,
+                DataModels = business.DataModels?.ToDictionary(p => p.Key, p => p.Value),
+                MapModels = business.MapModels?.ToDictionary(p => p.Key, p => p.Value),
                 State = business.State
             };
             return cloneItem;
