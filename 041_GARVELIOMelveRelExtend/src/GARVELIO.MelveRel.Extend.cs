@@ -522,7 +522,7 @@ namespace GARVELIO.MelveRel.Extend
 			if (string.IsNullOrEmpty(express))
 				return string.Empty;
 
-			if (!express.Contains("language"))
+			if (!express.Contains("language") || !express.Contains("{") || !express.Contains("}"))
 				return express;
 
 			// 包含标记
