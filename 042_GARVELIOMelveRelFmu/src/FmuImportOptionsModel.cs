@@ -53,10 +53,10 @@ namespace GARVELIO.MelveRel.Fmu
             // failing later.
             if (!File.Exists(IndexPage))
             {
-                showOpenInfo = false;
+                ShowOpenInfo = false;
                 return;
             }
-            showOpenInfo = true;
+            ShowOpenInfo = true;
         }
         private async void OkClick()
         {
