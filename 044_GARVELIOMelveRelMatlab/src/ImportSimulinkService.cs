@@ -129,9 +129,11 @@ namespace GARVELIO.MelveRel.Matlab
             currentService.TryGetPackageOwner(this._ownerId, out model);
             var block = currentService.CreateInstance(schemaId, this._ownerId);
             block.Value = blockName;
-            // The owner is looked up without checking the result, so model is only usable when the
-            // lookup succeeded.
-            currentService.AddNew(model.Id, block);
+            // The block is added under the owner's package only when that lookup succeeded.
+            if (currentService.TryGetPackageOwner(this._ownerId, out model))
+            {
+                currentService.AddNew(model.Id, block);
+            }
             currentService.TryAttachExtraStereotypes(block, CustomizationExtend.ToStereotypeId("SimulinkBlock"));
             ExtendMethodService.TrySetDataPropertyValue(block, "modelName",blockName);
             ProductTreeServiceProxyer.Instance().AddTreeNode(block, TreeOperate.Create);
