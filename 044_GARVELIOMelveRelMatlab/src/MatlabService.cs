@@ -15,6 +15,7 @@ public class MatlabService
     //Matlab实例
 
     private static dynamic? _matlabInstance;
+    private static Task<dynamic?>? _startTask;
     private readonly Dictionary<string, dynamic> _dirObjects = new();
 
 
@@ -30,11 +31,15 @@ public class MatlabService
 
     public dynamic? Start()
     {
-        // Only the first call launches the engine; later calls reuse the shared instance.
-        return _matlabInstance ?? StartMatlab();
+        // Only the first call launches the engine; later calls reuse the shared instance or the
+        // startup already under way.
+        if (_matlabInstance != null) return _matlabInstance;
+        if (_startTask == null || _startTask.IsCompleted) _startTask = StartMatlab();
+        // Waiting on the UI thread would block the dispatched startup, so there the task is returned.
+        return Dispatcher.UIThread.CheckAccess() ? _startTask : _startTask.GetAwaiter().GetResult();
     }
 
-    private async Task StartMatlab()
+    private async Task<dynamic?> StartMatlab()
     {
         if (_matlabInstance == null)
             try
@@ -70,6 +75,8 @@ public class MatlabService
             {
                 Log.Error("Matlab启动异常:" + ce.Message);
             }
+
+        return _matlabInstance;
     }
 
 
