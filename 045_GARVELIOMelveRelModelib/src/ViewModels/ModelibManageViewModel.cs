@@ -786,7 +786,10 @@ namespace GARVELIO.MelveRel.Modelib.ViewModels
             {
                 // The local temporary file is deleted whether the upload succeeds, fails or
                 // throws.
-                File.Delete(filePath);
+                if (!string.IsNullOrEmpty(filePath))
+                {
+                    File.Delete(filePath);
+                }
             }
             return false;
         }
