@@ -190,14 +190,14 @@ namespace GARVELIO.MelveRel.ORM
 
         public static string DownloadDoc(string docId)
         {
-            // This request carries no Authorization header. Whatever the response body holds is
-            // written to the file, including an error body.
+            // This request carries no Authorization header. Only the body of a successful response
+            // is written to the file.
             var client = new RestClient($"{ORMProxy.Instance().url}/api/filesSys/downloadFile?file_id={docId}");
             client.Timeout = -1;
             var request = new RestRequest(Method.GET);
             IRestResponse response = client.Execute(request);
 
-            if (response != null)
+            if (response != null && response.IsSuccessful)
             {
                 string url = Path.Combine(Global.LocalConfigPath, "TempData", docId + ".reqif");
                 StreamWriter sw = new StreamWriter(url, false, Encoding.UTF8);
@@ -673,6 +673,7 @@ namespace GARVELIO.MelveRel.ORM
             // ancestor was not flagged. The whole ancestor chain is created for it.
             if (ORMProxy.Instance().IsOnlyNeed)
             {
+                schemaId = CustomizationExtend.ToSchemaId("Requirement");
                 List<ItemData> allowNotNeeds = datas.itemdata.FindAll(a => a.isNeed == "是" && (a.nodeType == "0" || a.nodeType == "1"));
                 foreach (var resources in allowNotNeeds)
                 {
@@ -699,12 +700,11 @@ namespace GARVELIO.MelveRel.ORM
                 }
             }
 
-            // A link whose label matches none of the cases keeps whatever schemaId was set last.
-            // That is the schema of the previous link, or the requirement schema when no earlier
-            // case matched.
+            // A link whose label matches none of the cases gets no schemaId and is not created.
             foreach (var relation in datas.relationGroup)
             {
                 string linkType = relation.linkType;
+                schemaId = string.Empty;
                 if (!string.IsNullOrEmpty(linkType))
                 {
                     switch (linkType)
@@ -837,9 +837,8 @@ namespace GARVELIO.MelveRel.ORM
                         isExist = true;
                         existItem.TrySetDataPropertyValue("text", text);
                         existItem.TrySetDataPropertyValue("id", model.level);
-                        // Replace removes every occurrence of "null" anywhere in the content, not
-                        // only a value that is exactly "null".
-                        existItem.Value = model.content.Replace("null", string.Empty);
+                        // Absent content, or content that is exactly "null", gives an empty value.
+                        existItem.Value = (model.content == null || model.content == "null") ? string.Empty : model.content;
 
                         // The parentId "0" marks a root. Roots keep their current owner, and other
                         // items move under their parent or back to ownerId.
@@ -1012,6 +1011,7 @@ namespace GARVELIO.MelveRel.ORM
 
             if (ORMProxy.Instance().IsOnlyNeed)
             {
+                schemaId = CustomizationExtend.ToSchemaId("Requirement");
                 List<ItemData> allowNotNeeds = datas.itemdata.FindAll(a => a.isNeed == "是" && (a.nodeType == "0" || a.nodeType == "1"));
                 foreach (var resources in allowNotNeeds)
                 {
@@ -1041,6 +1041,7 @@ namespace GARVELIO.MelveRel.ORM
             foreach (var relation in datas.relationGroup)
             {
                 string linkType = relation.linkType;
+                schemaId = string.Empty;
                 if (!string.IsNullOrEmpty(linkType))
                 {
                     switch (linkType)

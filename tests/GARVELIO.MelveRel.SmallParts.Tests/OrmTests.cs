@@ -32,4 +32,29 @@ public class OrmTests
         Assert.Equal(new[] { "总体要求", "速度" }, items.Select(o => o.Value).OrderByDescending(o => o.Length));
         Assert.All(items, o => Assert.Equal((int)DataItemState.Agreed, o.State));
     }
+
+    [Fact]
+    public void RefreshReqItems_KeepsANameHoldingNullAndTakesAnAbsentContentAsEmpty()
+    {
+        Schemas(("orm-req2", "Requirement", []), ("orm-pkg2", "Package", []));
+        // The refresh finds the items made by the import through the server id they keep.
+        SingleApp.Instance().CurrentWork.SchemaMode.SchemaDatas.Find(o => o.Id == "orm-req2")!.Properties.Add(new SchemaPropertyItem { Id = "reqID", Name = "reqID", NameAs = "reqID" });
+        Load().SchemaId = Customization("orm-pkg2");
+        ORMProxy.Instance().IsOnlyNeed = false;
+        var document = new Requirements
+        {
+            itemdata =
+            {
+                new ItemData { id = "1", parentId = "0", nodeType = "0", content = "Annulled orders", level = "1" },
+                new ItemData { id = "2", parentId = "0", nodeType = "0", content = "速度", level = "2" },
+            }
+        };
+        ORMService.ImportReqItems(document, "business");
+        document.itemdata[1].content = null;
+
+        ORMService.RefreshReqItems(document, "business");
+
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItemsBySchemas(new[] { Customization("orm-req2") }, out var items));
+        Assert.Equal(new[] { "", "Annulled orders" }, items.Select(o => o.Value).OrderBy(o => o));
+    }
 }
