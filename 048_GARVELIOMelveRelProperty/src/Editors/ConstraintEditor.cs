@@ -236,6 +236,10 @@ namespace GARVELIO.MelveRel.Property.Editors
 				textBoxEnter = true;
 				Value = (sender as TextBox).Text;
 			}
+			else if (e.Key != Avalonia.Input.Key.Tab)
+			{
+				textBoxEnter = false;
+			}
 		}
 		private void TextBox_LostFocus(object sender, RoutedEventArgs e)
 		{

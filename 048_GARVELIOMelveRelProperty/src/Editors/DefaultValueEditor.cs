@@ -500,12 +500,16 @@ namespace GARVELIO.MelveRel.Property.Editors
                 textBoxEnter = true;
                 Value = (sender as TextBox).Text;
             }
+            else if (e.Key != Avalonia.Input.Key.Tab)
+            {
+                textBoxEnter = false;
+            }
         }
 
         private void TextBox_LostFocus(object sender, RoutedEventArgs e)
         {
-            // The flag is consumed by the first LostFocus after Enter, whether or not the text
-            // changed in between.
+            // The flag is consumed by the first LostFocus after Enter; typing after Enter clears
+            // it, so the newer text is committed.
             if(textBoxEnter)
             {
                 textBoxEnter= false;

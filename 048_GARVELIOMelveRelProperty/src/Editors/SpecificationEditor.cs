@@ -496,6 +496,10 @@ namespace GARVELIO.MelveRel.Property.Editors
                 textBoxEnter = true;
                 Value = (sender as TextBox).Text;
             }
+            else
+            {
+                textBoxEnter = false;
+            }
         }
 
         /// <summary>

@@ -508,10 +508,14 @@ public partial class UcAttributesView : UserControl
             textBoxEnter = true;
             TrySetValue((sender as TextBox).Text);
         }
+        else if (e.Key != Key.Tab)
+        {
+            textBoxEnter = false;
+        }
     }
 
     /// <summary>
-    /// The flag is cleared only here, so one Enter suppresses exactly the next LostFocus commit.
+    /// One Enter suppresses the next LostFocus commit, unless more is typed after it.
     /// </summary>
     private void TextBox_LostFocus(object sender, RoutedEventArgs e)
     {
