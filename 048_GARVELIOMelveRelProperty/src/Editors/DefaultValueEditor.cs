@@ -473,6 +473,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                     }
                     else
                     {
+                        string oldValue = GetValueBy(data);
                         CommonMethodClass.TrySetValueSpecificationValue(data, value);
                         if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId(MetaClassConst.LegendItem)))
                         {
@@ -481,7 +482,6 @@ namespace GARVELIO.MelveRel.Property.Editors
                             {
                                 constrainedElement = constDataProp.Value;
                             }
-                            string oldValue = GetValueBy(data);
                             LegendService.Instance().LegendItemElementsByCondition(MainData, value, oldValue, constrainedElement, oldElement);
                         }
                     }
@@ -1346,14 +1346,14 @@ namespace GARVELIO.MelveRel.Property.Editors
             if (string.IsNullOrEmpty(text))
                 return false;
             //创建正则表达式
-            Regex regex = new Regex("-?[0-9]\\d*");
+            Regex regex = new Regex("^-?[0-9]*$");
             return regex.IsMatch(text);
         }
 
         private void TextInputHandlerReal(object sender, TextInputEventArgs e)
         {
             //e.Handled为true则拦截事件
-            e.Handled = IsReal(e.Text, ((TextBox)sender)?.Text);
+            e.Handled = IsReal(e.Text, ((TextBox)sender)?.Text ?? "");
         }
 
         /// <summary>
