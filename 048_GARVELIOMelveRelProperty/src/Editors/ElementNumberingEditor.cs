@@ -101,17 +101,23 @@ namespace GARVELIO.MelveRel.Property.Editors
                 // The transaction is opened before the dialog, so edits made inside it are grouped
                 // with the refresh below.
                 WholeCommandService.Instance().BeginTransactionCommandSet("需求ID设置");
-                var result = await view.ShowDialog<DialogResult>(window);
-                if (result == DialogResult.OK)
+                try
                 {
-                    // The dialog writes the value into the data. The editor reads it back from
-                    // MainData rather than from the dialog.
-                    this.MainData.TryGetDataProperty(this.SchemaProperty.Name, out var dp);
-                    GlobalInterfaceController.Instance().PropertyOperate.RefreshPropertyRow(dp.SchemaId, this.MainData);
-                    this.Value = dp.Value;
+                    var result = await view.ShowDialog<DialogResult>(window);
+                    if (result == DialogResult.OK)
+                    {
+                        // The dialog writes the value into the data. The editor reads it back from
+                        // MainData rather than from the dialog.
+                        this.MainData.TryGetDataProperty(this.SchemaProperty.Name, out var dp);
+                        GlobalInterfaceController.Instance().PropertyOperate.RefreshPropertyRow(dp.SchemaId, this.MainData);
+                        this.Value = dp.Value;
+                    }
                 }
-                // Closed on both OK and cancel.
-                WholeCommandService.Instance().EndTransactionCommandSet("");
+                finally
+                {
+                    // Closed on OK, cancel and error.
+                    WholeCommandService.Instance().EndTransactionCommandSet("");
+                }
             }
             catch (Exception ex)
             {
