@@ -106,7 +106,7 @@ public class HyperlinkEditor : GridEditor
         contextMenu.Items.Add(new MenuItem()
         {
             Header = "编辑",
-            Command = ReactiveCommand.Create(() => HyperLinkerEdit(true))
+            Command = ReactiveCommand.Create(() => HyperLinkerEdit(false))
         });
         contextMenu.Items.Add(new MenuItem()
         {
