@@ -147,10 +147,14 @@ namespace GARVELIO.MelveRel.Property.Editors
             // The fixed height of 85 fits the three 25-pixel rows plus the icon margins.
             grid.Height = 85;
             // The preview is only filled when the project has stored bytes under this property's
-            // Id; otherwise the previous Source stays as it is.
+            // Id; otherwise the preview is cleared.
             if (MainData!=null&&SingleApp.Instance().CurrentWork.ProjectMode!=null&&ExtendMethodService.TryGetDataProperty(MainData, name, out var prop)&&SingleApp.Instance().CurrentWork.ProjectMode.ProjectImages.TryGetValue(prop.Id,out var buf))
             {
                 image.Source = buf.ToImage();
+            }
+            else
+            {
+                image.Source = null;
             }
         }
 
@@ -192,7 +196,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                 if (Path.GetExtension(path) == ".svg")
                 {
                     // SVG files are rasterised at size 16; if the conversion fails bitriicon stays
-                    // null and that null is passed to BitmapToBytes.
+                    // null and nothing is stored.
                     if (ProductImageService.Instance().TrySvgConvertToBitMap(path, 16, out var svgIcon))
                     {
                         bitriicon = svgIcon;
@@ -203,7 +207,8 @@ namespace GARVELIO.MelveRel.Property.Editors
                     using FileStream fs = File.OpenRead(path);
                     bitriicon = new(fs);
                 }
-                DataExtends.ModifyImage(SingleApp.Instance().CurrentWork, dataProperty.Id, BitmapToBytes(bitriicon));
+                if (bitriicon != null)
+                    DataExtends.ModifyImage(SingleApp.Instance().CurrentWork, dataProperty.Id, BitmapToBytes(bitriicon));
             }
 
             return bitriicon;
