@@ -43,9 +43,9 @@ namespace GARVELIO.MelveRel.Property.Editors
             }
             else
             {
-                // Rejected text is rolled back to the last accepted Value; a null Value would
-                // throw here.
-                textBox.Text = Value.ToString();
+                // Rejected text is rolled back to the last accepted Value; a null Value clears
+                // the text.
+                textBox.Text = Value?.ToString();
             }
         }
 
