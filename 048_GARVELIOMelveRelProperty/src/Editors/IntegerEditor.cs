@@ -26,7 +26,7 @@ namespace GARVELIO.MelveRel.Property.Editors
             {
                 textBox = new TextBox();
                 textBox.PastingFromClipboard += IntegerTextBox_Pasting;
-                textBox.TextInput += IntegerTextBox_TextInput;
+                textBox.AddHandler(InputElement.TextInputEvent, IntegerTextBox_TextInput, Avalonia.Interactivity.RoutingStrategies.Tunnel);
                 textBox.KeyDown += TextBox_KeyDown;
                 textBox.LostFocus += TextBox_LostFocus;
             }
@@ -86,13 +86,15 @@ namespace GARVELIO.MelveRel.Property.Editors
             e.Handled = !IsTextAllowed(e.Text);
         }
 
-        private void IntegerTextBox_Pasting(object sender, Avalonia.Interactivity.RoutedEventArgs e)
+        private async void IntegerTextBox_Pasting(object sender, Avalonia.Interactivity.RoutedEventArgs e)
         {
-            // This checks the text already in the box, not the clipboard contents being pasted.
-            var text = textBox.Text;
-            if (text != null && !IsTextAllowed(text))
+            // The default paste is blocked; the clipboard contents are checked and inserted only if they are digits.
+            e.Handled = true;
+            var clipboard = TopLevel.GetTopLevel(textBox)?.Clipboard;
+            var text = clipboard == null ? null : await clipboard.GetTextAsync();
+            if (text != null && IsTextAllowed(text))
             {
-                e.Handled = true;
+                textBox.SelectedText = text;
             }
         }
 

@@ -128,12 +128,15 @@ namespace GARVELIO.MelveRel.Property.Editors
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void RealTextBox_Pasting(object sender, RoutedEventArgs e)
+        private async void RealTextBox_Pasting(object sender, RoutedEventArgs e)
         {
-            string text = this.textBox.Text;
-            if (text != null && !IsTextAllowed(text))
+            // The default paste is blocked; the clipboard contents are checked and inserted only if they are a number.
+            e.Handled = true;
+            var clipboard = TopLevel.GetTopLevel(textBox)?.Clipboard;
+            var text = clipboard == null ? null : await clipboard.GetTextAsync();
+            if (text != null && IsTextAllowed(text))
             {
-                e.Handled = true;
+                textBox.SelectedText = text;
             }
         }
 
