@@ -80,7 +80,7 @@ namespace GARVELIO.MelveRel.Property.Editors
 
             // 兼容基类：editCtl 指向 grid，供 SetBounds 统一设置位置
             editCtl = grid;
-            editCtl.AddHandler(InputElement.PointerPressedEvent, OnPointerPressed, RoutingStrategies.Tunnel);
+            editCtl.AddHandler(InputElement.PointerPressedEvent, OnPointerPressed, RoutingStrategies.Bubble);
         }
         private void BtnDel_Click(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
         {
@@ -148,7 +148,7 @@ namespace GARVELIO.MelveRel.Property.Editors
             }
         }
         /// <summary>
-        /// 捕获鼠标按下事件（隧道阶段）
+        /// 捕获鼠标按下事件（冒泡阶段，仅子控件未处理时）
         /// 作用：记录鼠标位置，用于后续弹出对话框时定位
         /// </summary>
         private void OnPointerPressed(object? sender, PointerPressedEventArgs e)
@@ -166,7 +166,7 @@ namespace GARVELIO.MelveRel.Property.Editors
             {
                 MousePosition = new Avalonia.PixelPoint(pointOnScreen.X, pointOnScreen.Y);
             }
-            // Every pointer press anywhere in the editor, tunnelled before child controls see it,
+            // A pointer press in the editor that no child control (button, list row) has handled
             // opens the selection dialog for the control type; types other than the two handled
             // cases open nothing.
             Button_Click(null, null);
