@@ -36,7 +36,7 @@ public class MultiElementReadonlyEditor : GridEditor
         // Otherwise entries from earlier values would pile up, and a caller holding the list sees
         // it change.
         result.Clear();
-        var values = newValue?.ToString()?.ToListBySplit(';');
+        var values = val?.ToString()?.ToListBySplit(';');
 
         // The port list comes from the element's first trigger. If there is no trigger or it has
         // no "port" property, the split editor value stays in use.
