@@ -762,7 +762,7 @@ namespace GARVELIO.MelveRel.Property.Editors
 
             var vm = new StandardExpertConfigViewModel();
             ExtendMethodService.TryGetDataProperty(this.MainData, this.SchemaProperty.Name, out DataProperty configProperty);
-            vm.InitData(this.MainData.SchemaId, configProperty.Value);
+            vm.InitData(this.MainData.SchemaId, configProperty?.Value);
 
             var main = new StandardExpertConfigView(vm);
             if (await main.ShowDialog<Ursa.Controls.DialogResult>(
@@ -792,7 +792,7 @@ namespace GARVELIO.MelveRel.Property.Editors
             }
             if (ExtendMethodService.TryGetDataProperty(this.MainData, "columnElementType", out DataProperty columnTypes))
             {
-                var types1 = columnTypes.Value?.ToListBySplit(";").ToList();
+                var types1 = columnTypes.Value?.ToListBySplit(";").ToList() ?? new List<string>();
                 types.AddRange(types1.Where(o => !types.Contains(o)));
             }
             var contextGuid = string.Empty;
