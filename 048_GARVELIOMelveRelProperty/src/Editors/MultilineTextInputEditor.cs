@@ -32,7 +32,8 @@ public class MultilineTextInputEditor : GridEditor
     private Button button;
 
     /// <summary>
-    /// Set by the tunnelled press on the button and cleared only when Button_Click finishes. While
+    /// Set by the tunnelled press on the button and cleared when Button_Click finishes or the press
+    /// is released outside the button. While
     /// it is true, LostFocus commits nothing.
     /// </summary>
     private bool _buttonPressed = false;
@@ -69,6 +70,8 @@ public class MultilineTextInputEditor : GridEditor
         grid.Children.Add(button);
         button.AddHandler(InputElement.PointerPressedEvent, Button_PointerPressed, Avalonia.Interactivity.RoutingStrategies.Tunnel);//先tunnel得到button状态，再TxtBox_LostFocus
 
+        button.AddHandler(InputElement.PointerReleasedEvent, Button_PointerReleased, Avalonia.Interactivity.RoutingStrategies.Tunnel);
+
         button.Click += Button_Click;
 
         editCtl = grid;
@@ -77,6 +80,12 @@ public class MultilineTextInputEditor : GridEditor
     private void Button_PointerPressed(object? sender, PointerPressedEventArgs e)
     {
         _buttonPressed = true;
+    }
+
+    private void Button_PointerReleased(object? sender, PointerReleasedEventArgs e)
+    {
+        if (!new Rect(button.Bounds.Size).Contains(e.GetPosition(button)))
+            _buttonPressed = false;
     }
 
     //打开大文本输入框
