@@ -152,7 +152,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                 return false;
             }
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("[+-]?([0-9]*[.])?[0-9]+([eE][+-]?[0-9]+)?"); //使用正则表达式匹配
-            return !regex.IsMatch(text);
+            return regex.IsMatch(text);
         }
 
         /// <summary>
