@@ -53,7 +53,10 @@ namespace GARVELIO.MelveRel.Property.Editors
 
         public override void FillEditorContent(object val)
         {
-            // When the id is not found, the image and text keep whatever they showed before.
+            // When the id is not found, the image, text and tooltip are left empty.
+            image.Source = null;
+            textBlock.Text = null;
+            ToolTip.SetTip(textBlock, null);
             if (SingleApp.Instance().CurrentWork.TryGetDataItem(val?.ToString(), out var result))
             {
                 var bitmap = ImageProvider.Instance().GetImageBySchemaId(result.SchemaId, result.Id);
