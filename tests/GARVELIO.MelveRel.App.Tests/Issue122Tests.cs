@@ -7,8 +7,10 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using GARVELIO.MelveRel.App.ViewModels;
 using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.DataCreation;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface;
+using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels;
 using GARVELIO.MelveRel.Property.PropertyGroups.PropertyViews;
@@ -75,6 +77,25 @@ public class Issue122Tests
         }
         form.Close();
         Assert.Equal(made, Rows(await Form(pump, PropertyGroupConst.Attributes)));
+    }
+
+    /// <summary>Motor specializes Pump, which owns head: 删除 on head's inherited row in Motor › 属性 › 特性 leaves head in Pump.</summary>
+    [AvaloniaFact]
+    public async Task Attributes_delete_leaves_an_inherited_attribute_with_its_general_block()
+    {
+        var root = await T.Start();
+        var pump = T.Create(root, "模块");
+        var head = T.Create(pump, "值属性");
+        var motor = T.Create(root, "模块");
+        DataCreationService.GetService<IRelationalDataCreation>("Generalization".ToSchemaId()).CreateNew(motor.Id, motor.Id, pump.Id);
+        var form = await Form(motor, PropertyGroupConst.Attributes);
+        var vm = (UcAttributesViewModel)form.GetVisualDescendants().OfType<UcAttributesView>().Single().DataContext!;
+        vm.SelectedDataModel = vm.DataGridDataSource.SourceCollection.Cast<GroupAttributeEntity>().Single(r => r.DataId == head.Id);
+
+        Press(form.GetVisualDescendants().OfType<UcAttributesView>().Single().GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "删除"));
+
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(head.Id, out DataItem kept));
+        Assert.Equal(pump.Id, kept.OwnerId);
     }
 
     /// <summary>Pump › 属性 › 关系: 创建出向关系 › 依赖 › Motor makes Pump → Motor, 创建入向关系 › 依赖 › Motor makes Motor → Pump.</summary>

@@ -353,9 +353,10 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
         /// </summary>
         private void DeleteData()
         {
-            // Works on the selected row; with nothing selected nothing happens.
+            // Works on the selected own attribute; with nothing or an inherited row selected
+            // nothing happens.
             GroupAttributeEntity deleteEntity = SelectedDataModel;
-            if (deleteEntity != null)
+            if (deleteEntity != null && deleteEntity.Group == "所属")
             {
                 DataGridDataSource.Remove(deleteEntity);
                 if (SingleApp.Instance().CurrentWork.TryGetDataItem(deleteEntity.DataId, out DataItem deleteDataItem))
