@@ -37,7 +37,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
         #endregion 
         public UcDeployedArtifactsTableViewModel BaseTable { get; set; }
 
-        ReactiveCommand<Unit, Task> CreateRowCommand { get; set; }
+        ReactiveCommand<Unit, Unit> CreateRowCommand { get; set; }
         ReactiveCommand<Unit, Unit> DeleteRowCommand { get; set; }
         public UcDeployedArtifactsViewModel()
         {
@@ -45,7 +45,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
 
             // Both commands observe IsReadOnly, so they become executable only after Show sets it
             // to false.
-            CreateRowCommand = ReactiveCommand.Create(CreateDataAsync, this.WhenAnyValue(x => x.IsReadOnly).Select(x => !x));
+            CreateRowCommand = ReactiveCommand.CreateFromTask(CreateDataAsync, this.WhenAnyValue(x => x.IsReadOnly).Select(x => !x));
             DeleteRowCommand = ReactiveCommand.Create(DeleteData, this.WhenAnyValue(x => x.IsReadOnly).Select(x => !x));
         }
         public override string Key => "UcDeployedArtifacts";
@@ -96,31 +96,36 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                 // All deployments created from one selection form a single undoable transaction.
                 // An empty confirmed selection still opens and closes an empty one.
                 WholeCommandService.Instance().BeginTransactionCommandSet("创建元素");
-
-                //创建部署制品关系
-                if (ret?.Count > 0)
+                try
                 {
-                    List<string> exists = BaseTable.GetAllRows();
-                    // Artifacts already in the table are skipped, so picking an existing one twice
-                    // adds no second relation; this depends on GetAllRows returning artifact ids
-                    // comparable to the selected ids.
-                    List<string> newLists = ret.Except(exists).ToList();
-                    foreach (string s in newLists)
+                    //创建部署制品关系
+                    if (ret?.Count > 0)
                     {
-
-                        DataItem depolyd = DataCreationService.GetService< IRelationalDataCreation>("Deployment".ToSchemaId()).
-                            CreateNew(MainData.Id, MainData.Id, s);
-                        if (SingleApp.Instance().CurrentWork.TryGetDataItem(s, out DataItem dataItem))
+                        List<string> exists = BaseTable.GetAllRows();
+                        // Artifacts already in the table are skipped, so picking an existing one twice
+                        // adds no second relation; this depends on GetAllRows returning artifact ids
+                        // comparable to the selected ids.
+                        List<string> newLists = ret.Except(exists).ToList();
+                        foreach (string s in newLists)
                         {
-                            SysRow row = BaseTable.GetSysRowByData(dataItem);
-                            // The row tag keeps the new relation's id, matching the rows built in
-                            // TableAddRows.
-                            row.Tag = depolyd.Id;
-                            BaseTable.AddRow(row);
+
+                            DataItem depolyd = DataCreationService.GetService< IRelationalDataCreation>("Deployment".ToSchemaId()).
+                                CreateNew(MainData.Id, MainData.Id, s);
+                            if (SingleApp.Instance().CurrentWork.TryGetDataItem(s, out DataItem dataItem))
+                            {
+                                SysRow row = BaseTable.GetSysRowByData(dataItem);
+                                // The row tag keeps the new relation's id, matching the rows built in
+                                // TableAddRows.
+                                row.Tag = depolyd.Id;
+                                BaseTable.AddRow(row);
+                            }
                         }
                     }
                 }
-                WholeCommandService.Instance().EndTransactionCommandSet(string.Empty);
+                finally
+                {
+                    WholeCommandService.Instance().EndTransactionCommandSet(string.Empty);
+                }
 
             }
           
