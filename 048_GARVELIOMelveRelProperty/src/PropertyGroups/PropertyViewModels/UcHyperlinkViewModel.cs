@@ -419,10 +419,13 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                 }
                 else
                 {
-                    // A row was switched off directly. Re-activating the selected row keeps
+                    // A row was switched off directly. Re-activating that row keeps
                     // exactly one row active, so unticking the active row leaves it ticked.
-                    // SelectedDataModel must be non-null here.
-                    SelectedDataModel.Active = true;
+                    var untickedRow = _gridRows.Find(o => o.DataId == dataId);
+                    if (untickedRow != null)
+                    {
+                        untickedRow.Active = true;
+                    }
                 }
             }
             finally
