@@ -112,9 +112,12 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                 // "传输对象流".
                 WholeCommandService.Instance().BeginTransactionCommandSet("传输对象流");
                 var data = DataCreationService.GetService<Interface.DataCreation.IRelationalDataCreation>("ItemFlow".ToSchemaId()).CreateNew(MainData.Id, sourceId, targetId);
-                // If creation returns null, the method exits here and EndTransactionCommandSet is
-                // not reached.
-                if (data == null) return;
+                // If creation returns null, the command set is ended and the method exits here.
+                if (data == null)
+                {
+                    WholeCommandService.Instance().EndTransactionCommandSet("");
+                    return;
+                }
 
                 // "conveyed" holds a ';'-separated list of information ids, the same format
                 // AddNewData splits and DeleteData edits.
