@@ -255,7 +255,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
             {
                 // Without Columns, the group's Properties are matched against MainData's own
                 // schema.
-                listAdditionalId = _propertyGroup.Properties.ToList();
+                listAdditionalId = _propertyGroup.Properties?.ToList();
                 listSubData.Add(MainData);
             }
             // On the Columns path this list is already non-empty, so in practice this catches a
@@ -300,18 +300,18 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                     // A missing property is created with the schema default and added to the
                     // item's list, so opening the panel adds entries. It is marked Unaltered
                     // rather than as a change.
-                    DataProperty dataProperty = MainData.DataProperties.Find(o => o.SchemaId == schemaProperty.Id);
+                    DataProperty dataProperty = dataItem.DataProperties.Find(o => o.SchemaId == schemaProperty.Id);
                     if (dataProperty == null)
                     {
                         dataProperty = new DataProperty()
                         {
                             Id = Guid.NewGuid().ToString(),
                             SchemaId = schemaProperty.Id,
-                            OwnerId = MainData.Id,
+                            OwnerId = dataItem.Id,
                             State = (int)DataItemState.Unaltered,
                             Value = schemaProperty.DefaultValue
                         };
-                        MainData.DataProperties.Add(dataProperty);
+                        dataItem.DataProperties.Add(dataProperty);
                     }
                     // Properties without a ControlType get no editor, though a property may
                     // already have been added for them above.
@@ -343,7 +343,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                         GridEditor gridEditor = GridEditorManager.Instance().GetEditorInstance(schemaProperty.Id, schemaProperty.Control.ControlType, captionName);
                         if (gridEditor != null)
                         {
-                            gridEditor.Init(MainData, dataProperty, schemaProperty, null);
+                            gridEditor.Init(dataItem, dataProperty, schemaProperty, null);
                             if (_isSortAZ)
                             {
                                 gridEditor.Group = sortAZCaption;
