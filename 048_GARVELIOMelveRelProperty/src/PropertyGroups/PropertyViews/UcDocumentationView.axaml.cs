@@ -25,7 +25,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViews
             {
                 var model = this.DataContext as UcDocumentationViewModel;
                 // Sends the current text even when it is unchanged.
-                model.RefreshDocumentation(txb.Text);
+                model?.RefreshDocumentation(txb.Text);
             }
         }
     }
