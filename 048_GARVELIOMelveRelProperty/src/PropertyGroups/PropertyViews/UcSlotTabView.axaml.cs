@@ -108,7 +108,7 @@ public partial class UcSlotTabView : UserControl
                             var boolCombox = new ComboBox
                             {
                                 ItemsSource = ComboxItemSourceDic.Values,
-                                SelectedItem = property.DisplayValue.ToLower(),
+                                SelectedItem = property.DisplayValue,
                                 VerticalAlignment = VerticalAlignment.Center,
                                 HorizontalAlignment = HorizontalAlignment.Left,
                             };
