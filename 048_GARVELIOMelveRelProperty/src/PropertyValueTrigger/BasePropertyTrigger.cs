@@ -418,9 +418,10 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                     {
                         strName = $"{strInitialName}{++num}";
                     }
-                    // The name is trimmed of trailing '0' characters. This matters for counts such
-                    // as 10, where "Caption10" becomes "Caption1" and may repeat an existing name.
-                    return strName.TrimEnd('0');
+                    // A built suffix is kept whole, so a count such as 10 gives "Caption10". As in
+                    // the other name builders, only a name that needed no suffix is trimmed of
+                    // trailing '0' characters.
+                    return num == 0 ? strName.TrimEnd('0') : strName;
                 }
                 else
                 {
