@@ -199,7 +199,7 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                     break;
                 case "isComposite":
                     bool.TryParse(newValue, out bool composite);
-                    ExtendMethodService.RefreshMapElement(dataItem, MapRefreshFirstType.Composite, MapRefreshSecondType.None, new PropertyItem("", "", composite ? "0" : "1"));
+                    ExtendMethodService.RefreshMapElement(dataItem, MapRefreshFirstType.Composite, MapRefreshSecondType.None, new PropertyItem("", "", composite ? "1" : "0"));
                     // The aggregation is kept in step with the flag: true sets "composite", and
                     // false or an unparsable value sets "none".
                     ExtendMethodService.TrySetDataPropertyValue(dataItem, "aggregation", composite ? "composite" : "none");
