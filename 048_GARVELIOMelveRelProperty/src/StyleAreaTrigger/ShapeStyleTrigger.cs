@@ -168,9 +168,9 @@ public class ShapeStyleTrigger : BaseStyleTrigger {
                     }
                     return true;
                 case "SuppressStructure":
-                    if (bool.TryParse(newValue, out var isStructureVisible))
+                    if (bool.TryParse(newValue, out var isStructureSuppressed))
                     {
-                        ExtendMethodService.SetCompartmentVisibility(ele, MapRefreshSecondType.Structure, isStructureVisible);
+                        ExtendMethodService.SetCompartmentVisibility(ele, MapRefreshSecondType.Structure, !isStructureSuppressed);
                     }
                     return true;
                 // Each accepted label maps to one StereotypeVisibleStyle. An unrecognised label
