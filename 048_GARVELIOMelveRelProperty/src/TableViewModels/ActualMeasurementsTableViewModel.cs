@@ -316,7 +316,7 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                             var endData = string.Empty;
 
 
-                            if (instanceData.TryGetDataProperty("startDate", out var endDataProperyt))
+                            if (instanceData.TryGetDataProperty("endDate", out var endDataProperyt))
                             {
                                 if (endDataProperyt.Value.IsGuid() && SingleApp.Instance().CurrentWork.TryGetDataItem(endDataProperyt.Value, out var endDataItem))
                                 {
@@ -395,24 +395,22 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                             var measuremValue = string.Empty;
                             // Only the first owned child is read, and ISO8601DateTime children are
                             // skipped. The text comes from the referenced "instance" item; "value"
-                            // is read only when an "instance" property exists but its target
-                            // cannot be found. With no children the cell has no editor.
+                            // is read when no "instance" target can be found. With no children the
+                            // cell has no editor.
                             if (DataExtends.TryGetChildDataItemsByOwner(SingleApp.Instance().CurrentWork, slotData.Id, out List<DataItem> childDataItem))
                             {
                                 var child = childDataItem.FirstOrDefault();
 
                                 if(child!= null&&!CustomizationExtend.IsGeneralizationFrom(child.SchemaId, CustomizationExtend.ToSchemaId("ISO8601DateTime")))
                                 {
-                                    if (ExtendMethodService.TryGetDataProperty(child, "instance", out DataProperty instanceProp))
+                                    if (ExtendMethodService.TryGetDataProperty(child, "instance", out DataProperty instanceProp)
+                                        && SingleApp.Instance().CurrentWork.TryGetDataItem(instanceProp.Value, out var measuremInstanceData))
                                     {
-                                        if (SingleApp.Instance().CurrentWork.TryGetDataItem(instanceProp.Value, out var measuremInstanceData))
-                                        {
-                                            measuremValue = measuremInstanceData.Value;
-                                        }
-                                        else if (ExtendMethodService.TryGetDataProperty(child, "value", out DataProperty dataPropery))
-                                        {
-                                            measuremValue = dataPropery.Value;
-                                        }
+                                        measuremValue = measuremInstanceData.Value;
+                                    }
+                                    else if (ExtendMethodService.TryGetDataProperty(child, "value", out DataProperty dataPropery))
+                                    {
+                                        measuremValue = dataPropery.Value;
                                     }
                                 }
 
@@ -497,7 +495,7 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                             var endData = string.Empty;
 
 
-                            if (slotData.TryGetDataProperty("startDate", out var endDataProperyt))
+                            if (slotData.TryGetDataProperty("endDate", out var endDataProperyt))
                             {
                                 if (endDataProperyt.Value.IsGuid() && SingleApp.Instance().CurrentWork.TryGetDataItem(endDataProperyt.Value, out var endDataItem))
                                 {
@@ -627,12 +625,11 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
 
 
 
-            if (DataAccessService.GetProxy().GetService<IDataItemAccess>(
+            if (rangeData != null && DataAccessService.GetProxy().GetService<IDataItemAccess>(
                            out IDataItemAccess dataItemAccess))
             {
 
-                // This runs even when the range id is not found. In that case rangeData comes from
-                // the failed TryGetDataItem.
+                // This is skipped when the range id is not found.
                 List<DataItem> childDatas = dataItemAccess.GetAllDataItemsByGeneralSchemaId(rangeData.Id, schemaId);
 
                 foreach (var data in childDatas)
