@@ -276,7 +276,7 @@ public class ConnectivityTableViewModel:BaseTableViewModel
         if (TryGetRealizingConnectorDataProperty(dataItem, out var connectorData))
         {
             //取连接线的连接端
-            if (TryGetConnectorRoles(connectorData, out var Roles))
+            if (connectorData != null && TryGetConnectorRoles(connectorData, out var Roles))
             {
                 DataItem connectEndData = null;
                 if (isSendRole)
