@@ -534,7 +534,7 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
             {
                 var schemaId = "Definition".ToSchemaId();
                 var findData = dataService.GetChildDataItemsByGeneralSchemaId(dataItem.Id, schemaId).FirstOrDefault();
-                if (findData.TryGetDataProperty("body", out var bodyProperty))
+                if (findData != null && findData.TryGetDataProperty("body", out var bodyProperty))
                 {
                     bodyText = bodyProperty.Value;
                 }
