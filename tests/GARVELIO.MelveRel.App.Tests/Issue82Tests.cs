@@ -87,6 +87,18 @@ public class Issue82Tests
             && SingleApp.Instance().CurrentWork.TryGetDataProperty(cars[0], "classifier", out var car) && rowType.Value == car.Value);
     }
 
+    /// <summary>The second car given a slot that no feature links to (no createRef): its row is still built, a cell per column.</summary>
+    [AvaloniaFact]
+    public async Task A_slot_without_its_feature_leaves_the_instance_row_whole()
+    {
+        var (vm, _, cars, _, _, _, _) = await Studio();
+        var slot = SingleApp.Instance().CurrentWork.CreateInstance("Slot".ToSchemaId(), cars[1].Id);
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetPackageOwner(cars[1].Id, out BusinessModel package));
+        SingleApp.Instance().CurrentWork.AddNew(package.Id, slot);
+
+        Assert.Equal(vm.BaseTable.Columns.Count, vm.BaseTable.GetSysRowByData(cars[1]).SysCells.Count);
+    }
+
     [AvaloniaFact]
     public async Task Typing_a_number_and_picking_a_literal_in_the_slot_cells_create_the_slot_values()
     {

@@ -230,7 +230,7 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                 if (GetSlotDatasByRowDataItem(dataItem, out SlotDataItems, out SlotSourceDatas, out RelationDatas))
                 {
                     string dataId = column.Tag?.ToString();
-                    DataItem sourceData = SlotSourceDatas?.Find(o => o.Id == dataId);
+                    DataItem sourceData = SlotSourceDatas?.Find(o => o != null && o.Id == dataId);
                     string metaDataType = string.Empty;
                     //如果为插槽列
                     if (sourceData != null)
@@ -447,14 +447,14 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
             {
                 string SlotDataId = "Slot".ToSchemaId();
                 //查找插槽数据
-                List<DataItem> dataItems_Slots = dataAccess.GetChildDataItemsByGeneralSchemaId(dataItem.Id, SlotDataId, false, false);
+                List<DataItem> dataItems_Slots = dataAccess.GetChildDataItemsByGeneralSchemaId(dataItem.Id, SlotDataId, false, false) ?? new List<DataItem>();
                 // Every slot is added even if its createRef target or relation is missing, so
                 // lists may not line up by index.
                 SlotDataItems.AddRange(dataItems_Slots);
                 foreach (DataItem item in dataItems_Slots)
                 {
-                    // Takes the first createRef target; a slot with none adds null, which the Find
-                    // predicates in cell creation do not guard.
+                    // Takes the first createRef target; a slot with none adds null, which the source
+                    // Find predicate in cell creation skips.
                     DataItem dataItem_target = dataAccess.GetAssociatedDataItemByTarget(item.Id, "createRef").FirstOrDefault();
 
                     SlotSourceDatas.Add(dataItem_target);
