@@ -197,6 +197,7 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
         {
             try
             {
+                DataClassifierColumnList = GetDataItemClassifierCanEditColumns(data);
                 SysRow row = CreateSysRowByData(data);
                 DataTable.SysRows.Add(row);
                 var datas = DataTable.SysRows.ToList();
@@ -394,7 +395,10 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                     {
                         //元素值关联的属性 
                         DataItem source = dataItemAccess.GetAssociatedDataItemByTarget(slot.Id, "createRef").FirstOrDefault();
-                        SlotSourceDatas.Add(source);
+                        if (source != null)
+                        {
+                            SlotSourceDatas.Add(source);
+                        }
 
                         //获取  属性  和元素之间的 关系
                         if (SingleApp.Instance().CurrentWork.TryGetDataRelationByTarget(slot.Id, out List<DataRelation> dataRelations))
