@@ -57,10 +57,12 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
 
             TableColumns.AddRange(fixedCols);
 
-            // With no periods chosen, the table keeps whatever fixed columns exist and adds no
-            // period columns.
+            // With no periods chosen, only the 技术领域 column is kept and no period columns are
+            // added.
             if (chooseDataIds.Count == 0)
             {
+                fixedCols.RemoveAll(o => o.Caption != "技术领域");
+                TableColumns.RemoveAll(o => o.Caption != "技术领域");
                 return;
             }
             else
@@ -90,9 +92,10 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                             else
                                 forcastStartDate = startDateProp.Value;
                             // If the date property exists but cannot be resolved, the value stays
-                            // empty and DateTime.Parse throws; a present date must be parseable.
+                            // empty and is not parsed; a present date must be parseable.
                             // Example: "2024-03-05 08:00" becomes "2024-03-05".
-                            forcastStartDate = DateTime.Parse(forcastStartDate).ToString("yyyy-MM-dd");
+                            if (!string.IsNullOrEmpty(forcastStartDate))
+                                forcastStartDate = DateTime.Parse(forcastStartDate).ToString("yyyy-MM-dd");
                         }
                         if (valSchema.TryGetDataProperty("endDate", out DataProperty endDateProp))
                         {
@@ -106,7 +109,8 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                             }
                             else
                                 forcastEndDate = endDateProp.Value;
-                            forcastEndDate = DateTime.Parse(forcastEndDate).ToString("yyyy-MM-dd");
+                            if (!string.IsNullOrEmpty(forcastEndDate))
+                                forcastEndDate = DateTime.Parse(forcastEndDate).ToString("yyyy-MM-dd");
                         }
                         string resultName = name;
                         // The date range is appended only when both ends are known, e.g.
@@ -173,7 +177,7 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
             {
                 // Options are ';'-separated element ids; ids that do not resolve or are already in
                 // ListData are skipped.
-                List<string> list = options.Value?.ToListBySplit(';').ToList();
+                List<string> list = options.Value?.ToListBySplit(';').ToList() ?? new List<string>();
                 foreach (var o in list)
                 {
                     if (SingleApp.Instance().CurrentWork.TryGetDataItem(o, out DataItem dataItem) && !ListData.Exists(optionItem => optionItem.Id == dataItem.Id))
@@ -292,14 +296,13 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
                     foreach (string id in removeDatas)
                     {
 
-                        // The lookup goes by target id alone, so a forecast link from any row
-                        // whose forecastPeriod contains this period's id is deleted, not just
-                        // links owned by this row.
-                        if (GetSourceDataByTargetOfForecast(id, out List<DataItem> datas))
+                        // Only forecast links owned by this row to this target whose
+                        // forecastPeriod contains this period's id are deleted.
+                        if (GetForecastRelationData(editor.MainData, out List<DataItem> datas))
                         {
                             foreach (var forecastData in datas)
                             {
-                                if (forecastData.TryGetDataProperty("forecastPeriod", out DataProperty forecastPeriod) && forecastPeriod.Value.Contains(key))
+                                if (forecastData.TargetId == id && forecastData.TryGetDataProperty("forecastPeriod", out DataProperty forecastPeriod) && forecastPeriod.Value.Contains(key))
                                 {
                                     ProductTreeServiceProxyer.Instance().DeleteTreeNode(forecastData);
                                 }
@@ -324,13 +327,12 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
         private void MultiSelectEdit_RemoveItem(TableMultiElementAddDeleteEditor editor, string dataId)
         {
             var key = editor.TagData?.ToString();
-            // Same rule as the dialog path: links are found by target and period key, not by the
-            // owning row.
-            if (!string.IsNullOrEmpty(dataId) && GetSourceDataByTargetOfForecast(dataId, out List<DataItem> datas))
+            // Same rule as the dialog path: links are found by owning row, target and period key.
+            if (!string.IsNullOrEmpty(dataId) && GetForecastRelationData(editor.MainData, out List<DataItem> datas))
             {
                 foreach (var forecastData in datas)
                 {
-                    if (forecastData.TryGetDataProperty("forecastPeriod", out DataProperty forecastPeriod) && forecastPeriod.Value.Contains(key))
+                    if (forecastData.TargetId == dataId && forecastData.TryGetDataProperty("forecastPeriod", out DataProperty forecastPeriod) && forecastPeriod.Value.Contains(key))
                     {
                         ProductTreeServiceProxyer.Instance().DeleteTreeNode(forecastData);
                     }
