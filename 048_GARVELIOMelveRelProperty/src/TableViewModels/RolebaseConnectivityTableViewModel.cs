@@ -368,7 +368,7 @@ public class RolebaseConnectivityTableViewModel : BaseTableViewModel
                     }
                 }
                 //2.2 优先查找角色引用对象，存在则获取执行者并返回，不存在则找角色并返回（类似于角色系统图）
-                if (GetDataPropertyBySchema(ConnectEndData, "partWithPort", out var RoleData))
+                if (ConnectEndData != null && GetDataPropertyBySchema(ConnectEndData, "partWithPort", out var RoleData))
                 {
                     if (isPerformer)
                     {
@@ -381,7 +381,7 @@ public class RolebaseConnectivityTableViewModel : BaseTableViewModel
                 }
                 else
                 {
-                    if (GetDataPropertyBySchema(ConnectEndData, "role", out var Roledata))
+                    if (ConnectEndData != null && GetDataPropertyBySchema(ConnectEndData, "role", out var Roledata))
                     {
                         if (isPerformer)
                         {
