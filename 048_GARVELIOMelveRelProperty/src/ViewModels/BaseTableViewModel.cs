@@ -669,8 +669,8 @@ namespace GARVELIO.MelveRel.Property.ViewModels
 
         /// <summary>
         /// With no fixed columns, the result is cols minus the hidden ones, in cols order. With
-        /// fixed columns, the visible fixed columns come first, followed by every col that is not a
-        /// fixed id.
+        /// fixed columns, the visible fixed columns come first, followed by every col that is
+        /// neither a fixed id nor hidden.
         /// </summary>
         public virtual List<TableColumnEntity> GetTableColumns(List<string> cols, List<string> hideCols)
         {
@@ -683,8 +683,8 @@ namespace GARVELIO.MelveRel.Property.ViewModels
             //检查是否需要获取界面配置的隐藏列数据
             if (hideCols == null || hideCols.Count == 0)
             {
-                // With no explicit hidden list, the UI-configured hidden data is used. It is
-                // applied below only in the branch with no fixed columns.
+                // With no explicit hidden list, the UI-configured hidden data is used and applied
+                // below.
                 hideCols = CustomHideColData;
             }
             else
@@ -710,9 +710,9 @@ namespace GARVELIO.MelveRel.Property.ViewModels
                     .ToList();
                 List<string>
                     codes = fixedColList.Except(hideCols).ToList();
-                // addCols is not filtered by hideCols here. The removal above applies only when
-                // hideCols was passed in non-empty.
-                List<string> addCols = cols.Except(fixedColIds).ToList();
+                // addCols excludes the fixed ids and the hidden columns, whether hideCols was
+                // passed in or taken from the custom hidden data.
+                List<string> addCols = cols.Except(fixedColIds).Except(hideCols).ToList();
                 // A fixed column is matched by its caption when it has no ColumnId, and by its
                 // ColumnId otherwise. This mirrors how fixedColList was built.
                 List<TableColumnEntity> fixedList = fixedCols.Where(o =>
