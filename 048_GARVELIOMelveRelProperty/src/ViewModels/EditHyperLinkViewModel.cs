@@ -384,6 +384,7 @@ namespace GARVELIO.MelveRel.Property.ViewModels
                     ModelText = str;
                 }
                 HyperLinkStr = str;
+                modelId = str;
                 AddressText = "http://";
                 FileText = "file://";
                 TabIndex = 2;
