@@ -196,10 +196,13 @@ namespace GARVELIO.MelveRel.Property.ViewModels
             List<MTreeNodeEntity> lstRightdata = new List<MTreeNodeEntity>();
             if (!String.IsNullOrEmpty(_SearchText))
             {
-                // The match is case-sensitive and ordinal. An empty or null search leaves
-                // lstRightdata empty, so the list shows only "unspecified" rather than every
+                // The match is case-sensitive and ordinal. An empty or null search keeps every
                 // candidate.
                 lstRightdata = lstDataSource.Where(o => o.Name.Contains(_SearchText)).ToList();
+            }
+            else
+            {
+                lstRightdata = lstDataSource.ToList();
             }
 
             if (ListDataSource == null)
