@@ -421,7 +421,7 @@ namespace GARVELIO.MelveRel.Property.ViewModels
                             // 5}, then set 3 removes it.
                             if (ChangedSchemaDic.Keys.Contains(propertyItem.ItemID))
                             {
-                                if (DefaultSchemaDic[propertyItem.ItemID] != newValue)
+                                if (!DefaultSchemaDic.TryGetValue(propertyItem.ItemID, out var defaultValue) || defaultValue != newValue)
                                 {
                                     ChangedSchemaDic[propertyItem.ItemID] = newValue;
                                 }
