@@ -109,9 +109,9 @@ namespace GARVELIO.MelveRel.Property.ViewModels
         private void OnSelectionChanged()
         {
             // The group's view model gets MainData and IsReadOnly as they are at selection time.
-            CurrentViewModel = SelectedPropertyItem.BandingViewModel;
-            TitleViewModel.Title = SelectedPropertyItem.Title;
-            TitleViewModel.Description = SelectedPropertyItem.Description;
+            CurrentViewModel = SelectedPropertyItem?.BandingViewModel;
+            TitleViewModel.Title = SelectedPropertyItem?.Title;
+            TitleViewModel.Description = SelectedPropertyItem?.Description;
             CurrentViewModel?.Show(MainData, IsReadOnly);
         }
 
