@@ -107,7 +107,7 @@ namespace GARVELIO.MelveRel.Property.ViewModels
                 if (_controlVisibiltyFlag != value)
                 {
                     _controlVisibiltyFlag = value;
-                    Show(MainData, false);
+                    Show(MainData, this.IsReadOnly);
                 }
             }
         }
@@ -308,6 +308,7 @@ namespace GARVELIO.MelveRel.Property.ViewModels
         {
             if (string.IsNullOrEmpty(searchText))
             {
+                tempDataSource = GetDataItemSchemaProperty();
                 DataSource = new DataGridCollectionView(tempDataSource);
             }
             else
@@ -1021,9 +1022,8 @@ namespace GARVELIO.MelveRel.Property.ViewModels
                     PropertyVisibilityConfigerView.Instance().VisibilityConfigerItems.Add(newConfiger);
                 }
 
-                // The panel is rebuilt as editable after saving, whatever read-only state it had
-                // before.
-                this.Show(MainData, false);
+                // The panel is rebuilt after saving, keeping the read-only state it had before.
+                this.Show(MainData, this.IsReadOnly);
             }
             catch (Exception ex)
             {
