@@ -79,6 +79,24 @@ public class PropertyViewTests
     }
 
     [AvaloniaFact]
+    public void TheStandardExpertSettingSavesEveryPropertyWhileASearchFiltersTheGrid()
+    {
+        Schemas(("pv-Setting", "Block", []));
+        var schema = SingleApp.Instance().CurrentWork.SchemaMode.SchemaDatas.Find(o => o.Id == "pv-Setting")!;
+        schema.Properties.Add(Property("pv-s-name", "name", "名称", 1));
+        schema.Properties.Add(Property("pv-s-doc", "documentation", "文档", 2));
+        Load();
+        var vm = new StandardExpertConfigViewModel();
+        vm.InitData(Customization("pv-Setting"), "pv-s-name:1;pv-s-doc:2");
+
+        vm.SearchText = "文";
+        Assert.Single(vm.DataGridPropertyDataSource);
+        vm.BtnOkClick();
+
+        Assert.Equal("pv-s-name:1;pv-s-doc:2", vm.PorpertyDataConfigJson);
+    }
+
+    [AvaloniaFact]
     public void EditingAValueInTheGridStoresItAndRunsThePropertyTriggers()
     {
         Schemas(("pv-Property", "Property", []));

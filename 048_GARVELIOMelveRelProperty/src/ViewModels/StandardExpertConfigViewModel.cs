@@ -235,7 +235,7 @@ namespace GARVELIO.MelveRel.Property.ViewModels
 		private void SearchTxtChanged()
 		{
 			// An empty search shows the full SourceListProperty again in its stored order.
-			// Reordering done in the grid is not kept in that list.
+			// Reordering done in the grid is kept in that list.
 			if (string.IsNullOrEmpty(this._SearchText))
 			{
 				this.DataGridPropertyDataSource = new ObservableCollection<PropertyVisibleItem>(this.SourceListProperty);
@@ -258,8 +258,8 @@ namespace GARVELIO.MelveRel.Property.ViewModels
 					{
 						return;
 					}
-					// The change is written to the AllDataListProperty entry with this ItemID, not
-					// to the grid row object.
+					// The change is written to the AllDataListProperty entry with this ItemID and
+					// to the SourceListProperty row that the grid shows.
 					var objOld = this.AllDataListProperty?.Find(o => o.ItemID == this._SelectPropertyData.ItemID);
 					if (objOld != null)
 					{
@@ -271,6 +271,12 @@ namespace GARVELIO.MelveRel.Property.ViewModels
 						else
 						{
 							objOld.VisibleNum = newValue;
+							var objSrc = this.SourceListProperty?.Find(o => o.ItemID == this._SelectPropertyData.ItemID);
+							if (objSrc != null)
+							{
+								objSrc.VisibleNum = newValue;
+							}
+							this._SelectPropertyData.VisibleNum = newValue;
 							// The grid is rebuilt from SourceListProperty with the current filter.
 							this.SearchTxtChanged();
 						}
@@ -291,9 +297,9 @@ namespace GARVELIO.MelveRel.Property.ViewModels
 			string strData = string.Empty;
 			try
 			{
-				// Only the rows now in the grid are saved, in grid order. For example, rows a(1)
-				// and b(0) give "a:1;b:0". An empty grid gives an empty string.
-				foreach (var item in this.DataGridPropertyDataSource)
+				// All rows of SourceListProperty are saved in their order, whatever the filter. For
+				// example, rows a(1) and b(0) give "a:1;b:0". An empty list gives an empty string.
+				foreach (var item in this.SourceListProperty)
 				{
 					strData += item.ItemID + ":" + item.VisibleNum.ToString() + ";";
 				}
@@ -364,6 +370,14 @@ namespace GARVELIO.MelveRel.Property.ViewModels
 					this.DataGridPropertyDataSource[index] = this.DataGridPropertyDataSource[index + 1];
 					this.DataGridPropertyDataSource[index + 1] = oldData;
 					break;
+			}
+			var neighbor = this.DataGridPropertyDataSource[index];
+			int i1 = this.SourceListProperty.FindIndex(o => o.ItemID == oldData.ItemID);
+			int i2 = this.SourceListProperty.FindIndex(o => o.ItemID == neighbor.ItemID);
+			if (i1 >= 0 && i2 >= 0)
+			{
+				this.SourceListProperty[i1] = neighbor;
+				this.SourceListProperty[i2] = oldData;
 			}
 			// Setting the selection to the copy keeps it on the moved row, for example from index
 			// 3 to 2 after moving up.
