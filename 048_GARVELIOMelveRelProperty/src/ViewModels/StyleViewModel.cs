@@ -255,15 +255,9 @@ namespace GARVELIO.MelveRel.Property.ViewModels
                             // Init must run before InitDefaultValue so the editor knows its
                             // canvas, target and definition.
                             seditor.InitDefaultValue();
-                            // The search is applied while building as well, so a rebuild keeps the
-                            // current filter. The match is ordinal and case-sensitive.
-                            if (string.IsNullOrEmpty(searchText))
-                                datasource.Add(seditor);
-                            else
-                            {
-                                if (seditor.Name.Contains(searchText))
-                                    datasource.Add(seditor);
-                            }
+                            // Every editor is kept; the search is applied when the list is shown.
+                            // The match is ordinal and case-sensitive.
+                            datasource.Add(seditor);
                         }
                     }
                 }
@@ -403,13 +397,7 @@ namespace GARVELIO.MelveRel.Property.ViewModels
                                 seditor.GroupIndex = 0;
                             }
                             seditor.InitDefaultValue();
-                            if (string.IsNullOrEmpty(searchText))
-                                datasource.Add(seditor);
-                            else
-                            {
-                                if (seditor.Name.Contains(searchText))
-                                    datasource.Add(seditor);
-                            }
+                            datasource.Add(seditor);
                         }
                     }
                 }
@@ -484,7 +472,8 @@ namespace GARVELIO.MelveRel.Property.ViewModels
             // Ordering by GroupIndex keeps the groups in sortList order; a MarkId missing from
             // sortList gets -1 and sorts ahead of all listed groups. Within a group, rows are
             // ordered by Name.
-            var temp = StyleEditorDataSource.OrderBy(x => x.GroupIndex).ThenBy(x => x.Name).ToList();
+            var temp = StyleEditorDataSource.OrderBy(x => x.GroupIndex).ThenBy(x => x.Name)
+                .Where(x => string.IsNullOrEmpty(searchText) || x.Name.Contains(searchText)).ToList();
             DataSource = new DataGridCollectionView(temp);
             DataSource.GroupDescriptions.Add(new DataGridPathGroupDescription("Group"));
 
@@ -527,7 +516,7 @@ namespace GARVELIO.MelveRel.Property.ViewModels
             if (SortSelected)
             {
                 StyleEditorDataSource.Sort((a, b) => a.Name.CompareTo(b.Name));
-                DataSource = new DataGridCollectionView(StyleEditorDataSource);
+                OnFilterDataSource();
                 DataSource.GroupDescriptions.Clear();
             }
             else
