@@ -20,8 +20,8 @@ public partial class CreateMenuView : ReactiveWindow<CreateMenuViewModel>
     public CreateMenuView()
     {
         InitializeComponent();
-        // A tunnel handler runs before child handlers, so a press anywhere begins a window drag.
-        AddHandler(PointerPressedEvent, Window_PointerPressed, RoutingStrategies.Tunnel);
+        // A bubble handler runs after child handlers, so a press that no child handles begins a window drag.
+        AddHandler(PointerPressedEvent, Window_PointerPressed, RoutingStrategies.Bubble);
         AddHandler(PointerMovedEvent, Window_PointerMoved, RoutingStrategies.Tunnel);
 
         Opened += (sender, e) =>
