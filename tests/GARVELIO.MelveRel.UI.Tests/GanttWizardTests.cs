@@ -1,7 +1,10 @@
 using System.Collections.Generic;
+using System.Linq;
 using Avalonia.Headless.XUnit;
+using GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel;
 using GARVELIO.MelveRel.UI.GanttChart.ViewModels;
 using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
 using Xunit;
@@ -47,5 +50,21 @@ public class GanttWizardTests
         Assert.True(wizard.BtnBackIsEnabled);
         Assert.False(wizard.BtnNextIsEnabled);
         Assert.Equal("指定实际项目里程碑类型", wizard.TitleViewModel.Title);
+    }
+
+    [AvaloniaFact]
+    public void Reading_the_picked_date_twice_adds_one_date_entry()
+    {
+        EmptyProject();
+        ((CurrentService)SingleApp.Instance().CurrentWork).ChangeDiagram(new DiagramMode());
+        var package = new BusinessModel { Id = "gantt", SchemaId = "Package" };
+        package.DataModels["line"] = new DataItem { Id = "line", OwnerId = "gantt", SchemaId = "TimeLine".ToSchemaId(), Value = "TimeLine", DataProperties = new() };
+        SingleApp.Instance().CurrentWork.ProjectMode.ProjectBusiness["gantt"] = package;
+        var date = new SelectDateTimeViewModel();
+        Assert.Equal("line", date.SelectTimeLineId);
+
+        var id = date.DateTimeDataId;
+        Assert.Equal(id, date.DateTimeDataId);
+        Assert.Equal(new[] { id }, package.DataModels.Values.Where(o => o.SchemaId == "ISO8601DateTime".ToSchemaId()).Select(o => o.Id));
     }
 }

@@ -544,17 +544,16 @@ namespace GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel
                 SelectISO8601DateId = existDateData.Id;
             }
 
-            // Value holds a node id or a Guid, and newDateDataValue holds a date string, so this
-            // lookup normally finds nothing and a new placeholder item is added on each calendar
-            // change.
-            var dateItemEntity = ISO8601TimeCustomEntitys.Find(x => x.Value == newDateDataValue);
+            // Value holds a node id or a Guid; an existing entry is looked up by its node id,
+            // otherwise a new placeholder item is usually added on the calendar change.
+            var dateItemEntity = ISO8601TimeCustomEntitys.Find(x => x.Value == (existDateData?.Id ?? newDateDataValue));
             if ( dateItemEntity == null )
             {
                 string dateShowValue = selectDateValue.ToString(SelectedDateFormatEntity.Text);
                 dateItemEntity = new CustomItem
                 {
                     Text = dateShowValue,
-                    Value = Guid.NewGuid().ToString()
+                    Value = existDateData?.Id ?? Guid.NewGuid().ToString()
                 };
                 ISO8601TimeCustomEntitys.Add(dateItemEntity);
                 ISO8601DateTimeDataSource = new ObservableCollection<CustomItem>(ISO8601TimeCustomEntitys);
@@ -593,7 +592,10 @@ namespace GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel
                     // still treated as an existing selection.
                     if ( DateTime.TryParse(dataProperty.Value, out var dt) )
                     {
-                        CalendarSelectDate = dt;
+                        HourNum = dt.Hour.ToString();
+                        MinuteNum = dt.Minute.ToString();
+                        SecondNum = dt.Second.ToString();
+                        CalendarSelectDate = dt.Date;
                     }
 
                     IsCreateNewData = false;
@@ -661,17 +663,17 @@ namespace GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel
         }
 
         /// <summary>
-        /// Every read of DateTimeDataId runs this, so each read can show the timeline prompt and,
-        /// while IsCreateNewData is true, create and add another date entry to the project and
-        /// tree.
+        /// Every read of DateTimeDataId runs this, so each read can show the timeline prompt, and
+        /// the first read while IsCreateNewData is true creates and adds a date entry to the
+        /// project and tree.
         /// </summary>
         private string GetISODateTimeId()
         {
             if ( ConditionVerification() )
             {
                 // IsCreateNewData is set by the format setter and by DateValueChanged, and cleared
-                // by the entity setter and SetSelectDateTime, so it reflects whichever of those
-                // ran last.
+                // by the entity setter, SetSelectDateTime and entry creation, so it reflects
+                // whichever of those ran last.
                 if ( this.IsCreateNewData )
                 {
                     string dateTimeValue = newDateDataValue;
@@ -692,18 +694,23 @@ namespace GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel
                             parentId = dataItem.Id;
                         }
 
-                        // Only when the timeline has a package owner is the entry added to the
-                        // data; otherwise it gets its value and goes to the tree without an AddNew
-                        // call.
+                        // When the timeline has a package owner the entry is added under it;
+                        // otherwise it is added under the project root package.
                         if ( DataExtends.TryGetPackageOwner(SingleApp.Instance().CurrentWork, parentId,
                                 out var pakObj) )
                         {
                             DataExtends.AddNew(SingleApp.Instance().CurrentWork, pakObj.Id, dataProperty);
                         }
+                        else
+                        {
+                            DataExtends.AddNew(SingleApp.Instance().CurrentWork, SingleApp.Instance().CurrentWork.ProjectMode.Key, dataProperty);
+                        }
 
                         dataProperty.TrySetDataPropertyValue("value", dateTimeFormate);
                         dataProperty.Value = dateTimeFormate;
                         this._DateTimeDataId = dataProperty.Id;
+                        this.SelectISO8601DateId = dataProperty.Id;
+                        this.IsCreateNewData = false;
                         ProductTreeServiceProxyer.Instance().AddTreeNode(dataProperty, TreeOperate.AddTree);
                     }
                 }
