@@ -579,8 +579,8 @@ namespace GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel
         /// <returns></returns>
         public bool BtnFinishSaveData()
         {
-            // Exceptions are only written to the console, and the method returns true in every
-            // case. Callers therefore cannot tell whether the result properties were filled.
+            // Exceptions are written to the console and the method then returns false, so
+            // callers can tell when the result properties may not have been filled.
             try
             {
                 // 获取表的数据
@@ -629,6 +629,7 @@ namespace GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel
             catch (Exception e)
             {
                 Console.WriteLine(e);
+                return false;
             }
             return true;
         }
