@@ -33,4 +33,45 @@ public class DependencyCriteriaTests
         Assert.Equal(ArgumentType.UsingExpression, arg.xsitype);
         Assert.Equal("THIS", arg.symbol);
     }
+
+    // A stored simple navigation; a grouped one carries its group index as the first tagged value.
+    private static callExpressionSpecification Navigation(string name, string? group = null) => new()
+    {
+        taggedValues = new TaggedValues { entry = (group == null ? new List<Entry>() : new List<Entry> { new() { key = "SIMPLE_GROUP_INDEX", value = group } })
+            .Append(new Entry { key = "name", value = name }).ToList() },
+        argument = new List<Argument> { new() { xsitype = ArgumentType.UsingExpression, symbol = "THIS" } },
+        expression = new Expression_ { xsitype = ExpressionType.elementExpressionSpecification, metaclass = name },
+    };
+
+    private static MTreeNodeEntity UngroupedRoot(DependencyCriteriaManagerViewModel vm) =>
+        vm.TreeModelDataSource.Single(o => o.KindID == NodeKind.SimpleNavigation_DC.ToString() && string.IsNullOrEmpty(o.Tag));
+
+    [AvaloniaFact]
+    public void RemovingTheUngroupedSimpleNavigationKeepsTheGroupedOnes()
+    {
+        var grouped = Navigation("Block", "1");
+        var calls = new List<callExpressionSpecification> { Navigation("Usage"), grouped };
+        var vm = new DependencyCriteriaManagerViewModel();
+        vm.InitData(calls);
+        Assert.Equal(new[] { "Usage" }, UngroupedRoot(vm).SubNodes.Select(o => o.Name));
+
+        vm.SelectedModelData = UngroupedRoot(vm);
+        vm.RemoveSelectedNodeCommand.Execute().Subscribe();
+        Assert.Contains(grouped, vm.CallExpressionDatas);
+        Assert.DoesNotContain(vm.CallExpressionDatas, o => o.expression?.metaclass == "Usage");
+    }
+
+    [AvaloniaFact]
+    public void RenamingASimpleNavigationRowRenamesItsExpression()
+    {
+        var usage = Navigation("Usage");
+        var vm = new DependencyCriteriaManagerViewModel();
+        vm.InitData(new List<callExpressionSpecification> { usage, Navigation("Block", "1") });
+        var row = UngroupedRoot(vm).SubNodes.Single();
+        vm.SelectedModelData = row;
+        var panel = vm.GetContentUIByTreeNodeData(row);
+        ((UcOperationNameAndStyleViewModel)panel.DataContext!).OperationName = "Uses";
+        Assert.Equal("Uses", row.Name);
+        Assert.Equal("Uses", usage.taggedValues.entry.Single(o => o.key == "name").value);
+    }
 }

@@ -984,9 +984,9 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
                         List<callExpressionSpecification> NoTagSimpleCallDatas = new List<callExpressionSpecification>();
                         foreach (var callData in _CallExpressionDatas)
                         {
-                            // This first pass also collects grouped expressions, so a grouped
-                            // expression appears both under "简单导航" and under its own group key.
-                            if (callData.argument?.Count == 1)
+                            // This first pass skips grouped expressions, which are collected
+                            // under their own group key below.
+                            if (callData.argument?.Count == 1 && callData.taggedValues?.entry?.Exists(o => o.key == "SIMPLE_GROUP_INDEX") != true)
                             {
                                 if (callData.expression.xsitype == ExpressionType.elementExpressionSpecification || callData.expression.xsitype == ExpressionType.stereotypeExpressionSpecification || callData.expression.xsitype == ExpressionType.featureExpressionSpecification)
                                 {
@@ -1476,7 +1476,7 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
         private bool TryGetImpliedRelationArgumentByFocusNode(MTreeNodeEntity entity, out Argument ArgData)
         {
             ArgData = null;
-            MTreeNodeEntity? LamdaData = CriteriaTreeDataSource.Find(o => o.Id == entity.Pid);
+            MTreeNodeEntity? LamdaData = GetDataSourceEntity(CriteriaTreeDataSource, entity.Pid);
             if (LamdaData != null)
             {
                 MTreeNodeEntity? ImpliedRelationData = CriteriaTreeDataSource.Find(o => o.Id == LamdaData.Pid);
@@ -1486,7 +1486,7 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
                     if (ImpliedRelationDatas.Count() > 0 && ImpliedRelationDatas.ContainsKey(ImpliedRelationData.Name))
                     {
                         callExpressionSpecification callData = ImpliedRelationDatas[ImpliedRelationData.Name].First();
-                        MTreeNodeEntity? SimpleNavigationNode = CriteriaTreeDataSource.Find(o => o.Pid == entity.Id);
+                        MTreeNodeEntity? SimpleNavigationNode = entity.SubNodes?.ToList().Find(o => o.Pid == entity.Id);
                         if (SimpleNavigationNode != null)
                         {
                             foreach (var arg in callData.argument)
@@ -1616,7 +1616,7 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
                                     QueryItem.SchemaId = PropertyData.Id;
                                     QueryItem.Caption = PropertyData.NameAs;
                                 }
-                                QueryItem.Caption = callData.PropertyCaptionTag;
+                                QueryItem.Caption = string.IsNullOrEmpty(callData.PropertyCaptionTag) ? QueryItem.Caption : callData.PropertyCaptionTag;
                             }
                         }
                         else
@@ -2159,19 +2159,20 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
                         if (SimpleNavDatas != null && SimpleNavDatas.Count() > 0)
                         {
                             string keyString = string.Empty;
-                            if (string.IsNullOrEmpty(entity.Tag))
+                            if (string.IsNullOrEmpty(PData.Tag))
                             {
                                 keyString = "简单导航";
                             }
                             else
                             {
-                                keyString = $"{entity.Tag}&{entity.State}";
+                                keyString = $"{PData.Tag}&{PData.State}";
                             }
                             foreach (var callData in SimpleNavDatas[keyString])
                             {
                                 string nameString = callData?.taggedValues?.entry?.Find(o => o.key == "name").value;
                                 if (nameString == oldName)
                                 {
+                                    callData.taggedValues.entry.Find(o => o.key == "name").value = newName;
                                     return;
                                 }
                             }
@@ -2182,7 +2183,7 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
                         // Navigation row to body, then lambda, then implied-relation root, whose
                         // name is the key of the expression to edit. The first name entry equal to
                         // oldName is renamed, so duplicate names rename only the first.
-                        MTreeNodeEntity? lamdaData = CriteriaTreeDataSource.Find(o => o.Id == PData.Pid);
+                        MTreeNodeEntity? lamdaData = GetDataSourceEntity(CriteriaTreeDataSource, PData.Pid);
                         if (lamdaData != null)
                         {
                             MTreeNodeEntity? ImpliedRelationOfParameter = CriteriaTreeDataSource.Find(o => o.Id == lamdaData.Pid);
@@ -2733,8 +2734,7 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
                 {
                     foreach (var SimpleKeyValue in SimpleNavDatas)
                     {
-                        // Ungrouped and grouped keys can share expressions, so a caption may be
-                        // added more than once.
+                        // Ungrouped and grouped keys hold separate expressions.
                         List<RelationLineItem> RelationItems = CallExpressionDataToRelationLineItems(SimpleKeyValue.Value, _EleTypes);
                         if (RelationItems != null && RelationItems.Count() > 0)
                         {
@@ -2830,6 +2830,7 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
         {
             if (string.IsNullOrEmpty(entity.Pid))
             {
+                CriteriaTreeDataSource.Remove(entity);
                 TreeModelDataSource.Remove(entity);
             }
             else
