@@ -167,6 +167,7 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
         {
             try
             {
+                var originalName = callData.taggedValues?.entry?.Find(o => o.key == "name")?.value;
                 //初始化详细约束目标
                 if (callData.argument?.Count > 0)
                 {
@@ -183,6 +184,24 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
                             // Assumes the body value always carries taggedValues with an entry
                             // list; a missing one throws and is caught below.
                             var taggedValue = bodyValue.taggedValues.entry.Find(o => o.key == "name");
+                            //设置检索方向
+                            var directionStr = "源到目标";
+                            // bodyValue.expression is read here unguarded, so a lambda body
+                            // without an expression throws here and the surrounding catch ends
+                            // initialisation before the rule name is loaded.
+                            switch (bodyValue.expression.direction)
+                            {
+                                case DirectionType.source:
+                                    directionStr = "源到目标";
+                                    break;
+                                case DirectionType.target:
+                                    directionStr = "目标到源";
+                                    break;
+                                case DirectionType.both:
+                                    directionStr = "双向";
+                                    break;
+                            }
+                            SelectedDirectData = directionStr;//显示对应检索方向
                             if (bodyValue.expression != null)
                             {
                                 var expression = bodyValue.expression;
@@ -207,25 +226,6 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
                                 }
                                 SelectedCriteriaData = schemaName;//显示对应详细约束目标值
                             }
-                            //设置检索方向
-                            var directionStr = "源到目标";
-                            // Only bodyValue.expression is null-checked above; the direction
-                            // switch reads it again unguarded, so a lambda body without an
-                            // expression throws here and the surrounding catch ends initialisation
-                            // before the rule name is loaded.
-                            switch (bodyValue.expression.direction)
-                            {
-                                case DirectionType.source:
-                                    directionStr = "源到目标";
-                                    break;
-                                case DirectionType.target:
-                                    directionStr = "目标到源";
-                                    break;
-                                case DirectionType.both:
-                                    directionStr = "双向";
-                                    break;
-                            }
-                            SelectedDirectData = directionStr;//显示对应检索方向
                         }
                     }
                 }
@@ -240,7 +240,7 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
                     var styleValue = mainEntrys.Find(x => x.key == "color");
                     if (taggedValue != null)
                     {
-                        OperationName = taggedValue.value;//约束名
+                        OperationName = originalName ?? taggedValue.value;//约束名
                     }
                 }
             }
