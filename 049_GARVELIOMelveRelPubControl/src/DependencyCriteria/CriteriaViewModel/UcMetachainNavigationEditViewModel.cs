@@ -451,6 +451,7 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
             {
                 if (_SelectedPropertyDataEntity != null)
                 {
+                    int replaceIndex = -1;
                     if (!string.IsNullOrEmpty(_SelectedPropertyDataEntity.MetaClassCaption))
                     {
                         // Choosing the same value again is a no-op, which avoids removing and
@@ -461,10 +462,9 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
                         var chainList = _MetachainCallExpression.expression?.chain;
                         if (chainList?.Count > 0 && rowIndex < chainList.Count)
                         {
-                            // The old entry is removed, and the replacement is appended at the end
-                            // of the chain rather than reinserted at rowIndex. After changing a
-                            // middle row, chain order no longer matches row order.
-                            chainList.RemoveAt(rowIndex);
+                            // The old entry is replaced in place at rowIndex, so chain order keeps
+                            // matching row order.
+                            replaceIndex = rowIndex;
                         }
                     }
 
@@ -495,7 +495,8 @@ namespace GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel
                         }
                         if (_MetachainCallExpression.expression == null) _MetachainCallExpression.expression = new Expression_();
                         if (_MetachainCallExpression.expression.chain == null) _MetachainCallExpression.expression.chain = new List<GARVELIO.MelveRel.CommonClass.Property_>();
-                        _MetachainCallExpression.expression.chain.Add(Chain);
+                        if (replaceIndex >= 0) _MetachainCallExpression.expression.chain[replaceIndex] = Chain;
+                        else _MetachainCallExpression.expression.chain.Add(Chain);
                     }
                 }
             }
