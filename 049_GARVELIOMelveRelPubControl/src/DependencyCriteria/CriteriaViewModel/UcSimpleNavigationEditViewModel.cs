@@ -213,9 +213,9 @@ public class UcSimpleNavigationEditViewModel : ViewModelBase
 
         List<SchemaPropertyItem> pData = default;
 
-        // Properties are added only when at least one relation schema exists. With no schemas the
-        // result is empty even if customIds has entries.
-        if (schemaDatas?.Count > 0)
+        // Rows are built when at least one relation schema exists or customIds has entries, so
+        // properties are listed even with no schemas.
+        if (schemaDatas?.Count > 0 || customIds?.Count > 0)
         {
             foreach (var item in schemaDatas)
             {
