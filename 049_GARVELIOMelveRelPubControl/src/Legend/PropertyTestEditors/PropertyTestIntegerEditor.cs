@@ -19,7 +19,7 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
             {
                 textBox = new TextBox();
                 textBox.PastingFromClipboard += IntegerTextBox_Pasting;
-                textBox.TextInput += IntegerTextBox_TextInput;
+                textBox.AddHandler(InputElement.TextInputEvent, IntegerTextBox_TextInput, RoutingStrategies.Tunnel);
                 textBox.KeyDown += TextBox_KeyDown;
                 textBox.LostFocus += TextBox_LostFocus;
             }
