@@ -25,9 +25,10 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
                 checkBox.IsThreeState = true;
                 if (this.Value != null)
                 {
-                    // bool.Parse throws when the stored value is not "True" or "False", for
-                    // example the empty string set by InitDefaultValue.
-                    checkBox.IsChecked = bool.Parse(this.Value?.ToString());
+                    // A stored value that is not "True" or "False", for example the empty
+                    // string set by InitDefaultValue, leaves the box unchecked.
+                    bool.TryParse(this.Value?.ToString(), out var result);
+                    checkBox.IsChecked = result;
                 }
                 checkBox.IsCheckedChanged += (sender, e) =>
                 {
