@@ -244,7 +244,7 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
                     PropertyNameAs = _schemaProperty.NameAs,
                     ElementClass = GetElementClass(_schemaProperty.Control.ControlType),
                     GroupName = Group,
-                    IsApply = true,
+                    IsApply = isApply,
                     PropertyValue = newValue,
                 };
             }
