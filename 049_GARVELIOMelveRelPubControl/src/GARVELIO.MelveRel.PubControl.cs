@@ -595,14 +595,16 @@ namespace GARVELIO.MelveRel.PubControl
             e.Handled = !IsTextAllowed(e.Text);
         }
 
-        private void IntegerTextBox_Pasting(object sender, RoutedEventArgs e)
+        private async void IntegerTextBox_Pasting(object sender, RoutedEventArgs e)
         {
-            // This checks the box's current text, not the text being pasted. Pasting is blocked
-            // only when what is already in the box is not all digits.
-            string text = textBox.Text;
-            if (text != null && !IsTextAllowed(text))
+            // The default paste is blocked; the clipboard text is inserted only if it is all
+            // digits.
+            e.Handled = true;
+            var clipboard = TopLevel.GetTopLevel(textBox)?.Clipboard;
+            string text = clipboard == null ? null : await clipboard.GetTextAsync();
+            if (text != null && IsTextAllowed(text))
             {
-                e.Handled = true;
+                textBox.SelectedText = text;
             }
         }
 

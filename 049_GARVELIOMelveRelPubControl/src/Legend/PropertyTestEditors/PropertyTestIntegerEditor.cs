@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Input;
+using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using System.Collections.Generic;
@@ -55,13 +56,15 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
             e.Handled = !IsTextAllowed(e.Text);
         }
 
-        private void IntegerTextBox_Pasting(object sender, RoutedEventArgs e)
+        private async void IntegerTextBox_Pasting(object sender, RoutedEventArgs e)
         {
-            // The check uses the box's current text, not the clipboard contents being pasted.
-            string text = textBox.Text;
-            if (text != null && !IsTextAllowed(text))
+            // The check uses the clipboard contents being pasted; allowed text is inserted here.
+            e.Handled = true; // 阻止粘贴非整数文本  
+            var clipboard = TopLevel.GetTopLevel(textBox)?.Clipboard;
+            string? text = clipboard == null ? null : await clipboard.GetTextAsync();
+            if (text != null && IsTextAllowed(text))
             {
-                e.Handled = true; // 阻止粘贴非整数文本  
+                textBox.SelectedText = text;
             }
         }
         private static bool IsTextAllowed(string text)
