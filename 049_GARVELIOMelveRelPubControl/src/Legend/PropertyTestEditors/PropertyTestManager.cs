@@ -167,7 +167,7 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
                         //父类准备添加时判断如果已经被其子类添加到头结点则切换父结点直接在添加，否则直接创建挂载到头节点
                         //子类寻找父类，从相近依次寻找，属性选对话框构造节点树
 
-                        IsChildNode(tempNode, root);
+                        IsChildNode(root, tempNode);
                     }
                     // Types not yet in the tree are skipped here; only types already found get
                     // their entry rewritten.
