@@ -53,6 +53,7 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
             grid.Children.Add(button);
             // Tunnel routing gets the flag set before LostFocus fires for the click.
             button.AddHandler(Button.PointerPressedEvent, Button_PointerPressed, RoutingStrategies.Tunnel);
+            button.AddHandler(Button.PointerReleasedEvent, (s, e) => _buttonPressed = false, RoutingStrategies.Tunnel);
             button.Click += Button_Click;
             editCtl = grid;
         }
@@ -72,6 +73,10 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
                 {
                     Value = vm.InputText;
                   
+                }
+                else
+                {
+                    Value = txtBox.Text;
                 }
             }
             finally
