@@ -94,6 +94,11 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
                     // only.
                     textBlock.Text = CommonMethodClass.GetNodeCaptionAndPath(dataItem.Id);
                 }
+                else
+                {
+                    image.Source = null;
+                    textBlock.Text = string.Empty;
+                }
             }
         }
         private async void Button_Click(object sender, RoutedEventArgs e)
