@@ -95,8 +95,8 @@ namespace GARVELIO.MelveRel.PubControl.Legend.ViewModels
             else
             {
                 // Entries whose property no longer exists on the current selection are dropped;
-                // removing while enumerating the dictionary throws InvalidOperationException.
-                foreach (var pair in MainPropertyDic)
+                // the entries are copied first so they can be removed inside the loop.
+                foreach (var pair in MainPropertyDic.ToList())
                 {
                     if (SchemaPropertyItems.Find(o => o.Name == pair.Key) == null)
                     {
