@@ -35,6 +35,13 @@ namespace GARVELIO.MelveRel.PubControl.ReqIdEdit.ReqIdView
         private void DataGrid_CellEditEnded(object? sender, DataGridCellEditEndedEventArgs e)
         {
             if (sender is not DataGrid dg) return;
+            if (e.EditAction == DataGridEditAction.Cancel)
+            {
+                if (e.Column.Header?.ToString() == "编号方案" &&
+                    (dg.DataContext as UcNumSchemaEditViewModel)?.SelectedNumConfigEntity is { } cancelledEntity)
+                    cancelledEntity.NumberingScheme = cellOldValue;
+                return;
+            }
             var vm = dg.DataContext as UcNumSchemaEditViewModel;
             if (vm != null)
             {
