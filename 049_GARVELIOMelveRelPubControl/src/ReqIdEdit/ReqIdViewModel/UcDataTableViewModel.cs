@@ -480,8 +480,8 @@ namespace GARVELIO.MelveRel.PubControl.ReqIdEdit.ReqIdViewModel
 
         #region 表格操作
         /// <summary>
-        /// A row's buttons are enabled only if its element has the ID property. Without the
-        /// property, remove turns into create.
+        /// A row's buttons are enabled only if its element has a non-empty ID. Without one,
+        /// remove turns into create.
         /// </summary>
         private void SelectedRowEntityChanged()
         {
@@ -501,7 +501,7 @@ namespace GARVELIO.MelveRel.PubControl.ReqIdEdit.ReqIdViewModel
                 if (data is not null)
                 {
                     bool flag = false;
-                    if (data.TryGetDataProperty(SchemaProperty.Name, out var item1))
+                    if (data.TryGetDataProperty(SchemaProperty.Name, out var item1) && !string.IsNullOrEmpty(item1.Value))
                     {
                         flag = true;
                     }
@@ -592,9 +592,8 @@ namespace GARVELIO.MelveRel.PubControl.ReqIdEdit.ReqIdViewModel
                             item.TrySetDataPropertyValue(SchemaProperty.Name, "");
                         }
                     }
-                    // The ID property is set to "", not removed, so TryGetDataProperty still finds
-                    // it. The button state is set by hand here, because the row reselect in
-                    // InitDataRow would otherwise turn "创建" back into "移除".
+                    // The ID property is set to "", not removed; an empty ID counts as none, so
+                    // the row shows "创建".
                     InitDataRow(DataSource);
                     RemoveBtnContent = "创建";
                     BtnEditEnable = false;
@@ -613,9 +612,8 @@ namespace GARVELIO.MelveRel.PubControl.ReqIdEdit.ReqIdViewModel
                     BtnDownEnable = false;
                     break;
                 case "9":
-                    // The scheme comes from the rule in force before the last change
-                    // (OldRuleData), but the prefix and separator come from the latest rule.
-                    NumberingRule rule = NewRuleData is null ? DefaultRuleData : (OldRuleData is null ? NewRuleData : OldRuleData);
+                    // The scheme, prefix and separator come from the latest rule.
+                    NumberingRule rule = NewRuleData is null ? DefaultRuleData : NewRuleData;
                     foreach (string strId in SelectDataId)
                     {
                         DataItem data;
@@ -715,7 +713,7 @@ namespace GARVELIO.MelveRel.PubControl.ReqIdEdit.ReqIdViewModel
             }
 
             string strSplitValue = string.Empty;
-            NumberingRule rule = DefaultRuleData;
+            NumberingRule rule = NewRuleData is null ? DefaultRuleData : NewRuleData;
             string strPropertyId = string.Empty;
             DataItem data;
             if (SingleApp.Instance().CurrentWork.TryGetDataItem(SelectDataId[0], out data))
@@ -832,26 +830,17 @@ namespace GARVELIO.MelveRel.PubControl.ReqIdEdit.ReqIdViewModel
             }
             else
             {   //同级图元，唯一ID
-                int lastIndex = 0; //当前数据图元ID在其他图元之后，lastIndex 设置为当前数据图元在数据图元集合中的最后位置（原位置+1）
+                int lastIndex = -1; // position of the other element holding the current element's ID
                 foreach (KeyValuePair<DataItem, string> dicitem in dic)
                 {
                     if (dicitem.Key.Id == SelectDataId[0])
                     {   //当前数据图元 
-                        int currentIndex = dic.ToList().IndexOf(dicitem);
-                        if (currentIndex >= dic.ToList().Count - 1)
-                        {   //原位置在最后一个，不加修改
-                            break;
-                        }
-                        else
-                        {
-                            lastIndex = currentIndex + 1;
-                            break;
-                        }
+                        lastIndex = dic.ToList().FindIndex(o => o.Key.Id != dicitem.Key.Id && o.Value == dicitem.Value);
+                        break;
                     }
                 }
-                // lastIndex 0 means "no change"; index 0 is never a real target here, because the
-                // target is always at least position 1.
-                if (lastIndex != 0)
+                // lastIndex -1 means "no change".
+                if (lastIndex >= 0)
                 {
                     dic.ToList()[lastIndex].Key.TrySetDataPropertyValue(SchemaProperty.Name, $"{prefix}{modifyNum}");
                 }
@@ -1232,11 +1221,10 @@ namespace GARVELIO.MelveRel.PubControl.ReqIdEdit.ReqIdViewModel
                                     //使用最近的定义过的分割符
                                     if(OldRuleData is not null)
                                     {
-                                        if(OldRuleData.Prefix != newPrefix)
+                                        if(!string.IsNullOrEmpty(OldRuleData.Prefix) && ownerValue.Contains(OldRuleData.Prefix))
                                         {   //修改规则后的前缀
                                             // Keeps the text after the last occurrence of the old
-                                            // prefix. If the prefix is absent, LastIndexOf gives
-                                            // -1, so with prefix "P" the cut starts at 0.
+                                            // prefix; an owner number without it is kept whole.
                                             ownerValue = ownerValue.Substring(ownerValue.LastIndexOf(OldRuleData.Prefix) + OldRuleData.Prefix.Length);/*从前缀末端开始截取*/
                                         }
                                         if(OldRuleData.Separator != RuleData.Separator)
