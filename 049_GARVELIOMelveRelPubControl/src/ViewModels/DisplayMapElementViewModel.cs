@@ -323,6 +323,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
         private int AddChildNodes(string dataId, MTreeNodeEntity currentNode,List<string> schemaDatas, bool isHerit, string generalizeId = "")
         {
             int count = 0;
+            if (!isHerit) this.redefinitions.Clear();
             List<DataItem> generalizationChildrens;
             // generalizeId is the id of the specialising element; its own children's
             // redefinedProperty ids are collected so that inherited parts they redefine are left
@@ -338,8 +339,8 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                     {
                         if (redefinedProperty.Value == null) continue;
                         // redefinedProperty holds ids separated by ';'; empty segments are
-                        // dropped. The collected ids build up on the field and are never cleared,
-                        // so they also affect later expansions.
+                        // dropped. The collected ids build up on the field for the current
+                        // expansion only.
                         var redefinitions = redefinedProperty.Value.Split(new char[] {';'
                         },StringSplitOptions.RemoveEmptyEntries);
                         if (redefinitions.Length > 0)
@@ -452,7 +453,6 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                     }
                 }
             }
-            else
             {
                 DataProperty dataProperty;
                 if (dataItem.TryGetDataProperty("type", out dataProperty)
@@ -693,9 +693,9 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                     {
                         node.SubNodes.Clear();
                     }
-                    // Nodes are tracked by data id, so one element is loaded only once, even when
-                    // it appears in several places in the tree.
-                    if (loadedIds.Contains(node.DataId))
+                    // Nodes are tracked by node id, so each node is loaded only once, even when
+                    // its element appears in several places in the tree.
+                    if (loadedIds.Contains(node.Id))
                         return;
                     var dataItem = node.TransfromDataItem();
                     var dataId = dataItem.Id;
@@ -713,7 +713,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                     // that added nothing will be retried on the next expand.
                     if (AddChildNodes(dataId, node, schemaIds,false) > 0)
                     {
-                        loadedIds.Add(node.DataId);
+                        loadedIds.Add(node.Id);
                         return;
                     }
 
