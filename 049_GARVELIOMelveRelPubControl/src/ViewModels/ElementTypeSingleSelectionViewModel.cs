@@ -269,7 +269,9 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                         DataId = node.DataId,
                         Name = node.Name,
                         KindID = node.KindID,
-                        Pid = node.Pid
+                        Pid = node.Pid,
+                        VirtualNode = node.VirtualNode,
+                        IsExpanded = true
                     };
                     pNode.SubNodes.AddRange(listChild);
                     filterItems.Add(pNode);
