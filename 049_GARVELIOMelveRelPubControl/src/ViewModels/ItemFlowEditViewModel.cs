@@ -78,7 +78,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
             titleViewModel = new TitleViewModel();
             DirectionSource = new ObservableCollection<CboItemEntity>();
             InfoFlowSource = new ObservableCollection<CboItemEntity>();
-            ConveyedCommand = ReactiveCommand.Create(Conveyed);
+            ConveyedCommand = ReactiveCommand.CreateFromTask(Conveyed);
         }
         #endregion
 
@@ -167,7 +167,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
         /// <summary>
         /// 传达什么信息命令
         /// </summary>
-        private ReactiveCommand<Unit, Task> ConveyedCommand { get; set; }
+        public ReactiveCommand<Unit, Unit> ConveyedCommand { get; set; }
         #endregion
 
 
