@@ -596,9 +596,10 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
         private void ApplySearchText()
         {
             // Reads the checked ids from the list currently shown before it is rebuilt, so ticks
-            // survive a change of search text. Only fully checked rows are carried over; mixed
-            // rows come back unchecked because the rebuilt items all start with IsChecked false.
+            // survive a change of search text. The shown states are also copied to the first-load
+            // rows, and rebuilt rows take their state, mixed included, from there.
             var selectedData = GetSelectedNodeDatas();
+            SyncCheckedToAll();
             List<NodeItemData> datas = new();
             if (IsElementType)
             {
@@ -615,6 +616,14 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                 // Case-insensitive substring match on the display name; an empty or null search
                 // text keeps every row.
                 datas.RemoveAll(o => !o.Name.ToLower().Contains(_SearchText.ToLower()));
+            }
+            foreach (var data in datas)
+            {
+                var all = CurrentAllNodeItemDatas?.Find(o => o.DataId == data.DataId);
+                if (all != null)
+                {
+                    data.IsChecked = all.IsChecked;
+                }
             }
             if (selectedData.Count > 0)
             {
@@ -637,6 +646,21 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
 
         #endregion
         #region 取结果
+        private void SyncCheckedToAll()
+        {
+            if (NodeItemDatas == null || CurrentAllNodeItemDatas == null)
+            {
+                return;
+            }
+            foreach (var item in NodeItemDatas)
+            {
+                var data = CurrentAllNodeItemDatas.Find(o => o.DataId == item.DataId);
+                if (data != null && !ReferenceEquals(data, item))
+                {
+                    data.IsChecked = item.IsChecked;
+                }
+            }
+        }
         private List<string> GetSelectedNodeDatas()
         {
 
@@ -656,6 +680,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
         /// </summary>
         private string GetSelectDataIds()
         {
+            SyncCheckedToAll();
             List<string> ids = new();
             if (CurrentAllNodeItemDatas != null)
             {
@@ -693,6 +718,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
         /// </summary>
         private List<string> GetUnknownDataIds()
         {
+            SyncCheckedToAll();
             List<string> ids = new();
             if (CurrentAllNodeItemDatas != null)
             {
