@@ -4,6 +4,7 @@ using MelveRel.AppFrame.Interface;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
+using Avalonia.Threading;
 using DynamicData;
 using Newtonsoft.Json;
 using ReactiveUI;
@@ -357,9 +358,13 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                         break;
                     }
                 }
-                // Runs on the worker thread started by ApplySearchFilter.
-                ListDataSource.Clear();
-                ListDataSource.AddRange(lstDataSource);
+                // Called on the worker thread started by ApplySearchFilter, so the update runs on the UI thread.
+                var snapshot = lstDataSource.ToList();
+                Dispatcher.UIThread.InvokeAsync(() =>
+                {
+                    ListDataSource.Clear();
+                    ListDataSource.AddRange(snapshot);
+                }).GetAwaiter().GetResult();
             }
             catch (OperationCanceledException)
             { }
@@ -848,12 +853,18 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
         /// <summary>
         /// Replaces the tree with filtered copies of projectTree, then removes the top-level
         /// resource nodes from the first root, mirroring RefreshCurrentTree when the filter is on.
-        /// Empty text leaves the tree as it is.
+        /// Empty text restores the full tree.
         /// </summary>
         private void FilterTreeDataSourceByText()
         {
             if (string.IsNullOrEmpty(SearchText))
             {
+                if (projectTree != null)
+                {
+                    TreeDataSource.Clear();
+                    TreeDataSource.AddRange(projectTree);
+                    RefreshCurrentTree(false);
+                }
                 return;
             }
             var current = FilterTreeWithoutCloning(projectTree, SearchText);
@@ -943,7 +954,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                 else
                 {
                     ConcurrentBag<MTreeNodeEntity> dataNodes = new();
-                    Parallel.ForEach(allEntities, item =>
+                    Parallel.ForEach(allEntities, new ParallelOptions { CancellationToken = cancellationToken }, item =>
                     {
                         cancellationToken.ThrowIfCancellationRequested();
                         if (IsMatching(item))
@@ -1053,7 +1064,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                 else
                 {
                     ConcurrentBag<MTreeNodeEntity> dataNodes = new();
-                    Parallel.ForEach(allEntities, item =>
+                    Parallel.ForEach(allEntities, new ParallelOptions { CancellationToken = cancellationToken }, item =>
                     {
                         cancellationToken.ThrowIfCancellationRequested();
                         if (IsMatching(item))
@@ -1120,8 +1131,11 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                                 var count = item.SubNodes.Where(o => o.State == Global.EmptyNode).Count();
                                 if (count > 0)
                                 {
-                                    item.SubNodes.Clear();
-                                    OrganizeTree(childs, item, allEntities, cancellationToken);
+                                    Dispatcher.UIThread.InvokeAsync(() =>
+                                    {
+                                        item.SubNodes.Clear();
+                                        OrganizeTree(childs, item, allEntities, cancellationToken);
+                                    }).GetAwaiter().GetResult();
                                 }
                                 else
                                 {
