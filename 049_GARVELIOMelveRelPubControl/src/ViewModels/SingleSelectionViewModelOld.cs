@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Media.TextFormatting;
+using Avalonia.Threading;
 using DynamicData;
 using ReactiveUI;
 using GARVELIO.MelveRel.CommonClass;
@@ -327,16 +328,18 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
             // ExtractDatas must run first, because every later step reads projectAllEntites and
             // resourceAllEntites.
             this.ExtractDatas(this.ExceptDatas, this.ClipDatas);
-            // currentAllEntities is appended to here, not replaced.
+            // currentAllEntities is rebuilt here, not appended to.
+            this.currentAllEntities.Clear();
             this.currentAllEntities.AddRange(this.projectAllEntites);
             if (!this.IsApplyFilter)
             {
                 this.currentAllEntities.AddRange(this.resourceAllEntites);
             }
 
-            // The quick base tree and the first list page are built in parallel, so the panel
-            // shows content early. The full tree built afterwards replaces the base tree.
-            await Task.WhenAll(new Task[] { this.LoadBaseTreeData(), this.LoadListData() });
+            // The quick base tree is built before the first list page, so the panel shows
+            // content early. The full tree built afterwards replaces the base tree.
+            await this.LoadBaseTreeData();
+            await this.LoadListData();
             // The full tree build is the only step that listens to the load token, so Interrupt
             // only stops this phase.
             await this.LoadFullTreeData(loadCancelTokenSource.Token);
@@ -486,6 +489,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
         /// </summary>
         private bool LoadListDataForSearch(string txt, CancellationToken cancelToken)
         {
+            lock (this.lstDataSource)
             try
             {
                 // 设置最大允许的数量
@@ -519,8 +523,12 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                         }
                     }
                 }
-                this.ListDataSource.Clear();
-                this.ListDataSource.AddRange(this.lstDataSource);
+                var items = this.lstDataSource.ToList();
+                Dispatcher.UIThread.Post(() =>
+                {
+                    this.ListDataSource.Clear();
+                    this.ListDataSource.AddRange(items);
+                });
             }
             catch (OperationCanceledException)
             {
@@ -1111,12 +1119,12 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
         {
             // Clearing the search leaves the tree as it is. The full tree is restored only by
             // RefreshCurrentTree.
-            if (string.IsNullOrEmpty(this.SearchText))
+            if (string.IsNullOrEmpty(this.SearchText) || this.projectTree == null)
             {
                 return;
             }
             List<MTreeNodeEntity> tempProject = FilterTreeWithoutCloning(this.projectTree, this.SearchText);
-            List<MTreeNodeEntity> tempResource = this.FilterTreeWithoutCloning(this.resourceTree, this.SearchText);
+            List<MTreeNodeEntity> tempResource = this.resourceTree == null ? null : this.FilterTreeWithoutCloning(this.resourceTree, this.SearchText);
             TreeDataSource.Clear();
             TreeDataSource.AddRange(tempProject);
             // Auxiliary top nodes are then taken off the first shown node, using the same
