@@ -127,12 +127,20 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
         /// </summary>
         public void ClearCheckNode()
         {
-            // Unchecks only the roots currently shown. Whether children follow depends on
-            // MTreeNodeEntity. While filtered, the shown roots are copies and the original roots
-            // keep their state.
+            // Unchecks the roots currently shown and the original roots. Whether children follow
+            // depends on MTreeNodeEntity. While filtered, the shown roots are copies, so the
+            // original roots are unchecked as well.
             if (TreeDataSource?.Count > 0)
             {
                 foreach (var row in TreeDataSource)
+                {
+                    row.IsChecked = false;
+                }
+            }
+
+            if (ListDataEntitys?.Count > 0)
+            {
+                foreach (var row in ListDataEntitys)
                 {
                     row.IsChecked = false;
                 }
