@@ -11,6 +11,7 @@ using MelveRel.Engine.SchedulingEngine.MQ;
 using MelveRel.AppFrame.UI;
 using MelveRel.AppFrame.UI.UniDock;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using GARVELIO.MelveRel.App.ViewModels;
 using GARVELIO.MelveRel.UI.DiagramModeling;
 using System.Reactive.Linq;
@@ -312,6 +313,27 @@ public class SimulationRunTests
         Assert.DoesNotContain(top.SubNodes, n => n.DataId == root.Id);
         picker.SelectedEntity = top;
         Assert.Equal(root.Id, picker.SelectedDataId);
+    }
+
+    /// <summary>
+    /// The same picker: a double-click on a package it cannot confirm (a used project's, not Normal) leaves it
+    /// open; a double-click on the model's root picks the root.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task The_simulation_menus_picker_takes_no_double_clicked_package_it_cannot_confirm()
+    {
+        var root = await TreeTablesIssueTests.Start();
+        var package = TreeTablesIssueTests.Create(root, "包");
+        var tree = (GARVELIO.MelveRel.Tree.ViewModels.CentralTreeViewModel)TreeTablesIssueTests.window.GetVisualDescendants().OfType<GARVELIO.MelveRel.Tree.Views.CentralTreeView>().Single().DataContext!;
+        tree.DataSource.Single().SubNodes.Single(n => n.DataId == package.Id).State = (int)DataItemState.Referenced;
+        var picker = new SingleSelectionViewModel { FilterSchemaIds = new List<string> { BaseSchemaId.PACKAGE.ToSchemaId() }, PropertyKey = "CreateNew" };
+        var picked = new ProjectTreeSingleSelectionView(picker).ShowDialog<string>(TreeTablesIssueTests.window);
+
+        picker.DoubleClickedTreeNode(package.Id);
+        Dispatcher.UIThread.RunJobs();
+        Assert.False(picked.IsCompleted);
+        picker.DoubleClickedTreeNode(root.Id);
+        Assert.Equal(root.Id, await picked);
     }
 
     /// <summary>

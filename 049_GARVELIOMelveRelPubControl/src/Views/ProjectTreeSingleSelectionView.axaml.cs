@@ -35,6 +35,11 @@ namespace GARVELIO.MelveRel.PubControl.Views
             // A double-click on a node without an id leaves the dialog open.
             if (!string.IsNullOrEmpty(obj))
             {
+                if ((this.ViewModel!.PropertyKey == "owner" || this.ViewModel!.PropertyKey == "CreateNew")
+                    && ProductTreeServiceProxyer.Instance().GetTreeNodeStateBy(obj) != DataItemState.Normal)
+                {
+                    return;
+                }
                 this.Close(obj);
             }
         }
