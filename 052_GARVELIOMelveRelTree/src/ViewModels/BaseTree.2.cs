@@ -140,6 +140,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                     DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, previous.DataId, out DataItem prevItem);
                     if (movedItem == null || prevItem == null)
                     {
+                        WholeCommandService.Instance().EndTransactionCommandSet("");
                         return;
                     }
 
@@ -176,6 +177,7 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                     DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, following.DataId, out DataItem followerItem);
                     if (movedItem == null || followerItem == null)
                     {
+                        WholeCommandService.Instance().EndTransactionCommandSet("");
                         return;
                     }
 
