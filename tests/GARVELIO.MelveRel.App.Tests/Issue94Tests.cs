@@ -7,6 +7,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataCreation;
+using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Interface.DataCreation;
 using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels;
@@ -123,5 +124,28 @@ public class Issue94Tests
         ((TextBox)Issue82Tests.Cell(vm, cars[0], doors).EditControl).Text = "7";
         Dispatcher.UIThread.RunJobs();
         Assert.Equal("7", Shown());
+    }
+
+    /// <summary>Two links' slots refer (SlotRef) to one instance's slot; deleting that slot deletes it and both links' slots.</summary>
+    [AvaloniaFact]
+    public async Task Deleting_a_slot_that_two_link_slots_refer_to_deletes_all_three()
+    {
+        var root = await T.Start();
+        DataItem NewSlot()
+        {
+            var instance = DataCreationService.GetService<INonRelationalDataCreation>("c.InstanceSpecification").CreateNew(root.Id);
+            var slot = Work.CreateInstance("Slot".ToSchemaId(), instance.Id);
+            Work.AddNew(root.Id, slot);
+            return slot;
+        }
+        var slots = new[] { NewSlot(), NewSlot(), NewSlot() };
+        foreach (var linkSlot in slots.Skip(1))
+        {
+            Work.AddNew(root.Id, new DataRelation { SourceId = linkSlot.Id, TargetId = slots[0].Id, RelationType = "SlotRef" });
+        }
+
+        ProductTreeServiceProxyer.Instance().DeleteTreeNode(slots[0]);
+
+        Assert.All(slots, slot => Assert.False(Work.TryGetDataItem(slot.Id, out _)));
     }
 }

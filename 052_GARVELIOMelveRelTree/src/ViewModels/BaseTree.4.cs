@@ -172,7 +172,6 @@ namespace GARVELIO.MelveRel.Tree.ViewModels
                         foreach (var refDataItem in taggetItems)
                         {
                             TryRemoveNode(refDataItem, list, refItems, operate);
-                            return true;
                         }
                     }
                 }
