@@ -3,6 +3,7 @@ using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Tree.ViewModels;
 using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
 using Xunit;
@@ -101,5 +102,29 @@ public class CentralTreeTests
         Assert.True(libRoot.Style.HasFlag(TreeNodeStyle.Bold));
         Assert.Equal("x", Assert.Single(libRoot.SubNodes).DataId);
         Assert.Contains(tree.AllDataSource, o => o.DataId == "x");
+    }
+
+    [AvaloniaFact]
+    public void Dragging_a_node_above_the_first_child_moves_it_there()
+    {
+        var tree = OpenProject();
+        var work = SingleApp.Instance().CurrentWork;
+        Assert.True(work.TryGetDataItem("b1", out var block1));
+        Assert.True(work.TryGetDataItem("b2", out var block2));
+
+        tree.DragTreeNode(block2, block1, 2);
+
+        Assert.Equal(new[] { "b2", "b1" }, tree.DataSource[0].SubNodes[0].SubNodes.Select(o => o.DataId));
+        Assert.True(block2.SortIndex < block1.SortIndex);
+    }
+
+    [AvaloniaFact]
+    public void Locating_elements_whose_owner_is_not_in_the_tree_finishes()
+    {
+        var tree = OpenProject();
+        tree.AllDataSource.Add(new MTreeNodeEntity { Id = "n-x", DataId = "x", OwnerId = "elsewhere" });
+
+        Assert.True(tree.FixPositionTreeNode("x", "Central"));
+        Assert.True(tree.FixPositionTreeNode("x;b1", "Central"));
     }
 }

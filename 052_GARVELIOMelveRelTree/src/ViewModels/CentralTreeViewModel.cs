@@ -863,7 +863,7 @@ public class CentralTreeViewModel : BaseTree
             // Climbs through cached owners until one has a visible node. Example: A is shown, B is
             // under A and C is under B, with only A loaded. Locating C pushes B, then A. The climb
             // stops because A is visible.
-            while (findNodeParent is null)
+            while (findNodeParent is null && findNode is not null)
             {
                 stack.Push(findNode.OwnerId);
                 findNode = AllDataSource.Find(o => o.DataId == findNode.OwnerId);
@@ -942,7 +942,7 @@ public class CentralTreeViewModel : BaseTree
                         AutoAddChildNodes(findNodeParent);
                     }
                 }
-                while (findNodeParent is null)
+                while (findNodeParent is null && findNode is not null)
                 {
                     stack.Push(findNode.OwnerId);
                     findNode = AllDataSource.Find(o => o.DataId == findNode.OwnerId);
@@ -1108,8 +1108,8 @@ public class CentralTreeViewModel : BaseTree
             bool findNeededNode = false;
             int index = 0;
             // The scan runs from the end toward the front, because the target lies above the moved
-            // node. The loop stops before index 0.
-            for(int i=parentNode.SubNodes.Count-1;i>0;i--)
+            // node. The loop runs down to index 0.
+            for(int i=parentNode.SubNodes.Count-1;i>=0;i--)
             {
                 if(parentNode.SubNodes[i].Id==needMoveNode.Id)
                 {
@@ -1121,7 +1121,7 @@ public class CentralTreeViewModel : BaseTree
                     parentNode.SubNodes.Move(index,i);
                     return;
                 }
-                if(findNeededNode)
+                if(findNeededNode && i>0)
                 {
                     int currentIndex = parentNode.SubNodes[i-1].TransfromDataItem().SortIndex;
                     parentNode.SubNodes[i-1].TransfromDataItem().SortIndex=currentNode.SortIndex;
