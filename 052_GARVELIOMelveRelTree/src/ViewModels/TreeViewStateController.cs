@@ -91,7 +91,8 @@ public class TreeViewStateController
         if (TreeList.SelectedItem != null)
         {
             GetExpandedNodes();
-            focusedId = (TreeList.SelectedItem as MTreeNodeEntity).Id;
+            focusedId = ((TreeList.SelectedItem as TreeViewItem)?.DataContext as MTreeNodeEntity
+                         ?? TreeList.SelectedItem as MTreeNodeEntity)?.Id;
             IsRefreshing = true;
         }
         else
@@ -113,6 +114,7 @@ public class TreeViewStateController
             if (stateStack.Count != 0)
                 if (stateStack.Pop())
                 {
+                    TreeList.EndInit();
                     IsRefreshing = false;
                     IsRecovering = true;
                     // Each top-level item is set to match the saved list, so items not in the list
