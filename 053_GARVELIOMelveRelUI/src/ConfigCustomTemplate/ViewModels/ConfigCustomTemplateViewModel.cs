@@ -323,6 +323,8 @@ namespace GARVELIO.MelveRel.UI.ConfigCustomTemplate.ViewModels
             catch (Exception ex)
             {
                 Console.WriteLine("ReadTemplateInfo()异常:" + ex.Message);
+                SysMessageBox.Show("读取模版文件失败：" + ex.Message, "提示");
+                SetDGTreeListDataEx();
             }
 
         }
@@ -967,6 +969,7 @@ namespace GARVELIO.MelveRel.UI.ConfigCustomTemplate.ViewModels
                                 foreach (var Entity in FieldEntity)
                                 {
                                     if (Entity.ParagraphId == FieldRuleItem.ParagrapCustomId ) continue;
+                                    if (_ConfigRuleItems.Exists(o => o.TargetTypeOfRule == RuleTargetType.Field && o.ParagrapCustomId == Entity.ParagraphId && o.EntityOfField?.FieldText == Entity.FieldText)) continue;
                                     MarkRuleItem item_1 = new MarkRuleItem();
                                     item_1.ParagrapCustomId = Entity.ParagraphId;
                                     item_1.ContentOperationType = FieldRuleItem.ContentOperationType;
