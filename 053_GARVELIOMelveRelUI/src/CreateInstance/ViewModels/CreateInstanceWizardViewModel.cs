@@ -258,9 +258,8 @@ namespace GARVELIO.MelveRel.UI.CreateInstance.ViewModels
             CheckBoxSelectPackageIsEnable = (selectNodes?.Count > 0);
             BtnNextIsEnabled = (selectNodes?.Count > 0);
 
-            // Finish requires both a node selection and a visit to the package step. It does not
-            // check that a package is chosen.
-            BtnSureIsEnable = (selectNodes?.Count > 0 && IsSelectStepOfPacakge);
+            // Finish requires a node selection, a visit to the package step and a chosen package.
+            BtnSureIsEnable = (selectNodes?.Count > 0 && IsSelectStepOfPacakge && SingleSelectionVM?.SelectedDataId != null);
         }
         void OrganizationCreateInstanceConfigItems()
         {
@@ -295,8 +294,10 @@ namespace GARVELIO.MelveRel.UI.CreateInstance.ViewModels
                         var customEntity = configItem.PropertyValueDicList.Find(x => x.EntityDataId == configItem.ModelData.Id);
                         if (customEntity != null)
                         {
-                            // If PropertyValueDic is null, the merge only fills a local dictionary
-                            // and the values are lost, because the helper does not assign back.
+                            // A null PropertyValueDic is replaced first, because the helper does
+                            // not assign back.
+                            if (configItem.PropertyValueDic == null)
+                                configItem.PropertyValueDic = new Dictionary<string, string>();
                             UpdateMainPropertyDicByListDic(configItem.PropertyValueDic, customEntity);
                             configItem.PropertyValueDicList.Remove(customEntity);
                         }
