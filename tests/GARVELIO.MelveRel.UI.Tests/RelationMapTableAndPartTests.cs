@@ -118,4 +118,34 @@ public class RelationMapTableAndPartTests
         var bodyNode = nodes.Single(o => o.DataId == "body");
         Assert.DoesNotContain(nodes, o => o.Pid == bodyNode.Id);
     }
+
+    [AvaloniaFact]
+    public void A_part_typed_by_its_own_class_is_listed_without_being_expanded_again()
+    {
+        var node = new DataItem { Id = "node", Value = "Node", OwnerId = "pkg", SchemaId = "c:" + ClassSchema };
+        var part = new DataItem { Id = "part", Value = "part", OwnerId = "A", SchemaId = "c:" + PropertySchema };
+        part.DataProperties.Add(new DataProperty { Id = "part.t", OwnerId = "part", SchemaId = "type", Value = "node" });
+        var next = new DataItem { Id = "next", Value = "next", OwnerId = "node", SchemaId = "c:" + PropertySchema };
+        next.DataProperties.Add(new DataProperty { Id = "next.t", OwnerId = "next", SchemaId = "type", Value = "node" });
+        OpenProject(node, part, next);
+        var vm = new GARVELIO.MelveRel.UI.CreateInstance.ViewModels.UcSelectPartViewModel();
+
+        vm.InitPartsData(Item("A"));
+
+        Assert.Single(vm.TreeNodeEntitys, o => o.DataId == "next");
+    }
+
+    [AvaloniaFact]
+    public void Choosing_a_property_type_checks_the_parts_of_that_type()
+    {
+        var body = new DataItem { Id = "body", Value = "body", OwnerId = "A", SchemaId = "c:" + PropertySchema };
+        OpenProject(body);
+        var vm = new GARVELIO.MelveRel.UI.CreateInstance.ViewModels.UcSelectPartViewModel();
+        vm.InitPartsData(Item("A"));
+        vm.CheckedAllPropertyEntityNode(false);
+
+        vm.SelectedPropertyTypeEntity = vm.PropertyTypeDataSource.Single(o => o.DataId == "c:" + PropertySchema);
+
+        Assert.Contains("body", vm.SelectedPropertyIds);
+    }
 }

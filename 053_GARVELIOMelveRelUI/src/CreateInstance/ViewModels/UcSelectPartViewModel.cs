@@ -188,6 +188,7 @@ namespace GARVELIO.MelveRel.UI.CreateInstance.ViewModels
 
         List<MTreeNodeEntity> ModelDataSource = new List<MTreeNodeEntity>(); //模型源数据
         List<MTreeNodeEntity> BuildedTreeDataSource = new List<MTreeNodeEntity>(); //建立的树源数据
+        HashSet<string> ExpandingTypeIds = new HashSet<string>(); //正在展开的类型
 
         #region 数据处理
         /// <summary>
@@ -197,6 +198,7 @@ namespace GARVELIO.MelveRel.UI.CreateInstance.ViewModels
         public void InitPartsData(DataItem ClassDataItem)
         {
             AllDataItemCustomPropertyDic?.Clear();
+            ExpandingTypeIds.Clear();
 
             try
             {
@@ -227,6 +229,11 @@ namespace GARVELIO.MelveRel.UI.CreateInstance.ViewModels
         /// <param name="parentId"></param>
         void CreateNodesByClass(DataItem dataItem, string parentId)
         {
+            if (!ExpandingTypeIds.Add(dataItem.Id))
+            {
+                return;
+            }
+
             if (string.IsNullOrEmpty(parentId))
             {
                 var entity = CreateMTreeNodeEntity(dataItem, parentId, out var _);
@@ -298,6 +305,8 @@ namespace GARVELIO.MelveRel.UI.CreateInstance.ViewModels
                     }
                 }
             }
+
+            ExpandingTypeIds.Remove(dataItem.Id);
         }
 
         /// <summary>
@@ -759,7 +768,7 @@ namespace GARVELIO.MelveRel.UI.CreateInstance.ViewModels
                 if (nodeEntity != null)
                 {
                     string schemaId = nodeEntity.DataId;
-                    SetCheckedNodeByPropertyType(schemaId, nodeEntity);
+                    SetCheckedNodeByPropertyType(schemaId, CurrentFocusedNodeEntity);
                 }
             }
             catch (Exception ex)
