@@ -78,9 +78,9 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
             {
                 SetComboBoxItems();
             }
-            // Selection compares against the value's text, so enum items only match when the value
-            // itself is the same object.
-            comboBox.SelectedItem = val?.ToString();
+            // Selection picks the item whose text matches the value's text, so string and enum
+            // items are both found.
+            comboBox.SelectedItem = comboBox.Items.Cast<object>().FirstOrDefault(item => item?.ToString() == val?.ToString());
         
             // Opens the list straight away when the editor is filled.
             comboBox.IsDropDownOpen = true;
