@@ -15,6 +15,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
     {
 
         private ComboBox comboBox;
+        private bool isFilling;
         public override void InstantiatedEditor()
         {
             if (comboBox == null)
@@ -27,13 +28,12 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
             this.editCtl = comboBox;
         }
         /// <summary>
-        /// Unlike the other drop-down editors there is no init guard, so setting the selection in
-        /// FillEditorContent also writes the value back.
+        /// Setting the selection in FillEditorContent is guarded, so loading does not write the value back.
         /// </summary>
         private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var comboBox = sender as ComboBox;
-            if (comboBox != null)
+            if (comboBox != null && !isFilling && comboBox.SelectedItem != null)
             {
 
                 this.Value = comboBox.SelectedItem.ToString();
@@ -61,7 +61,15 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
             if (comboBox.Items.Count > 0)
             {
                 //设置选中的字体没有判断大小那些会报错,正常如果设置的是应该没问题的
-                comboBox.SelectedItem = val?.ToString();
+                isFilling = true;
+                try
+                {
+                    comboBox.SelectedItem = val?.ToString();
+                }
+                finally
+                {
+                    isFilling = false;
+                }
 
             }
 
