@@ -21,6 +21,8 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
             if (textBox == null)
             {
                 textBox = new TextBox();
+                textBox.AddHandler(InputElement.TextInputEvent, IntegerTextBox_TextInput, Avalonia.Interactivity.RoutingStrategies.Tunnel);
+                textBox.PastingFromClipboard += IntegerTextBox_Pasting;
             }
 
             this.editCtl = textBox;
@@ -43,15 +45,17 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
             e.Handled = !IsTextAllowed(e.Text);
         }
 
-        void IntegerTextBox_Pasting(object sender, Avalonia.Interactivity.RoutedEventArgs e)
+        async void IntegerTextBox_Pasting(object sender, Avalonia.Interactivity.RoutedEventArgs e)
         {
-            // Checks the text already in the box rather than the pasted text.
-            string? text = textBox.Text;
+            // The default paste is blocked; the clipboard text is inserted only if it is digits.
+            e.Handled = true;
+            var clipboard = TopLevel.GetTopLevel(textBox)?.Clipboard;
+            string? text = clipboard == null ? null : await clipboard.GetTextAsync();
 
             // 如果文本不是整数，则阻止粘贴操作
-            if (text != null && !IsTextAllowed(text))
+            if (text != null && IsTextAllowed(text))
             {
-                e.Handled = true;
+                textBox.SelectedText = text;
             }
         }
 
