@@ -84,7 +84,8 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
             {
                 // This parses the field newValue, not the val argument, so the display follows the
                 // editor's current value.
-                var EleTypes = JsonConvert.DeserializeObject(newValue?.ToString(), typeof(List<callExpressionSpecification>)) as List<callExpressionSpecification>;
+                string? criteriaJson = newValue?.ToString();
+                var EleTypes = string.IsNullOrEmpty(criteriaJson) ? null : JsonConvert.DeserializeObject(criteriaJson, typeof(List<callExpressionSpecification>)) as List<callExpressionSpecification>;
 
                 if (EleTypes?.Count > 0)
                 {
