@@ -27,8 +27,10 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
             };
             image = new Image();
             textBlock = new TextBlock();
-            // The text block is created but not added to the panel here.
+            // The text block is created and added to the panel here.
             textBlock.IsEnabled = false;
+            stackPanel.Children.Add(image);
+            stackPanel.Children.Add(textBlock);
             editCtl = stackPanel;
         }
 
