@@ -382,11 +382,13 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
             }
             finally
             {
-                // Runs even when loading throws, so the dialog always gets its handlers back. They
-                // are added in the same order as InitEvent, but the default-property handler now
-                // comes after the other two instead of last.
+                // Runs even when loading throws, so the dialog always gets its handlers back. The
+                // stereotype handler is taken off and added again so that all four run in the same
+                // order as InitEvent.
+                this.BtnGeneralViewModel.ModelElementTypeSeleced -= this.BtnStereotypeViewModel.InitStereotypesData;
                 this.BtnGeneralViewModel.ModelElementTypeSeleced += this.ModelElementTypeChangedRefreshData;
                 this.BtnGeneralViewModel.ModelElementTypeSeleced += this.BtnSymbolPropertyViewModel.InitMapStyleProperty;
+                this.BtnGeneralViewModel.ModelElementTypeSeleced += this.BtnStereotypeViewModel.InitStereotypesData;
                 this.BtnGeneralViewModel.ModelElementTypeSeleced += this.BtnElementPropertyViewModel.InitDefaultProperty;
                 this.BtnStereotypeViewModel.SelectedStereotypeChanged += this.BtnGeneralViewModel.SetButtonDefaultIcon;
             }
