@@ -242,7 +242,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
         private void LowerPicDeleteData()
         {
             //地址缓存字段里面清除缓存字段值就行，等点击确定的时候删除物理图片
-            this.lowerPicURL = string.Empty;
+            this.LowerPicURL = string.Empty;
         }
         /// <summary>
         /// 优化png图标选取高亮图标
@@ -298,7 +298,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
         private void HighPicDeleteData()
         {
             //地址缓存字段里面清除缓存字段值就行，等点击确定的时候删除物理图片
-            this.highPicURL = string.Empty;
+            this.HighPicURL = string.Empty;
         }
     }
 }
