@@ -403,11 +403,14 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                             }
                             // The parent is looked up in the displayed list, which is dataSource's
                             // own nodes when unfiltered and the filter copies when filtered.
-                            MTreeNodeEntity parentEntity = TreeDiagramDataSource.ToList().Find(o => o.Id == _SelectDiagramData.Pid);
+                            MTreeNodeEntity selectedEntity = _SelectDiagramData;
+                            MTreeNodeEntity parentEntity = TreeDiagramDataSource.ToList().Find(o => o.Id == selectedEntity.Pid);
                             if (parentEntity != null)
                             {
-                                parentEntity.SubNodes.Remove(_SelectDiagramData);
+                                parentEntity.SubNodes.Remove(selectedEntity);
                             }
+                            // The full tree must lose the node too, so it stays gone once the filter is cleared.
+                            dataSource.Find(o => o.Id == selectedEntity.Pid)?.SubNodes.Remove(selectedEntity);
 
                             SingleApp.Instance().CurrentWork.DiagramMode.DiagramItems.RemoveAll(o => o.Id == diagram.Id);
                         }
