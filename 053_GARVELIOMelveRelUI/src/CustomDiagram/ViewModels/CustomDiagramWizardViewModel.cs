@@ -650,8 +650,10 @@ public class CustomDiagramWizardViewModel : ViewModelBase
 
             // Deleting the old file only after the new one is written means a failed write leaves
             // the previous definition on disk. When the caption is unchanged the two paths are the
-            // same, so this check is what stops the file just written from being deleted.
-            if (diagramObject.Caption != DefaultDiagramName)
+            // same (also when only the letter case changed, except on Linux's case-sensitive file
+            // systems), so this check is what stops the file just written from being deleted.
+            if (!string.Equals(diagramObject.Caption, DefaultDiagramName,
+                OperatingSystem.IsLinux() ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase))
             {
                 string deletePath = System.IO.Path.Combine(SydevikEnvironment.BaseDirectory, SydevikEnvironment.DiagramDirectory, DefaultDiagramName + ".cdf");
                 if (File.Exists(deletePath))

@@ -162,7 +162,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
 
         private void InitNameIconData(DiagramMatrix MatrixObject)
         {
-            defaultDiagramName = MatrixObject.Name;
+            defaultDiagramName = MatrixObject.Caption;
             UcNameIconVm.CustomName = MatrixObject.Name;
             UcNameIconVm.CustomName = MatrixObject.Caption;
             UcNameIconVm.Abbreviation = MatrixObject.Abbreviation;
@@ -327,8 +327,10 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                     {
                         // Only other matrix diagram types count as duplicates; other diagram kinds
                         // may share the name.
-                        if (treeNodeItem is DiagramMatrix
-                            && treeNodeItem.Name == UcNameIconVm.CustomName)
+                        if (treeNodeItem is DiagramMatrix matrixItem
+                            && !ReferenceEquals(matrixItem, currentDiagramMatrix)
+                            && (matrixItem.Name == UcNameIconVm.CustomName
+                                || matrixItem.Caption == UcNameIconVm.CustomName))
                         {
                             isExist = true;
                             break;
@@ -395,7 +397,8 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
             (SingleApp.Instance().ResourceManager.MetaDiagramService as MetaDiagramResourceService).WriteTo(
                 matrixObject, path);
             //删除原来的文件
-            if (defaultDiagramName != matrixObject.Caption)
+            if (!string.Equals(defaultDiagramName, matrixObject.Caption,
+                OperatingSystem.IsLinux() ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase))
             {
                 string defaultPath = System.IO.Path.Combine(SydevikEnvironment.BaseDirectory, SydevikEnvironment.DiagramDirectory, defaultDiagramName + ".cmf");
                 if (System.IO.File.Exists(defaultPath))

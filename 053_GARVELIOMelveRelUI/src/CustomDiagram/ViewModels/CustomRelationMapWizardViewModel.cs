@@ -452,7 +452,8 @@ public class CustomRelationMapWizardViewModel : ViewModelBase
 
         // The old file is deleted only after the new one has been written, so if WriteTo throws,
         // the method exits before this point and the previous definition stays on disk.
-        if (DefaultDiagramName != DiagramObj.Caption)
+        if (!string.Equals(DefaultDiagramName, DiagramObj.Caption,
+                OperatingSystem.IsLinux() ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase))
         {
             //旧的crf文件需要删掉
             string oldCrfPath = System.IO.Path.Combine(SydevikEnvironment.BaseDirectory, SydevikEnvironment.DiagramDirectory, DefaultDiagramName + ".crf");

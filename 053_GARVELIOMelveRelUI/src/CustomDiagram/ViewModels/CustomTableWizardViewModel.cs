@@ -352,7 +352,8 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
             (SingleApp.Instance().ResourceManager.MetaDiagramService as MetaDiagramResourceService).WriteTo(defaultDiagram, path);
             // After a rename, the file for the old name is deleted so the type is not listed
             // twice.
-            if (DefaultDiagramName != defaultDiagram.Caption)
+            if (!string.Equals(DefaultDiagramName, defaultDiagram.Caption,
+                OperatingSystem.IsLinux() ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase))
             {
                 string borrworPath = System.IO.Path.Combine(SydevikEnvironment.BaseDirectory, SydevikEnvironment.DiagramDirectory, DefaultDiagramName + ".ctf");
                 if (File.Exists(borrworPath))
