@@ -180,7 +180,7 @@ public class CustomRelationMapWizardViewModel : ViewModelBase
     {
         // The name loaded here marks the definition as unchanged for the duplicate check and
         // locates the old file to delete after a rename.
-        DefaultDiagramName = RelationMapObject.Name;
+        DefaultDiagramName = RelationMapObject.Caption;
 
         UcNameIconVm.CustomName = RelationMapObject.Name;
         UcNameIconVm.CustomName = RelationMapObject.Caption;
