@@ -5,6 +5,8 @@ using Avalonia.Headless.XUnit;
 using GARVELIO.MelveRel.UI.CustomDiagram.Editor;
 using GARVELIO.MelveRel.UI.CustomDiagram.Models;
 using GARVELIO.MelveRel.UI.CustomDiagram.ViewModels;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
 using Xunit;
 
@@ -93,5 +95,18 @@ public class CustomDiagramWizardTests
         Assert.False(wizard.BtnNextIsEnabled);
         var page = Assert.IsType<UcCustomPropertyViewModel>(wizard.UcPropertyView.DataContext);
         Assert.Equal(true, page.MainPropertyDic["ShowScope"].PropertyValue);
+    }
+
+    [AvaloniaFact]
+    public void A_new_table_may_not_take_the_shown_name_of_a_renamed_table()
+    {
+        var work = (CurrentService)SingleApp.Instance().CurrentWork;
+        work.ChangeDiagram(new DiagramMode { DiagramItems = { new DiagramTable { Name = "ReqTable", Caption = "需求表" } } });
+        var wizard = new CustomTableWizardViewModel();
+        wizard.InitData(new DiagramTable());
+        var nameIcon = Assert.IsType<UcNameIconViewModel>(wizard.UcNameIconView.DataContext);
+        nameIcon.CustomName = "需求表";
+
+        Assert.False(wizard.BtnFinishSaveData());
     }
 }

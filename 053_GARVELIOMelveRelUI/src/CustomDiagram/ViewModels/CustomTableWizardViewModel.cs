@@ -166,7 +166,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
         {
             // The name at load time is kept so saving can tell a rename from an unchanged name,
             // both for the duplicate check and for removing the old definition file.
-            DefaultDiagramName = TableObject.Name;
+            DefaultDiagramName = TableObject.Caption;
             UcNameIconVm.CustomName = TableObject.Name;
             // The caption overwrites the name set on the line above, so the name field shows the
             // caption.
@@ -301,7 +301,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                     bool isTrue = false;
                     foreach (MetaDiagram item in DiagramItems)
                     {
-                        if (item is DiagramTable && item.Name == UcNameIconVm.CustomName)
+                        if (item is DiagramTable table && (table.Caption == UcNameIconVm.CustomName || table.Name == UcNameIconVm.CustomName))
                         {
                             isTrue = true;
                             break;
