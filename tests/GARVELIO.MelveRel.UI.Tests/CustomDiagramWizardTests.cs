@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
+using System.Reflection;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using GARVELIO.MelveRel.UI.CustomDiagram.Editor;
@@ -108,5 +110,25 @@ public class CustomDiagramWizardTests
         nameIcon.CustomName = "需求表";
 
         Assert.False(wizard.BtnFinishSaveData());
+    }
+
+    [AvaloniaFact]
+    public void Stereotype_rows_keep_their_buttons_and_order_in_step_with_the_list()
+    {
+        var page = new UcButtonStereotypesViewModel();
+        typeof(UcButtonStereotypesViewModel).GetField("AllDataItem", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .SetValue(page, new[] { "A", "B", "C" }.Select(id => new DataItem { Id = id, Value = id }).ToList());
+        page.SelectedStereotypesID = new[] { "A", "B", "C" };
+        Assert.True(page.IsRemoveAllEnable);
+
+        page.SelectedStereotypeData = page.SelectedStereotypeDataSource[2];
+        page.UpMoveCommand.Execute().Subscribe();
+        Assert.True(page.IsUpEnable);
+        page.UpMoveCommand.Execute().Subscribe();
+        Assert.False(page.IsUpEnable);
+        page.SelectedStereotypeData = page.SelectedStereotypeDataSource[2];
+        page.RemoveStereotypeCommand.Execute().Subscribe();
+
+        Assert.Equal(new[] { "C", "A" }, page.SelectedStereotypesID);
     }
 }

@@ -249,6 +249,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
         void SetSelectedStereotypeData(string[] selectedStereotype)
         {
             var List = new List<MTreeNodeEntity>();
+            SelectedItems.Clear();
             var IDS = selectedStereotype?.ToList();
             if (IDS != null)
             {
@@ -285,6 +286,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
             // The whole collection is replaced rather than edited, so any view bound to the old
             // instance must rebind through the raised property change.
             SelectedStereotypeDataSource = new ObservableCollection<MTreeNodeEntity>(List);
+            InitButtonEnable();
         }
 
         /// <summary>
@@ -480,8 +482,8 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                         SelectedStereotypeDataSource.Move(index, index + 1);
                         break;
                 }
-                // SelectedItems is not reordered. The new order exists only in the UI collection
-                // and in the ids and list raised here.
+                // SelectedItems is reordered to match the UI collection, and the ids and list
+                // raised here follow the same order.
                 var List = new List<DataItem>();
                 foreach (var data in SelectedStereotypeDataSource)
                 {
@@ -495,6 +497,9 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                     }
                 }
                 _SelectedStereotypeId = List.Select(o => o.Id).ToArray();
+                SelectedItems.Clear();
+                SelectedItems.AddRange(List);
+                InitButtonEnable();
                 /*最新修改:向上向下移动选中的Stereotype改变后，立即修改*/
                 SelectedStereotypeChanged?.Invoke(List, currentMetaClassId);
             }
