@@ -227,10 +227,12 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
         {
             //获取模型下的所有
             var MapTemplate = ProjectOptionsCacheService.Instance().ProjectOptions.SymbolStylesItems.Find(o => o.Id == metaData)?.MapTemplate;
-            // Throws if the project settings have no style for this meta class, because
-            // MapTemplate is used without a null check.
-            this._NewMapTypeId = MapTemplate.MapType;
-            MapStyleConfigViewModel.SetMapDataTypeID(this._NewMapTypeId, MapTemplate.Template);
+            // If the project settings have no style for this meta class, the map type is left as it was.
+            if (MapTemplate != null)
+            {
+                this._NewMapTypeId = MapTemplate.MapType;
+                MapStyleConfigViewModel.SetMapDataTypeID(this._NewMapTypeId, MapTemplate.Template);
+            }
             MapStyleConfigViewModel.InitStyleData(metaData);
         }
         /// <summary>
@@ -280,9 +282,8 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                 }
                 else
                 {
-                    // There is no null check after Find. This throws if the meta class has no
-                    // style entry.
-                    var MapTemplate = ProjectOptionsCacheService.Instance().ProjectOptions.SymbolStylesItems.Find(o => o.Id == metaClassId).MapTemplate;
+                    // If the meta class has no style entry, nothing is changed.
+                    var MapTemplate = ProjectOptionsCacheService.Instance().ProjectOptions.SymbolStylesItems.Find(o => o.Id == metaClassId)?.MapTemplate;
                     if (MapTemplate != null)
                     {
                         this._NewMapTypeId = MapTemplate.MapType;

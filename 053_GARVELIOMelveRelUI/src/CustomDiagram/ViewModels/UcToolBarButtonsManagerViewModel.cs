@@ -303,9 +303,9 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                         if (viewModel.BtnStereotypes == null || viewModel.BtnStereotypes.Length == 0)
                         {
                             // Default-style buttons without stereotypes take their map type from
-                            // the symbol style of their meta class. This throws if no style
-                            // matches, and the exception is only logged.
-                            button.MapType = ProjectOptionsCacheService.Instance().ProjectOptions.SymbolStylesItems.Find(o => o.Id == button.MetaClass).MapTemplate.MapType;
+                            // the symbol style of their meta class. If no style matches, the map
+                            // type from the dialog is kept.
+                            button.MapType = ProjectOptionsCacheService.Instance().ProjectOptions.SymbolStylesItems.Find(o => o.Id == button.MetaClass)?.MapTemplate?.MapType ?? button.MapType;
                         }
                     }
                     else
