@@ -206,9 +206,9 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                 array[i] = ((DataProperty)datas[i]).Value;
             if (FormMapView != null && FormMapVM.Element != null)
             {
-                // Relationship metaclasses are drawn as lines and all others as shapes. The
+                // Line map types are drawn as lines and all others as shapes. The
                 // matching cast yields null if the element is of the other kind.
-                if (SchemaExtends.IsRelationShip(SingleApp.Instance().CurrentWork, _MetaClassId))
+                if (FormMapVM.ElementMapType == ElementMapType.Line)
                 {
                     (FormMapVM.Element as LineMeta).Stereotype.Names = array;
                 }
