@@ -191,6 +191,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
         {
             if (diagramObject!=null)
             {
+                CurrentDiagram = diagramObject;
                 // The diagram's groups are kept by reference; the menus are built from them later.
                 CurrentDiagramBarGroups = diagramObject.ToolBarConfiguration.ToolBarGroups;
                 CurrentDiagramButtons = new List<ToolBarButton>();
@@ -297,6 +298,9 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                     }
                 }
                 #endregion
+                // Buttons of the cached sidebar diagrams, which the add menus offer, are registered
+                // so that entries made from them are found again.
+                InitCacheSideBarData(null, true, true);
             }
         }
 
@@ -581,9 +585,10 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                         {
                             if (metaDiagram is DiagramObject targetDiagramObject)
                             {
-                                // Assumes the source diagram still has a group with this id; a
-                                // missing group throws on findGroup.Name.
+                                // A source diagram that no longer has a group with this id adds
+                                // nothing to the menu.
                                 ToolBarGroup findGroup = targetDiagramObject.ToolBarConfiguration.ToolBarGroups.Find(o => o.Id == group.Id);
+                                if (findGroup == null) continue;
                                 MenuItem menuItem = new MenuItem()
                                 {
                                     Header = findGroup.Name,
