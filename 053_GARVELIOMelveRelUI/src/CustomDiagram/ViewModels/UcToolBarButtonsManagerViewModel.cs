@@ -941,8 +941,10 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
             if (!string.IsNullOrEmpty(button.Icon) && button.Opposite)
             {
                 // Example: "arrow.png" becomes "arrow_Opposite.png" and "arrow_Opposite.svg".
-                // Running it again on an edit appends the suffix a second time.
+                // Running it again on an edit keeps a single suffix.
                 string iconPath = button.Icon.Replace(".png", "");
+                if (iconPath.EndsWith("_Opposite"))
+                    iconPath = iconPath.Substring(0, iconPath.Length - "_Opposite".Length);
                 button.Icon = iconPath + "_Opposite.png";
                 button.SVGIcon = iconPath + "_Opposite.svg";
             }
