@@ -187,10 +187,9 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                             fileWithoutExtension = fileWithoutExtension1;
                             AddProject = filePath;
 
-                            // The duplicate check is a substring match against full paths, so an
-                            // entry whose path contains this file name blocks the add even if it
-                            // is a different project.
-                            if (!Seletions.Exists(o => o.Contains(AddProject)))
+                            // The duplicate check compares file names, so only an entry for the
+                            // same project file blocks the add.
+                            if (!Seletions.Exists(o => Path.GetFileName(o) == AddProject))
                             {
                                 Seletions.Add(AddProject);
                                 _SelectProjects = Seletions.ToArray();
@@ -224,9 +223,9 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
         {
             if (_SelectedProjectData != null)
             {
-                // Finds the first entry whose path contains the row's file name; it throws if
+                // Finds the first entry whose file name equals the row's name; it throws if
                 // SelectProjects was never set, because nothing catches the error here.
-                string? project = _SelectProjects.ToList().Find(o => o.Contains(_SelectedProjectData.Name));
+                string? project = _SelectProjects.ToList().Find(o => Path.GetFileName(o) == _SelectedProjectData.Name);
                 if (project != null)
                 {
                     List<string> projects = _SelectProjects.ToList();
