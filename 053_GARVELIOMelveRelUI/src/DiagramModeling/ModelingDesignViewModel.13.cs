@@ -408,7 +408,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                     return;
                 }
             }
-            else if (dataItem.SchemaId.IsGeneralizationFrom(ToSchemaId("Stereotype")))
+            else if (dataItem.SchemaId.IsGeneralizationFrom(ToSchemaId("Stereotype")) && !(targetEle.TryGetDataItem(out DataItem customTarget) && customTarget.SchemaId.IsGeneralizationFrom(ToSchemaId("Customization"))))
             {
                 // flag records whether the stereotype was actually applied. In every other case
                 // (not applicable to the target's schema, already applied, no Applied Stereotype

@@ -1,0 +1,72 @@
+using System.Reflection;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Threading;
+using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.DataCreation;
+using GARVELIO.MelveRel.Extend;
+using GARVELIO.MelveRel.Interface;
+using GARVELIO.MelveRel.Interface.DataCreation;
+using GARVELIO.MelveRel.UI.DiagramModeling;
+using GARVELIO.MelveRel.UI.ViewModels;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
+using MelveRel.AppFrame.Interface;
+using MelveRel.DiagramMap.Core.Common;
+using MelveRel.DiagramMap.Core.Interface;
+using Xunit;
+using D = GARVELIO.MelveRel.App.Tests.DiagramKindsTests;
+
+namespace GARVELIO.MelveRel.App.Tests;
+
+/// <summary>Issue 181: a 模块定义图's context menu, drops from the tree, pasted parts and the shown relations and related elements.</summary>
+public class Issue181DiagramDisplayTests
+{
+    private static DataItem Root()
+    {
+        var work = SingleApp.Instance().CurrentWork;
+        Assert.True(work.TryGetDataItem(work.ProjectMode.ProjectService.Key, out var root));
+        return root!;
+    }
+
+    private static DataItem New(DataItem owner, string kind, string name)
+    {
+        var item = DataCreationService.GetService<INonRelationalDataCreation>(kind).CreateNew(owner.Id);
+        item.Value = name;
+        return item;
+    }
+
+    private static DataItem Relate(string kind, DataItem source, DataItem target) =>
+        DataCreationService.GetService<IRelationalDataCreation>(kind).CreateNew(Root().Id, source.Id, target.Id);
+
+    private static IElement Block(ModelingDesignViewModel vm, double x) =>
+        D.Draw(vm, "模块", t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(x, 150))))[0];
+
+    private static string[] Shown(ModelingDesignViewModel vm) =>
+        vm.CurrentCanvas.GetAllElement().OfType<IShape>().Select(e => e.TryGetDataItem(out DataItem d) ? d.Value : null).OfType<string>().ToArray();
+
+    /// <summary>Stereotype S dragged from the tree onto the shape of customization C: C's target becomes S, and no shape of S is drawn.</summary>
+    [AvaloniaFact]
+    public async Task A_stereotype_dropped_on_a_customization_becomes_its_target()
+    {
+        var vm = await D.OpenNewDiagram(D.Bdd);
+        var profile = New(Root(), "c.Profile", "P");
+        var stereotype = New(profile, "bc203a52-f47b-915c-8fbe-fd54b8c59a71", "S");
+        var customization = New(profile, "901fa0de-ef9b-bdde-a9c4-e4f6ec28d91a", "C");
+        var shape = Issue123Tests.Drop(vm, customization, new Point(300, 300));
+
+        var data = new DataObject();
+        data.Set(DataFormats.Text, System.Text.Json.JsonSerializer.Serialize(new List<MTreeNodeEntity> { new() { DataId = stereotype.Id, KindID = stereotype.SchemaId, Name = stereotype.Value } }));
+        var canvas = vm.CurrentCanvas;
+        var at = canvas.GetDiagramPtByScenePt(shape.GetSceneRectangle().Center);
+        canvas.OnDragOver(canvas, new DragEventArgs(DragDrop.DragOverEvent, data, canvas, at, KeyModifiers.None));
+        canvas.OnDrop(canvas, new DragEventArgs(DragDrop.DropEvent, data, canvas, at, KeyModifiers.None));
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataProperty(customization, "CustomizationTarget", out var target));
+        Assert.Equal(stereotype.Id, target.Value);
+        Assert.Equal(new[] { "C" }, Shown(vm));
+    }
+}
