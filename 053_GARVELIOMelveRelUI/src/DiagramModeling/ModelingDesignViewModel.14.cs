@@ -252,13 +252,13 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     {
                         return inputName.Substring(0,index).TrimEnd();
                     }
-                    else if(SingleApp.Instance().CurrentWork.TryGetSchemaPropertyBy(typeProp.SchemaId, out var schemaPropertyItem))
+                    else if(SingleApp.Instance().CurrentWork.TryGetSchemaPropertyBy(typeProp?.SchemaId ?? "behavior", out var schemaPropertyItem))
                     {
                         dataItem.TrySetDataPropertyValue("behavior", targetId);
                         DataService.ProductTreeServiceProxyer.Instance().ModifyTreeNode(dataItem);
                         // Notifies dependent data of the change, passing both the new and the old
                         // behaviour Id.
-                        PropertyTriggerServiceProxyer.Instance().RefreshDataByPropertyValueChanged(dataItem, schemaPropertyItem, targetId,typeProp.Value);
+                        PropertyTriggerServiceProxyer.Instance().RefreshDataByPropertyValueChanged(dataItem, schemaPropertyItem, targetId,typeProp?.Value ?? "");
                     }
                     return inputName.Substring(0,index).TrimEnd();
                 }
