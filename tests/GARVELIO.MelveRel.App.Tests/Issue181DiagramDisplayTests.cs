@@ -69,4 +69,20 @@ public class Issue181DiagramDisplayTests
         Assert.Equal(stereotype.Id, target.Value);
         Assert.Equal(new[] { "C" }, Shown(vm));
     }
+
+    /// <summary>Part head of Holder, typed by Node, whose part next is typed by Node again, put on the diagram: head is shown.</summary>
+    [AvaloniaFact]
+    public async Task A_part_whose_type_holds_a_part_of_the_same_type_is_shown()
+    {
+        var vm = await D.OpenNewDiagram(D.Bdd);
+        var node = New(Root(), "c.Block", "Node");
+        Assert.True(New(node, "c.PartProperty", "next").TrySetDataPropertyValue("type", node.Id));
+        var head = New(New(Root(), "c.Block", "Holder"), "c.PartProperty", "head");
+        Assert.True(head.TrySetDataPropertyValue("type", node.Id));
+
+        ((IDiagramOperate)vm).DisplayElements(new List<DataItem> { head }, new List<DataItem>());
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.Contains("head", Shown(vm));
+    }
 }

@@ -224,6 +224,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                 // expanded returns an empty list, which keeps self-referencing or cyclic typed
                 // parts from recursing without end.
                 if (structrueDataIds.Contains(((DataProperty)tempData).Id)) return lstDisplayInternStructureIds;
+                structrueDataIds.Add(((DataProperty)tempData).Id);
                 var lstDisplayInternalShapeTypeIds = GetSchemaDataByData(tempData);
                 if (SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(((DataProperty)tempData).Id, out List<DataItem> children))
                 {
