@@ -172,7 +172,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel , IDiagramOper
                                         var T = line.GetTargetElement();
 
                                         DataItem sd, td;
-                                        if (ExtendMethodService.TryGetDataItem(S, out sd) && ExtendMethodService.TryGetDataItem(T, out td))
+                                        if (ExtendMethodService.TryGetDataItem(S, out sd) && ExtendMethodService.TryGetDataItem(T, out td) && sd != null && td != null)
                                         {
                                             //去掉链接关系
                                             if (sd.SchemaId.IsGeneralizationFrom("Comment".ToSchemaId()))
@@ -254,7 +254,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel , IDiagramOper
             return;
         }
 
-        if (ExtendMethodService.TryGetDataItem(element, out var  dataItem))
+        if (ExtendMethodService.TryGetDataItem(element, out var  dataItem) && dataItem != null)
         {
             // Class, Property, Collaboration and Action are tested in this order and only the
             // first match adds its items, so a schema generalizing several of them gets the
