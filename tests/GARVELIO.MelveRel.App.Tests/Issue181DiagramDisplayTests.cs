@@ -85,4 +85,24 @@ public class Issue181DiagramDisplayTests
 
         Assert.Contains("head", Shown(vm));
     }
+
+    /// <summary>
+    /// E on the diagram, with dependencies E1→E, E2→E, X→E1, X→E2 and Y→X: 显示相关元素, incoming, three levels deep, draws X once
+    /// and goes on to Y.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task Incoming_related_elements_reached_twice_in_one_level_are_followed_on()
+    {
+        var vm = await D.OpenNewDiagram(D.Bdd);
+        var b = new[] { "E", "E1", "E2", "X", "Y" }.ToDictionary(n => n, n => New(Root(), "c.Block", n));
+        foreach (var (s, t) in new[] { ("E1", "E"), ("E2", "E"), ("X", "E1"), ("X", "E2"), ("Y", "X") }) Relate("c.Dependency", b[s], b[t]);
+        var e = Issue123Tests.Drop(vm, b["E"], new Point(300, 300));
+
+        // The 显示相关元素 dialog's choices, confirmed with OK.
+        typeof(ModelingDesignViewModel).GetMethod("CreateRelateElement", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .Invoke(vm, new object[] { e, b["E"], ExpandRelation.Incoming, FindScope.WholeProject, FindDepth.Definite, 3, new List<string> { "c.Dependency" } });
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.Equal(new[] { "E", "E1", "E2", "X", "Y" }, Shown(vm).Order());
+    }
 }

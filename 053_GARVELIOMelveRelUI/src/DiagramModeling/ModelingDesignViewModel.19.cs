@@ -464,9 +464,9 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                             {
                                 foreach (var item in list)
                                 {
-                                    // Add throws on a key already added in this round; the outer
-                                    // catch then ends the whole expansion without a message.
-                                    temp.Add(item.Key, item.Value);
+                                    // An element reached more than once in this round keeps a
+                                    // single entry.
+                                    temp[item.Key] = item.Value;
                                 }
                             }
                         }
@@ -496,7 +496,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                             {
                                 foreach (var item in list)
                                 {
-                                    temp.Add(item.Key, item.Value);
+                                    temp[item.Key] = item.Value;
                                 }
                             }
                         }
@@ -542,7 +542,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                             {
                                 foreach (var item in list)
                                 {
-                                    temp.Add(item.Key, item.Value);
+                                    temp[item.Key] = item.Value;
                                 }
                             }
                         }
@@ -570,7 +570,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                             {
                                 foreach (var item in list)
                                 {
-                                    temp.Add(item.Key, item.Value);
+                                    temp[item.Key] = item.Value;
                                 }
                             }
                         }
