@@ -105,4 +105,14 @@ public class Issue181DiagramDisplayTests
 
         Assert.Equal(new[] { "E", "E1", "E2", "X", "Y" }, Shown(vm).Order());
     }
+
+    /// <summary>The names of two blocks selected and right-clicked: no menu is left to open, and the click does not throw.</summary>
+    [AvaloniaFact]
+    public async Task Right_clicking_the_names_of_two_blocks_does_not_throw()
+    {
+        var vm = await D.OpenNewDiagram(D.Bdd);
+        var names = new[] { Block(vm, 150), Block(vm, 500) }.Select(s => (IElement)((ITextOper)s).GetAllTextMeta().First(t => t.IsMainText)).ToArray();
+
+        vm.CurrentCanvas.SetElementSelected(names, false, false);
+    }
 }

@@ -381,8 +381,8 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                 {
                     // Main text attached to a shape is counted out of a multi-selection. For
                     // example, a shape plus its own label is two elements but leaves one, so it
-                    // gets the single-element menu. If the filter leaves nothing, mapContextMenu
-                    // keeps the previous, already closed menu, and that menu is reopened.
+                    // gets the single-element menu. If the filter leaves nothing, the whole
+                    // selection gets the multi-element menu.
                     var elements1 = elements.Where(o => o is not ShapeAttachText { IsMainText: true }).ToArray();
                     if (elements1.Length > 1)
                     {
@@ -392,6 +392,10 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     {
                         mapContextMenu = CreateMenuForSingleElement(elements1[0]); 
                     }
+                    else
+                    {
+                        mapContextMenu = CreateMenuForMultiElements(elements);
+                    }
                     
                 }
                 // 单选
@@ -400,9 +404,12 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     mapContextMenu = CreateMenuForSingleElement(firstElement);
                 }
                 // The menu opens at the pointer position, anchored to the canvas.
-                mapContextMenu.PlacementTarget = CurrentCanvas;
-                mapContextMenu.Placement = PlacementMode.Pointer;
-                mapContextMenu.Open(CurrentCanvas);
+                if (mapContextMenu != null)
+                {
+                    mapContextMenu.PlacementTarget = CurrentCanvas;
+                    mapContextMenu.Placement = PlacementMode.Pointer;
+                    mapContextMenu.Open(CurrentCanvas);
+                }
             }
             
             // Runs on every selection path, so toolbar button states always match the current
