@@ -122,9 +122,10 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                             var maps = CurrentCanvas.CreateShapeElement(param);
                             if (maps?.Length > 0)
                             {
-                                // Unlike the relation path, no data link is stored here for the
-                                // new shape or its line.
+                                // The new shape is linked back to its data. Unlike the relation
+                                // path, no data link is stored here for its line.
                                 outGoingMap = maps[0];
+                                CreateRelationDataByBusDataAndElement(outGoingData, outGoingMap);
                             }
                         }
                     }
