@@ -115,4 +115,24 @@ public class Issue181DiagramDisplayTests
 
         vm.CurrentCanvas.SetElementSelected(names, false, false);
     }
+
+    /// <summary>A with a dependency to B (both shown) and a directed association to C: after 显示 › 显示关系 on A, a block drawn from the toolbox still gets its model element.</summary>
+    [AvaloniaFact]
+    public async Task A_block_drawn_after_showing_relations_that_include_a_directed_association_gets_its_element()
+    {
+        var vm = await D.OpenNewDiagram(D.Bdd);
+        var a = New(Root(), "c.Block", "A");
+        var bBlock = New(Root(), "c.Block", "B");
+        Relate("c.Dependency", a, bBlock);
+        Relate("c.DirectAssociation", a, New(Root(), "c.Block", "C"));
+        var shape = Issue123Tests.Drop(vm, a, new Point(200, 200));
+        Issue123Tests.Drop(vm, bBlock, new Point(500, 200));
+
+        var display = vm.CreateMenuForSingleElement(shape).Items.OfType<MenuItem>().Single(m => (string?)m.Header == "显示");
+        display.Items.OfType<MenuItem>().Single(m => (string?)m.Header == "显示关系").Command!.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.True(Block(vm, 300).TryGetDataItem(out DataItem drawn));
+        Assert.Equal("c.Block", drawn.SchemaId);
+    }
 }

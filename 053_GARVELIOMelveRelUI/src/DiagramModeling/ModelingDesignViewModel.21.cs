@@ -106,6 +106,8 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                     // list and the ownership passes below are not processed.
                     if(string.IsNullOrEmpty(elementType))
                     {
+                        WholeCommandService.Instance().EndTransactionCommandSet();
+                        isCreatingByCommand = false;
                         return;
                     }
 
@@ -264,6 +266,8 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                     SingleApp.Instance().CurrentWork.TryGetDataRelationBySource(targetDataItem.Id, out var relationMaps);
                     if (string.IsNullOrEmpty(elementType))
                     {
+                        WholeCommandService.Instance().EndTransactionCommandSet();
+                        isCreatingByCommand = false;
                         return;
                     }
 
@@ -298,9 +302,8 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                                 }
                             }
                             // In the incoming pass the kept attach reference is tested against the
-                            // chosen shape's own attach id, not against the candidate source
-                            // shape.
-                            if (!string.IsNullOrEmpty(attachID) && SingleApp.Instance().CurrentWork.TryGetDataRelationByTarget(((IAttach)map as IShape).AttachID, out var dataRelations))
+                            // candidate source shape's attach id.
+                            if (!string.IsNullOrEmpty(attachID) && SingleApp.Instance().CurrentWork.TryGetDataRelationByTarget(((IAttach)sourceMap as IShape).AttachID, out var dataRelations))
                             {
                                 if (attachID != dataRelations[0].SourceId) continue;
                             }
