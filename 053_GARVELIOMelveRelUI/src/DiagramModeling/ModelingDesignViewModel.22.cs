@@ -356,7 +356,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
         #region 隔间处理
         /// <summary>
         /// This is async void, so any exception is raised on the UI dispatcher. When the data or
-        /// element lookup fails, the progress indicator is never closed.
+        /// element lookup fails, the progress indicator is closed and no dialog is shown.
         /// </summary>
         private async void EditCompartments(IElement map)
         {
@@ -473,6 +473,10 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                         }
                     }
                 }
+            }
+            else
+            {
+                global::MelveRel.AppFrame.UI.ViewModels.ProgressService.Instance().Close();
             }
         }
         #endregion
