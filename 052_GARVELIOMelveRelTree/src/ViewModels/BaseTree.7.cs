@@ -232,9 +232,9 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
                     string value = vm.SelectDataIds;
 
                     // All stereotype changes of one dialog run are grouped into one transaction.
-                    // An exception thrown between begin and end is caught below and leaves the end
-                    // call unreached.
                     WholeCommandService.Instance().BeginTransactionCommandSet("构造型");
+                    try
+                    {
                     string newValue = String.Join(";", new[] { value });
                     string oldValue = string.Empty;
                     // With one item the dialog selection simply replaces the old value.
@@ -285,7 +285,11 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
 
                         }
                     }
-                    WholeCommandService.Instance().EndTransactionCommandSet(string.Empty);
+                    }
+                    finally
+                    {
+                        WholeCommandService.Instance().EndTransactionCommandSet(string.Empty);
+                    }
                 }
             }
         }

@@ -75,6 +75,8 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                         // transaction command set, so changes to several items form a single
                         // entry.
                         WholeCommandService.Instance().BeginTransactionCommandSet("构造型");
+                        try
+                        {
                         string SelectValue = string.Join(";", SelectDataIds);
                         string OldValue = string.Empty;
                         // With one item, the selection becomes the whole new value. There is no
@@ -141,7 +143,11 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                                 GlobalInterfaceController.Instance().PropertyOperate.ShowProperty(dataItem);
                             }
                         }
-                        WholeCommandService.Instance().EndTransactionCommandSet();
+                        }
+                        finally
+                        {
+                            WholeCommandService.Instance().EndTransactionCommandSet();
+                        }
 
                         
                     }
