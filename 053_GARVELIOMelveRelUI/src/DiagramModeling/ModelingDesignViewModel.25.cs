@@ -321,10 +321,10 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
 
                         //在模型中检查是否已有端口
                         if (attachMaps.Count > 0
-                            && DataExtends.TryGetDataRelationBySource(SingleApp.Instance().CurrentWork, item.Id, out List<DataRelation> maps))
+                            && DataExtends.TryGetDataRelationBySource(SingleApp.Instance().CurrentWork, dataItem.Id, out List<DataRelation> maps))
                         {
-                            // A candidate is skipped when the element's item already maps to one
-                            // of the attached shapes, so existing ports are not added again.
+                            // A candidate is skipped when it already maps to one of the attached
+                            // shapes, so existing ports are not added again.
                             if (maps.Exists(o => attachMaps.Exists(a => a.ID == o.TargetId)))
                             {
                                 continue;
