@@ -346,11 +346,12 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
             {
                 if (ele is ILine line2)
                 {
-                    // Unlike the relationship branch, the results of both lookups are used without
-                    // being checked.
-                    ExtendMethodService.TryGetDataItem(line2.Start.AttachElem, out var data27);
-                    ExtendMethodService.TryGetDataItem(line2.End.AttachElem, out var data28);
-                    res = DataCreationService.GetService<IRelationalDataCreation>(CurrentCreatingInfo.Customization.Id).CreateNewByToolbutton(customizationOwnerBy, data27.Id, data28.Id, CurrentCreatingInfo.ToolBarButton, CurrentCreatingInfo.AdditionalStereotypes);
+                    // As in the relationship branch, both ends need model items; otherwise res
+                    // stays null.
+                    if (ExtendMethodService.TryGetDataItem(line2.Start.AttachElem, out var data27) && ExtendMethodService.TryGetDataItem(line2.End.AttachElem, out var data28))
+                    {
+                        res = DataCreationService.GetService<IRelationalDataCreation>(CurrentCreatingInfo.Customization.Id).CreateNewByToolbutton(customizationOwnerBy, data27.Id, data28.Id, CurrentCreatingInfo.ToolBarButton, CurrentCreatingInfo.AdditionalStereotypes);
+                    }
                 }
             }
             else
