@@ -62,7 +62,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
             // Line direction is applied whenever a button is found, even if the method then
             // returns false.
             isOpposite = btn.Opposite;
-            CurrentCanvas.SetLineStartEndExchange(isOpposite);
+            CurrentCanvas.SetLineStartEndExchange(false);
             if (isOpposite && !isCreatingByCommand && eleType != "ESC")
             {
                 CurrentCanvas.SetLineStartEndExchange(true);
