@@ -368,13 +368,14 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                         var action = string.Empty;
                         var kaungkai = string.Empty;
                         // Transition label is parsed as "trigger [guard] / action". The guard runs
-                        // from the first "[" to the last "]", so "ev[a>1]/go()" gives guard "a>1".
-                        // With no "]" after the "[", the guard stays empty and nothing is removed
+                        // from the first "[" before any "/" to its matching "]", so "ev[a>1]/go()" gives guard "a>1".
+                        // With no matching "]" after the "[", the guard stays empty and nothing is removed
                         // from the text.
                         var guardIndex = txt.IndexOf("[");
-                        if (guardIndex >= 0)
+                        var slashIndex = txt.IndexOf("/");
+                        if (guardIndex >= 0 && (slashIndex < 0 || guardIndex < slashIndex))
                         {
-                            var index = txt.LastIndexOf("]");
+                            var index = FindGuardEnd(txt, guardIndex);
                             if (index > guardIndex)
                             {
                                 var length = index - guardIndex - 1;
@@ -385,13 +386,13 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                         {
                             // Removing the bracketed guard leaves "ev/go()", so the "/" search
                             // below cannot land inside the guard text.
-                            txt = txt.Replace($"[{yueshou}]", "");
+                            txt = txt.Remove(guardIndex, yueshou.Length + 2);
                         }
 
-                        // The last "/" splits the remaining text, so "ev/go()" gives trigger text
+                        // The first "/" splits the remaining text, so "ev/go()" gives trigger text
                         // "ev" and action "go()". With no "/", the action stays empty and the
                         // effect below is set to an empty body.
-                        var actionIndex = txt.LastIndexOf("/");
+                        var actionIndex = txt.IndexOf("/");
                         if (actionIndex >= 0)
                         {
                             kaungkai = txt.Substring(0, actionIndex);
@@ -489,6 +490,19 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     }
                 }
             }
+        }
+
+        private static int FindGuardEnd(string txt, int start)
+        {
+            var depth = 0;
+            for (var i = start; i < txt.Length; i++)
+            {
+                if (txt[i] == '[')
+                    depth++;
+                else if (txt[i] == ']' && --depth == 0)
+                    return i;
+            }
+            return -1;
         }
     }
 }
