@@ -23,6 +23,9 @@ public class Issue181DesignerTests
     private static IElement Shape(ModelingDesignViewModel vm, string caption, double x) =>
         D.Draw(vm, caption, t => vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(Guid.NewGuid().ToString(), "", "", t, new Point(x, 150))))[0];
 
+    private static object? Call(ModelingDesignViewModel vm, string method, params object?[] args) =>
+        typeof(ModelingDesignViewModel).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(vm, args);
+
     /// <summary>
     /// A transition's label typed as ev[a>1]/x[0]=a/b: the guard is a>1 and the effect's body keeps the brackets and the
     /// slash of its action, x[0]=a/b.
@@ -40,5 +43,22 @@ public class Issue181DesignerTests
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(effectId.Value, out var effect));
         Assert.Equal("x[0]=a/b", effect.TryGetDataProperty("body", out var body) ? body.Value : null);
         Assert.Equal("[a>1]/x[0]=a/b", transition.GetCaptionOfMapElement());
+    }
+
+    /// <summary>
+    /// A state dropped on the initial state, which takes none, is refused; a state drawn from the toolbox next still gets
+    /// its model item.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task After_a_drop_refused_by_a_shape_a_state_drawn_from_the_toolbox_gets_its_model_item()
+    {
+        var vm = await D.OpenNewDiagram(StateMachine);
+        var initial = Shape(vm, "初始状态", 150);
+        Assert.True(initial.TryGetDataItem(out DataItem pseudostate));
+        var state = DataCreationService.GetService<INonRelationalDataCreation>("c.State").CreateNew(pseudostate.OwnerId);
+
+        Assert.Null(Call(vm, "CreateShapeElementByDragNode", state, new Point(150, 150), null, initial));
+
+        Assert.True(Shape(vm, "状态", 500).TryGetDataItem(out DataItem _));
     }
 }

@@ -55,8 +55,8 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
         private IElement CreateShapeElementByDragNode(DataItem dataItem, Point point, Diagram? Canvas = null, IShape? pShape = null)
         {
             if (Canvas == null) Canvas = CurrentCanvas;
-            // These flags are set for the whole call and cleared only at the final return; the
-            // early returns inside the attach check leave isCreatingByCommand set.
+            // These flags are set for the whole call; isCreatingByCommand is cleared again before
+            // every return.
             isCreatingByCommand = true;
             tempDragSchemaId = dataItem.SchemaId;
             IElement element = null;
@@ -199,11 +199,13 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                         // created.
                         if (string.IsNullOrEmpty((pShape as IElement).BaseTypeID))
                         {
+                            isCreatingByCommand = false;
                             return null;
                         }
                         var type = AllowToAttach(tempDragSchemaId, mapSchema, id, pShape);
                         if (type == AttachType.NotAttach)
                         {
+                            isCreatingByCommand = false;
                             return null;
                         }
                         else if (type == AttachType.Attach)
