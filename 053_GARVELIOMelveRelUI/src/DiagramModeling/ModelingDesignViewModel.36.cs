@@ -62,8 +62,8 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                         SchemaExtends.TryGetInherentSchemaProperty(SingleApp.Instance().CurrentWork, dataItem.Id, out schemaPropertyItems);
                     }
 
-                    // If both lookups return null, schemaPropertyItem stays null and is read on
-                    // the next step.
+                    // If both lookups return null, schemaPropertyItem stays null and nothing is
+                    // created.
                     if (schemaPropertyItems != null)
                     {
                         schemaPropertyItem = schemaPropertyItems.Find(o => o.Name == propertyName);
@@ -71,7 +71,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                             return;
                     }
 
-                    if (CustomizationExtend.TryGetCustomizationItemBy(SingleApp.Instance().CurrentWork, schemaPropertyItem.Control.DataSourceType, out var custom) == false)
+                    if (schemaPropertyItem == null || CustomizationExtend.TryGetCustomizationItemBy(SingleApp.Instance().CurrentWork, schemaPropertyItem.Control.DataSourceType, out var custom) == false)
                         return;
 
                     // The created item's type comes from the property's data source type, so it
