@@ -165,9 +165,8 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                         }
 
                         // The else-if chain is ordered, and a source takes only the first branch
-                        // it matches. A source that is both Behavior and Operation takes the
-                        // Behavior branch. That makes the later Operation-to-Transition branch
-                        // reachable only for sources that are Operation but not Behavior.
+                        // it matches. An Operation source takes the Behavior branch, which also
+                        // accepts it on a Transition.
                         if (sourceData.SchemaId.IsGeneralizationFrom("ValueType".ToSchemaId(SchemaOrigin.melverel)))
                         {
                             if (data1.SchemaId.IsGeneralizationFrom("ValueProperty".ToSchemaId(SchemaOrigin.melverel)) ||
@@ -210,7 +209,9 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                         {
                             if (data1.SchemaId.IsGeneralizationFrom("Button".ToSchemaId(SchemaOrigin.melverel)) ||
                                                      data1.SchemaId.IsGeneralizationFrom("State".ToSchemaId(SchemaOrigin.melverel)) ||
-                                                      data1.SchemaId.IsGeneralizationFrom("CallBehaviorAction".ToSchemaId(SchemaOrigin.melverel)))
+                                                      data1.SchemaId.IsGeneralizationFrom("CallBehaviorAction".ToSchemaId(SchemaOrigin.melverel)) ||
+                                                      (sourceData.SchemaId.IsGeneralizationFrom("Operation".ToSchemaId(SchemaOrigin.melverel)) &&
+                                                      data1.SchemaId.IsGeneralizationFrom("Transition".ToSchemaId(SchemaOrigin.melverel))))
                             {
                                 return true;
                             }
