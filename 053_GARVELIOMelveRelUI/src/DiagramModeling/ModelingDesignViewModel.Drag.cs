@@ -176,9 +176,36 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     dialog.Filters = new List<FileDialogFilter>() { fileFilter };
                     var lifetime2 = Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime;
                     Window mainWindow2 = lifetime2?.MainWindow;
-                    // ShowAsync runs on a pool thread and .Result blocks the caller until the file
-                    // dialog closes; only the first selected path is kept.
-                    var strPath = Task.Run(() => dialog.ShowAsync(mainWindow2)).Result;
+                    // ShowAsync is opened on the UI thread and the caller waits on cts until the
+                    // file dialog closes; only the first selected path is kept.
+                    string[] strPath = null;
+                    using (CancellationTokenSource cts = new CancellationTokenSource())
+                    {
+                        if (Dispatcher.UIThread.CheckAccess())
+                        {
+                            Dispatcher.UIThread.Post(() =>
+                            {
+                                dialog.ShowAsync(mainWindow2).ContinueWith((res) =>
+                                {
+                                    strPath = res.Status == TaskStatus.RanToCompletion ? res.Result : null;
+                                    cts.Cancel();
+                                });
+                            });
+                            Dispatcher.UIThread.MainLoop(cts.Token);
+                        }
+                        else
+                        {
+                            Dispatcher.UIThread.InvokeAsync(() =>
+                            {
+                                dialog.ShowAsync(mainWindow2).ContinueWith((res) =>
+                                {
+                                    strPath = res.Status == TaskStatus.RanToCompletion ? res.Result : null;
+                                    cts.Cancel();
+                                });
+                            });
+                            while (!cts.IsCancellationRequested) ;
+                        }
+                    }
                     // A null or empty result means the user closed the dialog, which cancels the
                     // creation.
                     if (strPath != null && strPath.Length > 0)
