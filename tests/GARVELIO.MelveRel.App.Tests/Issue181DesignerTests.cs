@@ -61,4 +61,18 @@ public class Issue181DesignerTests
 
         Assert.True(Shape(vm, "状态", 500).TryGetDataItem(out DataItem _));
     }
+
+    /// <summary>A note line and a message line asked about a null source and a state as target: both are refused, without an exception.</summary>
+    [AvaloniaFact]
+    public async Task A_line_with_a_null_source_end_is_refused()
+    {
+        var vm = await D.OpenNewDiagram(StateMachine);
+        var state = Shape(vm, "状态", 150);
+
+        foreach (var type in new[] { "10622", "10613" })
+        {
+            var line = (ILine)vm.CurrentCanvas.CreateElement(type, "NoteLine")!;
+            Assert.False((bool)Call(vm, "Canvas_AllowConnLine", new ConnectingLineEventArgs(null, state, line, true))!);
+        }
+    }
 }

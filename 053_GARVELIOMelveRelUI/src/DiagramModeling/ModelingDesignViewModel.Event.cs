@@ -141,7 +141,7 @@ public partial class ModelingDesignViewModel
 
         // Type 10622 attaches while the first end is being placed, and otherwise needs one end of
         // type 10620 or one end generalized from Comment. With a null source and a non-null
-        // target, the TypeID access throws.
+        // target, only the target is examined.
         if (arg.Line.TypeID == "10622")
         {
             if (srcElement != null && trgElement == null)
@@ -150,18 +150,18 @@ public partial class ModelingDesignViewModel
 
                 return true;
             }
-            if (srcElement.TypeID == "10620" ||
-                trgElement.TypeID == "10620")
+            if (srcElement?.TypeID == "10620" ||
+                trgElement?.TypeID == "10620")
             {
                 return true;
             }
             //源目标是注释类则可连接
-            if (srcElement.TryGetDataItem(out DataItem? dicAs) &&
+            if (srcElement != null && srcElement.TryGetDataItem(out DataItem? dicAs) &&
                 dicAs.SchemaId.IsGeneralizationFrom("Comment".ToSchemaId(SchemaOrigin.UML)))
             {
                 return true;
             }
-            if (trgElement.TryGetDataItem(out var icAs) &&
+            if (trgElement != null && trgElement.TryGetDataItem(out var icAs) &&
                 icAs.SchemaId.IsGeneralizationFrom("Comment".ToSchemaId(SchemaOrigin.UML)))
             {
                 return true;
@@ -211,7 +211,7 @@ public partial class ModelingDesignViewModel
         // types 10613, 10614 and 10679–10684 are excluded even when their schema matches.
         if (arg.Line.TypeID == "998")
         {
-            if (srcElement.TryGetDataItem(out var dic))
+            if (srcElement != null && srcElement.TryGetDataItem(out var dic))
             {
                 if (dic.SchemaId.IsGeneralizationFrom("Connector".ToSchemaId(SchemaOrigin.UML)) ||
                     dic.SchemaId.IsGeneralizationFrom("Association".ToSchemaId(SchemaOrigin.UML)) ||
@@ -242,11 +242,11 @@ public partial class ModelingDesignViewModel
             arg.Line.TypeID == "10614" ||
             arg.Line.TypeID == "10613")
         {
-            if (srcElement.TypeID == "2415")
+            if (srcElement?.TypeID == "2415")
             {
                 return true;
             }
-            if (srcElement.TryGetDataItem(out var dic) &&
+            if (srcElement != null && srcElement.TryGetDataItem(out var dic) &&
                 (dic.SchemaId.IsGeneralizationFrom("Lifeline".ToSchemaId(SchemaOrigin.UML)) ||
                  dic.SchemaId.IsGeneralizationFrom("BehaviorExecutionSpecification".ToSchemaId(SchemaOrigin.UML))))
             {
@@ -363,8 +363,8 @@ public partial class ModelingDesignViewModel
             }
             else if (arg.Line.TypeID == "10610")
             {
-                // This reads the raw SrcElem, not the possibly swapped srcElement.
-                if (arg.SrcElem.TypeID == "2415")
+                // This reads the possibly swapped srcElement.
+                if (srcElement.TypeID == "2415")
                 {
                     return true;
                 }
@@ -380,7 +380,7 @@ public partial class ModelingDesignViewModel
 
             // When no fixed rule matched, the rules of the shape type being created decide. If
             // nothing is being created, the method refuses.
-            if (arg.SrcElem.TryGetDataItem(out var dc) && CurrentCreatingInfo.IsValid())
+            if (srcElement.TryGetDataItem(out var dc) && CurrentCreatingInfo.IsValid())
             {
                 var schemaId = CurrentCreatingInfo.Customization.Id;
                 return IsAllowConnLineOfSource(schemaId, dc, arg);
