@@ -2,6 +2,7 @@ using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
 using MelveRel.AppFrame.UI.ViewModels;
+using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using MelveRel.DiagramMap.Core.Views;
@@ -139,6 +140,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel , IDiagramOper
         {
             Header = "从模型删除    Delete",
             Icon = new Image { Source = new Bitmap("Images/Assets/op_从模型删除.png") },
+            IsEnabled = CurrentCanvas.PermissionType != PermissionType.Reviewer ? true : false,
             Command = ReactiveCommand.Create(() =>
             {
                 // Outer transaction so the whole multi-element delete is one undoable step; inner

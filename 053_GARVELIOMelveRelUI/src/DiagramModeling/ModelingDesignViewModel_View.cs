@@ -127,6 +127,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
             {
                 Source = new Avalonia.Media.Imaging.Bitmap("Images/Assets/op_从模型删除.png")
             },
+            IsEnabled = CurrentCanvas.PermissionType != PermissionType.Reviewer ? true : false,
             Command = ReactiveCommand.Create(() =>
             {
                 if (item != null)
