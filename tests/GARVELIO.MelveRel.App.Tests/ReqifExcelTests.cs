@@ -247,4 +247,62 @@ public class ReqifExcelTests
         CommonServiceProvider.InitService();
         lifetime.SetValue(Application.Current, null);
     }
+
+    [AvaloniaFact]
+    public async Task A_property_taken_out_of_the_excel_mapping_is_not_imported()
+    {
+        var opened = new List<Window>();
+        var root = await NewProject();
+        var lifetime = Studio(opened);
+        var table = new System.Data.DataTable("需求");
+        table.Columns.Add("名称");
+        table.Columns.Add("文本");
+        table.Rows.Add("速度", "不低于80km/h");
+        var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
+        Assert.True(ExcelHelpService.Instance().ExportDataTableToExcel(table, file, "需求"));
+        var services = new Microsoft.Extensions.DependencyInjection.ServiceCollection();
+        Microsoft.Extensions.DependencyInjection.ServiceCollectionServiceExtensions.AddSingleton<IFileOperateService>(services, new PickedFile(file));
+        typeof(CommonServiceProvider).GetProperty(nameof(CommonServiceProvider.ServiceProvider))!.SetValue(null, Microsoft.Extensions.DependencyInjection.ServiceCollectionContainerBuilderExtensions.BuildServiceProvider(services));
+        new MenuViewModel().ImportExcelCommand.Execute().Subscribe();
+        var vm = (await Opened<GARVELIO.MelveRel.UI.Excel.Views.ImportFromExcelView>(opened)).ViewModel!;
+        vm.SelectPathCommand.Execute().Subscribe();
+        Dispatcher.UIThread.RunJobs();
+        vm.btnElementTypeCommand.Execute().Subscribe();
+        var kinds = await Opened<ElementTypeSingleSelectionView>(opened);
+        kinds.ViewModel!.SelectedEntity = kinds.ViewModel.TreeDataSource.SelectMany(n => n.SubNodes).First(n => n.Id == "sysml.Requirement");
+        Click(kinds, "确定");
+        Dispatcher.UIThread.RunJobs();
+        vm.btnTargetScopeCommand.Execute().Subscribe();
+        var target = await Opened<ProjectTreeSingleSelectionView>(opened);
+        for (int i = 0; i < 100 && !target.ViewModel!.TreeDataSource.Any(n => n.DataId == root.Id); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+        target.ViewModel!.SelectedEntity = target.ViewModel.TreeDataSource.Single(n => n.DataId == root.Id);
+        Click(target, "确定");
+        Dispatcher.UIThread.RunJobs();
+
+        // 映射属性 with 名称 and 文本, 一键同名连接; then 映射属性 again with 文本 unchecked, 一键同名连接 and 确定.
+        foreach (var kept in new[] { new[] { "名称", "文本" }, new[] { "名称" } })
+        {
+            vm.btnPropertiesToMapCommand.Execute().Subscribe();
+            var columns = await Opened<PropertySelectionView>(opened);
+            foreach (var property in columns.ViewModel!.UcCheckTreeViewModel.TreeDataSource.SelectMany(n => n.SubNodes).Where(n => n.Name is "名称" or "文本"))
+            {
+                property.IsChecked = kept.Contains(property.Name);
+            }
+            Click(columns, "确定");
+            Dispatcher.UIThread.RunJobs();
+            vm.AutoConnectCommand.Execute().Subscribe();
+        }
+        Assert.Equal("名称", vm.PropertiesToMap);
+        vm.OKCommand.Execute().Subscribe();
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItemsBySchemas(new[] { "Requirement".ToSchemaId() }, out var made));
+        Assert.Equal(("速度", null), (Assert.Single(made).Value, Property(made[0], "text")));
+        CommonServiceProvider.InitService();
+        lifetime.SetValue(Application.Current, null);
+    }
 }

@@ -417,8 +417,9 @@ public class ImportFromExcelViewModel : SysWindow
         {
             propertiesToMapNodes = viewModel.UcCheckTreeViewModel.GetSelectModelDatas();
             PropertiesToMap = string.Join(";", propertiesToMapNodes.Select(a => a.Name));
-            // Rebuilding the property tree replaces its nodes, but mappings already made are not
-            // removed here.
+            // Rebuilding the property tree replaces its nodes, so mappings already made point at
+            // old nodes and are dropped first.
+            MapViewModel.Mappings.Clear();
             MapViewModel.SourceNodes = GenerateSourceTreeNode();
             MapViewModel.ExpandTreeNode(true);
         }
