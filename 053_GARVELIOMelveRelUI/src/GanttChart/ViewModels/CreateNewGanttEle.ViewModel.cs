@@ -255,13 +255,11 @@ public class CreateNewGanttEleViewModel : ViewModelBase
             if (SingleApp.Instance().CurrentWork.TryGetInherentSchemaProperty(_schemaId, out var proInfos))
             {
                 schemaId = proInfos.Find(o => o.Name == "classifier")?.Control.DataSourceType;
-
-                UcActualStrategicPhaseVm.FilterSchemaIds = new List<string> { schemaId };
             }
-            // This fallback sets only the local variable. FilterSchemaIds keeps whatever was
-            // assigned above, or nothing.
+            // Without a classifier data source the list falls back to items of _schemaId.
             if (string.IsNullOrEmpty(schemaId))
                 schemaId = _schemaId;
+            UcActualStrategicPhaseVm.FilterSchemaIds = new List<string> { schemaId };
         }
         else
         {
@@ -285,8 +283,8 @@ public class CreateNewGanttEleViewModel : ViewModelBase
         DataItem data = null;
         // Passes only when the selected id resolves to an item whose schema generalizes from the
         // first filter id. FilterSchemaIds[0] is read without a count check, so InitUI must have
-        // assigned a list first; in create mode that list is assigned only when the classifier
-        // lookup succeeds.
+        // assigned a list first; in create mode that list falls back to _schemaId when the
+        // classifier lookup gives nothing.
         bool isGeneral = SingleApp.Instance().CurrentWork.TryGetDataItem(selectId, out data) && data.SchemaId.IsGeneralizationFrom(UcActualStrategicPhaseVm.FilterSchemaIds[0]);
 
         if (isGeneral)
