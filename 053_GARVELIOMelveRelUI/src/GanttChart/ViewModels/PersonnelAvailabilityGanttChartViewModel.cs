@@ -112,8 +112,8 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                                     {
                                         // The people filling the post are added before the post
                                         // row itself. The post row gets data.Id as parent, while
-                                        // the people get pid.
-                                        CreateRowsAndBars2(prop1.Value, pid, ref gRows, ref gBars, ref startPolit, ref stopPolit);
+                                        // the people get the post as parent.
+                                        CreateRowsAndBars2(prop1.Value, prop1.Value, ref gRows, ref gBars, ref startPolit, ref stopPolit);
                                         CreateRowsAndBars3(prop1.Value, data.Id, ref gRows, ref gBars, ref startPolit, ref stopPolit);
                                     }
                                 }
@@ -121,12 +121,19 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                         }
                         else if (role.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ActualOrganization"), false, false))
                         {
+                            if (gRows.Find(r => r.BusinessID == role.Id) == null)
+                            {
+                                var orgIcon = ProductImageService.Instance().GetImageBySchemaId(role.SchemaId, 16);
+                                GanttRow orgRow = GanttPliotControl.CreateRow(role.Id, data.Id, orgIcon);
+                                orgRow.AddValue(new object[] { role.Value });
+                                gRows.Add(orgRow);
+                            }
                             CreateRowsAndBars(role, data.Id, ref gRows, ref gBars, ref startPolit, ref stopPolit);
                         }
                     }
                     // The row is looked up by BusinessID after the children are processed. A
-                    // top-level organisation row was created in AddRow. A nested organisation has
-                    // no row of its own here, so Find returns null.
+                    // top-level organisation row was created in AddRow. A nested organisation's
+                    // row was added just before it was walked.
                     var row = gRows.Find(r => r.BusinessID==data.Id);
                     CreateRowsAndBars1(data, row, pid,ref gRows, ref gBars, ref startPolit, ref stopPolit);
                 }
@@ -428,6 +435,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                         Icon = new Image { Source = ProductImageService.Instance().GetImageBySchemaId(lc.Id, 16) }
                     };
                     nmu.Command = ReactiveCommand.Create<string>(AddExistData);
+                    nmu.CommandParameter = lc.Id;
                     addContextMenu.Items.Add(nmu);
 
                     var actPostMenu = new MenuItem
@@ -436,6 +444,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                         Icon = new Image { Source = ProductImageService.Instance().GetImageBySchemaId(CustomizationExtend.ToSchemaId("ActualPost"), 16) }
                     };
                     actPostMenu.Command = ReactiveCommand.Create<string>(AddExistData);
+                    actPostMenu.CommandParameter = CustomizationExtend.ToSchemaId("ActualPost");
                     addContextMenu.Items.Add(actPostMenu);
                 }
             }
