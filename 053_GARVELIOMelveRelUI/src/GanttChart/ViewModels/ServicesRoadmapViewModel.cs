@@ -84,8 +84,8 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                                             // The startDate property holds the id of a value item
                                             // whose "value" property carries the date text, not
                                             // the date itself.
-                                            ExtendMethodService.TryGetDataProperty(roadmapLinePlan, "startDate", out DataProperty startDate);
-                                            if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, startDate.Value, out DataItem generalValue1)
+                                            if (ExtendMethodService.TryGetDataProperty(roadmapLinePlan, "startDate", out DataProperty startDate)
+                                                   && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, startDate.Value, out DataItem generalValue1)
                                                    && ExtendMethodService.TryGetDataProperty(generalValue1, "value", out DataProperty generalValueDataProperty1))
                                             {
                                                 // A date that fails to parse ends the search rather
@@ -110,8 +110,8 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                                            && ExtendMethodService.TryGetDataProperty(roadmapLinePlan, "kind", out DataProperty kind)
                                            && kind.Value == "OutOfService")
                                         {
-                                            ExtendMethodService.TryGetDataProperty(roadmapLinePlan, "startDate", out DataProperty startDate);
-                                            if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, startDate.Value, out DataItem generalValue2)
+                                            if (ExtendMethodService.TryGetDataProperty(roadmapLinePlan, "startDate", out DataProperty startDate)
+                                                   && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, startDate.Value, out DataItem generalValue2)
                                                    && ExtendMethodService.TryGetDataProperty(generalValue2, "value", out DataProperty generalValueDataProperty2))
                                             {
                                                 if (!DateTime.TryParse(generalValueDataProperty2?.Value, out DateTime dataTime))
@@ -251,7 +251,9 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                             && ExtendMethodService.TryGetDataProperty(roadmapLinePlan, "kind", out DataProperty kind)
                             && kind.Value == "InService")//ReleaseEvent ：里程碑类型：发布
                         {
-                            ExtendMethodService.TrySetDataPropertyValue(roadmapLinePlan, "startDate", viewModel.StartDate.ToString());
+                            if (ExtendMethodService.TryGetDataProperty(roadmapLinePlan, "startDate", out DataProperty releaseDate)
+                                && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, releaseDate.Value, out DataItem releaseValue))
+                                ExtendMethodService.TrySetDataPropertyValue(releaseValue, "value", viewModel.StartDate.ToString());
                             isKindType = true;
                             break;
                         }
@@ -276,7 +278,9 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                             && ExtendMethodService.TryGetDataProperty(roadmapLinePlan, "kind", out DataProperty kind)
                             && kind.Value == "OutOfService")
                         {
-                            ExtendMethodService.TrySetDataPropertyValue(roadmapLinePlan, "startDate", viewModel.EndDate.ToString());
+                            if (ExtendMethodService.TryGetDataProperty(roadmapLinePlan, "startDate", out DataProperty withdrawDate)
+                                && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, withdrawDate.Value, out DataItem withdrawValue))
+                                ExtendMethodService.TrySetDataPropertyValue(withdrawValue, "value", viewModel.EndDate.ToString());
                             isKindType = true;
                             break;
                         }
