@@ -70,6 +70,7 @@ public class PresentationViewModel : ViewModelBase, IPresentationOperate
         // Hyperlink mode clears _elements, so Back reopens _currentDataItem and index stays 0.
         _currentDataItem = dataItem;
         _elements = null;
+        _currentElement = null;
         OpenForm(dataItem);
         index = 0;
         SetButtonIsEnableChanged?.Invoke();
