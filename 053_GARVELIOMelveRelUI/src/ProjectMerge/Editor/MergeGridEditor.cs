@@ -172,7 +172,7 @@ namespace GARVELIO.MelveRel.UI.ProjectMerge.Editor
 
         public List<DisplayModel> AncestorValue
         {
-            get => _ancestorValue;
+            get => GetDisplayModels(ancestorValue);
             set => _ancestorValue = value;
         }
 
