@@ -110,18 +110,14 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                 ErrorInfo = "请输入正确的自动保存间隔时间.";
                 return;
             }
-            // Zero passes this check, so an interval of 0 is accepted even though the message asks
-            // for more than 0.
-            if (cycle < 0)
+            // The interval must be greater than 0.
+            if (cycle <= 0)
             {
                 ErrorInfo = "自动保存间隔时间必须大于0.";
                 return;
             }
             if (this.IsAutoSave)
             {
-                // The flag is set before the path checks, so it stays true in LocalConfiger even
-                // when a path error returns early.
-                LocalConfiger.Instance().AutoSaveConfig.IsAutoSaveBackup = true;
                 if (string.IsNullOrEmpty(this.SavePath))
                 {
                     ErrorInfo = "请选择保存路径";return;
@@ -130,6 +126,8 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                 {
                     ErrorInfo = "请选择有效的保存路径";return;
                 }
+                // The flag is set only after the path checks pass.
+                LocalConfiger.Instance().AutoSaveConfig.IsAutoSaveBackup = true;
 
                 // By this point cycle is never negative, so the Global.AutoSaveCycle branch is not
                 // reached.
