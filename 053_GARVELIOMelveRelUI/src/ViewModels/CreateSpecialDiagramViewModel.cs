@@ -276,9 +276,8 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                     }
                     DataItem newFixedBelongData = DataCreationService.GetService<INonRelationalDataCreation>(fixedBelongType).CreateNew(owner, name)
                         ;
-                    // Pin conversion and the owner switch happen only for behaviors; a
-                    // non-behavior owner that was just created is left in place and the diagram
-                    // still goes under the originally picked element.
+                    // Pin conversion happens only for behaviors; a non-behavior owner that was
+                    // just created still becomes the owner of the diagram.
                     if (newFixedBelongData != null && ((DataProperty)newFixedBelongData).SchemaId.IsGeneralizationFrom("Behavior".ToSchemaId()))
                     {
                         if (DataAccessService.GetProxy().GetService<IDataItemAccess>(out var dataItemService))
@@ -301,6 +300,10 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                         }
                         // From here on the diagram is placed under the new behavior rather than
                         // under the element the user picked.
+                        finalOwner = ((DataProperty)newFixedBelongData).Id;
+                    }
+                    else if (newFixedBelongData != null)
+                    {
                         finalOwner = ((DataProperty)newFixedBelongData).Id;
                     }
                 }
@@ -358,7 +361,6 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                     if (((DataProperty)dataItem).SchemaId.IsGeneralizationFrom("Package".ToSchemaId()))
                     {
                         // 如果选择了包
-                        GetFixedBelong(owner);
                         return "Interaction".ToSchemaId();
                     }
                     else
