@@ -179,6 +179,23 @@ public class Issue64MatrixTests
         Assert.Equal((Ids(r[2]), Ids(b)), (Rows(vm), Cols(vm)));
     }
 
+    [AvaloniaFact]
+    public async Task Deleting_one_satisfy_from_its_cell_keeps_the_legend_colour_of_the_other()
+    {
+        var (vm, _, _, _, _) = await Studio();
+        var relations = vm.MelveRelMatrix.GetAllDataRelation();
+        var colour = Colour(vm, relations[1].RelationType);
+
+        typeof(MatrixViewModel).GetMethod("OnDeleteRelation", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
+            .Invoke(vm, new object[] { relations[0] });
+
+        Assert.Equal(relations[1].ID, Assert.Single(vm.MelveRelMatrix.GetAllDataRelation()).ID);
+        Assert.Equal(colour, Colour(vm, relations[1].RelationType));
+    }
+
+    private static Avalonia.Media.Color Colour(MatrixViewModel vm, string relationType) =>
+        ((Avalonia.Media.ISolidColorBrush)vm.MelveRelMatrix.MatrixRegion.GetPen(relationType, true).Brush!).Color;
+
     private static string? Property(DataItem item, string name) =>
         SingleApp.Instance().CurrentWork.TryGetDataProperty(item, name, out var property) ? property.Value : null;
 }

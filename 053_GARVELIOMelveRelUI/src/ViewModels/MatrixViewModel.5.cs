@@ -503,7 +503,6 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             {
                 this.MelveRelMatrix.AddRelationColor(lItem.Caption, lItem.LineColor, true);
             }
-            this.MelveRelMatrix.ClearRelationType();
             WholeCommandService.Instance().EndTransactionCommandSet("");
         }
 
@@ -537,7 +536,6 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             {
                 this.MelveRelMatrix.AddRelationColor(lItem.Caption, lItem.LineColor, true);
             }
-            this.MelveRelMatrix.ClearRelationType();
         }
 
         public void OnFixTreePosition()
