@@ -11,6 +11,7 @@ using GARVELIO.MelveRel.UI.Presentation.ViewModels;
 using GARVELIO.MelveRel.UI.ViewModels;
 using GARVELIO.MelveRel.UI.Views;
 using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
 using MelveRel.Controls.Matrix.Models;
@@ -116,6 +117,19 @@ public class MatrixTests
         // A → B joins row A with column B and row B with column A; C has no relation.
         Assert.Equal(new[] { "A", "B" }, Ids(vm.MelveRelMatrix.GetVerNodes()));
         Assert.Equal(new[] { "A", "B" }, Ids(vm.MelveRelMatrix.GetHorNodes()));
+    }
+
+    [AvaloniaFact]
+    public void A_matrix_whose_dependency_criteria_were_cleared_shows_no_criteria()
+    {
+        var (vm, _) = OpenMatrix();
+        // What choosing no criteria stores: an empty string serialized as JSON.
+        SingleApp.Instance().CurrentWork.TryGetDataItem("matrix", out DataItem matrix);
+        matrix.DataProperties.Single(o => o.SchemaId == "dependencyCriteria").Value = JsonConvert.SerializeObject(string.Empty);
+
+        ((GARVELIO.MelveRel.Interface.ITableMatrixOperate)vm).RefreshCondition("dependencyCriteria");
+
+        Assert.Equal("", vm.RelationData);
     }
 
     [AvaloniaFact]

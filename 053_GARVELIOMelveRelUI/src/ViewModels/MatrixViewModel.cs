@@ -764,7 +764,7 @@ public partial class MatrixViewModel : BaseChildViewModel, ITableMatrixOperate
             // This repeats the legend test so that _relationDataValue holds legend items only when
             // they carry ids. In every other case it holds an expression list, and that list is
             // never null.
-            if (legendItems.Count > 0 && legendItems.FindAll(o => !string.IsNullOrEmpty(o.Id)).Count > 0)
+            if (legendItems?.Count > 0 && legendItems.FindAll(o => !string.IsNullOrEmpty(o.Id)).Count > 0)
             {
                 _relationDataValue = legendItems;
             }
