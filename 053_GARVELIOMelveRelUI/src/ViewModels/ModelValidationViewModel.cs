@@ -469,10 +469,10 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         /// <param name="data">要忽略校验结果的块数据</param>
         void IValidationResultOperate.IgnoreValidationResult(DataItem data)
         {
-            ValidationResultEntity item = FindNodeBy(data.Id);
-            if (item != null)
+            List<ValidationResultEntity> items = FindNodes(o => o.DataId == data.Id);
+            if (items.Count > 0)
             {
-                item.IsIgnored = "忽略";
+                items.ForEach(o => o.IsIgnored = "忽略");
                 ExtendMethodService.RefreshMapElement(data, MapRefreshFirstType.Check, MapRefreshSecondType.VerifyStyle,
                     new PropertyItem[] { new PropertyItem("", "", "0") });
                 ProductTreeServiceProxyer.Instance().RefreshTreeNodeStyle(data);
