@@ -474,6 +474,7 @@ public partial class RelationMapViewModel : BaseChildViewModel, ITableMatrixOper
         {
             if (_expandedElements.Exists(o => o == ids))
             {
+                WholeCommandService.Instance().EndTransactionCommandSet("");
                 return;
             }
             _expandedElements.Add(ids);
@@ -501,6 +502,7 @@ public partial class RelationMapViewModel : BaseChildViewModel, ITableMatrixOper
         {
             if (_suppressedElements.Exists(o => o == ids))
             {
+                WholeCommandService.Instance().EndTransactionCommandSet("");
                 return;
             }
             _suppressedElements.Add(ids);
