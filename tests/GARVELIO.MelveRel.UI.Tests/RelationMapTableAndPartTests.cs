@@ -101,6 +101,21 @@ public class RelationMapTableAndPartTests
     }
 
     [AvaloniaFact]
+    public void A_relation_map_whose_stored_criterion_is_not_json_refreshes_without_criteria()
+    {
+        var map = new DataItem { Id = "map", Value = "Map", OwnerId = "pkg", SchemaId = "rt-Map" };
+        map.DataProperties.Add(new DataProperty { Id = "map.ctx", OwnerId = "map", SchemaId = "contextElement", Value = "A" });
+        map.DataProperties.Add(new DataProperty { Id = "map.rc", OwnerId = "map", SchemaId = "relationCriterion", Value = "rt-Dependency;rt-Usage" });
+        OpenProject(map);
+        var vm = new RelationMapViewModel();
+        vm.InitData(map, false);
+
+        ((ITableMatrixOperate)vm).RefreshCondition("relationCriterion");
+
+        Assert.True(string.IsNullOrEmpty(vm.RelationData));
+    }
+
+    [AvaloniaFact]
     public void The_part_tree_of_a_new_instance_gives_a_multi_valued_part_one_slot_per_value()
     {
         var wheels = new DataItem { Id = "wheels", Value = "wheels", OwnerId = "A", SchemaId = "c:" + PropertySchema };

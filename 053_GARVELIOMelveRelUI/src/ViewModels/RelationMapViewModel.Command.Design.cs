@@ -40,9 +40,16 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                 {
                     // The stored text is first read as a list of relation lines. That path is used
                     // only when at least one line has an id. Otherwise the same text is parsed
-                    // again as call expression specifications further down. This first parse sits
-                    // outside the try block.
-                    List<RelationLineItem> relationLines = JsonConvert.DeserializeObject<List<RelationLineItem>>(relationValueProperty.Value);
+                    // again as call expression specifications further down. A failure of this
+                    // first parse falls through to that second parse.
+                    List<RelationLineItem>? relationLines = null;
+                    try
+                    {
+                        relationLines = JsonConvert.DeserializeObject<List<RelationLineItem>>(relationValueProperty.Value);
+                    }
+                    catch (Exception)
+                    {
+                    }
                     if (relationLines?.Count > 0)
                     {
                         var existIds = relationLines.FindAll((p) => !string.IsNullOrEmpty(p.Id));
