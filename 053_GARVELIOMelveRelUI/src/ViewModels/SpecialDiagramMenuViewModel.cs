@@ -135,9 +135,8 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         {
             set
             {
-                // Setting this property creates the diagram just like CreateDiagram, but it does
-                // not await the dialog, so the transaction ends while the dialog may still be
-                // open. It also does not pass MainData to the dialog view model.
+                // Setting this property creates the diagram just like CreateDiagram; on the dialog
+                // path the transaction ends once the dialog has closed.
                 if (SingleApp.Instance().CurrentWork.TryGetCustomDiagram(value, out MetaDiagram metaDiagram))
                 {
                     WholeCommandService.Instance().BeginTransactionCommandSet($"创建{metaDiagram.Caption}");
@@ -160,10 +159,12 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                     else
                     {
                         CreateSpecialDiagramView view = new CreateSpecialDiagramView();
-                        CreateSpecialDiagramViewModel viewModel = new CreateSpecialDiagramViewModel();
+                        CreateSpecialDiagramViewModel viewModel = new CreateSpecialDiagramViewModel() { MainData = MainData };
                         viewModel.InitData(metaDiagram);
                         view.DataContext = viewModel;
-                        view.ShowDialog<DialogResult>((Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow);
+                        view.ShowDialog<DialogResult>((Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow)
+                            .ContinueWith(_ => WholeCommandService.Instance().EndTransactionCommandSet(), TaskScheduler.FromCurrentSynchronizationContext());
+                        return;
                     }
                     WholeCommandService.Instance().EndTransactionCommandSet();
                 }
