@@ -220,6 +220,26 @@ public class TreeTablesIssueTests
     }
 
     [AvaloniaFact]
+    public async Task A_block_dropped_on_the_scope_of_a_blackbox_ICD_table_takes_the_place_of_its_block()
+    {
+        var root = await Start();
+        var first = Create(root, "模块");
+        var second = Create(root, "模块");
+        var table = new DataItem { Id = Guid.NewGuid().ToString(), Value = "ICD", OwnerId = root.Id, SchemaId = UAFDiagramingConst.BlackboxICDTable };
+        table.DataProperties.Add(new DataProperty { Id = Guid.NewGuid().ToString(), OwnerId = table.Id, SchemaId = "scope", Value = "" });
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetPackageOwner(root.Id, out BusinessModel package));
+        SingleApp.Instance().CurrentWork.AddNew(package.Id, table);
+        var vm = new TableViewModel();
+        vm.InitData(table, false);
+
+        vm.SetRangeByDragNodeData(new List<MTreeNodeEntity> { Node(first.Id) });
+        vm.SetRangeByDragNodeData(new List<MTreeNodeEntity> { Node(second.Id) });
+
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataProperty(table, "scope", out var scope));
+        Assert.Equal(second.Id, scope.Value);
+    }
+
+    [AvaloniaFact]
     public async Task The_relation_map_of_a_package_draws_its_blocks_and_requirements_with_satisfy_and_derive_between_them()
     {
         var root = await Start();

@@ -227,6 +227,10 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                     {
                         return;
                     }
+                    // The single scope item is replaced, so the current scope is cleared before the merge.
+                    rangeValue = string.Empty;
+                    range = string.Empty;
+                    RangeDic.Clear();
                 }
 
             }
