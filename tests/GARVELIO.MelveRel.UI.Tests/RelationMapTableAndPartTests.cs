@@ -116,6 +116,28 @@ public class RelationMapTableAndPartTests
     }
 
     [AvaloniaFact]
+    public void Moving_a_row_up_or_down_with_no_row_selected_changes_nothing()
+    {
+        var table = new DataItem { Id = "table", Value = "Table", OwnerId = "pkg", SchemaId = "rt-Table" };
+        table.DataProperties.Add(new DataProperty { Id = "table.scope", OwnerId = "table", SchemaId = "scope", Value = "pkg" });
+        table.DataProperties.Add(new DataProperty { Id = "table.type", OwnerId = "table", SchemaId = "rowElementType", Value = ClassSchema });
+        OpenProject(table);
+        var vm = new TableViewModel();
+        vm.InitData(table, false);
+        ((ITableMatrixOperate)vm).RefreshCondition("scope");
+        ((ITableMatrixOperate)vm).RefreshCondition("rowElementType");
+        vm.RefreshTableData();
+        var rows = vm.BaseTable.GetAllRows().ToList();
+
+        foreach (var move in new[] { "MoveUp", "MoveDown" })
+        {
+            typeof(TableViewModel).GetMethod(move, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(vm, null);
+        }
+
+        Assert.Equal(rows, vm.BaseTable.GetAllRows());
+    }
+
+    [AvaloniaFact]
     public void The_part_tree_of_a_new_instance_gives_a_multi_valued_part_one_slot_per_value()
     {
         var wheels = new DataItem { Id = "wheels", Value = "wheels", OwnerId = "A", SchemaId = "c:" + PropertySchema };

@@ -354,7 +354,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         {
             // Moves the selected row one place up in the table first, then rebuilds the order list
             // from the rows as they now stand, so sortItems follows the new order.
-            if (_BaseTable != null)
+            if (_BaseTable != null && _BaseTable.SelectedRow != null)
             {
                 var selectRow= _BaseTable.SelectedRow;
                 _BaseTable.MoveRow(selectRow, true);
@@ -385,7 +385,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         {
             // Same as MoveUp with the direction reversed; the command's third argument is false
             // for down.
-            if (_BaseTable != null)
+            if (_BaseTable != null && _BaseTable.SelectedRow != null)
             {
                 var selectRow = _BaseTable.SelectedRow;
                 _BaseTable.MoveRow(selectRow, false);
