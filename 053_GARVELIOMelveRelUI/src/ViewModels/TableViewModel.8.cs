@@ -454,8 +454,8 @@ namespace GARVELIO.MelveRel.UI.ViewModels
 		DataItem CreateLiteralRealDataByCondition(string classiferDataId, DataItem propertyData, string ownerId)
 		{
 			var returnData = SingleApp.Instance().CurrentWork.CreateInstance("LiteralReal".ToSchemaId(), ownerId);
-			// NaN is kept whenever the percentage cannot be computed or is 0, so a zero ratio is
-			// shown as NaN, not 0.
+			// NaN is kept whenever the percentage cannot be computed, i.e. when there are no
+			// requirements.
 			returnData.TrySetDataPropertyValue("value", "NaN");
 			try
 			{
@@ -475,7 +475,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
 						adapt = GetAdaptReqDataCountBySlotsAndPropertyName(slotCollection, propertyData);
 						// E.g. adapt 3 of total 12 gives 25 if CalculatePercentage scales by 100.
 						double percent = CalculatePercentage(adapt, total);
-						if (percent > 0)
+						if (total > 0)
 						{
 							returnData.TrySetDataPropertyValue("value", percent.ToString());
 						}
