@@ -602,7 +602,7 @@ public partial class TableViewModel : BaseChildViewModel, ITableMatrixOperate
                         break;
                     }
                     //目的是为了让classifier的范围能放在最下方，而有一些特例，下方因为有类继承会找不到信息，需要加缓存                   
-                    IsGeneralizeFrom(i, classifiers);
+                    if (IsGeneralizeFrom(i, classifiers)) { flag = true; break; }
                 }
                 if (flag)
                 {
@@ -614,10 +614,10 @@ public partial class TableViewModel : BaseChildViewModel, ITableMatrixOperate
         //查找子级有类继承相关继承句柄的元素记录集
         if (DataAccessService.GetProxy().GetService<IDataItemAccess>(out var m_DataItemAccess))
         {
-            // The query inside this loop does not depend on classifier, so each matching instance
-            // is added once per entry in classifiers; with three classifiers the same instance
-            // reaches TableDataResultAddRange three times.
-            foreach (var classifier in classifiers)
+            // The query inside this loop does not depend on classifier, so the loop runs only for
+            // the first entry in classifiers and each matching instance reaches
+            // TableDataResultAddRange once.
+            foreach (var classifier in classifiers.Take(1))
             {
                 // Collects every InstanceSpecification (or subtype) under rangeId; an instance
                 // matches when any of its ';'-separated classifier ids is in classifiers directly
