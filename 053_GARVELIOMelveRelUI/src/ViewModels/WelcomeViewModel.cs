@@ -66,9 +66,10 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             set
             {
                 this.RaiseAndSetIfChanged(ref this.selectedProject, value);
-                // Every assignment opens the project, including setting the same item again or
-                // setting null. Null would throw on FullPath.
-                this.OnSelectedProject();
+                // Every non-null assignment opens the project, including setting the same item
+                // again. Null opens nothing.
+                if (value != null)
+                    this.OnSelectedProject();
             }
         }
 
