@@ -60,10 +60,17 @@ public partial class MatrixView : BaseChildView
             var text = item.TryGetText();
             if (!string.IsNullOrEmpty(text))
             {
-                return JsonSerializer.Deserialize<List<MTreeNodeEntity>>(text);
+                try
+                {
+                    return JsonSerializer.Deserialize<List<MTreeNodeEntity>>(text);
+                }
+                catch (JsonException)
+                {
+                    return null;
+                }
             }
         }
-        // Null means no item carried text. Callers treat null and an empty list alike as nothing
+        // Null means no item carried text, or the text was not a node list. Callers treat null and an empty list alike as nothing
         // dragged.
         return null;
     }
