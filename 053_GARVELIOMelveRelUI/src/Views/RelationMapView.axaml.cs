@@ -80,7 +80,7 @@ public partial class RelationMapView : BaseChildView
     }
     /// <summary>
     /// Only the first item with non-empty text is read, as a JSON list of tree nodes. The result is
-    /// null when no item has text, and malformed JSON throws.
+    /// null when no item has text or that text is not valid JSON.
     /// </summary>
     private List<MTreeNodeEntity> ExtractDraggedNodes(DragEventArgs e)
     {
@@ -89,7 +89,15 @@ public partial class RelationMapView : BaseChildView
             var text = item.TryGetText();
             if (!string.IsNullOrEmpty(text))
             {
-                var nodeEntities = JsonSerializer.Deserialize<List<MTreeNodeEntity>>(text);
+                List<MTreeNodeEntity>? nodeEntities;
+                try
+                {
+                    nodeEntities = JsonSerializer.Deserialize<List<MTreeNodeEntity>>(text);
+                }
+                catch (JsonException)
+                {
+                    return null!;
+                }
                 return nodeEntities!;
 
             }
