@@ -1,10 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.UI.ViewModels;
+using GARVELIO.MelveRel.UI.Views;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
@@ -135,6 +139,26 @@ public class RelationMapTableAndPartTests
         }
 
         Assert.Equal(rows, vm.BaseTable.GetAllRows());
+    }
+
+    [AvaloniaFact]
+    public void Plain_text_dragged_over_a_matrix_table_or_relation_map_field_is_refused()
+    {
+        var data = new DataObject();
+        data.Set(DataFormats.Text, "plain text");
+        foreach (var (view, handler) in new (Control, string)[]
+        {
+            (new MatrixView(), "btnRowElementType_DragEnter"),
+            (new TableView(), "btnElementType_DragEnter"),
+            (new RelationMapView(), "btnContext_DragEnter"),
+        })
+        {
+            var e = new DragEventArgs(DragDrop.DragEnterEvent, data, view, new Point(), KeyModifiers.None) { DragEffects = DragDropEffects.Copy };
+
+            view.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(view, new object?[] { view, e });
+
+            Assert.Equal(DragDropEffects.None, e.DragEffects);
+        }
     }
 
     [AvaloniaFact]

@@ -196,8 +196,16 @@ namespace GARVELIO.MelveRel.UI.Views
                 if (!string.IsNullOrEmpty(text))
                 {
                     // 把读取到的文本转换成 List<MTreeNodeEntity> 类型
-                    var list = JsonSerializer.Deserialize<List<MTreeNodeEntity>>(text);
-                    // Text that is not a JSON array of nodes makes Deserialize throw. The JSON
+                    List<MTreeNodeEntity>? list;
+                    try
+                    {
+                        list = JsonSerializer.Deserialize<List<MTreeNodeEntity>>(text);
+                    }
+                    catch (JsonException)
+                    {
+                        list = null;
+                    }
+                    // Text that is not a JSON array of nodes yields a null list. The JSON
                     // literal null yields a null list.
                     return list;
                 }
