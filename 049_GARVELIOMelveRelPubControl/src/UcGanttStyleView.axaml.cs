@@ -66,6 +66,8 @@ namespace GARVELIO.MelveRel.PubControl
                         var p = model.SelectedPropertyDataEntity;
                         if (p != null)
                         {
+                            if (e.EditAction != DataGridEditAction.Commit)
+                                return;
                             // The color editor's Grid matches none of the cases below, so nothing
                             // is written here; its value is written only by the dialog.
                             var control = e.Column.GetCellContent(e.Row);

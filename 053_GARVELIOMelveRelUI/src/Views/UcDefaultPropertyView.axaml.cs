@@ -56,6 +56,8 @@ namespace GARVELIO.MelveRel.UI.Views
                         PropertyDataEntity entity = dataContext.SelectedPropertyDataEntity;
                         if (entity != null)
                         {
+                            if (e.EditAction != DataGridEditAction.Commit)
+                                return;
                             // Reads whichever editor the cell holds: text is stored as typed, and
                             // null or empty text is stored as an empty string.
                             var ctr = e.Column.GetCellContent(e.Row);

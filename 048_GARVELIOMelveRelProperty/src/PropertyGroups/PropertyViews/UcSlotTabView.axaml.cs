@@ -176,6 +176,8 @@ public partial class UcSlotTabView : UserControl
         {
             if (dataGrid.DataContext is UcSlotTabViewModel slotTabViewModel)
             {
+                if (e.EditAction != DataGridEditAction.Commit)
+                    return;
                 // This is the control built in BeginningEdit, so its type tells which editor is
                 // ending. The reference editor is a TextBlock and matches neither branch, so
                 // nothing is written back.
