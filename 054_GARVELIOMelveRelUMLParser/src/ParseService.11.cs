@@ -407,7 +407,7 @@ namespace GARVELIO.MelveRel.UMLParser
                                     Type type = methodTry.GetParameters()[0].ParameterType;
                                     if (obj.GetType().IsSubclassOf(type) || obj.GetType() == type)
                                     {
-                                        methodTry.Invoke(obj, [Dic[value]]);
+                                        refObjects.Add(new RefProperty(obj, fieldName, value));
                                     }
                                     else
                                     {
