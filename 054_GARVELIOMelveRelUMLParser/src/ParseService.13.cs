@@ -555,7 +555,7 @@ namespace GARVELIO.MelveRel.UMLParser
                 xmlEle.AppendChild(new_ele);
             }
 
-            if (obj.specification                       != null)
+            if (obj.specification                       != null && !ReferenceEquals(obj.specification, ((IntervalConstraint)obj).specification))
             {
                 var new_ele = xmlDoc.CreateElement(GetPropertyName<DurationConstraint>(a => a.specification));
                 ReflexWriteChildAttribute(new_ele, obj.specification, true);
