@@ -292,7 +292,7 @@ namespace GARVELIO.MelveRel.UMLParser
                 object value2 = methodInfo2.Invoke(obj, null);
                 if (value2 != null)
                 {
-                    XmlAttribute xid = xmlDoc.CreateAttribute("xmi:id");
+                    XmlAttribute xid = xmlDoc.CreateAttribute("href");
                     xid.Value = value2.ToString();
                     xmlEle.SetAttributeNode(xid);
                 }
@@ -370,7 +370,7 @@ namespace GARVELIO.MelveRel.UMLParser
                                     {
                                         var newEle = xmlDoc.CreateElement(prop.Name);
                                         xmlEle.AppendChild(newEle);
-                                        XmlAttribute attName = xmlDoc.CreateAttribute("xmi"," --", "http://www.omg.org/spec/XMI/20131001");
+                                        XmlAttribute attName = xmlDoc.CreateAttribute("xmi", "idref", "http://www.omg.org/spec/XMI/20131001");
                                         attName.Value = collect_item.ToString();
                                         newEle.SetAttributeNode(attName);
                                     }
