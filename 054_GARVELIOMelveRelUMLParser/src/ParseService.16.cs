@@ -91,7 +91,7 @@ namespace GARVELIO.MelveRel.UMLParser
 		public const string packageImport = "packageimport";
 		public const string ownedEnd = "ownedend";
 		public const string memberEnd = "memberend";
-		public const string navigableOwnedEnd = "navigablewwnedend";
+		public const string navigableOwnedEnd = "navigableownedend";
 		public const string redefinedProperty = "redefinedproperty";
 		public const string ownedOperation = "ownedoperation";
 		public const string ownedLiteral = "ownedliteral";
@@ -280,7 +280,7 @@ namespace GARVELIO.MelveRel.UMLParser
 		public const string uml_LiteralInteger = "uml:LiteralInteger";
 		public const string uml_LiteralReal = "uml:LiteralReal";
 		public const string uml_LiteralNull = "uml:LiteralNull";
-		public const string uml_UnlimitedNatural = "uml_UnlimitedNatural";
+		public const string uml_UnlimitedNatural = "uml:LiteralUnlimitedNatural";
 
 		public const string uml_Extend = "uml:Extend"; //is this element for useCase?
 		public const string uml_Include = "uml:Include"; //is this element for UseCase?
