@@ -433,7 +433,7 @@ namespace GARVELIO.MelveRel.UMLParser
             }
             if (TryGetPropertyValue<Property>(a => a.isDerivedUnion, node, out strValue) == true)
             {
-                model.isDerived = bool.Parse(strValue);
+                model.isDerivedUnion = bool.Parse(strValue);
             }
             if (TryGetPropertyValue<Property>(a => a.isComposite, node, out strValue) == true)
             {
