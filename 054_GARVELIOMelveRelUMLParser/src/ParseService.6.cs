@@ -139,10 +139,9 @@ namespace GARVELIO.MelveRel.UMLParser
                 foreach (var item in obj.ownedElement)
                 {
                     var xmlOwnedElement = xmlDoc.CreateElement("ownedElement");
-                    // Owned elements are written by recursion, with no xmi:type and no NeedOutput
-                    // filter of their own. The recursion ends only at elements whose ownedElement
-                    // collection is empty.
-                    WriteElementAttribute(xmlOwnedElement, item);
+                    // Each owned element is written by the writer for its own runtime type, as the
+                    // other child collections are.
+                    ReflexWriteChildAttribute(xmlOwnedElement, item);
                     xmlEle.AppendChild(xmlOwnedElement);
                 }
             }
