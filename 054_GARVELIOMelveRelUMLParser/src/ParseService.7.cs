@@ -149,8 +149,8 @@ namespace GARVELIO.MelveRel.UMLParser
 
 			foreach (var item in obj.parameter)
 			{
-				XmlAttribute attrparameter = xmlDoc.CreateAttribute(this.GetPropertyName<TemplateSignature>(a => a.parameter));
-				attrparameter.Value = this.GetTempAttributeValue(item);
+				XmlAttribute attrparameter = xmlEle.GetAttributeNode(this.GetPropertyName<TemplateSignature>(a => a.parameter)) ?? xmlDoc.CreateAttribute(this.GetPropertyName<TemplateSignature>(a => a.parameter));
+				attrparameter.Value = string.IsNullOrEmpty(attrparameter.Value) ? this.GetTempAttributeValue(item) : attrparameter.Value + " " + this.GetTempAttributeValue(item);
 				xmlEle.Attributes.Append(attrparameter);
 			}
 		}
@@ -302,7 +302,7 @@ namespace GARVELIO.MelveRel.UMLParser
 			XmlAttribute attrdeployment = xmlDoc.CreateAttribute(this.GetPropertyName<DeploymentSpecification>(a => a.deploymentLocation));
 			// Both attributes are written unconditionally. An empty list gives an empty attribute
 			// value, and several entries are separated by single spaces, for example "a b".
-			attrdeployment.Value = string.Join(" ", obj.deployment);
+			attrdeployment.Value = string.Join(" ", obj.deploymentLocation);
 			xmlEle.Attributes.Append(attrdeployment);
 
 			XmlAttribute attrexecutionLocation = xmlDoc.CreateAttribute(this.GetPropertyName<DeploymentSpecification>(a => a.executionLocation));
@@ -498,11 +498,11 @@ namespace GARVELIO.MelveRel.UMLParser
 			attrObjRequireumlTypeFeature.Value = obj.umlType;
 			diagramObjectElement.Attributes.Append(attrObjRequireumlTypeFeature);
 
-			XmlAttribute attrxmiId = xmlDoc.CreateAttribute("xmi", "id", "http://www.omg.org/spec/XMI/20131001");
+			XmlAttribute attrxmiId = xmlDoc.CreateAttribute("xmi", "id", "http://www.omg.org/XMI");
 			attrxmiId.Value = Guid.NewGuid().ToString();
 			diagramObjectElement.Attributes.Append(attrxmiId);
 
-			XmlAttribute attrxmiVersion = xmlDoc.CreateAttribute("xmi", "version", "http://www.omg.org/spec/XMI/20131001");
+			XmlAttribute attrxmiVersion = xmlDoc.CreateAttribute("xmi", "version", "http://www.omg.org/XMI");
 			attrxmiVersion.Value = "2.0";
 			diagramObjectElement.Attributes.Append(attrxmiVersion);
 
