@@ -218,20 +218,21 @@ namespace GARVELIO.MelveRel.UMLParser
                 if (obj.GetType() == typeof(UMLSyntax.Packages.Model))
                 {
                     WriteXmiTypeAttribute(xmlEle, obj, false);
-                    bool isRhapsody = currentCategory == XMICategory.Rhapsody;
-                    if (isRhapsody)
-                    {
-                        string modeId = obj.getXmiId();
-                        // This runs before WritePackageAttribute appends packagedElement,
-                        // profileApplication and the other children. It therefore sees only the
-                        // child nodes that were already on xmlEle when WriteModelAttribute was
-                        // entered.
-                        SetRhapsodyTemplateDataAttribute(xmlEle, modeId);
-                    }
                 }
             }
 
             WritePackageAttribute(xmlEle, obj, false);
+            if (writeTypeFlag && obj.GetType() == typeof(UMLSyntax.Packages.Model))
+            {
+                bool isRhapsody = currentCategory == XMICategory.Rhapsody;
+                if (isRhapsody)
+                {
+                    string modeId = obj.getXmiId();
+                    // This runs after WritePackageAttribute has appended packagedElement,
+                    // profileApplication and the other children, so it sees all of them.
+                    SetRhapsodyTemplateDataAttribute(xmlEle, modeId);
+                }
+            }
             if (!string.IsNullOrEmpty(obj.viewpoint))
             {
                 XmlAttribute attr = xmlDoc.CreateAttribute(GetPropertyName<Model>(a => a.viewpoint));
