@@ -133,10 +133,10 @@ namespace GARVELIO.MelveRel.UMLParser
 
             //属性赋值
             //isMulticast
-            if (!obj.isMulticast)
+            if (obj.isMulticast)
             {
-                // As with isCombineDuplicate, only false is written, so a missing isMulticast
-                // means true.
+                // Unlike isCombineDuplicate, only true is written, so a missing isMulticast
+                // means false.
                 XmlAttribute attrisMulticast = xmlDoc.CreateAttribute(GetPropertyName<ObjectFlow>(a => a.isMulticast));
                 attrisMulticast.Value = obj.isMulticast.ToString();
                 xmlEle.Attributes.Append(attrisMulticast);
@@ -209,7 +209,7 @@ namespace GARVELIO.MelveRel.UMLParser
             //isControlType
             if (obj.isControlType)
             {
-                // The opposite rule to isMulticast: only true is written, so an absent
+                // The same rule as isMulticast: only true is written, so an absent
                 // isControlType means false.
                 XmlAttribute attrisControlType = xmlDoc.CreateAttribute(GetPropertyName<ObjectNode>(a => a.isControlType));
                 attrisControlType.Value = obj.isControlType.ToString();

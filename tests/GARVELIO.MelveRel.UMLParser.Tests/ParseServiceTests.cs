@@ -1,6 +1,7 @@
 using System.Xml;
 using GARVELIO.MelveRel.UMLParser;
 using GARVELIO.MelveRel.UMLParser.MDElement;
+using GARVELIO.MelveRel.UMLSyntax.Activities;
 using GARVELIO.MelveRel.UMLSyntax.Classification;
 using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
 using GARVELIO.MelveRel.UMLSyntax.Packages;
@@ -217,5 +218,34 @@ public class ParseServiceTests : IDisposable
         StyleElement manager = Assert.Single(style.StyleProperties);
         Assert.Equal(("PropertyManager", "pm1", "_pm_1"), (manager.elementClass, manager.id, manager.propertyManagerID));
         Assert.Equal("#FFFFCC", manager.extProperties["fillColor"]);
+    }
+
+    /// <summary>Reads the XMI text, writes it into the shipped template and returns the file written.</summary>
+    private string Export(string xmi)
+    {
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "Template.xmi"), "Template.xmi");
+        XmiDataView view = new ParseService().GetStructureByxmiString(xmi, XMICategory.MagicDraw, XMIFileType.XmiFile);
+        string outFile = Path.Combine(dir, "out.xmi");
+        new ParseService().GenerateXmiFile(view, outFile, XMICategory.MagicDraw, "2021x");
+        return outFile;
+    }
+
+    [Fact]
+    public void Multicast_object_flow_keeps_its_flag_through_export_and_reading()
+    {
+        string outFile = Export(XmiHead + """
+              <uml:Model xmi:type="uml:Model" xmi:id="m1" name="Model">
+                <packagedElement xmi:type="uml:Activity" xmi:id="act" name="Act">
+                  <node xmi:type="uml:CentralBufferNode" xmi:id="n1" name="A"/>
+                  <node xmi:type="uml:CentralBufferNode" xmi:id="n2" name="B"/>
+                  <edge xmi:type="uml:ObjectFlow" xmi:id="f1" source="n1" target="n2" isMulticast="true"/>
+                </packagedElement>
+              </uml:Model>
+            </xmi:XMI>
+            """);
+
+        XmiDataView again = new ParseService().GetStructure(outFile, XMICategory.MagicDraw, XMIFileType.XmiFile);
+        Activity act = Assert.Single(again.ModelView.packagedElement.OfType<Activity>());
+        Assert.True(Assert.IsType<ObjectFlow>(Assert.Single(act.edge)).isMulticast);
     }
 }
