@@ -145,12 +145,6 @@ public partial class ParseService
             WriteIdrefAttribute(child, GetTempAttributeValue(item));
             xmlEle.AppendChild(child);
         }
-        foreach (var item in obj.ownedRule)
-        {
-            var child = xmlDoc.CreateElement("ownedRule");
-            ReflexWriteChildAttribute(child, item);
-            xmlEle.AppendChild(child);
-        }
         foreach (var item in obj.templateBinding)
         {
             var child = xmlDoc.CreateElement("templateBinding");

@@ -248,4 +248,21 @@ public class ParseServiceTests : IDisposable
         Activity act = Assert.Single(again.ModelView.packagedElement.OfType<Activity>());
         Assert.True(Assert.IsType<ObjectFlow>(Assert.Single(act.edge)).isMulticast);
     }
+
+    [Fact]
+    public void Owned_rule_of_a_class_is_written_once()
+    {
+        string outFile = Export(XmiHead + """
+              <uml:Model xmi:type="uml:Model" xmi:id="m1" name="Model">
+                <packagedElement xmi:type="uml:Class" xmi:id="c1" name="Car">
+                  <ownedRule xmi:type="uml:Constraint" xmi:id="r1" name="rule"/>
+                </packagedElement>
+              </uml:Model>
+            </xmi:XMI>
+            """);
+
+        XmlDocument written = new XmlDocument();
+        written.Load(outFile);
+        Assert.Single(written.GetElementsByTagName("ownedRule"));
+    }
 }
