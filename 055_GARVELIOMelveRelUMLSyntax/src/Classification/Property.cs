@@ -140,7 +140,7 @@ namespace GARVELIO.MelveRel.UMLSyntax.Classification
 
         public void setOwningAssociation(Association association)
         {
-            this.association = association;
+            this.owningAssociation = association;
         }
 
         public void addQualifier(Property property)
