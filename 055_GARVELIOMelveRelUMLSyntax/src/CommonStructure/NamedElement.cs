@@ -67,8 +67,8 @@ namespace GARVELIO.MelveRel.UMLSyntax.CommonStructure
         }
 
         /// <summary>
-        /// Virtual: PackageableElement overrides it to write its own field, leaving this one
-        /// unchanged.
+        /// Virtual: PackageableElement and ValueSpecification override it to write their own field
+        /// as well as this one.
         /// </summary>
         public virtual void setVisibility(VisibilityKind visibility)
         {

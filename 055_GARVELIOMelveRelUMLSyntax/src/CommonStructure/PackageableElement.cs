@@ -3,8 +3,8 @@ using GARVELIO.MelveRel.UMLSyntax.CommonStructure;
 namespace GARVELIO.MelveRel.UMLSyntax.CommonStructure
 {
     /// <summary>
-    /// Declares a second visibility field hiding NamedElement's; the override writes only this one,
-    /// so code reading through NamedElement sees public.
+    /// Declares a second visibility field hiding NamedElement's; the override writes both,
+    /// so code reading through NamedElement sees the same value.
     /// </summary>
     public abstract class PackageableElement : NamedElement
     {
@@ -21,11 +21,12 @@ namespace GARVELIO.MelveRel.UMLSyntax.CommonStructure
         }
 
         /// <summary>
-        /// Leaves NamedElement.visibility at its default.
+        /// Also sets NamedElement.visibility.
         /// </summary>
         public override void setVisibility(VisibilityKind visibility)
         {
             this.visibility = visibility;
+            base.visibility = visibility;
         }
 
         public void setOwningTemplateParameter(TemplateParameter templateParameter)

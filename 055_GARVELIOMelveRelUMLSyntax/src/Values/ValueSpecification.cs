@@ -12,12 +12,13 @@ public abstract class ValueSpecification : TypedElement
     public TemplateParameter? templateParameter = null;
 
     /// <summary>
-    /// Overrides the base setter and writes this class's visibility field, which may hide a base
-    /// field of the same name.
+    /// Overrides the base setter and writes this class's visibility field, which hides
+    /// NamedElement's, and NamedElement's as well, so both read the same value.
     /// </summary>
     public override void setVisibility(VisibilityKind visibility)
     {
         this.visibility = visibility;
+        base.visibility = visibility;
     }
 
     public void setOwningTemplateParameter(TemplateParameter templateParameter)
