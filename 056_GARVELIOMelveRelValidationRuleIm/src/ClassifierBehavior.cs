@@ -43,9 +43,9 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
                 List<DataItem> lSatisfiedFunctionalRequirement = ldiSatisfyTarget.FindAll(o => CustomizationExtend.IsGeneralizationFrom(((DataProperty)o).SchemaId, SatisfySchemaId));
                 string BlockSchemaId = CustomizationExtend.ToSchemaId("Block");
                 string PartPropertySchemaId = CustomizationExtend.ToSchemaId("PartProperty");
-                // Starts false, so an element targeted only by non-Satisfy relations, or whose
-                // satisfiers cannot be found, fails.
-                bool bResult = false;
+                // Starts true, so an element targeted only by non-Satisfy relations, or whose
+                // satisfiers cannot be found, passes.
+                bool bResult = true;
                 foreach (DataItem dataItems in lSatisfiedFunctionalRequirement)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, dataItems.SourceId, out DataItem diSource))
@@ -152,8 +152,7 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
                 string SatisfySchemaId = CustomizationExtend.ToSchemaId("Satisfy");
                 List<DataItem> lSatisfiedFunctionalRequirement = ldiSatisfyTarget.FindAll(o => CustomizationExtend.IsGeneralizationFrom(((DataProperty)o).SchemaId, SatisfySchemaId));
                 List<string> loperationSchemaId = new List<string>() { CustomizationExtend.ToSchemaId("Operation"), CustomizationExtend.ToSchemaId("Action"), CustomizationExtend.ToSchemaId("State"), CustomizationExtend.ToSchemaId("Behavior") };
-                // Starts true, so an element with no resolvable Satisfy sources passes, unlike the
-                // design-constraint rule.
+                // Starts true, so an element with no resolvable Satisfy sources passes.
                 bool bResult = true;
                 foreach (DataItem dataItems in lSatisfiedFunctionalRequirement)
                 {
@@ -492,9 +491,9 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
         public override bool Validate(DataItem dataItem)
         {
             string[] arrOptionalStereotypeIds = new string[] { CustomizationExtend.ToStereotypeId("Optional") };
-            // Optional-stereotyped properties pass here; for others, only a parsed negative lower
-            // bound fails. A missing or non-integer lower passes.
-            return DataExtends.IsApplyStereotypes(SingleApp.Instance().CurrentWork, dataItem, arrOptionalStereotypeIds) || !GARVELIO.MelveRel.Extend.ExtendMethodService.TryGetDataProperty(dataItem, "lower", out DataProperty dpLower) || !int.TryParse(dpLower.Value, out int lower) || !(lower < 0);
+            // Optional-stereotyped properties pass here; for others, only a parsed lower bound of
+            // zero fails. A missing or non-integer lower passes.
+            return DataExtends.IsApplyStereotypes(SingleApp.Instance().CurrentWork, dataItem, arrOptionalStereotypeIds) || !GARVELIO.MelveRel.Extend.ExtendMethodService.TryGetDataProperty(dataItem, "lower", out DataProperty dpLower) || !int.TryParse(dpLower.Value, out int lower) || lower != 0;
         }
 
         #endregion

@@ -13,13 +13,14 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl.Tests;
 /// </summary>
 public class ValidationRuleTests
 {
-    private static (CurrentService work, BusinessModel pkg, ValidationRule rule) Setup(Type ruleType)
+    /// <summary>Kinds beyond the four every test has can be named, each with the id "s-" + name.</summary>
+    private static (CurrentService work, BusinessModel pkg, ValidationRule rule) Setup(Type ruleType, params string[] kinds)
     {
         var work = (CurrentService)SingleApp.Instance().CurrentWork;
         var schema = new SchemaModelItem();
-        foreach (var name in new[] { "Element", "Package", "Requirement", "Class" })
+        foreach (var name in new[] { "Element", "Package", "Requirement", "Class" }.Concat(kinds))
             schema.SchemaDatas.Add(new SchemaDataItem { Id = "s-" + name, Name = name, Properties = new() });
-        schema.SchemaDatas[3].Properties.AddRange(new[] { "startDate", "endDate" }.Select(n => new SchemaPropertyItem { Id = "p-" + n, Name = n }));
+        schema.SchemaDatas[3].Properties.AddRange(new[] { "startDate", "endDate", "lower" }.Select(n => new SchemaPropertyItem { Id = "p-" + n, Name = n }));
         foreach (var name in new[] { "Requirement", "Class" })
             schema.SchemaRelations.Add(new SchemaRelationItem { Id = "g-" + name, SourceId = "s-" + name, TargetId = "s-Element", RelationType = "Generalization" });
         work.ChangeSchema(schema);
@@ -93,5 +94,38 @@ public class ValidationRuleTests
 
         Assert.Equal(new[] { "late" }, failed.Select(r => r.Element));
         Assert.Equal(new[] { "same", "undated" }, passed.Select(r => r.Element).OrderBy(e => e));
+    }
+
+    [Fact]
+    public void Design_constraint_fails_only_when_satisfied_by_an_element_that_is_no_block()
+    {
+        var (work, bm, rule) = Setup(typeof(DesignConstraintsatisfiedbyaninvalidelement), "Satisfy", "Trace", "Block");
+        bm.DataModels["src"] = new DataItem { Id = "src", OwnerId = "pkg", SchemaId = "s-Class" };
+        bm.DataModels["trace"] = new DataItem { Id = "trace", OwnerId = "pkg", SchemaId = "s-Trace", SourceId = "src", TargetId = "traced" };
+        bm.DataModels["satisfy"] = new DataItem { Id = "satisfy", OwnerId = "pkg", SchemaId = "s-Satisfy", SourceId = "src", TargetId = "satisfied" };
+
+        var (failed, passed) = AddAll(work, rule,
+            new DataItem { Id = "traced", OwnerId = "pkg", SchemaId = "s-Requirement" },
+            new DataItem { Id = "satisfied", OwnerId = "pkg", SchemaId = "s-Requirement" });
+
+        Assert.Equal(new[] { "satisfied" }, failed.Select(r => r.Element));
+        Assert.Contains(passed, r => r.Element == "traced");
+    }
+
+    [Fact]
+    public void Property_that_is_not_optional_fails_with_a_lower_multiplicity_of_zero()
+    {
+        var (work, _, rule) = Setup(typeof(InvalidNoOptionallowermultiplicity));
+        DataItem WithLower(string id, string lower)
+        {
+            var d = new DataItem { Id = id, OwnerId = "pkg", SchemaId = "s-Class" };
+            d.DataProperties.Add(new DataProperty { Id = id + "-l", OwnerId = id, SchemaId = "p-lower", Value = lower });
+            return d;
+        }
+
+        var (failed, passed) = AddAll(work, rule, WithLower("zero", "0"), WithLower("one", "1"));
+
+        Assert.Equal(new[] { "zero" }, failed.Select(r => r.Element));
+        Assert.Contains(passed, r => r.Element == "one");
     }
 }
