@@ -18,7 +18,7 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
         public override bool Validate(DataItem dataItem)
         {
             string[] stereotypeIds = {
-                "TriggerOnNestedPort ".ToStereotypeId()
+                "TriggerOnNestedPort".ToStereotypeId()
             };
             // Elements without the stereotype are outside this rule and pass.
             if(SingleApp.Instance().CurrentWork.IsApplyStereotypes(dataItem, stereotypeIds))
