@@ -20,7 +20,7 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
         public override bool Validate(DataItem dataItem)
         {
             string[] stereotypeIds = {
-                "TriggerOnNestedPort ".ToStereotypeId()
+                "TriggerOnNestedPort".ToStereotypeId()
             };
             // Elements without the stereotype pass without further checks.
             if (SingleApp.Instance().CurrentWork.IsApplyStereotypes(dataItem, stereotypeIds))

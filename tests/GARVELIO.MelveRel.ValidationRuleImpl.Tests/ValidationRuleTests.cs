@@ -128,4 +128,23 @@ public class ValidationRuleTests
         Assert.Equal(new[] { "zero" }, failed.Select(r => r.Element));
         Assert.Contains(passed, r => r.Element == "one");
     }
+
+    [Fact]
+    public void Port_rule_checks_only_triggers_that_carry_the_nested_port_stereotype()
+    {
+        var (work, _, rule) = Setup(typeof(InvalidportsinthePort), "TriggerOnNestedPort", "Other");
+        DataItem Stereotyped(string id, string stereotypeId)
+        {
+            var d = new DataItem { Id = id, OwnerId = "pkg", SchemaId = "s-Class" };
+            // The applied stereotypes' ids, kept in the element's metatype property.
+            d.DataProperties.Add(new DataProperty { Id = id + "-m", OwnerId = id, SchemaId = "681aa9f0-1d88-485e-a7d8-2b6d52e82519", Value = stereotypeId });
+            return d;
+        }
+
+        // Neither names a port: that fails the rule only where it applies.
+        var (failed, passed) = AddAll(work, rule, Stereotyped("nested", "s-TriggerOnNestedPort"), Stereotyped("other", "s-Other"));
+
+        Assert.Equal(new[] { "nested" }, failed.Select(r => r.Element));
+        Assert.Contains(passed, r => r.Element == "other");
+    }
 }
