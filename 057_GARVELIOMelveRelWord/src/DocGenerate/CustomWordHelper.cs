@@ -110,9 +110,9 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
             Run r1 = new Run(new OpenXmlElement[] { fldData });
             Run r2 = new Run(new OpenXmlElement[] { fldStart });
             Run r3 = new Run(new OpenXmlElement[] { fldEnd });
-            Run r4 = new Run(new Text("TOC \\o \"1-3\" \\h \\z \\u"));
-            p.Append(r4);
+            Run r4 = new Run(new global::DocumentFormat.OpenXml.Wordprocessing.FieldCode("TOC \\o \"1-3\" \\h \\z \\u") { Space = SpaceProcessingModeValues.Preserve });
             p.Append(r1);
+            p.Append(r4);
             p.Append(r2);
             p.Append(r3);
             return p;
@@ -302,6 +302,7 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
             foreach (var line in lines)
             {
                 var run = new Run();
+                if (par.HasChildren) run.AppendChild(new Break());
                 var txt = new Text(line);
                 run.AppendChild(txt);
                 par.AppendChild(run);
