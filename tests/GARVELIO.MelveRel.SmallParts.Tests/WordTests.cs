@@ -83,4 +83,38 @@ public class WordTests
         var rows = body.Elements<Table>().Single().Elements<TableRow>().Select(r => r.InnerText).ToList();
         Assert.Equal(new[] { "名称", "速度", "重量" }, rows);
     }
+
+    /// <summary>
+    /// A default template run twice by one service: a heading, the Project marker, a paragraph
+    /// without properties and a project-name marker.
+    /// </summary>
+    [Fact]
+    public void DefaultTemplate_KeepsItsHeadingAndFillsTheMarkersAfterAPlainParagraph_OnEveryRun()
+    {
+        ModelFixture.Schemas(("word-block", "Block", Array.Empty<string>()));
+        ModelFixture.Load();
+        SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.ProjectName = "卫星";
+        string template = Template(
+            new MarkRuleItem { ParagrapCustomId = "p1", TargetTypeOfRule = RuleTargetType.Paragraph, ContentDataType = WordDataType.Project },
+            new MarkRuleItem { ParagrapCustomId = "p2", TargetTypeOfRule = RuleTargetType.Paragraph, ContentDataType = WordDataType.ContentText, RuleType = FillContentRule.FindProjectName });
+        using (var doc = WordprocessingDocument.Open(template, true))
+        {
+            var main = doc.MainDocumentPart!;
+            main.AddNewPart<StyleDefinitionsPart>().Styles = new Styles(new Style(new StyleName { Val = "heading 1" }) { Type = StyleValues.Paragraph, StyleId = "1" });
+            var body = main.Document.Body!;
+            body.PrependChild(new Paragraph(new ParagraphProperties(new ParagraphStyleId { Val = "1" }), new Run(new Text("概述"))));
+            var marked = new Paragraph(new Run(new Text("名称")));
+            marked.SetAttribute(new OpenXmlAttribute("custom", "CustomParaId", WordNamespace, "p2"));
+            body.Append(new Paragraph(new Run(new Text("正文"))), marked);
+        }
+        var service = new DocumentGenerateService { IsDefaultTemplate = true };
+
+        foreach (string name in new[] { "one.docx", "two.docx" })
+        {
+            string output = Path.Combine(Path.GetDirectoryName(template)!, name);
+            service.GenerateWordByTemplate(template, output);
+            using var doc = WordprocessingDocument.Open(output, false);
+            Assert.Equal(new[] { "概述", "正文", "名称", "卫星" }, doc.MainDocumentPart!.Document.Body!.Elements<Paragraph>().Select(p => p.InnerText));
+        }
+    }
 }

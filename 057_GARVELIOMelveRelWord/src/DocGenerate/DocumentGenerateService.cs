@@ -112,6 +112,8 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
                         // Reset on every run, so a heading found in a previous document is never
                         // reused.
                         FirstLevelParagraph = null;
+                        IsAddFlagParaData = false;
+                        DefaultTemplatFlagParaDatas.Clear();
                         List<MarkRuleItem> Items = templateDocConfig.RuleItems;
                         using (WordprocessingDocument wordDoc = WordprocessingDocument.Open(savePath, true))
                         {
@@ -142,7 +144,7 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
                                     //给后续的预览视图生成时专门为默认模板生成预览，增加默认模板中的相关标识子级段落数据
                                     if (IsDefaultTemplate && IsAddFlagParaData)
                                     {
-                                        var styleId = para.ParagraphProperties.ParagraphStyleId;
+                                        var styleId = para.ParagraphProperties?.ParagraphStyleId;
                                         if (styleId != null && styleId.Val != null)
                                         {
                                             StringValue styleId1 = styleId.Val;
@@ -284,7 +286,7 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
             }
         }
 
-        private async void ModifyParagraphByRuleItem(Paragraph ParaData, MarkRuleItem RuleItem, WordprocessingDocument wordDoc)
+        private void ModifyParagraphByRuleItem(Paragraph ParaData, MarkRuleItem RuleItem, WordprocessingDocument wordDoc)
         {
             try
             {
@@ -296,7 +298,7 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
                             case WordDataType.ContentText:
                             case WordDataType.Element: //注入的内容显示为文本
                                 {
-                                    var (contentData, dataItems) = await FillDataRuleService.Instance().GetDataContentByMarkRuleItemAsync(RuleItem, true);
+                                    var (contentData, dataItems) = FillDataRuleService.Instance().GetDataContentByMarkRuleItemAsync(RuleItem, true).GetAwaiter().GetResult();
                                     if (contentData != null)
                                     {
                                         if (!string.IsNullOrEmpty(contentData.ToString()))
@@ -310,7 +312,7 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
                                 ModifyParagraphOfTable(ParaData, RuleItem, wordDoc);
                                 break;
                             case WordDataType.Diagram:
-                                await ModifyParagraphOfDiagram(ParaData, RuleItem, wordDoc);
+                                ModifyParagraphOfDiagram(ParaData, RuleItem, wordDoc).GetAwaiter().GetResult();
                                 break;
                             case WordDataType.Project:
                                 // The Project marker paragraph is queued for removal at the end of
@@ -394,12 +396,12 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
             }
         }
 
-        private async void ModifyParagraphOfTable(Paragraph ParaData, MarkRuleItem RuleItem, WordprocessingDocument wordDoc)
+        private void ModifyParagraphOfTable(Paragraph ParaData, MarkRuleItem RuleItem, WordprocessingDocument wordDoc)
         {
             try
             {
                 // 1. 查询表格数据（带数据源）
-                var (contentData, dataItems) = await FillDataRuleService.Instance().GetDataContentByMarkRuleItemAsync(RuleItem, true);
+                var (contentData, dataItems) = FillDataRuleService.Instance().GetDataContentByMarkRuleItemAsync(RuleItem, true).GetAwaiter().GetResult();
 
                 // Only a DataTable result produces output. Any other content type leaves the
                 // paragraph unchanged.
@@ -462,7 +464,7 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
             }
         }
 
-        private async void UpdateParaFieldDataByRuleItem(Paragraph ParaData, MarkRuleItem RuleItem)
+        private void UpdateParaFieldDataByRuleItem(Paragraph ParaData, MarkRuleItem RuleItem)
         {
             try
             {
@@ -511,7 +513,7 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
                                     if (fieldEntity.FieldText.Contains(LabelText))
                                     {
                                         //根据规则进行的数据处理
-                                        var (contentData, dataItems) = await FillDataRuleService.Instance().GetDataContentByMarkRuleItemAsync(RuleItem, true);
+                                        var (contentData, dataItems) = FillDataRuleService.Instance().GetDataContentByMarkRuleItemAsync(RuleItem, true).GetAwaiter().GetResult();
                                         if (contentData != null)
                                         {
                                             if (!string.IsNullOrEmpty(contentData?.ToString()))
