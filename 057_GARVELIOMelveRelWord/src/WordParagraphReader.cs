@@ -73,11 +73,11 @@ public class WordParagraphReader
                     if (tmpPara != null) { sub.PID = tmpPara.ID; }
                     if (!String.IsNullOrEmpty(text))
                     {
-                        if (text.Contains('.'))
+                        if (text.Contains('.') && char.IsDigit(text[0]) && text.Length >= sub.OutlineLevel + (sub.OutlineLevel - 1))
                         {
                             // Drops a leading number of the form "1.2.": for level 3 this skips 3
-                            // + 2 = 5 characters, then any dots left. Any dot anywhere in the text
-                            // triggers this, and text shorter than the skip throws.
+                            // + 2 = 5 characters, then any dots left. Only text that starts with a
+                            // digit and is at least as long as the skip is cut.
                             sub.Text = text.Substring(sub.OutlineLevel + (sub.OutlineLevel - 1)).TrimStart('.');
                         }
                         else
@@ -91,7 +91,7 @@ public class WordParagraphReader
                     sub.PID = String.Empty;
                     if (!String.IsNullOrEmpty(text))
                     {
-                        if (text.Contains('.'))
+                        if (text.Contains('.') && char.IsDigit(text[0]) && text.Length >= sub.OutlineLevel + (sub.OutlineLevel - 1))
                         {
                             sub.Text = text.Substring(sub.OutlineLevel + (sub.OutlineLevel - 1)).TrimStart('.');
                         }
@@ -131,9 +131,12 @@ public class WordParagraphReader
             else if (currentOutlineLevel > outlineLevel)
             {
                 currentLevel = String.Empty;
-                for (int i = 0; i < outlineLevel; i++)
+                // A number with fewer parts than its level (the first heading was below level 1)
+                // drops one part for each level it goes up.
+                int parts = arr.Count >= outlineLevel ? outlineLevel : Math.Max(1, arr.Count - (currentOutlineLevel - outlineLevel));
+                for (int i = 0; i < parts; i++)
                 {
-                    if (i != outlineLevel - 1)
+                    if (i != parts - 1)
                     {
                         // Keeps the leading parts that are shared and increments the part at the
                         // new level; for "1.2.3" followed by a level 1 this gives "2".
@@ -191,9 +194,9 @@ public class WordParagraphReader
             var outlineLevel = paraProps.GetFirstChild<OutlineLevel>();
             if (outlineLevel != null)
             {
-                // A direct outline level is used as stored and gets no +1, while one taken from
-                // the style is shifted by one, so the two sources use different scales.
-                return (int)outlineLevel.Val;
+                // A direct outline level is shifted by one, the same as one taken from the
+                // style, so the two sources use the same scale; 9 (body text) stays 9.
+                return Math.Min((int)outlineLevel.Val + 1, 9);
             }
 
             var styleId = paraProps.GetFirstChild<ParagraphStyleId>();

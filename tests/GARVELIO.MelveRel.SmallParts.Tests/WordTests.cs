@@ -3,6 +3,7 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using GARVELIO.MelveRel.Extend.Tests;
+using GARVELIO.MelveRel.Word;
 using GARVELIO.MelveRel.Word.DocGenerate;
 using GARVELIO.MelveRel.Word.DocTemplate;
 using MelveRel.AppFrame.Core;
@@ -116,5 +117,47 @@ public class WordTests
             using var doc = WordprocessingDocument.Open(output, false);
             Assert.Equal(new[] { "概述", "正文", "名称", "卫星" }, doc.MainDocumentPart!.Document.Body!.Elements<Paragraph>().Select(p => p.InnerText));
         }
+    }
+
+    /// <summary>A .docx with the given paragraphs and Heading 3 and Heading 4 styles.</summary>
+    private static List<SubParagraph> Read(params Paragraph[] paragraphs)
+    {
+        string path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "headings.docx");
+        using (var doc = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
+        {
+            var main = doc.AddMainDocumentPart();
+            main.AddNewPart<StyleDefinitionsPart>().Styles = new Styles(
+                new Style(new StyleName { Val = "heading 3" }, new StyleParagraphProperties(new OutlineLevel { Val = 2 })) { Type = StyleValues.Paragraph, StyleId = "Heading3" },
+                new Style(new StyleName { Val = "heading 4" }, new StyleParagraphProperties(new OutlineLevel { Val = 3 })) { Type = StyleValues.Paragraph, StyleId = "Heading4" });
+            main.Document = new Document(new Body(paragraphs));
+        }
+        var read = new List<SubParagraph>();
+        WordParagraphReader.GetDocParagraphs(path, ref read);
+        return read;
+    }
+
+    private static Paragraph Para(string text, OpenXmlElement? property = null) =>
+        property == null ? new Paragraph(new Run(new Text(text))) : new Paragraph(new ParagraphProperties(property), new Run(new Text(text)));
+
+    [Fact]
+    public void Headings_below_level_1_keep_their_dotted_text_and_are_numbered_from_the_first()
+    {
+        var read = Read(
+            Para("总体", new ParagraphStyleId { Val = "Heading3" }),
+            Para("A.B", new ParagraphStyleId { Val = "Heading4" }),
+            Para("结构", new ParagraphStyleId { Val = "Heading3" }),
+            Para("接口协议版本V2.0说明", new ParagraphStyleId { Val = "Heading4" }));
+
+        Assert.Equal(new[] { "总体", "A.B", "结构", "接口协议版本V2.0说明" }, read.Select(p => p.Text));
+        Assert.Equal(new[] { "1", "1.1", "2", "2.1" }, read.Select(p => p.ReqLevelName));
+    }
+
+    [Fact]
+    public void A_direct_outline_level_counts_as_a_styles_and_9_stays_body_text()
+    {
+        var read = Read(Para("概述", new OutlineLevel { Val = 0 }), Para("正文", new OutlineLevel { Val = 9 }));
+
+        Assert.Equal(new[] { (1, "概述", "1"), (9, "正文", "") }, read.Select(p => (p.OutlineLevel, p.Text, p.ReqLevelName)));
+        Assert.Equal(read[0].ID, read[1].PID);
     }
 }
