@@ -9,10 +9,10 @@ using GARVELIO.MelveRel.Extend;
 
 namespace GARVELIO.MelveRel.UI.ViewModels
 {
-    // GetRelations, moved here verbatim from MatrixViewModel.3.cs: nothing calls it, and it is written
+    // GetRelations, moved here verbatim from MatrixViewModel.Selection.cs: nothing calls it, and it is written
     // against a relation model no part has (AssemblyData ends, PropertyActionService, DataItemAction,
     // ShortcutProvider), so this file stays out of the build. LoadDataSourceEx fills relations through
-    // Relationfill (MatrixViewModel.7.cs).
+    // Relationfill (MatrixViewModel.FillRelations.cs).
     public partial class MatrixViewModel
     {
         private global::MelveRel.Controls.Matrix.Models.DataRelation[] GetRelations(List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity> rowNodes, List<GARVELIO.MelveRel.CommonClass.MTreeNodeEntity> colNodes)
