@@ -22,13 +22,13 @@ using static MelveRel.TeamServer.Tests.TeamCollaborationJobsTests;
 namespace MelveRel.TeamServer.Tests;
 
 /// <summary>Issue 58: 协同 > 版本合并 writes the branch's change into the open main-line project.</summary>
-public class Issue58BranchMergeTests : IDisposable
+public class BranchMergeTests : IDisposable
 {
     private readonly TeamServerHost host = new();
     private readonly ICollaborationService service;
     private readonly CooperationBll bll = (CooperationBll)CooperationProxy.GetInstance();
 
-    public Issue58BranchMergeTests()
+    public BranchMergeTests()
     {
         service = CooperationProxy.GetClientService(host.Address);
         bll.ServerAddress = host.Address;

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace MelveRel.DiagramMap.GarleRen.Tests
 {
-    public class Issue177GarleRenTests
+    public class ConditionalNodeAndAssociationTests
     {
         [AvaloniaFact]
         public void SavedConditionalNodeLoadsItsClauses()

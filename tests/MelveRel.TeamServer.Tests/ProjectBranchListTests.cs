@@ -11,7 +11,7 @@ using static MelveRel.TeamServer.Tests.TeamCollaborationJobsTests;
 namespace MelveRel.TeamServer.Tests;
 
 /// <summary>Issue 49: 协同 > 项目分支 lists a branch right after 创建分支.</summary>
-public class Issue49Tests : IDisposable
+public class ProjectBranchListTests : IDisposable
 {
     private readonly TeamServerHost host = new();
 
