@@ -24,7 +24,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 129: a 动作's shape shows its 正文 (or, by its 样式, its name), and 新增区域/删除区域 on a state's shape draw and remove its regions.</summary>
+/// <summary>A 动作's shape shows its 正文 (or, by its 样式, its name), and 新增区域/删除区域 on a state's shape draw and remove its regions.</summary>
 public class ActionBodyAndStateRegionsTests
 {
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;

@@ -19,7 +19,7 @@ using static GARVELIO.MelveRel.App.Tests.MergeViewerTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 91: a diagram added by 工程合并, or brought back by 撤销 after 删除, is kept as a map set and opens.</summary>
+/// <summary>A diagram added by 工程合并, or brought back by 撤销 after 删除, is kept as a map set and opens.</summary>
 public class AddedOrRestoredDiagramTests
 {
     private static IMainViewOperate Main => GlobalInterfaceController.Instance().MainViewOperate;

@@ -20,7 +20,7 @@ using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 59: 工具 > 自动生成视图 of a Word design report (stubs/DesignReport), and the diagrams AutoCreateDiagramView makes.</summary>
+/// <summary>工具 > 自动生成视图 of a Word design report (stubs/DesignReport), and the diagrams AutoCreateDiagramView makes.</summary>
 public class AutoDiagramTests
 {
     /// <summary>The studio's main window after the loading steps, with a new SysML project; its menu.</summary>

@@ -21,7 +21,7 @@ using D = GARVELIO.MelveRel.App.Tests.DiagramKindsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 181: a 模块定义图's context menu, drops from the tree, pasted parts and the shown relations and related elements.</summary>
+/// <summary>A 模块定义图's context menu, drops from the tree, pasted parts and the shown relations and related elements.</summary>
 public class BddDiagramDisplayTests
 {
     private static DataItem Root()

@@ -9,7 +9,7 @@ using D = GARVELIO.MelveRel.App.Tests.DiagramKindsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 173: a 模块定义图's toolbox offers 泛化, which draws a generalization between two blocks.</summary>
+/// <summary>A 模块定义图's toolbox offers 泛化, which draws a generalization between two blocks.</summary>
 public class BddGeneralizationTests
 {
     /// <summary>

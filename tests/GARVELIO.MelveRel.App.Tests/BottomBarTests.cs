@@ -10,7 +10,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 86: the bottom bar's zoom slider, 网格显示, 铺满 and 演示模式 follow the view whose tab is open.</summary>
+/// <summary>The bottom bar's zoom slider, 网格显示, 铺满 and 演示模式 follow the view whose tab is open.</summary>
 public class BottomBarTests
 {
     [AvaloniaFact]

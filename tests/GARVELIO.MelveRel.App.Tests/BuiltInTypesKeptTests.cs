@@ -21,7 +21,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 98: the 类型 picker names the built-in types after 打开; a template exported by an install in another folder keeps
+/// The 类型 picker names the built-in types after 打开; a template exported by an install in another folder keeps
 /// them; 删除值 takes the value out of the slot's value.
 /// </summary>
 public class BuiltInTypesKeptTests

@@ -21,7 +21,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 131: a 序列图's 组合片段 is made with its operands and kept as alt; a 需求图's 测试用例 is made with its tree node.</summary>
+/// <summary>A 序列图's 组合片段 is made with its operands and kept as alt; a 需求图's 测试用例 is made with its tree node.</summary>
 public class CombinedFragmentAndTestCaseTests
 {
     private const string Sequence = "dd088e22-e419-49b2-876d-3cee0eb4a2e3";

@@ -24,7 +24,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 123: a connector's 属性 › 传输对象流 enables 创建 between block-typed parts, and its 创建/删除 show on the line at once.</summary>
+/// <summary>A connector's 属性 › 传输对象流 enables 创建 between block-typed parts, and its 创建/删除 show on the line at once.</summary>
 public class ConnectorItemFlowTests
 {
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;

@@ -20,7 +20,7 @@ using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 95: a shape drawn onto another attaches to it; a 下拉框 takes the items typed in its items row.</summary>
+/// <summary>A shape drawn onto another attaches to it; a 下拉框 takes the items typed in its items row.</summary>
 public class ControlAttachAndComboItemsTests
 {
     /// <summary>The toolbox button clicked, then a click of the mouse on the canvas at a scene point: the shape the canvas made there.</summary>

@@ -25,7 +25,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 117: a typed 默认值 shows at once in the property's tree label and its line on the owner's shape, and is saved with the shape.</summary>
+/// <summary>A typed 默认值 shows at once in the property's tree label and its line on the owner's shape, and is saved with the shape.</summary>
 public class DefaultValueDisplayTests
 {
     private const string SysmlReal = "5eca90b6-09a5-0d98-49fe-b11656942fe2";

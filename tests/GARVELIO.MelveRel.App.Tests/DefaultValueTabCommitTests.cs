@@ -9,7 +9,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 174: a 默认值 typed in the docked 属性 grid and committed with Tab is written before the grid's own commit.</summary>
+/// <summary>A 默认值 typed in the docked 属性 grid and committed with Tab is written before the grid's own commit.</summary>
 public class DefaultValueTabCommitTests
 {
     private const string SysmlReal = "5eca90b6-09a5-0d98-49fe-b11656942fe2";

@@ -25,7 +25,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 64: the dependency matrix's toolbar and criteria "..." buttons reach their handlers, and "With relations"
+/// The dependency matrix's toolbar and criteria "..." buttons reach their handlers, and "With relations"
 /// counts a relation for the row and the column it joins, in a matrix of blocks × requirements with two 满足.
 /// </summary>
 public class DependencyMatrixTests

@@ -15,7 +15,7 @@ using D = GARVELIO.MelveRel.App.Tests.DiagramKindsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 181: the diagram designer's label parsing, drops refused by a shape and line checks.</summary>
+/// <summary>The diagram designer's label parsing, drops refused by a shape and line checks.</summary>
 public class DiagramDesignerTests
 {
     private const string StateMachine = "d42ba338-6d4d-47e3-a2ae-5bd41e039d86";

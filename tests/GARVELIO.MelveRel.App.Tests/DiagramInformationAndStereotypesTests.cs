@@ -24,7 +24,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 127: 显示图信息 draws the information table, a shape's and a line's 构造型 list the applicable stereotypes,
+/// <summary>显示图信息 draws the information table, a shape's and a line's 构造型 list the applicable stereotypes,
 /// and 新建视图 from a shape's menu hides its popup before the 显示元素 dialog opens.</summary>
 public class DiagramInformationAndStereotypesTests
 {

@@ -32,7 +32,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 85: diagrams and matrices handed on as data (API export/image, model library, a state's behaviour diagram).</summary>
+/// <summary>Diagrams and matrices handed on as data (API export/image, model library, a state's behaviour diagram).</summary>
 public class DiagramsAsDataTests
 {
     private static IMainViewOperate Main => GlobalInterfaceController.Instance().MainViewOperate;

@@ -27,7 +27,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 124: the docked 属性 grid's 多重性 writes its bounds and literals where they belong, 是否派生 shows no {联合},
+/// The docked 属性 grid's 多重性 writes its bounds and literals where they belong, 是否派生 shows no {联合},
 /// a commit with Enter leaves the grid whole, and a parameter's edits show in its operation's tree label and shape line.
 /// </summary>
 public class DockedPropertyGridTests

@@ -20,7 +20,7 @@ using V = GARVELIO.MelveRel.App.Tests.ValidationRunTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 148: 文档生成 templates: 内容数据类型 takes the picked type, a text rule writes a line per value, a template saved twice keeps its name, 字体大小 in points.</summary>
+/// <summary>文档生成 templates: 内容数据类型 takes the picked type, a text rule writes a line per value, a template saved twice keeps its name, 字体大小 in points.</summary>
 public class DocumentTemplateRulesTests
 {
     /// <summary>Blocks Motor (power = 7.5) and Impeller (diameter = 0.32); the two value properties.</summary>

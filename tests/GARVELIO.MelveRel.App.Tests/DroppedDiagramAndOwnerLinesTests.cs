@@ -22,7 +22,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 128: a diagram dropped from the tree onto a canvas draws its frame shape, and 显示关系 draws the owner-to-owned lines.</summary>
+/// <summary>A diagram dropped from the tree onto a canvas draws its frame shape, and 显示关系 draws the owner-to-owned lines.</summary>
 public class DroppedDiagramAndOwnerLinesTests
 {
     private const string Req = "dbda92be-f397-4832-938c-a076cfa242f9";

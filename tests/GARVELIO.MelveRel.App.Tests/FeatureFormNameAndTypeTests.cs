@@ -18,7 +18,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 150: a name typed in the 特性 form relabels the tree in one 撤销 step; the 类型 picker lists each element once.</summary>
+/// <summary>A name typed in the 特性 form relabels the tree in one 撤销 step; the 类型 picker lists each element once.</summary>
 public class FeatureFormNameAndTypeTests
 {
     /// <summary>Pump › 属性 › 特性 with its value property head, after a 模块定义图 (it brings in the SysML library) or with none:

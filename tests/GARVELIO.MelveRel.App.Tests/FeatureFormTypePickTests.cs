@@ -9,7 +9,7 @@ using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 169: a type picked in the 特性 form marks the project changed and is one 撤销 step.</summary>
+/// <summary>A type picked in the 特性 form marks the project changed and is one 撤销 step.</summary>
 public class FeatureFormTypePickTests
 {
     /// <summary>After 保存, head's 类型 "..." › Real › 确定: the title reads *; 撤销 takes Real off head, 恢复 puts it back.</summary>

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 144: 文档生成's property tables, its fill rules and the API's property list show a 默认值 by its value.</summary>
+/// <summary>文档生成's property tables, its fill rules and the API's property list show a 默认值 by its value.</summary>
 public class GeneratedDocumentDefaultValueTests
 {
     [AvaloniaFact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 108: 导出Html's property pages show a value property's 默认值 as the property grid does.</summary>
+/// <summary>导出Html's property pages show a value property's 默认值 as the property grid does.</summary>
 public class HtmlExportDefaultValueTests
 {
     [AvaloniaFact]

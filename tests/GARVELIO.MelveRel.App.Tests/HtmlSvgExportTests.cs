@@ -7,7 +7,7 @@ using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 113: 导出Html with 图表导出为 SVG writes each view as an SVG that the page's tree points at.</summary>
+/// <summary>导出Html with 图表导出为 SVG writes each view as an SVG that the page's tree points at.</summary>
 public class HtmlSvgExportTests
 {
     [AvaloniaFact]

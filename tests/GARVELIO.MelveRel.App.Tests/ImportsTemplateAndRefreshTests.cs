@@ -28,7 +28,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 93: the Modelica and Simulink imports mark the project changed; a project made from a template keeps the
+/// The Modelica and Simulink imports mark the project changed; a project made from a template keeps the
 /// built-in types of its properties; 从ReqManager刷新 keeps an imported link once and drops it when the server does.
 /// </summary>
 public class ImportsTemplateAndRefreshTests

@@ -18,7 +18,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 168: an instance's 分类器 row opens the tree picker, so an 实例 made in the tree is typed by a block.</summary>
+/// <summary>An instance's 分类器 row opens the tree picker, so an 实例 made in the tree is typed by a block.</summary>
 public class InstanceClassifierPickTests
 {
     /// <summary>Block Pump, 实例 p1 made in the tree and clicked; the docked grid's 所有 › 分类器 cell edited, its "..." › 选择分类器

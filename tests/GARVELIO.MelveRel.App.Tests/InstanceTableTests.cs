@@ -18,7 +18,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 82: 新建视图 > 定制表格 > 实例表, with a row type picked, lists its instances; its slot cells create the values.</summary>
+/// <summary>新建视图 > 定制表格 > 实例表, with a row type picked, lists its instances; its slot cells create the values.</summary>
 public class InstanceTableTests
 {
     private const string InstanceTable = "08d914e5-1bd4-4fe7-8849-bbdd91c6b700";

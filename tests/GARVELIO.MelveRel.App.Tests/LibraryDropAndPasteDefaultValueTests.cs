@@ -23,7 +23,7 @@ using V = GARVELIO.MelveRel.App.Tests.ValidationRunTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 151: a block dropped from the model library keeps its 默认值 and active hyperlink; a pasted copy's tree label shows its 默认值.</summary>
+/// <summary>A block dropped from the model library keeps its 默认值 and active hyperlink; a pasted copy's tree label shows its 默认值.</summary>
 public class LibraryDropAndPasteDefaultValueTests
 {
     private static ICurrentService Work => SingleApp.Instance().CurrentWork;

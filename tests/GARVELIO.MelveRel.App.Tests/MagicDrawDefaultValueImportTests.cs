@@ -14,7 +14,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 167: the MagicDraw import keeps a property's 默认值.</summary>
+/// <summary>The MagicDraw import keeps a property's 默认值.</summary>
 public class MagicDrawDefaultValueImportTests
 {
     private const string UmlReal = "8e1b2ecc-4f2b-a625-fdb1-4b8f3baeffa2";

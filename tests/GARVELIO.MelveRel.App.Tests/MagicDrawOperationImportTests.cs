@@ -19,7 +19,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 138: the MagicDraw import keeps an operation's name and parameters, and the built-in types when the open project has no profile.</summary>
+/// <summary>The MagicDraw import keeps an operation's name and parameters, and the built-in types when the open project has no profile.</summary>
 public class MagicDrawOperationImportTests
 {
     private const string UmlReal = "8e1b2ecc-4f2b-a625-fdb1-4b8f3baeffa2";

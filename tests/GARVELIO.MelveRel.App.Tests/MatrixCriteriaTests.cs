@@ -23,7 +23,7 @@ using M = GARVELIO.MelveRel.App.Tests.DependencyMatrixTests;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 69: the matrix's 关系 "..." editor lists the relation kinds to pick, and a criterion picked there offers its
+/// The matrix's 关系 "..." editor lists the relation kinds to pick, and a criterion picked there offers its
 /// relation in an empty cell's menu.
 /// </summary>
 public class MatrixCriteriaTests

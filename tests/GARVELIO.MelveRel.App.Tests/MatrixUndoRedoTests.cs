@@ -9,7 +9,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 99: a 依赖矩阵 taken out by 撤销 of its creation, or by 恢复 of its delete, leaves the project.</summary>
+/// <summary>A 依赖矩阵 taken out by 撤销 of its creation, or by 恢复 of its delete, leaves the project.</summary>
 public class MatrixUndoRedoTests
 {
     private static ICurrentService Work => SingleApp.Instance().CurrentWork;

@@ -20,7 +20,7 @@ using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 53: 文件 > 导入 > 导入MagicDraw模型 with 自动保存为WRP MelveRel工程 ticked.</summary>
+/// <summary>文件 > 导入 > 导入MagicDraw模型 with 自动保存为WRP MelveRel工程 ticked.</summary>
 public class MdzipImportAutoSaveTests
 {
     /// <summary>

@@ -20,7 +20,7 @@ using static GARVELIO.MelveRel.App.Tests.MergeViewerTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 63: a merge that changes a diagram shows in that diagram's open tab, and so do 撤销/恢复 of it.</summary>
+/// <summary>A merge that changes a diagram shows in that diagram's open tab, and so do 撤销/恢复 of it.</summary>
 public class MergeInOpenTabTests
 {
     /// <summary>

@@ -19,7 +19,7 @@ using static GARVELIO.MelveRel.App.Tests.MergeViewerTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 145: a block renamed by 工程合并 shows its new name on a diagram that was closed at 确定.</summary>
+/// <summary>A block renamed by 工程合并 shows its new name on a diagram that was closed at 确定.</summary>
 public class MergeRenameOnClosedDiagramTests
 {
     private static IMainViewOperate Main => GlobalInterfaceController.Instance().MainViewOperate;

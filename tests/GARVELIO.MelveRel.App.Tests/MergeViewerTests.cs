@@ -26,7 +26,7 @@ using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 58: 确定 in the merge viewer (工具 > 工程合并) writes the chosen merge into the open project.</summary>
+/// <summary>确定 in the merge viewer (工具 > 工程合并) writes the chosen merge into the open project.</summary>
 public class MergeViewerTests
 {
     /// <summary>The studio's main window (menu, model tree) as the desktop lifetime's main window, over which the merge dialogs open.</summary>

@@ -14,7 +14,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 78: the matrix's criteria editor's 元链导航 page lists the element kinds and a picked kind's properties, a
+/// The matrix's criteria editor's 元链导航 page lists the element kinds and a picked kind's properties, a
 /// chain picked there marks the matrix, and 取消 leaves the criterion as it was.
 /// </summary>
 public class MetachainTests

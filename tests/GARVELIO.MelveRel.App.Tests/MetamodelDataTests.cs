@@ -65,7 +65,7 @@ public class MetamodelDataTests : IDisposable
         Dispatcher.UIThread.RunJobs();
         Tree = (CentralTreeViewModel)main.GetVisualDescendants().OfType<CentralTreeView>().Single().DataContext!;
         Panel = (PropertyContainerViewModel)GlobalInterfaceController.Instance().PropertyOperate;
-        // The validation results, which the main view registers at start once issue 28 is in.
+        // The validation results, as the main view registers them at start.
         _ = new ModelValidationViewModel();
         return work;
     }

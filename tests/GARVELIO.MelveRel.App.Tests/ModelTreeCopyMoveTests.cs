@@ -20,7 +20,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 125: the model tree's 复制 › 粘贴, 上移/下移 on a node not selected, and the 图表模型 tree's menu.</summary>
+/// <summary>The model tree's 复制 › 粘贴, 上移/下移 on a node not selected, and the 图表模型 tree's menu.</summary>
 public class ModelTreeCopyMoveTests
 {
     private static CentralTreeView View => T.window.GetVisualDescendants().OfType<CentralTreeView>().Single();

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 53: a project made by 文件 > 新建 imports from ReqManager, and one made from a template keeps its content.</summary>
+/// <summary>A project made by 文件 > 新建 imports from ReqManager, and one made from a template keeps its content.</summary>
 public class NewProjectTests
 {
     private static Task<BusinessModel>? studio;

@@ -10,7 +10,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 160: a team project made by 新建团队工程 is an open project: the next 新建团队工程 asks about it and clears it.</summary>
+/// <summary>A team project made by 新建团队工程 is an open project: the next 新建团队工程 asks about it and clears it.</summary>
 public class NewTeamProjectReplaceTests
 {
     /// <summary>

@@ -22,7 +22,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 116: a team project made by 新建团队工程, used from another team project, names its values' built-in types, and the 类型 picker names them.</summary>
+/// <summary>A team project made by 新建团队工程, used from another team project, names its values' built-in types, and the 类型 picker names them.</summary>
 public class NewTeamProjectTypesTests
 {
     private const string SysmlReal = "5eca90b6-09a5-0d98-49fe-b11656942fe2";

@@ -15,7 +15,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 165: after 打开 of a project that references no SysML_Profile, the 类型 picker still lists the shipped SysML library.</summary>
+/// <summary>After 打开 of a project that references no SysML_Profile, the 类型 picker still lists the shipped SysML library.</summary>
 public class OpenedProjectSysmlLibraryTests
 {
     /// <summary>Pump with a value property, 保存, 关闭, 打开; Pump › 属性 › 特性, the value property's 类型 "...": the picker lists Real.</summary>

@@ -73,7 +73,7 @@ public class OptionsCloseIssueTests
     public async Task The_loading_steps_make_the_profiles_folder_that_closing_the_main_window_lists()
     {
         var profiles = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Profiles");
-        // The shipped profiles (Issue 81) are set aside while the folder is gone, then put back.
+        // The shipped profiles are set aside while the folder is gone, then put back.
         var shipped = profiles + ".shipped";
         Directory.Move(profiles, shipped);
 

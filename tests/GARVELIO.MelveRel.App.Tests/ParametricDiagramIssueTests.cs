@@ -30,7 +30,7 @@ using Absent = GARVELIO.MelveRel.App.Tests.SimulationRunTests.Absent;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 39: a block bound to a constraint block on its 参数图 (Data/Defaults/Diagrams/par.cdf), drawn from the
+/// A block bound to a constraint block on its 参数图 (Data/Defaults/Diagrams/par.cdf), drawn from the
 /// diagram's toolbox and the model tree, is solved when 仿真 runs on the block.
 /// </summary>
 public class ParametricDiagramIssueTests

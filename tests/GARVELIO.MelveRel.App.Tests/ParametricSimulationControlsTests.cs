@@ -32,7 +32,7 @@ using Xunit;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 46: parametric simulation from the studio's own controls: 默认值 typed in the property panel, the diagram
+/// Parametric simulation from the studio's own controls: 默认值 typed in the property panel, the diagram
 /// sidebar's buttons, and 仿真 on an element of the model tree.
 /// </summary>
 public class ParametricSimulationControlsTests

@@ -14,7 +14,7 @@ using Xunit;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 68: a changed project keeps its mark when a second project is opened from disk; 从ReqManager刷新 marks the
+/// A changed project keeps its mark when a second project is opened from disk; 从ReqManager刷新 marks the
 /// project changed; after 导出为工程模板, 保存 still writes the project's own file.
 /// </summary>
 public class ProjectChangedOnOpenAndRefreshTests

@@ -16,7 +16,7 @@ using Xunit;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 57: an edit and an import mark the project changed, so 关闭 asks; a project switch keeps the first
+/// An edit and an import mark the project changed, so 关闭 asks; a project switch keeps the first
 /// project's tree lists; importing an open project's own file leaves that project whole.
 /// </summary>
 public class ProjectChangedTests

@@ -17,7 +17,7 @@ using Xunit;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 63: a changed project keeps its mark when it becomes current again; 导入 > Excel文件 and the local API's
+/// A changed project keeps its mark when it becomes current again; 导入 > Excel文件 and the local API's
 /// edits mark the project changed, so 关闭 asks.
 /// </summary>
 public class ProjectStatusTests

@@ -17,7 +17,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 84: the tree's 属性 opens the property form; its 槽 tab gives a block-typed slot an instance value.</summary>
+/// <summary>The tree's 属性 opens the property form; its 槽 tab gives a block-typed slot an instance value.</summary>
 public class PropertyFormAndSlotTabTests
 {
     /// <summary>属性 on the element's tree node; the form it opens, owned by the main window.</summary>

@@ -25,7 +25,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 122: the 属性 form's 特性 › 创建 shows its row at once, 关系's 创建出向/入向关系 make relations of their direction,
+/// <summary>The 属性 form's 特性 › 创建 shows its row at once, 关系's 创建出向/入向关系 make relations of their direction,
 /// and 撤销/恢复 of a 默认值 keep the property's tree label in step.</summary>
 public class PropertyFormAttributesAndRelationsTests
 {

@@ -20,7 +20,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 120: the 属性 form's 内部元素, 约束, 实例 and 信息传输 groups show their pages, whose buttons work.</summary>
+/// <summary>The 属性 form's 内部元素, 约束, 实例 and 信息传输 groups show their pages, whose buttons work.</summary>
 public class PropertyFormGroupPagesTests
 {
     /// <summary>属性 on the element's tree node, the group picked; the form and the group's table.</summary>

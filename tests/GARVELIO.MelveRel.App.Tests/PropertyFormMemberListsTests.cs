@@ -26,7 +26,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 121: the 属性 form lists a block's 模板参数 again, offers a 节点 its 部署制品, and lists a part's 连接器.</summary>
+/// <summary>The 属性 form lists a block's 模板参数 again, offers a 节点 its 部署制品, and lists a part's 连接器.</summary>
 public class PropertyFormMemberListsTests
 {
     private const string Ibd = "59bad1d0-8b27-4b15-bd9e-2104e6183179";

@@ -18,7 +18,7 @@ using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 54 item 2: a relation's end rows in the property panel.</summary>
+/// <summary>A relation's end rows in the property panel.</summary>
 public class RelationEndsTests
 {
     /// <summary>The item shown in the property panel (PropertyOperate, as the main view registers it); its row of the property.</summary>

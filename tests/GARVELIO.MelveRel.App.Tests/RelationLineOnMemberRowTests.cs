@@ -9,7 +9,7 @@ using D = GARVELIO.MelveRel.App.Tests.DiagramKindsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 166: a relation line pressed and released on a shape's member row joins the shape that owns the row.</summary>
+/// <summary>A relation line pressed and released on a shape's member row joins the shape that owns the row.</summary>
 public class RelationLineOnMemberRowTests
 {
     /// <summary>

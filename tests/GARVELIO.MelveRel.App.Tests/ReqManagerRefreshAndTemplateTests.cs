@@ -18,7 +18,7 @@ using Xunit;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 77: 从ReqManager刷新 brings in a requirement added to the document on the server; a template exported
+/// 从ReqManager刷新 brings in a requirement added to the document on the server; a template exported
 /// from a SysML project makes SysML projects.
 /// </summary>
 public class ReqManagerRefreshAndTemplateTests

@@ -17,7 +17,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 140: a ReqIF imported again finds its relations by their IDENTIFIER and makes none again.</summary>
+/// <summary>A ReqIF imported again finds its relations by their IDENTIFIER and makes none again.</summary>
 public class ReqifReimportTests
 {
     /// <summary>导入 > ReqIF of the file into the package, 确定 on the overwrite question.</summary>

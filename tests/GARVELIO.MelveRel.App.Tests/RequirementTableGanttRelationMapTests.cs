@@ -23,7 +23,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 132: the 需求表's delete of a parent with a child, the 甘特图's toolbar, and the 关系图's 从视图移除 kept on reopening.</summary>
+/// <summary>The 需求表's delete of a parent with a child, the 甘特图's toolbar, and the 关系图's 从视图移除 kept on reopening.</summary>
 public class RequirementTableGanttRelationMapTests
 {
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;

@@ -17,7 +17,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 100: a 需求表 lists the 功能需求 and imported requirements of its scope; export/image of a closed 需求表 draws its rows.</summary>
+/// <summary>A 需求表 lists the 功能需求 and imported requirements of its scope; export/image of a closed 需求表 draws its rows.</summary>
 public class RequirementTableRowsTests
 {
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;

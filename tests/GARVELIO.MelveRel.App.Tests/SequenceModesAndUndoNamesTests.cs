@@ -13,7 +13,7 @@ using D = GARVELIO.MelveRel.App.Tests.DiagramKindsTests;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 80: a 序列图's mode buttons, a 调用行为动作's 新建视图 offering 序列图, and the undo step names of canvas gestures.
+/// A 序列图's mode buttons, a 调用行为动作's 新建视图 offering 序列图, and the undo step names of canvas gestures.
 /// </summary>
 public class SequenceModesAndUndoNamesTests
 {

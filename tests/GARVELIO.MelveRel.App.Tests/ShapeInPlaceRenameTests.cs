@@ -18,7 +18,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 156: a name typed on a diagram shape (F2, then its in-place box) renames the element, as the tree's F2 does.</summary>
+/// <summary>A name typed on a diagram shape (F2, then its in-place box) renames the element, as the tree's F2 does.</summary>
 public class ShapeInPlaceRenameTests
 {
     /// <summary>

@@ -20,7 +20,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 139: a shape's 构造型 draws the ticked stereotypes, an action under 显示名称 follows a rename, and a 测试用例's
+/// <summary>A shape's 构造型 draws the ticked stereotypes, an action under 显示名称 follows a rename, and a 测试用例's
 /// return parameter is typed by VerdictKind.</summary>
 public class ShapeStereotypesAndVerdictKindTests
 {

@@ -11,7 +11,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 81: the shipped Profiles (UML_Standard_Profile, SysML_Profile) give a SysML project's 模块定义图 the built-in
+/// The shipped Profiles (UML_Standard_Profile, SysML_Profile) give a SysML project's 模块定义图 the built-in
 /// Boolean, Integer, Real and String.
 /// </summary>
 public class ShippedProfileBuiltInTypesTests

@@ -31,7 +31,7 @@ using Absent = GARVELIO.MelveRel.App.Tests.SimulationRunTests.Absent;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Simulation jobs reached from the studio's menus (issue 39): the 事件 panel's 激活 for a signal without
+/// Simulation jobs reached from the studio's menus: the 事件 panel's 激活 for a signal without
 /// attributes, a trigger made under a transition, a sequence diagram drawn with the mouse, a constraint
 /// typed in the property panel, and the two-way merge's target column.
 /// </summary>

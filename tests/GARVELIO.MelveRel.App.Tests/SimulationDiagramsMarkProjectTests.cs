@@ -16,7 +16,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 136: 工具's 仿真配置图 and 图形面板图, 编译仿真 of a changed project and a diagram header row mark the project as they change it.</summary>
+/// <summary>工具's 仿真配置图 and 图形面板图, 编译仿真 of a changed project and a diagram header row mark the project as they change it.</summary>
 public class SimulationDiagramsMarkProjectTests
 {
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;

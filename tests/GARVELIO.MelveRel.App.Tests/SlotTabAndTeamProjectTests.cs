@@ -22,7 +22,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 103: every value edit in an opened 插槽 tab is stored; a team project loaded from the server names its built-in types.</summary>
+/// <summary>Every value edit in an opened 插槽 tab is stored; a team project loaded from the server names its built-in types.</summary>
 public class SlotTabAndTeamProjectTests
 {
     private const string SysmlReal = "5eca90b6-09a5-0d98-49fe-b11656942fe2";

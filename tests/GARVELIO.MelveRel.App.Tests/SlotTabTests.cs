@@ -21,7 +21,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 94: the 插槽 tab writes the slot's value and an enumeration value's name; a row made by the 实例表's 新建 has its cell editors at once.</summary>
+/// <summary>The 插槽 tab writes the slot's value and an enumeration value's name; a row made by the 实例表's 新建 has its cell editors at once.</summary>
 public class SlotTabTests
 {
     private const string Integer = "f9739d2e-8103-52ef-ac5f-de7689090328";

@@ -23,7 +23,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 88: stereotypes and relation captions in the model tree, the relation map's 范围 and the 工程合并 tree.</summary>
+/// <summary>Stereotypes and relation captions in the model tree, the relation map's 范围 and the 工程合并 tree.</summary>
 public class StereotypesAndCaptionsTests
 {
     private static CentralTreeViewModel Tree => (CentralTreeViewModel)T.window.GetVisualDescendants().OfType<CentralTreeView>().Single().DataContext!;

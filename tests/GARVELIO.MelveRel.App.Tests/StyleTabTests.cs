@@ -24,7 +24,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 130: the 样式 tab's colour window, undo of a style edit, ShowStereotypes and the diagram header rows.</summary>
+/// <summary>The 样式 tab's colour window, undo of a style edit, ShowStereotypes and the diagram header rows.</summary>
 public class StyleTabTests
 {
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;

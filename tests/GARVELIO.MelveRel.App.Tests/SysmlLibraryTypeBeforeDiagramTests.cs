@@ -15,7 +15,7 @@ using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 155 (Pump's head in a project with no diagram, so it does not use the SysML library yet): the 特性 form's 类型 and 元素值 pickers set a type of the shipped SysML library before any diagram brings it in.</summary>
+/// <summary>With Pump's head in a project with no diagram, so it does not use the SysML library yet, the 特性 form's 类型 and 元素值 pickers set a type of the shipped SysML library before any diagram brings it in.</summary>
 public class SysmlLibraryTypeBeforeDiagramTests
 {
     private const string SysmlReal = "5eca90b6-09a5-0d98-49fe-b11656942fe2";

@@ -15,7 +15,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 112: a team project keeps the shipped profiles its diagrams attach, so its values name their built-in types when it is loaded back.</summary>
+/// <summary>A team project keeps the shipped profiles its diagrams attach, so its values name their built-in types when it is loaded back.</summary>
 public class TeamProjectProfilesTests
 {
     private static ICurrentService Work => SingleApp.Instance().CurrentWork;

@@ -18,7 +18,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 152: the tree's menu in a team project follows the edit right; the 模型库 tab's 设置 and 图标/列表 work.</summary>
+/// <summary>The tree's menu in a team project follows the edit right; the 模型库 tab's 设置 and 图标/列表 work.</summary>
 public class TeamTreeMenuAndLibraryTabTests
 {
     private static ModelibViewModel Tab => ((PropertyContainerViewModel)GlobalInterfaceController.Instance().PropertyOperate).ModelibTab;

@@ -29,7 +29,7 @@ using Xunit;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>
-/// Issue 48: the three-way merge's tree with the target's own changes and its accept/reject marks, the HTML
+/// The three-way merge's tree with the target's own changes and its accept/reject marks, the HTML
 /// property pages' name rows, and 导出到ReqManager's relations.
 /// </summary>
 public class ThreeWayMergeAndExportsTests

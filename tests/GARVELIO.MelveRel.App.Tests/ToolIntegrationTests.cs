@@ -22,7 +22,7 @@ using Xunit;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 49: the Simulink import's stereotype, omc set in 工具集成, and the 配置本地路径 window.</summary>
+/// <summary>The Simulink import's stereotype, omc set in 工具集成, and the 配置本地路径 window.</summary>
 public class ToolIntegrationTests
 {
     private static readonly FieldInfo Lifetime = typeof(Application).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Single(f => f.FieldType == typeof(IApplicationLifetime));

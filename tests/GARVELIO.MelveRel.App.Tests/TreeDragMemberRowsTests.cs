@@ -13,7 +13,7 @@ using V = GARVELIO.MelveRel.App.Tests.ValidationRunTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 162: a block or a requirement dragged from the tree onto a diagram shows its member rows.</summary>
+/// <summary>A block or a requirement dragged from the tree onto a diagram shows its member rows.</summary>
 public class TreeDragMemberRowsTests
 {
     private static IMainViewOperate Main => GlobalInterfaceController.Instance().MainViewOperate;

@@ -13,7 +13,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 54: views opened by a double-click in the 工程模型 tree, and a renamed diagram's tab.</summary>
+/// <summary>Views opened by a double-click in the 工程模型 tree, and a renamed diagram's tab.</summary>
 public class TreeOpenedViewTabTests
 {
     private static IDockable? Tab(string id) =>

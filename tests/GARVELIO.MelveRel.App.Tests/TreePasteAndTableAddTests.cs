@@ -23,7 +23,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 135: the model tree's 粘贴 of a diagram and of a block, and the 需求表's 添加 after 新建子级.</summary>
+/// <summary>The model tree's 粘贴 of a diagram and of a block, and the 需求表's 添加 after 新建子级.</summary>
 public class TreePasteAndTableAddTests
 {
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;

@@ -17,7 +17,7 @@ using V = GARVELIO.MelveRel.App.Tests.ValidationRunTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 159: a typed property renamed on its shape keeps its type; the box opens on the name, and `name : Type` takes the existing type.</summary>
+/// <summary>A typed property renamed on its shape keeps its type; the box opens on the name, and `name : Type` takes the existing type.</summary>
 public class TypedPartShapeRenameTests
 {
     /// <summary>

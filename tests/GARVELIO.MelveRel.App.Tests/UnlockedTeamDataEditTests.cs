@@ -13,7 +13,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 111: team data that no other account holds locked can be edited.</summary>
+/// <summary>Team data that no other account holds locked can be edited.</summary>
 public class UnlockedTeamDataEditTests
 {
     /// <summary>A project with a 模块 and its 值属性 转为团队工程 on stubs/TeamServer, 关闭, 打开团队工程: the 值属性's 类型 row is editable.</summary>

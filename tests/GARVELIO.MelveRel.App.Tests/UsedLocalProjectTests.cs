@@ -10,7 +10,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 161: a project used by 使用本地工程 hangs under the model, marks the project changed and is back after 打开.</summary>
+/// <summary>A project used by 使用本地工程 hangs under the model, marks the project changed and is back after 打开.</summary>
 public class UsedLocalProjectTests
 {
     /// <summary>

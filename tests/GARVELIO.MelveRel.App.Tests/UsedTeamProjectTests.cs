@@ -20,7 +20,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 107: 协同 > 使用协同工程 attaches another team project that holds model content, and 打开团队工程 attaches it again.</summary>
+/// <summary>协同 > 使用协同工程 attaches another team project that holds model content, and 打开团队工程 attaches it again.</summary>
 public class UsedTeamProjectTests
 {
     private static ICurrentService Work => SingleApp.Instance().CurrentWork;

@@ -16,7 +16,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 172: the 变量 panel's 导出到已有实例 and 导出为新实例 mark the project changed, so 关闭 asks and 是 keeps them.</summary>
+/// <summary>The 变量 panel's 导出到已有实例 and 导出为新实例 mark the project changed, so 关闭 asks and 是 keeps them.</summary>
 public class VariablesPanelExportTests
 {
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;

@@ -27,7 +27,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 60: 导入 > Word, the dependency matrix's 方向/显示元素 lists and cell menu, 导出为图片 as SVG.</summary>
+/// <summary>导入 > Word, the dependency matrix's 方向/显示元素 lists and cell menu, 导出为图片 as SVG.</summary>
 public class WordImportMatrixSvgTests
 {
     private static string Property(DataItem data, string name) => data.TryGetDataProperty(name, out var p) ? p.Value : null!;

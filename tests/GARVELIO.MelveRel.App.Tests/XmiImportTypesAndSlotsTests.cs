@@ -24,7 +24,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>Issue 104: the XMI / MagicDraw import keeps the properties' types (built-in ones resolving) and the instances' slots.</summary>
+/// <summary>The XMI / MagicDraw import keeps the properties' types (built-in ones resolving) and the instances' slots.</summary>
 public class XmiImportTypesAndSlotsTests
 {
     private const string UmlReal = "8e1b2ecc-4f2b-a625-fdb1-4b8f3baeffa2";

@@ -21,7 +21,7 @@ using static MelveRel.TeamServer.Tests.TeamCollaborationJobsTests;
 
 namespace MelveRel.TeamServer.Tests;
 
-/// <summary>Issue 58: 协同 > 版本合并 writes the branch's change into the open main-line project.</summary>
+/// <summary>协同 > 版本合并 writes the branch's change into the open main-line project.</summary>
 public class BranchMergeTests : IDisposable
 {
     private readonly TeamServerHost host = new();

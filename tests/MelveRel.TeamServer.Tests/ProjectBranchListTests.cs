@@ -10,7 +10,7 @@ using static MelveRel.TeamServer.Tests.TeamCollaborationJobsTests;
 
 namespace MelveRel.TeamServer.Tests;
 
-/// <summary>Issue 49: 协同 > 项目分支 lists a branch right after 创建分支.</summary>
+/// <summary>协同 > 项目分支 lists a branch right after 创建分支.</summary>
 public class ProjectBranchListTests : IDisposable
 {
     private readonly TeamServerHost host = new();
