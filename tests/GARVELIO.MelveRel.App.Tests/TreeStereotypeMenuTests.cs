@@ -19,7 +19,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
-/// <summary>A stereotype ticked in the tree's 构造型 menu is drawn on the shape at once (and 撤销 takes it off, issue 149); VerdictKind's literals crowd no picker.</summary>
+/// <summary>A stereotype ticked in the tree's 构造型 menu is drawn on the shape at once (and 撤销 takes it off); VerdictKind's literals crowd no picker.</summary>
 public class TreeStereotypeMenuTests
 {
     /// <summary>Block A (ShowStereotypes 文本) on a 模块定义图, tree A › 构造型 › Modelica: the shape draws «Modelica» beside «block»; 撤销 takes it off the shape.</summary>
