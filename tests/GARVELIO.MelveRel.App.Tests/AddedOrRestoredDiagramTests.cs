@@ -53,7 +53,7 @@ public class AddedOrRestoredDiagramTests
     [AvaloniaFact]
     public async Task A_diagram_added_by_a_merge_opens_with_its_shapes_and_the_merge_undoes_and_redoes()
     {
-        var (root, _, main) = await Studio("Merge91");
+        var (root, _, main) = await Studio("MergeAddedDiagram");
         using var _main = main;
         var (diagram, shapes) = DiagramWithTwoBlocks(root);
         var source = SaveCopy("Source");
@@ -76,7 +76,7 @@ public class AddedOrRestoredDiagramTests
     [AvaloniaFact]
     public async Task A_diagram_deleted_from_the_tree_and_brought_back_by_undo_opens_with_its_shapes()
     {
-        var (root, _, main) = await Studio("Undo91");
+        var (root, _, main) = await Studio("UndoDeletedDiagram");
         using var _main = main;
         var (diagram, shapes) = DiagramWithTwoBlocks(root);
         // As the tree's 删除 deletes it: one step.

@@ -69,7 +69,7 @@ public class AutoDiagramTests
         using var server = StandIns.StartDesignReport(out string url);
         var menu = await Studio();
         Configuration.AppSettings["DesignReportURL"] = url;
-        string file = Docx(Path.Combine(Directory.CreateTempSubdirectory("issue59-").FullName, "卫星设计报告.docx"),
+        string file = Docx(Path.Combine(Directory.CreateTempSubdirectory("design-report-").FullName, "卫星设计报告.docx"),
             "#电源分系统", "母线电压应为28V。", "蓄电池容量不低于40Ah。", "#姿控分系统", "指向精度优于0.05度。");
         try
         {

@@ -64,7 +64,7 @@ public class BuiltInTypesKeptTests
         // The profiles' paths as an install in another folder records them.
         Work.ProjectMode.ProjectService.ReferFiles.ForEach(o => o.FullPath = Path.Combine("/elsewhere", "Profiles", Path.GetFileName(o.FullPath)));
         new MenuViewModel().SaveCommand.Execute().Subscribe();
-        var dir = Directory.CreateTempSubdirectory("issue98-").FullName;
+        var dir = Directory.CreateTempSubdirectory("other-install-template-").FullName;
         try
         {
             var menu = new MenuViewModel();

@@ -16,7 +16,7 @@ public class CompiledBlockPartsTests
     [AvaloniaFact]
     public async Task A_block_with_two_parts_and_its_ibd_builds_the_parts_and_shows_the_ibd()
     {
-        var root = await ValidationRunTests.LoadStudioWithNewProject("Issue79");
+        var root = await ValidationRunTests.LoadStudioWithNewProject("CompiledBlockParts");
         var plant = ValidationRunTests.Create("Block", root.Id);
         var pump = ValidationRunTests.Create("Block", root.Id);
         var tank = ValidationRunTests.Create("Block", root.Id);

@@ -51,7 +51,7 @@ public class DiagramsAsDataTests
         var services = new ServiceCollection();
         services.AddMediatR(cfg => cfg.RegisterServicesFromAssembly(typeof(ModelController).Assembly));
         var mediator = services.BuildServiceProvider().GetRequiredService<IMediator>();
-        string folder = Directory.CreateTempSubdirectory("issue85-").FullName;
+        string folder = Directory.CreateTempSubdirectory("api-image-").FullName;
 
         var result = await mediator.Send(new ExportImageCommand(DataStorageService.Instance().ProjectInstance.Key, new List<string> { diagram.Id, matrix.Id }, folder));
 

@@ -23,7 +23,7 @@ public class GeneratedDocumentDefaultValueTests
     [AvaloniaFact]
     public async Task A_value_propertys_default_value_is_written_by_its_value()
     {
-        var root = await ValidationRunTests.LoadStudioWithNewProject("Issue144");
+        var root = await ValidationRunTests.LoadStudioWithNewProject("DocumentDefaultValue");
         var power = ValidationRunTests.Create("ValueProperty", ValidationRunTests.Create("Block", root.Id).Id);
         var literal = ValidationRunTests.Create("LiteralReal", power.Id);
         ValidationRunTests.SetProperty(literal, "value", "2.75");
@@ -39,7 +39,7 @@ public class GeneratedDocumentDefaultValueTests
         var vm = new GenerateDocumentViewModel();
         vm.InitData();
         vm.ModeTreeNodeCheckedChanged(true, vm.TreeModelDataSource.Single());
-        vm.SelectTemplateData = new() { DataId = GenerateDocumentViewModel.SaveTemplate(new TemplateDocConfig { TemplateName = "Issue144", DocumentFilePath = source,
+        vm.SelectTemplateData = new() { DataId = GenerateDocumentViewModel.SaveTemplate(new TemplateDocConfig { TemplateName = "DocumentDefaultValue", DocumentFilePath = source,
             RuleItems = { new MarkRuleItem { ParagrapCustomId = "p1", TargetTypeOfRule = RuleTargetType.Paragraph, ContentDataType = WordDataType.Project } } }) };
         vm.GeneralDocInfoData.DocPath = Path.GetDirectoryName(source);
         vm.GeneralDocInfoData.DocName = "Vent19";

@@ -13,7 +13,7 @@ public class HtmlExportDefaultValueTests
     [AvaloniaFact]
     public async Task A_value_propertys_page_shows_its_default_value()
     {
-        var root = await ValidationRunTests.LoadStudioWithNewProject("Issue108");
+        var root = await ValidationRunTests.LoadStudioWithNewProject("HtmlDefaultValue");
         var tank = ValidationRunTests.Create("Block", root.Id);
         tank.Value = "Tank";
         var inflow = ValidationRunTests.Create("ValueProperty", tank.Id);

@@ -44,7 +44,7 @@ public class ImportsTemplateAndRefreshTests
     {
         OpenModelicaStandInTests.UseStandIn();
         var root = await T.Start();
-        string folder = Directory.CreateTempSubdirectory("issue93-").FullName;
+        string folder = Directory.CreateTempSubdirectory("modelica-simulink-import-").FullName;
         File.WriteAllText(Path.Combine(folder, "RC.mo"), OpenModelicaStandInTests.RcModel);
         await new ImportModelicaService().ImportModelicaModel(root.Id, Path.Combine(folder, "RC.mo"));
         Dispatcher.UIThread.RunJobs();
@@ -83,7 +83,7 @@ public class ImportsTemplateAndRefreshTests
         var panel = (PropertyContainerViewModel)GlobalInterfaceController.Instance().PropertyOperate;
         panel.PropertyTab.DataSource.Cast<GridEditor>().Single(r => r.Key == "type").Value = sysmlReal;
         new MenuViewModel().SaveCommand.Execute().Subscribe();
-        var dir = Directory.CreateTempSubdirectory("issue93-").FullName;
+        var dir = Directory.CreateTempSubdirectory("template-types-").FullName;
         try
         {
             var menu = new MenuViewModel();

@@ -44,7 +44,7 @@ public class MagicDrawDefaultValueImportTests
         Dispatcher.UIThread.RunJobs();
         GridEditor Row(string key) => Panel.PropertyTab.DataSource.Cast<GridEditor>().Single(r => r.Key == key);
         Row("defaultValue").Value = "3.5";
-        var dir = Directory.CreateTempSubdirectory("issue167-").FullName;
+        var dir = Directory.CreateTempSubdirectory("mdzip-default-value-").FullName;
         Assert.True(await new ExportModelViewModel { IsExportMdzip = true, ExportFileName = "Crane23", SavePath = dir }.ExportModeDataAsync());
 
         await T.Start();

@@ -65,7 +65,7 @@ public class MagicDrawOperationImportTests
         ValidationRunTests.SetProperty(parameter, "direction", "out");
         var stop = T.Create(engine, "操作");
         stop.Value = "stop";
-        var dir = Directory.CreateTempSubdirectory("issue138-").FullName;
+        var dir = Directory.CreateTempSubdirectory("mdzip-operation-").FullName;
         Assert.True(await new ExportModelViewModel { IsExportMdzip = true, ExportFileName = "E18", SavePath = dir }.ExportModeDataAsync());
 
         await T.Start();

@@ -39,7 +39,7 @@ public class MergeRenameOnClosedDiagramTests
     [AvaloniaFact]
     public async Task A_block_renamed_by_a_merge_shows_its_new_name_on_a_diagram_closed_at_ok()
     {
-        var (root, _, main) = await Studio("Merge145");
+        var (root, _, main) = await Studio("MergeRename");
         using var _main = main;
         Assert.True(SingleApp.Instance().CurrentWork.TryGetMapSet(DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLBDDDiagram).CreateNew(root.Id, "").Id, out MapSetModel diagram));
         var vm = Open(diagram);

@@ -33,7 +33,7 @@ public class NewProjectTests
     public async Task A_project_from_new_imports_a_reqmanager_documents_three_requirements()
     {
         using var server = StandIns.StartReqManager(out string url);
-        var dir = Directory.CreateTempSubdirectory("issue53-").FullName;
+        var dir = Directory.CreateTempSubdirectory("new-project-").FullName;
         try
         {
             var root = await Studio();
@@ -77,7 +77,7 @@ public class NewProjectTests
         await Studio();
         // The main view, whose 校验结果 panel 保存 writes.
         SimMenusIssueTests.Main();
-        var dir = Directory.CreateTempSubdirectory("issue53-").FullName;
+        var dir = Directory.CreateTempSubdirectory("new-project-").FullName;
         string templates = Path.Combine(ResourceViewCacheService.TemplatesDirectory, "两包");
         var archives = new List<string>();
         try

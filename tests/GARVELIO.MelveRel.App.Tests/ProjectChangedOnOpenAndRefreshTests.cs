@@ -84,7 +84,7 @@ public class ProjectChangedOnOpenAndRefreshTests
     {
         var root = await TreeTablesIssueTests.Start();
         string path = DataStorageService.Instance().ModzipPath;
-        string folder = Directory.CreateTempSubdirectory("issue68-").FullName;
+        string folder = Directory.CreateTempSubdirectory("project-template-").FullName;
 
         // 导出为工程模板, as its dialog's 确定 goes on; then an edit and 保存.
         new MenuViewModel().ExportProjectTemplate("我的模板", "卫星模板", folder);

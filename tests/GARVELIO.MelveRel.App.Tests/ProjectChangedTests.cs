@@ -38,7 +38,7 @@ public class ProjectChangedTests
     internal static string NewProject(string name)
     {
         SwitchProjectsService.Instance().RecordProject();
-        var folder = Directory.CreateTempSubdirectory("issue57-").FullName;
+        var folder = Directory.CreateTempSubdirectory("project-changed-").FullName;
         Assert.True(DataStorageService.Instance().CreateNewProject(name, folder, ProjectPerspective.SysML));
         ProductTreeServiceProxyer.Instance().ClearTreeNode();
         ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>(), "");

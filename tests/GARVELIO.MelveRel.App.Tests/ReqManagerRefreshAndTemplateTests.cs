@@ -70,7 +70,7 @@ public class ReqManagerRefreshAndTemplateTests
     public async Task A_template_exported_from_a_sysml_project_makes_sysml_projects_by_new()
     {
         await TreeTablesIssueTests.Start();
-        var dir = Directory.CreateTempSubdirectory("issue77-").FullName;
+        var dir = Directory.CreateTempSubdirectory("sysml-template-").FullName;
         try
         {
             var menu = new MenuViewModel();

@@ -58,7 +58,7 @@ public class RequirementTableRowsTests
         services.AddMediatR(cfg => cfg.RegisterServicesFromAssembly(typeof(ModelController).Assembly));
         var mediator = services.BuildServiceProvider().GetRequiredService<IMediator>();
 
-        var result = await mediator.Send(new ExportImageCommand(DataStorageService.Instance().ProjectInstance.Key, new List<string> { table.Id }, Directory.CreateTempSubdirectory("issue100-").FullName));
+        var result = await mediator.Send(new ExportImageCommand(DataStorageService.Instance().ProjectInstance.Key, new List<string> { table.Id }, Directory.CreateTempSubdirectory("requirement-table-image-").FullName));
 
         Assert.Equal(1000, result.Code);
         // The table held its row and was measured when drawn (a grid without width throws on a real screen; headless bitmaps hold no pixels).

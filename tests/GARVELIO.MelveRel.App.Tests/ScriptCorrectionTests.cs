@@ -17,7 +17,7 @@ public class ScriptCorrectionTests
     [AvaloniaFact]
     public async Task A_corrected_action_script_runs_after_a_failed_compile()
     {
-        var root = await ValidationRunTests.LoadStudioWithNewProject("Issue71");
+        var root = await ValidationRunTests.LoadStudioWithNewProject("ScriptCorrection");
         var main = SimMenusIssueTests.Main();
         var activity = ValidationRunTests.Create("Activity", root.Id);
         DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLActivityDiagram).CreateNew(activity.Id, "");

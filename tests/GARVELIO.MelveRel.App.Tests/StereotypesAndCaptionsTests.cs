@@ -100,7 +100,7 @@ public class StereotypesAndCaptionsTests
     [AvaloniaFact]
     public async Task Added_and_deleted_diagrams_open_from_the_merge_tree_which_names_a_relation_by_its_caption()
     {
-        var (root, _, main) = await MergeViewerTests.Studio("Merge88");
+        var (root, _, main) = await MergeViewerTests.Studio("MergeTree");
         using var _main = main;
         // The dock's look, which the studio's App.axaml holds: without it the viewer's tabs show nothing.
         if (!Application.Current!.Styles.OfType<Dock.Avalonia.Themes.Fluent.DockFluentTheme>().Any()) Application.Current.Styles.Add(new Dock.Avalonia.Themes.Fluent.DockFluentTheme());

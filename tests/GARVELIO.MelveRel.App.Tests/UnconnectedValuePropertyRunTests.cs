@@ -47,7 +47,7 @@ public class UnconnectedValuePropertyRunTests
     [AvaloniaFact]
     public async Task A_typed_value_property_on_no_connector_is_a_parameter_of_the_run()
     {
-        var (_, lever, weight, _) = await Lever("Issue83Weight");
+        var (_, lever, weight, _) = await Lever("LeverWeight");
 
         Assert.Equal(7d, Convert.ToDouble(global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(lever.Id, weight.Id)?.RuntimeValue));
     }
@@ -59,7 +59,7 @@ public class UnconnectedValuePropertyRunTests
     [AvaloniaFact]
     public async Task Export_as_a_new_instance_makes_a_slot_for_each_value()
     {
-        var (root, lever, weight, area) = await Lever("Issue83Export", "5eca90b6-09a5-0d98-49fe-b11656942fe2");
+        var (root, lever, weight, area) = await Lever("LeverExport", "5eca90b6-09a5-0d98-49fe-b11656942fe2");
         var opened = new List<Window>();
         Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
         var lifetime = typeof(Application).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Single(f => f.FieldType == typeof(IApplicationLifetime));

@@ -50,7 +50,7 @@ public class XmiImportTypesAndSlotsTests
         ValidationRunTests.SetProperty(voltage, "type", SysmlInteger);
         var part = T.Create(motor, "部件属性");
         ValidationRunTests.SetProperty(part, "type", engine.Id);
-        var dir = Directory.CreateTempSubdirectory("issue104-").FullName;
+        var dir = Directory.CreateTempSubdirectory("xmi-import-").FullName;
         Assert.True(await new ExportModelViewModel { IsExportMdzip = true, ExportFileName = "Motor", SavePath = dir }.ExportModeDataAsync());
         var window = (MainWindow)((IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).MainWindow!;
         var menu = (MenuViewModel)window.GetVisualDescendants().OfType<MenuView>().Single().DataContext!;
@@ -80,7 +80,7 @@ public class XmiImportTypesAndSlotsTests
         string classifier = Prop(slot.OwnerId, "classifier")!, feature = Prop(slot.Id, "definingFeature")!, value = Prop(slot.Id, "value")!;
         Assert.True(Work.TryGetDataItem(value, out var literal));
         ValidationRunTests.SetProperty(literal!, "value", "4");
-        var dir = Directory.CreateTempSubdirectory("issue104-").FullName;
+        var dir = Directory.CreateTempSubdirectory("xmi-import-").FullName;
         Assert.True(await new ExportModelViewModel { IsExportMdzip = false, ExportFileName = "car", SavePath = dir }.ExportModeDataAsync());
         FileOperationService.Instance().UnLockFile(DataStorageService.Instance().ModzipPath);
 
