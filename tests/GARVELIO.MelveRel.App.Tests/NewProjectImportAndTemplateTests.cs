@@ -15,7 +15,7 @@ using Xunit;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>A project made by 文件 > 新建 imports from ReqManager, and one made from a template keeps its content.</summary>
-public class NewProjectTests
+public class NewProjectImportAndTemplateTests
 {
     private static Task<BusinessModel>? studio;
 

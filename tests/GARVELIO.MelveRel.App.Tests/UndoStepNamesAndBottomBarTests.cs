@@ -21,7 +21,7 @@ using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
 namespace GARVELIO.MelveRel.App.Tests;
 
 /// <summary>Delete on the canvas as an undo step, tree steps named by caption, the bottom bar after a tab closes, 演示模式 again.</summary>
-public class UndoStepsAndBottomBarTests
+public class UndoStepNamesAndBottomBarTests
 {
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;
 
