@@ -184,7 +184,7 @@ public class MetamodelDataTests : IDisposable
         Assert.Contains(Children(block), d => d.Id == port.Id);
         Assert.Equal("Property".ToSchemaId(), Create(tree, block, "属性").SchemaId);
 
-        // Each kind of the issue is made under the root by its own creator.
+        // Each of these kinds is made under the root by its own creator.
         foreach (var (caption, kind) in new[] { ("包", "c.Package"), ("需求", "c.Requirement"), ("活动", "c.Activity"), ("状态机", "c.StateMachine"),
                      ("交互", "c.Interaction"), ("用例", "c.UseCase"), ("参与者", "c.Actor") })
         {
