@@ -20,7 +20,7 @@ using MelveRel.DiagramMap.Core.Controls;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.GarleRen.Element.StateMachine;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 

@@ -37,7 +37,7 @@ public class AssociatedBlockCompileTests
     [AvaloniaFact]
     public async Task Compiling_a_block_joined_to_another_by_an_association_shows_its_own_values()
     {
-        var root = await TreeTablesIssueTests.Start();
+        var root = await TreeTablesAndChartsTests.Start();
         var a = ValidationRunTests.Create("Block", root.Id);
         var b = ValidationRunTests.Create("Block", root.Id);
         var c = ValidationRunTests.Create("Block", root.Id);
@@ -53,9 +53,9 @@ public class AssociatedBlockCompileTests
         foreach (var (block, own, value) in new[] { (d, mass, "7"), (b, speed, "3.5"), (a, load, "2") })
         {
             // Right-click the block in the model tree > 仿真 > 编译仿真.
-            TreeTablesIssueTests.MenuOf(block, "仿真").Items.OfType<MenuItem>().Single(m => (string)m.Header! == "编译仿真").Command!.Execute(null);
+            TreeTablesAndChartsTests.MenuOf(block, "仿真").Items.OfType<MenuItem>().Single(m => (string)m.Header! == "编译仿真").Command!.Execute(null);
             SimulationContainerViewModel? area = null;
-            await SimMenusIssueTests.Until(() => (area = SimoxController.Instance().SimulationContainer as SimulationContainerViewModel)?.SimulationInstance?.Element == block);
+            await SimulationMenusTests.Until(() => (area = SimoxController.Instance().SimulationContainer as SimulationContainerViewModel)?.SimulationInstance?.Element == block);
             Assert.Same(block, area!.SimulationInstance.Element);
             await area.SimulationTool.CompileCommand.Execute();
             var variables = (UcVariableViewModel)typeof(SimulationContainerViewModel).GetField("VariableViewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(area)!;

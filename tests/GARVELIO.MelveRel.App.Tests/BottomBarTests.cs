@@ -6,7 +6,7 @@ using GARVELIO.MelveRel.App.ViewModels;
 using GARVELIO.MelveRel.App.Views;
 using GARVELIO.MelveRel.DataService;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 

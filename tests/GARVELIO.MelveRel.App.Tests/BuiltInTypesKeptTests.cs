@@ -16,7 +16,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -99,12 +99,12 @@ public class BuiltInTypesKeptTests
         List<DataItem> Values(DataItem slot) => Work.TryGetChildDataItemsByOwner(slot.Id, out List<DataItem>? c) ? c! : new();
         var (tab, slot) = await SlotTabTests.SlotOf(false);
         tab.FindControl<Button>("btn_AddSlotValue")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        await SimMenusIssueTests.Until(() => Values(slot).Count == 2);
+        await SimulationMenusTests.Until(() => Values(slot).Count == 2);
         var (kept, removed) = (Values(slot)[0], Values(slot)[1]);
         var grid = tab.FindControl<DataGrid>("SlotValueDataGrid")!;
         grid.SelectedItem = ((IEnumerable<SlotValueEntity>)grid.ItemsSource!).Single(v => v.ID == removed.Id);
         tab.FindControl<Button>("btn_RemoveSlotValue")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        await SimMenusIssueTests.Until(() => Values(slot).Count == 1);
+        await SimulationMenusTests.Until(() => Values(slot).Count == 1);
         Assert.Equal(kept.Id, Work.TryGetDataProperty(slot, "value", out var value) ? value.Value : null);
     }
 }

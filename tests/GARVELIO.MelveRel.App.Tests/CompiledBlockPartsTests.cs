@@ -24,7 +24,7 @@ public class CompiledBlockPartsTests
         ValidationRunTests.SetProperty(ValidationRunTests.Create("PartProperty", plant.Id), "type", pump.Id);
         ValidationRunTests.SetProperty(ValidationRunTests.Create("PartProperty", plant.Id), "type", tank.Id);
 
-        var instance = (await SimMenusIssueTests.Compile(SimMenusIssueTests.Main(), plant)).SimulationInstance;
+        var instance = (await SimulationMenusTests.Compile(SimulationMenusTests.Main(), plant)).SimulationInstance;
 
         Assert.Equal(new[] { pump.Id, tank.Id }, instance.SubInstances.Select(s => s.Element.Id));
         Assert.Equal((ExecutionType.CompositeStructure, ibd.Id), (instance.Type, instance.MapSetModel?.SourceId));

@@ -21,7 +21,7 @@ using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 

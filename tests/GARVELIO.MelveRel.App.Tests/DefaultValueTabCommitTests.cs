@@ -5,7 +5,7 @@ using GARVELIO.MelveRel.Property.Editors;
 using GARVELIO.MelveRel.Property.ViewModels;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 

@@ -20,7 +20,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -64,7 +64,7 @@ public class DependencyMatrixTests
 
     internal static async Task<W> Dialog<W>() where W : Window
     {
-        await SimMenusIssueTests.Until(() => T.window.OwnedWindows.OfType<W>().Any());
+        await SimulationMenusTests.Until(() => T.window.OwnedWindows.OfType<W>().Any());
         return T.window.OwnedWindows.OfType<W>().Single();
     }
 
@@ -79,7 +79,7 @@ public class DependencyMatrixTests
         for (var level = dialog.ViewModel!.UcCheckTreeViewModel.TreeDataSource.ToList(); level.Count > 0; level = level.SelectMany(n => n.SubNodes).ToList())
             level.Where(n => !n.VirtualNode).ToList().ForEach(n => n.IsChecked = kinds.Contains(n.Id));
         Click(dialog, "确定");
-        await SimMenusIssueTests.Until(() => !dialog.IsVisible);
+        await SimulationMenusTests.Until(() => !dialog.IsVisible);
     }
 
     private static string Rows(MatrixViewModel vm) => Ids(vm.MelveRelMatrix.GetVerNodes().Where(n => !n.IsVirtualNode).Select(n => n.ID));
@@ -103,11 +103,11 @@ public class DependencyMatrixTests
         Press(vm, "行范围");
         var scope = await Dialog<ProjectTreeMultiSelectionView>();
         var tree = scope.ViewModel!.SingleSelectionVM;
-        await SimMenusIssueTests.Until(() => tree.TreeDataSource.Count > 0);
+        await SimulationMenusTests.Until(() => tree.TreeDataSource.Count > 0);
         tree.SelectedEntity = TreeListDataCacheService.Instance().TreeListAllDataSource.Single(n => n.DataId == package.Id);
         scope.ViewModel.AddCommand.Execute().Subscribe();
         Click(scope, "确定");
-        await SimMenusIssueTests.Until(() => !scope.IsVisible);
+        await SimulationMenusTests.Until(() => !scope.IsVisible);
         Press(vm, "刷新");
         Assert.Equal(Ids(r[1]), Rows(vm));
 

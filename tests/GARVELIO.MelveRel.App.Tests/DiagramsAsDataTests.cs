@@ -28,7 +28,7 @@ using MelveRel.DiagramMap.Core.Common;
 using MelveRel.Modelib.Common;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -94,7 +94,7 @@ public class DiagramsAsDataTests
         var import = new ModelibImportViewModel();
         import.InitData();
         import.ParentEntity = new ModelibEntity { Id = Guid.NewGuid().ToString() };
-        await SimMenusIssueTests.Until(() => import.MultiSelection.SingleSelectionVM.TreeDataSource.Count > 0);
+        await SimulationMenusTests.Until(() => import.MultiSelection.SingleSelectionVM.TreeDataSource.Count > 0);
         import.MultiSelection.SingleSelectionVM.SelectedEntity = TreeListDataCacheService.Instance().TreeListAllDataSource.Single(n => n.DataId == pump.Id);
         import.MultiSelection.AddCommand.Execute().Subscribe();
         import.OkCommand.Execute().Subscribe();

@@ -15,7 +15,7 @@ using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
 using D = GARVELIO.MelveRel.App.Tests.DependencyMatrixTests;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 using V = GARVELIO.MelveRel.App.Tests.ValidationRunTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
@@ -72,17 +72,17 @@ public class DocumentTemplateRulesTests
         var types = await D.Dialog<ElementTypeSingleSelectionView>();
         var picked = types.ViewModel!.SelectedEntity = types.ViewModel.TreeDataSource.Single(r => r.Name == "元素").SubNodes.Single(n => n.Name == "Property");
         D.Click(types, "确定");
-        await SimMenusIssueTests.Until(() => rule.ContentDataSchemaId == picked.Id);
+        await SimulationMenusTests.Until(() => rule.ContentDataSchemaId == picked.Id);
         Assert.NotEmpty(tab.ContentDataType);
         tab.SelectPropertyCommand.Execute().Subscribe();
         var properties = await D.Dialog<SingleSelectSchemaPropertyView>();
         properties.ViewModel!.SelectPropertyData = properties.ViewModel.TreePropertyDataSource.Single(n => n.Name == "默认值");
         D.Click(properties, "确定");
-        await SimMenusIssueTests.Until(() => tab.ElementProperty == "默认值");
+        await SimulationMenusTests.Until(() => tab.ElementProperty == "默认值");
         var (type, property) = (rule.ContentDataSchemaId, rule.PropertySchemaId);
         tab.SelectDataTypeCommand.Execute().Subscribe();
         D.Click(await D.Dialog<ElementTypeSingleSelectionView>(), "取消");
-        await SimMenusIssueTests.Until(() => !T.window.OwnedWindows.Any());
+        await SimulationMenusTests.Until(() => !T.window.OwnedWindows.Any());
         Assert.Equal((type, property), (rule.ContentDataSchemaId, rule.PropertySchemaId));
 
         var rows = (await Generate(rule)).Descendants<TableRow>().Select(r => string.Join("|", r.Elements<TableCell>().Select(c => c.InnerText)));
@@ -114,13 +114,13 @@ public class DocumentTemplateRulesTests
         var dialog = await D.Dialog<ConfigCustomTemplateView>();
         dialog.ViewModel!.TemplateDocPath = source;
         D.Click(dialog, "保存模板");
-        await SimMenusIssueTests.Until(() => vm.TreeTemplateDataSource.Single().SubNodes.Any(n => n.Name.StartsWith("泵站模板")));
+        await SimulationMenusTests.Until(() => vm.TreeTemplateDataSource.Single().SubNodes.Any(n => n.Name.StartsWith("泵站模板")));
         // The template just saved (an earlier run's may be beside it).
         vm.SelectTemplateData = vm.TreeTemplateDataSource.Single().SubNodes.OrderBy(n => File.GetLastWriteTimeUtc(Path.ChangeExtension(n.DataId, ".xml"))).Last();
         var path = vm.SelectTemplateData.DataId;
         vm.MouseDoubleClickTreeNode();
         D.Click(await D.Dialog<ConfigCustomTemplateView>(), "保存模板");
-        await SimMenusIssueTests.Until(() => vm.SelectTemplateData == null);
+        await SimulationMenusTests.Until(() => vm.SelectTemplateData == null);
         Assert.Equal("泵站模板(卫星)", vm.TreeTemplateDataSource.Single().SubNodes.Single(n => n.DataId == path).Name);
     }
 

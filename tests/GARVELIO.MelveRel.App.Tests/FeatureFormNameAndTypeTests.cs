@@ -14,7 +14,7 @@ using GARVELIO.MelveRel.Property.PropertyGroups.PropertyViews;
 using GARVELIO.MelveRel.PubControl.Views;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -82,7 +82,7 @@ public class FeatureFormNameAndTypeTests
         var (_, button) = await Edit("类型");
         button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         var dialog = await DependencyMatrixTests.Dialog<ProjectTreeSingleSelectionView>();
-        await SimMenusIssueTests.Until(() => dialog.ViewModel!.ListDataSource.Any(n => n.Name == "VerdictKind"));
+        await SimulationMenusTests.Until(() => dialog.ViewModel!.ListDataSource.Any(n => n.Name == "VerdictKind"));
         var ids = dialog.ViewModel!.ListDataSource.Select(n => n.DataId).ToList();
         Assert.Contains(dialog.ViewModel.ListDataSource, n => n.Name == "VerdictKind");
         Assert.Equal(ids.Distinct(), ids);

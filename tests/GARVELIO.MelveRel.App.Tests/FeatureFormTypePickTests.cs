@@ -23,7 +23,7 @@ public class FeatureFormTypePickTests
         Assert.False(main.Title.EndsWith(" *"));
         await SysmlLibraryTypeBeforeDiagramTests.PickReal(grid, "...");
         string? Type() => ExtendMethodService.TryGetDataProperty(head, "type", out var type) ? type.Value : null;
-        await SimMenusIssueTests.Until(() => Type() != null);
+        await SimulationMenusTests.Until(() => Type() != null);
         Assert.EndsWith(" *", main.Title);
 
         menu.UndoCommand.Execute().Subscribe();

@@ -23,7 +23,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -56,9 +56,9 @@ public class ImportsTemplateAndRefreshTests
         using (var writer = new StreamWriter(zip.CreateEntry("simulink/graphicalInterface.xml").Open()))
             writer.Write("<GraphicalInterface><Inport Name=\"throttle\"/></GraphicalInterface>");
         new ImportSimulinkService().ImportSimulinkModel(root.Id, slx);
-        await SimMenusIssueTests.Until(() => T.window.OwnedWindows.OfType<SimulinkImportOptions>().Any());
+        await SimulationMenusTests.Until(() => T.window.OwnedWindows.OfType<SimulinkImportOptions>().Any());
         T.window.OwnedWindows.OfType<SimulinkImportOptions>().Single().Close(true);
-        await SimMenusIssueTests.Until(() => Items("Block").Any(o => o.Value == "Engine"));
+        await SimulationMenusTests.Until(() => Items("Block").Any(o => o.Value == "Engine"));
         Assert.EndsWith(" *", Main.Title);
 
         string path = DataStorageService.Instance().ModzipPath;

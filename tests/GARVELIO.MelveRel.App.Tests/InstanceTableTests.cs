@@ -14,7 +14,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -56,13 +56,13 @@ public class InstanceTableTests
         vm.ElementTypeCommand.Execute().Subscribe();
         var pick = await DependencyMatrixTests.Dialog<ProjectTreeMultiSelectionView>();
         var tree = pick.ViewModel!.SingleSelectionVM;
-        await SimMenusIssueTests.Until(() => tree.TreeDataSource.Count > 0);
+        await SimulationMenusTests.Until(() => tree.TreeDataSource.Count > 0);
         tree.SelectedEntity = TreeListDataCacheService.Instance().TreeListAllDataSource.Single(n => n.DataId == car.Id);
         pick.ViewModel.AddCommand.Execute().Subscribe();
         DependencyMatrixTests.Click(pick, "确定");
         // 刷新: the table is regenerated for the row type (the load begun as it opened may have run before the pick).
         vm.RefreshCommand.Execute().Subscribe();
-        await SimMenusIssueTests.Until(() => vm.BaseTable.GetAllRows().Count == 2);
+        await SimulationMenusTests.Until(() => vm.BaseTable.GetAllRows().Count == 2);
         return (vm, table, cars, doors, color, engine, instances[2]);
     }
 
@@ -110,10 +110,10 @@ public class InstanceTableTests
         // The engine cell's "...": the Engine instance picked, 确定.
         ((Grid)Cell(vm, cars[0], engine).EditControl).Children.OfType<Button>().Single().RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         var pick = await DependencyMatrixTests.Dialog<ProjectTreeSingleSelectionView>();
-        await SimMenusIssueTests.Until(() => pick.ViewModel!.TreeDataSource.Any());
+        await SimulationMenusTests.Until(() => pick.ViewModel!.TreeDataSource.Any());
         pick.ViewModel!.SelectedEntity = pick.ViewModel.TreeDataSource.SelectMany(n => n.SubNodes).Single(n => n.DataId == e1.Id);
         DependencyMatrixTests.Click(pick, "确定");
-        await SimMenusIssueTests.Until(() => SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(cars[0].Id, out List<DataItem>? s) && s!.Count == 3);
+        await SimulationMenusTests.Until(() => SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(cars[0].Id, out List<DataItem>? s) && s!.Count == 3);
 
         Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(cars[0].Id, out List<DataItem>? slots));
         var values = slots!.Select(slot => SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(slot.Id, out List<DataItem>? v) ? Assert.Single(v!) : null).ToList();

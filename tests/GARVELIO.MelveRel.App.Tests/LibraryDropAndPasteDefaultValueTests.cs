@@ -18,7 +18,7 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.Modelib.Common;
 using System.Xml.Serialization;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 using V = GARVELIO.MelveRel.App.Tests.ValidationRunTests;
 
 namespace GARVELIO.MelveRel.App.Tests;

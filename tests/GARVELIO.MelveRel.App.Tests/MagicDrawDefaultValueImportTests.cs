@@ -10,7 +10,7 @@ using GARVELIO.MelveRel.UI.ViewModels;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 

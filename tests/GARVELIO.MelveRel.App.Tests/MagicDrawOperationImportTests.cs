@@ -15,7 +15,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -34,7 +34,7 @@ public class MagicDrawOperationImportTests
         var window = (MainWindow)((IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).MainWindow!;
         var menu = (MenuViewModel)window.GetVisualDescendants().OfType<MenuView>().Single().DataContext!;
         var import = menu.ImportMdzipCommand.Execute().ToTask();
-        await SimMenusIssueTests.Until(() => window.OwnedWindows.OfType<ImportModelView>().Any());
+        await SimulationMenusTests.Until(() => window.OwnedWindows.OfType<ImportModelView>().Any());
         var dialog = window.OwnedWindows.OfType<ImportModelView>().Single();
         dialog.FindControl<TextBox>("txt_OpenFileName")!.Text = file;
         dialog.GetVisualDescendants().OfType<Button>().Single(b => (b.Content as string) == "导入").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));

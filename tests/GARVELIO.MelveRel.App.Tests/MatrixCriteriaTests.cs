@@ -51,7 +51,7 @@ public class MatrixCriteriaTests
             page.RelationItemValueChanged("应用", apply);
         }
         M.Click(dialog, "确定");
-        await SimMenusIssueTests.Until(() => !dialog.IsVisible);
+        await SimulationMenusTests.Until(() => !dialog.IsVisible);
         M.Press(vm, "刷新");
 
         Assert.Equal(derive.Id, Assert.Single(vm.MelveRelMatrix.GetAllDataRelation()).ID);
@@ -63,7 +63,7 @@ public class MatrixCriteriaTests
         var (vm, _, _, b, r) = await M.Studio();
         var (dialog, _) = await Criteria(vm);
         M.Click(dialog, "确定");
-        await SimMenusIssueTests.Until(() => !dialog.IsVisible);
+        await SimulationMenusTests.Until(() => !dialog.IsVisible);
         M.Press(vm, "刷新");
 
         // The matrix's view (the tab's, which the headless dock leaves unshown) in a window; a right click on the cell of

@@ -30,7 +30,7 @@ public class MdzipImportAutoSaveTests
     [AvaloniaFact]
     public async Task A_ticked_magicdraw_import_is_saved_as_a_project_file_that_reopens_with_the_imported_package()
     {
-        var root = await TreeTablesIssueTests.Start();
+        var root = await TreeTablesAndChartsTests.Start();
         var package = DataCreationService.GetService<INonRelationalDataCreation>("c.Package").CreateNew(root.Id);
         package.Value = "电源分系统";
         var dir = Directory.CreateTempSubdirectory("mdzip-").FullName;
@@ -40,7 +40,7 @@ public class MdzipImportAutoSaveTests
 
         // 导入MagicDraw模型: the file picked in the dialog, 自动保存 left ticked, then 导入.
         var import = menu.ImportMdzipCommand.Execute().ToTask();
-        await SimMenusIssueTests.Until(() => window.OwnedWindows.OfType<ImportModelView>().Any());
+        await SimulationMenusTests.Until(() => window.OwnedWindows.OfType<ImportModelView>().Any());
         var dialog = window.OwnedWindows.OfType<ImportModelView>().Single();
         Assert.True(dialog.ViewModel!.IsSaveQualera);
         dialog.FindControl<TextBox>("txt_OpenFileName")!.Text = Path.Combine(dir, "导入.mdzip");
@@ -64,7 +64,7 @@ public class MdzipImportAutoSaveTests
     [AvaloniaFact]
     public async Task An_unticked_magicdraw_import_closed_with_save_reopens_with_the_imported_package()
     {
-        var root = await TreeTablesIssueTests.Start();
+        var root = await TreeTablesAndChartsTests.Start();
         string host = SwitchProjectsService.Instance().ProjectKey;
         var package = DataCreationService.GetService<INonRelationalDataCreation>("c.Package").CreateNew(root.Id);
         package.Value = "电源分系统";
@@ -73,7 +73,7 @@ public class MdzipImportAutoSaveTests
         var window = (MainWindow)((IClassicDesktopStyleApplicationLifetime)Application.Current!.ApplicationLifetime!).MainWindow!;
         var menu = (MenuViewModel)window.GetVisualDescendants().OfType<MenuView>().Single().DataContext!;
         var import = menu.ImportMdzipCommand.Execute().ToTask();
-        await SimMenusIssueTests.Until(() => window.OwnedWindows.OfType<ImportModelView>().Any());
+        await SimulationMenusTests.Until(() => window.OwnedWindows.OfType<ImportModelView>().Any());
         var dialog = window.OwnedWindows.OfType<ImportModelView>().Single();
         dialog.FindControl<CheckBox>("checkBox_IsSaveQualera")!.IsChecked = false;
         dialog.FindControl<TextBox>("txt_OpenFileName")!.Text = Path.Combine(dir, "未存.mdzip");
@@ -82,7 +82,7 @@ public class MdzipImportAutoSaveTests
 
         // 关闭, its save prompt answered 是.
         var close = GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true);
-        await SimMenusIssueTests.Until(() => window.OwnedWindows.Any());
+        await SimulationMenusTests.Until(() => window.OwnedWindows.Any());
         window.OwnedWindows.SelectMany(w => w.GetVisualDescendants().OfType<Button>()).Single(b => (b.Content as string) == "是").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         Assert.True(await close);
 

@@ -63,13 +63,13 @@ public class MergeViewerTests
         var opened = new List<Window>();
         Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
         new MenuViewModel().ProjectMergeCommand.Execute().Subscribe();
-        await SimMenusIssueTests.Until(() => opened.Any(w => w.DataContext is ProjectMergeViewModel));
+        await SimulationMenusTests.Until(() => opened.Any(w => w.DataContext is ProjectMergeViewModel));
         var dialog = opened.Last(w => w.DataContext is ProjectMergeViewModel);
         dialog.FindControl<TextBox>("txt_Source")!.Text = source;
         if (ancestor == null) dialog.FindControl<RadioButton>("rb_TwoWay")!.IsChecked = true;
         else dialog.FindControl<TextBox>("txt_Ancestor")!.Text = ancestor;
         dialog.GetVisualDescendants().OfType<Button>().Single(b => (b.Content as string) == "合并").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        await SimMenusIssueTests.Until(() => opened.Any(w => w.DataContext is ProjectMergeViewerViewModel));
+        await SimulationMenusTests.Until(() => opened.Any(w => w.DataContext is ProjectMergeViewerViewModel));
         var window = opened.Last(w => w.DataContext is ProjectMergeViewerViewModel);
         return ((ProjectMergeViewerViewModel)window.DataContext!, window);
     }
@@ -78,7 +78,7 @@ public class MergeViewerTests
     internal static async Task Ok(Window viewer)
     {
         viewer.GetVisualDescendants().OfType<Button>().Single(b => (b.Content as string) == "确定").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        await SimMenusIssueTests.Until(() => !viewer.IsVisible);
+        await SimulationMenusTests.Until(() => !viewer.IsVisible);
         Dispatcher.UIThread.RunJobs();
     }
 

@@ -9,7 +9,7 @@ using GARVELIO.MelveRel.UI.ViewModels;
 using Avalonia.Headless.XUnit;
 using Xunit;
 using M = GARVELIO.MelveRel.App.Tests.DependencyMatrixTests;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -56,7 +56,7 @@ public class MetachainTests
         chain.MetachainPropertyValueChanged("元类或构造型", "Block");
         chain.MetachainPropertyValueChanged("属性", "owner");
         M.Click(dialog, "确定");
-        await SimMenusIssueTests.Until(() => !dialog.IsVisible);
+        await SimulationMenusTests.Until(() => !dialog.IsVisible);
         M.Press(vm, "刷新");
         return (vm, block.Id, package.Id);
     }
@@ -100,7 +100,7 @@ public class MetachainTests
         chain.SelectedPropertyDataEntity = chain.DataGridPropertyDataSource.Single();
         chain.RemoveMetachainCommand.Execute().Subscribe();
         M.Click(dialog, "取消");
-        await SimMenusIssueTests.Until(() => !dialog.IsVisible);
+        await SimulationMenusTests.Until(() => !dialog.IsVisible);
         M.Press(vm, "刷新");
 
         Assert.Contains(vm.MelveRelMatrix.GetAllDataRelation(), o => (o.SrcID, o.TrgID) == (block, package));

@@ -43,7 +43,7 @@ public class NestedPartCompileTests
     [AvaloniaFact]
     public async Task Compiling_lists_a_part_of_an_associated_block_and_a_part_of_a_part()
     {
-        var root = await TreeTablesIssueTests.Start();
+        var root = await TreeTablesAndChartsTests.Start();
         var a = ValidationRunTests.Create("Block", root.Id);
         var b = ValidationRunTests.Create("Block", root.Id);
         var c = ValidationRunTests.Create("Block", root.Id);
@@ -61,9 +61,9 @@ public class NestedPartCompileTests
         foreach (var (block, path) in new[] { (a, new[] { a.Id, cpart.Id, w.Id }), (b, new[] { b.Id, aEnd.Id, cpart.Id, w.Id }), (d, new[] { d.Id, pe.Id, q.Id, w.Id }) })
         {
             // Right-click the block in the model tree > 仿真 > 编译仿真.
-            TreeTablesIssueTests.MenuOf(block, "仿真").Items.OfType<MenuItem>().Single(m => (string)m.Header! == "编译仿真").Command!.Execute(null);
+            TreeTablesAndChartsTests.MenuOf(block, "仿真").Items.OfType<MenuItem>().Single(m => (string)m.Header! == "编译仿真").Command!.Execute(null);
             SimulationContainerViewModel? area = null;
-            await SimMenusIssueTests.Until(() => (area = SimoxController.Instance().SimulationContainer as SimulationContainerViewModel)?.SimulationInstance?.Element == block);
+            await SimulationMenusTests.Until(() => (area = SimoxController.Instance().SimulationContainer as SimulationContainerViewModel)?.SimulationInstance?.Element == block);
             await area!.SimulationTool.CompileCommand.Execute();
             var variables = (UcVariableViewModel)typeof(SimulationContainerViewModel).GetField("VariableViewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(area)!;
             // Each row with the ids of the rows above it, from the listed rows down.

@@ -76,7 +76,7 @@ public class NewProjectImportAndTemplateTests
     {
         await Studio();
         // The main view, whose 校验结果 panel 保存 writes.
-        SimMenusIssueTests.Main();
+        SimulationMenusTests.Main();
         var dir = Directory.CreateTempSubdirectory("new-project-").FullName;
         string templates = Path.Combine(ResourceViewCacheService.TemplatesDirectory, "两包");
         var archives = new List<string>();

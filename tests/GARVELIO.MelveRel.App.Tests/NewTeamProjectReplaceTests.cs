@@ -6,7 +6,7 @@ using GARVELIO.MelveRel.DataService;
 using MelveRel.AppFrame.Interface;
 using MelveRel.Collaboration.Impl;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -30,7 +30,7 @@ public class NewTeamProjectReplaceTests
             bool asked = false;
             async Task Answer()
             {
-                await SimMenusIssueTests.Until(() => T.window.OwnedWindows.Any(w => w.Title == "询问"));
+                await SimulationMenusTests.Until(() => T.window.OwnedWindows.Any(w => w.Title == "询问"));
                 var question = T.window.OwnedWindows.FirstOrDefault(w => w.Title == "询问");
                 if (question == null) return;
                 asked = question.GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == "团队工程【Bloom】数据有变更，请确认是否保存？");

@@ -18,7 +18,7 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.Collaboration.Impl;
 using MelveRel.Collaboration.Impl.ViewModels;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -50,20 +50,20 @@ public class NewTeamProjectTypesTests
             for (var i = 0; i < 100 && (await proxy.FindProjectReferFiles(root.Id)).Count(o => o.IsPreset) < 2; i++) await Task.Delay(50);
             // 关闭, 是 (submit), its description's 提交.
             var close = GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true, true);
-            await SimMenusIssueTests.Until(() => T.window.OwnedWindows.Any(w => w.Title == "询问"));
+            await SimulationMenusTests.Until(() => T.window.OwnedWindows.Any(w => w.Title == "询问"));
             T.window.OwnedWindows.Single(w => w.Title == "询问").GetVisualDescendants().OfType<Button>().Single(b => (string?)b.Content == "是").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-            await SimMenusIssueTests.Until(() => T.window.OwnedWindows.OfType<ChangeSpecificationView>().Any());
+            await SimulationMenusTests.Until(() => T.window.OwnedWindows.OfType<ChangeSpecificationView>().Any());
             T.window.OwnedWindows.OfType<ChangeSpecificationView>().Single().Close(true);
             Assert.True(await close);
 
             await Create("Cart");
             var menu = (MenuViewModel)T.window.GetVisualDescendants().OfType<MenuView>().Single().DataContext!;
             menu.Coop_UseTeamProjectCommand.Execute().Subscribe();
-            await SimMenusIssueTests.Until(() => T.window.OwnedWindows.OfType<OpenTeamProjectView>().Any(w => w.IsLoaded));
+            await SimulationMenusTests.Until(() => T.window.OwnedWindows.OfType<OpenTeamProjectView>().Any(w => w.IsLoaded));
             var dialog = (OpenTeamProjectViewModel)T.window.OwnedWindows.OfType<OpenTeamProjectView>().Single().DataContext!;
             dialog.SelectOnlineNode = dialog.OnlineSource.SelectMany(s => s.SubNodes).SelectMany(s => s.SubNodes).Single(n => n.Id == root.Id);
             dialog.OkCommand.Execute().Subscribe();
-            await SimMenusIssueTests.Until(() => ProductTreeServiceProxyer.Instance().GetTreeListAllDataSource("Central")!.Any(n => n.DataId == span.Id));
+            await SimulationMenusTests.Until(() => ProductTreeServiceProxyer.Instance().GetTreeListAllDataSource("Central")!.Any(n => n.DataId == span.Id));
 
             Assert.True(Work.TryGetDataItem(span.Id, out var used));
             ((IPropertyOperate)Panel).ShowProperty(used!);
@@ -84,7 +84,7 @@ public class NewTeamProjectTypesTests
     internal static async Task<DataItem> Create(string name)
     {
         var create = GlobalInterfaceController.Instance().MainFuncOperate.CreateTeamProject();
-        await SimMenusIssueTests.Until(() => T.window.OwnedWindows.OfType<CreateTeamProjectView>().Any(w => w.IsLoaded && ((CreateTeamProjectViewModel)w.DataContext!).SelectProjectSpace != null));
+        await SimulationMenusTests.Until(() => T.window.OwnedWindows.OfType<CreateTeamProjectView>().Any(w => w.IsLoaded && ((CreateTeamProjectViewModel)w.DataContext!).SelectProjectSpace != null));
         var dialog = (CreateTeamProjectViewModel)T.window.OwnedWindows.OfType<CreateTeamProjectView>().Single().DataContext!;
         dialog.PrjName = name;
         dialog.SelectProjectItem = dialog.ProjectModelGroups.SelectMany(g => g.ProjectItems).First(i => i.Perspective == ProjectPerspective.SysML);

@@ -11,7 +11,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -34,7 +34,7 @@ public class OpenedProjectSysmlLibraryTests
         var grid = await FeatureFormNameAndTypeTests.Form(pump!, "类型");
         grid.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "..." && b.IsVisible).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         var dialog = await DependencyMatrixTests.Dialog<ProjectTreeSingleSelectionView>();
-        await SimMenusIssueTests.Until(() => dialog.ViewModel!.ListDataSource.Any(n => n.Name == "Real"));
+        await SimulationMenusTests.Until(() => dialog.ViewModel!.ListDataSource.Any(n => n.Name == "Real"));
         Assert.Single(dialog.ViewModel!.ListDataSource, n => n.Name == "Real");
         DependencyMatrixTests.Click(dialog, "取消");
     }

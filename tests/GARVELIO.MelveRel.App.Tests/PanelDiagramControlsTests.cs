@@ -54,11 +54,11 @@ public class PanelDiagramControlsTests
     [AvaloniaFact]
     public async Task A_check_box_made_in_the_tree_is_bound_in_the_property_panel_to_a_value_property()
     {
-        var root = await TreeTablesIssueTests.Start();
-        var block = TreeTablesIssueTests.Create(root, "模块");
-        var on = TreeTablesIssueTests.Create(block, "值属性");
-        var frame = TreeTablesIssueTests.Create(TreeTablesIssueTests.Create(root, "界面"), "框架");
-        TreeTablesIssueTests.Create(frame, "复选框");
+        var root = await TreeTablesAndChartsTests.Start();
+        var block = TreeTablesAndChartsTests.Create(root, "模块");
+        var on = TreeTablesAndChartsTests.Create(block, "值属性");
+        var frame = TreeTablesAndChartsTests.Create(TreeTablesAndChartsTests.Create(root, "界面"), "框架");
+        TreeTablesAndChartsTests.Create(frame, "复选框");
 
         // The new check box is focused, so the panel shows its rows; "…" on its element row opens the picker.
         var panel = (PropertyContainerViewModel)GlobalInterfaceController.Instance().PropertyOperate;
@@ -89,7 +89,7 @@ public class PanelDiagramControlsTests
     {
         var vm = await DiagramKindsTests.OpenNewDiagram(OtherDiagramingConst.UIDiagram);
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Key, out DataItem root));
-        var main = SimMenusIssueTests.Main();
+        var main = SimulationMenusTests.Main();
         var block = ValidationRunTests.Create("Block", root.Id);
         var boolean = ValidationRunTests.Create("ValueType", root.Id);
         boolean.Value = "Boolean";
@@ -110,10 +110,10 @@ public class PanelDiagramControlsTests
         ValidationRunTests.SetProperty(config, "executionTarget", block.Id);
         ValidationRunTests.SetProperty(config, "UI", frame.Id);
 
-        await SimMenusIssueTests.Compile(main, config);
+        await SimulationMenusTests.Compile(main, config);
         var subscribers = (Dictionary<string, ISimulationUiOperate>)typeof(SimulationUiOperateService)
             .GetField("_subscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(SimulationUiOperateService.Instance)!;
-        await SimMenusIssueTests.Until(() => subscribers.ContainsKey(block.Id));
+        await SimulationMenusTests.Until(() => subscribers.ContainsKey(block.Id));
         var ui = ((SimulationUIViewModel)subscribers[block.Id]).UiWindow.FindControl<global::MelveRel.DiagramMap.Core.Views.Diagram>("Diagram")!;
         var shown = Assert.Single(ui.GetAllElement(false).OfType<SimCheckBox>());
         Assert.InRange(ui.GetElement(frameShape.ID).GetSceneRectangle().X, 0, 1);

@@ -73,7 +73,7 @@ public class ParametricSimulationControlsTests
             row.Value = value;
         }
 
-        SimMenusIssueTests.Main();
+        SimulationMenusTests.Main();
         // The loading window of the run's set-up is owned by the main window.
         var lifetime = typeof(Application).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Single(f => f.FieldType == typeof(Avalonia.Controls.ApplicationLifetimes.IApplicationLifetime));
         lifetime.SetValue(Application.Current!, new Avalonia.Controls.ApplicationLifetimes.ClassicDesktopStyleApplicationLifetime { MainWindow = window });
@@ -82,13 +82,13 @@ public class ParametricSimulationControlsTests
         var simulation = Assert.Single(tree.CreateMenuForSingleNode(node)!.Items.OfType<MenuItem>(), m => (string)m.Header! == "仿真");
         Assert.Single(simulation.Items.OfType<MenuItem>(), m => (string)m.Header! == "编译仿真").Command!.Execute(null);
         SimulationContainerViewModel? area = null;
-        await SimMenusIssueTests.Until(() => (area = SimoxController.Instance().SimulationContainer as SimulationContainerViewModel)?.SimulationInstance != null);
+        await SimulationMenusTests.Until(() => (area = SimoxController.Instance().SimulationContainer as SimulationContainerViewModel)?.SimulationInstance != null);
         lifetime.SetValue(Application.Current, null);
         Assert.Same(block, area!.SimulationInstance.Element);
         await area.SimulationTool.CompileCommand.Execute();
         await area.SimulationTool.StartPauseCommand.Execute();
         object? result = null;
-        await SimMenusIssueTests.Until(() => (result = global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(block.Id, Parameter("area").Id)?.RuntimeValue) != null);
+        await SimulationMenusTests.Until(() => (result = global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(block.Id, Parameter("area").Id)?.RuntimeValue) != null);
 
         Assert.Equal(12d, Convert.ToDouble(result));
     }

@@ -24,12 +24,12 @@ public class ProjectChangedOnOpenAndRefreshTests
     [AvaloniaFact]
     public async Task A_changed_project_keeps_its_mark_after_a_saved_project_is_opened_and_closed_and_yes_writes_it()
     {
-        var root = await TreeTablesIssueTests.Start();
+        var root = await TreeTablesAndChartsTests.Start();
         string path = DataStorageService.Instance().ModzipPath;
         ProjectChangedTests.NewProject("第二");
         string second = DataStorageService.Instance().ModzipPath;
         Assert.True(await GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true));
-        var package = TreeTablesIssueTests.Create(root, "包");
+        var package = TreeTablesAndChartsTests.Create(root, "包");
 
         // 打开 of the second project's file, not edited: no mark, and 关闭 asks nothing.
         await GlobalInterfaceController.Instance().MainFuncOperate.OpenProject(second);
@@ -51,7 +51,7 @@ public class ProjectChangedOnOpenAndRefreshTests
         var server = StandIns.StartReqManager(out string url);
         try
         {
-            var root = await TreeTablesIssueTests.Start();
+            var root = await TreeTablesAndChartsTests.Start();
             ORMProxy.Instance().url = url;
             ORMProxy.Instance().token = ORMService.Login(url, "admin", "123456");
             Directory.CreateDirectory(Path.Combine(Global.LocalConfigPath, "TempData")); // made by the first start of the process only
@@ -66,7 +66,7 @@ public class ProjectChangedOnOpenAndRefreshTests
             // The document changes on the server; 从ReqManager刷新 in its package's tree menu.
             File.WriteAllText(file, File.ReadAllText(file).Replace("续航", "续航里程"));
             ORMService.UploadFile(file, "整星需求");
-            var tree = (CentralTreeViewModel)TreeTablesIssueTests.window.GetVisualDescendants().OfType<CentralTreeView>().Single().DataContext!;
+            var tree = (CentralTreeViewModel)TreeTablesAndChartsTests.window.GetVisualDescendants().OfType<CentralTreeView>().Single().DataContext!;
             ReqManagerStandInTests.RightClick(tree, Assert.Single(packages).Id, "从ReqManager刷新");
 
             Assert.EndsWith(" *", Main.Title);
@@ -82,14 +82,14 @@ public class ProjectChangedOnOpenAndRefreshTests
     [AvaloniaFact]
     public async Task After_export_as_project_template_save_writes_the_projects_own_file()
     {
-        var root = await TreeTablesIssueTests.Start();
+        var root = await TreeTablesAndChartsTests.Start();
         string path = DataStorageService.Instance().ModzipPath;
         string folder = Directory.CreateTempSubdirectory("project-template-").FullName;
 
         // 导出为工程模板, as its dialog's 确定 goes on; then an edit and 保存.
         new MenuViewModel().ExportProjectTemplate("我的模板", "卫星模板", folder);
         Assert.True(File.Exists(Path.Combine(folder, "卫星模板.tpzip")));
-        var package = TreeTablesIssueTests.Create(root, "包");
+        var package = TreeTablesAndChartsTests.Create(root, "包");
         new MenuViewModel().SaveCommand.Execute().Subscribe();
         Assert.True(await GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true));
 

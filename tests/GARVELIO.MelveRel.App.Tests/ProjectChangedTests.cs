@@ -27,9 +27,9 @@ public class ProjectChangedTests
     internal static async Task<bool> Close(string answer)
     {
         var close = GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true);
-        await SimMenusIssueTests.Until(() => close.IsCompleted || TreeTablesIssueTests.window.OwnedWindows.Any());
+        await SimulationMenusTests.Until(() => close.IsCompleted || TreeTablesAndChartsTests.window.OwnedWindows.Any());
         Assert.False(close.IsCompleted, "关闭 did not ask");
-        TreeTablesIssueTests.window.OwnedWindows.SelectMany(w => w.GetVisualDescendants().OfType<Button>())
+        TreeTablesAndChartsTests.window.OwnedWindows.SelectMany(w => w.GetVisualDescendants().OfType<Button>())
             .Single(b => (b.Content as string) == answer).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         return await close;
     }
@@ -50,9 +50,9 @@ public class ProjectChangedTests
     [AvaloniaFact]
     public async Task An_element_made_in_the_tree_marks_the_project_and_close_asks_and_yes_writes_it()
     {
-        var root = await TreeTablesIssueTests.Start();
+        var root = await TreeTablesAndChartsTests.Start();
         Assert.DoesNotContain("*", Main.Title);
-        var package = TreeTablesIssueTests.Create(root, "包");
+        var package = TreeTablesAndChartsTests.Create(root, "包");
         Assert.EndsWith(" *", Main.Title);
         string path = DataStorageService.Instance().ModzipPath;
 
@@ -66,7 +66,7 @@ public class ProjectChangedTests
     [AvaloniaFact]
     public async Task A_reqif_import_of_three_requirements_marks_the_project_and_close_asks()
     {
-        var root = await TreeTablesIssueTests.Start();
+        var root = await TreeTablesAndChartsTests.Start();
         var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".reqif");
         Assert.True(ReqifHelper.WriteRequrimentToReqif(file, new[] { "整车", "速度", "续航" }.Select((n, i) =>
             new ReqifDataModel { Type = "Requirement", SchemaId = "c.Requirement", dataId = Guid.NewGuid().ToString(), Name = n, ID = (i + 1).ToString(), Text = n }).ToArray()));
@@ -81,14 +81,14 @@ public class ProjectChangedTests
     [AvaloniaFact]
     public async Task After_a_second_project_is_closed_the_search_finds_the_first_projects_elements()
     {
-        var root = await TreeTablesIssueTests.Start();
-        var package = TreeTablesIssueTests.Create(root, "包");
+        var root = await TreeTablesAndChartsTests.Start();
+        var package = TreeTablesAndChartsTests.Create(root, "包");
         NewProject("第二");
 
         Assert.True(await GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true));
 
         Assert.Contains(TreeListDataCacheService.Instance().TreeListAllDataSource, o => o.DataId == package.Id);
-        var tree = (CentralTreeViewModel)TreeTablesIssueTests.window.GetVisualDescendants().OfType<CentralTreeView>().Single().DataContext!;
+        var tree = (CentralTreeViewModel)TreeTablesAndChartsTests.window.GetVisualDescendants().OfType<CentralTreeView>().Single().DataContext!;
         tree.SearchText = package.Value;
         Assert.Contains(tree.SearchResults, o => o.DataId == package.Id);
     }
@@ -96,8 +96,8 @@ public class ProjectChangedTests
     [AvaloniaFact]
     public async Task Importing_an_open_projects_own_file_into_another_project_leaves_the_open_one_whole()
     {
-        var root = await TreeTablesIssueTests.Start();
-        var package = TreeTablesIssueTests.Create(root, "包");
+        var root = await TreeTablesAndChartsTests.Start();
+        var package = TreeTablesAndChartsTests.Create(root, "包");
         Assert.True(DataStorageService.Instance().SaveProjectData());
         string path = DataStorageService.Instance().ModzipPath;
         string second = NewProject("第二");

@@ -27,8 +27,8 @@ public class ProjectStatusTests
     [AvaloniaFact]
     public async Task A_changed_project_current_again_after_another_is_closed_keeps_its_mark_and_close_asks_and_yes_writes_it()
     {
-        var root = await TreeTablesIssueTests.Start();
-        var package = TreeTablesIssueTests.Create(root, "包");
+        var root = await TreeTablesAndChartsTests.Start();
+        var package = TreeTablesAndChartsTests.Create(root, "包");
         string path = DataStorageService.Instance().ModzipPath;
         ProjectChangedTests.NewProject("第二");
         Assert.DoesNotContain("*", Main.Title);
@@ -48,7 +48,7 @@ public class ProjectStatusTests
     {
         var opened = new List<Window>();
         Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
-        var root = await TreeTablesIssueTests.Start();
+        var root = await TreeTablesAndChartsTests.Start();
         var table = new System.Data.DataTable("需求");
         table.Columns.Add("名称");
         table.Rows.Add("速度");
@@ -76,7 +76,7 @@ public class ProjectStatusTests
         Dispatcher.UIThread.RunJobs();
         vm.btnTargetScopeCommand.Execute().Subscribe();
         var target = await ReqifExcelTests.Opened<ProjectTreeSingleSelectionView>(opened);
-        await SimMenusIssueTests.Until(() => target.ViewModel!.TreeDataSource.Any(n => n.DataId == root.Id));
+        await SimulationMenusTests.Until(() => target.ViewModel!.TreeDataSource.Any(n => n.DataId == root.Id));
         target.ViewModel!.SelectedEntity = target.ViewModel.TreeDataSource.Single(n => n.DataId == root.Id);
         ReqifExcelTests.Click(target, "确定");
         Dispatcher.UIThread.RunJobs();
@@ -95,18 +95,18 @@ public class ProjectStatusTests
     [AvaloniaFact]
     public async Task A_block_made_and_an_element_renamed_through_the_api_mark_the_project_and_close_asks()
     {
-        var root = await TreeTablesIssueTests.Start();
+        var root = await TreeTablesAndChartsTests.Start();
         var services = new ServiceCollection();
         services.AddMediatR(cfg => cfg.RegisterServicesFromAssembly(typeof(ModelController).Assembly));
         var mediator = services.BuildServiceProvider().GetRequiredService<IMediator>();
         string project = DataStorageService.Instance().ProjectInstance.Key;
 
         var block = (await mediator.Send(new CreateModelCommand(project, root.Id, "Block", new List<string>()))).Data;
-        await SimMenusIssueTests.Until(() => Main.Title.EndsWith(" *"));
+        await SimulationMenusTests.Until(() => Main.Title.EndsWith(" *"));
         Assert.EndsWith(" *", Main.Title);
         Main.SetProjectStatus(ProjectStatus.None); // as 保存 leaves it
         Assert.Equal(1000, (await mediator.Send(new UpdateModelNameCommand(project, block.Id, "发动机"))).Code);
-        await SimMenusIssueTests.Until(() => Main.Title.EndsWith(" *"));
+        await SimulationMenusTests.Until(() => Main.Title.EndsWith(" *"));
 
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(block.Id, out var made));
         Assert.Equal("发动机", made.Value);

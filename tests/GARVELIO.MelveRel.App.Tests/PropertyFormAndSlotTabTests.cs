@@ -13,7 +13,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -63,11 +63,11 @@ public class PropertyFormAndSlotTabTests
         tab.FindControl<ListBox>("ListBox_PropertyData")!.SelectedItem = ((IEnumerable<MTreeNodeEntity>)tab.FindControl<ListBox>("ListBox_PropertyData")!.ItemsSource!).Single(n => n.DataId == part.Id);
         tab.FindControl<Button>("btn_CreateSlot")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         var pick = await DependencyMatrixTests.Dialog<ProjectTreeSingleSelectionView>();
-        await SimMenusIssueTests.Until(() => pick.ViewModel!.TreeDataSource.Any());
+        await SimulationMenusTests.Until(() => pick.ViewModel!.TreeDataSource.Any());
         pick.ViewModel!.SelectedEntity = pick.ViewModel.TreeDataSource.SelectMany(n => n.SubNodes).Single(n => n.DataId == instances[1].Id);
         DependencyMatrixTests.Click(pick, "确定");
 
-        await SimMenusIssueTests.Until(() => SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(instances[0].Id, out List<DataItem>? s) && s!.Count > 0);
+        await SimulationMenusTests.Until(() => SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(instances[0].Id, out List<DataItem>? s) && s!.Count > 0);
         Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(instances[0].Id, out List<DataItem>? slots));
         Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(Assert.Single(slots!).Id, out List<DataItem>? values));
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataProperty(Assert.Single(values!), "instance", out var picked) && picked.Value == instances[1].Id);

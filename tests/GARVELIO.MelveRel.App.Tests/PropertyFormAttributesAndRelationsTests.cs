@@ -21,7 +21,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -114,7 +114,7 @@ public class PropertyFormAttributesAndRelationsTests
             Assert.Equal(title, kinds.ViewModel!.Title);
             kinds.GetVisualDescendants().OfType<RadioButton>().Single(r => ((ToolBarButtonExt)r.DataContext!).Btn.Name == "依赖").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             var pick = await DependencyMatrixTests.Dialog<ProjectTreeSingleSelectionView>();
-            await SimMenusIssueTests.Until(() => pick.ViewModel!.TreeDataSource.Any());
+            await SimulationMenusTests.Until(() => pick.ViewModel!.TreeDataSource.Any());
             pick.ViewModel!.SelectedEntity = pick.ViewModel.TreeDataSource.SelectMany(n => n.SubNodes).Single(n => n.DataId == motor.Id);
             DependencyMatrixTests.Click(pick, "确定");
             Dispatcher.UIThread.RunJobs();

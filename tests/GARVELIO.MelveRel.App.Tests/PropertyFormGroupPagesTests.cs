@@ -16,7 +16,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -141,14 +141,14 @@ public class PropertyFormGroupPagesTests
         Press(form, "应用");
         var pick = await DependencyMatrixTests.Dialog<ProjectTreeMultiSelectionView>();
         var tree = pick.ViewModel!.SingleSelectionVM;
-        await SimMenusIssueTests.Until(() => tree.TreeDataSource.Count > 0);
+        await SimulationMenusTests.Until(() => tree.TreeDataSource.Count > 0);
         foreach (var id in others)
         {
             tree.SelectedEntity = TreeListDataCacheService.Instance().TreeListAllDataSource.Single(n => n.DataId == id);
             pick.ViewModel.AddCommand.Execute().Subscribe();
         }
         DependencyMatrixTests.Click(pick, "确定");
-        await SimMenusIssueTests.Until(() => Ids(table).Length == 3);
+        await SimulationMenusTests.Until(() => Ids(table).Length == 3);
         Press(form, "解除应用");
         Assert.Equal(3, Ids(table).Length);
         Select(form, table, others[1]);

@@ -22,7 +22,7 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -68,10 +68,10 @@ public class PropertyFormMemberListsTests
             var count = group.BaseTable.GetAllRows().Count;
             Click(form, "创建");
             var dialog = await DependencyMatrixTests.Dialog<ProjectTreeSingleSelectionView>();
-            await SimMenusIssueTests.Until(() => dialog.ViewModel!.ListDataSource.Any(n => n.DataId == pick));
+            await SimulationMenusTests.Until(() => dialog.ViewModel!.ListDataSource.Any(n => n.DataId == pick));
             dialog.ViewModel!.SelectedEntity = dialog.ViewModel.ListDataSource.First(n => n.DataId == pick);
             DependencyMatrixTests.Click(dialog, "确定");
-            await SimMenusIssueTests.Until(() => group.BaseTable.GetAllRows().Count > count);
+            await SimulationMenusTests.Until(() => group.BaseTable.GetAllRows().Count > count);
         }
         var rows = group.BaseTable.GetAllRows();
         Assert.Equal(2, rows.Count);
@@ -112,14 +112,14 @@ public class PropertyFormMemberListsTests
         Click(form, "创建");
         var pick = await DependencyMatrixTests.Dialog<ProjectTreeMultiSelectionView>();
         var tree = pick.ViewModel!.SingleSelectionVM;
-        await SimMenusIssueTests.Until(() => tree.TreeDataSource.Count > 0);
+        await SimulationMenusTests.Until(() => tree.TreeDataSource.Count > 0);
         foreach (var artifact in artifacts)
         {
             tree.SelectedEntity = Flatten(tree.TreeDataSource).First(n => n.DataId == artifact.Id);
             pick.ViewModel.AddCommand.Execute().Subscribe();
         }
         DependencyMatrixTests.Click(pick, "确定");
-        await SimMenusIssueTests.Until(() => group.BaseTable.GetAllRows().Count == 2);
+        await SimulationMenusTests.Until(() => group.BaseTable.GetAllRows().Count == 2);
         Assert.Equal(artifacts.Select(a => a.Id).Order(), Deployments().Order());
         form.Close();
 

@@ -29,7 +29,7 @@ public class ReqManagerRefreshAndTemplateTests
         var server = StandIns.StartReqManager(out string url);
         try
         {
-            var root = await TreeTablesIssueTests.Start();
+            var root = await TreeTablesAndChartsTests.Start();
             ORMProxy.Instance().url = url;
             ORMProxy.Instance().token = ORMService.Login(url, "admin", "123456");
             Directory.CreateDirectory(Path.Combine(Global.LocalConfigPath, "TempData")); // made by the first start of the process only
@@ -47,7 +47,7 @@ public class ReqManagerRefreshAndTemplateTests
             Assert.True(await MainViewModel.ImportORMDocument(Assert.Single(documents.TreeDataSource).DataId, SingleApp.Instance().CurrentWork.ProjectMode.Key));
             Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItemsBySchemas(new[] { "ORMRequirementDocument".ToSchemaId() }, out var packages));
             ORMService.UploadFile(file, "整星需求");
-            var tree = (CentralTreeViewModel)TreeTablesIssueTests.window.GetVisualDescendants().OfType<CentralTreeView>().Single().DataContext!;
+            var tree = (CentralTreeViewModel)TreeTablesAndChartsTests.window.GetVisualDescendants().OfType<CentralTreeView>().Single().DataContext!;
             ReqManagerStandInTests.RightClick(tree, Assert.Single(packages).Id, "从ReqManager刷新");
             Assert.Contains(tree.AllDataSource, o => o.Name == "里程");
 
@@ -69,7 +69,7 @@ public class ReqManagerRefreshAndTemplateTests
     [AvaloniaFact]
     public async Task A_template_exported_from_a_sysml_project_makes_sysml_projects_by_new()
     {
-        await TreeTablesIssueTests.Start();
+        await TreeTablesAndChartsTests.Start();
         var dir = Directory.CreateTempSubdirectory("sysml-template-").FullName;
         try
         {

@@ -13,7 +13,7 @@ using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
 using D = GARVELIO.MelveRel.App.Tests.DependencyMatrixTests;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -24,7 +24,7 @@ public class ReqifReimportTests
     private static async Task Import(string file, DataItem package)
     {
         var import = ReqifService.ImportRequrimentFromReqif(file, package.Id);
-        await SimMenusIssueTests.Until(() => import.IsCompleted || T.window.OwnedWindows.Any(w => w.Title == "询问"));
+        await SimulationMenusTests.Until(() => import.IsCompleted || T.window.OwnedWindows.Any(w => w.Title == "询问"));
         if (!import.IsCompleted) D.Click(T.window.OwnedWindows.First(w => w.Title == "询问"), "确定");
         Assert.True(await import);
     }
@@ -50,14 +50,14 @@ public class ReqifReimportTests
         new MenuViewModel().ExportSpecfications.Execute().Subscribe();
         var pick = await D.Dialog<ProjectTreeMultiSelectionView>();
         var tree = pick.ViewModel!.SingleSelectionVM;
-        await SimMenusIssueTests.Until(() => tree.TreeDataSource.Any(n => n.DataId == root.Id));
+        await SimulationMenusTests.Until(() => tree.TreeDataSource.Any(n => n.DataId == root.Id));
         tree.SelectedEntity = tree.TreeDataSource.Single(n => n.DataId == root.Id).SubNodes.Single(n => n.DataId == package.Id);
         pick.ViewModel.AddCommand.Execute().Subscribe();
         D.Click(pick, "确定");
         var save = await D.Dialog<ExportReqIFFileView>();
         save.FindControl<TextBox>("TextBoxPart")!.Text = file;
         D.Click(save, "确定");
-        await SimMenusIssueTests.Until(() => File.Exists(file));
+        await SimulationMenusTests.Until(() => File.Exists(file));
         File.WriteAllText(file, File.ReadAllText(file).Replace("不少于5吨", "不少于6吨"));
 
         int Relations() => work.ProjectMode.ProjectBusiness.Values.SelectMany(x => x.DataModels.Values).Count(o => o.SourceId == a.Id && o.TargetId == b.Id);

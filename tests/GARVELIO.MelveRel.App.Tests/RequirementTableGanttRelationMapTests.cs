@@ -19,7 +19,7 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.GarleRen.Element.Relation;
 using System.Reactive.Linq;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -97,7 +97,7 @@ public class RequirementTableGanttRelationMapTests
             menu.Items.OfType<MenuItem>().Single().Command!.Execute(menu.Items.OfType<MenuItem>().Single().CommandParameter);
             Dispatcher.UIThread.RunJobs();
         }
-        await SimMenusIssueTests.Until(() => Rows(vm).Count == 1);
+        await SimulationMenusTests.Until(() => Rows(vm).Count == 1);
         var before = Rows(vm);
         New("末尾新建");
         var parent = Assert.Single(Rows(vm).Except(before));
@@ -110,14 +110,14 @@ public class RequirementTableGanttRelationMapTests
         vm.FillDataItemMenu(menu, false);
         menu.Items.OfType<MenuItem>().Single(m => (string?)m.Header == "从模型删除").Command!.Execute(null);
         await await vm.RefreshCommand.Execute();
-        await SimMenusIssueTests.Until(() => Rows(vm).Count >= 1);
+        await SimulationMenusTests.Until(() => Rows(vm).Count >= 1);
         Assert.DoesNotContain(Rows(vm), r => r == parent || r == child);
 
         Main.CloseAllView();
         await SaveCloseOpen();
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem(table.Id, out var reopened));
         var again = Opened<TableViewModel>(reopened!);
-        await SimMenusIssueTests.Until(() => Rows(again).Count >= 1);
+        await SimulationMenusTests.Until(() => Rows(again).Count >= 1);
         Assert.DoesNotContain(Rows(again), r => r == parent || r == child);
     }
 

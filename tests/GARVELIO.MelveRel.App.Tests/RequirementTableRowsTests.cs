@@ -13,7 +13,7 @@ using MediatR;
 using MelveRel.AppFrame.Interface;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -38,7 +38,7 @@ public class RequirementTableRowsTests
         Main.OpenForm(table);
         Dispatcher.UIThread.RunJobs();
         var vm = (TableViewModel)Main.TabContainer.FindBaseChildForm(table.Id);
-        await SimMenusIssueTests.Until(() => vm.BaseTable.GetAllRows().Count == 4);
+        await SimulationMenusTests.Until(() => vm.BaseTable.GetAllRows().Count == 4);
 
         Assert.Equal(own.Select(o => o.Id).Concat(imported.Select(o => o.dataId)).Order(), vm.BaseTable.GetAllRows().Order());
     }

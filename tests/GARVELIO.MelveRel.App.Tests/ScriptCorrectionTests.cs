@@ -18,7 +18,7 @@ public class ScriptCorrectionTests
     public async Task A_corrected_action_script_runs_after_a_failed_compile()
     {
         var root = await ValidationRunTests.LoadStudioWithNewProject("ScriptCorrection");
-        var main = SimMenusIssueTests.Main();
+        var main = SimulationMenusTests.Main();
         var activity = ValidationRunTests.Create("Activity", root.Id);
         DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLActivityDiagram).CreateNew(activity.Id, "");
         var initial = ValidationRunTests.Create("InitialNode", activity.Id);
@@ -34,13 +34,13 @@ public class ScriptCorrectionTests
         SimulationRunTests.Flow(activity, javascript, final);
         var logs = SimulationLogCache.Instance.Logs;
 
-        await SimMenusIssueTests.Compile(main, activity);
+        await SimulationMenusTests.Compile(main, activity);
         Assert.Contains(logs, l => l.msg.EndsWith("编译失败:"));
 
         ValidationRunTests.SetProperty(csharp, "body", "CustomizeFunctions.Logger_Output(\"CS \" + (13*17));");
-        var area = await SimMenusIssueTests.Compile(main, activity);
+        var area = await SimulationMenusTests.Compile(main, activity);
         await area.SimulationTool.StartPauseCommand.Execute();
-        await SimMenusIssueTests.Until(() => logs.Any(l => l.msg.EndsWith("JS 114")));
+        await SimulationMenusTests.Until(() => logs.Any(l => l.msg.EndsWith("JS 114")));
 
         Assert.Equal(new[] { "CS 221", "JS 114" }, logs.Select(l => l.msg).Where(m => m.EndsWith(" 221") || m.EndsWith(" 114")).Select(m => m[^6..]));
     }

@@ -30,7 +30,7 @@ public class SequenceModesAndUndoNamesTests
     [AvaloniaFact]
     public async Task A_call_behavior_actions_new_view_offers_the_sequence_diagram_and_opens_its_dialog()
     {
-        var root = await TreeTablesIssueTests.Start();
+        var root = await TreeTablesAndChartsTests.Start();
         var action = ValidationRunTests.Create("CallBehaviorAction", ValidationRunTests.Create("Activity", root.Id).Id);
 
         // 新建视图 of the action's diagram menu (ModelingDesignViewModel.GenerateMenu), then 序列图 picked.

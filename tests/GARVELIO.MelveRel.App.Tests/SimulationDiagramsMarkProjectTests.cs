@@ -12,7 +12,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -29,10 +29,10 @@ public class SimulationDiagramsMarkProjectTests
     {
         command.Execute().Subscribe();
         var dialog = await DependencyMatrixTests.Dialog<ProjectTreeSingleSelectionView>();
-        await SimMenusIssueTests.Until(() => dialog.ViewModel!.ListDataSource.Any(n => n.DataId == item.Id));
+        await SimulationMenusTests.Until(() => dialog.ViewModel!.ListDataSource.Any(n => n.DataId == item.Id));
         dialog.ViewModel!.SelectedEntity = dialog.ViewModel.ListDataSource.First(n => n.DataId == item.Id);
         DependencyMatrixTests.Click(dialog, "确定");
-        await SimMenusIssueTests.Until(() => !T.window.OwnedWindows.Any());
+        await SimulationMenusTests.Until(() => !T.window.OwnedWindows.Any());
         Dispatcher.UIThread.RunJobs();
     }
 

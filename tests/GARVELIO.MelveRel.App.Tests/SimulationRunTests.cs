@@ -322,12 +322,12 @@ public class SimulationRunTests
     [AvaloniaFact]
     public async Task The_simulation_menus_picker_takes_no_double_clicked_package_it_cannot_confirm()
     {
-        var root = await TreeTablesIssueTests.Start();
-        var package = TreeTablesIssueTests.Create(root, "包");
-        var tree = (GARVELIO.MelveRel.Tree.ViewModels.CentralTreeViewModel)TreeTablesIssueTests.window.GetVisualDescendants().OfType<GARVELIO.MelveRel.Tree.Views.CentralTreeView>().Single().DataContext!;
+        var root = await TreeTablesAndChartsTests.Start();
+        var package = TreeTablesAndChartsTests.Create(root, "包");
+        var tree = (GARVELIO.MelveRel.Tree.ViewModels.CentralTreeViewModel)TreeTablesAndChartsTests.window.GetVisualDescendants().OfType<GARVELIO.MelveRel.Tree.Views.CentralTreeView>().Single().DataContext!;
         tree.DataSource.Single().SubNodes.Single(n => n.DataId == package.Id).State = (int)DataItemState.Referenced;
         var picker = new SingleSelectionViewModel { FilterSchemaIds = new List<string> { BaseSchemaId.PACKAGE.ToSchemaId() }, PropertyKey = "CreateNew" };
-        var picked = new ProjectTreeSingleSelectionView(picker).ShowDialog<string>(TreeTablesIssueTests.window);
+        var picked = new ProjectTreeSingleSelectionView(picker).ShowDialog<string>(TreeTablesAndChartsTests.window);
 
         picker.DoubleClickedTreeNode(package.Id);
         Dispatcher.UIThread.RunJobs();

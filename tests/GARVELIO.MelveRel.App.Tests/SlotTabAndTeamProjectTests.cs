@@ -18,7 +18,7 @@ using MelveRel.Collaboration.Impl;
 using MelveRel.Collaboration.Interface;
 using MelveRel.Collaboration.Model;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 

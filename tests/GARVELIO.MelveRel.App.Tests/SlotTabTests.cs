@@ -17,7 +17,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -58,7 +58,7 @@ public class SlotTabTests
         var list = tab.FindControl<ListBox>("ListBox_PropertyData")!;
         list.SelectedItem = ((IEnumerable<MTreeNodeEntity>)list.ItemsSource!).Single(n => n.DataId == (color ? feature : doors).Id);
         tab.FindControl<Button>("btn_CreateSlot")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        await SimMenusIssueTests.Until(() => Children(car1).Count == 1 && Children(Children(car1)[0]).Count == 1);
+        await SimulationMenusTests.Until(() => Children(car1).Count == 1 && Children(Children(car1)[0]).Count == 1);
         return (tab, Children(car1)[0]);
     }
 
@@ -69,7 +69,7 @@ public class SlotTabTests
         Assert.Equal(Children(slot)[0].Id, Prop(slot, "value"));
         // 新增值 appends the second value's id.
         tab.FindControl<Button>("btn_AddSlotValue")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        await SimMenusIssueTests.Until(() => Children(slot).Count == 2);
+        await SimulationMenusTests.Until(() => Children(slot).Count == 2);
         Assert.Equal(string.Join(";", Children(slot).Select(v => v.Id)), Prop(slot, "value"));
     }
 

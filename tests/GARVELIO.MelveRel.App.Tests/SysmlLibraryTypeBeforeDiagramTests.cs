@@ -25,7 +25,7 @@ public class SysmlLibraryTypeBeforeDiagramTests
     {
         grid.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == button && b.IsVisible).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         var dialog = await DependencyMatrixTests.Dialog<ProjectTreeSingleSelectionView>();
-        await SimMenusIssueTests.Until(() => dialog.ViewModel!.ListDataSource.Any(n => n.DataId == SysmlReal));
+        await SimulationMenusTests.Until(() => dialog.ViewModel!.ListDataSource.Any(n => n.DataId == SysmlReal));
         dialog.ViewModel!.SelectedEntity = dialog.ViewModel.ListDataSource.First(n => n.DataId == SysmlReal);
         DependencyMatrixTests.Click(dialog, "确定");
     }
@@ -39,7 +39,7 @@ public class SysmlLibraryTypeBeforeDiagramTests
         var (head, grid) = await FeatureFormNameAndTypeTests.Begin("类型", false);
         await PickReal(grid, "...");
         string? Type() => ExtendMethodService.TryGetDataProperty(head, "type", out var type) ? type.Value : null;
-        await SimMenusIssueTests.Until(() => Type() == SysmlReal);
+        await SimulationMenusTests.Until(() => Type() == SysmlReal);
         Assert.Equal("head : Real[1]", Label(head));
 
         new MenuViewModel().SaveCommand.Execute().Subscribe();
@@ -64,7 +64,7 @@ public class SysmlLibraryTypeBeforeDiagramTests
         menu.Close();
         Dispatcher.UIThread.RunJobs();
         await PickReal(grid, "...");
-        await SimMenusIssueTests.Until(() => Label(head).EndsWith("= Real"));
+        await SimulationMenusTests.Until(() => Label(head).EndsWith("= Real"));
         Assert.EndsWith("= Real", Label(head));
     }
 }

@@ -11,7 +11,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -34,7 +34,7 @@ public class TeamProjectProfilesTests
         {
             await SlotTabAndTeamProjectTests.SignIn(port);
             var create = GlobalInterfaceController.Instance().MainFuncOperate.CreateTeamProject();
-            await SimMenusIssueTests.Until(() => T.window.OwnedWindows.OfType<CreateTeamProjectView>().Any(w => w.IsLoaded && ((CreateTeamProjectViewModel)w.DataContext!).SelectProjectSpace != null));
+            await SimulationMenusTests.Until(() => T.window.OwnedWindows.OfType<CreateTeamProjectView>().Any(w => w.IsLoaded && ((CreateTeamProjectViewModel)w.DataContext!).SelectProjectSpace != null));
             var dialog = (CreateTeamProjectViewModel)T.window.OwnedWindows.OfType<CreateTeamProjectView>().Single().DataContext!;
             dialog.PrjName = "Probe";
             dialog.SelectProjectItem = dialog.ProjectModelGroups.SelectMany(g => g.ProjectItems).First(i => i.Perspective == ProjectPerspective.SysML);

@@ -14,7 +14,7 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.Collaboration.Impl;
 using MelveRel.Collaboration.Model;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -42,7 +42,7 @@ public class TeamTreeMenuAndLibraryTabTests
             Assert.True(await CooperatingServiceProxyer.Instance().UnLockTeamProject());
 
             var create = T.MenuOf(heddle, "新建元素");
-            await SimMenusIssueTests.Until(() => !create.IsEnabled);
+            await SimulationMenusTests.Until(() => !create.IsEnabled);
             Assert.False(create.IsEnabled);
             Assert.True(T.MenuOf(heddle, "属性").IsEnabled);
         }
@@ -65,12 +65,12 @@ public class TeamTreeMenuAndLibraryTabTests
         try
         {
             Tab.ModelibSetCommand.Execute().Subscribe();
-            await SimMenusIssueTests.Until(() => T.window.OwnedWindows.OfType<ModelibConfigView>().Any(w => w.IsLoaded));
+            await SimulationMenusTests.Until(() => T.window.OwnedWindows.OfType<ModelibConfigView>().Any(w => w.IsLoaded));
             var dialog = (ModelibConfigViewModel)T.window.OwnedWindows.OfType<ModelibConfigView>().Single().DataContext!;
             dialog.Address = "127.0.0.1:" + port;
             dialog.Password = "Mill20";
             dialog.OkCommand.Execute().Subscribe();
-            await SimMenusIssueTests.Until(() => Tab.GroupItems.Any());
+            await SimulationMenusTests.Until(() => Tab.GroupItems.Any());
             Assert.Equal("Loom", Assert.Single(Tab.GroupItems).Name);
         }
         finally

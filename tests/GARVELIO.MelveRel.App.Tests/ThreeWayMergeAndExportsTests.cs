@@ -82,13 +82,13 @@ public class ThreeWayMergeAndExportsTests
 
         // 工具 > 工程合并: source and ancestor picked, 3路合并, 合并.
         new MenuViewModel().ProjectMergeCommand.Execute().Subscribe();
-        await SimMenusIssueTests.Until(() => opened.Any(w => w.DataContext is ProjectMergeViewModel));
+        await SimulationMenusTests.Until(() => opened.Any(w => w.DataContext is ProjectMergeViewModel));
         var dialog = opened.Last(w => w.DataContext is ProjectMergeViewModel);
         dialog.FindControl<TextBox>("txt_Source")!.Text = source;
         dialog.FindControl<TextBox>("txt_Ancestor")!.Text = ancestor;
         Assert.True(dialog.FindControl<RadioButton>("rb_ThreeWay")!.IsChecked);
         dialog.GetVisualDescendants().OfType<Button>().Single(b => (b.Content as string) == "合并").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        await SimMenusIssueTests.Until(() => opened.Any(w => w.DataContext is ProjectMergeViewerViewModel));
+        await SimulationMenusTests.Until(() => opened.Any(w => w.DataContext is ProjectMergeViewerViewModel));
         var viewer = (ProjectMergeViewerViewModel)opened.Last(w => w.DataContext is ProjectMergeViewerViewModel).DataContext!;
         var tree = viewer.UcProjectMergeViewModel.ProjectMergeTreeViewModel;
 

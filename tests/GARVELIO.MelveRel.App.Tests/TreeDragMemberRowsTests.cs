@@ -8,7 +8,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 using V = GARVELIO.MelveRel.App.Tests.ValidationRunTests;
 
 namespace GARVELIO.MelveRel.App.Tests;

@@ -9,7 +9,7 @@ using GARVELIO.MelveRel.App.ViewModels;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.PubControl;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 

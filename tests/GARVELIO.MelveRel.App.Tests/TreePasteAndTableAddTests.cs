@@ -19,7 +19,7 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -142,7 +142,7 @@ public class TreePasteAndTableAddTests
             item.Command!.Execute(item.CommandParameter);
             Dispatcher.UIThread.RunJobs();
         }
-        await SimMenusIssueTests.Until(() => Rows().Count == 3);
+        await SimulationMenusTests.Until(() => Rows().Count == 3);
         RowMenu(requirements[0], "新建子级");
         Assert.Single(Children(requirements[0]));
         RowMenu(requirements[0], "从模型删除");
@@ -156,10 +156,10 @@ public class TreePasteAndTableAddTests
         {
             vm.AddDataCommand.Execute().Subscribe();
             var pick = await DependencyMatrixTests.Dialog<ProjectTreeSingleSelectionView>();
-            await SimMenusIssueTests.Until(() => pick.ViewModel!.ListDataSource.Any(n => n.DataId == row.Id));
+            await SimulationMenusTests.Until(() => pick.ViewModel!.ListDataSource.Any(n => n.DataId == row.Id));
             pick.ViewModel!.SelectedEntity = pick.ViewModel.ListDataSource.First(n => n.DataId == row.Id);
             DependencyMatrixTests.Click(pick, "确定");
-            await SimMenusIssueTests.Until(() => Rows().Contains(row.Id));
+            await SimulationMenusTests.Until(() => Rows().Contains(row.Id));
         }
         Assert.Equal(requirements[1..].Select(r => r.Id).Order(), Rows().Order());
     }

@@ -15,7 +15,7 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Common;
 using MelveRel.DiagramMap.Core.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -54,7 +54,7 @@ public class TreeStereotypeMenuTests
         var block = T.Create(root, "模块");
         new MenuViewModel().BuildSimCommand.Execute().Subscribe();
         var dialog = await DependencyMatrixTests.Dialog<ProjectTreeSingleSelectionView>();
-        await SimMenusIssueTests.Until(() => dialog.ViewModel!.ListDataSource.Any(n => n.DataId == block.Id));
+        await SimulationMenusTests.Until(() => dialog.ViewModel!.ListDataSource.Any(n => n.DataId == block.Id));
         Assert.Contains(dialog.ViewModel!.ListDataSource, n => n.DataId == block.Id);
         Assert.DoesNotContain(dialog.ViewModel.ListDataSource, n => new[] { "pass", "fail", "inconclusive", "error" }.Contains(n.Name));
         DependencyMatrixTests.Click(dialog, "取消");

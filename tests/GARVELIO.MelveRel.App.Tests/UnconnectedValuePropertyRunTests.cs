@@ -24,7 +24,7 @@ public class UnconnectedValuePropertyRunTests
     private static async Task<(DataItem Root, DataItem Lever, DataItem Weight, SimulationContainerViewModel Area)> Lever(string name, string? type = null)
     {
         var root = await ValidationRunTests.LoadStudioWithNewProject(name);
-        var main = SimMenusIssueTests.Main();
+        var main = SimulationMenusTests.Main();
         var lever = ValidationRunTests.Create("ConstraintBlock", root.Id);
         Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(lever.Id, out List<DataItem> owned));
         Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(owned.Single(o => o.SchemaId == "Constraint".ToSchemaId()).Id, out List<DataItem> specification));
@@ -38,9 +38,9 @@ public class UnconnectedValuePropertyRunTests
         var literal = ValidationRunTests.Create("LiteralReal", weight.Id);
         ValidationRunTests.SetProperty(literal, "value", "7");
         ValidationRunTests.SetProperty(weight, "defaultValue", literal.Id);
-        var area = await SimMenusIssueTests.Compile(main, lever);
+        var area = await SimulationMenusTests.Compile(main, lever);
         await area.SimulationTool.StartPauseCommand.Execute();
-        await SimMenusIssueTests.Until(() => global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(lever.Id, moment.Id)?.RuntimeValue != null);
+        await SimulationMenusTests.Until(() => global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(lever.Id, moment.Id)?.RuntimeValue != null);
         return (root, lever, weight, area);
     }
 
@@ -72,11 +72,11 @@ public class UnconnectedValuePropertyRunTests
 
         variables.ExportNewCommand.Execute().Subscribe();
         var pick = await ReqifExcelTests.Opened<ProjectTreeSingleSelectionView>(opened);
-        await SimMenusIssueTests.Until(() => pick.ViewModel!.TreeDataSource.Any(n => n.DataId == root.Id));
+        await SimulationMenusTests.Until(() => pick.ViewModel!.TreeDataSource.Any(n => n.DataId == root.Id));
         pick.ViewModel!.SelectedEntity = pick.ViewModel.TreeDataSource.Single(n => n.DataId == root.Id);
         ReqifExcelTests.Click(pick, "确定");
         DataItem? instance = null;
-        await SimMenusIssueTests.Until(() => SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(root.Id, out List<DataItem> items) && (instance = items.FirstOrDefault(o => o.SchemaId == "InstanceSpecification".ToSchemaId())) != null);
+        await SimulationMenusTests.Until(() => SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(root.Id, out List<DataItem> items) && (instance = items.FirstOrDefault(o => o.SchemaId == "InstanceSpecification".ToSchemaId())) != null);
         lifetime.SetValue(Application.Current, null);
 
         var all = SingleApp.Instance().CurrentWork.ProjectMode.ProjectBusiness.Values.SelectMany(x => x.DataModels.Values);

@@ -6,7 +6,7 @@ using GARVELIO.MelveRel.Tree.ViewModels;
 using GARVELIO.MelveRel.Tree.Views;
 using GARVELIO.MelveRel.UI.ViewModels;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 

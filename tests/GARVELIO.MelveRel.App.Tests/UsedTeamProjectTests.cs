@@ -16,7 +16,7 @@ using MelveRel.Collaboration.Impl.ViewModels;
 using MelveRel.Collaboration.Interface;
 using MelveRel.Collaboration.Model;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -60,7 +60,7 @@ public class UsedTeamProjectTests
             var menu = (MenuViewModel)T.window.GetVisualDescendants().OfType<MenuView>().Single().DataContext!;
             menu.Coop_UseTeamProjectCommand.Execute().Subscribe();
             await Pick(idA);
-            await SimMenusIssueTests.Until(() => Attached(engine));
+            await SimulationMenusTests.Until(() => Attached(engine));
             Assert.Contains(TypesOf(wheel), n => n.DataId == engine.Id);
 
             // 关闭, then 打开团队工程 ProjB.
@@ -81,7 +81,7 @@ public class UsedTeamProjectTests
     /// <summary>The project of this id picked in the team project dialog once it is open (it listens for 确定's close only then), then 确定.</summary>
     private static async Task Pick(string projectId)
     {
-        await SimMenusIssueTests.Until(() => T.window.OwnedWindows.OfType<OpenTeamProjectView>().Any(w => w.IsLoaded && w.DataContext is OpenTeamProjectViewModel));
+        await SimulationMenusTests.Until(() => T.window.OwnedWindows.OfType<OpenTeamProjectView>().Any(w => w.IsLoaded && w.DataContext is OpenTeamProjectViewModel));
         var dialog = (OpenTeamProjectViewModel)T.window.OwnedWindows.OfType<OpenTeamProjectView>().Single().DataContext!;
         dialog.SelectOnlineNode = dialog.OnlineSource.SelectMany(s => s.SubNodes).SelectMany(s => s.SubNodes).Single(n => n.Id == projectId);
         dialog.OkCommand.Execute().Subscribe();

@@ -12,7 +12,7 @@ using MelveRel.Sim.UI.ViewModels;
 using MelveRel.Sim.UserControls.ViewModels;
 using System.Reactive.Linq;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -46,18 +46,18 @@ public class VariablesPanelExportTests
         Assert.DoesNotContain("*", Main.Title);
         T.MenuOf(pump, "仿真").Items.OfType<MenuItem>().Single(m => (string)m.Header! == "编译仿真").Command!.Execute(null);
         SimulationContainerViewModel? area = null;
-        await SimMenusIssueTests.Until(() => (area = SimoxController.Instance().SimulationContainer as SimulationContainerViewModel)?.SimulationInstance?.Element == pump);
+        await SimulationMenusTests.Until(() => (area = SimoxController.Instance().SimulationContainer as SimulationContainerViewModel)?.SimulationInstance?.Element == pump);
         await area!.SimulationTool.CompileCommand.Execute();
         await area.SimulationTool.StartPauseCommand.Execute();
-        await SimMenusIssueTests.Until(() => global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(pump.Id, flow.Id)?.RuntimeValue != null);
+        await SimulationMenusTests.Until(() => global::MelveRel.Engine.SchedulingEngine.DC.DataCenter.Instance.GetDataByParameterId(pump.Id, flow.Id)?.RuntimeValue != null);
         var variables = (UcVariableViewModel)typeof(SimulationContainerViewModel).GetField("VariableViewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(area)!;
 
         variables.ExportExistCommand.Execute().Subscribe();
         var pick = await DependencyMatrixTests.Dialog<ProjectTreeSingleSelectionView>();
-        await SimMenusIssueTests.Until(() => pick.ViewModel!.ListDataSource.Any(n => n.DataId == p1.Id));
+        await SimulationMenusTests.Until(() => pick.ViewModel!.ListDataSource.Any(n => n.DataId == p1.Id));
         pick.ViewModel!.SelectedEntity = pick.ViewModel.ListDataSource.Single(n => n.DataId == p1.Id);
         DependencyMatrixTests.Click(pick, "确定");
-        await SimMenusIssueTests.Until(() => Slot(p1.Id, flow).Any());
+        await SimulationMenusTests.Until(() => Slot(p1.Id, flow).Any());
         Assert.Equal(["5"], Slot(p1.Id, flow));
         Assert.EndsWith(" *", Main.Title);
 
@@ -65,11 +65,11 @@ public class VariablesPanelExportTests
         Assert.DoesNotContain("*", Main.Title);
         variables.ExportNewCommand.Execute().Subscribe();
         pick = await DependencyMatrixTests.Dialog<ProjectTreeSingleSelectionView>();
-        await SimMenusIssueTests.Until(() => pick.ViewModel!.TreeDataSource.Any(n => n.DataId == root.Id));
+        await SimulationMenusTests.Until(() => pick.ViewModel!.TreeDataSource.Any(n => n.DataId == root.Id));
         pick.ViewModel!.SelectedEntity = pick.ViewModel.TreeDataSource.Single(n => n.DataId == root.Id);
         DependencyMatrixTests.Click(pick, "确定");
         DataItem? pump01 = null;
-        await SimMenusIssueTests.Until(() => SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(root.Id, out List<DataItem> items) && (pump01 = items.FirstOrDefault(o => o.Id != p1.Id && o.SchemaId == "InstanceSpecification".ToSchemaId())) != null);
+        await SimulationMenusTests.Until(() => SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(root.Id, out List<DataItem> items) && (pump01 = items.FirstOrDefault(o => o.Id != p1.Id && o.SchemaId == "InstanceSpecification".ToSchemaId())) != null);
         Assert.EndsWith(" *", Main.Title);
         string path = DataStorageService.Instance().ModzipPath;
 

@@ -23,7 +23,7 @@ using MelveRel.AppFrame.Interface;
 using MelveRel.Controls.Matrix.Common;
 using MelveRel.DiagramMap.Core.Common;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 

@@ -20,7 +20,7 @@ using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
 using Xunit;
-using T = GARVELIO.MelveRel.App.Tests.TreeTablesIssueTests;
+using T = GARVELIO.MelveRel.App.Tests.TreeTablesAndChartsTests;
 
 namespace GARVELIO.MelveRel.App.Tests;
 
@@ -57,7 +57,7 @@ public class XmiImportTypesAndSlotsTests
 
         // 导入MagicDraw模型: the file picked in the dialog, then 导入.
         var import = menu.ImportMdzipCommand.Execute().ToTask();
-        await SimMenusIssueTests.Until(() => window.OwnedWindows.OfType<ImportModelView>().Any());
+        await SimulationMenusTests.Until(() => window.OwnedWindows.OfType<ImportModelView>().Any());
         var dialog = window.OwnedWindows.OfType<ImportModelView>().Single();
         dialog.FindControl<TextBox>("txt_OpenFileName")!.Text = Path.Combine(dir, "Motor.mdzip");
         dialog.GetVisualDescendants().OfType<Button>().Single(b => (b.Content as string) == "导入").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));

@@ -34,7 +34,7 @@ namespace GARVELIO.MelveRel.App.Tests;
 /// The model tree's delete and 构造型 menu, the requirement table, the relation map and the Gantt chart, in a new
 /// SysML project of the main window loaded with the shipped data.
 /// </summary>
-public class TreeTablesIssueTests
+public class TreeTablesAndChartsTests
 {
     internal const string RequirementTable = "fbdd02bf-f672-4592-a8a5-d96039b04a29";
     internal const string RelationMap = "7d4f08ae-7d6f-4698-bb22-5e25139e241b";

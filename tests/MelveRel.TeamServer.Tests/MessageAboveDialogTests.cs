@@ -12,7 +12,7 @@ using Xunit;
 namespace MelveRel.TeamServer.Tests;
 
 /// <summary>A message shown with no owner while the user works in a dialog stays, above it, until answered.</summary>
-public class MessagesIssueTests : IDisposable
+public class MessageAboveDialogTests : IDisposable
 {
     private readonly TeamServerHost host = new();
 

@@ -33,7 +33,7 @@ namespace GARVELIO.MelveRel.App.Tests;
 /// A block bound to a constraint block on its 参数图 (Data/Defaults/Diagrams/par.cdf), drawn from the
 /// diagram's toolbox and the model tree, is solved when 仿真 runs on the block.
 /// </summary>
-public class ParametricDiagramIssueTests
+public class ParametricDiagramRunTests
 {
     [AvaloniaFact]
     public async Task A_block_bound_to_a_constraint_on_its_parametric_diagram_shows_area_12_in_the_run()

@@ -35,7 +35,7 @@ namespace GARVELIO.MelveRel.App.Tests;
 /// attributes, a trigger made under a transition, a sequence diagram drawn with the mouse, a constraint
 /// typed in the property panel, and the two-way merge's target column.
 /// </summary>
-public class SimMenusIssueTests
+public class SimulationMenusTests
 {
     internal static MainViewModel Main()
     {

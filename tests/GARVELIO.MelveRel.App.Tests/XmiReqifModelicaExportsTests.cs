@@ -31,7 +31,7 @@ namespace GARVELIO.MelveRel.App.Tests;
 /// 文件 > 导出 of a project holding a package: the whole-project XMI, the ReqIF of a package (规范) and the
 /// Modelica file of a block, each read back as the studio reads it.
 /// </summary>
-public class ExportsIssueTests
+public class XmiReqifModelicaExportsTests
 {
     /// <summary>The loading steps after the licence check (AppLoadingViewModel), then a new SysML project.</summary>
     private static async Task<DataItem> NewProject(string name)

@@ -25,7 +25,7 @@ namespace GARVELIO.MelveRel.App.Tests;
 /// 设置 > 工程选项 and 自定义图's button dialog on the shipped ProjectOptions.xml, the Profiles folder that closing the
 /// main window empties, and a click on a diagram canvas that closes its tooltip.
 /// </summary>
-public class OptionsCloseIssueTests
+public class OptionsProfilesAndTooltipTests
 {
     [AvaloniaFact]
     public async Task Project_options_list_the_default_properties_and_an_applied_edit_is_given_to_a_new_block()
