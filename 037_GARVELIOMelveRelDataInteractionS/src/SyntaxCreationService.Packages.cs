@@ -1,6 +1,5 @@
 using MelveRel.AppFrame.Core.Extends;
 using MelveRel.AppFrame.Interface;
-using RazorEngineCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
