@@ -36,16 +36,16 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
                             foreach (var guid in guids)
                             {
                                 // Ids that do not resolve are skipped rather than failing.
-                                if(SingleApp.Instance().CurrentWork.TryGetDataItem(guid,out DataItem dataItem1))
+                                if(SingleApp.Instance().CurrentWork.TryGetDataItem(guid,out DataItem port))
                                 {
                                     // Every resolved owned port must be a ProxyPort or a
                                     // specialization of it.
-                                    bool time=dataItem1.SchemaId.IsGeneralizationFrom("ProxyPort".ToSchemaId());
-                                    if(!time)
+                                    bool isProxyPort=port.SchemaId.IsGeneralizationFrom("ProxyPort".ToSchemaId());
+                                    if(!isProxyPort)
                                     {
                                         // The first port that is not a proxy port decides the
                                         // result, and the loop stops there.
-                                        flag=time;
+                                        flag=isProxyPort;
                                         break;
                                     }
                                 }

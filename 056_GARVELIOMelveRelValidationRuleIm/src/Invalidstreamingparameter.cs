@@ -39,11 +39,11 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
                             // parse as a boolean, is ignored.
                             if (ExtendMethodService.TryGetDataProperty(item, "isStream", out DataProperty isStreamPro))
                             {
-                                if (bool.TryParse(isStreamPro.Value, out bool steamvalue))
+                                if (bool.TryParse(isStreamPro.Value, out bool isStream))
                                 {
                                     // The first parameter marked as streaming fails the element
                                     // and ends the loop.
-                                    if (steamvalue == true)
+                                    if (isStream == true)
                                     {
                                         flag = false;
                                         break;

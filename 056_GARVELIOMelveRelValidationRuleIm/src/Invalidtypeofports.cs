@@ -20,29 +20,29 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
         {
             // The children owned by the element are inspected. If they cannot be retrieved, the
             // element passes.
-            if(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(((DataProperty)dataItem).Id,out List<DataItem> dataItems1))
+            if(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(((DataProperty)dataItem).Id,out List<DataItem> children))
             {
-                bool flag = true;
+                bool isValid = true;
 
-                foreach(var dataItem1 in dataItems1)
+                foreach(var child in children)
                 {
                     // Only Port children with a type that resolves are judged; other children are
                     // skipped.
-                    if (dataItem1.SchemaId.IsGeneralizationFrom("Port".ToSchemaId()) && ExtendMethodService.TryGetDataProperty(dataItem1, "type", out DataProperty dataProperty1) && SingleApp.Instance().CurrentWork.TryGetDataItem(dataProperty1.Value, out DataItem dataItem2))
+                    if (child.SchemaId.IsGeneralizationFrom("Port".ToSchemaId()) && ExtendMethodService.TryGetDataProperty(child, "type", out DataProperty typeProperty) && SingleApp.Instance().CurrentWork.TryGetDataItem(typeProperty.Value, out DataItem portType))
                     {
                         // Every judged port's type must be an InterfaceBlock or a specialization
                         // of one.
-                        bool flag2 = dataItem2.SchemaId.IsGeneralizationFrom("InterfaceBlock".ToSchemaId());
-                        if (!flag2)
+                        bool isInterfaceBlock = portType.SchemaId.IsGeneralizationFrom("InterfaceBlock".ToSchemaId());
+                        if (!isInterfaceBlock)
                         {
                             // The first port whose type is not an InterfaceBlock fails the element
                             // and ends the loop.
-                            flag = flag2;
+                            isValid = isInterfaceBlock;
                             break;
                         }
                     }
                 }
-                return flag;
+                return isValid;
             }
             return true;
         }

@@ -42,13 +42,13 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
                                 {
                                     // A missing or unparsable "isStream" value does not count as
                                     // streaming.
-                                    if (bool.TryParse(isStreamPro.Value, out bool steamvalue))
+                                    if (bool.TryParse(isStreamPro.Value, out bool isStream))
                                     {
-                                        if (steamvalue == true)
+                                        if (isStream == true)
                                         {
                                             // One streaming parameter is enough to pass the
                                             // element.
-                                            flag = steamvalue;
+                                            flag = isStream;
                                             break;
                                         }
                                     }
