@@ -323,9 +323,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // XmiExportFullDataIds are skipped, so a fragment that is already fully exported is
             // not added to this interaction again.
             if (TryGetPropertyDataByDataSpecification(dataItem, "fragment", out string propertyDataFragment) &&
-                GeneralExtensionClass.IsGuids(propertyDataFragment, out var list1))
+                GeneralExtensionClass.IsGuids(propertyDataFragment, out var fragmentIds))
             {
-                foreach (var item in list1)
+                foreach (var item in fragmentIds)
                 {
                     if (XmiExportFullDataIds.Contains(item))
                         continue;

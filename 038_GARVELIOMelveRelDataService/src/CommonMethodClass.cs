@@ -180,10 +180,10 @@ public static class CommonMethodClass
                 if (isText)
                 {
                     if (dataItem.TryGetDataProperty("element", out var dataProperty) &&
-                        SingleApp.Instance().CurrentWork.TryGetDataItem(dataProperty.Value, out var value2))
+                        SingleApp.Instance().CurrentWork.TryGetDataItem(dataProperty.Value, out var elementItem))
                     {
-                        value2.Value = value;
-                        ProductTreeServiceProxyer.Instance().ModifyTreeNode(value2);
+                        elementItem.Value = value;
+                        ProductTreeServiceProxyer.Instance().ModifyTreeNode(elementItem);
                     }
                 }
                 else

@@ -151,16 +151,16 @@ namespace GARVELIO.MelveRel.Modelib.ViewModels
             var list = new List<ModelibEntity>();
             if (ModelibDatas != null)
             {
-                var list1 = ModelibDatas.AccessDatas;
+                var matches = ModelibDatas.AccessDatas;
                 if (!string.IsNullOrEmpty(searchName))
                 {
-                    list1 = list1.FindAll(o => o.Name.Contains(searchName));
+                    matches = matches.FindAll(o => o.Name.Contains(searchName));
                 }
                 if (!string.IsNullOrEmpty(ownerId))
                 {
-                    list1 = list1.FindAll(o => o.OwnerId == ownerId);
+                    matches = matches.FindAll(o => o.OwnerId == ownerId);
                 }
-                foreach (var item in list1)
+                foreach (var item in matches)
                 {
                     list.Add(item);
                 }

@@ -1136,15 +1136,15 @@ namespace GARVELIO.MelveRel.Property.Editors
         /// </summary>
         private void RefreshPropertyRow()
         {
-            List<string> v2 = new List<string>();
-            v2.Add("multiplicity");
+            List<string> propertyNames = new List<string>();
+            propertyNames.Add("multiplicity");
 
-            v2.Add("upperValue");
-            v2.Add("upper");
+            propertyNames.Add("upperValue");
+            propertyNames.Add("upper");
 
-            v2.Add("lowerValue");
-            v2.Add("lower");
-            foreach (string item in v2)
+            propertyNames.Add("lowerValue");
+            propertyNames.Add("lower");
+            foreach (string item in propertyNames)
             {
                 SingleApp.Instance().CurrentWork.TryGetDataProperty(MainData, item, out var _, false);
             }

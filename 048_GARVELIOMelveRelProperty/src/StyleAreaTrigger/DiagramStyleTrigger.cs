@@ -42,18 +42,18 @@ public class DiagramStyleTrigger : BaseStyleTrigger
                 break;
             case "GridSize":
                 // Text that is not an integer leaves the grid size unchanged.
-                if (int.TryParse(newValue, out int value1))
+                if (int.TryParse(newValue, out int gridSize))
                 {
-                    Canvas.GridSize = value1;
+                    Canvas.GridSize = gridSize;
                 }
                 break;
             case "PenColor":
                 Canvas.BorderColor = Color.Parse(newValue);
                 break;
             case "LineWidth":
-                if (int.TryParse(newValue, out int value3))
+                if (int.TryParse(newValue, out int lineWidth))
                 {
-                    Canvas.BorderSize = value3;
+                    Canvas.BorderSize = lineWidth;
                 }
                 break;
             case "ShowDiagramFrame":

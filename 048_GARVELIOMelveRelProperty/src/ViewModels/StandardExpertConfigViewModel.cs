@@ -372,12 +372,12 @@ namespace GARVELIO.MelveRel.Property.ViewModels
 					break;
 			}
 			var neighbor = this.DataGridPropertyDataSource[index];
-			int i1 = this.SourceListProperty.FindIndex(o => o.ItemID == oldData.ItemID);
-			int i2 = this.SourceListProperty.FindIndex(o => o.ItemID == neighbor.ItemID);
-			if (i1 >= 0 && i2 >= 0)
+			int oldIndex = this.SourceListProperty.FindIndex(o => o.ItemID == oldData.ItemID);
+			int neighborIndex = this.SourceListProperty.FindIndex(o => o.ItemID == neighbor.ItemID);
+			if (oldIndex >= 0 && neighborIndex >= 0)
 			{
-				this.SourceListProperty[i1] = neighbor;
-				this.SourceListProperty[i2] = oldData;
+				this.SourceListProperty[oldIndex] = neighbor;
+				this.SourceListProperty[neighborIndex] = oldData;
 			}
 			// Setting the selection to the copy keeps it on the moved row, for example from index
 			// 3 to 2 after moving up.

@@ -334,13 +334,13 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                     if (item.SchemaId.IsGeneralizationFrom("Generalization".ToSchemaId()))
                     {
                         //泛化的TargetId关联的SchemaId是块
-                        if (SingleApp.Instance().CurrentWork.TryGetDataItem(item.TargetId, out var tmp2))
+                        if (SingleApp.Instance().CurrentWork.TryGetDataItem(item.TargetId, out var generalItem))
                         {
                             // Checked through IsGeneralizationFrom, so targets whose schema
                             // specializes Block count as well, not only plain Block items.
-                            if (tmp2.SchemaId.IsGeneralizationFrom("Block".ToSchemaId()))
+                            if (generalItem.SchemaId.IsGeneralizationFrom("Block".ToSchemaId()))
                             {
-                                genDatas.Add(tmp2);
+                                genDatas.Add(generalItem);
                             }
                         }
                     }

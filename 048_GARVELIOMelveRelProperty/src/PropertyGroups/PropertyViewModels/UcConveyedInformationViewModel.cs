@@ -112,23 +112,23 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
             {
                 // Both values are always overwritten below; the dialog's source and target are
                 // used, swapped when the direction is "目标到源".
-                var t1 = MainData.SourceId;
-                var t2 = MainData.TargetId;
+                var sourceId = MainData.SourceId;
+                var targetId = MainData.TargetId;
                 if (viewModel.FlowDirection == "目标到源")
                 {
-                    t1 = viewModel.TargetId;
-                    t2 = viewModel.SourceId;
+                    sourceId = viewModel.TargetId;
+                    targetId = viewModel.SourceId;
                 }
                 else
                 {
-                    t1 = viewModel.SourceId;
-                    t2 = viewModel.TargetId;
+                    sourceId = viewModel.SourceId;
+                    targetId = viewModel.TargetId;
                 }
 
                 WholeCommandService.Instance().BeginTransactionCommandSet("信息传输");
                 var extendData = DataCreationService.GetService<IRelationalDataCreation>
                         (CustomizationExtend.ToSchemaId("InformationFlow"))
-                    .CreateNew(((DataProperty)MainData).Id, t1, t2);
+                    .CreateNew(((DataProperty)MainData).Id, sourceId, targetId);
                 // Returning here skips EndTransactionCommandSet, leaving the opened transaction
                 // set without its end call.
                 if (extendData == null)

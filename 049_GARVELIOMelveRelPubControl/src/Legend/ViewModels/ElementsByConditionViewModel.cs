@@ -427,22 +427,22 @@ namespace GARVELIO.MelveRel.PubControl.Legend.ViewModels
                         // number and the next gets the current count appended, for example the
                         // third type test is named with 2. Counts drop after removals, so names
                         // can repeat.
-                        int num = CurrentChildren.FindAll(o => o.KindID == NodeKind.TypeTest_DC.ToString()).Count();
+                        int typeTestCount = CurrentChildren.FindAll(o => o.KindID == NodeKind.TypeTest_DC.ToString()).Count();
                         string typetestName = "类型实验";
-                        if (num > 0)
+                        if (typeTestCount > 0)
                         {
-                            typetestName = $"{typetestName}{num}";
+                            typetestName = $"{typetestName}{typeTestCount}";
                         }
                         ChildEntity = InitTypeTestNode(typetestName);
                         callExpressionSpecification typeTestdata = CreatEmptyTypeTest(ChildEntity.Name);
                         CallExpressionDic[ChildEntity.Id] = typeTestdata;
                         break;
                     case OperationsOfType.PropertyTest:
-                        int num1 = CurrentChildren.FindAll(o => o.KindID == NodeKind.PropertyTest_DC.ToString()).Count();
+                        int propertyTestCount = CurrentChildren.FindAll(o => o.KindID == NodeKind.PropertyTest_DC.ToString()).Count();
                         string propertyTestName = "属性实验";
-                        if (num1 > 0)
+                        if (propertyTestCount > 0)
                         {
-                            propertyTestName = $"{propertyTestName}{num1}";
+                            propertyTestName = $"{propertyTestName}{propertyTestCount}";
                         }
                         ChildEntity = InitPropertyTestNode(propertyTestName);
                         callExpressionSpecification propertyTestdata = CreatEmptyPropertyTest(ChildEntity.Name);

@@ -582,8 +582,8 @@ public class CustomDiagramWizardViewModel : ViewModelBase
             // place the file in another folder.
             if (UcNameIconVm.CustomName.Contains("/") || UcNameIconVm.CustomName.Contains("\\") )
             {
-                string s1 = "\\";
-                SysMessageBox.Show("名称中不能包含\"/\"、\"" + s1+ "\"字符，请修改！", "提示");
+                string backslash = "\\";
+                SysMessageBox.Show("名称中不能包含\"/\"、\"" + backslash+ "\"字符，请修改！", "提示");
                 NameIconIsChecked = true;
                 return false;
             }

@@ -53,8 +53,8 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                             // For a non-organisation entry, the people filling it come first and
                             // its summary bar after, so the summary can span their assignment
                             // bars.
-                            CreateRowsAndBars2(entryDatum, rowData.ID, ref rows, ref bars, ref startPolit, ref stopPolit);
-                            CreateRowsAndBars1(item, rowData,null, ref rows, ref bars, ref startPolit, ref stopPolit);
+                            CreatePersonRowsAndBars(entryDatum, rowData.ID, ref rows, ref bars, ref startPolit, ref stopPolit);
+                            CreateSummaryBar(item, rowData,null, ref rows, ref bars, ref startPolit, ref stopPolit);
                         }
                     }
                 }
@@ -113,8 +113,8 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                                         // The people filling the post are added before the post
                                         // row itself. The post row gets data.Id as parent, while
                                         // the people get the post as parent.
-                                        CreateRowsAndBars2(prop1.Value, prop1.Value, ref gRows, ref gBars, ref startPolit, ref stopPolit);
-                                        CreateRowsAndBars3(prop1.Value, data.Id, ref gRows, ref gBars, ref startPolit, ref stopPolit);
+                                        CreatePersonRowsAndBars(prop1.Value, prop1.Value, ref gRows, ref gBars, ref startPolit, ref stopPolit);
+                                        CreatePostRowAndBar(prop1.Value, data.Id, ref gRows, ref gBars, ref startPolit, ref stopPolit);
                                     }
                                 }
                             }
@@ -135,18 +135,18 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                     // top-level organisation row was created in AddRow. A nested organisation's
                     // row was added just before it was walked.
                     var row = gRows.Find(r => r.BusinessID==data.Id);
-                    CreateRowsAndBars1(data, row, pid,ref gRows, ref gBars, ref startPolit, ref stopPolit);
+                    CreateSummaryBar(data, row, pid,ref gRows, ref gBars, ref startPolit, ref stopPolit);
                 }
                 else
                 {
                     var row1 = gRows.Find(r => r.BusinessID == data.Id);
-                    CreateRowsAndBars1(data, row1, pid, ref gRows, ref gBars, ref startPolit, ref stopPolit);
+                    CreateSummaryBar(data, row1, pid, ref gRows, ref gBars, ref startPolit, ref stopPolit);
                 }
             }
             else if(data.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("ActualPost"), false, false))
             {
-                CreateRowsAndBars2(data.Id, pid, ref gRows, ref gBars, ref startPolit, ref stopPolit);
-                CreateRowsAndBars3(data.Id, pid, ref gRows, ref gBars, ref startPolit, ref stopPolit);
+                CreatePersonRowsAndBars(data.Id, pid, ref gRows, ref gBars, ref startPolit, ref stopPolit);
+                CreatePostRowAndBar(data.Id, pid, ref gRows, ref gBars, ref startPolit, ref stopPolit);
             }
         }
         /// <summary>
@@ -155,7 +155,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
         /// gRows and gBars, so this runs after them. If no child has a bar item, the item runs from
         /// DateTime.MaxValue to DateTime.MinValue.
         /// </summary>
-        private void CreateRowsAndBars1(DataItem dataItem,GanttRow row, string pid, ref List<GanttRow> gRows, ref List<GanttBar> gBars, ref DateTime startPolit, ref DateTime stopPolit)
+        private void CreateSummaryBar(DataItem dataItem,GanttRow row, string pid, ref List<GanttRow> gRows, ref List<GanttBar> gBars, ref DateTime startPolit, ref DateTime stopPolit)
         {
             GanttBar gBar = new GanttBar(row.ID, dataItem.Id, pid, dataItem.Value);
 
@@ -183,8 +183,8 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                 }
             }
 
-            var b1 = new GanttBarItem(row.ID, dataItem.Id, string.Empty, minDate, maxDate);
-            gBar.Items.Add(b1);
+            var summaryItem = new GanttBarItem(row.ID, dataItem.Id, string.Empty, minDate, maxDate);
+            gBar.Items.Add(summaryItem);
             
 
             gBars.Add(gBar);
@@ -194,7 +194,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
         /// under that parent, or if a row with the same ID already exists, so a post reached twice
         /// appears only once.
         /// </summary>
-        private void CreateRowsAndBars3(string id,string pid, ref List<GanttRow> gRows, ref List<GanttBar> gBars, ref DateTime startPolit, ref DateTime stopPolit)
+        private void CreatePostRowAndBar(string id,string pid, ref List<GanttRow> gRows, ref List<GanttBar> gBars, ref DateTime startPolit, ref DateTime stopPolit)
         {
             DataItem postItem;
             if (SingleApp.Instance().CurrentWork.TryGetDataItem(id, out postItem))
@@ -213,7 +213,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                     newRow.AddValue(new object[] { postItem.Value });
                     gRows.Add(newRow);
 
-                    CreateRowsAndBars1(postItem, newRow, pid, ref gRows, ref gBars, ref startPolit, ref stopPolit);
+                    CreateSummaryBar(postItem, newRow, pid, ref gRows, ref gBars, ref startPolit, ref stopPolit);
                 }
             }
         }
@@ -222,7 +222,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
         /// that person. The person's assignment bar is built right away, so the post summary
         /// created afterwards can include it.
         /// </summary>
-        private void CreateRowsAndBars2(string id,string pid, ref List<GanttRow> gRows, ref List<GanttBar> gBars, ref DateTime startPolit, ref DateTime stopPolit)
+        private void CreatePersonRowsAndBars(string id,string pid, ref List<GanttRow> gRows, ref List<GanttBar> gBars, ref DateTime startPolit, ref DateTime stopPolit)
         {
             List<DataItem> fills;
             if (SingleApp.Instance().CurrentWork.TryGetDataItemByTarget(id, out fills))
@@ -243,7 +243,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                         newRow.AddValue(new object[] { person.Value });
                         gRows.Add(newRow);
 
-                        CreateRowsAndBars4(fill, person, newRow,pid,ref gRows, ref gBars, ref startPolit, ref stopPolit);
+                        CreateAssignmentBar(fill, person, newRow,pid,ref gRows, ref gBars, ref startPolit, ref stopPolit);
                     }
                 }
             }
@@ -254,7 +254,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
         /// falls back to the time at entry. The bar is still added to gBars when its source cannot
         /// be resolved, just without items.
         /// </summary>
-        private void CreateRowsAndBars4(DataItem dataItem,DataItem personItem,GanttRow row, string pid, ref List<GanttRow> gRows, ref List<GanttBar> gBars, ref DateTime startPolit, ref DateTime stopPolit)
+        private void CreateAssignmentBar(DataItem dataItem,DataItem personItem,GanttRow row, string pid, ref List<GanttRow> gRows, ref List<GanttBar> gBars, ref DateTime startPolit, ref DateTime stopPolit)
         {
             DateTime minDate = DateTime.Now;
             DateTime maxDate = DateTime.Now;
@@ -488,7 +488,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                 if (!excepts.Contains(vm.rtnDataItem.Id))
                 {
                     // The relation goes from the person, as source, to the selected post, as
-                    // target. This is the direction CreateRowsAndBars2 reads through
+                    // target. This is the direction CreatePersonRowsAndBars reads through
                     // TryGetDataItemByTarget.
                     var linkData = DataCreationService.GetService<IRelationalDataCreation>(CustomizationExtend.ToSchemaId("FillsPost")).CreateNew(selectItem.OwnerId, vm.rtnDataItem.Id, SelectedId);
                     linkData.TrySetDataPropertyValue("startDate", vm.StartDate.ToString());
