@@ -29,7 +29,7 @@ namespace GARVELIO.MelveRel.DataService
         /// <summary>
         /// 给一个图形显示超链接图标
         /// </summary>
-        public static void SetHyperlinkImage1(DataItem hyperlinkItem, IElement element)
+        public static void SetHyperlinkImageOnElement(DataItem hyperlinkItem, IElement element)
         {
             if (element == null) return;
             element.RefreshMapElement(MapRefreshFirstType.HyperlinkImage, MapRefreshSecondType.Default, new PropertyItem("", "", GetHyperlinkImageText(hyperlinkItem)));

@@ -586,7 +586,7 @@ namespace GARVELIO.MelveRel.Extend
 		/// <summary>
 		/// 用于300版本clone一份工程实例
 		/// </summary>
-		public static ProjectInstance CloneProjectInstance1(this ProjectInstance instance)
+		public static ProjectInstance ShallowCloneProjectInstance(this ProjectInstance instance)
 		{
 			ProjectInstance newProjectInstance = new ProjectInstance();
 			newProjectInstance.Key = instance.Key;

@@ -182,7 +182,7 @@ public class BusinessHistoryOper
         AddCommand(command);
     }
 
-    public void Clear1()
+    public void ClearCommandList()
     {
         commands.Clear();
     }

@@ -268,7 +268,7 @@ namespace GARVELIO.MelveRel.Command.WholeCommand
         /// <summary>
         /// Empties the list only. Position and aggregation state keep their values.
         /// </summary>
-        public void Clear1()
+        public void ClearCommandList()
         {
             commands.Clear();
         }

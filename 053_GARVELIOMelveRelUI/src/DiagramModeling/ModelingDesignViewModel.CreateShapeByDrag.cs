@@ -605,7 +605,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                                 //超链接
                                 if (SingleApp.Instance().CurrentWork.TryGetDataProperty(dataItem, PropertyNames.ActiveHyperlink, out var ActiveHyperlink) && SingleApp.Instance().CurrentWork.TryGetDataItem(ActiveHyperlink.Value, out var hasHyperlink))
                                 {
-                                    HyperlinkService.SetHyperlinkImage1(hasHyperlink, element);
+                                    HyperlinkService.SetHyperlinkImageOnElement(hasHyperlink, element);
                                 }
                                 //关联资源
                                 if (SingleApp.Instance().CurrentWork.TryGetDataProperty(dataItem, "Image", out var ResourceProperty))
