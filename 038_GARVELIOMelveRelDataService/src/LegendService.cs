@@ -337,8 +337,8 @@ namespace GARVELIO.MelveRel.DataService
 
         private string GetUsingLegendText(DataItem legendItem)
         {
-            var flag = legendItem.TryGetDataProperty("adornment", out DataProperty property) ? property.Value : null;
-            return ToUsingLegendText(ParseAdornment(flag) ?? new adornment());
+            var adornmentXml = legendItem.TryGetDataProperty("adornment", out DataProperty property) ? property.Value : null;
+            return ToUsingLegendText(ParseAdornment(adornmentXml) ?? new adornment());
         }
 
         private static adornment ParseAdornment(string xml)

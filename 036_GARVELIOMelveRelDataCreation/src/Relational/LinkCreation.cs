@@ -75,8 +75,8 @@ namespace GARVELIO.MelveRel.DataCreation.Relational
                     // The chosen association ids are stored as a single ';'-separated string, for
                     // example "a1;a2". ChangeInstanceLinkClassifier splits them again with the
                     // same separator.
-                    var dd = string.Join(";", vm.Result.Select(o => o.Key));
-                    dataItem.TrySetDataPropertyValue("classifier", dd);
+                    var classifierIds = string.Join(";", vm.Result.Select(o => o.Key));
+                    dataItem.TrySetDataPropertyValue("classifier", classifierIds);
                     this.ChangeInstanceLinkClassifier(dataItem);
                     ProductTreeServiceProxyer.Instance().ModifyTreeNode(dataItem);
                 }

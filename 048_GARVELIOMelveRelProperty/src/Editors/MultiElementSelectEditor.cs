@@ -683,7 +683,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                 var result = await main.ShowDialog<Dictionary<string, object?>?>((Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow);
                 if (result!=null)
                 {
-                    var text = result.ContainsKey("text");
+                    var hasText = result.ContainsKey("text");
                     // Only the "data" entry is stored, serialized as call expression JSON. That is
                     // the third format GetDisplayValue reads.
                     if(result.ContainsKey("data"))

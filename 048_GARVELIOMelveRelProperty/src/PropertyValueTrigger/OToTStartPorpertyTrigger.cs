@@ -213,10 +213,10 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                             redefined = e.Value.ToListBySplit(';').ToList();
                         }
                         ExtendMethodService.TrySetDataPropertyValue(dataItem, "redefinedElement", string.Join(";", redefined));
-                        var list = schemas.Find(o => o.Name == "redefinedElement");
-                        if (list != null)
+                        var redefinedElementSchema = schemas.Find(o => o.Name == "redefinedElement");
+                        if (redefinedElementSchema != null)
                         {
-                            GlobalInterfaceController.Instance().PropertyOperate.RefreshPropertyRow(list.Id);
+                            GlobalInterfaceController.Instance().PropertyOperate.RefreshPropertyRow(redefinedElementSchema.Id);
                         }
                     }
                     break;

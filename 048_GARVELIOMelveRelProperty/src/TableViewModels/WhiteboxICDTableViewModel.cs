@@ -377,8 +377,8 @@ public class WhiteboxICDTableViewModel : BaseTableViewModel
         // missing item. In those cases the result is the port's owner, not null.
         if (partData == null)
         {
-            string str = isFirst ? connData.SourceId : connData.TargetId;
-            if (SingleApp.Instance().CurrentWork.TryGetDataItem(str, out DataItem portA))
+            string endId = isFirst ? connData.SourceId : connData.TargetId;
+            if (SingleApp.Instance().CurrentWork.TryGetDataItem(endId, out DataItem portA))
             {
                 SingleApp.Instance().CurrentWork.TryGetDataItem(portA.OwnerId, out partData);
             }
@@ -541,8 +541,8 @@ public class WhiteboxICDTableViewModel : BaseTableViewModel
         editor.InstantiatedEditor();
         editor.TagData = connData;
         cell.Editor = editor;
-        string str = isFirst ? connData.SourceId : connData.TargetId;
-        if (SingleApp.Instance().CurrentWork.TryGetDataItem(str, out DataItem data))
+        string endId = isFirst ? connData.SourceId : connData.TargetId;
+        if (SingleApp.Instance().CurrentWork.TryGetDataItem(endId, out DataItem data))
         {
             editor.SetDefaultValue(data.Id);
         }

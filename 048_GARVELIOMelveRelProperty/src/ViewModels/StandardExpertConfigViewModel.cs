@@ -201,10 +201,10 @@ namespace GARVELIO.MelveRel.Property.ViewModels
 				{
 					foreach (var item in DataConfig.VisibilityEntities)
 					{
-						var obj = ListData.Find(m => m.ItemID == item.Id);
-						if (obj != null)
+						var visibleItem = ListData.Find(m => m.ItemID == item.Id);
+						if (visibleItem != null)
 						{
-							obj.VisibleNum = item.Visibility;
+							visibleItem.VisibleNum = item.Visibility;
 						}
 					}
 				}

@@ -143,10 +143,10 @@ public partial class GenerateDocumentView : ReactiveWindow<GenerateDocumentViewM
 				}
 
 				# region 生成文档
-				var obj = await this.ViewModel.GenerateDocumentAsync();
+				var generated = await this.ViewModel.GenerateDocumentAsync();
 				// The window stays open when generation returns false, so the user can adjust the
 				// settings and retry.
-				if (obj == true)
+				if (generated == true)
 				{
 					this.Close();
 				}

@@ -377,9 +377,9 @@ namespace GARVELIO.MelveRel.PubControl.Legend.ViewModels
                                 UcPropertyTestViewModel ucPropertyTestViewModel = new UcPropertyTestViewModel();
                                 if (CallExpressionDic.TryGetValue(entity.Id, out callExpressionSpecification PropertyTestCondition))
                                 {
-                                    var ss = LegendService.Instance().GetPropertyTestCondition(PropertyTestCondition);
+                                    var propertyTests = LegendService.Instance().GetPropertyTestCondition(PropertyTestCondition);
                                     ucPropertyTestViewModel.OperationName = PropertyTestCondition.taggedValues.entry[0].value;
-                                    ucPropertyTestViewModel.MainPropertyDic = ss;
+                                    ucPropertyTestViewModel.MainPropertyDic = propertyTests;
                                 }
                                 // The property panel lists properties for the element types picked
                                 // at the top of the dialog, so changing them in SelectType has to

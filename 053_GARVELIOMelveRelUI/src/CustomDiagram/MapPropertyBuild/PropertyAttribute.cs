@@ -145,11 +145,11 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.MapPropertyBuild
                 customProperty.GroupName = groupName;
                 customProperty.ControlType = controlType;
                 customProperty.PropertyValue = propertyValue;
-                var gg = Guid.NewGuid().ToString();
+                var keyPrefix = Guid.NewGuid().ToString();
                 // The key is a fresh Guid plus the property name, e.g. "3f2a…_LineColor".
                 // Same-named properties from different nested objects never collide, but keys
                 // change on every call and cannot be looked up by name.
-                ListCustomProperty.Add(gg+ "_" + propertyName, customProperty);
+                ListCustomProperty.Add(keyPrefix+ "_" + propertyName, customProperty);
 
             }
         }

@@ -526,13 +526,13 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                     rows.Add(entryDatum);
                 }
             }
-            var ew = new ProjectTreeMultiSelectionView(new MultiSelectionViewModel() { FilterSchemaIds = new List<string>() { filterSchemaId }, SelectedDataIds = new List<string>(rows) }) { Title = "选择添加的数据" };
-            var par = await ew.ShowDialog<List<string>?>(Avalonia.Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime ? (Avalonia.Application.Current.ApplicationLifetime as Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime).MainWindow : null);
+            var selectionView = new ProjectTreeMultiSelectionView(new MultiSelectionViewModel() { FilterSchemaIds = new List<string>() { filterSchemaId }, SelectedDataIds = new List<string>(rows) }) { Title = "选择添加的数据" };
+            var selectedIds = await selectionView.ShowDialog<List<string>?>(Avalonia.Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime ? (Avalonia.Application.Current.ApplicationLifetime as Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime).MainWindow : null);
 
-            if (par?.Count > 0)
+            if (selectedIds?.Count > 0)
             {
-                var pp = new List<string>(par);
-                foreach (var p in pp)
+                var selected = new List<string>(selectedIds);
+                foreach (var p in selected)
                 {
                     // Checking before adding keeps duplicates out of the entry list when a
                     // selected item is already present.
@@ -548,7 +548,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                 foreach (var entryDatum in EntryData)
                 {
                     DataItem? item;
-                    if (!pp.Contains(entryDatum) && SingleApp.Instance().CurrentWork.TryGetDataItem(entryDatum, out item) && item.SchemaId.IsGeneralizationFrom(filterSchemaId, false, false))
+                    if (!selected.Contains(entryDatum) && SingleApp.Instance().CurrentWork.TryGetDataItem(entryDatum, out item) && item.SchemaId.IsGeneralizationFrom(filterSchemaId, false, false))
                     {
                         removelist.Add(entryDatum);
                     }
