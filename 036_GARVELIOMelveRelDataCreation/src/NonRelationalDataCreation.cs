@@ -394,9 +394,7 @@ namespace GARVELIO.MelveRel.DataCreation
             {
                 return null;
             }
-            List<DataItem> dataItems = access.GetAssociatedDataItemByTarget(dataItem.Id).FindAll(o => CustomizationExtend.IsGeneralizationFrom(o.SchemaId, schemaId, false, false));
-
-            return dataItems;
+            return access.GetAssociatedDataItemByTarget(dataItem.Id).FindAll(o => CustomizationExtend.IsGeneralizationFrom(o.SchemaId, schemaId, false, false));
         }
 
         /// <summary>

@@ -590,9 +590,7 @@ namespace GARVELIO.MelveRel.ExportHtml
             string replacement = $"<div id=\"{elementId}\">{newInnerHtml}</div>";
 
             // 使用Regex进行替换，启用 RegexOptions.Singleline，使 . 匹配换行符
-            string replacedHtml = Regex.Replace(html, pattern, replacement, RegexOptions.IgnoreCase | RegexOptions.Singleline);
-
-            return replacedHtml;
+            return Regex.Replace(html, pattern, replacement, RegexOptions.IgnoreCase | RegexOptions.Singleline);
         }
 
         private string SanitizeFileName(string input)

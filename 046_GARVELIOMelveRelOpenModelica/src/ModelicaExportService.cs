@@ -1633,15 +1633,13 @@ public class ModelicaExportService
             // 若是第一位为1，则直接转换，不处理第一位
             if (argb < 0)
             {
-                var color = Color.FromUInt32((uint)(argb & 0xffffffffL));
-                return color;
+                return Color.FromUInt32((uint)(argb & 0xffffffffL));
             }
 
             // A non-negative int also parses as uint, so this path gives the same ARGB value.
             if (uint.TryParse(value, out var colorValue))
             {
-                var color = Color.FromUInt32(colorValue);
-                return color;
+                return Color.FromUInt32(colorValue);
             }
         }
         else
@@ -1650,8 +1648,7 @@ public class ModelicaExportService
             // falls through to the default colour.
             if (uint.TryParse(value, out var colorValue))
             {
-                var color = Color.FromUInt32(colorValue);
-                return color;
+                return Color.FromUInt32(colorValue);
             }
         }
 

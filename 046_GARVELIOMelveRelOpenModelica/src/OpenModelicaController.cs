@@ -153,8 +153,7 @@ namespace GARVELIO.MelveRel.OpenModelica
         /// </summary>
         private string RunPrintScript(string workDirectory, string stringExpression)
         {
-            var output = RunScript(workDirectory, new List<string>(), new List<string>(), $"print({stringExpression});");
-            return output;
+            return RunScript(workDirectory, new List<string>(), new List<string>(), $"print({stringExpression});");
         }
 
         /// <summary>

@@ -78,9 +78,7 @@ namespace GARVELIO.MelveRel.ORM
         /// </summary>
         public List<MTreeNodeEntity> GetRequirementsBy(string configId)
         {
-            List<MTreeNodeEntity> nodes = new();
-
-            return nodes;
+            return new();
         }
     }
 }

@@ -902,8 +902,7 @@ public class DoorsOperator : IDoorsOperator
             cout << strOut;
             flush cout;";
         // Tabs are removed before writing; spaces are left as they are.
-        var strOut = XMLOper.ParseCreateModuleResult(ExecuteDxlBatchCommand(_doorsPath, _userName, _password,CreateDxlTempFileUtf8(strCommand.Trim().Replace("\t",""))));
-        return strOut;
+        return XMLOper.ParseCreateModuleResult(ExecuteDxlBatchCommand(_doorsPath, _userName, _password,CreateDxlTempFileUtf8(strCommand.Trim().Replace("\t",""))));
     }
 
     /// <summary>

@@ -186,8 +186,7 @@ public class MultilineTextInputEditor : GridEditor
 
     public override List<DisplayModel> GetDisplayValue(object val)
     {
-        List<DisplayModel> r = new List<DisplayModel>() { new DisplayModel() { Text = val?.ToString() } };
-        return r;
+        return new List<DisplayModel>() { new DisplayModel() { Text = val?.ToString() } };
     }
 
     public override void FillEditorContent(object val)

@@ -33,8 +33,7 @@ public class MultilineTextReadonlyEditor : GridEditor
 
     public override List<DisplayModel> GetDisplayValue(object val)
     {
-        List<DisplayModel> r = new List<DisplayModel>() { new DisplayModel() { Text = val?.ToString() } };
-        return r;
+        return new List<DisplayModel>() { new DisplayModel() { Text = val?.ToString() } };
     }
 
     public override void FillEditorContent(object val)

@@ -773,8 +773,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
         {
             get
             {
-                var value = GetSelectDataIds();
-                return value;
+                return GetSelectDataIds();
             }
         }
         /// <summary>

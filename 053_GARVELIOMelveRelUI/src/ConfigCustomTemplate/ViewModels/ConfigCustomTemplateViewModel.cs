@@ -546,8 +546,7 @@ namespace GARVELIO.MelveRel.UI.ConfigCustomTemplate.ViewModels
             string customIdStr = string.Empty;
             string testKey = Guid.NewGuid().ToString();
             customIdStr = "自定义段落标识_" + testKey;
-            string Id = CreateUniqId(customIdStr);
-            return Id;
+            return CreateUniqId(customIdStr);
         }
         private string CreateUniqId(string customIdStr)
         {

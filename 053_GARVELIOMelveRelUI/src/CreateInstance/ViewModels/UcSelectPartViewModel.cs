@@ -971,9 +971,7 @@ namespace GARVELIO.MelveRel.UI.CreateInstance.ViewModels
             }
 
             //根据分组排序
-            var sortNodes = treeNodes.OrderBy(n => n.Index).ToList();
-
-            return sortNodes;
+            return treeNodes.OrderBy(n => n.Index).ToList();
         }
 
         /// <summary>

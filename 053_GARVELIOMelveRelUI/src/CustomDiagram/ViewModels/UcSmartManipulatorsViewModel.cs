@@ -327,8 +327,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                     }
                 }
             }
-            bool isRelation = SchemaExtends.IsRelationShip(SingleApp.Instance().CurrentWork, metaClassId);
-            return isRelation;
+            return SchemaExtends.IsRelationShip(SingleApp.Instance().CurrentWork, metaClassId);
         }
 
         /// <summary>
