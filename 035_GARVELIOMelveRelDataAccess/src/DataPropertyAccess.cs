@@ -692,7 +692,7 @@ namespace GARVELIO.MelveRel.DataAccess
                 var win = SingleApp.Instance().CurrentWork.ProjectMode.ProjectBusiness.Values.ToList().Find(o => o.OwnerId == "SYDEVIK-20150326-QUALERA30-PROJECT");
                 if (win != null)
                 {
-                    dataItems.Add((DataItem)win);
+                    dataItems.Add(win);
                 }
             }
 

@@ -437,11 +437,11 @@ namespace GARVELIO.MelveRel.DataService
                                     continue;
                                 }
                                  ///查看连接关系是否已创建--元素类型、source、target和他们的属性
-                                List<ILine> lines = existlines.FindAll(o => o.GetSourceElement()?.ID == map.ID && o.GetTargetElement()?.ID == targetMap.ID && (o as IElement).TypeID == shupTypeId);
+                                List<ILine> lines = existlines.FindAll(o => o.GetSourceElement()?.ID == map.ID && o.GetTargetElement()?.ID == targetMap.ID && o.TypeID == shupTypeId);
                                 if (lines.Count > 0 && relationMaps!=null)
                                 {
                                     
-                                    if(lines.Exists(o=> relationMaps.Exists(a=> a.TargetId== (o as IElement).ID)))
+                                    if(lines.Exists(o=> relationMaps.Exists(a=> a.TargetId== o.ID)))
                                     {
                                        continue;
                                     }
@@ -483,7 +483,7 @@ namespace GARVELIO.MelveRel.DataService
                                         }
                                     }
                                     ///连接线显示需要修改数据
-                                    ((DataItem)data).ModifyElementItem();
+                                    data.ModifyElementItem();
                                     ///需要刷新连接线上的错误
                                     SeverityKind level = default;
                                     // The severity is shifted by one when sent to the line, so a
@@ -614,11 +614,11 @@ namespace GARVELIO.MelveRel.DataService
                                     continue;
                                 }
                                 ///查看连接关系是否已创建--元素类型、source、target和他们的属性
-                                List<ILine> lines = existlines.FindAll(o => o.GetSourceElement()?.ID == sourceMap.ID && o.GetTargetElement()?.ID == map.ID && (o as IElement).TypeID == shupTypeId);
+                                List<ILine> lines = existlines.FindAll(o => o.GetSourceElement()?.ID == sourceMap.ID && o.GetTargetElement()?.ID == map.ID && o.TypeID == shupTypeId);
                                 if (lines.Count > 0 && relationMaps != null)
                                 {
 
-                                    if (lines.Exists(o => relationMaps.Exists(a => a.TargetId == (o as IElement).ID)))
+                                    if (lines.Exists(o => relationMaps.Exists(a => a.TargetId == o.ID)))
                                     {
                                         continue;
                                     }
@@ -654,7 +654,7 @@ namespace GARVELIO.MelveRel.DataService
                                         }
                                     }
                                     ///连接线显示需要修改数据
-                                    ((DataItem)data).ModifyElementItem();
+                                    data.ModifyElementItem();
                                     ///需要刷新连接线上的错误
                                     SeverityKind level = default;
                                     if (GlobalInterfaceController.Instance().ValidationResultOperate.IsExistValidationResult(data.Id, out level))
@@ -684,7 +684,7 @@ namespace GARVELIO.MelveRel.DataService
                                 {
                                     // GetSourceElement is dereferenced without a null check here,
                                     // unlike GetTargetElement.
-                                    if (!existlines.Exists(o => o.GetSourceElement().ID == sourceMap.ID && o.GetTargetElement()?.ID == map.ID && (o as IElement).TypeID == "10629"))
+                                    if (!existlines.Exists(o => o.GetSourceElement().ID == sourceMap.ID && o.GetTargetElement()?.ID == map.ID && o.TypeID == "10629"))
                                     {
                                         ///线条父类型也是父线条
                                         if (map is IShape ownShape)
@@ -718,7 +718,7 @@ namespace GARVELIO.MelveRel.DataService
                         && !string.IsNullOrEmpty(o.TypeID) && o.BaseTypeID != "7");
                         if (targetMap != null)
                         {
-                            if (!existlines.Exists(o => o.GetSourceElement().ID == map.ID && o.GetTargetElement()?.ID == targetMap.ID && (o as IElement).TypeID == "10629"))
+                            if (!existlines.Exists(o => o.GetSourceElement().ID == map.ID && o.GetTargetElement()?.ID == targetMap.ID && o.TypeID == "10629"))
                             {
                                 ///线条父类型也是父线条
                                 if (map is IShape ownShape)

@@ -23,7 +23,7 @@ namespace GARVELIO.MelveRel.DataCreation.NonRelational
             if (element is TimeConstraint tc)
             {
                 string ids = string.Empty;
-                if (tc.Msg != null && ((IElement)tc.Msg).TryGetDataItem(out var msgItem))
+                if (tc.Msg != null && tc.Msg.TryGetDataItem(out var msgItem))
                 {
                     data.TrySetDataPropertyValue("constrainedElement", msgItem.Id);
                     ids = msgItem.Id;

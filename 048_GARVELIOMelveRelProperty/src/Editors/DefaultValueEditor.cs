@@ -1054,7 +1054,7 @@ namespace GARVELIO.MelveRel.Property.Editors
                                 {
                                     var dataAll1 = itemAccess.GetAllDataItemsByGeneralSchemaId(typeData.Id, CustomizationExtend.ToSchemaId(MetaClassConst.EnumerationLiteral));
 
-                                    dataAll1.ForEach(o => { list.Add(new CboItemEntity((o as DataItem).Value, (o as DataItem).Id)); });
+                                    dataAll1.ForEach(o => { list.Add(new CboItemEntity(o.Value, o.Id)); });
                                 }
                                 ComboBox cbo = new ComboBox() { HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch };
                                 foreach (var item in list)

@@ -114,7 +114,7 @@ namespace GARVELIO.MelveRel.Property.Editors
             // If the id does not resolve, the image and text keep whatever they showed before.
             if (SingleApp.Instance().CurrentWork.TryGetDataItem(val?.ToString(), out DataItem dataItem))
             {
-                image.Source = ImageProvider.Instance().GetImageBySchemaId(dataItem.SchemaId, dataItem.Id) as IImage;
+                image.Source = ImageProvider.Instance().GetImageBySchemaId(dataItem.SchemaId, dataItem.Id);
                 textBlock.Text = dataItem.Value;
             }
         }

@@ -385,7 +385,7 @@ public class ShapeStyleTrigger : BaseStyleTrigger {
             case "SuppressOperation":
                 if (bool.TryParse(newValue, out var isOperationsSuppressed))
                 {
-                    ExtendMethodService.SetCompartmentVisibility(ele, (MapRefreshSecondType)MapRefreshSecondType.Operation, !isOperationsSuppressed);
+                    ExtendMethodService.SetCompartmentVisibility(ele, MapRefreshSecondType.Operation, !isOperationsSuppressed);
                 }
                 break;
             case "ShowOperationsTaggedValues":
@@ -421,7 +421,7 @@ public class ShapeStyleTrigger : BaseStyleTrigger {
             case "SuppressPorts":
                 if (bool.TryParse(newValue, out var isOperationsSuppressed))
                 {
-                    ExtendMethodService.SetCompartmentVisibility(ele, (MapRefreshSecondType)MapRefreshSecondType.Port, !isOperationsSuppressed);
+                    ExtendMethodService.SetCompartmentVisibility(ele, MapRefreshSecondType.Port, !isOperationsSuppressed);
                     foreach (var secondLevelCompartment in CompartmentTypeDefinition.Instance().GetSecondLevelCompartmentBy((int)MapRefreshSecondType.Port))
                     {
                         ExtendMethodService.SetCompartmentVisibility(ele, (MapRefreshSecondType)secondLevelCompartment.Type, !isOperationsSuppressed);
@@ -539,7 +539,7 @@ public class ShapeStyleTrigger : BaseStyleTrigger {
             case "SuppressReceptions":
                 if (bool.TryParse(newValue, out var isPropertiesSuppressed))
                 {
-                    ExtendMethodService.SetCompartmentVisibility(ele, (MapRefreshSecondType)MapRefreshSecondType.Reception, !isPropertiesSuppressed);
+                    ExtendMethodService.SetCompartmentVisibility(ele, MapRefreshSecondType.Reception, !isPropertiesSuppressed);
                 }
                 break;
             default:

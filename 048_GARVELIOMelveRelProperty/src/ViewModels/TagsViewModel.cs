@@ -111,7 +111,7 @@ namespace GARVELIO.MelveRel.Property.ViewModels
                             {
                                 if (schemaDataItem != null)
                                 {
-                                    SchemaDataItem item = schemaDataItem as SchemaDataItem;
+                                    SchemaDataItem item = schemaDataItem;
                                     if (item.Origin == (int)SchemaOrigin.Project || item.Origin == (int)SchemaOrigin.Global)
                                     {
                                         DataPropertyArray.Add(property);

@@ -194,15 +194,15 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                     {
                         var childNode = new MTreeNodeEntity()
                         {
-                            Id = (item as SchemaItem).Id,
-                            Name = (item as SchemaItem).Name,
-                            KindID = ConvertToScheamId((item as SchemaItem).Id),
+                            Id = item.Id,
+                            Name = item.Name,
+                            KindID = ConvertToScheamId(item.Id),
                             Pid = rootElementsNode.Id
                         };
 
                         // The first node with a given id wins, so an id seen again, whether from
                         // schemas or stereotypes, is not added a second time.
-                        if (!result.Exists(o => o.Id == (item as SchemaItem).Id))
+                        if (!result.Exists(o => o.Id == item.Id))
                         {
                             result.Add(childNode);
                             if (SelectedDataIds.Contains(childNode.Id))
@@ -216,12 +216,12 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                     {
                         var childNode = new MTreeNodeEntity()
                         {
-                            Id = (item as SchemaItem).Id,
-                            Name = (item as SchemaItem).Name,
-                            KindID = ConvertToScheamId((item as SchemaItem).Id),
+                            Id = item.Id,
+                            Name = item.Name,
+                            KindID = ConvertToScheamId(item.Id),
                             Pid = rootNode.Id
                         };
-                        if (!result.Exists(o => o.Id == (item as SchemaItem).Id))
+                        if (!result.Exists(o => o.Id == item.Id))
                         {
                             result.Add(childNode);
                             if (SelectedDataIds.Contains(childNode.Id))

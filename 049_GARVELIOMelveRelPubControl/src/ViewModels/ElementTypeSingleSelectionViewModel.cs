@@ -171,13 +171,13 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                         {
                             var childNode = new MTreeNodeEntity()
                             {
-                                Id = (item as SchemaItem).Id,
-                                Name = (item as SchemaItem).Name,
-                                KindID = ConvertToScheamId((item as SchemaItem).Id),
+                                Id = item.Id,
+                                Name = item.Name,
+                                KindID = ConvertToScheamId(item.Id),
                                 Pid = rootElementsNode.Id
                             };
 
-                            if (!result.Exists(o => o.Id == (item as SchemaItem).Id))
+                            if (!result.Exists(o => o.Id == item.Id))
                             {
                                 result.Add(childNode);
                                 rootElementsNodes.Add(childNode);
@@ -187,12 +187,12 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                         {
                             var childNode = new MTreeNodeEntity()
                             {
-                                Id = (item as SchemaItem).Id,
-                                Name = (item as SchemaItem).Name,
-                                KindID = ConvertToScheamId((item as SchemaItem).Id),
+                                Id = item.Id,
+                                Name = item.Name,
+                                KindID = ConvertToScheamId(item.Id),
                                 Pid = rootNode.Id
                             };
-                            if (!result.Exists(o => o.Id == (item as SchemaItem).Id))
+                            if (!result.Exists(o => o.Id == item.Id))
                             {
                                 result.Add(childNode);
                                 customElementsNodes.Add(childNode);

@@ -1202,7 +1202,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                         {
                             if (SchemaExtends.TryGetSchemaDataBy(SingleApp.Instance().CurrentWork, p.DataId, out var schemadata) && schemadata != null)
                             {
-                                var sd = (SchemaDataItem)schemadata;
+                                var sd = schemadata;
                                 if (sd.IsAbstract)
                                 {
                                     p.Style |= TreeNodeStyle.Generalization;

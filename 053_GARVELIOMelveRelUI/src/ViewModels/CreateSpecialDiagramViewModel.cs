@@ -581,7 +581,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                 // the package that owns ownerId.
                 if (ExtendMethodService.GetDataType(dataItem) == EnumDataType.Element)
                 {
-                    SingleApp.Instance().CurrentWork.AddNew(((BusinessModel)ProjectExtends.TransformBusinessModel(dataItem)));
+                    SingleApp.Instance().CurrentWork.AddNew(ProjectExtends.TransformBusinessModel(dataItem));
                 }
                 else if (ExtendMethodService.GetDataType(dataItem) == EnumDataType.MapSet)
                 {

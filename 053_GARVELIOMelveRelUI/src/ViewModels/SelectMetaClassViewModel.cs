@@ -124,7 +124,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             {
                 foreach (ToolBarGroup toolBarGroup in filterGroups)
                 {
-                    toolBarGroup.ToolBarButtons.RemoveAll(a => !((ToolBarButton)a).Name.Contains(SearchText));
+                    toolBarGroup.ToolBarButtons.RemoveAll(a => !a.Name.Contains(SearchText));
                 }
             }
         }

@@ -69,7 +69,7 @@ public class UcConstraintsViewModel : BasePropertyItemViewModel
     {
         IsReadOnly = readOnly;
         BaseTable.IsReadOnly = readOnly;
-        MainData = (DataItem)dataItem;
+        MainData = dataItem;
         ShowConstraints(dataItem, readOnly);
     }
 

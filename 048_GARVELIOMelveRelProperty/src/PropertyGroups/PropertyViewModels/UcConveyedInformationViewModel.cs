@@ -66,7 +66,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
         {
             IsReadOnly = readOnly;
             BaseTable.IsReadOnly = readOnly;
-            MainData = (DataItem)dataItem;
+            MainData = dataItem;
             ShowConveyedInformation(dataItem, readOnly);
         }
 

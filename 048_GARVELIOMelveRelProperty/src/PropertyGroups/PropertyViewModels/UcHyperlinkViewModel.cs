@@ -485,7 +485,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                     // match is ticked, which runs ActiveChanged. The edited row itself is kept.
                     if (viewModel.IsExist)
                     {
-                        var hyperlink = _gridRows.Find((Predicate<HyperlinkViewModel>)(o => o.DataId == viewModel.HyperLinkData.Id && !o.Active));
+                        var hyperlink = _gridRows.Find(o => o.DataId == viewModel.HyperLinkData.Id && !o.Active);
                         if (hyperlink != null)
                         {
                             hyperlink.Active = true;
@@ -538,7 +538,7 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
             {
                 if (viewModel.IsExist)
                 {
-                    var hyperlink = _gridRows.Find((Predicate<HyperlinkViewModel>)(o => o.DataId == viewModel.HyperLinkData.Id && !o.Active));
+                    var hyperlink = _gridRows.Find(o => o.DataId == viewModel.HyperLinkData.Id && !o.Active);
                     if (hyperlink != null)
                     {
                         hyperlink.Active = true;

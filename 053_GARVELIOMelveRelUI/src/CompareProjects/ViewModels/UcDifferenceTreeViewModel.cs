@@ -201,7 +201,7 @@ public class UcDifferenceTreeViewModel:ViewModelBase,ICompareTree
         Func<DifferentNodeEntity, DifferentNodeEntity> action = null;
         action = (parent) =>
         {
-            foreach (var item in ((DifferentNodeEntity)parent).SubNodes)
+            foreach (var item in parent.SubNodes)
             {
                 if (item.DataId == dataId)
                     return item;
@@ -512,7 +512,7 @@ public class UcDifferenceTreeViewModel:ViewModelBase,ICompareTree
         Func<DifferentNodeEntity, DifferentNodeEntity> action = null;
         action = (parent) =>
         {
-            foreach (var item in ((DifferentNodeEntity)parent).SubNodes)
+            foreach (var item in parent.SubNodes)
             {
                 if (item.Id == nodeId)
                     return parent;

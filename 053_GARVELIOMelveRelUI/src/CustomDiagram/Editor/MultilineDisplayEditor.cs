@@ -271,7 +271,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
                                     relations.Add(relation);
                                 }
                             }
-                            callExpressionSpecifications = CallExpressionSpecDataService.Instance().RelationLineItem2CallExpressionDatas(relations, EleTypeDatas) as List<callExpressionSpecification>;
+                            callExpressionSpecifications = CallExpressionSpecDataService.Instance().RelationLineItem2CallExpressionDatas(relations, EleTypeDatas);
                         }
                         else
                         {
@@ -284,7 +284,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
                                 var noGuid = dependencyCriterias.FindAll(o => !string.IsNullOrEmpty(o.Id));
                                 if (noGuid.Count > 0)
                                 {
-                                    callExpressionSpecifications = CallExpressionSpecDataService.Instance().RelationLineItem2CallExpressionDatas(dependencyCriterias, EleTypeDatas) as List<callExpressionSpecification>;
+                                    callExpressionSpecifications = CallExpressionSpecDataService.Instance().RelationLineItem2CallExpressionDatas(dependencyCriterias, EleTypeDatas);
                                 }
                                 else
                                 {

@@ -266,7 +266,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                     }
                 }
                 //根据模板数据创建元素
-                SymbolStylesItem mapTypeTemplateItem = ProjectOptionsCacheService.Instance().ProjectOptions.SymbolStylesItems.Find(o => (o as SymbolStylesItem).Id == _MetaClassId);
+                SymbolStylesItem mapTypeTemplateItem = ProjectOptionsCacheService.Instance().ProjectOptions.SymbolStylesItems.Find(o => o.Id == _MetaClassId);
                 if (mapTypeTemplateItem != null)
                 {
                     FormMapVM.CreateElement(mapTypeTemplateItem.Name, newMapTypeId);

@@ -23,7 +23,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Views
         public AddOrEditButtonView(AddOrEditButtonViewModel vm) 
         {
             this.InitializeComponent();
-            this.ViewModel = (AddOrEditButtonViewModel)vm;
+            this.ViewModel = vm;
         }
 
         void Button_Click_OK(object sender, RoutedEventArgs e)

@@ -250,7 +250,7 @@ public class UcPresentationDiagramViewModel : BaseChildViewModel
         if (mapsetModel.Mark.TryGetValue("ShowDiagramName", out var isShowDiagramName) && bool.TryParse(isShowDiagramName, out var isDiagramName) &&
             isDiagramName)
         {
-            strDiagramName = (mapsetModel as DataItem).Value;
+            strDiagramName = mapsetModel.Value;
         }
 
         mapsetModel.Mark.TryGetValue("TextColor", out var textColor);

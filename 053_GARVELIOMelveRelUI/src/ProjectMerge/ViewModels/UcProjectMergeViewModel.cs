@@ -116,8 +116,8 @@ namespace GARVELIO.MelveRel.UI.ProjectMerge.ViewModels
 
             // Registers these view models as the controller's current merge property and compare
             // tree handlers; the casts throw if either type stops implementing the interface.
-            CompareController.Instance().MergePropertyOperate = (IMergeProperty)ProjectMergePropertyViewModel;
-            CompareController.Instance().CompareTreeOperate = (Interface.Compare.ICompareTree)ProjectMergeTreeViewModel;
+            CompareController.Instance().MergePropertyOperate = ProjectMergePropertyViewModel;
+            CompareController.Instance().CompareTreeOperate = ProjectMergeTreeViewModel;
 
             // Services go to the property view model before the tree is initialised, so anything
             // InitData triggers on it already sees them.
