@@ -175,7 +175,6 @@ namespace GARVELIO.MelveRel.Extend
 
 		public static string GetNodeCaption(this MTreeNodeEntity entity)
 		{
-			// #2005
 			var dataIem = entity.TransfromDataItem();
 			if (dataIem is not null)
 			{
@@ -189,7 +188,6 @@ namespace GARVELIO.MelveRel.Extend
 			return string.Empty;
 		}
 
-		// #2003
 		public static DataItem? TransfromDataItem(this MTreeNodeEntity entity)
 		{
 			if (DataExtends.TryGetDataItem(currentService, entity.DataId, out var dataItem))
@@ -263,7 +261,7 @@ namespace GARVELIO.MelveRel.Extend
 				{
 					if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, entity.DataId, out var dataItem))
 					{
-						// #1956-连线SpecificationDiagram
+						// 连线SpecificationDiagram
 						if (!string.IsNullOrEmpty(dataItem.SourceId) && !string.IsNullOrEmpty(dataItem.TargetId))
 							return "Link";
 					}
