@@ -124,11 +124,11 @@ public class IncorrectActualEnterprisePhasedates : AbstractValidationRuleImpl
                     {
                         // Entries that are not GUIDs or fail any lookup are dropped without error.
                         if (GeneralExtensionClass.IsGuid(valueData) &&
-                            DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, valueData, out var dataItem2) &&
-                            ExtendMethodService.TryGetDataProperty(dataItem2, "instance", out var dp) &&
-                            DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, dp.Value, out var dataItem3))
+                            DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, valueData, out var valueItem) &&
+                            ExtendMethodService.TryGetDataProperty(valueItem, "instance", out var dp) &&
+                            DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, dp.Value, out var instance))
                         {
-                            InstanceDatas.Add(dataItem3);
+                            InstanceDatas.Add(instance);
                         }
                     }
                 }

@@ -25,14 +25,14 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
                 // Starts as failing, so an owner that cannot be resolved also fails.
                 bool flag = false;
                 // The owner is resolved through OwnerId.
-                if (SingleApp.Instance().CurrentWork.TryGetDataItem(((DataProperty)dataItem).OwnerId,out DataItem dataItem1))
+                if (SingleApp.Instance().CurrentWork.TryGetDataItem(((DataProperty)dataItem).OwnerId,out DataItem owner))
                 {
                     string blocId = "Block".ToSchemaId();
                     // The owner must be a Block or a specialization of it, and it must also carry
                     // the same stereotype. A Block without the stereotype fails.
-                    if (dataItem1.SchemaId.IsGeneralizationFrom(blocId))
+                    if (owner.SchemaId.IsGeneralizationFrom(blocId))
                     {
-                        if (SingleApp.Instance().CurrentWork.IsApplyStereotypes(dataItem1, stereotypeIds))
+                        if (SingleApp.Instance().CurrentWork.IsApplyStereotypes(owner, stereotypeIds))
                         {
                             flag = true;
                         }

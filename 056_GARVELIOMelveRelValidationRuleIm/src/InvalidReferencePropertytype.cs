@@ -20,12 +20,12 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
             // Same test as for part properties: a missing or unresolved type passes.
             if(ExtendMethodService.TryGetDataProperty(dataItem,"type",out DataProperty dataProperty))
             {
-                if(SingleApp.Instance().CurrentWork.TryGetDataItem(dataProperty.Value,out DataItem dataItem1))
+                if(SingleApp.Instance().CurrentWork.TryGetDataItem(dataProperty.Value,out DataItem type))
                 {
                     string blockSchemaId= "Block".ToSchemaId();
                     // A resolved type must be a Block or a specialization of it; anything else
                     // fails.
-                    if(dataItem1.SchemaId.IsGeneralizationFrom(blockSchemaId))
+                    if(type.SchemaId.IsGeneralizationFrom(blockSchemaId))
                     {
                         return true;
                     }

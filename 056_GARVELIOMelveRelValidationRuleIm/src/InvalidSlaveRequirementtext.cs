@@ -19,26 +19,26 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
         {
             // The element is treated as a relationship: both its source and its target must
             // resolve, or it passes.
-            if(SingleApp.Instance().CurrentWork.TryGetDataItem(dataItem.SourceId, out DataItem dataItem1)&&SingleApp.Instance().CurrentWork.TryGetDataItem(dataItem.TargetId, out DataItem dataItem2))
+            if(SingleApp.Instance().CurrentWork.TryGetDataItem(dataItem.SourceId, out DataItem source)&&SingleApp.Instance().CurrentWork.TryGetDataItem(dataItem.TargetId, out DataItem target))
             {  
                 // Only applies when both ends are requirements or specializations of them.
-                if(dataItem1.SchemaId.IsGeneralizationFrom("Requirement".ToSchemaId())&&dataItem2.SchemaId.IsGeneralizationFrom("Requirement".ToSchemaId()))
+                if(source.SchemaId.IsGeneralizationFrom("Requirement".ToSchemaId())&&target.SchemaId.IsGeneralizationFrom("Requirement".ToSchemaId()))
                 {
                     // A missing "text" property is compared as an empty string.
-                    string propertyvalue1 = string.Empty;
-                    string propertyvalue2 = string.Empty;
-                    if (ExtendMethodService.TryGetDataProperty(dataItem1, "text", out DataProperty dataProperty1))
+                    string sourceTextValue = string.Empty;
+                    string targetTextValue = string.Empty;
+                    if (ExtendMethodService.TryGetDataProperty(source, "text", out DataProperty sourceText))
                     {
-                        propertyvalue1= dataProperty1.Value;
+                        sourceTextValue= sourceText.Value;
                     }
                     // So two ends that both lack text compare equal and pass.
-                    if (ExtendMethodService.TryGetDataProperty(dataItem2, "text", out DataProperty dataProperty2))
+                    if (ExtendMethodService.TryGetDataProperty(target, "text", out DataProperty targetText))
                     {
-                        propertyvalue2 = dataProperty2.Value;
+                        targetTextValue = targetText.Value;
                     }
                     // The comparison is exact and case-sensitive, so the texts must match
                     // character for character.
-                    return propertyvalue1 == propertyvalue2;
+                    return sourceTextValue == targetTextValue;
                 }
             }
             return true;

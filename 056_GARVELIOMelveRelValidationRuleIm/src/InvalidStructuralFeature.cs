@@ -19,14 +19,14 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
         {
             // The port's "structuralFeature" reference is resolved. A missing or unresolved
             // reference passes.
-            if(ExtendMethodService.TryGetDataProperty(dataItem,"structuralFeature",out DataProperty dataProperty1))
+            if(ExtendMethodService.TryGetDataProperty(dataItem,"structuralFeature",out DataProperty featureProperty))
             {
-                if(SingleApp.Instance().CurrentWork.TryGetDataItem(dataProperty1.Value,out DataItem dataItem1))
+                if(SingleApp.Instance().CurrentWork.TryGetDataItem(featureProperty.Value,out DataItem feature))
                 {
-                    if(ExtendMethodService.TryGetDataProperty(dataItem1, "isStatic", out DataProperty dataProperty2))
+                    if(ExtendMethodService.TryGetDataProperty(feature, "isStatic", out DataProperty isStaticProperty))
                     {
                         // An absent or unparsable "isStatic" value is treated as not static.
-                        if(bool.TryParse(dataProperty2.Value, out bool isStatic))
+                        if(bool.TryParse(isStaticProperty.Value, out bool isStatic))
                         {
                             // A static structural feature fails the check.
                             if(isStatic)

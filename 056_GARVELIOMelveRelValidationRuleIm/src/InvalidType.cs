@@ -20,12 +20,12 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
             // A missing or unresolved type passes.
             if(ExtendMethodService.TryGetDataProperty(dataItem,"type",out DataProperty dataProperty))
             {
-                if(SingleApp.Instance().CurrentWork.TryGetDataItem(dataProperty.Value,out DataItem dataItem1))
+                if(SingleApp.Instance().CurrentWork.TryGetDataItem(dataProperty.Value,out DataItem type))
                 {
                     string interfaceBlockSchemaId= "InterfaceBlock".ToSchemaId();
                     // A resolved type must be an InterfaceBlock or a specialization of one; any
                     // other type fails.
-                    if(!dataItem1.SchemaId.IsGeneralizationFrom(interfaceBlockSchemaId))
+                    if(!type.SchemaId.IsGeneralizationFrom(interfaceBlockSchemaId))
                     {
                         return false;
                     }

@@ -20,11 +20,11 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
             // A missing "type" property, or a type that does not resolve, passes.
             if(ExtendMethodService.TryGetDataProperty(dataItem,"type",out DataProperty dataProperty))
             {
-                if(SingleApp.Instance().CurrentWork.TryGetDataItem(dataProperty.Value,out DataItem dataItem1))
+                if(SingleApp.Instance().CurrentWork.TryGetDataItem(dataProperty.Value,out DataItem type))
                 {
                     string blockSchemaId= "Block".ToSchemaId();
                     // A resolved type that is not a Block, or a specialization of one, fails.
-                    if(dataItem1.SchemaId.IsGeneralizationFrom(blockSchemaId))
+                    if(type.SchemaId.IsGeneralizationFrom(blockSchemaId))
 
                     {
                         return true;

@@ -29,18 +29,18 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
                 string key = SingleApp.Instance().CurrentWork.ProjectMode.Key;
                 // All InformationItems in the current project are searched; a null or empty result
                 // leaves the list empty.
-                List<DataItem>? dataItems1 =  serv.GetAllDataItemsByGeneralSchemaId(key, "InformationItem".ToSchemaId());
-                if (dataItems1?.Count > 0)
+                List<DataItem>? informationItems =  serv.GetAllDataItemsByGeneralSchemaId(key, "InformationItem".ToSchemaId());
+                if (informationItems?.Count > 0)
                 {
-                    foreach (var dataItem1 in dataItems1)
+                    foreach (var informationItem in informationItems)
                     {
-                        if (ExtendMethodService.TryGetDataProperty(dataItem1, "realizingMessage", out DataProperty realizingMessagePro))
+                        if (ExtendMethodService.TryGetDataProperty(informationItem, "realizingMessage", out DataProperty realizingMessagePro))
                         {
                             // This is a substring match on the raw property value, so it also
                             // matches an id that contains this element's id.
                             if (realizingMessagePro.Value.Contains(((DataProperty)dataItem).Id))
                             {
-                                dataItems.Add(dataItem1);
+                                dataItems.Add(informationItem);
                             }
                         }
                     }

@@ -25,16 +25,16 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
                 // This id comes from the stereotype conversion but is compared against schema ids.
                 string valueTypeSchemaId = "ValueType".ToStereotypeId();
                 // Only outgoing relationships that are Generalizations are considered.
-                List<DataItem> dataItems1 = dataItems.FindAll(o => o.SchemaId.IsGeneralizationFrom("Generalization".ToSchemaId()));
-                if (dataItems1.Any())
+                List<DataItem> generalizations = dataItems.FindAll(o => o.SchemaId.IsGeneralizationFrom("Generalization".ToSchemaId()));
+                if (generalizations.Any())
                 {
-                    foreach (var dataItem1 in dataItems1)
+                    foreach (var generalization in generalizations)
                     {
-                        if (SingleApp.Instance().CurrentWork.TryGetDataItem(dataItem1.TargetId, out DataItem dataItem2))
+                        if (SingleApp.Instance().CurrentWork.TryGetDataItem(generalization.TargetId, out DataItem general))
                         {
                             // Only generalization targets that match the value type id are judged;
                             // others are skipped.
-                            if (dataItem2.SchemaId.IsGeneralizationFrom(valueTypeSchemaId))
+                            if (general.SchemaId.IsGeneralizationFrom(valueTypeSchemaId))
                             {
                                 // If a general target matches, the element itself must match too.
                                 // The first mismatch fails the element.

@@ -18,12 +18,12 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
         {
             // Passes by default when the owner cannot be resolved or is not a requirement.
             bool rs= true;
-            if (SingleApp.Instance().CurrentWork.TryGetDataItem(((DataProperty)dataItem).OwnerId, out DataItem dataItem1))
+            if (SingleApp.Instance().CurrentWork.TryGetDataItem(((DataProperty)dataItem).OwnerId, out DataItem owner))
             {
                 string requirementSchemaId = "Requirement".ToSchemaId();
                 // An element owned by a requirement must itself be a requirement or a
                 // specialization of one.
-                if (dataItem1.SchemaId.IsGeneralizationFrom(requirementSchemaId))
+                if (owner.SchemaId.IsGeneralizationFrom(requirementSchemaId))
                 {
                     return dataItem.SchemaId.IsGeneralizationFrom(requirementSchemaId);
                 }

@@ -36,9 +36,9 @@ namespace GARVELIO.MelveRel.ValidationRuleImpl
                         foreach (var guid in guids)
                         {
                             // Ids that do not resolve are skipped.
-                            if (SingleApp.Instance().CurrentWork.TryGetDataItem(guid, out DataItem dataItem1))
+                            if (SingleApp.Instance().CurrentWork.TryGetDataItem(guid, out DataItem parameter))
                             {
-                                if (ExtendMethodService.TryGetDataProperty(dataItem1, "isStream", out DataProperty isStreamPro))
+                                if (ExtendMethodService.TryGetDataProperty(parameter, "isStream", out DataProperty isStreamPro))
                                 {
                                     // A missing or unparsable "isStream" value does not count as
                                     // streaming.

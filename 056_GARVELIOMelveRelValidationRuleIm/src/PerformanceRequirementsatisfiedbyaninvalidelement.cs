@@ -31,9 +31,9 @@ public class PerformanceRequirementsatisfiedbyaninvalidelement : AbstractValidat
                     // A Satisfy whose source cannot be resolved is skipped and leaves result
                     // unchanged, so if no source resolves the rule fails.
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, satisfy.SourceId,
-                            out var dataItem2))
+                            out var source))
                     {
-                        result = CustomizationExtend.IsGeneralizationFrom(((DataProperty)dataItem2).SchemaId,valuePropertySchemaId);
+                        result = CustomizationExtend.IsGeneralizationFrom(((DataProperty)source).SchemaId,valuePropertySchemaId);
                         // The first source that is not a value property ends the loop with false.
                         if (!result) break;
                     }
