@@ -520,13 +520,13 @@ public partial class ModelingDesignViewModel
             // Insertion splits the line in two: source to dropped shape, then dropped shape to
             // target. Both halves must pass under the original line's schema before the
             // shape-specific check runs.
-            var arg1 = new ConnectingLineEventArgs(arg.SrcElem, (IElement)arg.CurrShape, arg.Line, false);
-            if (!IsAllowConnLine(dl.SchemaId, ds, datai, arg1, false))
+            var firstHalfArgs = new ConnectingLineEventArgs(arg.SrcElem, (IElement)arg.CurrShape, arg.Line, false);
+            if (!IsAllowConnLine(dl.SchemaId, ds, datai, firstHalfArgs, false))
             {
                 return false;
             }
-            var arg2 = new ConnectingLineEventArgs((IElement)arg.CurrShape, arg.TrgElem, arg.Line, true);
-            if (IsAllowConnLine(dl.SchemaId, datai, md, arg2, true))
+            var secondHalfArgs = new ConnectingLineEventArgs((IElement)arg.CurrShape, arg.TrgElem, arg.Line, true);
+            if (IsAllowConnLine(dl.SchemaId, datai, md, secondHalfArgs, true))
             {
                 return SpecialProcessIsAllowInserterShape(dl, datai, arg.CurrShape);
             }
@@ -535,13 +535,13 @@ public partial class ModelingDesignViewModel
         return false;
     }
 
-    private void Canvas_AttachReturn(IElement arg1, IElement arg2)
+    private void Canvas_AttachReturn(IElement draggedShape, IElement targetShape)
     {
-        // Both elements must have data items, but only arg2 and arg1's item are used. The attach
-        // point is passed as the default Point (0,0).
-        if (arg1.TryGetDataItem(out var di) && arg2.TryGetDataItem(out var dta))
+        // Both elements must have data items, but only targetShape and draggedShape's item are
+        // used. The attach point is passed as the default Point (0,0).
+        if (draggedShape.TryGetDataItem(out var di) && targetShape.TryGetDataItem(out var dta))
         {
-            AttachToElementProcess(di, arg2, default(Point));
+            AttachToElementProcess(di, targetShape, default(Point));
         }
     }
     #endregion

@@ -399,11 +399,11 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
         /// <summary>
         /// 点击GoTo符跳转到相关@描述的元素
         /// </summary>
-        /// <param name="arg1"></param>
-        /// <param name="arg2"></param>
-        private void Canvas_ClickedGotoMark(IElement arg1, Point arg2)
+        /// <param name="element"></param>
+        /// <param name="position"></param>
+        private void Canvas_ClickedGotoMark(IElement element, Point position)
         {
-            if (arg1.TryGetDataItem(out DataItem dataItem))
+            if (element.TryGetDataItem(out DataItem dataItem))
             {
                 ContextMenu contextMenu = new ContextMenu();
                 //调用生成右键菜单方法，传入对应菜单类型
@@ -420,17 +420,17 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
         /// <summary>
         /// 控制元素左侧控制符的展示
         /// </summary>
-        /// <param name="arg1"></param>
-        /// <param name="arg2"></param>
-        private void Canvas_ClickClassLeftMark(IElement arg1, Point arg2)
+        /// <param name="element"></param>
+        /// <param name="position"></param>
+        private void Canvas_ClickClassLeftMark(IElement element, Point position)
         {
             // The previous left-mark menu is closed before a new one is built, so only one
             // compartment menu is open at a time.
             leftMarkContextMenu.Close();
-            if (arg1 is BaseMetaClass tempItem)
+            if (element is BaseMetaClass tempItem)
             {
                 int[] displayTypeIds = tempItem.GetDisplayTypeID();
-                leftMarkContextMenu = CreateCompartmentList(arg1, displayTypeIds);
+                leftMarkContextMenu = CreateCompartmentList(element, displayTypeIds);
                 leftMarkContextMenu.PlacementTarget = CurrentCanvas;
                 leftMarkContextMenu.Placement = PlacementMode.Pointer;
                 // The -120 offset shifts the menu to the left of the pointer, because the mark
@@ -443,22 +443,22 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
         /// <summary>
         /// 控制Type符的右键展示
         /// </summary>
-        /// <param name="arg1"></param>
-        /// <param name="arg2"></param>
-        private void Canvas_ClickedClassRightMark(IElement arg1, Point arg2)
+        /// <param name="element"></param>
+        /// <param name="position"></param>
+        private void Canvas_ClickedClassRightMark(IElement element, Point position)
         {
             IsShowSidebar = false;
-            rightMarkContextMenu = CreateTypeMenu(arg1);
+            rightMarkContextMenu = CreateTypeMenu(element);
             //弹出右键菜单
             rightMarkContextMenu.PlacementTarget = CurrentCanvas;
             rightMarkContextMenu.Placement = PlacementMode.Pointer;
             rightMarkContextMenu.Open(CurrentCanvas);
         }
 
-        private void Canvas_AddCompartmentDefaultValue(IElement arg1, object arg2)
+        private void Canvas_AddCompartmentDefaultValue(IElement element, object compartment)
         {
             //处理compartment时的默认赋值情形
-            if (arg2 is Compartment com)
+            if (compartment is Compartment com)
             {
                 CompartmentType type = CompartmentTypeDefinition.Instance().GetCompartmentType(com.TypeID);
 
@@ -467,7 +467,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                 // the compartment's schema. The second filter removes paths that
                 // GetCreateElementsByGeneralized returns but that do not derive from
                 // type.SchemaId.
-                if (arg1.TryGetDataItem(out DataItem item)
+                if (element.TryGetDataItem(out DataItem item)
                     && DataAccessService.GetProxy().GetService(out ICustomizationAccess access))
                 {
                     var tempCustomizationPaths = access.GetCreateElementsByGeneralized(ConvertToSchemaId(item), new string[] { type.SchemaId });
@@ -658,18 +658,18 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
         /// <summary>
         /// 模型元素更名判断合法性
         /// </summary>
-        /// <param name="arg1"></param>
+        /// <param name="element"></param>
         /// <param name="newName"></param>
         /// <returns></returns>
-        private bool Canvas_NameChanging(IElement arg1, string newName)
+        private bool Canvas_NameChanging(IElement element, string newName)
         {
-            if (arg1.TryGetDataItem(out DataItem dataItem))
+            if (element.TryGetDataItem(out DataItem dataItem))
             {
                 if (ProductTreeServiceProxyer.Instance().GetTreeNodeStateBy(dataItem.Id) == DataItemState.Locked)
                 {
                     // A locked node rejects the rename. The element's name display is refreshed
                     // first so it does not keep the rejected text.
-                    arg1.RefreshMapElement(MapRefreshFirstType.Name, default(MapRefreshSecondType), new PropertyItem[] { new PropertyItem(string.Empty, string.Empty, "0") });
+                    element.RefreshMapElement(MapRefreshFirstType.Name, default(MapRefreshSecondType), new PropertyItem[] { new PropertyItem(string.Empty, string.Empty, "0") });
                     return false;
                 }
                 // The duplicate-name check runs only for schemas that do not allow duplicates.
@@ -680,7 +680,7 @@ namespace GARVELIO.MelveRel.UI.DiagramModeling
                     return false;
                 }
             }
-            else if (arg1 is ITextMeta textItem)
+            else if (element is ITextMeta textItem)
             {
                 //需求ID重复性检查
                 if (textItem.AttachElem.TryGetDataItem(out DataItem ownDataItem))
