@@ -246,14 +246,14 @@ namespace GARVELIO.MelveRel.Command.BusinessDataCommand
         /// <summary>
         /// The three string arguments are passed to the command unchanged, in the same order.
         /// </summary>
-        private void DataItemFieldUpdateAction(DataItem dataItem, string arg2, string arg3, string arg4)
+        private void DataItemFieldUpdateAction(DataItem dataItem, string property, string newValue, string oldValue)
         {
             if (!IsTriggerCommand)
             {
                 return;
             }
 
-            ModifySpecialPropertyCommand command = new ModifySpecialPropertyCommand(dataItem, arg2, arg3, arg4);
+            ModifySpecialPropertyCommand command = new ModifySpecialPropertyCommand(dataItem, property, newValue, oldValue);
             ExecuteCommand(command);
         }
 

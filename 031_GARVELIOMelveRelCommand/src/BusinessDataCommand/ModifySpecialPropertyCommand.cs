@@ -166,10 +166,10 @@ public class ModifySpecialPropertyCommand : BusinessCommand
             var relations = access.GetAssociatedDataItemByTarget(((DataProperty)dataItem).Id);
             if (relations != null && relations.Count > 0)
             {
-                foreach (var dataItem1 in relations)
+                foreach (var relation in relations)
                 {
-                    ProductTreeServiceProxyer.Instance().RevokeRefreshTreeNodeName(dataItem1);
-                    var items = access.GetAssociatedDataItemByTarget(((DataProperty)dataItem1).Id);
+                    ProductTreeServiceProxyer.Instance().RevokeRefreshTreeNodeName(relation);
+                    var items = access.GetAssociatedDataItemByTarget(((DataProperty)relation).Id);
                     // This inner list is not checked for null, unlike the outer lists.
                     foreach (var item in items)
                         ProductTreeServiceProxyer.Instance().RevokeRefreshTreeNodeName(item);
@@ -179,8 +179,8 @@ public class ModifySpecialPropertyCommand : BusinessCommand
             var sourceRelations = access.GetAssociatedDataItemBySource(((DataProperty)dataItem).Id);
             if (sourceRelations != null && sourceRelations.Count > 0)
             {
-                foreach (var dataItem1 in sourceRelations)
-                    ProductTreeServiceProxyer.Instance().RevokeRefreshTreeNodeName(dataItem1);
+                foreach (var relation in sourceRelations)
+                    ProductTreeServiceProxyer.Instance().RevokeRefreshTreeNodeName(relation);
             }
         }
     }
