@@ -276,10 +276,10 @@ public class ModelicaExportService
                 CurrentService.TryGetChildDataItemsByOwner(connector.Id,
                     out var dataItems);
                 var connectorSigns = new StringBuilder();
-                foreach (var dataItem3 in dataItems)
+                foreach (var connectorChild in dataItems)
                 {
-                    dataItem3.TryGetDataProperty("role", out var roleProperty);
-                    dataItem3.TryGetDataProperty("partWithPort", out var partWithPortProperty);
+                    connectorChild.TryGetDataProperty("role", out var roleProperty);
+                    connectorChild.TryGetDataProperty("partWithPort", out var partWithPortProperty);
 
                     CurrentService.TryGetDataItem(roleProperty?.Value, out var roleItem);
                     if (!CurrentService.TryGetDataItem(partWithPortProperty?.Value, out var partWithPointItem))
@@ -436,15 +436,15 @@ public class ModelicaExportService
         // 存储端口属性的名称和值
         var stringDic = new Dictionary<string, string>();
 
-        foreach (var dataItem1 in properties)
+        foreach (var constraintParameter in properties)
         {
-            CurrentService.TryGetDataItemByTarget(dataItem1.Id, out var connectList);
+            CurrentService.TryGetDataItemByTarget(constraintParameter.Id, out var connectList);
             // Each parameter is first looked up as the target of a binding line. If that fails, it
             // is looked up as the source.
             CurrentService.TryGetDataItem(connectList.FirstOrDefault()?.SourceId, out var portItem);
             if(portItem == null)
             {
-                CurrentService.TryGetDataItemBySource(dataItem1.Id, out connectList);
+                CurrentService.TryGetDataItemBySource(constraintParameter.Id, out connectList);
                 CurrentService.TryGetDataItem(connectList.FirstOrDefault()?.TargetId, out portItem);
             }
            
@@ -452,7 +452,7 @@ public class ModelicaExportService
             var paramter = GetPortParameter(portItem, connectList.FirstOrDefault());
             // A port setting takes priority. Otherwise the bound item's own name is substituted
             // into the equation. A parameter name appearing twice throws on Add.
-            stringDic.Add(dataItem1.Value, string.IsNullOrWhiteSpace(paramter) ? portItem.Value : paramter);
+            stringDic.Add(constraintParameter.Value, string.IsNullOrWhiteSpace(paramter) ? portItem.Value : paramter);
         }
 
 
@@ -973,21 +973,21 @@ public class ModelicaExportService
     {
         CurrentService.TryGetChildDataItemsByOwner(dataItem.Id, out var portChildDataItems);
         // 处理子对象的信息
-        foreach (var dataItem1 in portChildDataItems)
+        foreach (var portChild in portChildDataItems)
         {
             // 获取对应的子对象
-            if (!dataItem1.TryGetDataProperty("type", out var dataPropertyChild)) continue;
+            if (!portChild.TryGetDataProperty("type", out var dataPropertyChild)) continue;
 
             if (!CurrentService.TryGetDataItem(dataPropertyChild.Value, out var child)) continue;
 
             if (child.SchemaId.IsGeneralizationFrom("ValueType".ToSchemaId()))
             {
                 // 避免重复元素的添加
-                if (!_dicConnectors.ContainsKey(dataItem1.Id))
+                if (!_dicConnectors.ContainsKey(portChild.Id))
                 {
-                    CreateProperty(dataItem1, connector);
-                    var element = new MElement(child.Value, dataItem1.Value);
-                    _dicConnectors.Add(dataItem1.Id, element);
+                    CreateProperty(portChild, connector);
+                    var element = new MElement(child.Value, portChild.Value);
+                    _dicConnectors.Add(portChild.Id, element);
                 }
             }
             else
@@ -1073,10 +1073,10 @@ public class ModelicaExportService
                     _dicModelElements.Add(dataItem.Id, unit);
                 }
 
-                foreach (var dataItem1 in children)
+                foreach (var child in children)
                 {
                     // 获取单位名称
-                    CurrentService.TryGetDataItem(dataItem1.TargetId, out var unitDataItem);
+                    CurrentService.TryGetDataItem(child.TargetId, out var unitDataItem);
 
                     // 添加符号
                     dataItem.TryGetDataProperty("unit", out var symbolProperty);
@@ -1084,9 +1084,9 @@ public class ModelicaExportService
                     {
                         var slotItems = iDataItem.GetChildDataItemsByGeneralSchemaId(symbolProperty.Value,
                             "Slot".ToSchemaId());
-                        foreach (var dataItem2 in slotItems)
+                        foreach (var slot in slotItems)
                         {
-                            dataItem2.TryGetDataProperty("definingFeature", out var definingFeature);
+                            slot.TryGetDataProperty("definingFeature", out var definingFeature);
                             CurrentService.TryGetDataItem(definingFeature.Value, out var flowPropertyItem);
                             // Only the slot whose defining feature is named "symbol" supplies the
                             // unit text.
@@ -1096,7 +1096,7 @@ public class ModelicaExportService
                             }
 
                             var value = iDataItem
-                                .GetChildDataItemsByGeneralSchemaId(dataItem2.Id,
+                                .GetChildDataItemsByGeneralSchemaId(slot.Id,
                                     "ValueSpecification".ToSchemaId()).FirstOrDefault().GetValueOfDefaultValue();
                             if (children.Count <= 1)
                             {

@@ -317,12 +317,12 @@ namespace GARVELIO.MelveRel.UI.ViewModels
             try
             {
                 //1、从Source
-                List<global::MelveRel.AppFrame.Interface.DataItem> dataItems1;
+                List<global::MelveRel.AppFrame.Interface.DataItem> outgoingRelations;
                 // Relations where the element is the source and where it is the target go through
                 // the same filter, so a kind present on both sides appears once.
-                if (SingleApp.Instance().CurrentWork.TryGetDataItemBySource(dataItem.Id, out dataItems1))
+                if (SingleApp.Instance().CurrentWork.TryGetDataItemBySource(dataItem.Id, out outgoingRelations))
                 {
-                    foreach (var item in dataItems1)
+                    foreach (var item in outgoingRelations)
                     {
                         // Items with no schema id cannot be mapped to a relation kind and are left
                         // out.
@@ -333,10 +333,10 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                     }
                 }
                 //2、从Target
-                List<global::MelveRel.AppFrame.Interface.DataItem> dataItems2;
-                if (SingleApp.Instance().CurrentWork.TryGetDataItemByTarget(dataItem.Id, out dataItems2))
+                List<global::MelveRel.AppFrame.Interface.DataItem> incomingRelations;
+                if (SingleApp.Instance().CurrentWork.TryGetDataItemByTarget(dataItem.Id, out incomingRelations))
                 {
-                    foreach (var item in dataItems2)
+                    foreach (var item in incomingRelations)
                     {
                         if (!string.IsNullOrEmpty(item.SchemaId))
                         {

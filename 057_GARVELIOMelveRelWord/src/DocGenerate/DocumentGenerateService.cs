@@ -884,9 +884,9 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
 
                 var row2 = table.NewRow();
                 row2["key"] = "所属元素";
-                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, dataItem.OwnerId, out DataItem dataItem1))
+                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, dataItem.OwnerId, out DataItem owner))
                 {
-                    row2["value"] = dataItem1.Value;
+                    row2["value"] = owner.Value;
                 }
                 table.Rows.Add(row2);
 
