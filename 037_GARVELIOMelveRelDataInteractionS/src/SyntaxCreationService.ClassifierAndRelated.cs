@@ -85,12 +85,12 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // List-valued references such as general, generalization and member are read through
             // the data-specification helper. The flags below read the raw DataProperty value
             // through ExtendMethodService instead.
-            if (TryGetPropertyDataByDataSpecification(dataItem, "general", out string valueText))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "general", out string generalIds))
             {
                 // An id that does not resolve in the current work is skipped without error, so the
                 // classifier can end up with fewer generals than ids listed. Duplicate ids are not
                 // filtered, and each one reaches addGeneral.
-                List<string> generalIdList = GeneralExtensionClass.ToListBySplit(valueText).ToList();
+                List<string> generalIdList = GeneralExtensionClass.ToListBySplit(generalIds).ToList();
                 foreach (string generalId in generalIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, generalId, out DataItem generalDataItem))
@@ -105,9 +105,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             }
             // Generalization records are resolved separately from general. A classifier can list
             // ids under both keys, and each list is processed on its own.
-            if (TryGetPropertyDataByDataSpecification(dataItem, "generalization", out string valueText1))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "generalization", out string generalizationIds))
             {
-                List<string> generalizationIdList = GeneralExtensionClass.ToListBySplit(valueText1).ToList();
+                List<string> generalizationIdList = GeneralExtensionClass.ToListBySplit(generalizationIds).ToList();
                 foreach (string generalizationId in generalizationIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, generalizationId, out DataItem generalizationDataItem))
@@ -122,9 +122,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             }
             // Inherited members are taken as stored, by id. They are not computed from the
             // generals resolved above.
-            if (TryGetPropertyDataByDataSpecification(dataItem, "inheritedMember", out string valueText2))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "inheritedMember", out string inheritedMemberIds))
             {
-                List<string> inheritedMemberIdList = GeneralExtensionClass.ToListBySplit(valueText2).ToList();
+                List<string> inheritedMemberIdList = GeneralExtensionClass.ToListBySplit(inheritedMemberIds).ToList();
                 foreach (string inheritedMemberId in inheritedMemberIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, inheritedMemberId, out DataItem inheritedMemberDataItem))
@@ -211,9 +211,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                 }
             }
             // This is a single id and is not split, so at most one template parameter is set.
-            if (TryGetPropertyDataByDataSpecification(dataItem, "templateParameter", out string valueText3))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "templateParameter", out string templateParameterId))
             {
-                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, valueText3, out DataItem templateParameterDataItem))
+                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, templateParameterId, out DataItem templateParameterDataItem))
                 {
                     ClassifierTemplateParameter templateParameter = CreateClassifierTemplateParameter(templateParameterDataItem, true);
                     if (IsNotNullNodeElement(templateParameter))
@@ -237,9 +237,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                     }
                 }
             }
-            if (TryGetPropertyDataByDataSpecification(dataItem, "templateBinding", out string valueText4))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "templateBinding", out string templateBindingIds))
             {
-                List<string> templateBindingIdList = GeneralExtensionClass.ToListBySplit(valueText4).ToList();
+                List<string> templateBindingIdList = GeneralExtensionClass.ToListBySplit(templateBindingIds).ToList();
                 foreach (string templateBindingId in templateBindingIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, templateBindingId, out DataItem templateBindingDataItem))
@@ -256,9 +256,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             }
             // Members listed by id are added in list order. An id that appears both here and among
             // the owned children further down is added through both paths.
-            if (TryGetPropertyDataByDataSpecification(dataItem, "member", out string valueText5))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "member", out string memberIds))
             {
-                List<string> memberIdList = GeneralExtensionClass.ToListBySplit(valueText5).ToList();
+                List<string> memberIdList = GeneralExtensionClass.ToListBySplit(memberIds).ToList();
                 foreach (string memberId in memberIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, memberId, out DataItem memberDataItem))
@@ -301,9 +301,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             }
             // Element imports and package imports below follow the same rule. Each id is resolved
             // in the current work, and ids that do not resolve are dropped.
-            if (TryGetPropertyDataByDataSpecification(dataItem, "elementImport", out string valueText6))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "elementImport", out string elementImportIds))
             {
-                List<string> elementImportIdList = GeneralExtensionClass.ToListBySplit(valueText6).ToList();
+                List<string> elementImportIdList = GeneralExtensionClass.ToListBySplit(elementImportIds).ToList();
                 foreach (string elementImportId in elementImportIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, elementImportId, out DataItem elementImportDataItem))
@@ -316,9 +316,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                     }
                 }
             }
-            if (TryGetPropertyDataByDataSpecification(dataItem, "packageImport", out string valueText7))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "packageImport", out string packageImportIds))
             {
-                List<string> packageImportIdList = GeneralExtensionClass.ToListBySplit(valueText7).ToList();
+                List<string> packageImportIdList = GeneralExtensionClass.ToListBySplit(packageImportIds).ToList();
                 foreach (string packageImportId in packageImportIdList)
                 {
                     if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, packageImportId, out DataItem packageImportDataItem))
@@ -355,9 +355,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             }
             // A single association id is expected here. Each of these single-valued references is
             // set only when the id resolves and the created element passes IsNotNullNodeElement.
-            if (TryGetPropertyDataByDataSpecification(dataItem, "association", out string valueText))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "association", out string associationId))
             {
-                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, valueText, out DataItem associationDataItem))
+                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, associationId, out DataItem associationDataItem))
                 {
                     Association association = CreateAssociation(associationDataItem, true);
                     if (IsNotNullNodeElement(association))
@@ -377,9 +377,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                     }
                 }
             }
-            if (TryGetPropertyDataByDataSpecification(dataItem, "class", out string valueText1))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "class", out string classId))
             {
-                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, valueText1, out DataItem classDataItem))
+                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, classId, out DataItem classDataItem))
                 {
                     GARVELIO.MelveRel.UMLSyntax.StructuredClassifiers.Class_ class_ = CreateClass(classDataItem, true);
                     if (IsNotNullNodeElement(class_))
@@ -388,9 +388,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                     }
                 }
             }
-            if (TryGetPropertyDataByDataSpecification(dataItem, "datatype", out string valueText2))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "datatype", out string datatypeId))
             {
-                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, valueText2, out DataItem datatypeDataItem))
+                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, datatypeId, out DataItem datatypeDataItem))
                 {
                     GARVELIO.MelveRel.UMLSyntax.SimpleClassifiers.DataType datatype = CreateDataType(datatypeDataItem, true);
                     if (IsNotNullNodeElement(datatype))
@@ -410,9 +410,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                     }
                 }
             }
-            if (TryGetPropertyDataByDataSpecification(dataItem, "interface", out string valueText3))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "interface", out string interfaceId))
             {
-                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, valueText3, out DataItem interfaceDataItem))
+                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, interfaceId, out DataItem interfaceDataItem))
                 {
                     GARVELIO.MelveRel.UMLSyntax.SimpleClassifiers.Interface_ interface_ = CreateInterface(interfaceDataItem, true);
                     if (IsNotNullNodeElement(interface_))
@@ -458,9 +458,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                     pro.setIsNavigable(isNavigable);
                 }
             }
-            if (TryGetPropertyDataByDataSpecification(dataItem, "opposite", out string valueText4))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "opposite", out string oppositeId))
             {
-                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, valueText4, out DataItem oppositeDataItem))
+                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, oppositeId, out DataItem oppositeDataItem))
                 {
                     Property opposite = CreateProperty(oppositeDataItem, true);
                     if (IsNotNullNodeElement(opposite))
@@ -469,9 +469,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                     }
                 }
             }
-            if (TryGetPropertyDataByDataSpecification(dataItem, "owningAssociation", out string valueText5))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "owningAssociation", out string owningAssociationId))
             {
-                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, valueText5, out DataItem owningAssociationDataItem))
+                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, owningAssociationId, out DataItem owningAssociationDataItem))
                 {
                     Association owningAssociation = CreateAssociation(owningAssociationDataItem, true);
                     if (IsNotNullNodeElement(owningAssociation))
@@ -640,9 +640,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // and the redefinition lists are already filled before featuringClassifier and
             // isStatic.
             FillChildItemsForRedefinableElement(feature, dataItem);
-            if (TryGetPropertyDataByDataSpecification(dataItem, "featuringClassifier", out string valueText))
+            if (TryGetPropertyDataByDataSpecification(dataItem, "featuringClassifier", out string featuringClassifierId))
             {
-                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, valueText, out DataItem featuringClassifierDataItem))
+                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, featuringClassifierId, out DataItem featuringClassifierDataItem))
                 {
                     // The featuring classifier is built through CreateClassifier, so the value
                     // passed to setFeaturingClassifier comes from the Classifier factory.
