@@ -34,11 +34,11 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             {
                 foreach (var item in conveyed.Value.ToListBySplit(";").ToList())
                 {
-                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem dataItem1))
+                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem coveredItem))
                     {
                         // Covered lifelines are requested as placeholders, so the fragment only
                         // references them and does not fill them in.
-                        Lifeline covered = CreateLifeline(dataItem1, true);
+                        Lifeline covered = CreateLifeline(coveredItem, true);
                         if (IsNotNullNodeElement(covered))
                         {
                             combinedFragment.addCovered(covered);
@@ -85,11 +85,11 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             {
                 foreach (var item in message.Value.ToListBySplit(";").ToList())
                 {
-                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem dataItem1))
+                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem namedElementItem))
                     {
                         // Each message target is built in full, with isSimple false, not as a
                         // placeholder.
-                        NamedElement namedElement = CreateNamedElement(dataItem1, false);
+                        NamedElement namedElement = CreateNamedElement(namedElementItem, false);
                         if (IsNotNullNodeElement(namedElement))
                         {
                             considerIgnoreFragment.addMessage(namedElement);
@@ -140,9 +140,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             {
                 foreach (var item in conveyed.Value.ToListBySplit(";").ToList())
                 {
-                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem dataItem1))
+                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem coveredItem))
                     {
-                        Lifeline covered = CreateLifeline(dataItem1, true);
+                        Lifeline covered = CreateLifeline(coveredItem, true);
                         if (IsNotNullNodeElement(covered))
                         {
                             destructionOccurrenceSpecification.addCovered(covered);
@@ -199,9 +199,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             {
                 foreach (var item in conveyed.Value.ToListBySplit(";").ToList())
                 {
-                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem dataItem1))
+                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem coveredItem))
                     {
-                        Lifeline covered = CreateLifeline(dataItem1, true);
+                        Lifeline covered = CreateLifeline(coveredItem, true);
                         if (IsNotNullNodeElement(covered))
                         {
                             executionOccurrenceSpecification.addCovered(covered);
@@ -223,9 +223,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // full.
             if (dataItem.TryGetDataProperty("execution", out DataProperty execution))
             {
-                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, execution.Value, out DataItem dataItem1))
+                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, execution.Value, out DataItem executionItem))
                 {
-                    ExecutionSpecification execution_ = CreateExecutionSpecification(dataItem1, false);
+                    ExecutionSpecification execution_ = CreateExecutionSpecification(executionItem, false);
                     if (IsNotNullNodeElement(execution_))
                     {
                         executionOccurrenceSpecification.setExecution(execution_);
@@ -279,18 +279,18 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // property is absent or its id does not resolve. Both ends are built as full
             // occurrence specifications.
             if (dataItem.TryGetDataProperty("after", out DataProperty after) &&
-                DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, after.Value, out DataItem dataItem2))
+                DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, after.Value, out DataItem afterItem))
             {
-                OccurrenceSpecification after_ = CreateOccurrenceSpecification(dataItem2, false);
+                OccurrenceSpecification after_ = CreateOccurrenceSpecification(afterItem, false);
                 if (IsNotNullNodeElement(after_))
                 {
                     generalOrdering.setAfter(after_);
                 }
             }
             if (dataItem.TryGetDataProperty("before", out DataProperty before) &&
-                DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, before.Value, out DataItem dataItem1))
+                DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, before.Value, out DataItem beforeItem))
             {
-                OccurrenceSpecification before_ = CreateOccurrenceSpecification(dataItem1, false);
+                OccurrenceSpecification before_ = CreateOccurrenceSpecification(beforeItem, false);
                 if (IsNotNullNodeElement(before_))
                 {
                     generalOrdering.setBefore(before_);
@@ -329,9 +329,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                 {
                     if (XmiExportFullDataIds.Contains(item))
                         continue;
-                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem dataItem1))
+                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem fragmentItem))
                     {
-                        InteractionFragment interactionFragment = CreateInteractionFragment(dataItem1);
+                        InteractionFragment interactionFragment = CreateInteractionFragment(fragmentItem);
                         if (IsNotNullNodeElement(interactionFragment))
                         {
                             interaction.addFragment(interactionFragment);
@@ -387,9 +387,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             {
                 foreach (var item in conveyed.Value.ToListBySplit(";").ToList())
                 {
-                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem dataItem1))
+                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem coveredItem))
                     {
-                        Lifeline covered = CreateLifeline(dataItem1);
+                        Lifeline covered = CreateLifeline(coveredItem);
                         if (IsNotNullNodeElement(covered))
                         {
                             interaction.addCovered(covered);
@@ -401,9 +401,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // The enclosing interaction and the enclosing operand are both built in full. Each is
             // set only when the id resolves in the current work.
             if (TryGetPropertyDataByDataSpecification(dataItem, "enclosingInteraction", out string propertyDataEncloingInteraction) &&
-                DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, propertyDataEncloingInteraction, out DataItem dataItem2))
+                DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, propertyDataEncloingInteraction, out DataItem enclosingInteractionItem))
             {
-                Interaction enclosingInteraction = CreateInteraction(dataItem2);
+                Interaction enclosingInteraction = CreateInteraction(enclosingInteractionItem);
                 if (IsNotNullNodeElement(enclosingInteraction))
                 {
                     interaction.setEnclosingInteraction(enclosingInteraction);
@@ -411,9 +411,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
 
             }
             if (TryGetPropertyDataByDataSpecification(dataItem, "enclosingOperand", out string propertyDataEncloingOperand) &&
-               DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, propertyDataEncloingOperand, out DataItem dataItem3))
+               DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, propertyDataEncloingOperand, out DataItem enclosingOperandItem))
             {
-                InteractionOperand enclosingInteraction = CreateInteractionOperand(dataItem3);
+                InteractionOperand enclosingInteraction = CreateInteractionOperand(enclosingOperandItem);
                 if (IsNotNullNodeElement(enclosingInteraction))
                 {
                     interaction.setEnclosingOperand(enclosingInteraction);
@@ -427,9 +427,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             {
                 foreach (var item in generalOrdering.Value.ToListBySplit(";").ToList())
                 {
-                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem dataItem1))
+                    if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem generalOrderingItem))
                     {
-                        GeneralOrdering covered = CreateGeneralOrdering(dataItem1);
+                        GeneralOrdering covered = CreateGeneralOrdering(generalOrderingItem);
                         if (IsNotNullNodeElement(covered))
                         {
                             interaction.addGeneralOrdering(covered);
@@ -462,9 +462,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // The guard is set before the placeholder check, so a placeholder operand still
             // carries a guard. The guard constraint itself is always built in full.
             if (dataItem.TryGetDataProperty("guard", out DataProperty guard) &&
-                DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, guard.Value, out DataItem dataItem1))
+                DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, guard.Value, out DataItem guardItem))
             {
-                InteractionConstraint guard_ = CreateInteractionConstraint(dataItem1);
+                InteractionConstraint guard_ = CreateInteractionConstraint(guardItem);
                 if (IsNotNullNodeElement(guard_))
                 {
                     interactionOperand.setGuard(guard_);
@@ -531,9 +531,9 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
                 }
             }
             if (dataItem.TryGetDataProperty("minint", out DataProperty minint) &&
-                DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, minint.Value, out DataItem dataItem1))
+                DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, minint.Value, out DataItem minintItem))
             {
-                ValueSpecification minint_ = CreateValueSpecification(dataItem1, false);
+                ValueSpecification minint_ = CreateValueSpecification(minintItem, false);
                 if (IsNotNullNodeElement(minint_))
                 {
                     interactionConstraint.setMinint(minint_);
