@@ -586,15 +586,15 @@ namespace GARVELIO.MelveRel.DataAccess
                     {
                         foreach (var derivedSchemaId in derivedSchemaIds)
                         {
-                            if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(derivedSchemaId, out var customization1))
+                            if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(derivedSchemaId, out var derivedCustomization))
                             {
                                 // For that literal base id the domain-model check is skipped, so
                                 // derived types from any domain are allowed.
-                                if (baseSchemaId == "5345d44a-d1b2-f76c-e14a-3181d1720f73" || SingleApp.Instance().CurrentWork.IsSameDomainModel(schemaId, customization1.Id))
+                                if (baseSchemaId == "5345d44a-d1b2-f76c-e14a-3181d1720f73" || SingleApp.Instance().CurrentWork.IsSameDomainModel(schemaId, derivedCustomization.Id))
                                 {
-                                    if (!res.Exists(o => o.Id == customization1.Id))
+                                    if (!res.Exists(o => o.Id == derivedCustomization.Id))
                                     {
-                                        res.Add(customization1);
+                                        res.Add(derivedCustomization);
                                     }
                                 }
                             }
@@ -682,23 +682,23 @@ namespace GARVELIO.MelveRel.DataAccess
             string mixinAssociationEnd = string.Empty;
             // 获取已定制的实体
             string end = "";
-            if (SingleApp.Instance().CurrentWork.TryGetCustomizationItem(sourceSchemaId, out var item1))
+            if (SingleApp.Instance().CurrentWork.TryGetCustomizationItem(sourceSchemaId, out var sourceCustomization))
             {
                 // 获取源schemaId的伴随端
                 if (isComposite)
                 {
-                    end = item1.ParticipantEndType;
+                    end = sourceCustomization.ParticipantEndType;
                 }
                 else
                 {
-                    end = item1.ReferenceEndType;
+                    end = sourceCustomization.ReferenceEndType;
                 }
                 // When the source has no end type of the requested kind, generalization parents
                 // are searched level by level, breadth first, until one yields a non-empty value.
                 if (string.IsNullOrEmpty(end))
                 {
                     //循环查找端类型
-                    var targetElementId = item1.CustomizationTarget[0];
+                    var targetElementId = sourceCustomization.CustomizationTarget[0];
                     var schemaRelationShip = SingleApp.Instance().CurrentWork.SchemaMode.SchemaRelations.FindAll(o => o.SourceId == targetElementId && o.RelationType == "generalization");
                     // Each pass collects the next level of parents while checking the current one;
                     // the break only stops the current level, and the loop condition then ends the
@@ -739,12 +739,12 @@ namespace GARVELIO.MelveRel.DataAccess
                     // type is returned.
                     Dictionary<string, string> dicEndNameAndId = JsonConvert.DeserializeObject<Dictionary<string, string>>(end);
                     //验证 目标schemaId
-                    if (SingleApp.Instance().CurrentWork.TryGetCustomizationItem(targetSchemaId, out var item2))
+                    if (SingleApp.Instance().CurrentWork.TryGetCustomizationItem(targetSchemaId, out var targetCustomization))
                     {
                         // An exact match on the target's first customization target is preferred;
                         // otherwise the first entry whose key the target generalizes is taken, in
                         // dictionary order.
-                        if (dicEndNameAndId.TryGetValue(item2.CustomizationTarget[0], out var endId))
+                        if (dicEndNameAndId.TryGetValue(targetCustomization.CustomizationTarget[0], out var endId))
                         {
                             if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(endId, out var tempCustomization))
                             {
@@ -766,7 +766,7 @@ namespace GARVELIO.MelveRel.DataAccess
                 }
                 catch (Exception ex)
                 {
-                    Log.Error(item1?.Caption + "关联端类型配置异常", ex);
+                    Log.Error(sourceCustomization?.Caption + "关联端类型配置异常", ex);
                     return CustomizationExtend.ToSchemaId("Property");
                 }
             }
@@ -1040,9 +1040,9 @@ namespace GARVELIO.MelveRel.DataAccess
                     foreach (var rel in parentSmartOidItems)
                     {
                         relationItems.AddRange(SingleApp.Instance().CurrentWork.SchemaMode.SchemaRelations.FindAll(o => o.SourceId == rel.TargetId && o.RelationType == "generalization"));
-                        if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(rel.TargetId, out var customization1))
+                        if (SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(rel.TargetId, out var parentCustomization))
                         {
-                            displayMsg = customization1.NodeDisplayFormat;
+                            displayMsg = parentCustomization.NodeDisplayFormat;
                             if (!string.IsNullOrEmpty(displayMsg))
                             {
                                 break;
@@ -1079,9 +1079,9 @@ namespace GARVELIO.MelveRel.DataAccess
                 // Map format looks only at the node and its inherent metaclass or stereotype, not
                 // at intermediate generalization parents.
                 if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out var dataItem, out _)
-                    && dataItem != null && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(dataItem.Id, out var customization1) && !string.IsNullOrEmpty(customization1.MapDisplayFormat))
+                    && dataItem != null && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(dataItem.Id, out var inherentCustomization) && !string.IsNullOrEmpty(inherentCustomization.MapDisplayFormat))
                 {
-                    return customization1.MapDisplayFormat;
+                    return inherentCustomization.MapDisplayFormat;
                 }
             }
             return string.Empty;
@@ -1102,9 +1102,9 @@ namespace GARVELIO.MelveRel.DataAccess
                 }
                 // Text format uses the same two-step lookup as the map format.
                 if (SingleApp.Instance().CurrentWork.TryGetInherentMetaClassAndStereotype(schemaId, out var dataItem, out _)
-                    && dataItem != null && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(dataItem.Id, out var customization1) && !string.IsNullOrEmpty(customization1.TextDisplayFormat))
+                    && dataItem != null && SingleApp.Instance().CurrentWork.TryGetCustomizationItemBy(dataItem.Id, out var inherentCustomization) && !string.IsNullOrEmpty(inherentCustomization.TextDisplayFormat))
                 {
-                    return customization1.TextDisplayFormat;
+                    return inherentCustomization.TextDisplayFormat;
                 }
             }
             return string.Empty;

@@ -103,13 +103,13 @@ public class MessageCreation : NonRelationalDataCreation
                                 // For an interaction use, offer the messages attached to the gates
                                 // of the referenced interaction so the user can bind this message
                                 // to one of them.
-                                if (targetData.SchemaId.IsGeneralizationFrom("InteractionUse".ToSchemaId()) && targetData.TryGetDataProperty("refersTo", out var dp1))
+                                if (targetData.SchemaId.IsGeneralizationFrom("InteractionUse".ToSchemaId()) && targetData.TryGetDataProperty("refersTo", out var refersToProperty))
                                 {
                                     var formalGates = new List<DataItem>();
                                     var gates = new List<DataItem>();
                                     if (DataAccessService.GetProxy().GetService<IDataItemAccess>(out var dataItemAccess))
                                     {
-                                        gates = dataItemAccess.GetChildDataItemsByGeneralSchemaId(dp1.Value, "Gate".ToSchemaId(), false, false);
+                                        gates = dataItemAccess.GetChildDataItemsByGeneralSchemaId(refersToProperty.Value, "Gate".ToSchemaId(), false, false);
                                     }
                                     // Gates whose "message" property is missing or does not
                                     // resolve in the current work are skipped.
@@ -117,7 +117,7 @@ public class MessageCreation : NonRelationalDataCreation
                                     {
                                         foreach (var gate in gates)
                                         {
-                                            if (gate.TryGetDataProperty("message", out var dp2) && SingleApp.Instance().CurrentWork.TryGetDataItem(dp2.Value, out var md))
+                                            if (gate.TryGetDataProperty("message", out var messageProperty) && SingleApp.Instance().CurrentWork.TryGetDataItem(messageProperty.Value, out var md))
                                             {
                                                 formalGates.Add(md);
                                             }
@@ -170,11 +170,11 @@ public class MessageCreation : NonRelationalDataCreation
                                                 // message, and its receive event's "formalGate"
                                                 // points at that message's send event.
                                                 data.Value = formalGate.Value;
-                                                if (data.TryGetDataProperty("receiveEvent", out var dp2) && SingleApp.Instance().CurrentWork.TryGetDataItem(dp2.Value, out var receiveEvent))
+                                                if (data.TryGetDataProperty("receiveEvent", out var receiveEventProperty) && SingleApp.Instance().CurrentWork.TryGetDataItem(receiveEventProperty.Value, out var receiveEvent))
                                                 {
-                                                    if (formalGate.TryGetDataProperty("sendEvent", out var dp3))
+                                                    if (formalGate.TryGetDataProperty("sendEvent", out var sendEventProperty))
                                                     {
-                                                        receiveEvent.TrySetDataPropertyValue("formalGate", dp3.Value);
+                                                        receiveEvent.TrySetDataPropertyValue("formalGate", sendEventProperty.Value);
                                                     }
                                                 }
                                                 element.RefreshCaptionOfMapElement(MapRefreshFirstType.Caption);

@@ -123,20 +123,20 @@ namespace GARVELIO.MelveRel.DataCreation.Relational
 
             foreach (var row in owers)
             {
-                if (DataExtends.TryGetDataItemBySource(SingleApp.Instance().CurrentWork, row.Id, out List<DataItem>? dataItems1))
+                if (DataExtends.TryGetDataItemBySource(SingleApp.Instance().CurrentWork, row.Id, out List<DataItem>? relations))
                 {
-                    var dataItem1 = dataItems1.FindAll(o => targetList.Exists(a => a.Id == o.TargetId));
-                    if (dataItem1.Count > 0)
+                    var matches = relations.FindAll(o => targetList.Exists(a => a.Id == o.TargetId));
+                    if (matches.Count > 0)
                     {
-                        dataItems.AddRange(dataItem1);
+                        dataItems.AddRange(matches);
                     }
                 }
-                if (DataExtends.TryGetDataItemByTarget(SingleApp.Instance().CurrentWork, row.Id, out dataItems1))
+                if (DataExtends.TryGetDataItemByTarget(SingleApp.Instance().CurrentWork, row.Id, out relations))
                 {
-                    var dataItem1 = dataItems1.FindAll(o => targetList.Exists(a => a.Id == o.SourceId));
-                    if (dataItem1.Count > 0)
+                    var matches = relations.FindAll(o => targetList.Exists(a => a.Id == o.SourceId));
+                    if (matches.Count > 0)
                     {
-                        dataItems.AddRange(dataItem1);
+                        dataItems.AddRange(matches);
                     }
                 }
             }
@@ -171,12 +171,12 @@ namespace GARVELIO.MelveRel.DataCreation.Relational
                 {
                     if (!string.IsNullOrEmpty(item) && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out var dataPropety))
                     {
-                        var dataItems1 = dataItemAccess.GetAssociatedDataItemBySource(dataPropety.Id, relationType);
-                        foreach (var item1 in dataItems1)
+                        var ends = dataItemAccess.GetAssociatedDataItemBySource(dataPropety.Id, relationType);
+                        foreach (var end in ends)
                         {
                             // Indexed assignment, so an end reached through two associations keeps
                             // only the last association id.
-                            sourceIdAndValue[item1] = item;
+                            sourceIdAndValue[end] = item;
                         }
                     }
                 }
@@ -327,9 +327,9 @@ namespace GARVELIO.MelveRel.DataCreation.Relational
                                         {
                                             if (DataExtends.TryGetDataRelationByTarget(SingleApp.Instance().CurrentWork, slotDataItem.Id, out var relation))
                                             {
-                                                foreach (var item1 in relation)
+                                                foreach (var slotRelation in relation)
                                                 {
-                                                    var relationValues = item1.Value?.Split(';');
+                                                    var relationValues = slotRelation.Value?.Split(';');
                                                     // The createRef value has the form
                                                     // "associationId;linkId", as written below. A slot
                                                     // made by this link for an association that is no
@@ -338,13 +338,13 @@ namespace GARVELIO.MelveRel.DataCreation.Relational
                                                     { //移除不在插槽中的属性
                                                         ProductTreeServiceProxyer.Instance().DeleteTreeNode(slotDataItem);
                                                     }
-                                                    else if (item1.SourceId == dataProperty.Id)
+                                                    else if (slotRelation.SourceId == dataProperty.Id)
                                                     {
                                                         // A slot for this property already exists on the
                                                         // instance, so it is reused and no second one is
                                                         // created.
                                                         isIsSlot = false;
-                                                        temp[item1.SourceId] = item1.TargetId;
+                                                        temp[slotRelation.SourceId] = slotRelation.TargetId;
                                                     }
                                                 }
 
@@ -357,10 +357,10 @@ namespace GARVELIO.MelveRel.DataCreation.Relational
                                         // The createRef value records the association and the
                                         // link, so later reselections can tell which slots belong
                                         // to which link.
-                                        var item2 = GetSlotDataItem(ownerChilderenId, dataProperty.Id, dataProperty.Value, deleteInstach + ";" + dataItem.Id);
-                                        ChangerLinkSlotValue(dataItem, item2, dataProperty);
-                                        temp[dataProperty.Id] = item2.Id;
-                                        ProductTreeServiceProxyer.Instance().RefreshTreeNodeName(new DataItem[] { item2 });
+                                        var newSlot = GetSlotDataItem(ownerChilderenId, dataProperty.Id, dataProperty.Value, deleteInstach + ";" + dataItem.Id);
+                                        ChangerLinkSlotValue(dataItem, newSlot, dataProperty);
+                                        temp[dataProperty.Id] = newSlot.Id;
+                                        ProductTreeServiceProxyer.Instance().RefreshTreeNodeName(new DataItem[] { newSlot });
                                     }
                                 }
                             }
