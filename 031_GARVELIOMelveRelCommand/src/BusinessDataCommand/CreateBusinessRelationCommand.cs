@@ -62,7 +62,7 @@ namespace GARVELIO.MelveRel.Command.BusinessDataCommand
             DataItem sourceData = null;
             if (DataAccessService.GetProxy().GetService(out IDataItemAccess mDataItemAccess))
             {
-                if (SingleApp.Instance().CurrentWork.TryGetDataItem(_relation.TargetId, out DataItem item2))
+                if (SingleApp.Instance().CurrentWork.TryGetDataItem(_relation.TargetId, out DataItem targetData))
                 {
                     SingleApp.Instance().CurrentWork.TryGetDataItem(_relation.SourceId, out sourceData);
                 }

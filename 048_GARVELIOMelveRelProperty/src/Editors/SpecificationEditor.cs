@@ -530,7 +530,7 @@ namespace GARVELIO.MelveRel.Property.Editors
         private void BtnGoto_Click(object sender, RoutedEventArgs e)
         {
             ContextMenu context = new ContextMenu();
-            MenuItem item1 = new MenuItem() { Header = "值规约" };
+            MenuItem specificationMenu = new MenuItem() { Header = "值规约" };
             if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, dataProperty.Value, out var valueDataItem))
             {
                 MenuItem info = new MenuItem() { Header = "打开属性" };
@@ -554,9 +554,9 @@ namespace GARVELIO.MelveRel.Property.Editors
                 {
                     caption = item.Caption;
                 }
-                MenuItem item2 = new MenuItem() { Header = caption };
-                item2.Icon = new Image() { Source = new Bitmap($"Images/Assets/删除.png") };
-                item2.Command = ReactiveCommand.Create(() =>
+                MenuItem deleteItem = new MenuItem() { Header = caption };
+                deleteItem.Icon = new Image() { Source = new Bitmap($"Images/Assets/删除.png") };
+                deleteItem.Command = ReactiveCommand.Create(() =>
                 {
                     // Deleting the item, clearing Key and refreshing all run in one transaction,
                     // so they are undone together.
@@ -578,8 +578,8 @@ namespace GARVELIO.MelveRel.Property.Editors
                 // managed through TimeEvent.
                 if (!CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId("Interval"), false, false))
                 {
-                    item1.Items.Add(item2);
-                    item1.Items.Add(new Avalonia.Controls.Separator());
+                    specificationMenu.Items.Add(deleteItem);
+                    specificationMenu.Items.Add(new Avalonia.Controls.Separator());
                 }
             }
             //添加默认值直接加入
@@ -618,11 +618,11 @@ namespace GARVELIO.MelveRel.Property.Editors
                     });
                     if (!CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId("Interval"), false, false))
                     {
-                        item1.Items.Add(addChildItem);
+                        specificationMenu.Items.Add(addChildItem);
                     }
                 }
             }
-            context.Items.Add(item1);
+            context.Items.Add(specificationMenu);
             context.Open(sender as Button);
         }
 
@@ -1085,9 +1085,9 @@ namespace GARVELIO.MelveRel.Property.Editors
                         string max = dataPropertyAccess.GetDataPropertyBy(data, "max")?.Value;
                         if (min.IsGuid())
                         {
-                            if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, min, out var item1))
+                            if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, min, out var minItem))
                             {
-                                min = GetValueBy(item1);
+                                min = GetValueBy(minItem);
                             }
                             else
                             {
@@ -1096,9 +1096,9 @@ namespace GARVELIO.MelveRel.Property.Editors
                         }
                         if (max.IsGuid())
                         {
-                            if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, max, out var item1))
+                            if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, max, out var maxItem))
                             {
-                                max = GetValueBy(item1);
+                                max = GetValueBy(maxItem);
                             }
                             else
                             {

@@ -134,7 +134,7 @@ public class UcConstraintsViewModel : BasePropertyItemViewModel
 
             foreach (var item in customizationItems)
             {
-                var item1 = contextMenu.Items;
+                var menuItems = contextMenu.Items;
                 var menuItem = new MenuItem
                 {
                     Header = item.Caption,
@@ -142,7 +142,7 @@ public class UcConstraintsViewModel : BasePropertyItemViewModel
                     Command =
                         ReactiveCommand.Create(() => { AddNewItem(item.Id); })
                 };
-                item1.Add(menuItem);
+                menuItems.Add(menuItem);
             }
         }
 
@@ -293,11 +293,11 @@ public class UcConstraintsViewModel : BasePropertyItemViewModel
                     if (SingleApp.Instance()
                             .CurrentWork.TryGetChildElementItems(item, out elementItems1))
                     {
-                        foreach (var item1 in elementItems1)
+                        foreach (var childElement in elementItems1)
                         {
-                            if (item1.ElementType == null)
+                            if (childElement.ElementType == null)
                             {
-                                elements.Add(item1.Transform());
+                                elements.Add(childElement.Transform());
                             }
                         }
                     }
