@@ -104,17 +104,17 @@ namespace GARVELIO.MelveRel.Word.DocGenerate
         {
             // The title text sits in the same paragraph as the field runs that follow it.
             Paragraph p = new Paragraph(new Run(new Text("目录"))) { ParagraphProperties = new ParagraphProperties(new Justification { Val = JustificationValues.Center }) };
-            FieldChar fldData = new FieldChar() { FieldCharType = FieldCharValues.Begin };
-            FieldChar fldStart = new FieldChar() { FieldCharType = FieldCharValues.Separate };
+            FieldChar fldBegin = new FieldChar() { FieldCharType = FieldCharValues.Begin };
+            FieldChar fldSeparate = new FieldChar() { FieldCharType = FieldCharValues.Separate };
             FieldChar fldEnd = new FieldChar() { FieldCharType = FieldCharValues.End };
-            Run r1 = new Run(new OpenXmlElement[] { fldData });
-            Run r2 = new Run(new OpenXmlElement[] { fldStart });
-            Run r3 = new Run(new OpenXmlElement[] { fldEnd });
-            Run r4 = new Run(new global::DocumentFormat.OpenXml.Wordprocessing.FieldCode("TOC \\o \"1-3\" \\h \\z \\u") { Space = SpaceProcessingModeValues.Preserve });
-            p.Append(r1);
-            p.Append(r4);
-            p.Append(r2);
-            p.Append(r3);
+            Run beginRun = new Run(new OpenXmlElement[] { fldBegin });
+            Run separateRun = new Run(new OpenXmlElement[] { fldSeparate });
+            Run endRun = new Run(new OpenXmlElement[] { fldEnd });
+            Run fieldCodeRun = new Run(new global::DocumentFormat.OpenXml.Wordprocessing.FieldCode("TOC \\o \"1-3\" \\h \\z \\u") { Space = SpaceProcessingModeValues.Preserve });
+            p.Append(beginRun);
+            p.Append(fieldCodeRun);
+            p.Append(separateRun);
+            p.Append(endRun);
             return p;
         }
 
