@@ -146,19 +146,19 @@ namespace GARVELIO.MelveRel.Property.ViewModels
 				{
 					if (SchemaExtends.TryGetInherentSchemaProperty(SingleApp.Instance().CurrentWork, schemaId, out var props))
 					{
-						foreach (var str1 in strAry)
+						foreach (var entry in strAry)
 						{
-							var data = str1.Split(':');
+							var data = entry.Split(':');
 							// Ids that the schema does not define are skipped.
-							var item1 = props.Find(o => o.Id == data[0]);
-							if (item1 != null)
+							var schemaProperty = props.Find(o => o.Id == data[0]);
+							if (schemaProperty != null)
 							{
-								AllDataListProperty.Add(new PropertyVisibleItem { ItemID = data[0], VisibleNum = int.Parse(data[1]), NameAs = item1.NameAs });
+								AllDataListProperty.Add(new PropertyVisibleItem { ItemID = data[0], VisibleNum = int.Parse(data[1]), NameAs = schemaProperty.NameAs });
 								// Every parsed entry goes into AllDataListProperty. Only the ones
 								// with a nonzero value are listed in the grid.
 								if (int.Parse(data[1]) != 0)
 								{
-									SourceListProperty.Add(new PropertyVisibleItem { ItemID = data[0], VisibleNum = int.Parse(data[1]), NameAs = item1.NameAs });
+									SourceListProperty.Add(new PropertyVisibleItem { ItemID = data[0], VisibleNum = int.Parse(data[1]), NameAs = schemaProperty.NameAs });
 								}
 							}
 						}
@@ -171,12 +171,12 @@ namespace GARVELIO.MelveRel.Property.ViewModels
 				// default Control.Visblity.
 				if (SchemaExtends.TryGetInherentSchemaProperty(SingleApp.Instance().CurrentWork, schemaId, out var props))
 				{
-					foreach (var item1 in props)
+					foreach (var schemaProperty in props)
 					{
-						AllDataListProperty.Add(new PropertyVisibleItem { ItemID = item1.Id, VisibleNum = item1.Control.Visblity, NameAs = item1.NameAs });
-						if (item1.Control.Visblity != 0)
+						AllDataListProperty.Add(new PropertyVisibleItem { ItemID = schemaProperty.Id, VisibleNum = schemaProperty.Control.Visblity, NameAs = schemaProperty.NameAs });
+						if (schemaProperty.Control.Visblity != 0)
 						{
-							SourceListProperty.Add(new PropertyVisibleItem { ItemID = item1.Id, VisibleNum = item1.Control.Visblity, NameAs = item1.NameAs });
+							SourceListProperty.Add(new PropertyVisibleItem { ItemID = schemaProperty.Id, VisibleNum = schemaProperty.Control.Visblity, NameAs = schemaProperty.NameAs });
 						}
 					}
 				}

@@ -49,12 +49,12 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                 {
                     // A missing or null conveyed value gives no rows for that flow; empty pieces
                     // from "x;;y" would still each give a row.
-                    var extId = prop.Value?.Split(';');
-                    if (extId?.Length > 0)
+                    var itemIds = prop.Value?.Split(';');
+                    if (itemIds?.Length > 0)
                     {
-                        foreach (var item1 in extId)
+                        foreach (var itemId in itemIds)
                         {
-                            var row = GetSysRowByData(item, "", item1);
+                            var row = GetSysRowByData(item, "", itemId);
                             rows.Add(row);
                         }
                     }
@@ -82,9 +82,9 @@ namespace GARVELIO.MelveRel.Property.PropertyGroups.PropertyViewModels
                 DataId = ((DataProperty)item).Id,
                 Tag = tag
             };
-            foreach (var item1 in Columns)
+            foreach (var column in Columns)
             {
-                row.SysCells.Add(CreateSysCellBy(item, item1, tag));
+                row.SysCells.Add(CreateSysCellBy(item, column, tag));
             }
 
             return row;

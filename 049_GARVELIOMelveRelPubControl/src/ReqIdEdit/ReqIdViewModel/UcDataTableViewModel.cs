@@ -500,15 +500,15 @@ namespace GARVELIO.MelveRel.PubControl.ReqIdEdit.ReqIdViewModel
                 DataItem data = DataSource.Find(o => o.Id == _SelectedRowEntity.DataId);
                 if (data is not null)
                 {
-                    bool flag = false;
-                    if (data.TryGetDataProperty(SchemaProperty.Name, out var item1) && !string.IsNullOrEmpty(item1.Value))
+                    bool hasId = false;
+                    if (data.TryGetDataProperty(SchemaProperty.Name, out var idProperty) && !string.IsNullOrEmpty(idProperty.Value))
                     {
-                        flag = true;
+                        hasId = true;
                     }
-                    BtnUpEnable = flag;
-                    BtnDownEnable = flag;
-                    BtnEditEnable = flag;
-                    RemoveBtnContent = flag ? "移除" : "创建";
+                    BtnUpEnable = hasId;
+                    BtnDownEnable = hasId;
+                    BtnEditEnable = hasId;
+                    RemoveBtnContent = hasId ? "移除" : "创建";
                 }
             }
         }

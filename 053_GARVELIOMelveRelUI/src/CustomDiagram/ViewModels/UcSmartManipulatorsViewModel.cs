@@ -1336,13 +1336,13 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                     List<PathData> pathDatas = new List<PathData>();
                     if (item.SidebarPathTargets != null)
                     {
-                        foreach (var item2 in item.SidebarPathTargets)
+                        foreach (var pathTarget in item.SidebarPathTargets)
                         {
                             PathData path = new PathData();
-                            path.ButtonId = item2.PathType;
+                            path.ButtonId = pathTarget.PathType;
                             // Targets are copied so later edits do not change the template passed
                             // in, and a null list becomes empty.
-                            List<string> pathTargets = item2.Targets == null ? new List<string>() : new List<string>(item2.Targets);
+                            List<string> pathTargets = pathTarget.Targets == null ? new List<string>() : new List<string>(pathTarget.Targets);
                             path.TargetIds = pathTargets;
                             pathDatas.Add(path);
                         }

@@ -262,13 +262,13 @@ namespace GARVELIO.MelveRel.UI.ProjectMerge.Editor
                     });
                 }
             }
-            else if (val is ViewItem item1)
+            else if (val is ViewItem viewItem)
             {
                 ret.Add(new DisplayModel()
                 {
-                    Icon = item1.ImageKey,
-                    Text = item1.Text,
-                    DataId = item1.Id
+                    Icon = viewItem.ImageKey,
+                    Text = viewItem.Text,
+                    DataId = viewItem.Id
                 });
             }
             else
