@@ -32,24 +32,24 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // The generic interaction-fragment data is filled before gates, operands and the
             // operator.
             this.FillChildItemsForInteractionFragment(fragment, dataItem);
-            List<DataItem> dataitems3;
-            if (DataExtends.TryGetChildDataItemsByOwner(SingleApp.Instance().CurrentWork, dataItem.Id, out dataitems3))
+            List<DataItem> children;
+            if (DataExtends.TryGetChildDataItemsByOwner(SingleApp.Instance().CurrentWork, dataItem.Id, out children))
             {
-                foreach (DataItem imgd3 in dataitems3)
+                foreach (DataItem child in children)
                 {
                     // Gate and InteractionOperand are checked separately, so a child matching both
                     // is added as each.
-                    if (CustomizationExtend.IsGeneralizationFrom(imgd3.SchemaId, CustomizationExtend.ToSchemaId("Gate"), false))
+                    if (CustomizationExtend.IsGeneralizationFrom(child.SchemaId, CustomizationExtend.ToSchemaId("Gate"), false))
                     {
-                        Gate childItem = this.CreateGate(imgd3);
+                        Gate childItem = this.CreateGate(child);
                         if (this.IsNotNullNodeElement(childItem))
                         {
                             fragment.addCfragmentGate(childItem);
                         }
                     }
-                    if (CustomizationExtend.IsGeneralizationFrom(imgd3.SchemaId, CustomizationExtend.ToSchemaId("InteractionOperand"), false))
+                    if (CustomizationExtend.IsGeneralizationFrom(child.SchemaId, CustomizationExtend.ToSchemaId("InteractionOperand"), false))
                     {
-                        InteractionOperand childItem = this.CreateInteractionOperand(imgd3);
+                        InteractionOperand childItem = this.CreateInteractionOperand(child);
                         if (this.IsNotNullNodeElement(childItem))
                         {
                             fragment.addOperand(childItem);
@@ -384,24 +384,24 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
             // Package-level children are filled first; the loop below adds metaclass and metamodel
             // references from the same child list.
             this.FillChildItemsForPackage(profile, dataItem);
-            List<DataItem> dataitems2;
-            if (DataExtends.TryGetChildDataItemsByOwner(SingleApp.Instance().CurrentWork, dataItem.Id, out dataitems2))
+            List<DataItem> children;
+            if (DataExtends.TryGetChildDataItemsByOwner(SingleApp.Instance().CurrentWork, dataItem.Id, out children))
             {
-                foreach (DataItem imgd2 in dataitems2)
+                foreach (DataItem child in children)
                 {
                     // ElementImport children become metaclass references, and PackageImport
                     // children become metamodel references.
-                    if (CustomizationExtend.IsGeneralizationFrom(imgd2.SchemaId, CustomizationExtend.ToSchemaId("ElementImport"), false))
+                    if (CustomizationExtend.IsGeneralizationFrom(child.SchemaId, CustomizationExtend.ToSchemaId("ElementImport"), false))
                     {
-                        ElementImport childItem = this.CreateElementImport(imgd2);
+                        ElementImport childItem = this.CreateElementImport(child);
                         if (this.IsNotNullNodeElement(childItem))
                         {
                             profile.addMetaclassReference(childItem);
                         }
                     }
-                    if (CustomizationExtend.IsGeneralizationFrom(imgd2.SchemaId, CustomizationExtend.ToSchemaId("PackageImport"), false))
+                    if (CustomizationExtend.IsGeneralizationFrom(child.SchemaId, CustomizationExtend.ToSchemaId("PackageImport"), false))
                     {
-                        PackageImport childItem = this.CreatePackageImport(imgd2);
+                        PackageImport childItem = this.CreatePackageImport(child);
                         if (this.IsNotNullNodeElement(childItem))
                         {
                             profile.addMetamodelReference(childItem);
@@ -536,12 +536,12 @@ namespace GARVELIO.MelveRel.DataInteraction.SyntaxCreation
         /// </summary>
         private void AddPackagedElements(Package pkg, string ownerId)
         {
-            List<DataItem> dataitems4;
-            if (DataExtends.TryGetChildDataItemsByOwner(SingleApp.Instance().CurrentWork, ownerId, out dataitems4))
+            List<DataItem> children;
+            if (DataExtends.TryGetChildDataItemsByOwner(SingleApp.Instance().CurrentWork, ownerId, out children))
             {
-                foreach (DataItem item in dataitems4)
+                foreach (DataItem item in children)
                 {
-                    Console.WriteLine($"{dataitems4.IndexOf(item)},{item.Value},{item.Id}");
+                    Console.WriteLine($"{children.IndexOf(item)},{item.Value},{item.Id}");
                     PackageableElement packageableElementSd = this.CreatePackageElement(item);
                     if (this.IsNotNullNodeElement(packageableElementSd))
                     {
