@@ -769,14 +769,14 @@ namespace MelveRel.DiagramMap.Core.Views
                     }
                 }
             }
-            List<IElement> list1 = new List<IElement>(ancestorElems);
-            List<IElement> list2 = new List<IElement>(srcElems);
-            List<IElement> list3 = new List<IElement>(trgElems);
+            List<IElement> ancestorList = new List<IElement>(ancestorElems);
+            List<IElement> srcList = new List<IElement>(srcElems);
+            List<IElement> trgList = new List<IElement>(trgElems);
             // Merging happens in two passes. First the source changes are applied to a copy of the
             // ancestor list. Then that result is applied to the target.
-            var mergeElems1 = this.MergeFirstElement(list1, list2);
+            var mergeElems1 = this.MergeFirstElement(ancestorList, srcList);
             List<IElement> mergeElems2 = new List<IElement>(mergeElems1);
-            var mergeElems = this.MergeLastElement(mergeElems2, list3);
+            var mergeElems = this.MergeLastElement(mergeElems2, trgList);
             foreach (var element in mergeElems)
             {
                 // Every result takes the target's DiagramID. The target is known to be non-empty

@@ -179,19 +179,19 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
 				base.BorderPointChanged(oldPs, newPs);
 				// Width and height come from the top edge (corner 0 to 1) and the left edge
 				// (corner 0 to 2), rounded to whole units.
-				int num = Convert.ToInt32(newPs[1].X - newPs[0].X);
-				int num2 = Convert.ToInt32(newPs[2].Y - newPs[0].Y);
+				int width = Convert.ToInt32(newPs[1].X - newPs[0].X);
+				int height = Convert.ToInt32(newPs[2].Y - newPs[0].Y);
 				if (Diagram != null)
 				{
 					// Each value is assigned only when it differs, to avoid needless change
 					// handling.
-					if (Diagram.DisplayWidth != num)
+					if (Diagram.DisplayWidth != width)
 					{
-						Diagram.DisplayWidth = num;
+						Diagram.DisplayWidth = width;
 					}
-					if (Diagram.DisplayHeight != num2)
+					if (Diagram.DisplayHeight != height)
 					{
-						Diagram.DisplayHeight = num2;
+						Diagram.DisplayHeight = height;
 					}
 					if (Diagram is Views.Diagram diagram)
 					{
@@ -214,37 +214,37 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
 
 		private void ModifyDiagramDisMain()
 		{
-			double num = 0.0;
+			double topMargin = 0.0;
 			// Top margin follows ports on border 0: the most negative bottom Y among them,
 			// starting from 0, so ports inside the page leave the margin at 0.
-			foreach (IPort item in GetAttachAllElement().Where((IShape s) => s is Port port && port.BorderNo == 0))
+			foreach (IPort topPort in GetAttachAllElement().Where((IShape s) => s is Port port && port.BorderNo == 0))
 			{
-				Point[] scenePos = ((IElement)item).GetScenePos(false);
-				num = Math.Min(scenePos[1].Y, num);
+				Point[] topPortPos = ((IElement)topPort).GetScenePos(false);
+				topMargin = Math.Min(topPortPos[1].Y, topMargin);
 			}
-			num -= 0.0;
-			double val = 0.0;
+			topMargin -= 0.0;
+			double leftMargin = 0.0;
 			// Left margin likewise follows ports on border 3, using their left X; a port at X =
 			// -12 yields a left margin of 12.
-			foreach (IPort item2 in GetAttachAllElement().Where((IShape s) => s is Port port && port.BorderNo == 3))
+			foreach (IPort leftPort in GetAttachAllElement().Where((IShape s) => s is Port port && port.BorderNo == 3))
 			{
-				Point[] scenePos2 = ((IElement)item2).GetScenePos(false);
-				val = Math.Min(scenePos2[0].X, val);
+				Point[] leftPortPos = ((IElement)leftPort).GetScenePos(false);
+				leftMargin = Math.Min(leftPortPos[0].X, leftMargin);
 			}
-			val -= 0.0;
-			bool flag = false;
-			if (Diagram.DisMargin.ToLeft != Math.Abs(val))
+			leftMargin -= 0.0;
+			bool marginChanged = false;
+			if (Diagram.DisMargin.ToLeft != Math.Abs(leftMargin))
 			{
-				Diagram.DisMargin = new Margin(Convert.ToInt32(Math.Abs(val)), Diagram.DisMargin.ToTop, Diagram.DisMargin.ToRight, Diagram.DisMargin.ToBottom);
-				flag = true;
+				Diagram.DisMargin = new Margin(Convert.ToInt32(Math.Abs(leftMargin)), Diagram.DisMargin.ToTop, Diagram.DisMargin.ToRight, Diagram.DisMargin.ToBottom);
+				marginChanged = true;
 			}
-			if (Diagram.DisMargin.ToTop != Math.Abs(num))
+			if (Diagram.DisMargin.ToTop != Math.Abs(topMargin))
 			{
-				Diagram.DisMargin = new Margin(Diagram.DisMargin.ToLeft, Convert.ToInt32(Math.Abs(num)), Diagram.DisMargin.ToRight, Diagram.DisMargin.ToBottom);
-				flag = true;
+				Diagram.DisMargin = new Margin(Diagram.DisMargin.ToLeft, Convert.ToInt32(Math.Abs(topMargin)), Diagram.DisMargin.ToRight, Diagram.DisMargin.ToBottom);
+				marginChanged = true;
 			}
 			// The diagram is redrawn only when a margin actually changed.
-			if (flag)
+			if (marginChanged)
 			{
 				Diagram.Invalidate();
 			}
@@ -259,14 +259,14 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
 		{
 			Size optimalSizeWhenAttachElement = GetOptimalSizeWhenAttachElement();
 			Size textMetaSize = TextMeta.GetTextMetaSize(Diagram, double.PositiveInfinity);
-			double num = textMetaSize.Width + 100.0;
+			double minWidth = textMetaSize.Width + 100.0;
 			// Content bounds consider only visible shapes and standalone text, excluding ports and
 			// the page itself.
-			IShape[] array = ((IDiagramFun)Diagram).GetAllElement<IShape>(false).Where((IShape s) => s.Visible && !(s is Port) && s != this && (s is ShapeMeta || s is Text.AloneText)).ToArray();
-			if (array.Length == 0)
+			IShape[] contentShapes = ((IDiagramFun)Diagram).GetAllElement<IShape>(false).Where((IShape s) => s.Visible && !(s is Port) && s != this && (s is ShapeMeta || s is Text.AloneText)).ToArray();
+			if (contentShapes.Length == 0)
 			{
 				double width = optimalSizeWhenAttachElement.Width;
-				width = Math.Max(optimalSizeWhenAttachElement.Width, num);
+				width = Math.Max(optimalSizeWhenAttachElement.Width, minWidth);
 				// With no content the page is at least m_size square and wide enough for the
 				// caption plus 100; e.g. caption width 450 gives 550 x 500.
 				if (width < (double)m_size)
@@ -282,12 +282,12 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
 				optimalSizeWhenAttachElement = new Size(width, height);
 				return optimalSizeWhenAttachElement;
 			}
-			IElement[] elems = array;
+			IElement[] elems = contentShapes;
 			Rect rect = CommonFun.GetRect(elems);
 			// With content, the page reaches 20 units past the lowest and rightmost shape, but
 			// never narrower than the caption plus 100.
-			double width2 = Math.Max(num, rect.Right + 20.0);
-			return new Size(width2, rect.Bottom + 20.0);
+			double pageWidth = Math.Max(minWidth, rect.Right + 20.0);
+			return new Size(pageWidth, rect.Bottom + 20.0);
 		}
 
 		public override List<IShape> GetDragPointControlRangeElements()

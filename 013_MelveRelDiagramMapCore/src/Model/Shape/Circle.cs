@@ -81,20 +81,20 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
 			}
 			// Midpoints of the bounding box; border numbers 0 top, 1 right, 2 bottom, 3 left, each
 			// returning the midpoint of that side, and any other number the centre.
-			double num = (scenePos[1].X + scenePos[0].X) / 2.0;
-			double num2 = (scenePos[2].Y + scenePos[1].Y) / 2.0;
+			double centerX = (scenePos[1].X + scenePos[0].X) / 2.0;
+			double centerY = (scenePos[2].Y + scenePos[1].Y) / 2.0;
 			switch (borderNo)
 			{
 				case 0:
-					return new Point(num, scenePos[0].Y);
+					return new Point(centerX, scenePos[0].Y);
 				case 2:
-					return new Point(num, scenePos[2].Y);
+					return new Point(centerX, scenePos[2].Y);
 				case 1:
-					return new Point(scenePos[1].X, num2);
+					return new Point(scenePos[1].X, centerY);
 				case 3:
-					return new Point(scenePos[0].X, num2);
+					return new Point(scenePos[0].X, centerY);
 			}
-			return new Point(num, num2);
+			return new Point(centerX, centerY);
 		}
 
 		public override int GetPointDistance(int borderNo, Point point)
@@ -123,16 +123,16 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
 			// round.
 			if (movEle.MovedPoints.Count == 1)
 			{
-				double num = 0.0;
-				double num2 = 0.0;
+				double dx = 0.0;
+				double dy = 0.0;
 				switch (movEle.MovedPoints[0].Index)
 				{
 					case 0:
 					case 2:
 						// Corners 0 and 2 move along the main diagonal by the smaller of the two
 						// deltas; e.g. (10, 4) becomes (4, 4).
-						num = Math.Min(deltaPoint.X, deltaPoint.Y);
-						num2 = num;
+						dx = Math.Min(deltaPoint.X, deltaPoint.Y);
+						dy = dx;
 						break;
 					case 1:
 					case 3:
@@ -140,21 +140,21 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
 							// Corners 1 and 3 move along the anti-diagonal: equal magnitude,
 							// opposite signs, with the X direction chosen by the sign of X; e.g.
 							// (10, -4) becomes (4, -4).
-							double num3 = Math.Min(Math.Abs(deltaPoint.X), Math.Abs(deltaPoint.Y));
+							double step = Math.Min(Math.Abs(deltaPoint.X), Math.Abs(deltaPoint.Y));
 							if (deltaPoint.X > 0.0)
 							{
-								num = num3;
-								num2 = 0.0 - num3;
+								dx = step;
+								dy = 0.0 - step;
 							}
 							else
 							{
-								num = 0.0 - num3;
-								num2 = num3;
+								dx = 0.0 - step;
+								dy = step;
 							}
 							break;
 						}
 				}
-				deltaPoint = new Point(num, num2);
+				deltaPoint = new Point(dx, dy);
 			}
 			return deltaPoint;
 		}
@@ -165,15 +165,15 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
 			{
 				return ps;
 			}
-			double num = ps[1].X - ps[0].X;
-			double num2 = ps[2].Y - ps[1].Y;
+			double width = ps[1].X - ps[0].X;
+			double height = ps[2].Y - ps[1].Y;
 			// A non-square box is grown to a square of the larger side, anchored at corner 0; e.g.
 			// 40 x 60 becomes 60 x 60. The array is modified in place.
-			if (num != num2)
+			if (width != height)
 			{
-				double num3 = Math.Max(num, num2);
-				ps[1] = new Point(ps[0].X + num3, ps[1].Y);
-				ps[2] = new Point(ps[1].X, ps[1].Y + num3);
+				double side = Math.Max(width, height);
+				ps[1] = new Point(ps[0].X + side, ps[1].Y);
+				ps[2] = new Point(ps[1].X, ps[1].Y + side);
 				ps[3] = new Point(ps[0].X, ps[2].Y);
 			}
 			return ps;
