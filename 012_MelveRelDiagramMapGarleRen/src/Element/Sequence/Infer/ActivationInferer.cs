@@ -33,23 +33,23 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Infer
         public override Point GetCrossPoint(IDiagram diagram, IEndPoint endpoint, bool realValue = true)
         {
             Activation.Activation activation = this.m_bar;
-            double num1;
+            double x;
             // Y is the bar top plus the end's stored offset along the bar. Delete bars ignore that
             // offset and use their centre instead.
-            double num2 = activation.Top + endpoint.Distance;
+            double y = activation.Top + endpoint.Distance;
             if (activation is DeleteActivation)
             {
                 Point center = activation.Center;
-                num1 = center.X;
-                num2 = center.Y;
+                x = center.X;
+                y = center.Y;
             }
             else if (activation is InvisibleActivation)
-                num1 = activation.MiddleX;
+                x = activation.MiddleX;
             else if (endpoint.Line is RecursiveMessage)
-                num1 = activation.Right;
+                x = activation.Right;
             else if (endpoint.Line is FoundMessage || endpoint.Line is LostMessage)
             {
-                num1 = GetConnXWhenMsgIsLostOrFoundMsg(endpoint.Line, activation);
+                x = GetConnXWhenMsgIsLostOrFoundMsg(endpoint.Line, activation);
             }
             else
             {
@@ -61,12 +61,12 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Infer
                     IElement attachElem = ((IAttach)otherEndPoint).AttachElem;
                     if (attachElem == null)
                         return endpoint.GetTempPoint();
-                    num1 = InfererExtensions.GetCrossPointX(activation, endpoint.IsInput, attachElem);
+                    x = InfererExtensions.GetCrossPointX(activation, endpoint.IsInput, attachElem);
                 }
                 else
-                    num1 = 0.0;
+                    x = 0.0;
             }
-            return new Point(num1, num2);
+            return new Point(x, y);
         }
 
         /// <summary>
