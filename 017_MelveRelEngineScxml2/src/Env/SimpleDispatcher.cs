@@ -67,8 +67,8 @@ public class SimpleDispatcher : IEventDispatcher
 	{
 		if ((type.Equals("Interaction", StringComparison.OrdinalIgnoreCase) || type.Equals("Activity", StringComparison.OrdinalIgnoreCase) || type.Equals("Statemachine", StringComparison.OrdinalIgnoreCase) || type.Equals("SubStatemachine", StringComparison.OrdinalIgnoreCase) || type.Equals("Invoke", StringComparison.OrdinalIgnoreCase) || type.Equals("SendSignal", StringComparison.OrdinalIgnoreCase) || type.Equals("ExitPoint", StringComparison.OrdinalIgnoreCase) || type.Equals("Changing", StringComparison.OrdinalIgnoreCase)) || type.Equals("Transition", StringComparison.OrdinalIgnoreCase))
 		{
-			bool flag = false;
-			flag = "#_internal".Equals(target);
+			bool isInternal = false;
+			isInternal = "#_internal".Equals(target);
 			if (type.Equals("Invoke", StringComparison.OrdinalIgnoreCase) && data != null)
 			{
 				ISCXMLIOProcessor iOProcessor = ioProcessors[type];
@@ -192,13 +192,13 @@ public class SimpleDispatcher : IEventDispatcher
 			}
 			if (type.Equals("SubStatemachine", StringComparison.OrdinalIgnoreCase))
 			{
-				bool flag2 = false;
+				bool hasInOutPoint = false;
 				// A current in/out point, when present, becomes the precondition of the
 				// sub-machine call.
 				string currInOutPoint = InoutPointCache.GetCurrInOutPoint();
 				if (!string.IsNullOrEmpty(currInOutPoint))
 				{
-					flag2 = true;
+					hasInOutPoint = true;
 				}
 				string[] array4 = @event.Split("@@".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 				if (array4.Length == 2)
@@ -210,7 +210,7 @@ public class SimpleDispatcher : IEventDispatcher
 						Message = new SchedulerMessage
 						{
 							Key = array4[0],
-							PreCondition = (flag2 ? currInOutPoint : string.Empty),
+							PreCondition = (hasInOutPoint ? currInOutPoint : string.Empty),
 							CallBack = delegate
 							{
 								es?.Resume();
@@ -228,7 +228,7 @@ public class SimpleDispatcher : IEventDispatcher
 		{
 			string originType = "scxml";
 			ISCXMLIOProcessor iOProcessor3;
-			bool flag3 = false;
+			bool isInternal = false;
 			string origin = target;
 			// A missing target falls back to the "scxml" processor. Otherwise lookup goes target,
 			// then "#_internal", then the processor keyed by type.
@@ -240,17 +240,17 @@ public class SimpleDispatcher : IEventDispatcher
 			else if (ioProcessors.ContainsKey(target))
 			{
 				iOProcessor3 = ioProcessors[target];
-				flag3 = "#_internal".Equals(target);
+				isInternal = "#_internal".Equals(target);
 			}
 			else if ("#_internal".Equals(target))
 			{
 				iOProcessor3 = ioProcessors["#_internal"];
-				flag3 = true;
+				isInternal = true;
 			}
 			else if (ioProcessors.ContainsKey(type))
 			{
 				iOProcessor3 = ioProcessors[type];
-				flag3 = "#_internal".Equals(type);
+				isInternal = "#_internal".Equals(type);
 			}
 			else
 			{
@@ -267,7 +267,7 @@ public class SimpleDispatcher : IEventDispatcher
 			}
 			EventBuilder eventBuilder3 = new EventBuilder(@event, 4).GetEventBuilderBySendId(id).GetEventBuilderByData(data);
 			// Internal events skip origin data and delay, and are queued at once.
-			if (!flag3)
+			if (!isInternal)
 			{
 				eventBuilder3.GetEventBuilderByOrigin(origin).GetEventBuilderByOriginType(originType);
 				if ("#_parent".Equals(target))
@@ -280,12 +280,12 @@ public class SimpleDispatcher : IEventDispatcher
 					{
 						// For "at", delay is an absolute simulated time. An event up to 10 ms late
 						// still fires immediately, and anything later is dropped silently.
-						long num = delay - SimulationTime.RunTime;
-						if (num > 0)
+						long remainingDelay = delay - SimulationTime.RunTime;
+						if (remainingDelay > 0)
 						{
-							CreateTimer(new DelayedEventTask(id, eventBuilder3.Build(), iOProcessor3, ctx), num);
+							CreateTimer(new DelayedEventTask(id, eventBuilder3.Build(), iOProcessor3, ctx), remainingDelay);
 						}
-						else if (num > -10)
+						else if (remainingDelay > -10)
 						{
 							CreateTimer(new DelayedEventTask(id, eventBuilder3.Build(), iOProcessor3, ctx), 0L);
 						}
@@ -306,8 +306,8 @@ public class SimpleDispatcher : IEventDispatcher
 		{
 			es?.Pending();
 			var tuple = GetDurationString(durationTime);
-			int num2 = ParseDelay(tuple.Item1, ctx);
-			int num3 = ParseDelay(tuple.Item2, ctx);
+			int minDelay = ParseDelay(tuple.Item1, ctx);
+			int maxDelay = ParseDelay(tuple.Item2, ctx);
 			string instanceId6 = "";
 			DurationMessageEventArg msg5 = new DurationMessageEventArg
 			{
@@ -315,8 +315,8 @@ public class SimpleDispatcher : IEventDispatcher
 				Context = ctx.SCInstance.StateMachine.SCXMLContext.InstanceId,
 				Message = new DurationMessage
 				{
-					MinValue = num2,
-					MaxValue = num3,
+					MinValue = minDelay,
+					MaxValue = maxDelay,
 					CallBack = delegate
 					{
 						es?.Resume();
@@ -342,8 +342,8 @@ public class SimpleDispatcher : IEventDispatcher
 	{
 		if ((type.Equals("Interaction", StringComparison.OrdinalIgnoreCase) || type.Equals("Activity", StringComparison.OrdinalIgnoreCase) || type.Equals("Statemachine", StringComparison.OrdinalIgnoreCase) || type.Equals("Invoke", StringComparison.OrdinalIgnoreCase) || type.Equals("SendSignal", StringComparison.OrdinalIgnoreCase) || type.Equals("Changing", StringComparison.OrdinalIgnoreCase)) || type.Equals("Transition", StringComparison.OrdinalIgnoreCase))
 		{
-			bool flag = false;
-			flag = "#_internal".Equals(target);
+			bool isInternal = false;
+			isInternal = "#_internal".Equals(target);
 			if (type.Equals("Invoke", StringComparison.OrdinalIgnoreCase) && data != null)
 			{
 				ISCXMLIOProcessor iOProcessor = ioProcessors[type];
@@ -430,7 +430,7 @@ public class SimpleDispatcher : IEventDispatcher
 		{
 			string originType = "scxml";
 			ISCXMLIOProcessor iOProcessor3;
-			bool flag2 = false;
+			bool isInternal = false;
 			string origin = target;
 			if (string.IsNullOrEmpty(target))
 			{
@@ -440,17 +440,17 @@ public class SimpleDispatcher : IEventDispatcher
 			else if (ioProcessors.ContainsKey(target))
 			{
 				iOProcessor3 = ioProcessors[target];
-				flag2 = "#_internal".Equals(target);
+				isInternal = "#_internal".Equals(target);
 			}
 			else if ("#_internal".Equals(target))
 			{
 				iOProcessor3 = ioProcessors["#_internal"];
-				flag2 = true;
+				isInternal = true;
 			}
 			else if (ioProcessors.ContainsKey(type))
 			{
 				iOProcessor3 = ioProcessors[type];
-				flag2 = "#_internal".Equals(type);
+				isInternal = "#_internal".Equals(type);
 			}
 			else
 			{
@@ -470,7 +470,7 @@ public class SimpleDispatcher : IEventDispatcher
 				throw new ScActionExecutionError(isFatal: true, "<send>: Cannot send without event name");
 			}
 			EventBuilder eventBuilder3 = new EventBuilder(@event, 3).GetEventBuilderBySendId(id).GetEventBuilderByData(data);
-			if (!flag2)
+			if (!isInternal)
 			{
 				eventBuilder3.GetEventBuilderByOrigin(origin).GetEventBuilderByOriginType(originType);
 				if ("#_parent".Equals(target))
@@ -481,12 +481,12 @@ public class SimpleDispatcher : IEventDispatcher
 				{
 					if (type.Equals("at", StringComparison.InvariantCultureIgnoreCase))
 					{
-						long num = delay - SimulationTime.RunTime;
-						if (num > 0)
+						long remainingDelay = delay - SimulationTime.RunTime;
+						if (remainingDelay > 0)
 						{
-							CreateTimer(new DelayedEventTask(id, eventBuilder3.Build(), iOProcessor3, ctx), num);
+							CreateTimer(new DelayedEventTask(id, eventBuilder3.Build(), iOProcessor3, ctx), remainingDelay);
 						}
-						else if (num > -responseSeconds * 1000)
+						else if (remainingDelay > -responseSeconds * 1000)
 						{
 							CreateTimer(new DelayedEventTask(id, eventBuilder3.Build(), iOProcessor3, ctx), 0L);
 						}
@@ -788,9 +788,9 @@ public class SimpleDispatcher : IEventDispatcher
 		{
 			return new Tuple<string, string>(null, null);
 		}
-		string item = ((string.IsNullOrWhiteSpace(split[0])) ? null : split[0].Trim());
-		string item2 = ((string.IsNullOrWhiteSpace(split[1])) ? null : split[1].Trim());
-		return new Tuple<string, string>(item, item2);
+		string minBound = ((string.IsNullOrWhiteSpace(split[0])) ? null : split[0].Trim());
+		string maxBound = ((string.IsNullOrWhiteSpace(split[1])) ? null : split[1].Trim());
+		return new Tuple<string, string>(minBound, maxBound);
 	}
 
 	/// <summary>
@@ -828,32 +828,32 @@ public class SimpleDispatcher : IEventDispatcher
 			throw new ArgumentNullException("delayString不能为null");
 		}
 		string text = delayString.Trim();
-		int num = 1;
-		string text2 = "ms";
-		string text3 = text;
+		int factor = 1;
+		string unit = "ms";
+		string numberText = text;
 		// "ms" must be tested before "s", because "ms" also ends with "s".
 		if (text.EndsWith("ms"))
 		{
-			text3 = text.Substring(0, text.Length - 2);
-			num = 1;
+			numberText = text.Substring(0, text.Length - 2);
+			factor = 1;
 		}
 		else if (text.EndsWith("s"))
 		{
-			text2 = "s";
-			text3 = text.Substring(0, text.Length - 1);
-			num = 1000;
+			unit = "s";
+			numberText = text.Substring(0, text.Length - 1);
+			factor = 1000;
 		}
 		else if (text.EndsWith("min"))
 		{
-			text2 = "min";
-			text3 = text.Substring(0, text.Length - 3);
-			num = 60000;
+			unit = "min";
+			numberText = text.Substring(0, text.Length - 3);
+			factor = 60000;
 		}
 		else if (text.EndsWith("h"))
 		{
-			text2 = "h";
-			text3 = text.Substring(0, text.Length - 1);
-			num = 3600000;
+			unit = "h";
+			numberText = text.Substring(0, text.Length - 1);
+			factor = 3600000;
 		}
 		// The untrimmed-suffix text is tried first, so a plain number with no unit is taken as
 		// milliseconds.
@@ -861,9 +861,9 @@ public class SimpleDispatcher : IEventDispatcher
 		{
 			return result;
 		}
-		if (int.TryParse(text3, out var result2))
+		if (int.TryParse(numberText, out var amount))
 		{
-			return result2 * num;
+			return amount * factor;
 		}
 		// Neither form parsed as an integer, so the value is treated as a script and resolved by a
 		// calculation message keyed by machine id and script.
@@ -896,6 +896,6 @@ public class SimpleDispatcher : IEventDispatcher
 		waitEvent.WaitOne();
 		// calValue stays 0 when the result lacks the key, so an unanswered key yields a zero
 		// delay.
-		return calValue * num;
+		return calValue * factor;
 	}
 }
