@@ -630,22 +630,22 @@ namespace MelveRel.DiagramMap.Svg.Line
                     // In every branch below, the sweep flag is "1 " when the sweep angle is
                     // positive and "0 " otherwise, whatever the direction.
                     float swepp = segmentInfo.AngleParam.SweepAngle;
-                    string str2;
+                    string sweepFlag;
                     if (segmentInfo.Start.X < segmentInfo.End.X)
                     {
                         if (segmentInfo.Start.Y < segmentInfo.End.Y)
                         {
                             if (swepp > 0)
-                                str2 = "1 ";
+                                sweepFlag = "1 ";
                             else
-                                str2 = "0 ";
+                                sweepFlag = "0 ";
                         }
                         else
                         {
                             if (swepp > 0)
-                                str2 = "1 ";
+                                sweepFlag = "1 ";
                             else
-                                str2 = "0 ";
+                                sweepFlag = "0 ";
                         }
                     }
                     else
@@ -653,16 +653,16 @@ namespace MelveRel.DiagramMap.Svg.Line
                         if (segmentInfo.Start.Y < segmentInfo.End.Y)
                         {
                             if (swepp > 0)
-                                str2 = "1 ";
+                                sweepFlag = "1 ";
                             else
-                                str2 = "0 ";
+                                sweepFlag = "0 ";
                         }
                         else
                         {
                             if (swepp > 0)
-                                str2 = "1 ";
+                                sweepFlag = "1 ";
                             else
-                                str2 = "0 ";
+                                sweepFlag = "0 ";
                         }
                     }
 
@@ -671,7 +671,7 @@ namespace MelveRel.DiagramMap.Svg.Line
                     // together into digits such as "01".
                     str += "<path d=\"M" + segmentInfo.Start.X.ToString(CultureInfo.InvariantCulture) + " " + segmentInfo.Start.Y.ToString(CultureInfo.InvariantCulture)
                         + " A" + radius.ToString(CultureInfo.InvariantCulture) + " " + radius.ToString(CultureInfo.InvariantCulture) + " 0 0"
-                        + str2 + " " + segmentInfo.End.X.ToString(CultureInfo.InvariantCulture) + " " + segmentInfo.End.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
+                        + sweepFlag + " " + segmentInfo.End.X.ToString(CultureInfo.InvariantCulture) + " " + segmentInfo.End.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
                 }
 
                 str += GetBorderStyle();
@@ -742,22 +742,22 @@ namespace MelveRel.DiagramMap.Svg.Line
                 else if (segmentInfo.SegmentType == SegmentType.Angle)
                 {
                     float swepp = segmentInfo.AngleParam.SweepAngle;
-                    string str2;
+                    string sweepFlag;
                     if (segmentInfo.Start.X < segmentInfo.End.X)
                     {
                         if (segmentInfo.Start.Y < segmentInfo.End.Y)
                         {
                             if (swepp > 0)
-                                str2 = "1 ";
+                                sweepFlag = "1 ";
                             else
-                                str2 = "0 ";
+                                sweepFlag = "0 ";
                         }
                         else
                         {
                             if (swepp > 0)
-                                str2 = "1 ";
+                                sweepFlag = "1 ";
                             else
-                                str2 = "0 ";
+                                sweepFlag = "0 ";
                         }
                     }
                     else
@@ -765,23 +765,23 @@ namespace MelveRel.DiagramMap.Svg.Line
                         if (segmentInfo.Start.Y < segmentInfo.End.Y)
                         {
                             if (swepp > 0)
-                                str2 = "1 ";
+                                sweepFlag = "1 ";
                             else
-                                str2 = "0 ";
+                                sweepFlag = "0 ";
                         }
                         else
                         {
                             if (swepp > 0)
-                                str2 = "1 ";
+                                sweepFlag = "1 ";
                             else
-                                str2 = "0 ";
+                                sweepFlag = "0 ";
                         }
                     }
 
                     int radius = Convert.ToInt32(segmentInfo.AngleParam.Radius);
                     str += "<path d=\"M" + segmentInfo.Start.X.ToString(CultureInfo.InvariantCulture) + " " + segmentInfo.Start.Y.ToString(CultureInfo.InvariantCulture)
                         + " A" + radius.ToString(CultureInfo.InvariantCulture) + " " + radius.ToString(CultureInfo.InvariantCulture) + " 0 0"
-                        + str2 + " " + segmentInfo.End.X.ToString(CultureInfo.InvariantCulture) + " " + segmentInfo.End.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
+                        + sweepFlag + " " + segmentInfo.End.X.ToString(CultureInfo.InvariantCulture) + " " + segmentInfo.End.Y.ToString(CultureInfo.InvariantCulture) + "\" ";
                 }
 
                 str = str + " fill=\"none\" " + GetLineSizeString(5) + GetLineColorString(BackColor) + GetBelongIDString(ID) + "selected=\"0\" />";

@@ -17,9 +17,9 @@ namespace MelveRel.DiagramMap.Svg.Shape
             var p2 = new Point(p1.X, p.Y + Height);
             var p3 = new Point(p.X, p2.Y);
             // The diagonals run top-left to bottom-right and top-right to bottom-left.
-            string str = GetLineSvgFormat(p, p2) + GetBorderStyle() + GetBelongIDString(ID) + "/>\n";
-            string str1 = GetLineSvgFormat(p1, p3) + GetBorderStyle() + GetBelongIDString(ID) + "/>\n";
-            return str + str1;
+            string firstDiagonal = GetLineSvgFormat(p, p2) + GetBorderStyle() + GetBelongIDString(ID) + "/>\n";
+            string secondDiagonal = GetLineSvgFormat(p1, p3) + GetBorderStyle() + GetBelongIDString(ID) + "/>\n";
+            return firstDiagonal + secondDiagonal;
         }
     }
 }

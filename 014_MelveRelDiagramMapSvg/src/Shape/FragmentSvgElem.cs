@@ -25,18 +25,18 @@ namespace MelveRel.DiagramMap.Svg.Shape
         protected override void AnalysisMainBodyOther()
         {
             base.AnalysisMainBodyOther();
-            string str1 = Node.GetAttribute("tw");
+            string strTabWidth = Node.GetAttribute("tw");
             // A missing or invalid tw or th leaves the tab size at 0.
-            int.TryParse(str1, out m_refWidth);
-            string str2 = Node.GetAttribute("th");
-            int.TryParse(str2, out m_refHeight);
-            string str3 = Node.GetAttribute("csp");
-            if (!string.IsNullOrEmpty(str3))
+            int.TryParse(strTabWidth, out m_refWidth);
+            string strTabHeight = Node.GetAttribute("th");
+            int.TryParse(strTabHeight, out m_refHeight);
+            string strCircleXs = Node.GetAttribute("csp");
+            if (!string.IsNullOrEmpty(strCircleXs))
             {
                 var tmpPts = new List<Point>();
                 // csp holds comma-separated X values; each one that parses becomes a point on the
                 // top edge, and the others are skipped.
-                string[] xs = str3.Split(',');
+                string[] xs = strCircleXs.Split(',');
                 foreach (var x in xs)
                 {
                     int intVal;
