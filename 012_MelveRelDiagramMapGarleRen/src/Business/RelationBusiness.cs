@@ -370,8 +370,8 @@ namespace MelveRel.DiagramMap.GarleRen.Business
         //设置第2层及以下的效果，headText属性为true
         private void SetSecordNodeIntervalWhenIsCutText()
         {
-            var list1 = m_list.Where(s => s.Level == 1);
-            foreach (var item in list1)
+            var levelOneItems = m_list.Where(s => s.Level == 1);
+            foreach (var item in levelOneItems)
             {
                 if (item.Items.Count > 0 && item.Node != null)
                 {
@@ -405,12 +405,12 @@ namespace MelveRel.DiagramMap.GarleRen.Business
             RelationItem standardItem = GetMaxTextLengthItem(m_list, 1);
             if (standardItem != null && standardItem.Node != null)
             {
-                var list1 = m_list.Where(s => s.Level == 1 && s != standardItem);
-                if (list1.Count() > 0)
+                var otherLevelOneItems = m_list.Where(s => s.Level == 1 && s != standardItem);
+                if (otherLevelOneItems.Count() > 0)
                 {
                     Point[] curPts = standardItem.Node.GetScenePos();
 
-                    foreach (var item in list1)
+                    foreach (var item in otherLevelOneItems)
                     {
                         if (item.Node != null)
                         {

@@ -75,8 +75,8 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             // it.
             if (content.Items.Count == 1)
             {
-                var text1 = content.Items[0].Text;
-                showFork = !string.IsNullOrEmpty(text1) && text1 != "";
+                var itemText = content.Items[0].Text;
+                showFork = !string.IsNullOrEmpty(itemText) && itemText != "";
             }
             if (dgm != null)
                 this.UpdateShowForkValueWhenHaveDgm(dgm, showFork);

@@ -133,13 +133,13 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
         private void UpdateParamState(IDiagram? dgm, ITextMeta?[] textMetas, BusinessUpdateContent content)
         {
             // No items or empty text both become null, meaning no state.
-            var text1 = content.Items.Count == 0 || String.IsNullOrEmpty(content.Items[0].Text) ? null : content.Items[0].Text;
+            var stateText = content.Items.Count == 0 || String.IsNullOrEmpty(content.Items[0].Text) ? null : content.Items[0].Text;
             if (dgm == null)
             {
-                this.UpdateParamStateWhenNoHaveDgm(textMetas, text1);
+                this.UpdateParamStateWhenNoHaveDgm(textMetas, stateText);
                 return;
             }
-            this.UpdateParamStateWhenHaveDgm(dgm, text1);
+            this.UpdateParamStateWhenHaveDgm(dgm, stateText);
         }
 
         private void UpdateParamStateWhenHaveDgm(IDiagram dgm, String text)

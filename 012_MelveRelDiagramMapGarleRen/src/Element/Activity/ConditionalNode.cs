@@ -200,19 +200,19 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
         /// Creates a clause made of a test region and a body region and adds it
         /// </summary>
         /// <param name="businessId"></param>
-        /// <param name="id1"></param>
-        /// <param name="name1"></param>
-        /// <param name="text1"></param>
-        /// <param name="id2"></param>
-        /// <param name="name2"></param>
-        /// <param name="text2"></param>
+        /// <param name="testId"></param>
+        /// <param name="testName"></param>
+        /// <param name="testText"></param>
+        /// <param name="bodyId"></param>
+        /// <param name="bodyName"></param>
+        /// <param name="bodyText"></param>
         /// <returns></returns>
-        public virtual Clause CreateClause(string businessId, string id1 = null, string name1 = null, string text1 = null, string id2 = null, string name2 = null, string text2 = null)
+        public virtual Clause CreateClause(string businessId, string testId = null, string testName = null, string testText = null, string bodyId = null, string bodyName = null, string bodyText = null)
         {
             Clause result = null;
 
-            ClauseRegion trueReg = CreateClauseRegion(ClauseRegionType.Test, null, id1, name1, text1);
-            ClauseRegion falseReg = CreateClauseRegion(ClauseRegionType.Body, null, id2, name2, text2);
+            ClauseRegion trueReg = CreateClauseRegion(ClauseRegionType.Test, null, testId, testName, testText);
+            ClauseRegion falseReg = CreateClauseRegion(ClauseRegionType.Body, null, bodyId, bodyName, bodyText);
 
             // If either region could not be created, no clause is added and null is returned; a
             // region already created is not removed.

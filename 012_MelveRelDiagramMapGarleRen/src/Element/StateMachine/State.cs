@@ -433,9 +433,9 @@ namespace MelveRel.DiagramMap.GarleRen.Element.StateMachine
             // new outline.
             ResetAllTextMetasBorderPoints(Diagram);
             SetOptimalSize(SetSizeType.SetAll);
-            foreach (var item2 in EndPoints)
+            foreach (var endPoint in EndPoints)
             {
-                item2.SetPoint(ExtendClass.EmptyPoint);
+                endPoint.SetPoint(ExtendClass.EmptyPoint);
             }
             return textMeta;
         }

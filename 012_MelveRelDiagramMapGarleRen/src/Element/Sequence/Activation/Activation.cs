@@ -1905,14 +1905,14 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Activation
                 }
             }
             MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline.Lifeline result = null;
-            List<MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline.Lifeline> list2 = list.Where((MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline.Lifeline s) => s.ExistsCreateMessage).ToList();
-            if (list2.Count > 0)
+            List<MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline.Lifeline> createdLifelines = list.Where((MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline.Lifeline s) => s.ExistsCreateMessage).ToList();
+            if (createdLifelines.Count > 0)
             {
-                if (list2.Count > 1)
+                if (createdLifelines.Count > 1)
                 {
-                    list2.Sort(new ElementYComparer());
+                    createdLifelines.Sort(new ElementYComparer());
                 }
-                result = list2[0];
+                result = createdLifelines[0];
             }
             else
             {
