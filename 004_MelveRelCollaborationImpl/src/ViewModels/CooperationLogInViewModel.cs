@@ -212,9 +212,9 @@ namespace MelveRel.Collaboration.Impl.ViewModels
                 try
                 {
                     System.Net.IPHostEntry IpEntry = System.Net.Dns.Resolve(System.Net.Dns.GetHostName());
-                    foreach (IPAddress item2 in IpEntry.AddressList)
+                    foreach (IPAddress address in IpEntry.AddressList)
                     {
-                        IPAddresses.Add(item2.ToString());
+                        IPAddresses.Add(address.ToString());
                     }
                     if (IPAddresses.Count() == 1)
                     {
@@ -228,8 +228,8 @@ namespace MelveRel.Collaboration.Impl.ViewModels
                     else
                     {
                         System.Management.ManagementClass mc = new System.Management.ManagementClass("Win32_NetworkAdapterConfiguration");
-                        var vv = mc.GetInstances();
-                        foreach (var item in vv)
+                        var adapterConfigs = mc.GetInstances();
+                        foreach (var item in adapterConfigs)
                         {
                             if (Convert.ToBoolean(item["ipEnabled"]) == true)
                             {
@@ -264,12 +264,12 @@ namespace MelveRel.Collaboration.Impl.ViewModels
             var localIP = GetLocalIP();
             if (localIP.Count > 0)
                 return localIP[0];
-            IPHostEntry IpEntry1 = Dns.GetHostEntry(Dns.GetHostName());
-            foreach (IPAddress item2 in IpEntry1.AddressList)
+            IPHostEntry hostEntry = Dns.GetHostEntry(Dns.GetHostName());
+            foreach (IPAddress hostAddress in hostEntry.AddressList)
             {
-                if (item2.AddressFamily == AddressFamily.InterNetwork)
+                if (hostAddress.AddressFamily == AddressFamily.InterNetwork)
                 {
-                    return item2.ToString();
+                    return hostAddress.ToString();
                 }
             }
             return string.Empty;
