@@ -628,29 +628,29 @@ namespace MelveRel.Sim.UI
                 dataItems.Add(data);
                 if (data.EqualType("Fork", StateType.Basic))
                 {
-                    string id = string.Empty;
-                    string id2 = string.Empty;
+                    string regionId = string.Empty;
+                    string compositeStateId = string.Empty;
                     if (!DataExtends.TryGetDataItemBySource(SingleApp.Instance().CurrentWork, data.Id, out var values))
                         continue;
                     {
-                        foreach (var item2 in values)
+                        foreach (var transition in values)
                         {
-                            if (!DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item2.TargetId, out var target1))
+                            if (!DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, transition.TargetId, out var target))
                             {
                                 continue;
                             }
-                            if (!DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, target1.OwnerId, out var target2))
+                            if (!DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, target.OwnerId, out var targetRegion))
                                 continue;
                             // The first resolvable target fixes the reference region and composite
                             // state; later ones are compared against it.
-                            if (string.IsNullOrWhiteSpace(id))
+                            if (string.IsNullOrWhiteSpace(regionId))
                             {
-                                id = target1.OwnerId;
-                                id2 = target2.OwnerId;
+                                regionId = target.OwnerId;
+                                compositeStateId = targetRegion.OwnerId;
                             }
                             else
                             {
-                                if (id == target1.OwnerId || (id2 != target2.OwnerId))
+                                if (regionId == target.OwnerId || (compositeStateId != targetRegion.OwnerId))
                                 {
                                     errorMsgs.Add($"[{_mapset.Value}]中的派生同步条[{data.Value}]的目标图元必须属于同一个复杂状态的不同区域");
                                 }
@@ -660,29 +660,29 @@ namespace MelveRel.Sim.UI
                 }
                 if (data.EqualType("Join", StateType.Basic))
                 {
-                    string id = string.Empty;
-                    string id2 = string.Empty;
+                    string regionId = string.Empty;
+                    string compositeStateId = string.Empty;
                     if (!DataExtends.TryGetDataItemByTarget(SingleApp.Instance().CurrentWork, data.Id, out var values))
                         continue;
                     {
-                        foreach (var item2 in values)
+                        foreach (var transition in values)
                         {
-                            if (!DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item2.SourceId, out var source1))
+                            if (!DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, transition.SourceId, out var source))
                             {
                                 continue;
                             }
-                            if (!DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, source1.OwnerId, out var source2))
+                            if (!DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, source.OwnerId, out var sourceRegion))
                                 continue;
-                            if (string.IsNullOrWhiteSpace(id))
+                            if (string.IsNullOrWhiteSpace(regionId))
                             {
-                                id = source1.OwnerId;
-                                id2 = source2.OwnerId;
+                                regionId = source.OwnerId;
+                                compositeStateId = sourceRegion.OwnerId;
                             }
                             else
                             {
                                 // A source in the same region as the first, or in a different
                                 // composite state, is an error.
-                                if (id == source1.OwnerId || (id2 != source2.OwnerId))
+                                if (regionId == source.OwnerId || (compositeStateId != sourceRegion.OwnerId))
                                 {
                                     errorMsgs.Add($"[{_mapset.Value}]中的连接同步条[{data.Value}]的源图元必须属于同一个复杂状态的不同区域");
                                 }

@@ -1150,8 +1150,8 @@ namespace MelveRel.Engine.Scxml2.Semantics
             {
                 if (s.Id.StartsWith("VirtualState@@"))
                 {
-                    var list1 = s.GetChildren();
-                    foreach (var item in list1)
+                    var children = s.GetChildren();
+                    foreach (var item in children)
                     {
                         list.Add(item);
                     }
@@ -1161,8 +1161,8 @@ namespace MelveRel.Engine.Scxml2.Semantics
                     var vs = s.GetChildren().FindAll(c => c.Id.StartsWith("VirtualState@@"));
                     foreach (State item in vs)
                     {
-                        var list1 = item.GetChildren();
-                        list.AddRange(list1);
+                        var children = item.GetChildren();
+                        list.AddRange(children);
                     }
                 }
             }

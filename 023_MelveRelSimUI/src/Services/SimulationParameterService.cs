@@ -860,14 +860,14 @@ namespace MelveRel.Sim.UI.Services
                             curSolModel.ExpressType = ScriptExpressType.Expression;
                         //通过ScriptExpress解析出其引用作用域，为只读参数，输入参数，还是输出参数
                         Dictionary<string, int> directionDic = CollaborationParameters.GetParametersDirection(curSolModel.ScriptExpress);
-                        foreach (var item1 in directionDic)
+                        foreach (var directionEntry in directionDic)
                         {
-                            SolutionParameter para = GetFindParameterByName(item1.Key, item, "");
+                            SolutionParameter para = GetFindParameterByName(directionEntry.Key, item, "");
                             if (para == null)
                             {
                                 // The simulation-time identifier has no model element. It becomes
                                 // one Real input with value "0", added at most once per model.
-                                if (item1.Key == simtime)
+                                if (directionEntry.Key == simtime)
                                 {
                                     if (!curSolModel.Parameters.Exists(o => o.DataId == DataCenter.Instance.SimTimeID))
                                         curSolModel.Parameters.Add(new SolutionParameter() { DataId = DataCenter.Instance.SimTimeID, Name = simtime, Type = "Real", Value = "0", Direction = DirectionEnum.Input, ActionScope = curSolModel.DataId });
@@ -884,7 +884,7 @@ namespace MelveRel.Sim.UI.Services
                                 SolutionParameter findPar = curSolModel.Parameters.Find(o => o.DataId == para.DataId);
                                 if (findPar == null)
                                 {
-                                    para.Direction = (DirectionEnum)item1.Value;
+                                    para.Direction = (DirectionEnum)directionEntry.Value;
                                     para.ActionScope = scope;
                                     para.FullName = CommonFunction.GetFullName(scope, para.Name, "");
                                     curSolModel.Parameters.Add(para);
@@ -892,7 +892,7 @@ namespace MelveRel.Sim.UI.Services
                                 }
                                 else
                                 {
-                                    findPar.Direction = (DirectionEnum)item1.Value;
+                                    findPar.Direction = (DirectionEnum)directionEntry.Value;
                                     GetParameterRelation(findPar, curSolModel, solModels);
                                 }
                             }

@@ -245,11 +245,11 @@ namespace MelveRel.Sim.UserControls.ViewModels
         item.IsExpanded = true;
         if (item.Children != null)
         {
-          foreach (var item2 in item.Children)
+          foreach (var child in item.Children)
           {
             // Only the roots open, and their children are forced closed even if they were open
             // before.
-            item2.IsExpanded = false;
+            child.IsExpanded = false;
           }
         }
       }
@@ -519,9 +519,9 @@ namespace MelveRel.Sim.UserControls.ViewModels
           // 判断是否为传送数据
           if (_transportChain.TryGetValue(model.AttachedPart + "@" + model.DataId, out var reses))
           {
-            foreach (var item2 in reses)
+            foreach (var chainedKey in reses)
             {
-              _validDic[item2] = model.IsValidate;
+              _validDic[chainedKey] = model.IsValidate;
             }
           }
         }
