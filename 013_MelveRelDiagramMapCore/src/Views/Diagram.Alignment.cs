@@ -748,15 +748,15 @@ namespace MelveRel.DiagramMap.Core.Views
                 {
                     // The previous shape's position is read again after it moved, so every gap is
                     // measured from where that shape now sits.
-                    var step1 = elements[i - 1].GetScenePos(false);
-                    var step2 = elements[i].GetScenePos(false);
+                    var prevPos = elements[i - 1].GetScenePos(false);
+                    var curPos = elements[i].GetScenePos(false);
                     if (isHor)
                     {
-                        deltaW = step1[1].X + dis - step2[0].X;
+                        deltaW = prevPos[1].X + dis - curPos[0].X;
                     }
                     else
                     {
-                        deltaH = step1[2].Y + dis - step2[1].Y;
+                        deltaH = prevPos[2].Y + dis - curPos[1].Y;
                     }
                     if (deltaW != 0 || deltaH != 0)
                         elements[i].MoveElement(deltaW, deltaH);

@@ -84,7 +84,7 @@ namespace MelveRel.DiagramMap.Core.Algorithm.Layout
             var totalWidth = GetTotalWidth();
             // The row width is total width divided by floor(√n)+1; for 9 shapes of width 64 with
             // 36 gaps, total 900 gives rows 225 wide.
-            var width = GetWidthPerRow(totalWidth);
+            var rowWidth = GetWidthPerRow(totalWidth);
             int startX = m_horInterval;
             double startY = m_verInterval;
             double maxHeight = 0;
@@ -93,24 +93,24 @@ namespace MelveRel.DiagramMap.Core.Algorithm.Layout
             foreach (var shape in Shapes)
             {
                 var pts = shape.GetScenePos();
-                var width1 = pts[1].X - pts[0].X; // 宽度
-                var height1 = pts[2].Y - pts[1].Y; // 高度
+                var shapeWidth = pts[1].X - pts[0].X; // 宽度
+                var shapeHeight = pts[2].Y - pts[1].Y; // 高度
 
                 // 重新计算位置，每个图元的坐标略有差别，看似排的很正，其实不是
-                x += width1 / 2;
-                var y = startY + height1 / 2;
+                x += shapeWidth / 2;
+                var y = startY + shapeHeight / 2;
                 shape.MoveTo(new Point(x, y), false);
                 // The next x is read back from the moved shape's right edge plus the gap, not
                 // computed from widths.
                 x = shape.GetScenePos()[1].X + m_horInterval;
-                if (maxHeight < height1)
-                    maxHeight = height1;
+                if (maxHeight < shapeHeight)
+                    maxHeight = shapeHeight;
 
                 // A row wraps after the shape whose right side passes the row width, and the next
                 // row starts below the tallest shape of the finished row.
-                if (x + width1 / 2 >= width)
+                if (x + shapeWidth / 2 >= rowWidth)
                 {
-                    height1 = 0;
+                    shapeHeight = 0;
                     // maxHeight is reset per row, so each row drops only by its own tallest shape.
                     startY += maxHeight + m_verInterval;
                     maxHeight = 0;
