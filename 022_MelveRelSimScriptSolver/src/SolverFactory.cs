@@ -28,8 +28,7 @@ namespace MelveRel.Sim.ScriptSolver
         /// </summary>
         public ISolver CreateSolver(CalculationModel calculation)
         {
-            var solver = MatchEngine(calculation);
-            return solver;
+            return MatchEngine(calculation);
         }
 
         public bool Build()

@@ -40,8 +40,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
             {
                 string resourceContent = ReadAllText(fileName, Encoding.UTF8);
 
-                var returnObject = new YamlStringFileResourceService(ResourceDir).DeserializeObject<CustomizationMode>(resourceContent);
-                return returnObject;
+                return new YamlStringFileResourceService(ResourceDir).DeserializeObject<CustomizationMode>(resourceContent);
             }
             return null;
         }

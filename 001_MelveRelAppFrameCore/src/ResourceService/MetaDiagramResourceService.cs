@@ -41,8 +41,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
             {
                 string resourceContent = ReadAllText(fileName, Encoding.UTF8);
                 
-                DiagramMatrix diagramModeCustomized = new YamlStringFileResourceService(ResourceDir).DeserializeObject<DiagramMatrix>(resourceContent);
-                return diagramModeCustomized;
+                return new YamlStringFileResourceService(ResourceDir).DeserializeObject<DiagramMatrix>(resourceContent);
             }
             return null;
         }
@@ -52,8 +51,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
             {
                 string resourceContent = ReadAllText(fileName, Encoding.UTF8);
 
-                DiagramTable diagramModeCustomized = new YamlStringFileResourceService(ResourceDir).DeserializeObject<DiagramTable>(resourceContent);
-                return diagramModeCustomized;
+                return new YamlStringFileResourceService(ResourceDir).DeserializeObject<DiagramTable>(resourceContent);
             }
             return null;
         }
@@ -63,8 +61,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
             {
                 string resourceContent = ReadAllText(fileName, Encoding.UTF8);
 
-                DiagramObject diagramModeCustomized = new YamlStringFileResourceService(ResourceDir).DeserializeObject<DiagramObject>(resourceContent);
-                return diagramModeCustomized;
+                return new YamlStringFileResourceService(ResourceDir).DeserializeObject<DiagramObject>(resourceContent);
             }
             return null;
         }
@@ -74,8 +71,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
             {
                 string resourceContent = ReadAllText(fileName, Encoding.UTF8);
 
-                DiagramGantt diagramModeCustomized = new YamlStringFileResourceService(ResourceDir).DeserializeObject<DiagramGantt>(resourceContent);
-                return diagramModeCustomized;
+                return new YamlStringFileResourceService(ResourceDir).DeserializeObject<DiagramGantt>(resourceContent);
             }
             return null;
         }
@@ -85,8 +81,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
             {
                 string resourceContent = ReadAllText(fileName, Encoding.UTF8);
                 
-                DiagramRelationMap diagramModeCustomized = new YamlStringFileResourceService(ResourceDir).DeserializeObject<DiagramRelationMap>(resourceContent);
-                return diagramModeCustomized;
+                return new YamlStringFileResourceService(ResourceDir).DeserializeObject<DiagramRelationMap>(resourceContent);
             }
             return null;
         }

@@ -63,8 +63,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
             {
                 string resourceContent = ReadAllText(fileName, Encoding.UTF8);
                 
-                var returnObject = new YamlStringFileResourceService(ResourceDir).DeserializeObject<T>(resourceContent);
-                return returnObject;
+                return new YamlStringFileResourceService(ResourceDir).DeserializeObject<T>(resourceContent);
             }
             return default(T);
         }

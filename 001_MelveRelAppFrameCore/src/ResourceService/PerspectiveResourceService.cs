@@ -39,8 +39,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
             {
                 string resourceContent = ReadAllText(fileName, Encoding.UTF8);
                 
-                var returnObject = new YamlStringFileResourceService(ResourceDir).DeserializeObject<PerspectiveItem>(resourceContent);
-                return returnObject;
+                return new YamlStringFileResourceService(ResourceDir).DeserializeObject<PerspectiveItem>(resourceContent);
             }
             return null;
         }

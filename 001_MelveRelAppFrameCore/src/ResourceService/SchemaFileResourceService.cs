@@ -122,8 +122,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
         public SchemaModelItem ReadFrom(string fileName)
         {
             string resourceContent = ReadAllText(fileName, Encoding.UTF8);
-            var returnObject = new YamlStringFileResourceService(ResourceDir).DeserializeObject<SchemaModelItem>(resourceContent);
-            return returnObject;
+            return new YamlStringFileResourceService(ResourceDir).DeserializeObject<SchemaModelItem>(resourceContent);
         }
         /// <summary>
         /// 获取模式

@@ -37,8 +37,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
             {
                 string resourceContent = ReadAllText(fileName, Encoding.UTF8);
                 
-                var returnObject = new YamlStringFileResourceService(ResourceDir).DeserializeObject<ValidationSuite>(resourceContent);
-                return returnObject;
+                return new YamlStringFileResourceService(ResourceDir).DeserializeObject<ValidationSuite>(resourceContent);
             }
             return null;
         }

@@ -61,8 +61,7 @@ namespace MelveRel.DiagramMap.Core.Views
             }
 
             // Except also removes duplicate items from the result, because it has set semantics.
-            var neweles = eles.Except(totalResult).ToArray();
-            return neweles;
+            return eles.Except(totalResult).ToArray();
         }
 
         public List<IShape> GetHitTestAllShapeElement(Point screenPt)

@@ -237,8 +237,7 @@ namespace MelveRel.DiagramMap.Core.Views
                 width = Math.Max(sourceSize.Width, DisplayWidth);
                 height = Math.Max(sourceSize.Height, DisplayHeight);
             }
-            var sourceSize2 = new Rect(sourceSize.X, sourceSize.Y, width, height);
-            return sourceSize2;
+            return new Rect(sourceSize.X, sourceSize.Y, width, height);
         }
         private bool IsExistPortBorder0Or3()
         {

@@ -138,8 +138,7 @@ namespace MelveRel.Sim.UserControls.ViewModels
                 }
             }
 
-            var vvv = $"[{logLevel}]：{itemName}的{constraint} [{element}] {msg}{entity.CustomeMsg}";
-            return vvv;
+            return $"[{logLevel}]：{itemName}的{constraint} [{element}] {msg}{entity.CustomeMsg}";
         }
         public override void InitData(DataItem dataItem, bool readOnly)
         {

@@ -137,8 +137,7 @@ namespace MelveRel.DiagramMap.Core.Algorithm.Layout
         private double GetWidthPerRow(double width)
         {
             var len = (int)Math.Sqrt(Shapes.Count) + 1;
-            var width1 = width / len;
-            return width1;
+            return width / len;
         }
 
         /// <summary>
