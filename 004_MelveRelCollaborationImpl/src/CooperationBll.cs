@@ -1763,7 +1763,7 @@ namespace MelveRel.Collaboration.Impl
                     ID = uuid,
                     DataID = instance.ProjectService.Key,
                     Account = CurrentUser.Account,
-                    PermissionType = (int)15, /// 创建者默认所有权限
+                    PermissionType = 15, /// 创建者默认所有权限
                     Owner = CurrentUser.Account,
                 });
                 /// 团队中全部人员所有权限
