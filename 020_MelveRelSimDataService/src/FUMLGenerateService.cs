@@ -1873,14 +1873,14 @@ namespace MelveRel.Sim.DataService
                 var handleStr = str.Substring(0, str.Length - 1);
                 // A number that does not parse leaves val at 0, so "xs" becomes "0ms".
                 double.TryParse(handleStr, out var val);
-                return (val * 1000).ToString() + "ms";
+                return (val * MillisecondScale).ToString() + "ms";
             }
             else if (str.EndsWith("min"))
             {
                 var handleStr = str.Substring(0, str.Length - 3);
                 double.TryParse(handleStr, out var val);
                 // Minutes: 1.5min → 1.5 × 1000 × 60 = 90000ms.
-                return (val * 1000 * 60).ToString() + "ms";
+                return (val * MillisecondScale * MinuteScale).ToString() + "ms";
             }
             else if (str.EndsWith("h"))
             {
@@ -1888,7 +1888,7 @@ namespace MelveRel.Sim.DataService
                 var handleStr = str.Substring(0, str.Length - 1);
                 double.TryParse(handleStr, out var val);
                 // Hours: 2h → 2 × 1000 × 3600 = 7200000ms.
-                return (val * 1000 * 60 * 60).ToString() + "ms";
+                return (val * MillisecondScale * MinuteScale * HourScale).ToString() + "ms";
             }
             else if(int.TryParse(str, out var num))
             {

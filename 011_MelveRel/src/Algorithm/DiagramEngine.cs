@@ -224,16 +224,16 @@ namespace MelveRel.Algorithm
             switch (side)
             {
                 case SideType.Top:
-                    port.Position = new WPoint(module.X + 5 + i * 26 + 8, module.Y - 16 - 20);
+                    port.Position = new WPoint(module.X + WARPortOffset + i * (WARPortSize + WARPortSpacing) + WARPortSize / 2, module.Y - WARPortSize - ToPortDistance);
                     break;
                 case SideType.Bottom:
-                    port.Position = new WPoint(module.X + 5 + i * 26 + 8, module.Bottom + 16 + 20);
+                    port.Position = new WPoint(module.X + WARPortOffset + i * (WARPortSize + WARPortSpacing) + WARPortSize / 2, module.Bottom + WARPortSize + ToPortDistance);
                     break;
                 case SideType.Left:
-                    port.Position = new WPoint(module.X - 16 - 20, module.Y + 5 + i * 26 + 8);
+                    port.Position = new WPoint(module.X - WARPortSize - ToPortDistance, module.Y + WARPortOffset + i * (WARPortSize + WARPortSpacing) + WARPortSize / 2);
                     break;
                 case SideType.Right:
-                    port.Position = new WPoint(module.Right + 16 + 20, module.Y + 5 + i * 26 + 8);
+                    port.Position = new WPoint(module.Right + WARPortSize + ToPortDistance, module.Y + WARPortOffset + i * (WARPortSize + WARPortSpacing) + WARPortSize / 2);
                     break;
             }
         }
@@ -250,16 +250,16 @@ namespace MelveRel.Algorithm
             switch (side)
             {
                 case SideType.Top:
-                    port.Position = new WPoint(centerX, port.Y - 20);
+                    port.Position = new WPoint(centerX, port.Y - ToPortDistance);
                     break;
                 case SideType.Bottom:
-                    port.Position = new WPoint(centerX, port.Bottom + 20);
+                    port.Position = new WPoint(centerX, port.Bottom + ToPortDistance);
                     break;
                 case SideType.Left:
-                    port.Position = new WPoint(port.X - 20, centerY);
+                    port.Position = new WPoint(port.X - ToPortDistance, centerY);
                     break;
                 case SideType.Right:
-                    port.Position = new WPoint(port.Right + 20, centerY);
+                    port.Position = new WPoint(port.Right + ToPortDistance, centerY);
                     break;
             }
         }
@@ -434,8 +434,8 @@ namespace MelveRel.Algorithm
                         continue;
                     // Both middle points move by the same amount, so the segment stays vertical
                     // and only its X changes.
-                    line.Path[1].X += 10 * i;
-                    line.Path[2].X += 10 * i;
+                    line.Path[1].X += LineMinDis * i;
+                    line.Path[2].X += LineMinDis * i;
                 }
             }
             else
@@ -445,8 +445,8 @@ namespace MelveRel.Algorithm
                     var line = lines.FirstOrDefault(s => s.Source == ports[i]);
                     if (line == null)
                         continue;
-                    line.Path[1].X += 10 * (ports.Count - 1 - i);
-                    line.Path[2].X += 10 * (ports.Count - 1 - i);
+                    line.Path[1].X += LineMinDis * (ports.Count - 1 - i);
+                    line.Path[2].X += LineMinDis * (ports.Count - 1 - i);
                 }
 
             }
@@ -473,8 +473,8 @@ namespace MelveRel.Algorithm
                         continue;
                     // On the Right side the shift is subtracted, which moves the middle segments
                     // back toward the source block.
-                    line.Path[1].X -= 10 * i;
-                    line.Path[2].X -= 10 * i;
+                    line.Path[1].X -= LineMinDis * i;
+                    line.Path[2].X -= LineMinDis * i;
                 }
             }
             else
@@ -484,8 +484,8 @@ namespace MelveRel.Algorithm
                     var line = lines.FirstOrDefault(s => s.Source == ports[i]);
                     if (line == null)
                         continue;
-                    line.Path[1].X -= 10 * (ports.Count - 1 - i);
-                    line.Path[2].X -= 10 * (ports.Count - 1 - i);
+                    line.Path[1].X -= LineMinDis * (ports.Count - 1 - i);
+                    line.Path[2].X -= LineMinDis * (ports.Count - 1 - i);
                 }
 
             }
@@ -513,8 +513,8 @@ namespace MelveRel.Algorithm
                     var line = lines.FirstOrDefault(s => s.Source == ports[i]);
                     if (line == null)
                         continue;
-                    line.Path[1].Y += 10 * i;
-                    line.Path[2].Y += 10 * i;
+                    line.Path[1].Y += LineMinDis * i;
+                    line.Path[2].Y += LineMinDis * i;
                 }
             }
             else
@@ -524,8 +524,8 @@ namespace MelveRel.Algorithm
                     var line = lines.FirstOrDefault(s => s.Source == ports[i]);
                     if (line == null)
                         continue;
-                    line.Path[1].Y += 10 * (ports.Count - 1 - i);
-                    line.Path[2].Y += 10 * (ports.Count - 1 - i);
+                    line.Path[1].Y += LineMinDis * (ports.Count - 1 - i);
+                    line.Path[2].Y += LineMinDis * (ports.Count - 1 - i);
                 }
 
             }
@@ -550,8 +550,8 @@ namespace MelveRel.Algorithm
                     if (line == null)
                         continue;
                     // On Bottom the shift is subtracted, mirroring the Top case.
-                    line.Path[1].Y -= 10 * i;
-                    line.Path[2].Y -= 10 * i;
+                    line.Path[1].Y -= LineMinDis * i;
+                    line.Path[2].Y -= LineMinDis * i;
                 }
             }
             else
@@ -561,8 +561,8 @@ namespace MelveRel.Algorithm
                     var line = lines.FirstOrDefault(s => s.Source == ports[i]);
                     if (line == null)
                         continue;
-                    line.Path[1].Y -= 10 * (ports.Count - 1 - i);
-                    line.Path[2].Y -= 10 * (ports.Count - 1 - i);
+                    line.Path[1].Y -= LineMinDis * (ports.Count - 1 - i);
+                    line.Path[2].Y -= LineMinDis * (ports.Count - 1 - i);
                 }
 
             }
