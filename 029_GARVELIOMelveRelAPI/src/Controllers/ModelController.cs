@@ -38,15 +38,15 @@ namespace GARVELIO.MelveRel.API.Controllers
         // The bound body is copied into a new command carrying only projectId and diagramId. Any
         // other property the client sends is dropped here.
         var diagramCommand = new OpenDiagramCommand(request.projectId, request.diagramId);
-        var result1 = await _mediator.Send(diagramCommand);
+        var result = await _mediator.Send(diagramCommand);
         // Only Code 1000 counts as success. Any other code goes back as 400 with the handler's own
         // response body, so clients must read Code and Message rather than rely on the status
         // alone.
-        if (result1.Code == 1000)
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
     }
     catch (Exception ex)
     {
@@ -63,12 +63,12 @@ namespace GARVELIO.MelveRel.API.Controllers
     try
     {
         var diagramCommand = new CloseDiagramCommand(request.projectId, request.diagramId);
-        var result1 = await _mediator.Send(diagramCommand);
-        if (result1.Code == 1000)
+        var result = await _mediator.Send(diagramCommand);
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
     }
     catch (Exception ex)
     {
@@ -128,12 +128,12 @@ namespace GARVELIO.MelveRel.API.Controllers
         // to the command means adding it to this constructor call as well, or it never reaches the
         // handler.
         var diagramCommand = new CreateModelCommand(request.projectId, request.parentId, request.metaClass, request.applyStereotypes);
-        var result1 = await _mediator.Send(diagramCommand);
-        if (result1.Code == 1000)
+        var result = await _mediator.Send(diagramCommand);
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
     }
     catch (Exception ex)
     {
@@ -150,12 +150,12 @@ namespace GARVELIO.MelveRel.API.Controllers
         // modelIds is forwarded as one collection, so a single request can remove several elements
         // and yields a single Code for all of them.
         var diagramCommand = new DeleteModelCommand(request.projectId, request.modelIds);
-        var result1 = await _mediator.Send(diagramCommand);
-        if (result1.Code == 1000)
+        var result = await _mediator.Send(diagramCommand);
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
     }
     catch (Exception ex)
     {
@@ -170,12 +170,12 @@ namespace GARVELIO.MelveRel.API.Controllers
     try
     {
         var diagramCommand = new UpdateModelNameCommand(request.projectId, request.modelId, request.newName);
-        var result1 = await _mediator.Send(diagramCommand);
-        if (result1.Code == 1000)
+        var result = await _mediator.Send(diagramCommand);
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
     }
     catch (Exception ex)
     {
@@ -190,12 +190,12 @@ namespace GARVELIO.MelveRel.API.Controllers
     try
     {
         var diagramCommand = new GetModelPropertyListCommand(projectId.ToString(),modelId);
-        var result1 = await _mediator.Send(diagramCommand);
-        if (result1.Code == 1000)
+        var result = await _mediator.Send(diagramCommand);
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
     }
     catch (Exception ex)
     {
@@ -216,12 +216,12 @@ namespace GARVELIO.MelveRel.API.Controllers
     try
     {
         var diagramCommand = new GetChildrenListCommand(projectId, modelId);
-        var result1 = await _mediator.Send(diagramCommand);
-        if (result1.Code == 1000)
+        var result = await _mediator.Send(diagramCommand);
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
     }
     catch (Exception ex)
     {
@@ -236,12 +236,12 @@ namespace GARVELIO.MelveRel.API.Controllers
     try
     {
         var diagramCommand = new GetModelInfo(projectId, modelId);
-        var result1 = await _mediator.Send(diagramCommand);
-        if (result1.Code == 1000)
+        var result = await _mediator.Send(diagramCommand);
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
     }
     catch (Exception ex)
     {
@@ -258,12 +258,12 @@ namespace GARVELIO.MelveRel.API.Controllers
         // All six relation fields are forwarded. Source and target are separate ids, so their
         // order decides the direction of the created relation as the handler reads it.
         var diagramCommand = new CreateRelationCommand(request.projectId, request.sourceId,request.targetId,request.metaClass,request.stereotype,request.value);
-        var result1 = await _mediator.Send(diagramCommand);
-        if (result1.Code == 1000)
+        var result = await _mediator.Send(diagramCommand);
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
     }
     catch (Exception ex)
     {
@@ -278,12 +278,12 @@ namespace GARVELIO.MelveRel.API.Controllers
     try
     {
         var diagramCommand = new GetConnectorBindingItemFlowsCommand(projectId, connectorId);
-        var result1 = await _mediator.Send(diagramCommand);
-        if (result1.Code == 1000)
+        var result = await _mediator.Send(diagramCommand);
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
     }
     catch (Exception ex)
     {
@@ -298,12 +298,12 @@ namespace GARVELIO.MelveRel.API.Controllers
     try
     {
         var diagramCommand = new GetGenerationsCommand(projectId, modelId);
-        var result1 = await _mediator.Send(diagramCommand);
-        if (result1.Code == 1000)
+        var result = await _mediator.Send(diagramCommand);
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
     }
     catch (Exception ex)
     {
@@ -320,12 +320,12 @@ namespace GARVELIO.MelveRel.API.Controllers
         // direction and relationType are passed through unchecked, so any filtering by them
         // happens in the handler.
         var diagramCommand = new GetRelationshipModelCommand(request.projectId, request.modelId,request.direction, request.relationType);
-        var result1 = await _mediator.Send(diagramCommand);
-        if (result1.Code == 1000)
+        var result = await _mediator.Send(diagramCommand);
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
     }
     catch (Exception ex)
     {
@@ -340,12 +340,12 @@ namespace GARVELIO.MelveRel.API.Controllers
     try
     {
         var diagramCommand = new SearchByNameCommand(projectId, name);
-        var result1 = await _mediator.Send(diagramCommand);
-        if (result1.Code == 1000)
+        var result = await _mediator.Send(diagramCommand);
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
     }
     catch (Exception ex)
     {
@@ -360,12 +360,12 @@ namespace GARVELIO.MelveRel.API.Controllers
     try
     {
         var diagramCommand = new GetShapesByModelCommand(projectId, modelId);
-        var result1 = await _mediator.Send(diagramCommand);
-        if (result1.Code == 1000)
+        var result = await _mediator.Send(diagramCommand);
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
     }
     catch (Exception ex)
     {
@@ -380,13 +380,13 @@ namespace GARVELIO.MelveRel.API.Controllers
             {
                 // 调用核心模块的需求导入逻辑
 
-               var result = new ImportRequirementCommand(request.filePath,request.projectId,request.modelId);
-                 var result1 = await _mediator.Send(result);
-        if (result1.Code == 1000)
+               var importCommand = new ImportRequirementCommand(request.filePath,request.projectId,request.modelId);
+                 var result = await _mediator.Send(importCommand);
+        if (result.Code == 1000)
         {
-            return Ok(result1);
+            return Ok(result);
         }
-        return BadRequest(result1);
+        return BadRequest(result);
             }
             catch (Exception ex)
             {
@@ -401,14 +401,14 @@ namespace GARVELIO.MelveRel.API.Controllers
             {
                 // The command is rebuilt from projectId, modelId and newId, so other body
                 // properties are ignored.
-                var result = new UpdateRequirementIdCommand(request.projectId, request.modelId, request.newId);
+                var updateCommand = new UpdateRequirementIdCommand(request.projectId, request.modelId, request.newId);
                 
-                var result1 = await _mediator.Send(result);
-                if (result1.Code == 1000)
+                var result = await _mediator.Send(updateCommand);
+                if (result.Code == 1000)
                 {
-                    return Ok(result1);
+                    return Ok(result);
                 }
-                return BadRequest(result1);
+                return BadRequest(result);
             }
             catch (Exception ex)
             {
@@ -424,13 +424,13 @@ namespace GARVELIO.MelveRel.API.Controllers
             {
                 // Only projectId is needed, because no element id identifies the root.
                 var command = new GetRootCommand(projectId);
-                var result1 = await _mediator.Send(command);
-                if (result1.Code == 1000)
+                var result = await _mediator.Send(command);
+                if (result.Code == 1000)
                 {
-                    return Ok(result1);
+                    return Ok(result);
                 }
 
-                return BadRequest(result1);
+                return BadRequest(result);
             }
             catch (Exception ex)
             {
