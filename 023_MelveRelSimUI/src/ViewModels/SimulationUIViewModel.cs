@@ -457,13 +457,13 @@ namespace MelveRel.Sim.UI.ViewModels
                     // A checkbox is wired only if it is bound to a parameter whose type is Boolean
                     // and which has a defaultValue. Checkboxes failing any of these checks get no
                     // handler.
-                    var temp1 = _bindingDic.Where(c => c.Value.Contains(element.ID)).Select(d => new { key = d.Key }).FirstOrDefault();
-                    if (string.IsNullOrWhiteSpace(temp1?.key))
+                    var binding = _bindingDic.Where(c => c.Value.Contains(element.ID)).Select(d => new { key = d.Key }).FirstOrDefault();
+                    if (string.IsNullOrWhiteSpace(binding?.key))
                     {
                         continue;
                     }
                     DataItem prameter;
-                    if (!_currentService.TryGetDataItem(temp1.key, out prameter))
+                    if (!_currentService.TryGetDataItem(binding.key, out prameter))
                     {
                         continue;
                     }
@@ -532,13 +532,13 @@ namespace MelveRel.Sim.UI.ViewModels
         private void SetParameter(string elementId, string value)
         {
             // When an element appears under several parameters, only the first match is written.
-            var temp1 = _bindingDic.Where(c => c.Value.Contains(elementId)).Select(d => new { key = d.Key }).FirstOrDefault();
-            if (string.IsNullOrWhiteSpace(temp1?.key))
+            var binding = _bindingDic.Where(c => c.Value.Contains(elementId)).Select(d => new { key = d.Key }).FirstOrDefault();
+            if (string.IsNullOrWhiteSpace(binding?.key))
             {
                 return;
             }
             DataItem prameter;
-            if (!_currentService.TryGetDataItem(temp1.key, out prameter))
+            if (!_currentService.TryGetDataItem(binding.key, out prameter))
             {
                 return;
             }
@@ -607,12 +607,12 @@ namespace MelveRel.Sim.UI.ViewModels
                     textField.SetText(string.Empty, value);
                     break;
                 case SimSlider slider:
-                    if (float.TryParse(value, out var result1))
-                        slider.Value = result1;
+                    if (float.TryParse(value, out var sliderValue))
+                        slider.Value = sliderValue;
                     break;
                 case SimProgressBar progressBar:
-                    if (float.TryParse(value, out var result2))
-                        progressBar.Value = result2;
+                    if (float.TryParse(value, out var progressValue))
+                        progressBar.Value = progressValue;
                     break;
                 case SimComboBox comBox:
                     comBox.Text = value;
@@ -628,15 +628,15 @@ namespace MelveRel.Sim.UI.ViewModels
 
         private void SetElementValue(SimCheckBox ctrl,string value)
         {
-            if (bool.TryParse(value, out var result))
+            if (bool.TryParse(value, out var boolValue))
             {
-                ctrl.Checked = result;
+                ctrl.Checked = boolValue;
             }
-            else if (int.TryParse(value, out var result1))
+            else if (int.TryParse(value, out var intValue))
             {
                 // An integer 1 checks the box and any other integer unchecks it. Text that is
                 // neither a bool nor an int leaves the box as it was.
-                ctrl.Checked = result1 == 1 ? true : false;
+                ctrl.Checked = intValue == 1 ? true : false;
             }
 
         }
@@ -775,13 +775,13 @@ namespace MelveRel.Sim.UI.ViewModels
         {
             if (obj is AloneText text)
             {
-                var temp1 = _bindingDic.Where(c => c.Value.Contains(text.ID)).Select(d => new { key = d.Key }).FirstOrDefault();
-                if (string.IsNullOrWhiteSpace(temp1?.key))
+                var binding = _bindingDic.Where(c => c.Value.Contains(text.ID)).Select(d => new { key = d.Key }).FirstOrDefault();
+                if (string.IsNullOrWhiteSpace(binding?.key))
                 {
                     return;
                 }
                 DataItem prameter;
-                if (!_currentService.TryGetDataItem(temp1.key, out prameter))
+                if (!_currentService.TryGetDataItem(binding.key, out prameter))
                 {
                     return;
                 }
