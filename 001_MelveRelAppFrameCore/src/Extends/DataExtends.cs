@@ -2693,11 +2693,11 @@ public static class DataExtends {
                 lst.Add(ownerItem);
             }
             if (!string.IsNullOrEmpty(value.SourceId) && !string.IsNullOrEmpty(value.TargetId)) {
-                if (service.TryGetDataItem(value.SourceId, out var tmp1)) {
-                    lst.Add(tmp1);
+                if (service.TryGetDataItem(value.SourceId, out var sourceItem)) {
+                    lst.Add(sourceItem);
                 }
-                if (service.TryGetDataItem(value.TargetId, out var tmp2)) {
-                    lst.Add(tmp2);
+                if (service.TryGetDataItem(value.TargetId, out var targetItem)) {
+                    lst.Add(targetItem);
                 }
             }
         }

@@ -482,8 +482,8 @@ namespace MelveRel.DiagramMap.Core.Core
                 {
                     // Lookup is a linear scan by typeID; the first template with a matching value
                     // is returned.
-                    var temp1 = e.Entities.FirstOrDefault(s => s.Name == "typeID" && s.Value == typeID);
-                    if (temp1 != null) return e;
+                    var typeIdEntity = e.Entities.FirstOrDefault(s => s.Name == "typeID" && s.Value == typeID);
+                    if (typeIdEntity != null) return e;
                 }
             }
             return null;
@@ -515,11 +515,11 @@ namespace MelveRel.DiagramMap.Core.Core
             {
                 foreach (var e in Template.Entities)
                 {
-                    var temp = e.Entities.FirstOrDefault(s => s.Name == "typeID" && s.Value == baseTypeID);
-                    if (temp != null)
+                    var typeIdEntity = e.Entities.FirstOrDefault(s => s.Name == "typeID" && s.Value == baseTypeID);
+                    if (typeIdEntity != null)
                     {
-                        var temp1 = e.Entities.FirstOrDefault(s => s.Name == "type");
-                        if (temp1 != null) return temp1.Value;
+                        var typeEntity = e.Entities.FirstOrDefault(s => s.Name == "type");
+                        if (typeEntity != null) return typeEntity.Value;
                     }
                 }
             }
@@ -620,18 +620,18 @@ namespace MelveRel.DiagramMap.Core.Core
             // Both a missing template and a template lacking either default dimension give
             // EmptySize.
             if (ed == null) return ExtendClass.EmptySize;
-            var temp1 = ed.Entities.FirstOrDefault(s => s.Name == "defaultWidth");
-            if (temp1 != null)
+            var widthEntity = ed.Entities.FirstOrDefault(s => s.Name == "defaultWidth");
+            if (widthEntity != null)
             {
-                var temp2 = ed.Entities.FirstOrDefault(s => s.Name == "defaultHeight");
-                if (temp2 != null)
+                var heightEntity = ed.Entities.FirstOrDefault(s => s.Name == "defaultHeight");
+                if (heightEntity != null)
                 {
                     int width = 0;
                     // An unparsable width or height becomes 0, so a template can give a size like
                     // 0 x 40 instead of EmptySize.
-                    int.TryParse(temp1.Value, out width);
+                    int.TryParse(widthEntity.Value, out width);
                     int height = 0;
-                    int.TryParse(temp2.Value, out height);
+                    int.TryParse(heightEntity.Value, out height);
                     return new Size(width, height);
                 }
             }
@@ -643,10 +643,10 @@ namespace MelveRel.DiagramMap.Core.Core
             EntityDefinition ed = GetTemplate(typeID);
             if (ed != null)
             {
-                var temp1 = ed.Entities.FirstOrDefault(s => s.Name == key);
-                if (temp1 != null)
+                var entity = ed.Entities.FirstOrDefault(s => s.Name == key);
+                if (entity != null)
                 {
-                    return temp1.Value;
+                    return entity.Value;
                 }
             }
             return null;
