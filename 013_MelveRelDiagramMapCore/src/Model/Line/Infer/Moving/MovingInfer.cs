@@ -1665,25 +1665,25 @@ public class MovingInfer
             }
         }
 
-        var res1 = RayLineCrossWithEdge(currShape, otherShape, recs);
-        if (!res1) res1 = RayLineCrossWithRayLine(currShape, otherShape, recs);
-        if (!res1) res1 = RayLineCrossWithOutLine(currShape, otherShape, res);
-        if (!res1) res1 = RayLineCrossWithPalLine(currShape, otherShape, res);
-        if (!res1) res1 = RaylineCrosswWithOppsiteLine(currShape, otherShape, res);
+        var found = RayLineCrossWithEdge(currShape, otherShape, recs);
+        if (!found) found = RayLineCrossWithRayLine(currShape, otherShape, recs);
+        if (!found) found = RayLineCrossWithOutLine(currShape, otherShape, res);
+        if (!found) found = RayLineCrossWithPalLine(currShape, otherShape, res);
+        if (!found) found = RaylineCrosswWithOppsiteLine(currShape, otherShape, res);
 
         // The checks that start from the other side's outlines are used only when otherShape is a
         // port and currShape is not.
-        if (!res1 && !(currShape is IPort) &&
+        if (!found && !(currShape is IPort) &&
             otherShape is Port otherPort) //为了防止边框处理的时候去取值取得是没有经过画布裁剪过的 5-26
         {
-            res1 = OtherOutLineWithCurrShapeEdge(currShape, otherPort, res);
-            if (!res1) res1 = OtherParLineWithCurrShapeEdge(currShape, otherPort, res);
-            if (!res1) res1 = OtherOppsiteLineWithCurrShapeEdge(currShape, otherPort, res);
+            found = OtherOutLineWithCurrShapeEdge(currShape, otherPort, res);
+            if (!found) found = OtherParLineWithCurrShapeEdge(currShape, otherPort, res);
+            if (!found) found = OtherOppsiteLineWithCurrShapeEdge(currShape, otherPort, res);
         }
 
-        if (!res1) res1 = OutlineCrossWithOtherShape(currShape, otherShape, res);
-        if (!res1) res1 = ParlineCrossWithOtherShape(currShape, otherShape, res);
-        if (!res1) OppsiteCrossWithOtherShape(currShape, otherShape, res);
+        if (!found) found = OutlineCrossWithOtherShape(currShape, otherShape, res);
+        if (!found) found = ParlineCrossWithOtherShape(currShape, otherShape, res);
+        if (!found) OppsiteCrossWithOtherShape(currShape, otherShape, res);
     }
 
     /// <summary>
@@ -1832,8 +1832,8 @@ public class MovingInfer
             }
         }
 
-        var res1 = RayLineCrossRayLine(currShape, otherShape, currRayLines, res);
-        if (!res1)
+        var found = RayLineCrossRayLine(currShape, otherShape, currRayLines, res);
+        if (!found)
         {
             if (currShape is Port port && otherShape is Port otherPort)
             {
@@ -1852,10 +1852,10 @@ public class MovingInfer
                 }
             }
 
-            res1 = RayLineCrossRayLine(currShape, otherShape, currRayLines, res);
+            found = RayLineCrossRayLine(currShape, otherShape, currRayLines, res);
         }
 
-        return res1;
+        return found;
     }
 
     /// <summary>
@@ -1970,15 +1970,15 @@ public class MovingInfer
             if (rayline != null)
             {
                 //判断是否不考虑垂线和射线交点情况， 就是直接射线和外边线的交点
-                var res1 = GetOutlineWhenRayLineCrossWithOutLine(currShape, otherShape, rec, ep, rayline);
-                if (!res1)
+                var found = GetOutlineWhenRayLineCrossWithOutLine(currShape, otherShape, rec, ep, rayline);
+                if (!found)
                 {
                     rayline = currShape.CrossInfer.GetRayLine(otherShape, ep, true);
                     if (rayline != null)
-                        res1 = GetOutlineWhenRayLineCrossWithOutLine(currShape, otherShape, rec, ep, rayline);
+                        found = GetOutlineWhenRayLineCrossWithOutLine(currShape, otherShape, rec, ep, rayline);
                 }
 
-                if (res1) res.Remove(rec);
+                if (found) res.Remove(rec);
             }
         }
 
