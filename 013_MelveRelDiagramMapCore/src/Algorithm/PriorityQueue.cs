@@ -49,7 +49,7 @@ namespace MelveRel.DiagramMap.Core.Algorithm
         }
     }
 
-    public class PriorityQueue1<T>
+    public class SortedSetPriorityQueue<T>
     {
         private readonly SortedSet<T> _items = new SortedSet<T>();
 
