@@ -42,7 +42,7 @@ namespace MelveRel.DiagramMap.Svg.Text
             return style + content;
         }
 
-        protected virtual string GetStyleString111(string styleName)
+        protected virtual string GetWordBreakStyleString(string styleName)
         {
             var style = "<style>\n";
 

@@ -2093,12 +2093,12 @@ namespace MelveRel.DiagramMap.Core.Model.Line
         public virtual void StartEndExchange(bool tempCreating)
         {
             if (tempCreating)
-                StartEndExchange1();
+                StartEndExchangeWhileCreating();
             else
-                StartEndExchange2();
+                StartEndExchangeAsCommand();
         }
 
-        private void StartEndExchange1()
+        private void StartEndExchangeWhileCreating()
         {
             IEndPoint startEp = Start;
             IEndPoint endEp = End;
@@ -2118,7 +2118,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
             }
         }
 
-        private void StartEndExchange2()
+        private void StartEndExchangeAsCommand()
         {
             Diagram.BeginCommandSet();
             IEndPoint startEp = Start;
