@@ -2091,7 +2091,7 @@ public class VerticalSwimlane : LinkedRectangle<VerticalSwimlane>
                 if (laneCount > 0)
                 {
                     string typeID = content.Items[0].TypeID;
-                    CreateSublane2(typeID, laneCount);
+                    CreateSublanes(typeID, laneCount);
                 }
             }
         }
@@ -2102,7 +2102,7 @@ public class VerticalSwimlane : LinkedRectangle<VerticalSwimlane>
     }
 
     //创建泳道
-    public virtual void CreateSublane2(string? typeId = null, int count=2)
+    public virtual void CreateSublanes(string? typeId = null, int count=2)
     {
         if (FirstSublane != null)
             return;
