@@ -136,7 +136,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
                 points.Add(new Point(ps[0].X + DefaultExtension, (ps[1].Y + ps[2].Y) / 2));
             ps = points.ToArray();
 
-            Point pFrom, pTo, p3, tmp1, tmp2;
+            Point pFrom, pTo, p3, probeStart, probeEnd;
             if (FacingRight)
             {
                 pFrom = ps[1];
@@ -144,20 +144,20 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
                 p3 = ps[3];
                 // A one-pixel horizontal probe from the crossing point to the notch tip finds
                 // where the line meets either slanted edge of the notch.
-                tmp1 = new Point(crossPt.X + 1, crossPt.Y);
-                tmp2 = new Point(pTo.X - 1, tmp1.Y);
+                probeStart = new Point(crossPt.X + 1, crossPt.Y);
+                probeEnd = new Point(pTo.X - 1, probeStart.Y);
             }
             else
             {
                 pFrom = ps[0];
                 pTo = ps[4];
                 p3 = ps[3];
-                tmp1 = new Point(crossPt.X - 1, crossPt.Y);
-                tmp2 = new Point(pTo.X + 1, tmp1.Y);
+                probeStart = new Point(crossPt.X - 1, crossPt.Y);
+                probeEnd = new Point(pTo.X + 1, probeStart.Y);
             }
 
-            var p = GeoToolkit.LineSegmentIntersectsWithLineSegment(tmp1, tmp2, pFrom, pTo);
-            if (p.IsEmpty()) p = GeoToolkit.LineSegmentIntersectsWithLineSegment(tmp1, tmp2, pTo, p3);
+            var p = GeoToolkit.LineSegmentIntersectsWithLineSegment(probeStart, probeEnd, pFrom, pTo);
+            if (p.IsEmpty()) p = GeoToolkit.LineSegmentIntersectsWithLineSegment(probeStart, probeEnd, pTo, p3);
             // If the probe meets neither notch edge, the crossing point is kept.
             if (p.IsEmpty()) return crossPt;
             return p;
