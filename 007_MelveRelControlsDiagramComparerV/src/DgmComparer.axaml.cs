@@ -17,8 +17,8 @@ namespace MelveRel.Controls.DiagramComparer.Views
         /// <summary>
         /// The left diagram shows the old version and the right diagram shows the new one.
         /// </summary>
-        public IDiagram LeftDgm { get { return dgm10; } }
-        public IDiagram RightDgm { get { return dgm11; } }
+        public IDiagram LeftDgm { get { return leftDiagram; } }
+        public IDiagram RightDgm { get { return rightDiagram; } }
 
         /// <summary>
         /// 元素业务属性比较委托（仅在图形属性相同时调用），
@@ -38,13 +38,13 @@ namespace MelveRel.Controls.DiagramComparer.Views
 
             m_param = new ComparerParam();
 
-            dgm10.ZoomChanged += new Action<double>(diagram1_ZoomChanged);
-            dgm11.ZoomChanged += new Action<double>(diagram2_ZoomChanged);
-            dgm10.DoubleClickedElement += new Action<IElement>(diagram1_DoubleClickedElement);
-            dgm11.DoubleClickedElement += new Action<IElement>(diagram2_DoubleClickedElement);
+            leftDiagram.ZoomChanged += new Action<double>(diagram1_ZoomChanged);
+            rightDiagram.ZoomChanged += new Action<double>(diagram2_ZoomChanged);
+            leftDiagram.DoubleClickedElement += new Action<IElement>(diagram1_DoubleClickedElement);
+            rightDiagram.DoubleClickedElement += new Action<IElement>(diagram2_DoubleClickedElement);
 
-            dgm10.DisMargin = new Margin(0, 0, dgm10.DisMargin.ToRight, dgm10.DisMargin.ToBottom);
-            dgm11.DisMargin = new Margin(0, 0, dgm11.DisMargin.ToRight, dgm11.DisMargin.ToBottom);
+            leftDiagram.DisMargin = new Margin(0, 0, leftDiagram.DisMargin.ToRight, leftDiagram.DisMargin.ToBottom);
+            rightDiagram.DisMargin = new Margin(0, 0, rightDiagram.DisMargin.ToRight, rightDiagram.DisMargin.ToBottom);
         }
 
         public void AddElements(IElement[]? oldElems, IElement[]? newElems)
@@ -422,16 +422,16 @@ namespace MelveRel.Controls.DiagramComparer.Views
         {
             // Business notifications on the other diagram are off only while it takes the mirrored
             // zoom, and are turned back on afterwards.
-            dgm11.TriggerBusinessNotify = false;
-            dgm11.SetZoom(obj);
-            dgm11.TriggerBusinessNotify = true;
+            rightDiagram.TriggerBusinessNotify = false;
+            rightDiagram.SetZoom(obj);
+            rightDiagram.TriggerBusinessNotify = true;
         }
 
         private void diagram2_ZoomChanged(double obj)
         {
-            dgm10.TriggerBusinessNotify = false;
-            dgm10.SetZoom(obj);
-            dgm10.TriggerBusinessNotify = true;
+            leftDiagram.TriggerBusinessNotify = false;
+            leftDiagram.SetZoom(obj);
+            leftDiagram.TriggerBusinessNotify = true;
         }
 
         public event Action<IDiagram, string, string>? DoubleClickedElement;
