@@ -38,10 +38,10 @@ namespace MelveRel.Controls.DiagramComparer.Views
 
             m_param = new ComparerParam();
 
-            leftDiagram.ZoomChanged += new Action<double>(diagram1_ZoomChanged);
-            rightDiagram.ZoomChanged += new Action<double>(diagram2_ZoomChanged);
-            leftDiagram.DoubleClickedElement += new Action<IElement>(diagram1_DoubleClickedElement);
-            rightDiagram.DoubleClickedElement += new Action<IElement>(diagram2_DoubleClickedElement);
+            leftDiagram.ZoomChanged += new Action<double>(leftDiagram_ZoomChanged);
+            rightDiagram.ZoomChanged += new Action<double>(rightDiagram_ZoomChanged);
+            leftDiagram.DoubleClickedElement += new Action<IElement>(leftDiagram_DoubleClickedElement);
+            rightDiagram.DoubleClickedElement += new Action<IElement>(rightDiagram_DoubleClickedElement);
 
             leftDiagram.DisMargin = new Margin(0, 0, leftDiagram.DisMargin.ToRight, leftDiagram.DisMargin.ToBottom);
             rightDiagram.DisMargin = new Margin(0, 0, rightDiagram.DisMargin.ToRight, rightDiagram.DisMargin.ToBottom);
@@ -418,33 +418,33 @@ namespace MelveRel.Controls.DiagramComparer.Views
             LeftScroll.Offset = RightScroll.Offset;
         }
 
-        private void diagram1_ZoomChanged(double obj)
+        private void leftDiagram_ZoomChanged(double zoom)
         {
             // Business notifications on the other diagram are off only while it takes the mirrored
             // zoom, and are turned back on afterwards.
             rightDiagram.TriggerBusinessNotify = false;
-            rightDiagram.SetZoom(obj);
+            rightDiagram.SetZoom(zoom);
             rightDiagram.TriggerBusinessNotify = true;
         }
 
-        private void diagram2_ZoomChanged(double obj)
+        private void rightDiagram_ZoomChanged(double zoom)
         {
             leftDiagram.TriggerBusinessNotify = false;
-            leftDiagram.SetZoom(obj);
+            leftDiagram.SetZoom(zoom);
             leftDiagram.TriggerBusinessNotify = true;
         }
 
         public event Action<IDiagram, string, string>? DoubleClickedElement;
 
-        private void diagram1_DoubleClickedElement(IElement obj)
+        private void leftDiagram_DoubleClickedElement(IElement element)
         {
             // Reports the diagram that was clicked, the element ID and its business ID.
-            DoubleClickedElement?.Invoke(LeftDgm, obj.ID, obj.BusinessID);
+            DoubleClickedElement?.Invoke(LeftDgm, element.ID, element.BusinessID);
         }
 
-        private void diagram2_DoubleClickedElement(IElement obj)
+        private void rightDiagram_DoubleClickedElement(IElement element)
         {
-            DoubleClickedElement?.Invoke(RightDgm, obj.ID, obj.BusinessID);
+            DoubleClickedElement?.Invoke(RightDgm, element.ID, element.BusinessID);
         }
     }
 }
