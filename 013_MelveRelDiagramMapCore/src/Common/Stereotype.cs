@@ -240,15 +240,15 @@ namespace MelveRel.DiagramMap.Core.Common
             if (Names.IsNotEmpty())
             {
                 var names = new List<string>(Names);
-                string temp = null;
+                string joinedNames = null;
                 foreach (var item in Names)
                 {
-                    temp += item+",";
+                    joinedNames += item+",";
                 }
-                if(!string.IsNullOrEmpty(temp))
+                if(!string.IsNullOrEmpty(joinedNames))
                 {
-                    temp = temp.Substring(0, temp.Length-1);
-                    entities.Add(new EntityDefinition("name", temp));
+                    joinedNames = joinedNames.Substring(0, joinedNames.Length-1);
+                    entities.Add(new EntityDefinition("name", joinedNames));
                 }
             }
             // The visible style is stored as its integer value.

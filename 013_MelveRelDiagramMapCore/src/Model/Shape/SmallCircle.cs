@@ -90,32 +90,32 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
 
 		protected override Rect GetConstraintTextMetaRectangle(IDiagram dgm, ITextMeta txtElem, Rect rc)
 		{
-			Point[] array = ((IElement)this).GetScenePos(false);
+			Point[] abovePs = ((IElement)this).GetScenePos(false);
 			// The constraint is stacked under the lowest element shown so far: the stereotype
 			// text, else the label, else the shape.
 			if (Stereotype.Names.IsNotEmpty() && (Stereotype.VisibleStyle == StereotypeVisibleStyle.DoNotDisplay || Stereotype.VisibleStyle == StereotypeVisibleStyle.TextOnly))
 			{
-				array = GeoToolkit.GetPoints(GetStereotypeTextRectangle(dgm, ((IElement)this).GetScenePos(false)));
+				abovePs = GeoToolkit.GetPoints(GetStereotypeTextRectangle(dgm, ((IElement)this).GetScenePos(false)));
 			}
 			else if (TextMeta.Visible && !string.IsNullOrEmpty(TextMeta.Text))
 			{
-				array = ((IElement)TextMeta).GetScenePos(false);
+				abovePs = ((IElement)TextMeta).GetScenePos(false);
 			}
 			Size textMetaSize = txtElem.GetTextMetaSize(dgm, double.PositiveInfinity);
-			return new Rect(array[0].X + (array[1].X - array[0].X - textMetaSize.Width) / 2.0, array[2].Y + 1.0, textMetaSize.Width, textMetaSize.Height);
+			return new Rect(abovePs[0].X + (abovePs[1].X - abovePs[0].X - textMetaSize.Width) / 2.0, abovePs[2].Y + 1.0, textMetaSize.Width, textMetaSize.Height);
 		}
 
 		protected override Rect GetTagValueTextMetaRectangle(IDiagram dgm, ITextMeta txtElem, Rect rc)
 		{
-			Point[] array;
+			Point[] constraintPs;
 			// Tag values go under the constraint text when one exists; otherwise they take the
 			// place a constraint would have.
 			ITextMeta textMeta = GetAllTextMeta().FirstOrDefault((ITextMeta s) => s.TextType == TextMetaType.Constraint);
 			if (textMeta != null)
 			{
-				array = ((IElement)textMeta).GetScenePos(false);
+				constraintPs = ((IElement)textMeta).GetScenePos(false);
 				Size textMetaSize = txtElem.GetTextMetaSize(dgm, double.PositiveInfinity);
-				return new Rect(array[0].X + (array[1].X - array[0].X - textMetaSize.Width) / 2.0, array[2].Y + 1.0, textMetaSize.Width, textMetaSize.Height);
+				return new Rect(constraintPs[0].X + (constraintPs[1].X - constraintPs[0].X - textMetaSize.Width) / 2.0, constraintPs[2].Y + 1.0, textMetaSize.Width, textMetaSize.Height);
 			}
 			return GetConstraintTextMetaRectangle(dgm, txtElem, rc);
 		}
