@@ -13,7 +13,7 @@ namespace MelveRel.Engine.SequenceEngine
         private Interaction interaction = null;
 
 
-        private bool flag = true;
+        private bool continueRunning = true;
 
         private int nextIndex = 0;
 
@@ -102,7 +102,7 @@ namespace MelveRel.Engine.SequenceEngine
                 nextIndex = i + 1;
                 // The pause flag is checked only after an activation finishes, so Pause takes
                 // effect between steps and never inside one.
-                if (flag==false)
+                if (continueRunning==false)
                 {
                     return;
                 }
@@ -127,7 +127,7 @@ namespace MelveRel.Engine.SequenceEngine
 
         public void Pause()
         {
-            flag = false;
+            continueRunning = false;
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace MelveRel.Engine.SequenceEngine
         /// </summary>
         public void Continue()
         {
-            flag = true;
+            continueRunning = true;
             this.Start();
         }
 

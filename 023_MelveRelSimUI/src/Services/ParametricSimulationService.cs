@@ -179,9 +179,9 @@ namespace MelveRel.Sim.UI.Services
                     {
                         // The key is owner, property and type, so the same nested type reached
                         // through a different property or owner is exported again.
-                        var flag = $"{classifier.Id}_{data.Id}_{typeClass.Id}";
+                        var typeKey = $"{classifier.Id}_{data.Id}_{typeClass.Id}";
 
-                        if (exists.Contains(flag))
+                        if (exists.Contains(typeKey))
                             continue;
 
                         // Each nested level starts with a fresh list, so the keys only stop
@@ -189,7 +189,7 @@ namespace MelveRel.Sim.UI.Services
                         // stopped.
                         this.GetSubParas(typeClass, lst, new List<string>());
 
-                        exists.Add(flag);
+                        exists.Add(typeKey);
                     }
                 }
 
