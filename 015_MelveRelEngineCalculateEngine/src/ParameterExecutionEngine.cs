@@ -114,12 +114,12 @@ namespace MelveRel.Engine.CalculateEngine
         public bool Build()
         {
             steps.Clear();
-            bool flag = true;
+            bool allBuilt = true;
             if (ContextData is List<SolutionModel> solutionModels)
             {
                 foreach (var solver in Solvers)
                 {
-                    flag&= solver.Build();
+                    allBuilt&= solver.Build();
                 }
 
                 _allSolutionModels = solutionModels;
@@ -132,10 +132,10 @@ namespace MelveRel.Engine.CalculateEngine
                 // build.
                 ExtractNumberOfExecute();
                 ExtractInputStep();
-                if(flag)
+                if(allBuilt)
                     RunningState = RunningStates.Ready;
                 startIndex = 0;
-                return flag;
+                return allBuilt;
 
             }
             return false;
@@ -402,7 +402,7 @@ namespace MelveRel.Engine.CalculateEngine
                     });
                 }
 
-                bool flag = true;
+                bool noUpstreamAssign = true;
                 // When an initialized value flows into this source through another connection,
                 // that connection is put at the front so it is assigned before the source is read.
                 // The upstream walk then continues from that connection's source instead of from
@@ -416,7 +416,7 @@ namespace MelveRel.Engine.CalculateEngine
                         {
                             continue;
                         }
-                        flag = false;
+                        noUpstreamAssign = false;
                         // Inserting at index 0 means the deepest upstream assignment runs first.
                         // For example, A->B found after B->C gives the order A->B, B->C.
                         lst.Insert(0,new AssignmentModel()
@@ -431,7 +431,7 @@ namespace MelveRel.Engine.CalculateEngine
                         LoopPreAssign(takeConn.SourceParameter, lst, solver.Id);
                     }
                 }
-                if(flag)
+                if(noUpstreamAssign)
                 {
                     LoopPreAssign(conn.SourceParameter, lst, solver.Id);
                 }
@@ -503,7 +503,7 @@ namespace MelveRel.Engine.CalculateEngine
                     TargetFullName = conn.TargetParameter.FullName
                 });
 
-                bool flag = true;
+                bool noOnwardAssign = true;
                 // Onward connections from this target are appended after it, in forward order,
                 // unless they feed an already initialized parameter or an Out parameter of this
                 // model.
@@ -520,7 +520,7 @@ namespace MelveRel.Engine.CalculateEngine
                         continue;
                     }
 
-                    flag = false;
+                    noOnwardAssign = false;
                     lst.Add(new AssignmentModel()
                     {
                         SourceId = item.SourceParameter.DataId,
@@ -532,7 +532,7 @@ namespace MelveRel.Engine.CalculateEngine
                     });
                     LoopPostAssign(item.TargetParameter, lst,  solver.Id);
                 }
-                if (flag)
+                if (noOnwardAssign)
                 {
                     LoopPostAssign(conn.TargetParameter, lst, solver.Id);
                 }
@@ -606,13 +606,13 @@ namespace MelveRel.Engine.CalculateEngine
             var conn = solver1.ConnectionLines.Find(o => solver2.ConnectionLines.Exists(a => a.SourceParameter.DataId == o.TargetParameter.DataId && a.SourceParameter.ActionScope == o.TargetParameter.ActionScope));
             if (conn != null)
             {
-                var flag = true;
+                var linked = true;
                 var drr = solver2.ConnectionLines.FindAll(o => o.TargetParameter.DataId == conn.TargetParameter.DataId && o.TargetParameter.ActionScope == conn.TargetParameter.ActionScope);
-                flag &= !drr.Exists(o => o.SourceParameter.DataId == conn.SourceParameter.DataId && o.SourceParameter.ActionScope == conn.SourceParameter.ActionScope);
+                linked &= !drr.Exists(o => o.SourceParameter.DataId == conn.SourceParameter.DataId && o.SourceParameter.ActionScope == conn.SourceParameter.ActionScope);
                 // The link through a shared connection counts only when solver2 does not feed that
                 // target from the same source or from an Out parameter.
-                flag &= !drr.Exists(o => o.SourceParameter.Direction == DirectionEnum.Out);
-                if (flag)
+                linked &= !drr.Exists(o => o.SourceParameter.Direction == DirectionEnum.Out);
+                if (linked)
                 {
                     return 1;
                 }
@@ -628,11 +628,11 @@ namespace MelveRel.Engine.CalculateEngine
             var conn1 = solver2.ConnectionLines.Find(o => solver1.ConnectionLines.Exists(a => a.SourceParameter.DataId == o.TargetParameter.DataId && a.SourceParameter.ActionScope == o.TargetParameter.ActionScope));
             if (conn1 != null)
             {
-                var flag = true;
+                var linked = true;
                 var drr = solver1.ConnectionLines.FindAll(o => o.SourceParameter.DataId == conn1.SourceParameter.DataId && o.SourceParameter.ActionScope == conn1.SourceParameter.ActionScope);
-                flag &= !drr.Exists(o => o.TargetParameter.DataId == conn1.TargetParameter.DataId && o.TargetParameter.ActionScope == conn1.TargetParameter.ActionScope);
-                flag &= !drr.Exists(o => o.TargetParameter.Direction == DirectionEnum.In);
-                if (flag)
+                linked &= !drr.Exists(o => o.TargetParameter.DataId == conn1.TargetParameter.DataId && o.TargetParameter.ActionScope == conn1.TargetParameter.ActionScope);
+                linked &= !drr.Exists(o => o.TargetParameter.Direction == DirectionEnum.In);
+                if (linked)
                 {
                     return -1;
                 }
@@ -782,7 +782,7 @@ namespace MelveRel.Engine.CalculateEngine
             var firstModel = models[0];
             for (int i = 1; i < models.Count - 1; i++)
             {
-                bool flag = false;
+                bool swapped = false;
                 for (int j = i + 1; j < models.Count; j++)
                 {
                     int res = Compare(models[i], models[j]);
@@ -791,11 +791,11 @@ namespace MelveRel.Engine.CalculateEngine
                         var temp = models[i];
                         models[i] = models[j];
                         models[j] = temp;
-                        flag = true;
+                        swapped = true;
                         break;
                     }
                 }
-                if (flag)
+                if (swapped)
                     i--;
             }
             int result = Compare(models[0], models[models.Count - 1]);
