@@ -1011,7 +1011,7 @@ namespace MelveRel.Collaboration.Impl
             // user refuses editing straight away.
             if (result.Target.Exists(o => o.PackageId == curNode.Id && o.UserId == CurrentUser.RealId))
                 return false;
-            bool flag = true;
+            bool canEdit = true;
             var eseqs = result.Target.FindAll(o => o.ProjectId == prjKey && o.PermissionType == 1);
             // Walks up the OwnerId chain. An entry on an ancestor with IsAllChild refuses editing.
             // An entry without IsAllChild refuses only when the start node is not a Package and
@@ -1023,14 +1023,14 @@ namespace MelveRel.Collaboration.Impl
                 {
                     if (eseqs.Exists(o => o.PackageId == curNode.OwnerId && o.UserId == CurrentUser.RealId && o.IsAllChild))
                     {
-                        flag = false;
+                        canEdit = false;
                         break;
                     }
                     if (eseqs.Exists(o => o.PackageId == curNode.OwnerId && o.UserId == CurrentUser.RealId && !o.IsAllChild))
                     {
                         if (!pkgNode.SchemaId.IsGeneralizationFrom("Package".ToSchemaId()) && pkgNode.OwnerId == curNode.OwnerId)
                         {
-                            flag = false;
+                            canEdit = false;
                             break;
                         }
                         // If the owner cannot be found, curNode becomes null and the walk ends.
@@ -1046,7 +1046,7 @@ namespace MelveRel.Collaboration.Impl
                     break;
                 }
             }
-            return flag;
+            return canEdit;
         }
 
         public async Task<bool> IsHaveTransferAuthority(string prjKey, string pkgKey)

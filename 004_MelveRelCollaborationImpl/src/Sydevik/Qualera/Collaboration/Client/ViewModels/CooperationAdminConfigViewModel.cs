@@ -155,9 +155,9 @@ public partial class CooperationAdminConfigViewModel:SysWindow
                 return;
             }
 
-            var flag = await SysMessageBox.Show("请确认是否要移除该用户", "确认", SysMessageBoxButtons.YesNo,
+            var answer = await SysMessageBox.Show("请确认是否要移除该用户", "确认", SysMessageBoxButtons.YesNo,
                 SysMessageBoxIcon.Question);
-            if (flag == SysDialogResult.Yes)
+            if (answer == SysDialogResult.Yes)
             {
                 var rtn = true;
                 CooperationResult? temp = null;
@@ -1287,19 +1287,19 @@ public partial class CooperationAdminConfigViewModel:SysWindow
                 // Steps run in order, relations created, then relations deleted, then permissions
                 // batched, and each step runs only if the previous one fully succeeded. A failure
                 // part way leaves earlier server changes in place.
-                bool flag = true;
+                bool succeeded = true;
                 foreach (var item in createData)
                 {
                     var temp = await ser.TryCreateNewTeamUserRel(CooperationProxy.GetInstance().CurrentUser.Id,
                         item as CooperationTeamUserRelationModel);
                     if (temp == null || temp.Flag != ResultFlag.Success)
                     {
-                        flag = false;
+                        succeeded = false;
                         break;
                     }
                 }
 
-                if (flag)
+                if (succeeded)
                 {
                     foreach (var item in removeData)
                     {
@@ -1307,13 +1307,13 @@ public partial class CooperationAdminConfigViewModel:SysWindow
                             (item as CooperationTeamUserRelationModel).ID);
                         if (temp == null || temp.Flag != ResultFlag.Success)
                         {
-                            flag = false;
+                            succeeded = false;
                             break;
                         }
                     }
                 }
 
-                if (flag)
+                if (succeeded)
                 {
                     // The batch call is skipped when there is nothing to grant or withdraw.
                     if (relation.Count>0 || cancelRelation.Count>0)
@@ -1322,12 +1322,12 @@ public partial class CooperationAdminConfigViewModel:SysWindow
                             relation, null, cancelRelation);
                         if (temp == null || temp.Flag != ResultFlag.Success)
                         {
-                            flag = false;
+                            succeeded = false;
                         }
                     }
                 }
                 
-                if (flag)
+                if (succeeded)
                 {
                     // On success the baseline is reloaded from the server and the working copy
                     // reset to it, so the next save diffs against server state.
@@ -1384,13 +1384,13 @@ public partial class CooperationAdminConfigViewModel:SysWindow
                 // Relations are gathered before the team is deleted, because the team id is still
                 // needed to find them afterwards.
                 var rmRels = allRelations.FindAll(o => o.TeamID == team.ID);
-                var flag = true;
+                var succeeded = true;
                 var ser = CooperationProxy.GetClientService(CooperationProxy.GetInstance().ServerAddress);
                 if (ser!= null)
                 {
                     var rtn = await ser.TryDeleteTeam(CooperationProxy.GetInstance().CurrentUser.Id,team.ID);
-                    flag = rtn != null && rtn.Flag == ResultFlag.Success;
-                    if (flag)
+                    succeeded = rtn != null && rtn.Flag == ResultFlag.Success;
+                    if (succeeded)
                     {
                         foreach (var rel in rmRels)
                         {
@@ -1398,13 +1398,13 @@ public partial class CooperationAdminConfigViewModel:SysWindow
                                 rel.ID);
                             if (temp == null || temp.Flag != ResultFlag.Success)
                             {
-                                flag = false;
+                                succeeded = false;
                                 break;
                             }
                         }
                     }
                 }
-                if (flag)
+                if (succeeded)
                 {
                     allTeams.Remove(team);
                     allRelations.RemoveAll(o => o.TeamID == team.ID);
