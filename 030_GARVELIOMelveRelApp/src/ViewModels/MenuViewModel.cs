@@ -1505,9 +1505,9 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
                     }                    
                 }
 
-                bool res = await UMLFileParserService.Instance().ExportUMLFileAsync(fileName, "", "4");
+                await UMLFileParserService.Instance().ExportUMLFileAsync(fileName, "", "4");
 
-                bool res1 = await SelectedXmiExportService.Instance.SendXmiFilePathToSimConductor(fileName);
+                await SelectedXmiExportService.Instance.SendXmiFilePathToSimConductor(fileName);
             }
         }
         catch (Exception e)
