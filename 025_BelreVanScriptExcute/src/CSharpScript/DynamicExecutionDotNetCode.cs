@@ -144,27 +144,27 @@ namespace BelreVan.ScriptExcute.CSharpScript
                 {
                     if (HasParameter(item.Text))
                     {
-                        var obj = GetParameterValue(item.Text);
+                        var parameterValue = GetParameterValue(item.Text);
 
-                        if (obj is string)
+                        if (parameterValue is string)
                         {
-                            sb.AppendLine(string.Format("            var {0} = @\"{1}\";", item.Text, obj.ToString().Replace("\"", "\"\"")));
+                            sb.AppendLine(string.Format("            var {0} = @\"{1}\";", item.Text, parameterValue.ToString().Replace("\"", "\"\"")));
                         }
-                        else if (obj is bool)
+                        else if (parameterValue is bool)
                         {
-                            sb.AppendLine("            var " + item.Text + " = " + obj.ToString().ToLower() + ";");
+                            sb.AppendLine("            var " + item.Text + " = " + parameterValue.ToString().ToLower() + ";");
                         }
-                        else if (obj is double)
+                        else if (parameterValue is double)
                         {
-                            sb.AppendLine("            var " + item.Text + " = " + ((double)obj).ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "d;");
+                            sb.AppendLine("            var " + item.Text + " = " + ((double)parameterValue).ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "d;");
                         }
-                        else if (obj == null)
+                        else if (parameterValue == null)
                         {
                             sb.AppendLine("            object " + item.Text + " = null;");
                         }
                         else
                         {
-                            sb.AppendLine(string.Format("            var {0} = {1};", item.Text, obj));
+                            sb.AppendLine(string.Format("            var {0} = {1};", item.Text, parameterValue));
                         }
 
                         originalKeys.Add(item.Text);
@@ -245,19 +245,19 @@ namespace BelreVan.ScriptExcute.CSharpScript
         public bool ExecuteAction(string code, Dictionary<string, object> vars, StringBuilder strError, out Dictionary<string, object> changedVars, Dictionary<string, object> PinParameters = null)
         {
             changedVars = new Dictionary<string, object>();
-            var obj = Compilering(code, strError, "void");
+            var evaluator = Compilering(code, strError, "void");
 
 
             //获取系统方法
-            if (obj == null)
+            if (evaluator == null)
             {
                 return false;
             }
 
             try
             {
-                var type = obj.GetType();
-                var medth = type.GetMethod(staticMethodName);
+                var type = evaluator.GetType();
+                var method = type.GetMethod(staticMethodName);
 
 
                 var ndict = new Dictionary<string, object>();
@@ -266,7 +266,7 @@ namespace BelreVan.ScriptExcute.CSharpScript
                     ndict[item] = vars[item];
                 }
 
-                var result = medth.Invoke(obj, new object[] { vars, PinParameters });
+                var result = method.Invoke(evaluator, new object[] { vars, PinParameters });
                 foreach (var item in ndict.Keys)
                 {
                     var pre = ndict[item];
@@ -313,18 +313,18 @@ namespace BelreVan.ScriptExcute.CSharpScript
             changedVars = new Dictionary<string, object>();
             result = default(TResult);
 
-            var obj = Compilering(code, strError, typeof(TResult).FullName);
+            var evaluator = Compilering(code, strError, typeof(TResult).FullName);
 
             //获取系统方法
-            if (obj == null)
+            if (evaluator == null)
             {
                 return false;
             }
 
             try
             {
-                var type = obj.GetType();
-                var medth = type.GetMethod(staticMethodName);
+                var type = evaluator.GetType();
+                var method = type.GetMethod(staticMethodName);
 
                 var ndict = new Dictionary<string, object>();
                 foreach (var item in vars.Keys)
@@ -332,7 +332,7 @@ namespace BelreVan.ScriptExcute.CSharpScript
                     ndict[item] = vars[item];
                 }
 
-                result = (TResult)medth.Invoke(obj, new object[] { vars, PinParameters });
+                result = (TResult)method.Invoke(evaluator, new object[] { vars, PinParameters });
                 foreach (var item in ndict.Keys)
                 {
                     var pre = ndict[item];
