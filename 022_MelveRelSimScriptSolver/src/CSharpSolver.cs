@@ -697,25 +697,25 @@ namespace MelveRel.Sim.ScriptSolver
                 while (startIndex < content.Length)
                 {
                     //获取当前程序集的访问修饰符第一个索引
-                    var index1= content.IndexOf(item, startIndex);
+                    var modifierIndex= content.IndexOf(item, startIndex);
                     //没有则推出，寻找下一个修饰符
-                    if (index1 == -1)
+                    if (modifierIndex == -1)
                     {
                         break;
                     }
                     //寻找本行的分号
-                    var index2 = content.IndexOf(';', index1);
-                    if (index2 == -1)
+                    var semicolonIndex = content.IndexOf(';', modifierIndex);
+                    if (semicolonIndex == -1)
                     {
                         break;
                     }
-                    string str = content.Substring(index1, index2 - index1 + 1);
-                    list.Add(str);
+                    string declaration = content.Substring(modifierIndex, semicolonIndex - modifierIndex + 1);
+                    list.Add(declaration);
                     // Every occurrence of the extracted declaration is removed from the script,
                     // and the scan then restarts from index 0. The restart is what stops the loop
                     // from skipping text that shifted left. Each pass shrinks the script by at
                     // least one character, so the loop ends.
-                    content = content.Replace(str, "");
+                    content = content.Replace(declaration, "");
                     startIndex = 0;
                 }
             }

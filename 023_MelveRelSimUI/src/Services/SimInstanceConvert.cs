@@ -204,18 +204,18 @@ namespace MelveRel.Sim.UI.Services
                 {
                     if(dataProperty.Value.IsGuids(out List<string> guids))
                     {
-                        string str = string.Empty;
+                        string classifierNames = string.Empty;
                         foreach(string item in guids)
                         {
                             if(DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork,item,out DataItem dataItem))
                             {
-                                str += $"{dataItem.Value},";
+                                classifierNames += $"{dataItem.Value},";
                             }
                         }
-                        str = str.TrimEnd(',');
-                        if (!string.IsNullOrEmpty(str))
+                        classifierNames = classifierNames.TrimEnd(',');
+                        if (!string.IsNullOrEmpty(classifierNames))
                         {
-                            name += $":{str}";
+                            name += $":{classifierNames}";
                         }
                     }
                 }
@@ -721,18 +721,18 @@ namespace MelveRel.Sim.UI.Services
                 {
                     if (dataProperty.Value.IsGuids(out List<string> guids))
                     {
-                        string str = string.Empty;
+                        string classifierNames = string.Empty;
                         foreach (string item in guids)
                         {
                             if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, item, out DataItem dataItem))
                             {
-                                str += $"{dataItem.Value},";
+                                classifierNames += $"{dataItem.Value},";
                             }
                         }
-                        str = str.TrimEnd(',');
-                        if (!string.IsNullOrEmpty(str))
+                        classifierNames = classifierNames.TrimEnd(',');
+                        if (!string.IsNullOrEmpty(classifierNames))
                         {
-                            name += $":{str}";
+                            name += $":{classifierNames}";
                         }
                     }
                 }
