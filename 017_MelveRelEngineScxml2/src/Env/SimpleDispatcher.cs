@@ -96,16 +96,16 @@ public class SimpleDispatcher : IEventDispatcher
 			{
 				// Split treats "@@" as a set of characters, so any run of '@' separates parts.
 				// Exactly two parts "id@@name" are required; otherwise nothing is sent.
-				string[] array = @event.Split("@@".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-				if (array.Length == 2)
+				string[] eventParts = @event.Split("@@".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+				if (eventParts.Length == 2)
 				{
 					string instanceId = ctx.SCInstance.StateMachine.SCXMLContext.InstanceId;
 					SignalMessageEventArg msg = new SignalMessageEventArg
 					{
 						Message = new SignalMessage
 						{
-							Id = array[0],
-							Name = array[1],
+							Id = eventParts[0],
+							Name = eventParts[1],
 							SendType = SignalSendType.Sync
 						},
 						Sender = ctx.SCInstance.StateMachine.Id
@@ -116,8 +116,8 @@ public class SimpleDispatcher : IEventDispatcher
 			}
 			if (type.Equals("ExitPoint", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(@event))
 			{
-				string[] array2 = @event.Split("@@".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-				if (array2.Length == 2)
+				string[] eventParts = @event.Split("@@".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+				if (eventParts.Length == 2)
 				{
 					string instanceId2 = ctx.SCInstance.StateMachine.SCXMLContext.InstanceId;
 					// An exit point first puts the context into Wait and then sends the signal.
@@ -128,7 +128,7 @@ public class SimpleDispatcher : IEventDispatcher
 						State = ExecuteState.Wait,
 						Message = new ExecuteMessage
 						{
-							Id = array2[0]
+							Id = eventParts[0]
 						},
 						Sender = ctx.SCInstance.StateMachine.Id
 					};
@@ -138,8 +138,8 @@ public class SimpleDispatcher : IEventDispatcher
 					{
 						Message = new SignalMessage
 						{
-							Id = array2[0],
-							Name = array2[1],
+							Id = eventParts[0],
+							Name = eventParts[1],
 							SendType = SignalSendType.Sync
 						},
 						Sender = ctx.SCInstance.StateMachine.Id
@@ -165,8 +165,8 @@ public class SimpleDispatcher : IEventDispatcher
 			}
 			if (type.Equals("Activity", StringComparison.OrdinalIgnoreCase) || type.Equals("Interaction", StringComparison.OrdinalIgnoreCase) || type.Equals("Statemachine", StringComparison.OrdinalIgnoreCase))
 			{
-				string[] array3 = @event.Split("@@".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-				if (array3.Length == 2)
+				string[] eventParts = @event.Split("@@".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+				if (eventParts.Length == 2)
 				{
 					// The state stays pending until the scheduler calls back. The callback resumes
 					// it and triggers a non-chained step.
@@ -176,7 +176,7 @@ public class SimpleDispatcher : IEventDispatcher
 					{
 						Message = new SchedulerMessage
 						{
-							Key = array3[0],
+							Key = eventParts[0],
 							CallBack = delegate
 							{
 								es?.Resume();
@@ -200,8 +200,8 @@ public class SimpleDispatcher : IEventDispatcher
 				{
 					hasInOutPoint = true;
 				}
-				string[] array4 = @event.Split("@@".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-				if (array4.Length == 2)
+				string[] eventParts = @event.Split("@@".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+				if (eventParts.Length == 2)
 				{
 					es?.Pending();
 					string instanceId5 = ctx.SCInstance.StateMachine.SCXMLContext.InstanceId;
@@ -209,7 +209,7 @@ public class SimpleDispatcher : IEventDispatcher
 					{
 						Message = new SchedulerMessage
 						{
-							Key = array4[0],
+							Key = eventParts[0],
 							PreCondition = (hasInOutPoint ? currInOutPoint : string.Empty),
 							CallBack = delegate
 							{
@@ -369,16 +369,16 @@ public class SimpleDispatcher : IEventDispatcher
 			}
 			if (type.Equals("SendSignal", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(@event))
 			{
-				string[] array = @event.Split("@@".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-				if (array.Length == 2)
+				string[] eventParts = @event.Split("@@".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+				if (eventParts.Length == 2)
 				{
 					string instanceId = ctx.SCInstance.StateMachine.SCXMLContext.InstanceId;
 					SignalMessageEventArg msg = new SignalMessageEventArg
 					{
 						Message = new SignalMessage
 						{
-							Id = array[0],
-							Name = array[1],
+							Id = eventParts[0],
+							Name = eventParts[1],
 							SendType = SignalSendType.Sync
 						},
 						Sender = ctx.SCInstance.StateMachine.Id
@@ -400,8 +400,8 @@ public class SimpleDispatcher : IEventDispatcher
 			}
 			if (type.Equals("Activity", StringComparison.OrdinalIgnoreCase) || type.Equals("Interaction", StringComparison.OrdinalIgnoreCase) || type.Equals("Statemachine", StringComparison.OrdinalIgnoreCase))
 			{
-				string[] array2 = @event.Split("@@".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-				if (array2.Length == 2)
+				string[] eventParts = @event.Split("@@".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+				if (eventParts.Length == 2)
 				{
 					// es is dereferenced without a null check here, so a null state throws.
 					es.Pending();
@@ -410,7 +410,7 @@ public class SimpleDispatcher : IEventDispatcher
 					{
 						Message = new SchedulerMessage
 						{
-							Key = array2[0],
+							Key = eventParts[0],
 							Interruptible = true,
 							CallBack = delegate
 							{
