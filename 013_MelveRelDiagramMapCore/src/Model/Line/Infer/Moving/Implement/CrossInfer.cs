@@ -175,39 +175,39 @@ namespace MelveRel.DiagramMap.Core.Model.Line.Infer.Moving.Implement
             switch (outLine.BorderNo)
             {
                 case 0://上
-                    double dx;
-                    int flag;
-                    if (outLine.EndPoint.X < 0) { dx = shapesize[0].X - m_interval; flag = 3; }
-                    else { dx = shapesize[1].X + m_interval; flag = 1; }
-                    var in_pt1 = new Point(dx, outLine.StartPoint.Y);
-                    var in_pt2 = new Point(dx, 10000);
-                    return new RayLine(flag, in_pt1, in_pt2);
+                    double topDetourX;
+                    int topBorderNo;
+                    if (outLine.EndPoint.X < 0) { topDetourX = shapesize[0].X - m_interval; topBorderNo = 3; }
+                    else { topDetourX = shapesize[1].X + m_interval; topBorderNo = 1; }
+                    var in_pt1 = new Point(topDetourX, outLine.StartPoint.Y);
+                    var in_pt2 = new Point(topDetourX, 10000);
+                    return new RayLine(topBorderNo, in_pt1, in_pt2);
                 case 2://下
-                    double dy2;
-                    int flag2;
-                    if (outLine.EndPoint.X < 0) { dy2 = shapesize[0].X - m_interval; flag2 = 3; }
-                    else { dy2 = shapesize[1].X + m_interval; flag2 = 1; }
-                    var in2_pt1 = new Point(dy2, outLine.StartPoint.Y);
-                    var in2_pt2 = new Point(dy2, -10000);
-                    return new RayLine(flag2, in2_pt1, in2_pt2);
+                    double bottomDetourX;
+                    int bottomBorderNo;
+                    if (outLine.EndPoint.X < 0) { bottomDetourX = shapesize[0].X - m_interval; bottomBorderNo = 3; }
+                    else { bottomDetourX = shapesize[1].X + m_interval; bottomBorderNo = 1; }
+                    var in2_pt1 = new Point(bottomDetourX, outLine.StartPoint.Y);
+                    var in2_pt2 = new Point(bottomDetourX, -10000);
+                    return new RayLine(bottomBorderNo, in2_pt1, in2_pt2);
                 case 1://右
-                    double dy;
-                    int flag1;
+                    double rightDetourY;
+                    int rightBorderNo;
                     // Right and left out lines detour above or below, at shapesize[1].Y minus the
                     // gap or shapesize[2].Y plus the gap.
-                    if (outLine.EndPoint.Y < 0) { dy = shapesize[1].Y - m_interval; flag1 = 0; }
-                    else { dy = shapesize[2].Y + m_interval; flag1 = 2; }
-                    var in1_pt1 = new Point(outLine.StartPoint.X, dy);
-                    var in1_pt2 = new Point(-10000, dy);
-                    return new RayLine(flag1, in1_pt1, in1_pt2);
+                    if (outLine.EndPoint.Y < 0) { rightDetourY = shapesize[1].Y - m_interval; rightBorderNo = 0; }
+                    else { rightDetourY = shapesize[2].Y + m_interval; rightBorderNo = 2; }
+                    var in1_pt1 = new Point(outLine.StartPoint.X, rightDetourY);
+                    var in1_pt2 = new Point(-10000, rightDetourY);
+                    return new RayLine(rightBorderNo, in1_pt1, in1_pt2);
                 case 3://左
-                    double dx1;
-                    int flag3;
-                    if (outLine.EndPoint.Y < 0) { dx1 = shapesize[1].Y - m_interval; flag3 = 0; }
-                    else { dx1 = shapesize[2].Y + m_interval; flag3 = 2; }
-                    var in3_pt1 = new Point(outLine.StartPoint.X, dx1);
-                    var in3_pt2 = new Point(10000, dx1);
-                    return new RayLine(flag3, in3_pt1, in3_pt2);
+                    double leftDetourY;
+                    int leftBorderNo;
+                    if (outLine.EndPoint.Y < 0) { leftDetourY = shapesize[1].Y - m_interval; leftBorderNo = 0; }
+                    else { leftDetourY = shapesize[2].Y + m_interval; leftBorderNo = 2; }
+                    var in3_pt1 = new Point(outLine.StartPoint.X, leftDetourY);
+                    var in3_pt2 = new Point(10000, leftDetourY);
+                    return new RayLine(leftBorderNo, in3_pt1, in3_pt2);
             }
             return RayLine.Empty;
         }
