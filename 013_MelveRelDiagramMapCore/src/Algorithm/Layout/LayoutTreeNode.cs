@@ -58,9 +58,9 @@ public class LayoutTreeNode
         if (Parent != null)
         {
           // IndexOf compares by reference, since this class does not override Equals.
-          int num = Parent.Nodes.IndexOf(this);
-          if (num > 0)
-            return Parent.Nodes[num - 1];
+          int index = Parent.Nodes.IndexOf(this);
+          if (index > 0)
+            return Parent.Nodes[index - 1];
         }
         return (LayoutTreeNode) null;
       }
@@ -72,9 +72,9 @@ public class LayoutTreeNode
       {
         if (Parent != null)
         {
-          int num = Parent.Nodes.IndexOf(this);
-          if (num < Parent.Nodes.Count - 1)
-            return Parent.Nodes[num + 1];
+          int index = Parent.Nodes.IndexOf(this);
+          if (index < Parent.Nodes.Count - 1)
+            return Parent.Nodes[index + 1];
         }
         return (LayoutTreeNode) null;
       }
