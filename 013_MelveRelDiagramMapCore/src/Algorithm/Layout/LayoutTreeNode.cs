@@ -38,7 +38,7 @@ public class LayoutTreeNode
       }
     }
 
-    private LayoutTreeNode m_neighbor = (LayoutTreeNode) null;
+    private LayoutTreeNode m_neighbor = null;
 
     public LayoutTreeNode(Interface.IShape shape, int shapeIndex)
     {
@@ -48,7 +48,7 @@ public class LayoutTreeNode
 
     public override string ToString()
     {
-      return !(Shape is Interface.ITextOper shape) ? (string) null : shape.TextMeta.Text;
+      return !(Shape is Interface.ITextOper shape) ? null : shape.TextMeta.Text;
     }
 
     internal LayoutTreeNode LeftNode
@@ -62,7 +62,7 @@ public class LayoutTreeNode
           if (index > 0)
             return Parent.Nodes[index - 1];
         }
-        return (LayoutTreeNode) null;
+        return null;
       }
     }
 
@@ -76,7 +76,7 @@ public class LayoutTreeNode
           if (index < Parent.Nodes.Count - 1)
             return Parent.Nodes[index + 1];
         }
-        return (LayoutTreeNode) null;
+        return null;
       }
     }
 

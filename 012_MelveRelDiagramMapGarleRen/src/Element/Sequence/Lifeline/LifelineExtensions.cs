@@ -44,10 +44,10 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Lifeline
         /// </summary>
         public static Lifeline GetOtherLifeline(this IDiagram diagram, Lifeline lifeline)
         {
-            Lifeline[] source = diagram.GetAllElement<Lifeline>(false).Where<Lifeline>((s => !object.ReferenceEquals((object)s, (object)lifeline))).ToArray<Lifeline>();
+            Lifeline[] source = diagram.GetAllElement<Lifeline>(false).Where<Lifeline>((s => !object.ReferenceEquals(s, lifeline))).ToArray<Lifeline>();
             if (source.Length != 0)
                 return source[0];
-            return (Lifeline)null;
+            return null;
         }
 
         /// <summary>
