@@ -1450,8 +1450,8 @@ namespace MelveRel.DiagramMap.Core.Model.Line
             // Builds Start, then the bend points, then End in the last slot. The array holds bends
             // + 2 entries, or bends + 1 when End is empty. Start and End cross points are taken as
             // stored, with no shape correction.
-            int num = End.IsEmpty ? 1 : 2;
-            var pts = new Avalonia.Point[num + Points.Length];
+            int endCount = End.IsEmpty ? 1 : 2;
+            var pts = new Avalonia.Point[endCount + Points.Length];
             pts[0] = Start.GetCrossPoint(isRealValue, isRealValue);
             for (int i = 0; i < Points.Length; i++)
             {

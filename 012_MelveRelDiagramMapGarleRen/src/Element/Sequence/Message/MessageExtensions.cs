@@ -57,10 +57,10 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Sequence.Message
             {
                 var ptA = a.Start.GetCrossPoint();
                 var ptB = b.Start.GetCrossPoint();
-                var num = ptA.Y.CompareTo(ptB.Y);
-                if (num == 0)
-                    num = ptA.X.CompareTo(ptB.X);
-                return num;
+                var order = ptA.Y.CompareTo(ptB.Y);
+                if (order == 0)
+                    order = ptA.X.CompareTo(ptB.X);
+                return order;
             }
 
             if (a != null)

@@ -1387,10 +1387,10 @@ public class MovingInfer
                 // Number of lines that still fit. Example: overlap 30 with half-grid 5 gives 30/5
                 // - 1 = 5. Those lines are spread and the rest use the no-cross solver. With no
                 // overlap at all, every line goes to the solver.
-                var num = Convert.ToInt32(crossLength) / (m_dgm.GridSize / 2) - 1;
-                if (num > 0)
+                var fitCount = Convert.ToInt32(crossLength) / (m_dgm.GridSize / 2) - 1;
+                if (fitCount > 0)
                 {
-                    for (int i = 0; i < num; i++)
+                    for (int i = 0; i < fitCount; i++)
                     {
                         posList.Add(res[i]);
                     }
@@ -1399,9 +1399,9 @@ public class MovingInfer
                     posList.Clear();
                 }
 
-                if (num > 0)
+                if (fitCount > 0)
                 {
-                    for (int i = num; i < res.Count; i++)
+                    for (int i = fitCount; i < res.Count; i++)
                         posList.Add(res[i]);
                 }
                 else posList.AddRange(res);
