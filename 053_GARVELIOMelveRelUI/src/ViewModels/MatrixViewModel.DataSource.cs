@@ -77,7 +77,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         /// </summary>
         private DataRelation[] GetDataRelations(List<MTreeNodeEntity> rowNodes, List<MTreeNodeEntity> colNodes)
         {
-            var el = new eg { dataRelations = new List<DataRelation>(), items = new List<DataItem>() };
+            var el = new RelationFillState { dataRelations = new List<DataRelation>(), items = new List<DataItem>() };
             var relationDatas = _relationLineItems ?? new List<RelationLineItem>();
             el.relations = relationDatas.Where(o => o.ClassicName == "关系" || o.CriterItemExpType == CriteriaItemType.relationship).ToList();
             el.properties = relationDatas.Where(o => o.ClassicName == "属性" || o.CriterItemExpType == CriteriaItemType.property).ToList();

@@ -31,7 +31,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         /// <param name="sourceNodes"></param>
         /// <param name="targetNodes"></param>
         /// <param name="el"></param>
-        private void Relationfill(List<MTreeNodeEntity> sourceNodes, List<MTreeNodeEntity> targetNodes, ref eg el)
+        private void Relationfill(List<MTreeNodeEntity> sourceNodes, List<MTreeNodeEntity> targetNodes, ref RelationFillState el)
         {
             // Fills el.dataRelations from three sources for each non-virtual source row:
             // relationship elements, reference-valued properties and meta-type chains. Each source
@@ -283,7 +283,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         /// Adds a relation unless one with the same ID, SrcID and TrgID already exists.
         /// RelationName is not compared.
         /// </summary>
-        private void DataRelationLAdd(DataRelation relation, ref eg el)
+        private void DataRelationLAdd(DataRelation relation, ref RelationFillState el)
         {
             if (relation == null)
             {

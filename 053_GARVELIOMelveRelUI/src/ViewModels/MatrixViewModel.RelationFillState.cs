@@ -11,7 +11,7 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         /// <summary>
         /// Relationfill 的填充状态：要查的关系、属性、元链及其开关，和填出的关联关系
         /// </summary>
-        private struct eg
+        private struct RelationFillState
         {
             public bool existRelation;
             public bool existProperty;
