@@ -18,7 +18,7 @@ namespace GARVELIO.MelveRel.UMLParser
 {
     public partial class ParseService
     {
-        #region ===============以下为端口的序列化和反序列化相关===============
+        #region ===============以下为插槽、公共行为（行为、事件、触发器）、注释和约束的序列化和反序列化相关===============
         /// <summary>
         /// 写入特性集
         /// </summary>
@@ -770,6 +770,6 @@ namespace GARVELIO.MelveRel.UMLParser
                 xmlEle.AppendChild(constrainedElement);
             }
         }
-        #endregion ===============以上为端口的序列化和反序列化相关===============
+        #endregion ===============以上为插槽、公共行为（行为、事件、触发器）、注释和约束的序列化和反序列化相关===============
     }
 }
