@@ -166,5 +166,7 @@ namespace MelveRel.AppFrame.Interface
         public bool IsOrdered { get; set; }
         [Key(9)]
         public bool IsReadOnly { get; set; }
+        [Key(10)]
+        public bool IsUnique { get; set; }
     }
 }

@@ -53,4 +53,36 @@ public class CurrentServiceTests
         Assert.Contains("Block", work.CreatedDic["Package"]);
         Assert.Equal("dp", work.PropertySchemaDic["mass"]);
     }
+
+    [Fact]
+    public void A_derived_property_isUnique_entry_sets_uniqueness_and_leaves_ordering()
+    {
+        var work = TestSupport.Work;
+        var schema = new SchemaModelItem();
+        var names = new[] { "CustomizationTarget", "isUnique" };
+        schema.SchemaDatas.Add(new SchemaDataItem
+        {
+            Id = "CustomizationMeta",
+            Name = "Customization",
+            Properties = names.Select(n => new SchemaPropertyItem { Id = "prop-" + n, Name = n }).ToList()
+        });
+        work.ChangeSchema(schema);
+        work.ChangeCustomization(new CustomizationMode());
+
+        var custom = new DataItem { Id = "cu", SchemaId = CustomizationSchema, Value = "UniqueBlock" };
+        custom.DataProperties.Add(new DataProperty { Id = "t", OwnerId = "cu", SchemaId = "prop-CustomizationTarget", Value = "Block", State = 1 });
+        var derived = new DataItem { Id = "du", OwnerId = "cu", SchemaId = DerivedSchema, Value = "tags" };
+        derived.DataProperties.Add(new DataProperty { Id = "u", OwnerId = "du", SchemaId = "prop-isUnique", Value = "true", State = 1 });
+        var bm = new BusinessModel { Id = "bu" };
+        bm.DataModels[custom.Id] = custom;
+        bm.DataModels[derived.Id] = derived;
+        var project = new ProjectInstance { ProjectService = new ProjectServiceNode { Key = "pu" } };
+        project.ProjectBusiness[bm.Id] = bm;
+
+        work.InitSelfElements(project);
+
+        var spec = Assert.Single(Assert.Single(work.CustomizationMode.Customizations).DerivedPropertySpecifications);
+        Assert.True(spec.IsUnique);
+        Assert.False(spec.IsOrdered);
+    }
 }

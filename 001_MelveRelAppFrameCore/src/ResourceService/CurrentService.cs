@@ -1061,7 +1061,7 @@ namespace MelveRel.AppFrame.Core.ResourceService
                     case "isUnique":
                         if (bool.TryParse(vals, out var unique))
                         {
-                            result.IsOrdered = unique;
+                            result.IsUnique = unique;
                         }
 
                         break;
