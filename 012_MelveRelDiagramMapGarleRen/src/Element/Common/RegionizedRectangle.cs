@@ -603,14 +603,15 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Common
         protected virtual void UnBuildChain(Region region)
         {
             // The shape's ends are moved past the region before its own links are broken, so Next
-            // and Prev are still readable here.
+            // and Prev are still readable here. Indexes and compression are recomputed once the
+            // chain closes over the region.
             if (FirstRegion == region)
                 Diagram.UpdateValue(this, nameof(FirstRegionID), region.Next?.ID);
             if (LastRegion == region)
                 Diagram.UpdateValue(this, nameof(LastRegionID), region.Prev?.ID);
+            region.BreakLink();
             UpdateRegionIndex();
             SetCompressibilityOfRegions();
-            region.BreakLink();
         }
         #endregion 区域
 
