@@ -289,5 +289,16 @@ namespace MelveRel.DiagramMap.Core.Tests
             Assert.Equal(5, q.Dequeue().F);
             Assert.Equal(10, q.Dequeue().F);
         }
+
+        [Fact]
+        public void PriorityQueue_HoldsEachEqualCostNodeOnce()
+        {
+            var q = new PriorityQueue<AGraphNode>();
+            q.Enqueue(new AGraphNode(0, 0) { G = 1, H = 1 });
+            q.Enqueue(new AGraphNode(1, 1) { G = 2 });
+            q.Dequeue();
+            q.Dequeue();
+            Assert.True(q.IsEmpty());
+        }
     }
 }

@@ -14,8 +14,6 @@ namespace MelveRel.DiagramMap.Core.Algorithm
 
         public void Enqueue(T item)
         {
-            items.Add(item);
-
             // When an AGraphNode with the same F is already queued, the new item goes in ahead of
             // it, so among equal F the latest added comes out first.
             T old = items.FirstOrDefault(s => !ReferenceEquals(s, item) && s as AGraphNode != null && item as AGraphNode != null && (s as AGraphNode).F == (item as AGraphNode).F);
@@ -24,13 +22,13 @@ namespace MelveRel.DiagramMap.Core.Algorithm
                 int index = items.IndexOf(old);
                 if (index >= 0)
                 {
-                    // The item was already appended above, so on this path it is held twice: once
-                    // before the equal-F node and once at the end.
+                    // Going in ahead of the first equal-F node keeps the list in order.
                     items.Insert(index, item);
                 }
             }
             else
             {
+                items.Add(item);
                 items.Sort();
             }
         }
