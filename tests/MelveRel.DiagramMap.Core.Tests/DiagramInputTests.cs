@@ -119,5 +119,21 @@ namespace MelveRel.DiagramMap.Core.Tests
             Assert.DoesNotContain(middle, dgm.GetAllElement());
             Assert.DoesNotContain(rect, dgm.GetAllElement());
         }
+
+        [AvaloniaFact]
+        public void TableDrawsARowLineForAFieldWithoutAValue()
+        {
+            var (window, dgm, rect) = Open();
+            var table = (Model.Shape.DgmTable)dgm.CreateShapeElement(new ShapeCreatingParam(null, "t", "t", typeof(Model.Shape.DgmTable), new Point(300, 300)))[0];
+            table.MapTable.AddField(new TableField("a", "A"));
+            table.MapTable.AddField(new TableField("b", "B") { Value = "v" });
+
+            var drawing = new Avalonia.Media.DrawingGroup();
+            using (var context = drawing.Open())
+                table.Draw(context, dgm);
+
+            var rows = drawing.Children.OfType<Avalonia.Media.GeometryDrawing>().Where(d => d.Geometry.Bounds.Height == 0);
+            Assert.Equal(2, rows.Count());
+        }
     }
 }

@@ -58,10 +58,10 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
             double sy = scenePs[0].Y;
             for (int i = 0; i < MapTable.Fields.Count; i++)
             {
-                // A field whose value is null draws no row line and takes no vertical space. A
-                // later row line then moves up by one row.
+                // A field whose value is null is measured as empty, so it still takes its row
+                // and draws its row line.
                 string str = MapTable.Fields[i].Value;
-                if (str == null) continue;
+                if (str == null) str = string.Empty;
                 Avalonia.Size str_size = dgm.MeasureString(str, TextMeta.FontPattern);
                 // Each row is at least m_defaultRowHeight (20) tall. Example: text measuring 14
                 // high gives a row of 20, text measuring 26 gives 26.
@@ -107,9 +107,9 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
             for (int i = 0; i < MapTable.Fields.Count; i++)
             {
                 var mf = MapTable.Fields[i];
-                // This row height does not skip null values the way DrawBorder does, so the text
-                // rows and the drawn lines can drift apart.
-                Avalonia.Size str_size = dgm.MeasureString(mf.Value, TextMeta.FontPattern);
+                // A null value is measured as empty, as in DrawBorder, so the text rows and the
+                // drawn lines stay together.
+                Avalonia.Size str_size = dgm.MeasureString(mf.Value ?? string.Empty, TextMeta.FontPattern);
                 double sy2 = Math.Max(m_defaultRowHeight, str_size.Height);
 
                 Avalonia.Rect rt = new Avalonia.Rect(screenPs[0].X, sy, wx, sy2);
@@ -213,7 +213,7 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
                     var v = Diagram.OnGetTableFieldValue(mf.Name);
                     if (!string.IsNullOrEmpty(v)) mf.Value = v;
                 }
-                sz = Diagram.MeasureString(mf.Value, TextMeta.FontPattern);
+                sz = Diagram.MeasureString(mf.Value ?? string.Empty, TextMeta.FontPattern);
                 mf.ValueWidth = sz.Width;
                 if (w1 < mf.ValueWidth) w1 = mf.ValueWidth;
 
