@@ -135,5 +135,17 @@ namespace MelveRel.DiagramMap.Core.Tests
             var rows = drawing.Children.OfType<Avalonia.Media.GeometryDrawing>().Where(d => d.Geometry.Bounds.Height == 0);
             Assert.Equal(2, rows.Count());
         }
+
+        [AvaloniaFact]
+        public void SettingAnEllipsesRadiiResizesItAboutItsCentre()
+        {
+            var (window, dgm, rect) = Open();
+            var ellipse = (Model.Shape.Ellipse)dgm.CreateShapeElement(new ShapeCreatingParam(null, "e", "e", typeof(Model.Shape.Ellipse), new Point(300, 300)))[0];
+            Point centre = ellipse.GetSceneRectangle().Center;
+
+            ellipse.Radii = new Size(80, 50);
+
+            Assert.Equal(new Rect(centre.X - 80, centre.Y - 50, 160, 100), ellipse.GetSceneRectangle());
+        }
     }
 }

@@ -75,12 +75,11 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
                 var ps = GetScenePos(false);
                 var distanceX = (ps[1].X - ps[0].X) / 2;
                 var distanceY = (ps[2].Y - ps[1].Y) / 2;
-                // The setter moves the centre by the radius difference and does not resize the
-                // outline.
+                // Every side moves out by the radius difference, so the outline takes the new
+                // radii and the centre stays where it is.
                 var moveDistanceX = value.Width - distanceX;
                 var moveDistanceY = value.Height - distanceY;
-                var c=Center;
-                Center= new Point(c.X+moveDistanceX,c.Y+moveDistanceY);
+                AddBorderPoint(new Point[] { new Point(ps[0].X - moveDistanceX, ps[0].Y - moveDistanceY), new Point(ps[1].X + moveDistanceX, ps[1].Y - moveDistanceY), new Point(ps[2].X + moveDistanceX, ps[2].Y + moveDistanceY), new Point(ps[3].X - moveDistanceX, ps[3].Y + moveDistanceY) }, false);
             }
         }
         #endregion
