@@ -133,6 +133,22 @@ namespace MelveRel.DiagramMap.Svg.Tests
         }
 
         [Fact]
+        public void LegendItemLineKeepsItsDashStyle()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<root><element id=\"g1\" mapType=\"1\" rect=\"0,0,200,100\"><items>" +
+                "<item relationgName=\"trace\" rect=\"60,40,100,20\" start=\"10,50\" end=\"50,50\" dashStyle=\"1\" /></items></element>" +
+                "<element id=\"t1\" mapType=\"3\" attachID=\"g1\" rect=\"0,0,200,20\" text=\"g\" /></root>");
+            var legend = new MelveRel.DiagramMap.Svg.Shape.RelatonLegendSvgElem();
+            legend.InitParam((XmlElement)doc.DocumentElement.FirstChild, "g1", "2");
+
+            var svg = new XmlDocument();
+            svg.LoadXml("<svg xmlns=\"" + SvgNs + "\">" + legend.GetSvgForamtString(out _) + "</svg>");
+
+            Assert.Equal("9 3", Assert.Single(All(svg, "line")).GetAttribute("stroke-dasharray"));
+        }
+
+        [Fact]
         public void LargerShapesAreDrawnBeforeSmallerOnes()
         {
             string small = "<element id=\"small\" mapType=\"1\" baseTypeID=\"2\" rect=\"10,10,20,20\" />";

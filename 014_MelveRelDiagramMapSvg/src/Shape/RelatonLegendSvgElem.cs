@@ -103,7 +103,7 @@ namespace MelveRel.DiagramMap.Svg.Shape
             // Colour is written as rgb(r,g,b), so any alpha is dropped.
             string str = "<line x1=\"" + sPt.X.ToString(CultureInfo.InvariantCulture) + "\" y1=\"" + sPt.Y.ToString(CultureInfo.InvariantCulture) + "\" x2=\""
                                       + ePt.X.ToString(CultureInfo.InvariantCulture) + "\" y2=\"" + ePt.Y.ToString(CultureInfo.InvariantCulture) + "\"  fill=\"none\" stroke-width=\""
-                                      + lineWidth.ToString() + "\" stroke=\"rgb(" + lineColor.R.ToString() + "," + lineColor.G.ToString() + "," + lineColor.B.ToString() + ")\" />\n";
+                                      + lineWidth.ToString() + "\" stroke=\"rgb(" + lineColor.R.ToString() + "," + lineColor.G.ToString() + "," + lineColor.B.ToString() + ")\" " + GetLineDashStyleString(dashStyle) + "/>\n";
             return str;
 
         }
