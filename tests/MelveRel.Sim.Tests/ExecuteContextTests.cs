@@ -41,4 +41,22 @@ public class ExecuteContextTests
 
         Assert.Equal((ContextKind.Property, "Wheel", false), (job.ContextKind, job.ContextType, job.IsAutoStart));
     }
+
+    [Fact]
+    public void Exporting_a_parametric_run_ends_when_a_block_has_a_part_of_its_own_type()
+    {
+        Schemas(p, "Class", "Property");
+        var block = Item("node", p + "Class", "Node", "business");
+        var next = Item("next", p + "Property", "next", "node");
+        next.DataProperties.Add(new DataProperty { Id = "next.type", OwnerId = "next", SchemaId = "type", Value = "node" });
+        Load(block, next);
+        var service = new ParametricSimulationService();
+        typeof(ParametricSimulationService).GetField("simulationInstance", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
+            .SetValue(service, new SimulationInstance { Element = block });
+
+        var export = (Dictionary<string, List<SimulationParameter>>)typeof(ParametricSimulationService)
+            .GetMethod("ExportParaInstances", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.Invoke(service, null)!;
+
+        Assert.Empty(export["node"]);
+    }
 }

@@ -184,10 +184,10 @@ namespace MelveRel.Sim.UI.Services
                         if (exists.Contains(typeKey))
                             continue;
 
-                        // Each nested level starts with a fresh list, so the keys only stop
-                        // repeats among siblings of one owner; a type that contains itself is not
-                        // stopped.
-                        this.GetSubParas(typeClass, lst, new List<string>());
+                        // Each nested level starts with the keys of the levels above it and this
+                        // one, so a type that contains itself, directly or through a cycle, stops
+                        // when its key comes round again; the keys also stop repeats among siblings.
+                        this.GetSubParas(typeClass, lst, new List<string>(exists) { typeKey });
 
                         exists.Add(typeKey);
                     }
