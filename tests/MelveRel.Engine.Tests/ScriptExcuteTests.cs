@@ -82,6 +82,32 @@ namespace MelveRel.Engine.Tests
         }
 
         [Fact]
+        public void Extracting_an_updated_archive_of_the_same_name_replaces_the_earlier_files()
+        {
+            string name = Guid.NewGuid() + ".fmu", folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            string extracted = null;
+            try
+            {
+                foreach (var version in new[] { "old", "new" })
+                {
+                    string archive = Path.Combine(folder, version, name);
+                    Directory.CreateDirectory(Path.GetDirectoryName(archive));
+                    using (var zip = System.IO.Compression.ZipFile.Open(archive, System.IO.Compression.ZipArchiveMode.Create))
+                    using (var writer = new StreamWriter(zip.CreateEntry("modelDescription.xml").Open()))
+                        writer.Write(version);
+                    FmuExecuteService.Instance().ExtractToDirectory(archive, ref extracted);
+                }
+
+                Assert.Equal("new", File.ReadAllText(Path.Combine(extracted, "modelDescription.xml")));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+                if (extracted != null) Directory.Delete(extracted, true);
+            }
+        }
+
+        [Fact]
         public void A_time_expression_loses_its_unit_and_keeps_its_language()
         {
             Assert.Equal("x*2", CollaborationScriptContent.GteTimeScript(" x*2s "));

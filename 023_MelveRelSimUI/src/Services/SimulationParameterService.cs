@@ -2214,10 +2214,10 @@ namespace MelveRel.Sim.UI.Services
                     else
                     {
                         Directory.CreateDirectory(Path.GetDirectoryName(fileDestinationPath) ?? destinationDirectoryName);
-                        // A file already at the destination is kept and this entry is skipped,
-                        // whatever overwriteFiles says. Files left from an earlier extraction of
-                        // the same archive name therefore stay in place.
-                        if (!File.Exists(fileDestinationPath))
+                        // A file already at the destination is replaced when overwriteFiles is
+                        // set, so files left from an earlier extraction of the same archive name
+                        // give way to this one; otherwise it is kept and this entry is skipped.
+                        if (overwriteFiles || !File.Exists(fileDestinationPath))
                             entry.ExtractToFile(fileDestinationPath, overwriteFiles);
                     }
                 }

@@ -85,10 +85,10 @@ namespace BelreVan.ScriptExcute.Fmu
                     {
                         Directory.CreateDirectory(Path.GetDirectoryName(destinationPath) ?? destinationDirectoryName);
                         //执行le文件直接抽出
-                        if (!File.Exists(destinationPath))
+                        if (overwriteFiles || !File.Exists(destinationPath))
                         {
-                            // Runs only when the file is absent, so files left by an earlier
-                            // extraction to the same folder are kept unchanged.
+                            // With overwriteFiles, files left by an earlier extraction to the same
+                            // folder are replaced; without it, they are kept unchanged.
                             entry.ExtractToFile(destinationPath, overwriteFiles);
                         }
                     }
