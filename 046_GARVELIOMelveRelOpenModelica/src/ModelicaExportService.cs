@@ -243,11 +243,11 @@ public class ModelicaExportService
         DataProperty typeProperty = default;
         foreach (var constraintBlock in children.Where(c => c.SchemaId.IsGeneralizationFrom("ConstraintProperty".ToSchemaId())).ToList())
         {
-            // The first constraint property with no type, or with an unresolved type, ends the
-            // whole method. Connections and state machines are then not exported for this block.
-            if (!CurrentService.TryGetDataProperty(constraintBlock, "type", out typeProperty)) return;
+            // A constraint property with no type, or with an unresolved type, is skipped; the
+            // later constraints, connections and state machines are still exported for this block.
+            if (!CurrentService.TryGetDataProperty(constraintBlock, "type", out typeProperty)) continue;
 
-            if (!CurrentService.TryGetDataItem(typeProperty.Value, out var constrainBlock)) return;
+            if (!CurrentService.TryGetDataItem(typeProperty.Value, out var constrainBlock)) continue;
             ConstraintProperty(dataItem, constrainBlock);
         }
 

@@ -1,4 +1,5 @@
 using System.Text.Json;
+using GARVELIO.MelveRel.Extend.Tests;
 using GARVELIO.MelveRel.OpenModelica;
 using Xunit;
 
@@ -20,6 +21,26 @@ public class OpenModelicaTests
         Assert.Equal(new[] { "Real", "Modelica.Blocks.Interfaces.RealInput" }, model!.Elements.Select(e => e.Type));
         Assert.Equal("1", model.Elements[0].Modifiers.GetProperty("start").GetString());
         Assert.Equal(2.5, model.Elements[0].Value.Binding.GetDouble());
+    }
+
+    [Fact]
+    public void Export_OfABlockWithAnUntypedConstraintProperty_StillWritesItsConnections()
+    {
+        ModelFixture.Schemas(("mo:Block", "Block", new string[0]), ("mo:ConstraintProperty", "ConstraintProperty", new string[0]),
+            ("mo:Connector", "Connector", new string[0]), ("mo:ConnectorEnd", "ConnectorEnd", new string[0]), ("mo:Class", "Class", new string[0]));
+        var tank = ModelFixture.Item("tank", "mo:Block", "Tank");
+        ModelFixture.Load(tank,
+            ModelFixture.Item("law", "mo:ConstraintProperty", "law", "tank"),
+            ModelFixture.Item("pipe", "mo:Connector", "", "tank"),
+            ModelFixture.Item("end1", "mo:ConnectorEnd", "", "pipe", ("role", "inlet")),
+            ModelFixture.Item("end2", "mo:ConnectorEnd", "", "pipe", ("role", "outlet")),
+            ModelFixture.Item("inlet", "mo:Class", "inlet"),
+            ModelFixture.Item("outlet", "mo:Class", "outlet"));
+        var file = Path.Combine(Directory.CreateTempSubdirectory("mo-").FullName, "Tank.mo");
+
+        ModelicaExportService.Instance.ExportModelica(tank, file, 0);
+
+        Assert.Contains("connect(inlet,outlet)", File.ReadAllText(file));
     }
 
     [Fact]
