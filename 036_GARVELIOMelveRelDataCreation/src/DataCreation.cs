@@ -110,10 +110,9 @@ namespace GARVELIO.MelveRel.DataCreation
                     {
                         return name;
                     }
-                    // Reached only when no suffix was added, so the trailing-zero trim acts on the
-                    // initial name itself, e.g. "Part10" becomes "Part1" and "00" becomes an empty
-                    // string.
-                    return name.TrimEnd('0');
+                    // Reached only when no suffix was added, so the initial name is kept whole,
+                    // e.g. "Part10" stays "Part10".
+                    return name;
                 }
                 // The owner exists but its children could not be listed, so the initial name is
                 // used without a uniqueness check.

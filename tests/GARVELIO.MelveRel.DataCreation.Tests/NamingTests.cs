@@ -65,4 +65,12 @@ public class NamingTests
         // Without a resolvable owner the item keeps its own name.
         Assert.Equal("kept", creation.Name(Item("new", "naming-block", "kept", owner: "missing")));
     }
+
+    [Fact]
+    public void A_given_name_ending_in_zero_is_kept_whole()
+    {
+        Load(Item("b0", "naming-block", "Block"));
+
+        Assert.Equal("Tank10", new Creation().Name(Item("new", "naming-block", ""), "Tank10"));
+    }
 }

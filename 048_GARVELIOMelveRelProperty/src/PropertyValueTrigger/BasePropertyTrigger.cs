@@ -418,10 +418,9 @@ namespace GARVELIO.MelveRel.Property.PropertyValueTrigger
                     {
                         strName = $"{strInitialName}{++num}";
                     }
-                    // A built suffix is kept whole, so a count such as 10 gives "Caption10". As in
-                    // the other name builders, only a name that needed no suffix is trimmed of
-                    // trailing '0' characters.
-                    return num == 0 ? strName.TrimEnd('0') : strName;
+                    // A built suffix is kept whole, so a count such as 10 gives "Caption10", and a
+                    // name that needed no suffix is kept as it is.
+                    return strName;
                 }
                 else
                 {

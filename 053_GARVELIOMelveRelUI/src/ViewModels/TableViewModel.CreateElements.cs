@@ -285,9 +285,9 @@ public partial class TableViewModel : BaseChildViewModel, ITableMatrixOperate
                     strName = $"{name}{++index}";
                 }
 
-                // With no clash, trailing '0' characters are trimmed from the caption. For
-                // example, "Item10" comes back as "Item1".
-                return index == 0 ? strName.TrimEnd('0') : strName;
+                // With no clash, the caption is kept whole. For example, "Item10" comes back as
+                // "Item10".
+                return strName;
             }
 
             return name ?? "";

@@ -479,9 +479,9 @@ namespace GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel
 
                     if ( num == 0 )
                     {
-                        // Only a name that needed no suffix is trimmed, so a trailing "0" in the
-                        // base name is removed, for example "Line10" becomes "Line1".
-                        return strName.TrimEnd('0');
+                        // A name that needed no suffix is kept whole, for example "Line10" stays
+                        // "Line10".
+                        return strName;
                     }
 
                     return strName;
