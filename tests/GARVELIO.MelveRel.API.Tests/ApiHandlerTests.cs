@@ -1,3 +1,4 @@
+using Avalonia.Threading;
 using MediatR;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
@@ -82,6 +83,16 @@ public class ApiHandlerTests
     {
         var result = await _mediator.Send(new UpdateModelNameCommand("project", "a", "Engine"));
         Assert.Equal(1000, result.Code);
+    }
+
+    [Fact]
+    public async Task Delete_AnswersOnlyAfterTheUiThreadHasDeleted()
+    {
+        var sent = _mediator.Send(new DeleteModelCommand("project", new List<string> { "b" }));
+        // The deletion runs on the UI thread; the answer (and any failure) waits for it.
+        Assert.False(sent.IsCompleted);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(1000, (await sent).Code);
     }
 
     [Fact]

@@ -33,7 +33,7 @@ namespace GARVELIO.MelveRel.API.Handlers
 
                 if (delList.Count > 0)
                 {
-                    Dispatcher.UIThread.Post(() =>
+                    await Dispatcher.UIThread.InvokeAsync(() =>
                     {
                         WholeCommandService.Instance()
                         .BeginTransactionCommandSet("删除数据");
