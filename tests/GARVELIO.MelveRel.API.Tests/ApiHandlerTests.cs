@@ -1,3 +1,4 @@
+using System.Reflection;
 using Avalonia.Threading;
 using MediatR;
 using MelveRel.AppFrame.Core;
@@ -13,8 +14,11 @@ using Microsoft.Extensions.Logging.Abstractions;
 using GARVELIO.MelveRel.API.Auth;
 using GARVELIO.MelveRel.API.Commands;
 using GARVELIO.MelveRel.API.Controllers;
+using GARVELIO.MelveRel.Command.BusinessDataCommand;
+using GARVELIO.MelveRel.Command.WholeCommand;
 using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend.Tests;
+using GARVELIO.MelveRel.Interface;
 using Xunit;
 
 namespace GARVELIO.MelveRel.API.Tests;
@@ -86,6 +90,21 @@ public class ApiHandlerTests
     }
 
     [Fact]
+    public async Task Rename_IsUndoneAsOneStep()
+    {
+        BusinessCommandService.Instance().DataCollectorBinding();
+        GlobalInterfaceController.Instance().MainViewOperate = DispatchProxy.Create<IMainViewOperate, Absent>();
+        GlobalInterfaceController.Instance().MenuViewOperate = DispatchProxy.Create<IMenuViewOperate, Absent>();
+        var sent = _mediator.Send(new UpdateModelNameCommand("project", "a", "Motor"));
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(1000, (await sent).Code);
+
+        WholeCommandService.Instance().Undo();
+        SingleApp.Instance().CurrentWork.TryGetDataItem("a", out DataItem a);
+        Assert.Equal("Engine", a.Value);
+    }
+
+    [Fact]
     public async Task Delete_AnswersOnlyAfterTheUiThreadHasDeleted()
     {
         var sent = _mediator.Send(new DeleteModelCommand("project", new List<string> { "b" }));
@@ -93,6 +112,12 @@ public class ApiHandlerTests
         Assert.False(sent.IsCompleted);
         Dispatcher.UIThread.RunJobs();
         Assert.Equal(1000, (await sent).Code);
+    }
+
+    /// <summary>A studio service that is not shown: its calls do nothing.</summary>
+    public class Absent : DispatchProxy
+    {
+        protected override object Invoke(MethodInfo method, object[] args) => null;
     }
 
     [Fact]

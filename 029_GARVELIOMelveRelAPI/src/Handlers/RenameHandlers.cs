@@ -44,7 +44,7 @@ namespace GARVELIO.MelveRel.API.Handlers
                     }
                     else
                     {
-                        Dispatcher.UIThread.Post(async () =>
+                        await Dispatcher.UIThread.InvokeAsync(() =>
                         {
                             oldData.Value = newName;
                             ProductTreeServiceProxyer.Instance()
