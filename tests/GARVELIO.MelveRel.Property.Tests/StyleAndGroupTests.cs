@@ -65,6 +65,16 @@ public class StyleAndGroupTests
     }
 
     [AvaloniaFact]
+    public void ABackgroundColourThatIsNotAColourLeavesTheDiagramAsItWas()
+    {
+        var (_, dgm, _) = OpenDiagram();
+        var before = dgm.CanvasBackColor;
+
+        Assert.True(new DiagramStyleTrigger().RefreshMapByStyleValueChanged(dgm, dgm, new GARVELIO.MelveRel.CommonClass.ElementStyleDefinition { Name = "BackgroundColor" }, "light blue", before.ToString()));
+        Assert.Equal(before, dgm.CanvasBackColor);
+    }
+
+    [AvaloniaFact]
     public void TheStandardLevelHidesExpertStylesThatTheExpertLevelShows()
     {
         var (_, dgm, rect) = OpenDiagram();

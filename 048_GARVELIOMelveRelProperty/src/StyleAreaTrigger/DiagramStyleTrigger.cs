@@ -34,8 +34,11 @@ public class DiagramStyleTrigger : BaseStyleTrigger
                 Canvas.ShowGrid = value;
                 break;
             case "BackgroundColor":
-                // Color.Parse throws on text it cannot read as a colour.
-                Canvas.CanvasBackColor = Color.Parse(newValue);
+                // Text that is not a colour leaves the background unchanged.
+                if (Color.TryParse(newValue, out Color backColor))
+                {
+                    Canvas.CanvasBackColor = backColor;
+                }
                 break;
             case "SnapShapesToGrid":
                 Canvas.SnapShapesToGrid = value;
@@ -48,7 +51,10 @@ public class DiagramStyleTrigger : BaseStyleTrigger
                 }
                 break;
             case "PenColor":
-                Canvas.BorderColor = Color.Parse(newValue);
+                if (Color.TryParse(newValue, out Color penColor))
+                {
+                    Canvas.BorderColor = penColor;
+                }
                 break;
             case "LineWidth":
                 if (int.TryParse(newValue, out int lineWidth))
