@@ -69,6 +69,24 @@ public class PropertyViewTests
     }
 
     [AvaloniaFact]
+    public void TheTagsPanelKeepsItsElementWhileHiddenSoItCanRegroupItsTags()
+    {
+        var item = Block();
+        var vm = new TagsViewModel();
+        vm.Show(item, false);
+        vm.Show(null, false);
+        var shown = vm.DataSource;
+        Exception thrown = null;
+        vm.SortCommand.ThrownExceptions.Subscribe(e => thrown = e);
+
+        vm.SortCommand.Execute().Subscribe(_ => { }, _ => { });
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.Null(thrown);
+        Assert.NotSame(shown, vm.DataSource);
+    }
+
+    [AvaloniaFact]
     public void AReadOnlyPanelMakesEveryEditorReadOnly()
     {
         var item = Block();

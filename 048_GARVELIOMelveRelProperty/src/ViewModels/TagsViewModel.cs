@@ -60,9 +60,9 @@ namespace GARVELIO.MelveRel.Property.ViewModels
         public void Show(DataItem dataItem, bool readOnly)
         {
             this.IsReadOnly = readOnly;
-            this.MainData = dataItem;
             if (dataItem != null)
             {
+                this.MainData = dataItem;
                 IsVisible = true;
                 tempDataSource = this.GetDataItemSchemaProperty();
                 DataSource = new DataGridCollectionView(tempDataSource);
