@@ -131,6 +131,24 @@ public class StyleAndGroupTests
     }
 
     [AvaloniaFact]
+    public void AMeasurementTableOverTwoRangesShowsEachMeasuredSlotOnce()
+    {
+        Schemas(("am-Package", "Package", []), ("am-Class", "Class", []), ("am-Measurement", "Measurement", []),
+            ("am-Instance", "InstanceSpecification", []), ("am-Slot", "Slot", []));
+        var business = Load(Item("am-p1", "am-Package", "Tests"), Item("am-p2", "am-Package", "Design"),
+            Item("am-cls", "am-Class", "Pump", "am-p2"), Item("am-m1", "am-Measurement", "Flow", "am-cls"),
+            Item("am-is1", "am-Instance", "Run 1", "am-p1", ("classifier", "am-cls")), Item("am-s1", "am-Slot", "", "am-is1"));
+        business.Relations["am-r1"] = new DataRelation { Id = "am-r1", SourceId = "am-m1", TargetId = "am-s1", RelationType = "createRef" };
+        var vm = new global::GARVELIO.MelveRel.Property.TableViewModels.ActualMeasurementsViewModel();
+        vm.RangeDataDic.Add("am-p1", "Tests");
+        vm.RangeDataDic.Add("am-p2", "Design");
+
+        vm.TableAddRows(new List<DataItem> { business.DataModels["am-cls"] });
+
+        Assert.Equal("am-s1", ((List<string>)Assert.Single(vm.DataTable.SysRows).Tag).Last());
+    }
+
+    [AvaloniaFact]
     public void TheGroupTableShowsItsColumnsAndReportsTheSelectedRow()
     {
         var table = new global::GARVELIO.MelveRel.Property.Models.SysDataTable();

@@ -466,8 +466,8 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
             InstanceDatas = new List<DataItem>();
             // ListInstanceDataItem is shared across ranges and only cleared here, once per
             // classifier. Its per-id check keeps an instance specification found in two ranges
-            // from being added twice to the list, but each range pass appends the whole list to
-            // InstanceDatas again.
+            // from being added twice to the list, which is appended to InstanceDatas once after
+            // every range is searched.
             ListInstanceDataItem.Clear();
             // With no ranges set, the project root is used as the single range, so the search
             // covers the whole project. This adds to RangeDataDic itself, so the default stays for
@@ -479,10 +479,10 @@ namespace GARVELIO.MelveRel.Property.TableViewModels
             foreach (var item in this.RangeDataDic)
             {
                 this.GetInstanceChildDatasByClassifier(item.Key,classifier);
-                if (ListInstanceDataItem.Count > 0)
-                {
-                    InstanceDatas.AddRange(ListInstanceDataItem);
-                }
+            }
+            if (ListInstanceDataItem.Count > 0)
+            {
+                InstanceDatas.AddRange(ListInstanceDataItem);
             }
             return InstanceDatas.Count > 0;
         }
