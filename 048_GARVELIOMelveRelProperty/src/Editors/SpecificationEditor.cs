@@ -472,10 +472,11 @@ namespace GARVELIO.MelveRel.Property.Editors
                     else
                     {
                         // Other kinds are kept and only have their value set to an empty string.
+                        // Read before clearing, so the legend service gets the previous text.
+                        string oldValue = GetValueBy(DataItem);
                         CommonMethodClass.TrySetValueSpecificationValue(DataItem, unSet, false);
                         if (CustomizationExtend.IsGeneralizationFrom(MainData.SchemaId, CustomizationExtend.ToSchemaId("LegendItem"), false, false))
                         {
-                            string oldValue = GetValueBy(DataItem);
                             LegendService.Instance().LegendItemElementsByCondition(MainData, unSet, oldValue, "", "");
                         }
                     }
