@@ -1257,12 +1257,13 @@ public partial class UcAttributesView : UserControl
 
                 else
                 {
+                    // Read before clearing, so the legend service gets the previous text.
+                    var oldName = GetValueBy(dataItem);
                     dataItem.TrySetValueSpecificationValue(oldValue, false);
 
                     if (MainData.SchemaId.IsGeneralizationFrom(CustomizationExtend.ToSchemaId("LegendItem"),
                             false, false))
                     {
-                        var oldName = GetValueBy(dataItem);
                         LegendService.Instance().LegendItemElementsByCondition(MainData, oldValue, oldName);
                     }
                 }
