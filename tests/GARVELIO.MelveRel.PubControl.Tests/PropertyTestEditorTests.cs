@@ -1,3 +1,4 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.PubControl.Legend;
@@ -51,5 +52,19 @@ public class PropertyTestEditorTests
         var editor = new PropertyTestBooleanEditor();
         Assert.Equal("是", editor.GetDisplayValue("True")[0].Text);
         Assert.Equal("否", editor.GetDisplayValue("not a bool")[0].Text);
+    }
+
+    [AvaloniaFact]
+    public void PastingANumberIntoTheRealBoxInsertsIt()
+    {
+        var editor = new PropertyTestRealEditor();
+        editor.InstantiatedEditor();
+        var box = (TextBox)editor.EditControl;
+        new Window { Content = box }.Show();
+        TopLevel.GetTopLevel(box)!.Clipboard!.SetTextAsync("2.5").Wait();
+        editor.FillEditorContent("1");
+        box.SelectAll();
+        box.Paste();
+        Assert.Equal("2.5", box.Text);
     }
 }

@@ -70,26 +70,26 @@ namespace GARVELIO.MelveRel.PubControl.Legend.PropertyTestEditors
             // one of its characters is refused.
             e.Handled = IsReal(e.Text,(sender as TextBox)?.Text); // 阻止字母的输入
         }
-        private void RealTextBox_Pasting(object? sender, RoutedEventArgs e)
+        private async void RealTextBox_Pasting(object? sender, RoutedEventArgs e)
         {
-            string errorText = textBox.Text;
-            if (errorText != null)
+            // The default paste is blocked; the clipboard text is inserted only if it is a number.
+            e.Handled = true;
+            var clipboard = TopLevel.GetTopLevel(textBox)?.Clipboard;
+            string? text = clipboard == null ? null : await clipboard.GetTextAsync();
+            if (text != null && IsTextAllowed(text))
             {
-                if (!IsTextAllowed(errorText))//非法输入
-                {
-                    e.Handled = true;
-                }
+                textBox.SelectedText = text;
             }
         }
         /// <summary>
-        /// Returns true when the text holds no number-shaped run at all.
+        /// Returns true when the text holds a number-shaped run.
         /// </summary>
         static bool IsTextAllowed(string text)
         {
             if (string.IsNullOrEmpty(text))
                 return false;
             Regex regex = new Regex("[+-]?([0-9]*[.])?[0-9]+([eE][+-]?[0-9]+)?");
-            return !regex.IsMatch(text);
+            return regex.IsMatch(text);
         }
         private bool IsReal(string str,string text)
         {
