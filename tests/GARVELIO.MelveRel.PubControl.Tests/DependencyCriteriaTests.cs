@@ -1,6 +1,12 @@
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using GARVELIO.MelveRel.CommonClass;
+using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.PubControl.DependencyCriteria.CriteriaViewModel;
+using GARVELIO.MelveRel.PubControl.ViewModels;
+using MelveRel.AppFrame.Core;
+using MelveRel.AppFrame.Core.ResourceService;
+using MelveRel.AppFrame.Interface;
 using Xunit;
 
 namespace GARVELIO.MelveRel.PubControl.Tests;
@@ -73,5 +79,32 @@ public class DependencyCriteriaTests
         ((UcOperationNameAndStyleViewModel)panel.DataContext!).OperationName = "Uses";
         Assert.Equal("Uses", row.Name);
         Assert.Equal("Uses", usage.taggedValues.entry.Single(o => o.key == "name").value);
+    }
+
+    [AvaloniaFact]
+    public void InterruptingTheSelectionTreeLoadEndsWithoutAnError()
+    {
+        var work = (CurrentService)SingleApp.Instance().CurrentWork;
+        work.ChangeSchema(new SchemaModelItem());
+        work.ChangeCustomization(new CustomizationMode());
+        work.ChangeDiagram(new DiagramMode());
+        work.ChangeProject(new ProjectInstance { ProjectService = new ProjectServiceNode { Key = "project", ProjectName = "工程" } });
+        TreeListDataCacheService.Instance().GenerateFullTreeDataSource(out _);
+        var vm = new SingleSelectionViewModelOld();
+
+        vm.LoadData();
+        vm.Interrupt();
+        // The list is loaded before the tree, which the interrupt stops.
+        for (int i = 0; i < 500 && !vm.ListDataSource.Any(o => o.Name == "工程"); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(10);
+        }
+        for (int i = 0; i < 20; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(10);
+        }
+        Assert.Contains(vm.ListDataSource, o => o.Name == "工程");
     }
 }

@@ -632,7 +632,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
         private void RefreshCurrentTree()
         {
             // Without a full project tree, the base tree from LoadBaseTreeData stays in place.
-            if (this.projectTree != null)
+            if (this.projectTree?.Count > 0)
             {
                 TreeDataSource.Clear();
                 TreeDataSource.AddRange(this.projectTree);
@@ -646,7 +646,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                 }
                 if (!this.IsApplyFilter)
                 {
-                    if (this.resourceTree != null)
+                    if (this.resourceTree?.Count > 0)
                     {
                         // Only auxiliary nodes whose Pid is not itself in the list are moved.
                         // These are the top-most ones, so each subtree is attached once.
@@ -690,7 +690,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                 {
                     // Turning the filter on removes the same nodes that the branch above inserted,
                     // chosen by the same rules.
-                    if (this.resourceTree != null)
+                    if (this.resourceTree?.Count > 0)
                     {
                         var lstTemp = this.resourceTree.FindAll(o => o.OwnerId != CustomizationExtend.ProjectLevelId);
 
@@ -1228,7 +1228,7 @@ namespace GARVELIO.MelveRel.PubControl.ViewModels
                     var tempBag = new ConcurrentBag<MTreeNodeEntity>();
                     // Runs in parallel, so the order of dataNodes is not the source order. The bag
                     // collects results from several threads.
-                    Parallel.ForEach(allEntities, item =>
+                    Parallel.ForEach(allEntities, new ParallelOptions { CancellationToken = cancellationToken }, item =>
                     {
                         // Cancellation throws here and is caught below, which returns whatever
                         // rootNodes holds at that point.
