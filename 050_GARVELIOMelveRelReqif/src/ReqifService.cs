@@ -391,7 +391,8 @@ namespace GARVELIO.MelveRel.Reqif
         /// <summary>
         /// Imports a ReqIF file into the current work. ownerId is the node that receives new
         /// elements; if it is empty, the user is asked. isORM imports only requirements and marks
-        /// them as ORM. Returns false when the user cancels a prompt or any exception is thrown.
+        /// them as ORM. Returns false when the file cannot be read, the user cancels a prompt or any
+        /// exception is thrown.
         /// </summary>
         public static async Task<bool> ImportRequrimentFromReqif(string fileName, string ownerId, bool isORM = false)
         {
@@ -778,9 +779,8 @@ namespace GARVELIO.MelveRel.Reqif
                     GlobalInterfaceController.Instance().MainViewOperate?.SetProjectStatus(ProjectStatus.Changed);
 
                     ProgressService.Instance().Close();
+                    isSuccess = true;
                 }
-
-                isSuccess = true;
             }
             catch (Exception)
             {

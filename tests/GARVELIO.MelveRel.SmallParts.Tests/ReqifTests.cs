@@ -69,4 +69,15 @@ public class ReqifTests
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem("REQ-2", out DataItem requirement));
         Assert.Equal((int)DataItemState.Agreed, requirement.State);
     }
+
+    [Fact]
+    public async Task Import_OfAFileThatIsNotReqIF_ReportsFailure()
+    {
+        string path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "in.reqif");
+        File.WriteAllText(path, "最高速度 不低于80km/h");
+
+        bool ok = await ReqifService.ImportRequrimentFromReqif(path, "business");
+
+        Assert.False(ok);
+    }
 }
