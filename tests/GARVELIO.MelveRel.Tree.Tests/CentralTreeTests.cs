@@ -1,6 +1,7 @@
 using Avalonia.Headless.XUnit;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Tree.ViewModels;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
@@ -35,6 +36,21 @@ public class CentralTreeTests
         ProductTreeServiceProxyer.AddSubscriber(tree);
         ProductTreeServiceProxyer.Instance().LoadTreeData(new List<MTreeNodeEntity>());
         return tree;
+    }
+
+    /// <summary>
+    /// The validation panel as the tree asks it; it reports the given severity for every element.
+    /// </summary>
+    private class ValidationView : IValidationResultOperate
+    {
+        public SeverityKind? Severity;
+        public void InitDataSource() { }
+        public void UpdateValidationResults(List<ValidationResult> failedResults, List<ValidationResult> successedResults) { }
+        public void Refresh(string dataId, DataOperate oper) { }
+        public bool IsExistValidationResult(string dataId, out SeverityKind severity) { severity = Severity ?? default; return Severity != null; }
+        public void IgnoreValidationResult(DataItem data) { }
+        public void SaveValidationResult() { }
+        public void ClearValidationResult() { }
     }
 
     [AvaloniaFact]
@@ -126,5 +142,23 @@ public class CentralTreeTests
 
         Assert.True(tree.FixPositionTreeNode("x", "Central"));
         Assert.True(tree.FixPositionTreeNode("x;b1", "Central"));
+    }
+
+    [AvaloniaFact]
+    public void A_node_whose_validation_error_becomes_a_warning_shows_only_the_warning()
+    {
+        var tree = OpenProject();
+        var validation = new ValidationView { Severity = SeverityKind.Error };
+        GlobalInterfaceController.Instance().ValidationResultOperate = validation;
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem("b1", out var block1));
+        block1.State = (int)DataItemState.New;
+        tree.RefreshTreeNodeStyle(block1);
+
+        validation.Severity = SeverityKind.Warning;
+        tree.RefreshTreeNodeStyle(block1);
+
+        var style = tree.DataSource[0].SubNodes[0].SubNodes[0].Style;
+        Assert.False(style.HasFlag(TreeNodeStyle.ValidaError));
+        Assert.True(style.HasFlag(TreeNodeStyle.ValidaWarning));
     }
 }

@@ -380,12 +380,12 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
                 }
             }
 
-            // Validation flags are re-added from the current result; without a result only the
-            // first set flag among Fatal, Error, Warning and Info is cleared, so a node carrying
-            // two keeps the second.
+            // Validation flags are cleared and re-added from the current result; without a result
+            // every set flag among Fatal, Error, Warning and Info is cleared.
             SeverityKind severity = default;
             if (GlobalInterfaceController.Instance().ValidationResultOperate.IsExistValidationResult(node.DataId, out severity))
             {
+                node.Style &= ~(TreeNodeStyle.ValidaFatal | TreeNodeStyle.ValidaError | TreeNodeStyle.ValidaWarning | TreeNodeStyle.ValidaInfo);
                 switch (severity)
                 {
                     case SeverityKind.Fatal:
@@ -408,15 +408,15 @@ public abstract partial class BaseTree : ViewModelBase, IProductTreeService<MTre
                 {
                     node.Style ^= TreeNodeStyle.ValidaFatal;
                 }
-                else if ((node.Style & TreeNodeStyle.ValidaError) == TreeNodeStyle.ValidaError)
+                if ((node.Style & TreeNodeStyle.ValidaError) == TreeNodeStyle.ValidaError)
                 {
                     node.Style ^= TreeNodeStyle.ValidaError;
                 }
-                else if ((node.Style & TreeNodeStyle.ValidaWarning) == TreeNodeStyle.ValidaWarning)
+                if ((node.Style & TreeNodeStyle.ValidaWarning) == TreeNodeStyle.ValidaWarning)
                 {
                     node.Style ^= TreeNodeStyle.ValidaWarning;
                 }
-                else if ((node.Style & TreeNodeStyle.ValidaInfo) == TreeNodeStyle.ValidaInfo)
+                if ((node.Style & TreeNodeStyle.ValidaInfo) == TreeNodeStyle.ValidaInfo)
                 {
                     node.Style ^= TreeNodeStyle.ValidaInfo;
                 }
