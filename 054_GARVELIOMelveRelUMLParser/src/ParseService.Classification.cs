@@ -62,6 +62,15 @@ namespace GARVELIO.MelveRel.UMLParser
 
         private void SetBehavioralFeatureAttribute(BehavioralFeature model, XmlNode node)
         {
+            string strValue = null;
+            if (TryGetPropertyValue<BehavioralFeature>(a => a.isAbstract, node, out strValue) == true)
+            {
+                model.setIsAbstract(bool.Parse(strValue));
+            }
+            if (TryGetPropertyValue<BehavioralFeature>(a => a.concurrency, node, out strValue) == true)
+            {
+                model.setConcurrency((CallConcurrencyKind)Enum.Parse(typeof(CallConcurrencyKind), strValue));
+            }
             SetFeatureAttribute(model, node);
         }
 
