@@ -113,6 +113,28 @@ public class CustomDiagramWizardTests
     }
 
     [AvaloniaFact]
+    public void A_renamed_custom_diagram_may_take_back_its_first_name()
+    {
+        var diagram = new DiagramObject { Name = "定制图甲", Caption = "定制图乙" };
+        var work = (CurrentService)SingleApp.Instance().CurrentWork;
+        work.ChangeDiagram(new DiagramMode { DiagramItems = { diagram } });
+        var wizard = new CustomDiagramWizardViewModel();
+        wizard.InitData(diagram);
+        var nameIcon = Assert.IsType<UcNameIconViewModel>(wizard.UcNameIconView.DataContext);
+        nameIcon.CustomName = "定制图甲";
+
+        try
+        {
+            Assert.True(wizard.BtnFinishSaveData());
+            Assert.Equal("定制图甲", diagram.Caption);
+        }
+        finally
+        {
+            File.Delete(Path.Combine(SydevikEnvironment.BaseDirectory, SydevikEnvironment.DiagramDirectory, "定制图甲.cdf"));
+        }
+    }
+
+    [AvaloniaFact]
     public void Stereotype_rows_keep_their_buttons_and_order_in_step_with_the_list()
     {
         var page = new UcButtonStereotypesViewModel();

@@ -599,10 +599,10 @@ public class CustomDiagramWizardViewModel : ViewModelBase
                     bool nameIsExist = false;
                     foreach (MetaDiagram item in allDiagram)
                     {
-                        // Only DiagramObject entries are compared, against both Caption and Name,
-                        // so a renamed diagram whose Name was kept from creation is still matched
-                        // by that original Name.
-                        if (item is DiagramObject && (item.Caption == UcNameIconVm.CustomName || item.Name == UcNameIconVm.CustomName))
+                        // Only the other DiagramObject entries are compared, against both Caption
+                        // and Name, so a renamed diagram whose Name was kept from creation is still
+                        // matched by that original Name.
+                        if (item is DiagramObject && item != CustomDiagramObject && (item.Caption == UcNameIconVm.CustomName || item.Name == UcNameIconVm.CustomName))
                         {
                             nameIsExist = true;
                             break;

@@ -361,7 +361,7 @@ public class CustomRelationMapWizardViewModel : ViewModelBase
                 {
                     // Only relation-map diagrams take part in the duplicate check; another diagram
                     // kind with the same name does not block saving.
-                    if (item is DiagramRelationMap && (item.Caption == UcNameIconVm.CustomName || item.Name == UcNameIconVm.CustomName))
+                    if (item is DiagramRelationMap && item != CurrentRealtionMap && (item.Caption == UcNameIconVm.CustomName || item.Name == UcNameIconVm.CustomName))
                     {
                         IsCustomName = true;
                         break;

@@ -301,7 +301,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
                     bool isTrue = false;
                     foreach (MetaDiagram item in DiagramItems)
                     {
-                        if (item is DiagramTable table && (table.Caption == UcNameIconVm.CustomName || table.Name == UcNameIconVm.CustomName))
+                        if (item is DiagramTable table && table != currentDiagramTable && (table.Caption == UcNameIconVm.CustomName || table.Name == UcNameIconVm.CustomName))
                         {
                             isTrue = true;
                             break;
