@@ -291,7 +291,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
 
                             // The copied file's name, not the chosen source path, becomes the icon
                             // URL.
-                            ButtonHighURL = retFileName;
+                            ButtonLowerURL = retFileName;
                             IsCustomIcon = true;
                         }
                     }
@@ -344,7 +344,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.ViewModels
 
                             (SingleApp.Instance().ResourceManager.ImageService as ImageFileResourceService)!.TryAddImage(retFilePath);
 
-                            ButtonLowerURL = retFileName;
+                            ButtonHighURL = retFileName;
                             IsCustomIcon = true;
                         }
                     }
