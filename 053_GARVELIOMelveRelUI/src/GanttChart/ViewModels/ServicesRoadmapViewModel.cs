@@ -251,9 +251,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                             && ExtendMethodService.TryGetDataProperty(roadmapLinePlan, "kind", out DataProperty kind)
                             && kind.Value == "InService")//ReleaseEvent ：里程碑类型：发布
                         {
-                            if (ExtendMethodService.TryGetDataProperty(roadmapLinePlan, "startDate", out DataProperty releaseDate)
-                                && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, releaseDate.Value, out DataItem releaseValue))
-                                ExtendMethodService.TrySetDataPropertyValue(releaseValue, "value", viewModel.StartDate.ToString());
+                            ExtendMethodService.TrySetDataPropertyValue(roadmapLinePlan, "startDate", viewModel.StartDate.ToString());
                             isKindType = true;
                             break;
                         }
@@ -278,9 +276,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                             && ExtendMethodService.TryGetDataProperty(roadmapLinePlan, "kind", out DataProperty kind)
                             && kind.Value == "OutOfService")
                         {
-                            if (ExtendMethodService.TryGetDataProperty(roadmapLinePlan, "startDate", out DataProperty withdrawDate)
-                                && DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, withdrawDate.Value, out DataItem withdrawValue))
-                                ExtendMethodService.TrySetDataPropertyValue(withdrawValue, "value", viewModel.EndDate.ToString());
+                            ExtendMethodService.TrySetDataPropertyValue(roadmapLinePlan, "startDate", viewModel.EndDate.ToString());
                             isKindType = true;
                             break;
                         }
@@ -298,8 +294,9 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
             }
         }
         /// <summary>
-        /// Creates an ActualProjectMilestone under the given parent with its kind and date text;
-        /// returns null when creation fails and sets no properties in that case.
+        /// Creates an ActualProjectMilestone under the given parent with its kind and date (the id
+        /// of the dialog's date value item); returns null when creation fails and sets no
+        /// properties in that case.
         /// </summary>
         private DataItem? CreateActualProjectMilestone(string pid, string kind, string date)
         {
@@ -309,8 +306,8 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
             if (dataItem != null)
             {
                 ExtendMethodService.TrySetDataPropertyValue(dataItem, "kind", kind);
-                // The date text is stored directly in startDate, whereas AddRow reads startDate as
-                // the id of a value item.
+                // The dialog's StartDate and EndDate are ids of date value items, which is what
+                // AddRow reads startDate as.
                 ExtendMethodService.TrySetDataPropertyValue(dataItem, "startDate", date);
             }
             return dataItem;
