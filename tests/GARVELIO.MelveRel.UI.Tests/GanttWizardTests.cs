@@ -67,4 +67,20 @@ public class GanttWizardTests
         Assert.Equal(id, date.DateTimeDataId);
         Assert.Equal(new[] { id }, package.DataModels.Values.Where(o => o.SchemaId == "ISO8601DateTime".ToSchemaId()).Select(o => o.Id));
     }
+
+    [AvaloniaFact]
+    public void A_resource_whose_in_service_milestone_has_no_date_still_gets_its_row()
+    {
+        EmptyProject();
+        ((CurrentService)SingleApp.Instance().CurrentWork).ChangeProject(ProjectFiles.Project("pe",
+            ProjectFiles.Item("entry", "版本1", "pe.pkg", ("type", "res")),
+            ProjectFiles.Item("res", "资源", "pe.pkg", ("versionReleasedAtMilestone", "ms")),
+            ProjectFiles.Item("ms", "投入", "pe.pkg", ("kind", "InService"))));
+        var chart = new PersonnelEvolutionViewModel { GanttPliotControl = new global::MelveRel.Controls.GanttChart.GanttPliot(), EntryData = { "entry" } };
+        chart.AddColumn();
+
+        chart.AddRow();
+
+        Assert.Equal(new[] { "entry" }, chart.GanttPliotControl.TableGrid.GetAllRows().Select(r => r.ID));
+    }
 }

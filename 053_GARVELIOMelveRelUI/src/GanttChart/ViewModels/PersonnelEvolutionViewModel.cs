@@ -94,7 +94,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                                             // A missing date item, a missing "value" property or
                                             // an unparsable date leaves startDT at now rather than
                                             // skipping the bar.
-                                            if (!SingleApp.Instance().CurrentWork.TryGetDataItem(release_startDate.Value, out startDate_dataItem))
+                                            if (!SingleApp.Instance().CurrentWork.TryGetDataItem(release_startDate?.Value, out startDate_dataItem))
                                             {
                                                 break;
                                             }
@@ -141,7 +141,7 @@ namespace GARVELIO.MelveRel.UI.GanttChart.ViewModels
                                             release_dataItem.TryGetDataProperty("startDate", out release_startDate);
 
                                             DataItem startDate_dataItem;
-                                            if (!SingleApp.Instance().CurrentWork.TryGetDataItem(release_startDate.Value, out startDate_dataItem))
+                                            if (!SingleApp.Instance().CurrentWork.TryGetDataItem(release_startDate?.Value, out startDate_dataItem))
                                             {
                                                 break;
                                             }
