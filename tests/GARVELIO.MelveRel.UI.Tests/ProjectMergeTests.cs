@@ -1,5 +1,11 @@
+using System.Collections.Generic;
 using System.IO;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.UI.ProjectMerge.Editor;
+using GARVELIO.MelveRel.UI.ProjectMerge.ViewModels;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
 using Xunit;
@@ -45,5 +51,21 @@ public class ProjectMergeTests
         Assert.Empty(project.ReferencedProject);
         Assert.Empty(project.ProjectService.ReferFiles);
         Assert.False(ProjectMergeService.Instance().RemoveRefProject("lib"));
+    }
+
+    [AvaloniaFact]
+    public void Accepting_the_target_side_merges_the_target_value()
+    {
+        var item = ProjectFiles.Item("x", "Pump", "p.pkg");
+        var property = new MergeProperty { SchemaId = "name", SourceRealValue = "Pump", SourceValue = "Pump", TargetRealValue = "Valve", TargetValue = "Valve", TargetSelectionState = ChangeSelectionState.NotSelected };
+        var editor = new MergeGridEditor();
+        editor.Init(item, new SchemaPropertyItem { Id = "name", Name = "name" }, property);
+        var grid = new UcProjectMergePropertyViewModel();
+        grid.ShowProperty(item, new List<MergeProperty>(), false);
+
+        ((MenuItem)grid.GetContextMenu(editor, false).Items[0]!).Command!.Execute(null);
+
+        Assert.Equal("Valve", property.MergeRealValue);
+        Assert.Equal("Valve", Assert.Single(editor.MergeValue).Text);
     }
 }

@@ -437,9 +437,9 @@ namespace GARVELIO.MelveRel.UI.ProjectMerge.ViewModels
             {
                 if (editor != null)
                 {
-                    // The target branch also clones editor.sourceValue, paired with
-                    // TargetRealValue rather than target data.
-                    var sourceValue = editor.sourceValue;
+                    // The target side's value is cloned the same way and paired with
+                    // TargetRealValue.
+                    var sourceValue = editor.targetValue;
                     if (sourceValue is List<ViewItem> oldValue)
                     {
                         var newValue = new List<ViewItem>();
