@@ -238,11 +238,11 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                     }
                     if (endPoint.IsInput)
                     {
-                        line.RefreshMapElement(MapRefreshFirstType.TargetSymbol, MapRefreshSecondType.None, new PropertyItem(null, null, endPoint.AttachElem.ID));
+                        line.RefreshMapElement(MapRefreshFirstType.SourceSymbol, MapRefreshSecondType.None, new PropertyItem(null, null, endPoint.AttachElem.ID));
                     }
                     else
                     {
-                        line.RefreshMapElement(MapRefreshFirstType.SourceSymbol, MapRefreshSecondType.None, new PropertyItem(null, null, endPoint.AttachElem.ID));
+                        line.RefreshMapElement(MapRefreshFirstType.TargetSymbol, MapRefreshSecondType.None, new PropertyItem(null, null, endPoint.AttachElem.ID));
                     }
                 }
             }
