@@ -1,11 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
+using Avalonia;
 using Avalonia.Headless.XUnit;
 using GARVELIO.MelveRel.UI.DiagramModeling;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Common;
+using MelveRel.DiagramMap.Core.Model.Shape;
+using MelveRel.DiagramMap.Core.Views;
 using Xunit;
 
 namespace GARVELIO.MelveRel.UI.Tests;
@@ -83,5 +86,17 @@ public class ModelingDesignTests
         Assert.Equal("主类图", vm.Caption);
         Assert.False(vm.IsEnabled);
         Assert.Null(vm.ToolBarGroups);
+    }
+
+    [AvaloniaFact]
+    public void The_font_family_button_does_not_fold_the_selected_shape()
+    {
+        var vm = new ModelingDesignViewModel { CurrentCanvas = new Diagram { PermissionType = PermissionType.Read | PermissionType.Create | PermissionType.Update | PermissionType.Delete } };
+        var shape = (BaseMetaClass)vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(null, "c", "c", typeof(BaseMetaClass), new Point(200, 150)))[0];
+        vm.CurrentCanvas.SetSelectedAllElement();
+
+        vm.FontFamilyCommand.Execute().Subscribe();
+
+        Assert.True(shape.IsExtendState);
     }
 }

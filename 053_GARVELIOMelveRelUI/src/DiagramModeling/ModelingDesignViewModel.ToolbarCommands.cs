@@ -274,7 +274,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
         CurveLineCommand = ReactiveCommand.Create(btnCurveLine_ItemClick);
 
         // 文字操作
-        FontFamilyCommand = ReactiveCommand.Create(btnFold_ItemClick);
+        FontFamilyCommand = ReactiveCommand.Create(() => cbxFontFamily_EditValueChanged(null, EventArgs.Empty));
         FontBoldCommand = ReactiveCommand.Create(btnFontBold_ItemClick);
         FontItalicsCommand = ReactiveCommand.Create(btnFontItalics_ItemClick);
         FontUnderlineCommand = ReactiveCommand.Create(btnFontUnderline_ItemClick);
