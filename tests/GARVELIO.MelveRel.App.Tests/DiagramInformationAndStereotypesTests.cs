@@ -97,6 +97,22 @@ public class DiagramInformationAndStereotypesTests
         await GlobalInterfaceController.Instance().MainFuncOperate.CloseProject(true);
     }
 
+    /// <summary>显示/隐藏图信息 on the canvas menu: the first click shows the table, a second click hides it.</summary>
+    [AvaloniaFact]
+    public async Task A_second_show_or_hide_diagram_information_click_hides_the_table()
+    {
+        var root = await Start();
+        var vm = Open(T.NewView(root, DiagramKindsTests.Bdd));
+        vm.AddContentCanvasContextMenu();
+        var item = Item(vm.CurrentCanvas.DefContextMenu, "显示/隐藏图信息");
+        foreach (var visible in new[] { true, false })
+        {
+            item.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+            Dispatcher.UIThread.RunJobs();
+            Assert.Equal(visible, Assert.Single(vm.CurrentCanvas.GetAllElement().OfType<DgmTable>()).Visible);
+        }
+    }
+
     /// <summary>构造型 on a block's shape lists what the tree's 构造型 lists; ticking one applies it (the tree's menu ticks it too),
     /// unticking removes it; the same on a dependency's line.</summary>
     [AvaloniaFact]

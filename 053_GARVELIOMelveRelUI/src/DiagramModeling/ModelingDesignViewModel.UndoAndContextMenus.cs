@@ -305,6 +305,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
         menuCanvasInfo.Click += new EventHandler<RoutedEventArgs>((sender, e) =>
         {
             WholeCommandService.Instance().BeginTransactionCommandSet("显示图信息");
+            menuCanvasInfo.IsChecked = CurrentCanvas.GetTableVisible();
 
             // The info table is created only the first time it is needed. After that, only its
             // visibility is toggled.
@@ -338,8 +339,9 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                     new TableField { FriendName = "修改日期", Name = "ModifyDate", Value = modifyDate, RealtimeValue = true }
                 });
             }
-            // IsChecked holds the state before the click. The commands record the old value and
-            // its negation as the new value, and the mark and visibility are set to the new value.
+            // IsChecked holds the table's visibility read before the click. The commands record the
+            // old value and its negation as the new value, and the mark and visibility are set to the
+            // new value.
             BusinessCommandService.Instance().ExecuteCommand(new ModifyMapSetInfoCommand(CurrentMapsetModel, menuCanvasInfo.IsChecked.ToString(), (!menuCanvasInfo.IsChecked).ToString(), "ShowDiagramInfo"));
             BusinessCommandService.Instance().ExecuteCommand(new ModifyDiagramCommand(CurrentMapsetModel, "ShowDiagramInfo", menuCanvasInfo.IsChecked.ToString(), (!menuCanvasInfo.IsChecked).ToString()));
 
