@@ -100,4 +100,35 @@ public class ValidationRunTests
         Assert.Empty(results.ValidationSource.Items);
         Assert.Equal("", statusBar.Errors);
     }
+
+    [AvaloniaFact]
+    public async Task Results_that_all_passed_before_the_panel_closed_stay_empty_when_the_project_is_read_again()
+    {
+        var root = await LoadStudioWithNewProject("ValidationSaved");
+        var main = new MainViewModel
+        {
+            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
+        };
+        main.Init();
+        GlobalInterfaceController.Instance().BottomMenuOperate = new StatusBar();
+        main.ShowOperateArea(OperateAreaType.AppResult);
+        var results = (ModelValidationViewModel)main.BottomTabContainer.FindAllBaseChildForm(typeof(ModelValidationViewModel))[0];
+        var engine = Create("Block", root.Id);
+        var part = Create("PartProperty", engine.Id);
+        SetProperty(part, "type", Create("ValueType", root.Id).Id);
+        Dispatcher.UIThread.RunJobs();
+        // Saving the project writes the failure to the project's validation file.
+        ((IValidationResultOperate)results).SaveValidationResult();
+
+        SetProperty(part, "type", engine.Id);
+        Dispatcher.UIThread.RunJobs();
+        results.OnClosing();
+        // As closing and opening the project again: the cached results are dropped and read back from the file.
+        ((IValidationResultOperate)results).ClearValidationResult();
+        ((IValidationResultOperate)results).InitDataSource();
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.Empty(results.ValidationSource.Items);
+    }
 }

@@ -485,8 +485,9 @@ namespace GARVELIO.MelveRel.UI.ViewModels
         /// </summary>
         void IValidationResultOperate.SaveValidationResult()
         {
-            // An empty list is never written, so an older validation.xml on disk is left as it is.
-            if (dataSource != null && dataSource.Count > 0)
+            // An empty list is written only when the open project's cached results are empty, i.e.
+            // validation emptied them; closing drops the cache first, so the file on disk is kept then.
+            if (dataSource != null && (dataSource.Count > 0 || ModelValidationCache.Instance.GetCache(SingleApp.Instance().CurrentWork.ProjectMode?.ProjectService?.Key ?? "")?.Any() == false))
             {
                 foreach (var item in dataSource.Where(o => o.DataId == "root" && o.Children.Count == 0).ToList())
                 {
