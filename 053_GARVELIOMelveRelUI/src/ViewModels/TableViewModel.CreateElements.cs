@@ -203,11 +203,11 @@ public partial class TableViewModel : BaseChildViewModel, ITableMatrixOperate
 
         var dataItem = DataCreationService.GetService<INonRelationalDataCreation>(schemaId)
             .CreateNew(Pentity.Id, "", LogicalMark.None);
-        // The name is computed after CreateNew so that the new item's SchemaId and OwnerId are
-        // available for the sibling check.
-        dataItem.Value = GetIncrementName(dataItem);
         if (dataItem != null)
         {
+            // The name is computed after CreateNew so that the new item's SchemaId and OwnerId are
+            // available for the sibling check.
+            dataItem.Value = GetIncrementName(dataItem);
             var changePropertyInfos = new List<GARVELIO.MelveRel.Command.PropertyInfo>();
             // The classifier link is set before the tree node name is refreshed and the row is
             // added, so both see the final data.
