@@ -538,7 +538,7 @@ namespace MelveRel.Controls.Matrix.Views
             this.matrixCtrl.ExportControlToImage(false);
         }
 
-        private Uri? OpenWinForm()
+        private async Task<Uri?> OpenWinForm()
         {
             var topLevel = TopLevel.GetTopLevel(this);
             if (topLevel is null)
@@ -563,7 +563,7 @@ namespace MelveRel.Controls.Matrix.Views
                     }
                 }
             });
-            newURl.Wait();
+            await newURl;
             if (newURl.Result.Count == 1)
             {
                 return newURl.Result[0].Path;
