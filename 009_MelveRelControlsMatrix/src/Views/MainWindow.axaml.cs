@@ -528,14 +528,16 @@ namespace MelveRel.Controls.Matrix.Views
             this.matrixCtrl.AddHorMatrixTreeNode(node);
         }
 
-        private void ScreenDataExport(object? sender, RoutedEventArgs e)
+        private async void ScreenDataExport(object? sender, RoutedEventArgs e)
         {
-            this.matrixCtrl.ExportControlToImage();
+            var file = await StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions { SuggestedFileName = "aaa.png", DefaultExtension = "png" });
+            if (file != null) this.matrixCtrl.ExportControlToImage(file.Path.LocalPath);
         }
 
-        private void AllDataExport(object? sender, RoutedEventArgs e)
+        private async void AllDataExport(object? sender, RoutedEventArgs e)
         {
-            this.matrixCtrl.ExportControlToImage(false);
+            var file = await StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions { SuggestedFileName = "aaa.png", DefaultExtension = "png" });
+            if (file != null) this.matrixCtrl.ExportControlToImage(file.Path.LocalPath, false);
         }
 
         private async Task<Uri?> OpenWinForm()

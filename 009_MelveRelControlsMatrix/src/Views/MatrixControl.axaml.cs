@@ -545,11 +545,11 @@ namespace MelveRel.Controls.Matrix.Views
             return new RenderTargetBitmap(piSize);
         }
 
-        internal void ExportControlToImage(bool isCurrScreen = true)
+        internal void ExportControlToImage(string fileName, bool isCurrScreen = true)
         {
             var _mainImage = GetImage(isCurrScreen) as RenderTargetBitmap;
             if (_mainImage != null)
-                _mainImage.Save(@"D:/aaa.png");
+                _mainImage.Save(fileName);
         }
 
         /// <summary>
