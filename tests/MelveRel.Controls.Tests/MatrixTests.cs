@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Media;
 using Avalonia.Threading;
 using MelveRel.Controls.Matrix.Models;
 using MelveRel.Controls.Matrix.Views;
@@ -151,5 +152,18 @@ public class MatrixTests
         Assert.Equal(matrix.GetHorTreeHeight(), r1a.Rect.Bottom);
         Assert.Equal(matrix.GetHorTreeHeight(), matrix.HorTree.Height);
         Assert.Equal(matrix.GetVerTreeWidth(), matrix.VerTree.Width);
+    }
+
+    [AvaloniaFact]
+    public void Registering_a_dashed_relation_type_again_as_solid_draws_it_solid_in_the_new_color()
+    {
+        var (_, matrix) = ShowLoaded();
+
+        matrix.AddRelationColor("t", Colors.Black, false);
+        matrix.AddRelationColor("t", Colors.Red);
+
+        var pen = matrix.MatrixRegion.GetPen("t", false);
+        Assert.Equal(Colors.Red, ((ISolidColorBrush)pen.Brush!).Color);
+        Assert.Null(pen.DashStyle);
     }
 }

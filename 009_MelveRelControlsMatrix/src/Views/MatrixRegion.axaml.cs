@@ -1311,6 +1311,7 @@ namespace MelveRel.Controls.Matrix.Views
                 solidPen.DashStyle = DashStyle.Dash;
                 m_relatoinDashPens[relationType] = solidPen;
             }
+            else m_relatoinDashPens.Remove(relationType);
             
             m_relatoinSoildPens[relationType] = new Avalonia.Media.Pen(new Avalonia.Media.SolidColorBrush(color));
         }
