@@ -65,20 +65,26 @@ public class ValidationRunTests
         Assert.True(SingleApp.Instance().CurrentWork.TrySetDataProperty(item, property.SchemaId, value));
     }
 
-    [AvaloniaFact]
-    public async Task A_part_typed_by_a_value_type_is_reported_in_the_validation_results_until_it_is_typed_by_a_block()
+    /// <summary>As the main window opens its 校验结果 panel, with the status bar that counts the errors.</summary>
+    static ModelValidationViewModel ShowResults(StatusBar statusBar)
     {
-        var root = await LoadStudioWithNewProject("Validation");
         var main = new MainViewModel
         {
             TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
             BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
         };
         main.Init();
-        var statusBar = new StatusBar();
         GlobalInterfaceController.Instance().BottomMenuOperate = statusBar;
         main.ShowOperateArea(OperateAreaType.AppResult);
-        var results = (ModelValidationViewModel)main.BottomTabContainer.FindAllBaseChildForm(typeof(ModelValidationViewModel))[0];
+        return (ModelValidationViewModel)main.BottomTabContainer.FindAllBaseChildForm(typeof(ModelValidationViewModel))[0];
+    }
+
+    [AvaloniaFact]
+    public async Task A_part_typed_by_a_value_type_is_reported_in_the_validation_results_until_it_is_typed_by_a_block()
+    {
+        var root = await LoadStudioWithNewProject("Validation");
+        var statusBar = new StatusBar();
+        var results = ShowResults(statusBar);
 
         var engine = Create("Block", root.Id);
         var mass = Create("ValueType", root.Id);
@@ -105,15 +111,7 @@ public class ValidationRunTests
     public async Task Results_that_all_passed_before_the_panel_closed_stay_empty_when_the_project_is_read_again()
     {
         var root = await LoadStudioWithNewProject("ValidationSaved");
-        var main = new MainViewModel
-        {
-            TabContainer = new AvaDockContainerView().DataContext as IDockContainer,
-            BottomTabContainer = new AvaDockContainerView().DataContext as IDockContainer,
-        };
-        main.Init();
-        GlobalInterfaceController.Instance().BottomMenuOperate = new StatusBar();
-        main.ShowOperateArea(OperateAreaType.AppResult);
-        var results = (ModelValidationViewModel)main.BottomTabContainer.FindAllBaseChildForm(typeof(ModelValidationViewModel))[0];
+        var results = ShowResults(new StatusBar());
         var engine = Create("Block", root.Id);
         var part = Create("PartProperty", engine.Id);
         SetProperty(part, "type", Create("ValueType", root.Id).Id);
