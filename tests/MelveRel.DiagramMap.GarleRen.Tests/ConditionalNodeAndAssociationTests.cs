@@ -32,6 +32,23 @@ namespace MelveRel.DiagramMap.GarleRen.Tests
         }
 
         [AvaloniaFact]
+        public void ClauseAddedAfterTheElseClauseKeepsTheElseRegionLast()
+        {
+            var dgm = SequenceTests.OpenDiagram();
+            var types = CustomizationCache.ElementTypeSet;
+            if (types.GetElementType("2300") == null)
+                types.AddElement(new ElementType("Activity", "ClauseRegion", "2300", typeof(ClauseRegion)));
+            var node = (ConditionalNode)dgm.CreateShapeElement(new ShapeCreatingParam(null, "c", "c", typeof(ConditionalNode), new Point(300, 300)))[0];
+            Assert.NotNull(node.CreateElseClause("e"));
+
+            Assert.NotNull(node.CreateClause("b1"));
+
+            Assert.Equal(new[] { ClauseRegionType.Test, ClauseRegionType.Body, ClauseRegionType.Else },
+                node.Regions.Select(r => ((ClauseRegion)r!).RegionType));
+            Assert.Same(node.ElseClause.ClauseRegions[0], node.LastRegion);
+        }
+
+        [AvaloniaFact]
         public void CreatingAnAssociatedModuleLineAddsTheModule()
         {
             var dgm = SequenceTests.OpenDiagram();

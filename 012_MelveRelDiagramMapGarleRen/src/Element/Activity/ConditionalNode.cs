@@ -109,14 +109,19 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             if (lastRegion != null)
             {
                 // When the last region is not an else, the new region becomes the last one; when
-                // it is an else, the last-region ID is left unchanged and the else region's
-                // previous ID is recorded.
+                // it is an else, the new region goes in just before it, so the else stays last
+                // (and the new region becomes the first one if the else was the first).
                 if (ClauseRegionType.Else != (lastRegion as ClauseRegion).RegionType)
+                {
                     Diagram.UpdateValue(this, "LastRegionID", region.ID);
+                    lastRegion.InsertNext(region);
+                }
                 else
-                    Diagram.UpdateValue(lastRegion, "PrevId", lastRegion.Prev?.ID);
-
-                lastRegion.InsertNext(region);
+                {
+                    if (FirstRegion == lastRegion)
+                        Diagram.UpdateValue(this, "FirstRegionID", region.ID);
+                    lastRegion.InsertPrev(region);
+                }
             }
             else
                 Diagram.UpdateValue(this, "LastRegionID", region.ID);
