@@ -49,6 +49,23 @@ namespace MelveRel.DiagramMap.GarleRen.Tests
         }
 
         [AvaloniaFact]
+        public void LoadedActionTagsTheBodyTextNamedByItsStoredTextId()
+        {
+            var dgm = SequenceTests.OpenDiagram();
+            var action = (OpaqueAction)dgm.CreateShapeElement(new ShapeCreatingParam(null, "a", "a", typeof(OpaqueAction), new Point(300, 300)))[0];
+            var body = action.GetAllTextMeta().Single(t => t.UpdateTypeID == 524304);
+            body.UpdateTypeID = 0;
+            var saved = new EntityDefinition.Collection();
+            action.WriteValueTo(saved);
+            saved.Add(new EntityDefinition("textId", body.ID));
+
+            action.ReadValueFrom(saved);
+            action.LoadCompleted(dgm);
+
+            Assert.Equal(524304, body.UpdateTypeID);
+        }
+
+        [AvaloniaFact]
         public void CreatingAnAssociatedModuleLineAddsTheModule()
         {
             var dgm = SequenceTests.OpenDiagram();

@@ -203,7 +203,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
         public override void ReadValueFrom(EntityDefinition.Collection entities, bool isTemplate = false)
         {
             base.ReadValueFrom(entities, isTemplate);
-            // The stored text id only marks that body text existed; LoadCompleted acts on it.
+            // The stored text id names the body text; LoadCompleted tags that text again.
             entities.ReadValueFrom("textId", (ed) => { m_textElemId = ed.Value; }, !isTemplate);
         }
 
@@ -212,7 +212,7 @@ namespace MelveRel.DiagramMap.GarleRen.Element.Activity
             base.LoadCompleted(dgm);
             if (!string.IsNullOrEmpty(m_textElemId))
             {
-                var textElem = GetACTText();
+                var textElem = GetAllTextMeta().FirstOrDefault(s => s.ID == m_textElemId);
                 if (textElem != null)
                 {
                     // After loading, the body text is tagged again with UPDATE_TEXT_CONTENT so
