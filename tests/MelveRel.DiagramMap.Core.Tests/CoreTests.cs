@@ -291,6 +291,19 @@ namespace MelveRel.DiagramMap.Core.Tests
         }
 
         [Fact]
+        public void SortedSetPriorityQueue_DequeuesBothEqualCostNodes()
+        {
+            var q = new SortedSetPriorityQueue<AGraphNode>();
+            var a = new AGraphNode(0, 0) { G = 2 };
+            var b = new AGraphNode(1, 1) { G = 1, H = 1 };
+            q.Enqueue(a);
+            q.Enqueue(b);
+            Assert.Same(a, q.Dequeue());
+            Assert.Same(b, q.Dequeue());
+            Assert.True(q.IsEmpty());
+        }
+
+        [Fact]
         public void PriorityQueue_HoldsEachEqualCostNodeOnce()
         {
             var q = new PriorityQueue<AGraphNode>();

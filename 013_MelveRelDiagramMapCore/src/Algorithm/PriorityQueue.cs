@@ -49,14 +49,29 @@ namespace MelveRel.DiagramMap.Core.Algorithm
 
     public class SortedSetPriorityQueue<T>
     {
-        private readonly SortedSet<T> _items = new SortedSet<T>();
+        private readonly SortedSet<T> _items;
+        // Queue order of each held item; it breaks ties between equal-priority items, which
+        // SortedSet would otherwise drop as duplicates.
+        private readonly Dictionary<T, long> _order = new Dictionary<T, long>();
+        private long _next;
+
+        public SortedSetPriorityQueue()
+        {
+            _items = new SortedSet<T>(Comparer<T>.Create((a, b) =>
+            {
+                int result = Comparer<T>.Default.Compare(a, b);
+                return result != 0 ? result : _order[a].CompareTo(_order[b]);
+            }));
+        }
 
         public SortedSet<T> Items => _items;
 
         public void Enqueue(T item)
         {
-            // SortedSet drops an item that compares equal to one already held, so equal-priority
-            // items cannot both be queued.
+            // Equal-priority items are both queued and come out in the order they went in; the
+            // same item queued twice is held once.
+            if (!_order.ContainsKey(item))
+                _order[item] = _next++;
             _items.Add(item);
         }
 
@@ -65,7 +80,10 @@ namespace MelveRel.DiagramMap.Core.Algorithm
             // Min is default(T) on an empty set, which is returned as is.
             T item = _items.Min;
             if (item != null)
+            {
                 _items.Remove(item);
+                _order.Remove(item);
+            }
 
             return item;
         }
