@@ -163,6 +163,18 @@ namespace MelveRel.DiagramMap.Core.Tests
             Assert.Equal(("2", "3", true, 7), (back.FixedText, back.ImgageTypeID, back.IsFormatDescrible, back.SelfUpdateTypeID));
         }
 
+        [Fact]
+        public void FreeEndPointKeepsItsFractionalPointThroughSaveAndLoad()
+        {
+            var end = new Model.Line.EndPoint { Point = new Point(10.5, 20.25) };
+            var es = new EntityDefinition.Collection();
+            end.WriteValueTo(es);
+            var back = new Model.Line.EndPoint();
+            back.ReadValueFrom(es);
+
+            Assert.Equal(new Point(10.5, 20.25), back.Point);
+        }
+
         [AvaloniaFact]
         public void RotatedLabelKeepsItsRotatePointThroughSaveAndLoadUnderACommaDecimalCulture()
         {

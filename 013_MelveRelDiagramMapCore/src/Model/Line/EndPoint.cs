@@ -3,6 +3,7 @@ using MelveRel.DiagramMap.Core.Interface;
 using Avalonia;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace MelveRel.DiagramMap.Core.Model.Line
@@ -382,7 +383,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
             // An attached end is rebuilt from border and distance. Only a free end needs its
             // absolute point saved.
             if (AttachElem == null)
-                entities.Add(new EntityDefinition("point", m_point.X.ToString() + "," + m_point.Y.ToString()));
+                entities.Add(new EntityDefinition("point", m_point.X.ToString(CultureInfo.InvariantCulture) + "," + m_point.Y.ToString(CultureInfo.InvariantCulture)));
         }
 
         public void ReadValueFrom(EntityDefinition.Collection entities, bool isTemplate = false)
@@ -401,10 +402,10 @@ namespace MelveRel.DiagramMap.Core.Model.Line
                 // m_point stays as it was.
                 if (pts.Length == 2)
                 {
-                    int x = 0;
-                    int.TryParse(pts[0], out x);
-                    int y = 0;
-                    int.TryParse(pts[1], out y);
+                    double x = 0;
+                    double.TryParse(pts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x);
+                    double y = 0;
+                    double.TryParse(pts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y);
                     m_point = new Point(x, y);
                 }
             }, true);
