@@ -137,6 +137,20 @@ namespace MelveRel.DiagramMap.Core.Tests
         }
 
         [AvaloniaFact]
+        public void ClearingAllStereotypesOfALineStartClearsItsStereotypeText()
+        {
+            var (window, dgm, rect) = Open();
+            var other = (IShape)dgm.CreateShapeElement(new ShapeCreatingParam(null, "b", "b", typeof(Model.Shape.Rectangle), new Point(500, 150)))[0];
+            var line = (Model.Line.LineMeta)dgm.CreateLineElement(new LineCreatingParam(null, "l", "l", typeof(Model.Line.LineMeta), rect.ID, other.ID))[0];
+            line.UpdataElementByBusiness(new BusinessUpdateContent(10, 2, new PropertyItem("", "s", "block")));
+
+            line.UpdataElementByBusiness(new BusinessUpdateContent(10, 2));
+
+            var text = line.GetAllTextMeta().Single(t => t.TextType == TextMetaType.Stereotype && t.StandardPointType == StandardPointType.Start);
+            Assert.True(string.IsNullOrEmpty(text.Text));
+        }
+
+        [AvaloniaFact]
         public void SettingAnEllipsesRadiiResizesItAboutItsCentre()
         {
             var (window, dgm, rect) = Open();

@@ -729,12 +729,13 @@ namespace MelveRel.DiagramMap.Core.Model.Line
                     {
                         // Each stereotype name is wrapped in guillemets, one per line. Two names
                         // become two lines joined by a line break and stored into the first item.
-                        // With no items, Items[0] is still read after this block and would throw.
+                        // With no items, an empty item is added so the stereotype text is cleared.
                         ss += $"«{content.Items[i].Text}»";
                         if (i != content.Items.Count - 1) ss += "\r\n";
                     }
                     content.Items[0].Text = ss;
                 }
+                else content.Items.Add(new PropertyItem());
                 AddOrUpdateText(dgm, textMetas, content.Items[0], TextMetaType.Stereotype, StandardPointType.Start);
             }
             else if (content.UpdateSecType == 5)
@@ -778,6 +779,7 @@ namespace MelveRel.DiagramMap.Core.Model.Line
                     }
                     content.Items[0].Text = ss;
                 }
+                else content.Items.Add(new PropertyItem());
                 AddOrUpdateText(dgm, textMetas, content.Items[0], TextMetaType.Stereotype, StandardPointType.End);
             }
             else if (content.UpdateSecType == 5)
