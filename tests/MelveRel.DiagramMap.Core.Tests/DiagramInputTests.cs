@@ -161,5 +161,17 @@ namespace MelveRel.DiagramMap.Core.Tests
 
             Assert.Equal(new Rect(centre.X - 80, centre.Y - 50, 160, 100), ellipse.GetSceneRectangle());
         }
+
+        [AvaloniaFact]
+        public void AnEllipsesCentreFollowsItWhenItIsMoved()
+        {
+            var (window, dgm, rect) = Open();
+            var ellipse = (Model.Shape.Ellipse)dgm.CreateShapeElement(new ShapeCreatingParam(null, "e", "e", typeof(Model.Shape.Ellipse), new Point(300, 300)))[0];
+            Point before = ellipse.Center;
+
+            ellipse.AddBorderPoint(ellipse.GetScenePos().Select(p => p + new Vector(50, 40)).ToArray());
+
+            Assert.Equal(before + new Vector(50, 40), ellipse.Center);
+        }
     }
 }

@@ -31,12 +31,9 @@ namespace MelveRel.DiagramMap.Core.Model.Shape
         {
             get 
             {
-                // The centre is computed lazily on first read and cached; EmptyPoint marks it as
-                // not yet known.
-                if (m_centerPt == ExtendClass.EmptyPoint)
-                {
-                    m_centerPt = GetCenterPoint();
-                }
+                // The centre is worked out from the border points on every read, so it follows
+                // drags and resizes.
+                m_centerPt = GetCenterPoint();
                 return m_centerPt; 
             }
             set 
