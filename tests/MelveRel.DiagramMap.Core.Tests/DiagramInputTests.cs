@@ -151,6 +151,20 @@ namespace MelveRel.DiagramMap.Core.Tests
         }
 
         [AvaloniaFact]
+        public void UndoWithAnOpenGroupOfCommandsClosesTheGroupAndUndoesIt()
+        {
+            var (window, dgm, rect) = Open();
+            var manager = dgm.CommandManger;
+            int undoSteps = manager.UndoCommandCount;
+            manager.BeginAggregatingCommands();
+            manager.AddCommand(new Core.AggregatedCommand { Diagram = dgm });
+
+            manager.Undo();
+
+            Assert.Equal((undoSteps, 1), (manager.UndoCommandCount, manager.RedoCommandCount));
+        }
+
+        [AvaloniaFact]
         public void SettingAnEllipsesRadiiResizesItAboutItsCentre()
         {
             var (window, dgm, rect) = Open();

@@ -86,11 +86,11 @@ namespace MelveRel.DiagramMap.Core.Views
         public void Undo()
         {
             this.m_dgm.m_reCalcuSegments = true;  
+            if (aggregatingCommands)
+                EndAggregatingCommands();
             // While this is set, AddCommand throws, so a command produced during Revert fails
             // instead of entering the history.
             m_undoing = true;
-            if (aggregatingCommands)
-                EndAggregatingCommands();
 
             ICommand command = GetPreviousCommand();
             if (command != null)
