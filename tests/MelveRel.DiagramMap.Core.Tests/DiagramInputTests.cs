@@ -164,6 +164,26 @@ namespace MelveRel.DiagramMap.Core.Tests
             Assert.Equal((undoSteps, 1), (manager.UndoCommandCount, manager.RedoCommandCount));
         }
 
+        static Model.Shape.Rectangle Loaded(Diagram dgm, double x)
+        {
+            var shape = new Model.Shape.Rectangle { DiagramID = dgm.DiagramID };
+            shape.AddBorderPoint(new[] { new Point(x, 100), new Point(x + 100, 100), new Point(x + 100, 160), new Point(x, 160) });
+            return shape;
+        }
+
+        [AvaloniaFact]
+        public void LoadingMoreElementsDoesNotEnlargeTheFontsOfElementsLoadedBefore()
+        {
+            var (window, dgm, rect) = Open();
+            var first = Loaded(dgm, 400);
+            dgm.AddElements(new IElement[] { first });
+            double size = first.Stereotype.FontPattern.FontSize;
+
+            dgm.AddElements(new IElement[] { Loaded(dgm, 550) });
+
+            Assert.Equal(size, first.Stereotype.FontPattern.FontSize);
+        }
+
         [AvaloniaFact]
         public void SettingAnEllipsesRadiiResizesItAboutItsCentre()
         {

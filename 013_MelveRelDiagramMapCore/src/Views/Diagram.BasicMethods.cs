@@ -797,13 +797,15 @@ namespace MelveRel.DiagramMap.Core.Views
         private void ConvertFromOldToNewVersion()
         {
             // An element counts as old-format when its Version is null or empty. Each such
-            // element's Stereotype font grows by 3 points, e.g. 12 becomes 15.
+            // element's Stereotype font grows by 3 points, e.g. 12 becomes 15, and it is marked
+            // "3.0" so it is not upgraded again.
             var eles = GetAllElement(false).Where(s => string.IsNullOrEmpty(s.Version)).ToArray();
             if (eles.Length > 0)
             {
                 foreach (var ele in eles)
                 {
                     ele.Stereotype.FontPattern.FontSize += 3;
+                    ((BaseElement)ele).Version = "3.0";
                 }
 
                 // Texts attached to the "Canvas" id are left out of the text upgrade. Their
