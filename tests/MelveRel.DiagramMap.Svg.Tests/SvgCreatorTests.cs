@@ -133,6 +133,17 @@ namespace MelveRel.DiagramMap.Svg.Tests
         }
 
         [Fact]
+        public void TextUsingALegendIsWrittenInTheLegendColour()
+        {
+            string shape = "<element id=\"s1\" mapType=\"1\" baseTypeID=\"2\" rect=\"10,20,100,50\" />";
+            string text = "<element id=\"t1\" mapType=\"3\" attachID=\"s1\" rect=\"10,20,100,20\" text=\"a\" fontColor=\"4278190080\" UsingLegend=\"True\" legdColor=\"4294901760\" />";
+
+            var label = Assert.Single(All(Render((string)null, shape, text), "text"));
+
+            Assert.Equal("rgb(255,0,0)", label.GetAttribute("fill"));
+        }
+
+        [Fact]
         public void LegendItemLineKeepsItsDashStyle()
         {
             var doc = new XmlDocument();

@@ -226,7 +226,7 @@ namespace MelveRel.DiagramMap.Svg.Text
         /// </summary>
         protected virtual void AnalysisFontColor()
         {
-            string strValue = Node.GetAttribute("legdColor");
+            string strValue = Node.GetAttribute("UsingLegend");
             bool b = false;
             bool.TryParse(strValue, out b);
             string color = null;
