@@ -58,5 +58,17 @@ namespace MelveRel.Engine.Tests
             executor.TriggerEvents(new TriggerEvent("stop", TriggerEvent.SIGNAL_EVENT, null));
             Assert.True(rerun.Wait(5000));
         }
+
+        [Fact]
+        public void An_unknown_element_inside_scxml_does_not_drop_the_states_after_it()
+        {
+            const string xml = @"<scxml xmlns=""http://www.w3.org/2005/07/scxml"" version=""1.0"" initial=""A"">
+  <state id=""A""><unknown><x/></unknown><transition event=""go"" target=""B"" /></state>
+  <unknown />
+  <state id=""B"" />
+</scxml>";
+            var scxml = MelveRel.Engine.Scxml2.IO.SCXMLReader.Read(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
+            Assert.Equal(new[] { "A", "B" }, scxml.GetChildren().Select(s => s.Id).ToArray());
+        }
     }
 }

@@ -2195,7 +2195,7 @@ namespace MelveRel.Engine.Scxml2.IO
 
         private static void ReportIgnoredElement(XmlReader reader, ScConfiguration configuration, string parent, string nsURI, string name)
         {
-            SkipToEndElement(reader);
+            reader.Skip();
         }
 
         private static void SkipToEndElement(XmlReader reader)
