@@ -185,10 +185,10 @@ namespace MelveRel.Sim.ScriptSolver
                 if (contextParameter == null)
                     continue;
 
-                var (scenePropertyOK, sceneDataNull, changedItems) = DataCenter.Instance.UpdateDataByParameterId(Calculate.InstanceKey, contextParameter.Id, _attachedPart, dic.Value, 0, false);
+                var (scenePropertyOK, sceneDataNull, changedItems) = DataCenter.Instance.UpdateDataByParameterId(Calculate.InstanceKey, contextParameter.Id, _attachedPart, dic.Value, 0, false, Calculate.SolverPid);
 
-                // A retry is made for a specific part when the scene property failed or scene data
-                // was not null.
+                // The first attempt writes only the solver's own parameters; for a specific part a
+                // failed or rejected update is retried without that owner limit.
                 if (!scenePropertyOK || !sceneDataNull)
                 {
                     // 作用域参数作用范围只应该影响当前场景，除非显示表示传播范围。

@@ -47,4 +47,23 @@ public class JavaScriptSolverTests
     {
         Assert.Equal(true, Solver(" Else ", scriptType: 1).Run(null)["guard"]);
     }
+
+    [Fact]
+    public void A_part_script_writes_its_result_only_to_the_parameter_its_own_model_owns()
+    {
+        DataCenter.Instance.AddData(new DataCenterModel { InstanceId = "js-owner", sceneId = "js-owner_js-owner",
+            Parameter = new ContextParameter { Id = "p", Name = "p", Type = "Real", ActionScope = "PartA", OwnerId = "m1", RuntimeValue = 0d } });
+        DataCenter.Instance.AddData(new DataCenterModel { InstanceId = "js-owner", sceneId = "other",
+            Parameter = new ContextParameter { Id = "p", Name = "p", Type = "Real", ActionScope = "All", OwnerId = "m2", RuntimeValue = 0d } });
+        var solver = new JavaScriptSolver
+        {
+            Calculate = new CalculationModel { Key = "PartA", InstanceKey = "js-owner", ContextKey = "js-owner", SolverPid = "m1", Script = "p = 5;", ParaIdList = { "p" } }
+        };
+        solver.Build();
+
+        solver.Run(new CalculationMessage());
+
+        Assert.Equal(5d, Convert.ToDouble(DataCenter.Instance.GetDataByParameterId("js-owner", "p", "PartA").RuntimeValue));
+        Assert.Equal(0d, Convert.ToDouble(DataCenter.Instance.GetDataByParameterId("js-owner", "p", "All").RuntimeValue));
+    }
 }
