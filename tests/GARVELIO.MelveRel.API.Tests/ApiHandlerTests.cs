@@ -58,6 +58,16 @@ public class ApiHandlerTests
     }
 
     [Fact]
+    public async Task SearchByName_FlagsAnOrdinaryElementAsNoRelation()
+    {
+        // The search walks the model from the package whose id is the project's key.
+        SingleApp.Instance().CurrentWork.ProjectMode.Key = "business";
+        var result = await _mediator.Send(new SearchByNameCommand("business", "Engine"));
+        Assert.Equal(1000, result.Code);
+        Assert.False(Assert.Single(result.Data).IsRelation);
+    }
+
+    [Fact]
     public async Task GetModelInfo_UnknownElement_IsModelIdError()
     {
         var result = await _mediator.Send(new GetModelInfo("project", "nope"));

@@ -45,7 +45,7 @@ namespace GARVELIO.MelveRel.API.Handlers
                         ProjectId = request.projectId,
                         SourceId = item.SourceId,
                         TargetId = item.TargetId,
-                        IsRelation = true
+                        IsRelation = !string.IsNullOrEmpty(item.SourceId)
                     };
                     if (SingleApp.Instance().CurrentWork.TryGetCustomizationItem(item.SchemaId, out var customItem))
                     {
