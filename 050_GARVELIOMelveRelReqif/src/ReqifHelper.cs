@@ -288,10 +288,9 @@ namespace GARVELIO.MelveRel.Reqif
                                     {
                                         // Inserts a space before the first 'R' and capitalises the
                                         // name, for example "businessRequirement" becomes
-                                        // "Business Requirement". A name without 'R' makes IndexOf
-                                        // return -1, Insert throws, and the export fails. An empty
-                                        // CustomizationTarget also throws.
-                                        string name = schemaItem.Name.Insert(schemaItem.Name.IndexOf('R'), " ").Trim();
+                                        // "Business Requirement". A name without 'R' is only
+                                        // capitalised. An empty CustomizationTarget throws.
+                                        string name = schemaItem.Name.Insert(Math.Max(schemaItem.Name.IndexOf('R'), 0), " ").Trim();
                                         childEle.SetAttribute("LONG-NAME", name.Substring(0, 1).ToUpper() + name.Substring(1));
                                     }
                                 }

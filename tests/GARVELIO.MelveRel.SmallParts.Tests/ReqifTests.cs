@@ -1,3 +1,4 @@
+using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend.Tests;
 using GARVELIO.MelveRel.Reqif;
 using MelveRel.AppFrame.Core;
@@ -68,6 +69,21 @@ public class ReqifTests
         Assert.True(ok);
         Assert.True(SingleApp.Instance().CurrentWork.TryGetDataItem("REQ-2", out DataItem requirement));
         Assert.Equal((int)DataItemState.Agreed, requirement.State);
+    }
+
+    [Fact]
+    public void Export_OfARequirementWhoseSchemaNameHasNoCapitalR_WritesItsType()
+    {
+        ModelFixture.Schemas(("reqif-dc", "designConstraint", Array.Empty<string>()));
+        ModelFixture.Load();
+        DataStorageService.Instance().SetProjectInstance(SingleApp.Instance().CurrentWork.ProjectMode);
+        string path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "out.reqif");
+        var requirement = new ReqifDataModel { Type = "Requirement", SchemaId = ModelFixture.Customization("reqif-dc"), dataId = "DC-1", Name = "质量上限" };
+
+        bool ok = ReqifHelper.WriteRequrimentToReqif(path, new[] { requirement });
+
+        Assert.True(ok);
+        Assert.Contains("LONG-NAME=\"DesignConstraint\"", File.ReadAllText(path));
     }
 
     [Fact]
