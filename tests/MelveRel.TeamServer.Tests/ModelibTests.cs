@@ -124,6 +124,43 @@ public class ModelibTests : IDisposable
         window.Close();
     }
 
+    /// <summary>
+    /// 模型库 with no group chosen lists every entry; after 管理员登录 and 模型库管理 closes, it lists
+    /// the library as reloaded.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task WithNoGroupSelectedTheListShowsTheReloadedLibraryAfterManagementCloses()
+    {
+        await Studio.Load();
+        LocalConfiger.Instance().ModelibServerConfig.IPAddress = host.Address;
+        GARVELIO.MelveRel.DataService.CommonServiceProvider.InitService();
+        using var main = new MainWindowScope();
+        var client = CommonCommunicationService.GetClient();
+        var datas = new ModelibDatas();
+        datas.AccessDatas.Add(new ModelibEntity { Id = "g1", Name = "动力", LibKind = ModelibKind.SoftTextured });
+        await client.TryLogIn("admin", "123456");
+        await client.TryUpdateModelibDatas(datas);
+        var library = new ModelibViewModel();
+        Assert.True(await library.InitModelibData());
+        library.SearchText = "";
+        datas.AccessDatas.Add(new ModelibEntity { Id = "m1", Name = "电机", OwnerId = "g1", LibKind = ModelibKind.Model });
+        await client.TryUpdateModelibDatas(datas);
+
+        library.AdminLoginCommand.Execute().Subscribe();
+        var login = await main.Owned<GARVELIO.MelveRel.Modelib.Views.ModelibAdminLoginView>();
+        AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+        Dispatcher.UIThread.RunJobs();
+        login.Activate();
+        var vm = (ModelibAdminLoginViewModel)login.DataContext!;
+        vm.Account = "admin";
+        vm.Password = "123456";
+        vm.OkCommand.Execute().Subscribe();
+        main.Closed(await main.Owned<GARVELIO.MelveRel.Modelib.Views.ModelibManageView>(), true);
+        await Until(() => library.ModelibItems.Count == 2);
+
+        Assert.Equal(new[] { "动力", "电机" }, library.ModelibItems.Select(o => o.Name));
+    }
+
     private static void Click(ContextMenu menu, string header) =>
         menu.Items.OfType<MenuItem>().Single(i => (string?)i.Header == header).Command!.Execute(null);
 

@@ -207,10 +207,12 @@ namespace GARVELIO.MelveRel.Modelib.ViewModels
             var windowService = CommonServiceProvider.GetService<IWindowService>();
             var vm = new ModelibConfigViewModel();
             vm.InitData();
-            // The library is loaded again from the configured server only when the dialog returns true.
+            // The library is loaded again from the configured server only when the dialog returns
+            // true, and the list is filtered again from the reloaded data.
             if (await windowService.ShowWindow<bool>(vm))
             {
                 await InitModelibData();
+                DoSearch(searchTxt, SelectedItem?.Id);
             }
         }
 
@@ -234,13 +236,10 @@ namespace GARVELIO.MelveRel.Modelib.ViewModels
                     vm.InitData();
                     await windowService.ShowWindow<bool>(vm);
                     // After the management window closes, the data and tree are reloaded. The list
-                    // is then filtered again by the selected group's Id, because the old list came
-                    // from the replaced data.
+                    // is then filtered again, by the selected group's Id if one is selected, because
+                    // the old list came from the replaced data.
                     await InitModelibData();
-                    if (SelectedItem != null)
-                    {
-                        DoSearch(searchTxt, SelectedItem.Id);
-                    }
+                    DoSearch(searchTxt, SelectedItem?.Id);
                 }
             }
         }
