@@ -1284,14 +1284,21 @@ public class ModelicaExportService
     private void GetTransition(DataItem dataItem, MElement stmElement)
     {
         CurrentService.TryGetChildDataItemsByOwner(dataItem.Id, out var transitionItems);
-        // 状态机的属性为空的话，为true
-        if (transitionItems.Count <= 0)
+        // A transition without a trigger fires on its guard, or at once when it has no guard.
+        if (!transitionItems.Any(item => item.SchemaId.IsGeneralizationFrom("Trigger".ToSchemaId())))
         {
+            string guard = null;
+            if (dataItem.TryGetDataProperty("guard", out var guardProperty) &&
+                CurrentService.TryGetDataItem(guardProperty.Value, out var guardItem))
+            {
+                guardItem.TryGetDisplayValueOfValueSpecification("specification", out guard, out _);
+            }
+
             var valueProperty = new ValueProperty
             {
                 Id = dataItem.Id,
                 Type = "Transition",
-                Content = "condition=true"
+                Content = string.IsNullOrWhiteSpace(guard) ? "condition=true" : $"condition={guard}"
             };
             stmElement.Add(new MElement("Modelica.StateGraph.Transition",
                 dataItem.Value, valueProperty));

@@ -242,4 +242,34 @@ public class XmiReqifModelicaExportsTests
         Assert.Contains("parameter Voltage level", text);
         FileOperationService.Instance().UnLockFile(DataStorageService.Instance().ModzipPath);
     }
+
+    /// <summary>
+    /// The exported block's state machine has a transition with a guard and no trigger: the transition is
+    /// declared with its guard as the condition.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task The_modelica_export_declares_a_transition_with_a_guard_and_no_trigger_with_the_guard_as_its_condition()
+    {
+        var root = await NewProject("小车");
+        var car = Create("c.Block", root, "Car");
+        var machine = ValidationRunTests.Create("StateMachine", car.Id);
+        DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLStateMachineDiagram).CreateNew(machine.Id, "");
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(machine.Id, out List<DataItem> owned));
+        var region = owned.Single(o => o.SchemaId == "Region".ToSchemaId());
+        var initial = ValidationRunTests.Create("Pseudostate", region.Id);
+        ValidationRunTests.SetProperty(initial, "kind", "initial");
+        var idle = ValidationRunTests.Create("State", region.Id);
+        var start = DataCreationService.GetService<IRelationalDataCreation>("Transition".ToSchemaId()).CreateNew(region.Id, initial.Id, idle.Id);
+        var guard = ValidationRunTests.Create("Constraint", start.Id);
+        var expression = ValidationRunTests.Create("OpaqueExpression", guard.Id);
+        ValidationRunTests.SetProperty(expression, "body", "speed > 10");
+        ValidationRunTests.SetProperty(guard, "specification", expression.Id);
+        ValidationRunTests.SetProperty(start, "guard", guard.Id);
+        var file = Path.Combine(Directory.CreateTempSubdirectory("mo-").FullName, "Car.mo");
+
+        GARVELIO.MelveRel.OpenModelica.ModelicaExportService.Instance.ExportModelica(car, file, 0);
+
+        Assert.Contains("condition=speed > 10", File.ReadAllText(file));
+        FileOperationService.Instance().UnLockFile(DataStorageService.Instance().ModzipPath);
+    }
 }
