@@ -192,4 +192,36 @@ public class MergeViewerTests
         Assert.Contains(second.ID, merged.ElementModels.Keys);
         Assert.True(work.TryGetDataItem(block.Id, out _));
     }
+
+    /// <summary>
+    /// A team project with unsaved changes, 工具 > 工程合并 and 是 to saving first: with no team server to submit to,
+    /// the changes are kept in the local cache before the merge dialog opens.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task Yes_to_saving_an_unsaved_team_project_before_a_merge_keeps_its_changes_locally()
+    {
+        var (_, _, main) = await Studio("TeamMerge");
+        using var _main = main;
+        DataStorageService.Instance().ResetProjectMode(ProjectMode.Team);
+        try
+        {
+            SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Status = ProjectStatus.NOTSAVE;
+            var cache = Path.Combine(SydevikEnvironment.BaseDirectory, "Cooperation", SingleApp.Instance().CurrentWork.ProjectMode.ProjectService.Key + ".xml");
+            var opened = new List<Window>();
+            Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
+
+            new MenuViewModel().ProjectMergeCommand.Execute().Subscribe();
+            await SimulationMenusTests.Until(() => opened.Any(w => w.GetVisualDescendants().OfType<global::MelveRel.AppFrame.UI.Views.SysMessageBoxView>().Any()));
+            opened.Single(w => w.GetVisualDescendants().OfType<global::MelveRel.AppFrame.UI.Views.SysMessageBoxView>().Any())
+                .GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "是").Command!.Execute(null);
+            await SimulationMenusTests.Until(() => opened.Any(w => w.DataContext is ProjectMergeViewModel));
+
+            Assert.True(File.Exists(cache));
+            opened.Last(w => w.DataContext is ProjectMergeViewModel).Close();
+        }
+        finally
+        {
+            DataStorageService.Instance().ResetProjectMode(ProjectMode.Local);
+        }
+    }
 }

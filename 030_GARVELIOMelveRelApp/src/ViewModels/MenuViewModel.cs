@@ -1704,6 +1704,10 @@ public class MenuViewModel : global::MelveRel.AppFrame.UI.ViewModels.ViewModelBa
             {
                 if (DataStorageService.Instance().ProjectMode == ProjectMode.COOPERATED)
                 {
+                    if (await CooperatingServiceProxyer.Instance().SubmitTeamProject() != true)
+                    {
+                        CooperatingServiceProxyer.Instance().SaveToLocal();
+                    }
                     MenuEnabledService.Instance().ResetMenuEnabled(MenuAction.OPEN_PROJECT);
                 }
                 else
