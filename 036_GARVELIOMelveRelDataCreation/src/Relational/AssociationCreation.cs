@@ -408,24 +408,24 @@ namespace GARVELIO.MelveRel.DataCreation.Relational
                             }
                         }
                     }
-                    // The compartment label is rebuilt from the source element's "Metaclass"
-                    // property, read after the deletions above; ids that no longer resolve are
-                    // dropped from the list, and the label is shown as "[a,b]".
-                    if (ExtendMethodService.TryGetPropertyDataByDataSpecification(metaclass, "Metaclass", out string value))
+                }
+                // The compartment label is rebuilt from the source element's "Metaclass"
+                // property, read after the deletions above; ids that no longer resolve are
+                // dropped from the list, and the label is shown as "[a,b]".
+                if (ExtendMethodService.TryGetPropertyDataByDataSpecification(metaclass, "Metaclass", out string value))
+                {
+                    string[] LIs = GeneralExtensionClass.ToListBySplit(value, ";");
+                    if (LIs != null && LIs.Length > 0)
                     {
-                        string[] LIs = GeneralExtensionClass.ToListBySplit(value, ";");
-                        if (LIs != null && LIs.Length > 0)
+                        List<string> names = new List<string>();
+                        foreach (string id in LIs)
                         {
-                            List<string> names = new List<string>();
-                            foreach (string id in LIs)
+                            if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, id, out DataItem metaData))
                             {
-                                if (DataExtends.TryGetDataItem(SingleApp.Instance().CurrentWork, id, out DataItem metaData))
-                                {
-                                    names.Add(metaData.Value);
-                                }
+                                names.Add(metaData.Value);
                             }
-                            ExtendMethodService.RefreshMapElement(metaclass, MapRefreshFirstType.SINGGLE_CLASS_COMPARTMENT, MapRefreshSecondType.REFRESH_COMPARTMENT, new PropertyItem[] { new PropertyItem("", "", $"[{string.Join(",", names)}]") });
                         }
+                        ExtendMethodService.RefreshMapElement(metaclass, MapRefreshFirstType.SINGGLE_CLASS_COMPARTMENT, MapRefreshSecondType.REFRESH_COMPARTMENT, new PropertyItem[] { new PropertyItem("", "", $"[{string.Join(",", names)}]") });
                     }
                 }
             }
