@@ -350,7 +350,7 @@ public class DataStorageService
                             SaveAsProjectData()
                             .ContinueWith(t =>
                             {
-                                res = t.Result;
+                                res = t.IsCompletedSuccessfully && t.Result;
                                 cvs.Cancel(); // ... which then quits.
                             });
                         });

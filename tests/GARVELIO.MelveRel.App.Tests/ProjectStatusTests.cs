@@ -1,5 +1,7 @@
+using System.Reflection;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using GARVELIO.MelveRel.API.Commands;
 using GARVELIO.MelveRel.API.Controllers;
@@ -23,6 +25,17 @@ namespace GARVELIO.MelveRel.App.Tests;
 public class ProjectStatusTests
 {
     private static MainViewModel Main => (MainViewModel)GlobalInterfaceController.Instance().MainViewOperate;
+
+    /// <summary>The save picker, answering with a file in a folder that is not there, so writing it throws.</summary>
+    public class MissingFolderPicker : DispatchProxy
+    {
+        protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
+        {
+            nameof(IStorageProvider.SaveFilePickerAsync) => Task.FromResult<IStorageFile?>(Create<IStorageFile, MissingFolderPicker>()),
+            "get_Path" => new Uri(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Copy.garvelio")),
+            _ => throw new NotSupportedException(method.Name),
+        };
+    }
 
     [AvaloniaFact]
     public async Task A_changed_project_current_again_after_another_is_closed_keeps_its_mark_and_close_asks_and_yes_writes_it()
@@ -112,5 +125,18 @@ public class ProjectStatusTests
         Assert.Equal("发动机", made.Value);
         Assert.EndsWith(" *", Main.Title);
         Assert.True(await ProjectChangedTests.Close("否"));
+    }
+
+    [AvaloniaFact]
+    public async Task Saving_a_project_without_a_working_folder_returns_false_when_the_save_as_file_cannot_be_written()
+    {
+        await TreeTablesAndChartsTests.Start();
+        typeof(TopLevel).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Single(f => f.FieldType == typeof(IStorageProvider))
+            .SetValue(TreeTablesAndChartsTests.window, DispatchProxy.Create<IStorageProvider, MissingFolderPicker>());
+        DataStorageService.Instance().ProjectInstance.ProjectService.WorkDir = "";
+        // A save that never comes back would hang the test; the timer ends it instead.
+        using var hung = new Timer(_ => Dispatcher.UIThread.Post(() => throw new TimeoutException("保存 did not come back")), null, 10000, Timeout.Infinite);
+
+        Assert.False(DataStorageService.Instance().SaveProjectData());
     }
 }
