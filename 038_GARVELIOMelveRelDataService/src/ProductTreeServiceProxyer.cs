@@ -269,7 +269,7 @@ public sealed class ProductTreeServiceProxyer
             List<MTreeNodeEntity>? dataList = null;
             List<MTreeNodeEntity>? allDataList = null;
             // A key other than the three handled here is skipped.
-            // Diagram reuses the allDataList left by an earlier Central or Structure pass.
+            // Diagram's full list is the diagram nodes under its categories.
             foreach (var key in dics.Keys)
             {
                 if (string.IsNullOrEmpty(treeKey) || key == treeKey)
@@ -294,6 +294,7 @@ public sealed class ProductTreeServiceProxyer
                             break;
                         case "Diagram":
                             dataList = TreeListDataCacheService.Instance().GenerateDiagramTreeDataSource();
+                            allDataList = dataList[0].SubNodes.SelectMany(o => o.SubNodes).ToList();
                             break;
                         case "Structure":
                             dataList =
