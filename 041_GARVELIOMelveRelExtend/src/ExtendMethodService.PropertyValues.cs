@@ -314,8 +314,9 @@ namespace GARVELIO.MelveRel.Extend
         }
 
         /// <summary>
-        /// Sets a property found among the schema's inherent properties by exact Name. Returns
-        /// false if the schema, the property definition or the item's property is absent.
+        /// Sets a property found among the schema's inherent properties by exact Name, or with
+        /// nameEnd by a name that starts with it and ends with nameEnd. Returns false if the
+        /// schema, the property definition or the item's property is absent.
         /// </summary>
         public static bool TrySetInherentDataPropertyValue(this DataItem dataItem, String proNameAs, String value, String nameEnd = "")
         {
@@ -324,11 +325,11 @@ namespace GARVELIO.MelveRel.Extend
             {
                 SchemaPropertyItem proSchema = _properties.Find(o => o.Name == proNameAs);
 
-                // With nameEnd, the name must both equal proNameAs and end with nameEnd, so this
-                // only narrows the exact-name match.
+                // With nameEnd, the sub-field whose name starts with proNameAs and ends with
+                // nameEnd is set instead.
                 if (!String.IsNullOrEmpty(nameEnd))
                 {
-                    proSchema = _properties.Find(o => o.Name.EndsWith(nameEnd) && o.Name == proNameAs);//有子字段以“:可逆字段”结尾的情况
+                    proSchema = _properties.Find(o => o.Name.EndsWith(nameEnd) && o.Name.StartsWith(proNameAs));//有子字段以“:可逆字段”结尾的情况
                 }
 
                 if (proSchema != null)

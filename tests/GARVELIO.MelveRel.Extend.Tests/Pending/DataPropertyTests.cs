@@ -1,4 +1,5 @@
 using GARVELIO.MelveRel.CommonClass;
+using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Interface;
 using Xunit;
 using static GARVELIO.MelveRel.Extend.Tests.ModelFixture;
@@ -57,5 +58,18 @@ public class DataPropertyTests
         Assert.Equal("OrthogonalState", state.GetStateTypeString());
         Assert.True(state.EqualType("OrthogonalState"));
         Assert.False(state.EqualType("CompositeState"));
+    }
+
+    [Fact]
+    public void An_inherent_property_set_with_a_name_end_sets_the_sub_field_ending_with_it()
+    {
+        Schemas(("ip-Class", "Class", []));
+        SingleApp.Instance().CurrentWork.SchemaMode.SchemaDatas.Find(o => o.Id == "ip-Class")!.Properties
+            .Add(new SchemaPropertyItem { Id = "Rule:可逆字段", Name = "Rule:可逆字段" });
+        var item = Item("ip-1", "ip-Class", "Car", properties: [("Rule:可逆字段", "old")]);
+        Load(item);
+
+        Assert.True(item.TrySetInherentDataPropertyValue("Rule", "new", ":可逆字段"));
+        Assert.Equal("new", item.DataProperties.Single().Value);
     }
 }
