@@ -13,14 +13,21 @@ namespace MelveRel.DiagramMap.GarleRen.Tests
 {
     public class ConditionalNodeAndAssociationTests
     {
-        [AvaloniaFact]
-        public void SavedConditionalNodeLoadsItsClauses()
+        /// <summary>A conditional node on a new diagram, with the clause region type registered.</summary>
+        static (MelveRel.DiagramMap.Core.Views.Diagram, ConditionalNode) NewConditionalNode()
         {
             var dgm = SequenceTests.OpenDiagram();
             var types = CustomizationCache.ElementTypeSet;
             if (types.GetElementType("2300") == null)
                 types.AddElement(new ElementType("Activity", "ClauseRegion", "2300", typeof(ClauseRegion)));
             var node = (ConditionalNode)dgm.CreateShapeElement(new ShapeCreatingParam(null, "c", "c", typeof(ConditionalNode), new Point(300, 300)))[0];
+            return (dgm, node);
+        }
+
+        [AvaloniaFact]
+        public void SavedConditionalNodeLoadsItsClauses()
+        {
+            var (dgm, node) = NewConditionalNode();
             Assert.NotNull(node.CreateClause("b1"));
             var saved = new EntityDefinition.Collection();
             node.WriteValueTo(saved);
@@ -34,11 +41,7 @@ namespace MelveRel.DiagramMap.GarleRen.Tests
         [AvaloniaFact]
         public void ClauseAddedAfterTheElseClauseKeepsTheElseRegionLast()
         {
-            var dgm = SequenceTests.OpenDiagram();
-            var types = CustomizationCache.ElementTypeSet;
-            if (types.GetElementType("2300") == null)
-                types.AddElement(new ElementType("Activity", "ClauseRegion", "2300", typeof(ClauseRegion)));
-            var node = (ConditionalNode)dgm.CreateShapeElement(new ShapeCreatingParam(null, "c", "c", typeof(ConditionalNode), new Point(300, 300)))[0];
+            var (dgm, node) = NewConditionalNode();
             Assert.NotNull(node.CreateElseClause("e"));
 
             Assert.NotNull(node.CreateClause("b1"));
