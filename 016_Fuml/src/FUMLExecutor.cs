@@ -22,8 +22,8 @@ namespace Fuml
         private ActivityMemoryRepository activityRepository;
 
         /// <summary>
-        /// Load errors are written to the console and not rethrown, so the executor is still built
-        /// when the model fails to load.
+        /// Load errors are written to the console and rethrown, so no executor is built when the
+        /// model file is missing or fails to load.
         /// </summary>
         public FUMLExecutor(string activityId, string activityName, string fileName, JobContext context)
         {
@@ -44,6 +44,7 @@ namespace Fuml
             catch (Exception e)
             {
                 Console.WriteLine("Compiled:" + e.Message);
+                throw;
             }
         }
 

@@ -139,6 +139,15 @@ namespace MelveRel.Engine.Tests
         }
 
         [Fact]
+        public void An_executor_for_a_missing_model_file_fails_instead_of_being_built_without_its_activity()
+        {
+            var context = new JobContext { InstanceId = "fuml-missing", ContextId = "ctx" };
+            var fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xmi");
+
+            Assert.Throws<FileNotFoundException>(() => new FUMLExecutor("act", "Double", fileName, context));
+        }
+
+        [Fact]
         public void An_accept_event_action_waits_for_its_signal_and_the_final_node_ends_the_activity()
         {
             var context = new JobContext { InstanceId = "fuml-signal", ContextId = "ctx" };
