@@ -23,7 +23,7 @@ namespace GARVELIO.MelveRel.Matlab
         ICurrentService currentService;
         string sourceFileName;
 
-        public void ImportSimulinkModel(string ownerId, string fileName)
+        public async Task ImportSimulinkModel(string ownerId, string fileName)
         {
             this._ownerId = ownerId;       
             this.sourceFileName = fileName;
@@ -34,7 +34,7 @@ namespace GARVELIO.MelveRel.Matlab
             // The extraction folder is named after the archive inside the system temp folder, so a
             // second import of a file with the same name replaces the earlier extraction.
             ZipExtractToDirectory(fileName,oldName);
-            LoadSimulinkXml(oldName, modelName);
+            await LoadSimulinkXml(oldName, modelName);
         }
 
         private void ZipExtractToDirectory(string sourceArchiveFileName,  string destinationDirectoryName)

@@ -74,6 +74,19 @@ public class ToolIntegrationTests
         Lifetime.SetValue(Application.Current, null);
     }
 
+    /// <summary>导入到包 > Simulink with an archive that has no simulink/graphicalInterface.xml: the import fails to its caller.</summary>
+    [AvaloniaFact]
+    public async Task A_simulink_import_of_an_archive_without_its_interface_file_fails_to_its_caller()
+    {
+        var root = await ValidationRunTests.LoadStudioWithNewProject("SimulinkNoInterface");
+        var slx = Path.Combine(Directory.CreateTempSubdirectory("slx-").FullName, "Pump.slx");
+        using (var zip = ZipFile.Open(slx, ZipArchiveMode.Create))
+        using (var writer = new StreamWriter(zip.CreateEntry("simulink/blockdiagram.xml").Open()))
+            writer.Write("<ModelInformation/>");
+
+        await Assert.ThrowsAsync<FileNotFoundException>(() => new ImportSimulinkService().ImportSimulinkModel(root.Id, slx));
+    }
+
     /// <summary>
     /// With neither OPENMODELICAHOME nor omc on the PATH, the omc picked for OpenModelica in 工具集成 (the stand-in)
     /// is the one 导入到包 > Modelica runs.

@@ -618,7 +618,7 @@ namespace GARVELIO.MelveRel.App.ViewModels
                     break;
                 case ImExportFileType.Simulink:
                     var slx = await PickFile("Simulink", "*.slx", "*.mdl");
-                    if (slx != null) new ImportSimulinkService().ImportSimulinkModel(ownerId, slx);
+                    if (slx != null) await new ImportSimulinkService().ImportSimulinkModel(ownerId, slx);
                     break;
                 case ImExportFileType.Modelica:
                     var mo = await PickFile("Modelica", "*.mo");
