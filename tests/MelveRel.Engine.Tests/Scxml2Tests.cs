@@ -70,5 +70,16 @@ namespace MelveRel.Engine.Tests
             var scxml = MelveRel.Engine.Scxml2.IO.SCXMLReader.Read(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
             Assert.Equal(new[] { "A", "B" }, scxml.GetChildren().Select(s => s.Id).ToArray());
         }
+
+        [Fact]
+        public void A_script_keeps_its_plain_text_and_cdata_body_as_its_script_text()
+        {
+            const string xml = @"<scxml xmlns=""http://www.w3.org/2005/07/scxml"" version=""1.0"" initial=""A"">
+  <script>x = 1;<![CDATA[ y = x < 2;]]></script>
+  <state id=""A"" />
+</scxml>";
+            var scxml = MelveRel.Engine.Scxml2.IO.SCXMLReader.Read(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
+            Assert.Equal("x = 1; y = x < 2;", scxml.GlobalScript.ScriptText);
+        }
     }
 }

@@ -2075,11 +2075,12 @@ namespace MelveRel.Engine.Scxml2.IO
                         SkipToEndElement(reader);
                         break;
 
+                    case XmlNodeType.Text:
                     case XmlNodeType.CDATA:
                     case XmlNodeType.EntityReference:
                     case XmlNodeType.Whitespace:
                     case XmlNodeType.SignificantWhitespace:
-                        body.Append(reader.ReadInnerXml());
+                        body.Append(reader.Value);
                         break;
 
                     case XmlNodeType.Comment:
