@@ -130,6 +130,16 @@ namespace MelveRel.DiagramMap.Core.Tests
             for (int i = 0; i < path.Count - 1; i++)
                 Assert.True(path[i].X == path[i + 1].X || path[i].Y == path[i + 1].Y);
         }
+
+        [Fact]
+        public void ObstacleAvoidance_ShortDetourFromARightPortLeavesThePortHorizontally()
+        {
+            // The block stops the straight run at once; the search then gives two points that differ on both axes.
+            var block = new WARModule { X = 10, Y = -100, Width = 40, Height = 200 };
+            var path = ObstacleAvoidance.Route(new List<WARModule> { block }, new WPoint(0, 5), new WPoint(3, 20), SideType.Right);
+
+            Assert.Equal(new[] { (0.0, 5.0), (3.0, 5.0), (3.0, 20.0) }, path.Select(p => (p.X, p.Y)));
+        }
     }
 
     public class LayouterTests

@@ -533,12 +533,12 @@ namespace MelveRel.DiagramMap.Algorithm
                 //如果是横向的，上下取中
                 if (srcSide == SideType.Left || srcSide == SideType.Right)
                 {
-                    // Left or Right source: the corner (p0.X, p1.Y) makes the first leg vertical.
-                    path.Insert(1, new WPoint(path[0].X, path[1].Y));
+                    // Left or Right source: the corner (p1.X, p0.Y) makes the first leg horizontal.
+                    path.Insert(1, new WPoint(path[1].X, path[0].Y));
                 }
                 else
                 {
-                    path.Insert(1, new WPoint(path[1].X, path[0].Y));
+                    path.Insert(1, new WPoint(path[0].X, path[1].Y));
                 }
             }
         }
