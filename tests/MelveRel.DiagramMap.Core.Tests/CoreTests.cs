@@ -175,6 +175,24 @@ namespace MelveRel.DiagramMap.Core.Tests
             Assert.Equal(new Point(10.5, 20.25), back.Point);
         }
 
+        [Fact]
+        public void BackColourKeepsThroughSaveAndLoadWithTheLegendOff()
+        {
+            var line = new LinePattern(null) { BackColor = Avalonia.Media.Colors.Red };
+            var fill = new FillPattern(null) { BackColor = Avalonia.Media.Colors.Red };
+            var les = new EntityDefinition.Collection();
+            var fes = new EntityDefinition.Collection();
+            line.WriteValueTo(les);
+            fill.WriteValueTo(fes);
+            var lineBack = new LinePattern(null);
+            var fillBack = new FillPattern(null);
+            lineBack.ReadValueFrom(les);
+            fillBack.ReadValueFrom(fes);
+
+            Assert.Equal(Avalonia.Media.Colors.Red, lineBack.BackColor);
+            Assert.Equal(Avalonia.Media.Colors.Red, fillBack.BackColor);
+        }
+
         [AvaloniaFact]
         public void RotatedLabelKeepsItsRotatePointThroughSaveAndLoadUnderACommaDecimalCulture()
         {

@@ -342,7 +342,7 @@ namespace MelveRel.DiagramMap.Core.Common
         #region IReadWriteEntity 成员
 
         /// <summary>
-        /// Legend values and backColor are written only while the legend is on.
+        /// Legend values are written only while the legend is on; backColor is always written.
         /// </summary>
         public void WriteValueTo(EntityDefinition.Collection entities, bool isTemplate = false)
         {
@@ -354,8 +354,8 @@ namespace MelveRel.DiagramMap.Core.Common
             {
                 entities.Add(new EntityDefinition("UsingLegend", m_usingLegend.ToString()));
                 entities.Add(new EntityDefinition("legdFillColor", m_legendFillColor.ToUInt32().ToString()));
-                entities.Add(new EntityDefinition("backColor", m_backColor.ToUInt32().ToString()));
             }
+            entities.Add(new EntityDefinition("backColor", m_backColor.ToUInt32().ToString()));
         }
 
         public void ReadValueFrom(EntityDefinition.Collection entities, bool isTemplate = false)

@@ -324,7 +324,7 @@ namespace MelveRel.DiagramMap.Core.Common
 
         /// <summary>
         /// Legend values are written only while the legend is on, so a missing UsingLegend key on
-        /// reading means false; backColor is stored only in this case too.
+        /// reading means false; backColor is always stored.
         /// </summary>
         public void WriteValueTo(EntityDefinition.Collection entities, bool isTemplate = false)
         {
@@ -338,8 +338,8 @@ namespace MelveRel.DiagramMap.Core.Common
                 entities.Add(new EntityDefinition("legdLineColor", m_legendLineColor.ToUInt32().ToString()));
                 entities.Add(new EntityDefinition("legdDashStyle", ((int)m_legendDashStyle).ToString()));
                 entities.Add(new EntityDefinition("legdLineWidth", m_legendLineWidth.ToString()));
-                entities.Add(new EntityDefinition("backColor", m_backColor.ToUInt32().ToString()));
             }
+            entities.Add(new EntityDefinition("backColor", m_backColor.ToUInt32().ToString()));
         }
 
         public void ReadValueFrom(EntityDefinition.Collection entities, bool isTemplate = false)
