@@ -164,6 +164,21 @@ namespace MelveRel.DiagramMap.Core.Tests
             Assert.Equal((undoSteps, 1), (manager.UndoCommandCount, manager.RedoCommandCount));
         }
 
+        [AvaloniaFact]
+        public void AGroupOfCommandsBegunAfterClearingAnOpenGroupEntersTheHistory()
+        {
+            var (window, dgm, rect) = Open();
+            var manager = dgm.CommandManger;
+            manager.BeginAggregatingCommands();
+            manager.Clear();
+
+            manager.BeginAggregatingCommands();
+            manager.AddCommand(new Core.AggregatedCommand { Diagram = dgm });
+            manager.EndAggregatingCommands();
+
+            Assert.Equal(1, manager.UndoCommandCount);
+        }
+
         static Model.Shape.Rectangle Loaded(Diagram dgm, double x)
         {
             var shape = new Model.Shape.Rectangle { DiagramID = dgm.DiagramID };

@@ -215,6 +215,7 @@ namespace MelveRel.DiagramMap.Core.Views
             if (m_commands != null)
                 m_commands.Clear();
             aggregatingCommands = false;
+            m_aggIndex = 0;
             currentPosition = -1;
         }
     }
