@@ -547,7 +547,7 @@ public class DataStorageService
         }
         if (!string.IsNullOrEmpty(this.projectInstance.ProjectService.WorkDir))
         {
-            string prjPath = Path.Combine(this.projectInstance.ProjectService.WorkDir, this.projectInstance.ProjectService.ProjectName + ".bin");
+            string prjPath = Path.Combine(this.projectInstance.ProjectService.WorkDir, this.projectInstance.ProjectService.Key + ".bin");
             if (File.Exists(prjPath))
             {
                 FileOperationService.Instance().UnLockFile(prjPath);
