@@ -5,6 +5,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Input.Raw;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using GARVELIO.MelveRel.CommonClass;
 using GARVELIO.MelveRel.ConfigurationCache;
 using GARVELIO.MelveRel.DataCreation;
@@ -159,6 +160,28 @@ public class ModelibTests : IDisposable
         await Until(() => library.ModelibItems.Count == 2);
 
         Assert.Equal(new[] { "动力", "电机" }, library.ModelibItems.Select(o => o.Name));
+    }
+
+    /// <summary>
+    /// 管理员登录 accepted, then the library server no longer answers: 模型库管理 does not open and the
+    /// connection failure is shown.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task ALibraryServerThatNoLongerAnswersAfterTheAdministratorLoginShowsTheConnectionFailure()
+    {
+        LocalConfiger.Instance().ModelibServerConfig.IPAddress = host.Address;
+        GARVELIO.MelveRel.DataService.CommonServiceProvider.InitService();
+        using var main = new MainWindowScope();
+        new ModelibViewModel().AdminLoginCommand.Execute().Subscribe();
+        var login = await main.Owned<GARVELIO.MelveRel.Modelib.Views.ModelibAdminLoginView>();
+
+        // A port that nothing listens on.
+        LocalConfiger.Instance().ModelibServerConfig.IPAddress = "127.0.0.1:1";
+        main.Closed(login, true);
+        var message = await main.Owned<Window>();
+
+        Assert.Contains(message.GetVisualDescendants().OfType<global::MelveRel.AppFrame.UI.Views.SysMessageBoxView>(), v => v.IsVisible);
+        Assert.Equal(1, main.Dialogs);
     }
 
     private static void Click(ContextMenu menu, string header) =>

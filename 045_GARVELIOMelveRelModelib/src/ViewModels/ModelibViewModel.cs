@@ -226,8 +226,18 @@ namespace GARVELIO.MelveRel.Modelib.ViewModels
             {
                 var client = CommonCommunicationService.GetClient();
                 if (client == null) return;
-                var accessResult = await client.TryGetModelibServerAccessConfig();
-                var dataRes = await client.TryGetModelibDatas();
+                CooperationResult<ModelibAccessConfig> accessResult;
+                CooperationResult<ModelibDatas> dataRes;
+                try
+                {
+                    accessResult = await client.TryGetModelibServerAccessConfig();
+                    dataRes = await client.TryGetModelibDatas();
+                }
+                catch (Exception)
+                {
+                    SysMessageBox.Show("连接服务器失败。\r\n服务器地址：" + LocalConfiger.Instance().ModelibServerConfig.IPAddress);
+                    return;
+                }
                 if (accessResult.Flag == ResultFlag.Success && dataRes.Flag == ResultFlag.Success)
                 {
                     var vm = new ModelibManageViewModel();
