@@ -1400,6 +1400,9 @@ public class ModelicaExportService
             // 输出对应的连接关系
             equationElement.Add(
                 $"connect({properties.Name}.outPort[{count}],{properties2.Name}.inPort)");
+            // A target that is not a step (a final state or another pseudostate) has no inPort, so
+            // the transition only leaves its source.
+            if (properties1 == null) continue;
             equationElement.Add(
                 $"connect({properties2.Name}.outPort,{properties1.Name}.inPort[{count1}])");
 

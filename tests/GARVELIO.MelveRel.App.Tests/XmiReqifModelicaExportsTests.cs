@@ -272,4 +272,34 @@ public class XmiReqifModelicaExportsTests
         Assert.Contains("condition=speed > 10", File.ReadAllText(file));
         FileOperationService.Instance().UnLockFile(DataStorageService.Instance().ModzipPath);
     }
+
+    /// <summary>
+    /// The exported block's state machine ends in a final state: the file is written, and the step before it
+    /// is connected to the transition into the final state.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task The_modelica_export_of_a_state_machine_that_ends_in_a_final_state_writes_the_file()
+    {
+        var root = await NewProject("小车");
+        var car = Create("c.Block", root, "Car");
+        var machine = ValidationRunTests.Create("StateMachine", car.Id);
+        DataCreationService.GetService<IDiagramingDataCreation>(SysMLDiagramingConst.SysMLStateMachineDiagram).CreateNew(machine.Id, "");
+        Assert.True(SingleApp.Instance().CurrentWork.TryGetChildDataItemsByOwner(machine.Id, out List<DataItem> owned));
+        var region = owned.Single(o => o.SchemaId == "Region".ToSchemaId());
+        var initial = ValidationRunTests.Create("Pseudostate", region.Id);
+        ValidationRunTests.SetProperty(initial, "kind", "initial");
+        var idle = ValidationRunTests.Create("State", region.Id);
+        idle.Value = "Idle";
+        var final = ValidationRunTests.Create("FinalState", region.Id);
+        var transitions = DataCreationService.GetService<IRelationalDataCreation>("Transition".ToSchemaId());
+        transitions.CreateNew(region.Id, initial.Id, idle.Id);
+        transitions.CreateNew(region.Id, idle.Id, final.Id).Value = "Stop";
+        var file = Path.Combine(Directory.CreateTempSubdirectory("mo-").FullName, "Car.mo");
+
+        GARVELIO.MelveRel.OpenModelica.ModelicaExportService.Instance.ExportModelica(car, file, 0);
+
+        Assert.True(File.Exists(file));
+        Assert.Contains("connect(Idle.outPort[1],Stop.inPort)", File.ReadAllText(file));
+        FileOperationService.Instance().UnLockFile(DataStorageService.Instance().ModzipPath);
+    }
 }
