@@ -405,8 +405,8 @@ public class SimulationAnimation
             }
         }
         // A single step whose Value equals the source id is treated as a direct hop, and only then
-        // is the transition line itself flashed. GetLineElement returns null for a non-line id,
-        // and the ID read after the flash needs a line.
+        // is the transition line itself flashed. GetLineElement returns null for a line not drawn
+        // on this diagram, and then nothing is flashed and only a null id is kept.
         if (betweenMaps.Count == 1 && betweenMaps[0].Value == sourceId)
         {
             if (!string.IsNullOrEmpty(arg2.Message.Id))
@@ -415,7 +415,7 @@ public class SimulationAnimation
                 HeightLightAsync(line, true);
                 await Task.Delay(Speed.AnimationSpeed);
                 HeightLightAsync(line, false);
-                ExceptMapIds.Add(line.ID);
+                ExceptMapIds.Add(line?.ID);
             }
         }
     }
