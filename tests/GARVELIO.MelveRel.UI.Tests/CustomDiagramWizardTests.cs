@@ -63,6 +63,25 @@ public class CustomDiagramWizardTests
     }
 
     [AvaloniaFact]
+    public void A_real_value_typed_into_its_cell_is_written_into_the_property_set_when_the_cell_is_left()
+    {
+        var properties = new Dictionary<string, CustomProperty>
+        {
+            { "Ratio", new CustomProperty { PropertyNameAs = "比例", ControlType = "RealEdit", PropertyValue = "1.5" } }
+        };
+        var editor = PropertyEditorManager.Instance().GetEditorInstance("Ratio", "RealEdit", "");
+        editor.Init(properties, "Ratio", "RealEdit");
+        editor.InitDefaultValue();
+        editor.FillEditorContent(editor.Value);
+        var box = (TextBox)editor.EditControl;
+
+        box.Text = "2.75";
+        box.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Avalonia.Input.InputElement.LostFocusEvent));
+
+        Assert.Equal("2.75", properties["Ratio"].PropertyValue);
+    }
+
+    [AvaloniaFact]
     public void The_table_wizard_opens_on_name_and_icon_with_the_tables_caption()
     {
         var wizard = new CustomTableWizardViewModel();

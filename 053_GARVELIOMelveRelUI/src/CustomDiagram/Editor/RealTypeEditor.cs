@@ -1,12 +1,12 @@
 using Avalonia.Controls;
+using Avalonia.Interactivity;
 using System.Collections.Generic;
 using GARVELIO.MelveRel.Property.Editors;
 
 namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
 {
     /// <summary>
-    /// Plain text box for real values; it registers no edit handler, so text typed here is not
-    /// written back.
+    /// Plain text box for real values; the text is written back when focus leaves the box.
     /// </summary>
     public class RealTypeEditor : PropertyEditor
     {
@@ -17,9 +17,18 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
             if (textBox == null)
             {
                 textBox = new TextBox();
+                textBox.LostFocus += TextBox_LostFocus;
             }
 
             editCtl = textBox;
+        }
+        private void TextBox_LostFocus(object sender, RoutedEventArgs e)
+        {
+            var box = sender as TextBox;
+            if (box.Text != Value?.ToString())
+            {
+                Value = box.Text;
+            }
         }
         public override List<DisplayModel> GetDisplayValue(object val)
         {
