@@ -1,12 +1,19 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
 using Avalonia.Headless.XUnit;
 using GARVELIO.MelveRel.UI.DiagramModeling;
+using GARVELIO.MelveRel.UI.Models;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.ResourceService;
 using MelveRel.AppFrame.Interface;
 using MelveRel.DiagramMap.Core.Common;
+using MelveRel.DiagramMap.Core.Core;
+using MelveRel.DiagramMap.Core.Interface;
+using MelveRel.DiagramMap.Core.Model.Line;
 using MelveRel.DiagramMap.Core.Model.Shape;
 using MelveRel.DiagramMap.Core.Views;
 using Xunit;
@@ -98,5 +105,41 @@ public class ModelingDesignTests
         vm.FontFamilyCommand.Execute().Subscribe();
 
         Assert.True(shape.IsExtendState);
+    }
+
+    [AvaloniaFact]
+    public void A_shape_picked_from_the_target_menu_of_a_reversed_sidebar_line_gets_the_line_reversed()
+    {
+        var types = CustomizationCache.ElementTypeSet;
+        if (types.GetElementType("md.rectangle") == null)
+        {
+            types.AddElement(new ElementType("Shape", "Rectangle", "md.rectangle", typeof(Rectangle)));
+            types.AddElement(new ElementType("Line", "LineMeta", "md.line", typeof(LineMeta)));
+        }
+        var map = ClassDiagramProject();
+        var classDiagram = (DiagramObject)SingleApp.Instance().CurrentWork.DiagramMode.DiagramItems.Single(o => o.Id == "md.class");
+        var rectButton = new ToolBarButton { Id = "md.rect", Name = "矩形", MapType = "md.rectangle" };
+        var lineButton = new ToolBarButton { Id = "md.flow", MapType = "md.line", Opposite = true };
+        classDiagram.ToolBarConfiguration.ToolBarGroups[0].ToolBarButtons.AddRange(new[] { rectButton, lineButton });
+        classDiagram.SidebarConfiguration.SidebarTemplates.Add(new SidebarTemplate { MapType = "md.rect", SidebarPathTargets = { new SidebarPathTarget { PathType = "md.flow", Targets = new List<string> { "md.rect" } } } });
+        var vm = new ModelingDesignViewModel();
+        vm.InitData(map, false);
+        vm.CurrentCanvas = new Diagram { PermissionType = PermissionType.Read | PermissionType.Create | PermissionType.Update | PermissionType.Delete };
+        new Window { Content = vm.CurrentCanvas }.Show();
+        var source = vm.CurrentCanvas.CreateShapeElement(new ShapeCreatingParam(null, "", "", "md.rectangle", new Point(100, 100)))[0];
+        var tempLine = new LineMeta { TypeID = "md.line", TempPsWhenCreating = new[] { new Point(150, 100), new Point(400, 100) } };
+        typeof(ModelingDesignViewModel).GetField("currentSidebarItem", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(vm, new SidebarItem { Tag = lineButton });
+        ContextMenu? menu = null;
+        using (ContextMenu.OpenedEvent.AddClassHandler<ContextMenu>((m, e) => menu = m))
+        {
+            typeof(ModelingDesignViewModel).GetMethod("Canvas_TempLineTargetClicked", BindingFlags.Instance | BindingFlags.NonPublic)!
+                .Invoke(vm, new object[] { source, tempLine, new Point(420, 100), false });
+        }
+
+        menu!.Items.OfType<MenuItem>().Single().RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+
+        var line = vm.CurrentCanvas.GetAllElement(true).OfType<ILine>().Single();
+        Assert.NotEqual(source.ID, line.Start.AttachElem.ID);
+        Assert.Equal(source.ID, line.End.AttachElem.ID);
     }
 }

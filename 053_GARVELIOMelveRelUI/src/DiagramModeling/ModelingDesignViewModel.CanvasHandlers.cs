@@ -24,6 +24,7 @@ using GARVELIO.MelveRel.DataService;
 using GARVELIO.MelveRel.Extend;
 using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.Interface.DataAccess;
+using GARVELIO.MelveRel.UI.Models;
 
 namespace GARVELIO.MelveRel.UI.DiagramModeling;
 
@@ -440,12 +441,14 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                     var button = GetDiagramButtonById(id);
                     if (button != null)
                     {
-                        CreateSidebarElement(srcEle, line, clickPoint, button, ps);
+                        CreateSidebarElement(srcEle, line, clickPoint, button, ps, currentSidebarItem);
                     }
                 }
                 else
                 {
                     var menu = new ContextMenu();
+                    // The menu is answered after the finally below has cleared the sidebar item.
+                    var sidebarItem = currentSidebarItem;
                     if (pathTarget.Targets.Count > 0)
                     {
                         foreach (var item in pathTarget.Targets)
@@ -467,7 +470,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
                                 {
                                     if (sender is MenuItem item && item.Tag is ToolBarButton btn)
                                     {
-                                        CreateSidebarElement(srcEle, line, clickPoint, btn, ps);
+                                        CreateSidebarElement(srcEle, line, clickPoint, btn, ps, sidebarItem);
                                     }
 
                                 };
@@ -496,7 +499,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
     /// Creates the shape and its connector in one canvas command set inside one transaction, so a
     /// single undo removes both.
     /// </summary>
-    private void CreateSidebarElement(IElement srcEle, ILine line, Point clickPoint, ToolBarButton button, Point[] ps)
+    private void CreateSidebarElement(IElement srcEle, ILine line, Point clickPoint, ToolBarButton button, Point[] ps, SidebarItem sidebarItem)
     {
         //创建
         WholeCommandService.Instance().BeginTransactionCommandSet("边栏创建");
@@ -507,7 +510,7 @@ public partial class ModelingDesignViewModel : BaseChildViewModel, IDiagramOpera
         {
             var ele = elements[0];
             //判断是否勾选反向创建
-            if (currentSidebarItem?.Tag is ToolBarButton btn && btn.Opposite)
+            if (sidebarItem?.Tag is ToolBarButton btn && btn.Opposite)
             {
                 CurrentCanvas.SetLineStartEndExchange(true);
             }
