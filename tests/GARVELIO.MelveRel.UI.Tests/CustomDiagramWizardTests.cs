@@ -82,6 +82,25 @@ public class CustomDiagramWizardTests
     }
 
     [AvaloniaFact]
+    public void An_integer_typed_into_its_cell_is_written_into_the_property_set_when_the_cell_is_left()
+    {
+        var properties = new Dictionary<string, CustomProperty>
+        {
+            { "Count", new CustomProperty { PropertyNameAs = "数量", ControlType = "IntegerEdit", PropertyValue = "1" } }
+        };
+        var editor = PropertyEditorManager.Instance().GetEditorInstance("Count", "IntegerEdit", "");
+        editor.Init(properties, "Count", "IntegerEdit");
+        editor.InitDefaultValue();
+        editor.FillEditorContent(editor.Value);
+        var box = (TextBox)editor.EditControl;
+
+        box.Text = "42";
+        box.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Avalonia.Input.InputElement.LostFocusEvent));
+
+        Assert.Equal("42", properties["Count"].PropertyValue);
+    }
+
+    [AvaloniaFact]
     public void The_table_wizard_opens_on_name_and_icon_with_the_tables_caption()
     {
         var wizard = new CustomTableWizardViewModel();

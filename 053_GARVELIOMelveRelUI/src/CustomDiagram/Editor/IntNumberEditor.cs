@@ -23,6 +23,7 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
                 textBox = new TextBox();
                 textBox.AddHandler(InputElement.TextInputEvent, IntegerTextBox_TextInput, Avalonia.Interactivity.RoutingStrategies.Tunnel);
                 textBox.PastingFromClipboard += IntegerTextBox_Pasting;
+                textBox.LostFocus += IntegerTextBox_LostFocus;
             }
 
             this.editCtl = textBox;
@@ -37,6 +38,14 @@ namespace GARVELIO.MelveRel.UI.CustomDiagram.Editor
                     Text = val?.ToString()
                 }
             };
+        }
+
+        void IntegerTextBox_LostFocus(object sender, Avalonia.Interactivity.RoutedEventArgs e)
+        {
+            if (textBox.Text != Value?.ToString())
+            {
+                Value = textBox.Text;
+            }
         }
 
         void IntegerTextBox_TextInput(object sender, TextInputEventArgs e)
