@@ -361,6 +361,25 @@ public class ImportExportJobsTests
     }
 
     [AvaloniaFact]
+    public async Task A_magicdraw_archive_export_into_a_folder_that_is_gone_reports_that_nothing_was_exported()
+    {
+        var (archive, _, _, _) = await NewProjectWithElements();
+        var dir = Path.Combine(NewDirectory(), "gone");
+        try
+        {
+            using (MainWindow())
+            {
+                Assert.False(await new ExportModelViewModel { IsExportMdzip = true, ExportFileName = "卫星", SavePath = dir }.ExportModeDataAsync());
+            }
+            Assert.False(File.Exists(Path.Combine(dir, "卫星.mdzip")));
+        }
+        finally
+        {
+            FileOperationService.Instance().UnLockFile(archive);
+        }
+    }
+
+    [AvaloniaFact]
     public async Task The_html_export_writes_a_page_listing_the_elements_with_their_property_pages_and_the_diagram_image()
     {
         var (archive, block, requirement, diagram) = await NewProjectWithElements();

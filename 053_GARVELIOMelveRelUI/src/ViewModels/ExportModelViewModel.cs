@@ -151,11 +151,10 @@ namespace GARVELIO.MelveRel.UI.ViewModels
                         bool isCorrect = await UMLFileParserService.Instance().ExportUMLFileAsync(modelFileName, version, "0");
                         if (isCorrect)
                         {
-                            isExported = isCorrect;
                             // The archive is built only after the model file is written
-                            // successfully; a zip failure falls into the catch and returns true
-                            // already set.
+                            // successfully; a zip failure falls into the catch and returns false.
                             ZipHelper.CompressFileDirectory(newDirctory.FullName, zipFilePath);
+                            isExported = isCorrect;
                             NotificationService.Instance().Show(Avalonia.Controls.Notifications.NotificationType.Information, "导出MagicDraw模型完成！");
                         }
                     }
