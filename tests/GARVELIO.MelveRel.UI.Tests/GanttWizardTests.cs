@@ -1,7 +1,18 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
 using Avalonia.Headless.XUnit;
+using GARVELIO.MelveRel.Command.WholeCommand;
+using GARVELIO.MelveRel.DataService;
+using GARVELIO.MelveRel.Interface;
 using GARVELIO.MelveRel.PubControl.CreateWizard.CreateViewModel;
+using GARVELIO.MelveRel.PubControl.ViewModels;
 using GARVELIO.MelveRel.UI.GanttChart.ViewModels;
 using MelveRel.AppFrame.Core;
 using MelveRel.AppFrame.Core.Extends;
@@ -82,5 +93,51 @@ public class GanttWizardTests
         chart.AddRow();
 
         Assert.Equal(new[] { "entry" }, chart.GanttPliotControl.TableGrid.GetAllRows().Select(r => r.ID));
+    }
+
+    [AvaloniaFact]
+    public void An_existing_phase_added_through_the_gantt_dialog_is_recorded_as_one_undo_step()
+    {
+        EmptyProject();
+        var work = (CurrentService)SingleApp.Instance().CurrentWork;
+        work.ChangeDiagram(new DiagramMode());
+        var project = ProjectFiles.Project("gc", ProjectFiles.Item("chart", "甘特图", "gc.pkg", ("entryData", "")), ProjectFiles.Item("phase", "阶段", "gc.pkg"));
+        project.ProjectBusiness["gc.pkg"].SchemaId = "Package";
+        work.ChangeProject(project);
+        work.CustomizationMode.Customizations.Add(new CustomizationItem { Id = "StrategicPhase".ToSchemaId(), Caption = "战略阶段", CustomizationTarget = new[] { "gw-StrategicPhase" } });
+        Assert.True(work.TryGetDataItem("chart", out var chartItem));
+        var chart = new BaseGanttChartViewModel { MainData = chartItem, EntryElementType = "Class" };
+        var main = new Window();
+        var lifetime = typeof(Application).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Single(f => f.FieldType == typeof(IApplicationLifetime));
+        lifetime.SetValue(Application.Current, new ClassicDesktopStyleApplicationLifetime { MainWindow = main });
+        main.Show();
+        var menu = GlobalInterfaceController.Instance().MenuViewOperate;
+        GlobalInterfaceController.Instance().MenuViewOperate = new NoMenu();
+        try
+        {
+            chart.AddExistDataItem();
+            var dialog = main.OwnedWindows.OfType<CreateNewGanttEleView>().Single();
+            ((SingleSelectionViewModel)dialog.ViewModel!.UcActualStrategicPhaseView.DataContext!).SelectedDataId = "phase";
+            dialog.GetVisualDescendants().OfType<Button>().Single(b => (b.Content as string) == "确定").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Dispatcher.UIThread.RunJobs();
+
+            Assert.Equal(new[] { "phase" }, chart.EntryData);
+            Assert.Equal("添加数据", WholeCommandService.Instance().WholeHistoryOper.GetTopUndoCommand()?.Description);
+        }
+        finally
+        {
+            GlobalInterfaceController.Instance().MenuViewOperate = menu;
+            lifetime.SetValue(Application.Current, null);
+            main.Close();
+        }
+    }
+
+    /// <summary>The studio's menu bar, whose undo and redo buttons the recorded step updates.</summary>
+    private class NoMenu : IMenuViewOperate
+    {
+        public void SetButtonState(string btnName, bool enabled = true, bool visible = true) { }
+        public void SetUndoRedoToolTip(string toolTip, bool isUndo) { }
+        public void ResetButtonCaption(string btnKey, string newCaption, bool visible = true) { }
+        public void HidePopup(string name) { }
     }
 }

@@ -216,7 +216,7 @@ public class BaseGanttChartViewModel : ViewModelBase
         }
     }
 
-    protected virtual void AddNewDataItem(string schemaId)
+    protected virtual async void AddNewDataItem(string schemaId)
     {
         // The ids already in MainData's "entryData" are passed to the dialog as exclusions. A
         // missing property leaves excepts null.
@@ -227,12 +227,12 @@ public class BaseGanttChartViewModel : ViewModelBase
             excepts = dpOtherPartIds.Value?.Split(';').ToList();
         }
 
-        // The async dialog method is not awaited, so EndTransactionCommandSet runs once the dialog
-        // opens. The data changes made after OK therefore fall outside this transaction set.
+        // The dialog is awaited, so EndTransactionCommandSet runs once it has closed and the data
+        // changes made after OK fall inside this transaction set.
         WholeCommandService.Instance().BeginTransactionCommandSet("新建数据");
         if (SingleApp.Instance().CurrentWork.TryGetCustomizationItem(CustomizationExtend.ToSchemaId("ActualStrategicPhase"), out var cus))
         {
-            CreateNewGanttEleOfForm(schemaId, excepts, cus);
+            await CreateNewGanttEleOfForm(schemaId, excepts, cus);
         }
         // Without strategic phases (a plain 甘特图) the picked kind is made at once under the chart's owner and
         // becomes a row, as ServicesRoadmapViewModel does.
@@ -246,7 +246,7 @@ public class BaseGanttChartViewModel : ViewModelBase
         WholeCommandService.Instance().EndTransactionCommandSet("");
     }
 
-    private async void CreateNewGanttEleOfForm(string? schemaId, List<string>? excepts, CustomizationItem cus)
+    private async Task CreateNewGanttEleOfForm(string? schemaId, List<string>? excepts, CustomizationItem cus)
     {
         var vm = new CreateNewGanttEleViewModel(schemaId, MainData.OwnerId,
             excepts, true, cus.Caption);
@@ -269,7 +269,7 @@ public class BaseGanttChartViewModel : ViewModelBase
         }
     }
 
-    public virtual void AddExistDataItem()
+    public virtual async void AddExistDataItem()
     {
         // This branch runs only when the "StrategicPhase" customization exists. Otherwise nothing
         // happens.
@@ -285,7 +285,7 @@ public class BaseGanttChartViewModel : ViewModelBase
             }
 
             WholeCommandService.Instance().BeginTransactionCommandSet("添加数据");
-            CreateNewGanttEleOfForm(excepts, cus);
+            await CreateNewGanttEleOfForm(excepts, cus);
             WholeCommandService.Instance().EndTransactionCommandSet("");
         }
     }
@@ -293,7 +293,7 @@ public class BaseGanttChartViewModel : ViewModelBase
     /// Used for picking an existing item rather than creating one, which is why the false flag is
     /// passed. The dialog is limited to EntryElementType.
     /// </summary>
-    private async void CreateNewGanttEleOfForm(List<string>? excepts, CustomizationItem cus)
+    private async Task CreateNewGanttEleOfForm(List<string>? excepts, CustomizationItem cus)
     {
         var vm = new CreateNewGanttEleViewModel(EntryElementType, MainData.OwnerId,
            excepts, false, cus.Caption);
